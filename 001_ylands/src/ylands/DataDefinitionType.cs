@@ -1,0 +1,49 @@
+namespace ylands
+{
+	public enum DataDefinitionType
+	{
+		/// <summary>
+		/// INVALID is 0, so a default-initialised value means no definition type; appending keeps
+		/// existing numeric values stable.
+		/// </summary>
+		INVALID,
+		ITEM,
+		ENTITY,
+		RECIPE,
+		ACTION,
+		SPAWN_CHAIN,
+		ART_KIT,
+		ART_KIT_BUNDLE,
+		HEAT_ITEM_INTERACTION,
+		GLOBAL_HEAT_DEFINITION,
+		GLOBAL_AI_DEFINITION,
+		SPAWN_DEFINITION,
+		NOISE,
+		BIOME_AREA,
+		BIOME,
+		BIOTOPE,
+		LANDSCAPE_DEFINITION,
+		CAVE_DEFINITION,
+		CAVE_STRUCTURE,
+		CAVE_PASSAGE_RULE,
+		CAVE_SHAPE,
+		CAVE_STRUCTURE_PART,
+		VEIN,
+		VOXEL,
+		AMBIENT_AUDIO,
+		WORKSTATION,
+		CATALOG_ITEM_GROUP,
+		ART_PRESETS,
+		STATUS_EFFECT,
+		TAG,
+		ENTITY_EVENT,
+		ACTIVE_ITEM_WEARTEAR,
+		GAME_LOGIC,
+		ANIMAL_MOVEMENT_TYPE,
+		SOUND_EFFECT,
+		PARTICLE_EFFECT,
+		RANDOM_ENCOUNTER,
+		RANDOM_ENCOUNTER_SETTINGS,
+		YLAND_THEME
+	}
+}

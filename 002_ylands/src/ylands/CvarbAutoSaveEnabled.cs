@@ -1,0 +1,14 @@
+namespace ylands
+{
+    public class CvarbAutoSaveEnabled : CvarBase<bool, CvarbAutoSaveEnabled>
+    {
+        /// <summary>
+        /// Autosave is on by default.
+        /// </summary>
+        static CvarbAutoSaveEnabled()
+        {
+            Setup("gameplay.autosave.enable", true, true);
+        }
+    }
+
+}

@@ -1,0 +1,11 @@
+namespace ylands
+{
+	public enum DurabilityLossType : byte
+	{
+		/// <summary>
+		/// Stored as a byte.
+		/// </summary>
+		ABSOLUTE = 0,
+		PERCENTAGE_OF_MAX = 1
+	}
+}

@@ -1,0 +1,8 @@
+namespace ylands 
+{
+	public abstract class ExplosiveFacet : EntityPrototypeFacet
+    {
+        public float Radius;
+        public int Damage;
+    }
+}

@@ -1,0 +1,10 @@
+namespace ylands
+{
+	public class InventoryContainerFacet : EntityPrototypeFacet
+	{
+		public override void SetupInstance (Entity newObject)
+		{
+
+		}
+	}
+}

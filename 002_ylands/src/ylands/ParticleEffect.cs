@@ -1,0 +1,33 @@
+using ylands.persistence;
+using System;
+using JetBrains.Annotations;
+
+namespace ylands
+{
+	[DataVersion(0)]
+	[SerializationBinding(typeof(SerializeAsReferenceAttribute), typeof(CodecProvider), "GetCustomXmlCodec")]
+	[UsedImplicitly(ImplicitUseTargetFlags.WithMembers)]
+	public sealed class ParticleEffect : DataDefinition
+	{
+		[OptionalEditor]
+		public PrefabReference Particle;
+
+		/// <summary>
+		/// Only SerializeAsReference bindings are supported; any other binding throws.
+		/// </summary>
+		private static XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa)
+		{
+			if (pa is SerializeAsReferenceAttribute)
+			{
+				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.ParticleEffect);
+			}
+
+			throw new Exception($"no codec for binding of type {pa.GetType()}");
+		}
+
+		public sealed override DataDefinitionType Type
+		{
+			get { return DataDefinitionType.ParticleEffect; }
+		}
+	}
+}

@@ -1,0 +1,105 @@
+using TerrainEngine;
+
+namespace ylands
+{
+	public class UltraTerramorphAddVolume : IUltraTerramorphVoxel
+	{
+		public override void TerramorphVoxel(TerrainModification queue, TerrainBlock Block, int x, int y, int z, byte originType, byte type, float volumeModificator, TransientPlayerId instigator, UltraTerraformingInfo info, bool onBorder)
+		{
+			// A modifier of zero makes the tool add nothing.
+			if (this.emptynessModifier == 0f)
+			{
+				return;
+			}
+			type = ((type == 0) ? originType : type);
+			float num = 0f;
+			byte b = 0;
+			Block.GetByteAndFloat(x, y, z, ref b, ref num, false);
+			if (onBorder)
+			{
+				// Border voxels only get a thin 0.02 seed where they are nearly empty, and solid
+				// border voxels are left alone.
+				if (num <= 0.01f)
+				{
+					queue.Add(new VoxelPoint(Block, x, y, z, type, 0.02f, VoxelModificationType.ADD_VOLUME));
+					return;
+				}
+			}
+			else
+			{
+				VoxelModificationType type2;
+				if (type != 2)
+				{
+					if (b != 0)
+					{
+						type2 = VoxelModificationType.SET_TYPE_ADD_VOLUME;
+					}
+					else
+					{
+						type2 = VoxelModificationType._DOES_NOT_REQUIRE_LOAD_FIRST;
+					}
+				}
+				else
+				{
+					// Type 2 may only be added into empty voxels or ones already of type 2.
+					if (b != 0 && b != 2)
+					{
+						return;
+					}
+					type2 = VoxelModificationType.SET_TYPE_ADD_VOLUME;
+				}
+				// Base step 0.25; in a region that is mostly empty and where the brush has not
+				// moved, the modifier makes this 25 times larger.
+				queue.Add(new VoxelPoint(Block, x, y, z, type, 0.25f * volumeModificator * this.emptynessModifier, type2));
+			}
+		}
+
+		/// <summary>
+		/// Sets the strength from the average volume in the region, with cutoffs at 0.05 and 0.2.
+		/// </summary>
+		public override void Init(TerrainBlock Block, VectorI3 min, VectorI3 max, UltraTerraformingInfo info)
+		{
+			float num = 0f;
+			for (int i = min.x; i <= max.x; i++)
+			{
+				for (int j = min.y; j <= max.y; j++)
+				{
+					for (int k = min.z; k <= max.z; k++)
+					{
+						num += Block.GetFloat(i, j, k, false);
+					}
+				}
+			}
+			// The divisor counts edge spans, not voxels, so a flat region with min equal to max on
+			// one axis divides by zero.
+			num /= (float)((max.x - min.x) * (max.y - min.y) * (max.z - min.z));
+			if (num < 0.05f)
+			{
+				if (info.firstVoxel == info.voxel)
+				{
+					this.emptynessModifier = 100f;
+					return;
+				}
+				this.emptynessModifier = 10f;
+				return;
+			}
+			else if (num < 0.2f)
+			{
+				this.emptynessModifier = 4f;
+				return;
+			}
+			else
+			{
+				this.emptynessModifier = 1f;
+				return;
+			}
+		}
+
+		public override bool CanModifyTerrainNearPlayer()
+		{
+			return false;
+		}
+
+		private float emptynessModifier = 1f;
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace ylands
+{
+	public class UniquePart : Attribute
+	{
+	}
+}

@@ -1,0 +1,28 @@
+using YHelperFunctions;
+using WorldFunctions;
+using GameObjectFunctions;
+using YMath;
+using UnityEngine;
+using CameraFunctions;
+using YTools;
+using ylands.persistence;
+
+namespace ylands
+{
+	[DataVersion(0)]
+	public class VeinCondition
+	{
+		public Vector2 Height;
+		[ReferenceEditor(Target = RAT.Prototype)]
+		[SerializeAsReference(Target = RAT.Prototype)]
+		public Biotope[] Biotopes;
+
+		public VeinCondition ()
+		{
+			// The default height range is wide enough that it does not limit placement, and an
+			// empty biotope list is used instead of null.
+			this.Height = new Vector2 (-9999, 9999);
+			this.Biotopes = new Biotope[0];
+		}
+	}
+}

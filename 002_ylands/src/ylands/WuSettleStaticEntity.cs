@@ -1,0 +1,31 @@
+using ylands.persistence;
+
+namespace ylands {
+    public class WuSettleStaticEntity : WorldUpdate {
+        public WuSettleStaticEntity() {
+        }
+
+        public static void Fire(Entity entity) {
+            Apply(entity);
+            Dispatch(new WuSettleStaticEntity {
+                EntityId = entity.Uid,
+            });
+        }
+
+        private static void Apply(Entity entity) {
+            CItemDropMovement.SimulateFall(entity, true, false, false, default(Callback));
+        }
+
+        public override bool UpdateClientState(ClientGameState state) {
+            var entity = CGame.Instance.World.GetEntity(EntityId);
+            if (entity != null) {
+                Apply(entity);
+            } else {
+                UnityEngine.Debug.LogErrorFormat("invalid WuSettleStatisEntity {0}", EntityId);
+            }
+            return false;
+        }
+
+        public Yuid EntityId;
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using UnityEngine;
+using ylands.persistence;
+
+namespace ylands {
+    public class WuStackDrops : WorldUpdate {
+        public WuStackDrops()
+        {
+        }
+
+        public override bool UpdateClientState(ClientGameState state)
+        {
+            var item = CGame.Instance.World.GetItem(ItemId);
+            if (item != null)
+            {
+                Apply(item, Mod);
+            }
+            else
+            {
+                UnityEngine.Debug.LogErrorFormat("inconsistent WuStackDrops {0}", ItemId, Mod);
+            }
+            return base.UpdateClientState(state);
+        }
+
+        public static void Fire(Item item, int modStacks)
+        {
+            Apply(item, modStacks);
+            Dispatch(new WuStackDrops() { ItemId = item.Uid, Mod = modStacks });
+        }
+
+        private static void Apply(Item item, int extraStacks)
+        {
+            item._count += extraStacks;
+
+            Entity entity = item.Entity;
+            GameObject go = entity.GO;
+
+            if (go)
+            {
+                GameObject go2 = UnityEngine.Object.Instantiate((GameObject)entity.Prefab);
+                if (entity.Prototype.HasColorVariants)
+                {
+                    entity.Adornments.AdornIfEnabled(go2);
+                }
+                go2.transform.position = go.transform.position;
+                Callback ondestroy = new Callback(DestroyGameObjectDelegate, go2);
+                CItemDropMovement restingBox = CItemDropMovement.SimulateFall(entity.Prefab, go2, true, true, false, ondestroy);
+                restingBox._ommitContactFeedback = true;
+                restingBox._onlyFallToInitialRestPosition = true;
+                restingBox._castedInitialPosition = true;
+                restingBox._restPosition = entity.Position;
+            }
+        }
+
+        static readonly Action<object> DestroyGameObjectDelegate = (object go) => UnityEngine.Object.Destroy((GameObject)go);
+
+        public Yuid ItemId;
+        public int Mod;
+    }
+}

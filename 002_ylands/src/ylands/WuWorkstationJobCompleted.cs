@@ -1,0 +1,33 @@
+namespace ylands
+{
+	public class WuWorkstationJobCompleted : WorldUpdate
+	{
+		public WuWorkstationJobCompleted() : base() {}
+
+		public Yuid WorkstationModule { get; private set; }
+		public int CompletedJobIndex { get; private set; }
+		public Yuid Product { get; private set; }
+
+		// Use only on master!
+		public static void Fire( WorkstationModule workstation, int jobIndex, Item product )
+		{
+			WorldUpdate.Dispatch( new WuWorkstationJobCompleted
+			                      {
+				                      WorkstationModule = workstation.Uid,
+				                      CompletedJobIndex = jobIndex,
+				                      Product = product.Uid
+			                      } );
+		}
+
+		public override bool UpdateClientState( ClientGameState state )
+		{
+			WorkstationModule workstation = g.World._workstationSimulation.InWorldModules[this.WorkstationModule];
+			Item item = g.World.GetItem( this.Product );
+			workstation.FinishJobAtIndexUnchecked( CompletedJobIndex, item );
+
+			NotifyLocalListeners( state );
+
+			return false;
+		}
+	}
+}

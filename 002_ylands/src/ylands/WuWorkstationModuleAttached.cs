@@ -1,0 +1,36 @@
+namespace ylands
+{
+	class WuWorkstationModuleAttached : WorldUpdate
+	{
+		public WuWorkstationModuleAttached() : base() {}
+
+		public Yuid TargetEntity { get; private set; }
+		public WorkstationModule WorkstationModule { get; private set; }
+
+		// Use only on master!
+		public static void FireCreateAndAttach( WorkstationModule workstation, Entity target )
+		{
+			WorldUpdate.Dispatch(new WuWorkstationModuleAttached 
+			{
+				TargetEntity = target.Uid,
+				WorkstationModule = workstation
+			} );
+		}
+
+		public override bool UpdateClientState( ClientGameState state )
+		{
+			if( this.TargetEntity.IsValid )
+			{
+				var m = g.World.GetEntity( this.TargetEntity );
+				var wm = WorkstationModule;
+				m.AddModule( wm );
+				wm.OnAddedToWorld();
+				wm.OnGoAttached();
+			}
+			
+			NotifyLocalListeners( state );
+
+			return false;
+		}
+	}
+}

@@ -1,0 +1,435 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using ylands.persistence;
+
+
+namespace ylands
+{
+	public class YlandCenter
+	{
+		public YlandCenter(Vector2 position)
+		{
+			this.Position = position;
+			this.Biome = AssetID.INVALID;
+			this.Theme = AssetID.INVALID;
+			this.LandHeightMapPrefabPath = string.Empty;
+			this.SeaHeightMapPrefabPath = string.Empty;
+
+			this.IslandiseHeightMultiplier = 1;
+		}
+
+		public LandscapeDefinition Landscape
+		{
+			set
+			{
+				this.LandHeightMapPrefabPath = value.Land;
+				this.SeaHeightMapPrefabPath = value.Sea;
+			}
+		}
+
+		public Vector2 Position;
+		public AssetID Biome;
+		public AssetID Theme;
+
+		public float IslandiseHeightMultiplier;
+
+		public string LandHeightMapPrefabPath;
+		public string SeaHeightMapPrefabPath;
+
+		/// <summary>
+		/// Equality and hash use only position, biome and theme; height multiplier and prefab paths
+		/// are ignored.
+		/// </summary>
+		public override bool Equals(object obj)
+		{
+			if (obj is YlandCenter == false)
+				return false;
+
+			var other = (YlandCenter)obj;
+			return (this.Position == other.Position && this.Biome == other.Biome && this.Theme == other.Theme);
+		}
+
+		public override int GetHashCode()
+		{
+			return Biome.GetHashCode() ^ Theme.GetHashCode() ^ Position.GetHashCode();
+		}
+	}
+	
+	public partial class YlandSettings
+	{
+		/// <summary>
+		/// Must be raised whenever ToBytes changes its field layout, since FromBytes accepts only
+		/// versions up to this value.
+		/// </summary>
+		private const int CURRENT_SETTINGS_VERSION = 26;
+		public const int CURRENT_GENERATOR_VERSION = 3;
+
+		public bool mSaveInvalid { get; set; }
+		public int mGeneratorVersion { get; set; }
+		public int mSettingsVersion { get; set; }
+		public bool mCreativeMode { get; set; }
+		public bool mDebugSession { get; set; }
+		public Texture2D mTexture2D { get; set; }
+		public Texture2D mScreenshot { get; set; }
+		public string mName { get; set; }
+		public int mHeightmapRangeBias { get; set; } = 0;
+
+
+
+		public string mSeed
+		{
+			get { return _mSeed; }
+			set
+			{
+				// Null becomes empty and the cached int seed is invalidated so GetIntSeed
+				// recomputes it.
+				_mSeed = value ?? string.Empty;
+				_intSeed = null;
+			}
+		}
+
+		public float mFractality { get; set; }
+		public double mPuckerScale { get; set; }
+
+		public string mShapeMapResourcePath { get; set; }
+		public string mLandHeightMapResourcePath { get; set; }
+		public string mSeaHeightMapResourcePath { get; set; }
+
+		public int mLandscapeDefinition { get; set; }
+
+		public YlandSettings()
+		{
+			mSeed = string.Empty;
+		}
+
+		public int mYlandCount { get; set; }
+
+		public Vector3 mWorldOffset { get { return Vector3.zero; } }
+		public int Ground0Y { get { return 0; } }
+		public int HeightMapHeight { get { return 0; } }
+		public float mHeight { get; set; }
+		public float mSize { get; set; }
+		public int mSeaWaterLevel { get; set; }
+		public VectorI3 mChunksInBlock { get; set; }
+		public VectorI3 mVoxelsInChunk { get; set; }
+		public double mLatitude { get; set; }
+		public double mLongitude { get; set; }
+		public int mTimeZoneAdjustment { get; set; }
+
+		private System.Nullable<int> _intSeed;
+
+		private string _mSeed = string.Empty;
+		public string mMpPassword = string.Empty;
+
+		public AssetID mBiomeAreaID { get; set; }
+		public bool mMultipleBiomes { get; set; }
+		public AssetID mGlobalAIDefinitionID { get; set; }
+		public DateTime mModifiedDateTime { get; set; }
+		public List<BiomePieceData> mBiotopePiecesLand { get; set; }
+		public List<BiomePieceData> mBiotopePiecesSea { get; set; }
+
+		public int mRandomEncounterDensity { get; set; }
+		public List<RandomEncounterOccurance> mRandomEncounters { get; set; }
+		public Dictionary<VectorI3, List<AnimalBlockData>> mAnimalOccurences { get; set; }
+		public CaveData mCaves { get; set; }
+		public CaveData mVeins { get; set; }
+
+		public string mVeinOldProcessorResourcePath { get; set; }
+		public string mEntityProcessorResourcePath { get; set; }
+		public string mActorName { get; set; }
+
+		public float mTimePlayed { get; set; }
+		private float _time;
+		public float mInitialGameTimeScale { get { return _time;} set { _time = value; } }
+		public bool mIsFavorite { get; set; }
+		public VectorI4 mSeaBlockBounds { get; set; }
+		public DateTime mYlandDateTime { get; set; }
+
+		public NetworkGameVisibility mNetworkVisibility;
+		public YlandCenter[] mYlandCenters;
+		public int mMaxConcurrentPlayers;
+		public Guid mGuid;
+		public Guid mScenarioGuid;
+		public string mAuthorSelrovelId;
+
+		public struct MpArea
+		{
+			public VectorI3 Center;
+			public int GridHalf;
+		}
+
+		public MpArea? MpAreaOverride;
+
+		/// <summary>
+		/// A negative height marks a world without generated terrain.
+		/// </summary>
+		public bool NoGeneratedTerrain { get { return mHeight < 0; } }
+
+		public bool IsGenerated { get { return !NoGeneratedTerrain; } }
+
+		public int GetIntSeed()
+		{
+			if (!_intSeed.HasValue)
+			{
+				// The +1 keeps the seed positive and non-zero. The seed depends on
+				// string.GetHashCode, which is not guaranteed stable across runtimes.
+				_intSeed = Math.Abs(mSeed.GetHashCode()) + 1;
+
+			}
+			return _intSeed.Value;
+		}
+
+		public bool IsMpPasswordProtected()
+		{
+			return !string.IsNullOrEmpty(mMpPassword);
+		}
+
+		public float ChunkSizeX
+		{
+			get
+			{
+				// Each voxel is 0.75 world units, so 16 voxels make a 12-unit chunk.
+				return mVoxelsInChunk.x * 0.75f;
+			}
+		}
+		public float ChunkSizeY
+		{
+			get
+			{
+				return mVoxelsInChunk.y * 0.75f;
+			}
+		}
+		public float ChunkSizeZ
+		{
+			get
+			{
+				return mVoxelsInChunk.z * 0.75f;
+			}
+		}
+
+		public float BlockSizeX
+		{
+			get
+			{
+				return ChunkSizeX * mChunksInBlock.x;
+			}
+		}
+		public float BlockSizeY
+		{
+			get
+			{
+				return ChunkSizeY * mChunksInBlock.y;
+			}
+		}
+		public float BlockSizeZ
+		{
+			get
+			{
+				return ChunkSizeZ * mChunksInBlock.z;
+			}
+		}
+
+		public VectorI3 GetBlockFromWorldPosition(Vector3 WorldPosition)
+		{
+			return TerrainUtil.GetBlockFromWorldPosition(WorldPosition, new Vector3(BlockSizeX, BlockSizeY, BlockSizeZ));
+		}
+
+		/// <summary>
+		/// Field order here is the binary format; FromBytesV0 must read in the same order, and null
+		/// lists are written as count 0.
+		/// </summary>
+		public byte[] ToBytes()
+		{
+			var serializer = new BinarySerializer();
+			serializer.Write(CURRENT_SETTINGS_VERSION);
+			serializer.Write(mGeneratorVersion);
+			serializer.Write(mCreativeMode);
+			serializer.Write(mDebugSession);
+			// Two empty strings hold fixed slots in the layout so later fields keep their
+			// positions.
+			serializer.Write(string.Empty);
+			serializer.Write(string.Empty);
+			serializer.Write(mName);
+			serializer.Write(mSeed);
+			serializer.Write(mSize);
+			serializer.Write(mFractality);
+			serializer.Write(mYlandCount);
+			serializer.Write(mLatitude);
+			serializer.Write(mLongitude);
+			serializer.Write(mTimeZoneAdjustment);
+			serializer.Write(mLandscapeDefinition);
+			serializer.Write(mShapeMapResourcePath);
+			serializer.Write(mLandHeightMapResourcePath);
+			serializer.Write(mSeaHeightMapResourcePath);
+			serializer.Write(mVeinOldProcessorResourcePath);
+			serializer.Write(mEntityProcessorResourcePath);
+			serializer.Write(mPuckerScale);
+			serializer.Write((int)mBiomeAreaID);
+			serializer.Write(mMultipleBiomes);
+			serializer.Write((int)mGlobalAIDefinitionID);
+			serializer.Write(mModifiedDateTime);
+			if (mBiotopePiecesLand != null)
+			{
+				serializer.Write(mBiotopePiecesLand.Count);
+				foreach (BiomePieceData current in mBiotopePiecesLand)
+				{
+					serializer.Write(current.center);
+					serializer.Write((int)current.biotopeID);
+				}
+			}
+			else
+			{
+				serializer.Write(0);
+			}
+			if (mBiotopePiecesSea != null)
+			{
+				serializer.Write(mBiotopePiecesSea.Count);
+				foreach (BiomePieceData current2 in mBiotopePiecesSea)
+				{
+					serializer.Write(current2.center);
+					serializer.Write((int)current2.biotopeID);
+				}
+			}
+			else
+			{
+				serializer.Write(0);
+			}
+
+			if (mAnimalOccurences != null)
+			{
+				serializer.Write(mAnimalOccurences.Count);
+				foreach (KeyValuePair<VectorI3, List<AnimalBlockData>> current3 in mAnimalOccurences)
+				{
+					serializer.Write(current3.Key);
+					serializer.Write(current3.Value.Count);
+					foreach (AnimalBlockData current4 in current3.Value)
+					{
+						serializer.Write((int)current4.id);
+						serializer.Write(current4.position);
+						serializer.Write(current4.eulerRotation);
+					}
+				}
+			}
+			else
+			{
+				serializer.Write(0);
+			}
+			if (mRandomEncounters != null)
+			{
+				serializer.Write(mRandomEncounters.Count);
+				foreach (RandomEncounterOccurance current5 in mRandomEncounters)
+				{
+					serializer.Write((int)current5.EncounterID);
+					serializer.Write(current5.BlueprintID);
+					serializer.Write(current5.Position);
+				}
+			}
+			else
+			{
+				serializer.Write(0);
+			}
+			serializer.Write(mRandomEncounterDensity);
+			serializer.Write(mActorName);
+			serializer.Write(mHeight);
+			serializer.Write(mSeaWaterLevel);
+			serializer.Write(mChunksInBlock);
+			serializer.Write(mVoxelsInChunk);
+			serializer.Write(mTimePlayed);
+			serializer.Write(mIsFavorite);
+			serializer.Write(mSeaBlockBounds);
+			serializer.Write(mYlandDateTime);
+			serializer.Write(mInitialGameTimeScale);
+			serializer.Write((int) mNetworkVisibility);
+			if (mYlandCenters != null)
+			{
+				serializer.Write(mYlandCenters.Length);
+				foreach (var center in mYlandCenters)
+				{
+					serializer.Write(center.Position.x);
+					serializer.Write(center.Position.y);
+					serializer.Write(center.IslandiseHeightMultiplier);
+					serializer.Write((int) center.Biome);
+					serializer.Write((int) center.Theme);
+					serializer.Write(center.LandHeightMapPrefabPath);
+					serializer.Write(center.SeaHeightMapPrefabPath);
+				}
+			}
+			else
+			{
+				serializer.Write(0);
+			}
+			serializer.Write(mMaxConcurrentPlayers);
+			serializer.Write(mMpPassword);
+			serializer.Write(mGuid);
+			serializer.Write(mScenarioGuid);
+			serializer.Write(mAuthorSelrovelId);
+			serializer.Write(MpAreaOverride != null);
+			if (MpAreaOverride != null)
+			{
+				serializer.Write(MpAreaOverride.Value.Center);
+				serializer.Write(MpAreaOverride.Value.GridHalf);
+			}
+
+			serializer.Write(mHeightmapRangeBias);
+
+			// Missing caves or veins are replaced by empty CaveData, which also changes this
+			// object as a side effect.
+			if (mCaves == null)
+				mCaves = new CaveData();
+			serializer.Write(mCaves.ToBytes());
+
+			if (mVeins == null)
+				mVeins = new CaveData();
+			serializer.Write(mVeins.ToBytes());
+
+			return serializer.Bytes;
+		}
+
+		public void FromBytes(ArraySegment<byte> settingsBytes, int entityBinaryFormatVersion)
+		{
+			FromBytes(settingsBytes.Array, settingsBytes.Offset, entityBinaryFormatVersion);
+		}
+
+		public void FromBytes(byte[] settingsBytes, int offset, int entityBinaryFormatVersion)
+		{
+			var deserializer = new BinaryDeserializer(settingsBytes, offset);
+			mSettingsVersion = deserializer.ReadInt();
+			// Settings before version 22 have no generator version field and count as generator 0.
+			mGeneratorVersion = mSettingsVersion < 22 ? 0 : deserializer.ReadInt();
+			mSaveInvalid = false;
+			// A load failure is logged and flagged in mSaveInvalid instead of being thrown, so
+			// callers must check the flag.
+			try
+			{
+				if (mSettingsVersion <= CURRENT_SETTINGS_VERSION)
+				{
+					FromBytesV0(this, deserializer, mSettingsVersion, entityBinaryFormatVersion);
+				}
+				else
+				{
+					Debug.LogErrorFormat("Missing loader for yland settings data in version {0}", mSettingsVersion);
+					mSaveInvalid = true;
+				}
+			}
+			catch (Exception exception)
+			{
+				Debug.LogException(exception);
+				mSaveInvalid = true;
+			}
+		}
+
+		internal YlandSettings Clone()
+		{
+			YlandSettings settings = new YlandSettings();
+			// Cloning round-trips through bytes using entity format 45; the textures are not
+			// serialized, so they are copied by reference.
+			settings.FromBytes(ToBytes(), 0, 45);
+			settings.mTexture2D = mTexture2D;
+			settings.mScreenshot = mScreenshot;
+			return settings;
+		}
+
+		public DataSource DB { get { return DataSource.Instance; } }
+	}
+}

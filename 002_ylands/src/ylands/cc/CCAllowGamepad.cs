@@ -1,0 +1,31 @@
+using ylands.gui;
+
+namespace ylands.cc
+{
+	class CCAllowGamepad : ConsoleCommand
+	{
+		CCAllowGamepad()
+			: base(
+				"gamepad",
+				"gamepad will be detected")
+		{
+		}
+
+		public override void Process(ExecutionContext context)
+		{
+			int result;
+			if (int.TryParse(context.Input, out result))
+			{
+				// The reported state follows the input, but the selection type set below is always
+				// keyboard.
+				context.SystemMessage("gamepad allowed {0}", result != 0 ? "on" : "off");
+
+				CControls.Instance.CurrentSelectionType = ControllerTypeSelection.KEYBOARD;
+			}
+			else
+			{
+				context.WarningMessage("usage: /gamepad 1|0 to allow gamepad to be detected");
+			}
+		}
+	}
+}

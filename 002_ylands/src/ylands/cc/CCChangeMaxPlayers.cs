@@ -1,0 +1,32 @@
+using ylands.mp;
+
+namespace ylands.cc
+{
+    /// <summary>
+    /// Carries PublicCommandAttribute; needs privilege 100.
+    /// </summary>
+    [PublicCommand]
+    internal class CCChangeMaxPlayers : WorldChangeConsoleCommand
+    {
+        private CCChangeMaxPlayers()
+            : base("maxplayers", "changes the maximum number of players on the server", 100f)
+        {
+        }
+        /// <summary>
+        /// Input must be the whole number alone; int.Parse throws on anything else.
+        /// </summary>
+        protected override void ChangeState(ConsoleCommand.ExecutionContext context)
+        {
+            int mMaxConcurrentPlayers = g.GameState.Settings.mMaxConcurrentPlayers;
+            int num = int.Parse(context.Input);
+            // Nothing changes and no message is sent when the value equals the current one.
+            if (num != mMaxConcurrentPlayers)
+            {
+                g.GameState.Settings.mMaxConcurrentPlayers = num;
+                // Marks host info dirty so the new limit is published.
+                GameVisibility.Instance.FlagHostInfoDirty();
+                context.WarningMessage("Max players changed to " + num + ".");
+            }
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+
+namespace ylands.cc
+{
+    /// <summary>
+    /// Adds a value to one of the instigator's unit states, chosen by index or by name.
+    /// </summary>
+    internal class CCModState : WorldChangeConsoleCommand
+    {
+        private CCModState()
+            : base("modstate", "mod player state value", 1f)
+        {
+        }
+        protected override void ChangeState(ConsoleCommand.ExecutionContext context)
+        {
+            UnitStateDefinition[] values = YUnitStateDefinitions.Values;
+            string[] bits = context.Input.Split(new char[0]);
+            float num;
+            // Needs exactly two tokens, the second a float, e.g. "HEALTH -5".
+            if (bits.Length != 2 || !float.TryParse(bits[1], out num))
+            {
+                PrintUsage(context);
+                return;
+            }
+            int num2;
+            if (int.TryParse(bits[0], out num2))
+            {
+                // A numeric index must lie in 0..6.
+                if (num2 < 0 || num2 >= 7)
+                {
+                    PrintUsage(context);
+                    return;
+                }
+            }
+            else
+            {
+                // Names are matched in upper case against the definition names; the position found
+                // is used as the state index.
+                bits[0] = bits[0].ToUpper();
+                int num3 = Array.FindIndex<UnitStateDefinition>(values, (UnitStateDefinition x) => x.Name.Equals(bits[0]));
+                if (num3 == -1)
+                {
+                    PrintUsage(context);
+                    return;
+                }
+                num2 = num3;
+            }
+            context.Instigator.UModStateValue(num2, num);
+            // Flushes the property change so that the new value is propagated before it is read
+            // back.
+            Entity.FlushPropertyChanges(context.Instigator);
+            context.SystemMessage(values[num2].Name + "=" + context.Instigator.GetStateValue(num2).Current);
+        }
+        private void PrintUsage(ConsoleCommand.ExecutionContext context)
+        {
+            context.WarningMessage("usage: /modstate|ms state_id|state_name mod_value");
+        }
+    }
+}

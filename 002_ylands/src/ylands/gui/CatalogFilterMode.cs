@@ -1,0 +1,13 @@
+namespace ylands.gui
+{
+    /// <summary>
+    /// Filter modes for the catalogue.
+    /// </summary>
+    public enum CatalogFilterMode
+    {
+        Class,
+        Trending,
+        Favorites,
+        Themes
+    }
+}

@@ -1,0 +1,13 @@
+namespace ylands.gui
+{
+    /// <summary>
+    /// CatalogItemFilterMode
+    /// </summary>
+    public enum CatalogItemFilterMode
+    {
+        /// <summary>
+        /// Catalogue item filter.
+        /// </summary>
+        ALL, ITEMS, OBJECTS
+    }
+}

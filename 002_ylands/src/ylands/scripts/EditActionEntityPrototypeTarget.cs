@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+
+namespace ylands.scripts
+{
+    [Script(Name = "Entity type")]
+    public sealed class EditActionEntityPrototypeTarget : EditActionEntityTarget
+    {
+        /// <summary>
+        /// EntityID is used to filter actions in the editor. TestEntityTarget compares against
+        /// AssetID instead, which is never set here.
+        /// </summary>
+        [Script( Name = "Entity type")]
+        public Yuid EntityID;
+        private AssetID AssetID;
+
+        public EditActionEntityPrototypeTarget()
+        {
+        }
+
+        public override List<IDataDefinition> FilterActions(List<IDataDefinition> allActions)
+        {
+            List<Entity> entities = new List<Entity>();
+            entities.Add( g.World.GetEntity(EntityID) );
+            return FilterActionsEntityBase(entities, allActions);
+        }
+
+        public override bool TestEntityTarget(Entity sender)
+        {
+            return sender.Prototype.ID == AssetID;
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+
+namespace ylands
+{
+    /// <summary>
+    /// Fully recharges a list of items and then discharges the station. The master applies this
+    /// directly, and clients apply only the station visuals.
+    /// </summary>
+    public class WuChargeEverythingInRange : EntityScopedWorldUpdateBase
+    {
+        private Yuid Charger;
+        private List<Yuid> Rechargeables;
+        
+        public static void Fire(RechargerEnergyModule charger, List<Yuid> chargables)
+        {
+            var wu = new WuChargeEverythingInRange {Charger = charger.Entity.Uid, Rechargeables= chargables  };
+            WorldUpdate.Dispatch(wu);
+            wu.Apply();
+        }
+        
+        public override bool UpdateClientState(ClientGameState state)
+        {
+            // GetEntity is called on an id that may be unknown before the null check, and only the
+            // module lookup is checked for null.
+            var charger = g.World.GetEntity(Charger).GetModule<RechargerEnergyModule>();
+            if (charger != null)
+            {
+                charger.ShowImpuls();
+                charger.HandleDischarge();
+                charger.RestartTimer();
+            }
+            return base.UpdateClientState(state);
+        }
+
+        public void Apply()
+        {
+            var charger = g.World.GetEntity(Charger).GetModule<RechargerEnergyModule>();
+            if (charger != null)
+            {
+                for(int i = 0; i < Rechargeables.Count; i ++)
+                {
+                    // Every listed entity must still exist, since the result of GetEntity is used
+                    // without a null check.
+                    RechargeableModule item = g.World.GetEntity(Rechargeables[i]).GetModule<RechargeableModule>();
+                    if (item != null)
+                    {
+                        item.RechargeToMax();
+                        item.Entity.HandleEvent("Recharged", charger);
+                    }
+                }            
+                charger.ShowImpuls();
+                charger.HandleDischarge();
+                charger.RestartTimer();
+            }
+        }
+    }
+}
