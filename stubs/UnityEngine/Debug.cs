@@ -1,16 +1,53 @@
-// Stand-in for the engine (UnityEngine.Debug): writes the game's log lines to the console.
+// Stand-in for the engine (UnityEngine.Debug): writes the game's log lines to the console and hands them
+// to Application.logMessageReceived; lines drawn for the editor are not drawn.
 using System;
 
 namespace UnityEngine
 {
     public static class Debug
     {
-        public static void Log(object message) { Console.WriteLine(message); }
-        public static void LogFormat(string format, params object[] args) { Console.WriteLine(format, args); }
-        public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-        public static void LogWarningFormat(string format, params object[] args) { Console.WriteLine("Warning: " + format, args); }
-        public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
-        public static void LogErrorFormat(string format, params object[] args) { Console.Error.WriteLine("Error: " + format, args); }
-        public static void LogException(Exception exception) { Console.Error.WriteLine(exception); }
+        public static bool isDebugBuild { get { return false; } }
+        public static bool developerConsoleVisible { get; set; }
+
+        static void Write(LogType type, string text, string stackTrace)
+        {
+            if (type == LogType.Log) Console.WriteLine(text);
+            else Console.Error.WriteLine(type + ": " + text);
+            Application.RaiseLog(text, stackTrace ?? "", type);
+        }
+
+        static string Text(object message) { return message == null ? "Null" : message.ToString(); }
+
+        public static void Log(object message) { Write(LogType.Log, Text(message), null); }
+        public static void Log(object message, Object context) { Log(message); }
+        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
+        public static void LogFormat(Object context, string format, params object[] args) { Log(string.Format(format, args)); }
+        public static void LogWarning(object message) { Write(LogType.Warning, Text(message), null); }
+        public static void LogWarning(object message, Object context) { LogWarning(message); }
+        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
+        public static void LogWarningFormat(Object context, string format, params object[] args) { LogWarning(string.Format(format, args)); }
+        public static void LogError(object message) { Write(LogType.Error, Text(message), null); }
+        public static void LogError(object message, Object context) { LogError(message); }
+        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
+        public static void LogErrorFormat(Object context, string format, params object[] args) { LogError(string.Format(format, args)); }
+        public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace); }
+        public static void LogException(Exception exception, Object context) { LogException(exception); }
+        public static void LogAssertion(object message) { Write(LogType.Assert, Text(message), null); }
+
+        public static void Assert(bool condition) { if (!condition) LogAssertion("Assertion failed"); }
+        public static void Assert(bool condition, object message) { if (!condition) LogAssertion(message); }
+        public static void Assert(bool condition, string message) { if (!condition) LogAssertion(message); }
+        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) LogAssertion(string.Format(format, args)); }
+
+        public static void Break() { }
+
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
     }
 }

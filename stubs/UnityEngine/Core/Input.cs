@@ -1,0 +1,79 @@
+// Stand-in for the engine (UnityEngine.Input): no input device is attached, so nothing is pressed and the
+// mouse stays still; SetKey lets a test hold a key down.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Input
+    {
+        static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
+        static readonly Dictionary<KeyCode, int> s_ChangedFrame = new Dictionary<KeyCode, int>();
+
+        // Holds or releases a key from the next frame on (for tests; no device feeds it).
+        public static void SetKey(KeyCode key, bool down)
+        {
+            if (down ? s_Held.Add(key) : s_Held.Remove(key)) s_ChangedFrame[key] = Time.frameCount + 1;
+        }
+
+        static bool ChangedThisFrame(KeyCode key)
+        {
+            int frame;
+            return s_ChangedFrame.TryGetValue(key, out frame) && frame == Time.frameCount;
+        }
+
+        public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
+        public static bool GetKeyDown(KeyCode key) { return s_Held.Contains(key) && ChangedThisFrame(key); }
+        public static bool GetKeyUp(KeyCode key) { return !s_Held.Contains(key) && ChangedThisFrame(key); }
+        public static bool GetKey(string name) { return false; }
+        public static bool GetKeyDown(string name) { return false; }
+        public static bool GetKeyUp(string name) { return false; }
+        public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
+        public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
+        public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
+        public static bool GetButton(string buttonName) { return false; }
+        public static bool GetButtonDown(string buttonName) { return false; }
+        public static bool GetButtonUp(string buttonName) { return false; }
+        public static float GetAxis(string axisName) { return 0f; }
+        public static float GetAxisRaw(string axisName) { return 0f; }
+        public static string[] GetJoystickNames() { return new string[0]; }
+        public static void ResetInputAxes() { }
+
+        public static bool anyKey { get { return s_Held.Count > 0; } }
+        public static bool anyKeyDown
+        {
+            get
+            {
+                foreach (KeyCode key in s_Held) if (ChangedThisFrame(key)) return true;
+                return false;
+            }
+        }
+        public static string inputString { get { return ""; } }
+        public static Vector3 mousePosition { get; set; }
+        public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
+        public static bool mousePresent { get { return false; } }
+        public static bool touchSupported { get { return false; } }
+        public static int touchCount { get { return 0; } }
+        public static bool imeIsSelected { get { return false; } }
+        public static string compositionString { get { return ""; } }
+        public static IMECompositionMode imeCompositionMode { get; set; }
+        public static Vector2 compositionCursorPos { get; set; }
+        public static bool multiTouchEnabled { get; set; }
+        public static bool simulateMouseWithTouches { get; set; }
+    }
+
+    public enum IMECompositionMode
+    {
+        Auto = 0,
+        On = 1,
+        Off = 2
+    }
+
+    public enum TouchPhase
+    {
+        Began = 0,
+        Moved = 1,
+        Stationary = 2,
+        Ended = 3,
+        Canceled = 4
+    }
+}

@@ -1,0 +1,154 @@
+// Stand-in for the engine (UnityEngine.Resources): loads the game's data files from the Resources folders that
+// the start names (Resources.Folders): text and bytes as TextAsset, art as a blank placeholder of the asked
+// type, prefabs from builders registered by path or from a plain .prefab file (see PrefabFile). Null when missing.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        // Folders searched in order; paths are relative to them, without extension, with '/'.
+        public static readonly List<string> Folders = new List<string>();
+
+        static readonly Dictionary<string, Func<GameObject>> s_PrefabBuilders = new Dictionary<string, Func<GameObject>>();
+        static readonly Dictionary<string, Object> s_Loaded = new Dictionary<string, Object>();
+
+        // Registers the code that builds the prefab loaded by that path.
+        public static void RegisterPrefab(string path, Func<GameObject> build) { s_PrefabBuilders[path] = build; }
+
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+        public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
+
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            string key = systemTypeInstance.FullName + ":" + path;
+            Object cached;
+            if (s_Loaded.TryGetValue(key, out cached) && cached) return cached;
+            Object asset = LoadUncached(path.Replace('\\', '/').TrimStart('/'), systemTypeInstance);
+            if (!ReferenceEquals(asset, null)) s_Loaded[key] = asset;
+            return asset;
+        }
+
+        static Object LoadUncached(string path, Type type)
+        {
+            bool wantsPrefab = type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
+            if (wantsPrefab)
+            {
+                GameObject prefab = LoadPrefab(path);
+                if (prefab != null)
+                    return type == typeof(Object) || type == typeof(GameObject) ? (Object)prefab : prefab.GetComponent(type);
+            }
+            string file = FindFile(path);
+            if (file == null) return null;
+            return LoadFile(file, path, type);
+        }
+
+        static GameObject LoadPrefab(string path)
+        {
+            Func<GameObject> build;
+            string file = null;
+            if (!s_PrefabBuilders.TryGetValue(path, out build))
+            {
+                file = FindFile(path, ".prefab");
+                if (file == null) return null;
+            }
+            EngineLoop.BuildingAsset = true;
+            try
+            {
+                GameObject go = build != null ? build() : PrefabFile.Build(File.ReadAllLines(file));
+                if (go != null) go.name = Path.GetFileName(path);
+                return go;
+            }
+            finally
+            {
+                EngineLoop.BuildingAsset = false;
+            }
+        }
+
+        static string FindFile(string path, string onlyExtension = null)
+        {
+            foreach (string folder in Folders)
+            {
+                string dir = Path.GetDirectoryName(Path.Combine(folder, path));
+                if (!Directory.Exists(dir)) continue;
+                string stem = Path.GetFileName(path);
+                foreach (string f in Directory.GetFiles(dir, stem + ".*").OrderBy(f => f))
+                    if (Path.GetFileNameWithoutExtension(f) == stem && !f.EndsWith(".meta") && (onlyExtension == null || f.EndsWith(onlyExtension)))
+                        return f;
+            }
+            return null;
+        }
+
+        static Object LoadFile(string file, string path, Type type)
+        {
+            string name = Path.GetFileName(path);
+            if (type == typeof(Object) || type == typeof(TextAsset))
+                return file.EndsWith(".prefab") ? null : new TextAsset(name, File.ReadAllBytes(file));
+            return Placeholder(type, name);
+        }
+
+        // A blank object of the asked type (textures get their ctor's smallest size), named after the path.
+        internal static Object Placeholder(Type type, string name)
+        {
+            if (type.IsAbstract || !typeof(Object).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type)) return null;
+            Object o = null;
+            if (type.GetConstructor(Type.EmptyTypes) != null) o = (Object)Activator.CreateInstance(type);
+            else if (type.GetConstructor(new[] { typeof(int), typeof(int) }) != null) o = (Object)Activator.CreateInstance(type, 2, 2);
+            if (o != null) o.name = name;
+            return o;
+        }
+
+        public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
+        public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
+
+        public static Object[] LoadAll(string path, Type systemTypeInstance)
+        {
+            var result = new List<Object>();
+            var seen = new HashSet<string>();
+            foreach (string folder in Folders)
+            {
+                string dir = Path.Combine(folder, path);
+                if (!Directory.Exists(dir)) continue;
+                foreach (string f in Directory.GetFiles(dir).OrderBy(f => f))
+                {
+                    if (f.EndsWith(".meta")) continue;
+                    string rel = (path.TrimEnd('/') + "/" + Path.GetFileNameWithoutExtension(f)).TrimStart('/');
+                    if (!seen.Add(rel)) continue;
+                    Object o = Load(rel, systemTypeInstance);
+                    if (o != null) result.Add(o);
+                }
+            }
+            return result.ToArray();
+        }
+
+        public static void UnloadAsset(Object assetToUnload) { }
+
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            var op = new AsyncOperation();
+            op.Finish();
+            return op;
+        }
+
+        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
+
+        public static ResourceRequest LoadAsync(string path, Type type)
+        {
+            var request = new ResourceRequest { asset = Load(path, type) };
+            request.Finish();
+            return request;
+        }
+
+        public static Object[] FindObjectsOfTypeAll(Type type) { return EngineLoop.FindObjects(type, true).ToArray(); }
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object { return FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray(); }
+    }
+
+    public class ResourceRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+    }
+}

@@ -1,0 +1,77 @@
+// Stand-in for the engine (UnityEngine.Screen): a window of fixed plain size; what is set is kept.
+namespace UnityEngine
+{
+    public static class Screen
+    {
+        static Resolution s_Current = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+
+        public static int width { get { return s_Current.width; } }
+        public static int height { get { return s_Current.height; } }
+        public static float dpi { get { return 96f; } }
+        public static bool fullScreen { get; set; }
+        public static FullScreenMode fullScreenMode { get; set; }
+        public static Resolution currentResolution { get { return s_Current; } }
+        public static Resolution[] resolutions { get { return new[] { s_Current }; } }
+        public static bool showCursor { get { return Cursor.visible; } set { Cursor.visible = value; } }
+        public static bool lockCursor { get { return Cursor.lockState != CursorLockMode.None; } set { Cursor.lockState = value ? CursorLockMode.Locked : CursorLockMode.None; } }
+        public static int sleepTimeout { get; set; }
+        public static ScreenOrientation orientation { get; set; }
+
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            s_Current = new Resolution { width = width, height = height, refreshRate = s_Current.refreshRate };
+            fullScreen = fullscreen;
+        }
+
+        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
+        {
+            SetResolution(width, height, fullscreen);
+            s_Current.refreshRate = preferredRefreshRate;
+        }
+    }
+
+    public struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public int refreshRate { get; set; }
+        public override string ToString() { return string.Format("{0} x {1} @ {2}Hz", width, height, refreshRate); }
+    }
+
+    public enum FullScreenMode
+    {
+        ExclusiveFullScreen = 0,
+        FullScreenWindow = 1,
+        MaximizedWindow = 2,
+        Windowed = 3
+    }
+
+    public enum ScreenOrientation
+    {
+        Unknown = 0,
+        Portrait = 1,
+        PortraitUpsideDown = 2,
+        LandscapeLeft = 3,
+        LandscapeRight = 4,
+        AutoRotation = 5
+    }
+
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
+        public static CursorLockMode lockState { get; set; }
+    }
+
+    public enum CursorLockMode
+    {
+        None = 0,
+        Locked = 1,
+        Confined = 2
+    }
+
+    public enum CursorMode
+    {
+        Auto = 0,
+        ForceSoftware = 1
+    }
+}
