@@ -406,7 +406,14 @@ namespace UnityEngine
             bool more = false;
             try { more = c.m_Routine.MoveNext(); }
             catch (Exception e) { Debug.LogException(e); }
-            if (!more || c.m_Done) { c.m_Done = true; s_Coroutines.Remove(c); return; }
+            if (!more || c.m_Done)
+            {
+                c.m_Done = true;
+                s_Coroutines.Remove(c);
+                foreach (Coroutine waiter in s_Coroutines.ToArray())
+                    if (waiter.m_Wait == c && !waiter.m_Done) Advance(waiter);
+                return;
+            }
             object wait = c.m_Routine.Current;
             c.m_ResumeFrame = Time.frameCount + 1;
             if (wait is WaitForSeconds) c.m_ResumeTime = Time.time + ((WaitForSeconds)wait).m_Seconds;
