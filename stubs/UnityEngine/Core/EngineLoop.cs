@@ -69,15 +69,19 @@ namespace UnityEngine
         // Runs frames until Application.Quit, paced to Application.targetFrameRate (60 when unset), then quits.
         public static void Run()
         {
-            while (!QuitRequested)
+            while (true)
             {
+                if (QuitRequested)
+                {
+                    Shutdown();
+                    if (QuitRequested) return;
+                }
                 double frameStart = RealTime;
                 Step();
                 int rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
                 double wait = 1.0 / rate - (RealTime - frameStart);
                 if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
             }
-            Shutdown();
         }
 
         // One frame with the real time elapsed since the last one.
