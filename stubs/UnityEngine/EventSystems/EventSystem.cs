@@ -1,0 +1,45 @@
+// Stand-in for the engine (UnityEngine.EventSystems.EventSystem): keeps the selected object and sends select/deselect.
+namespace UnityEngine.EventSystems
+{
+    public class EventSystem : UIBehaviour
+    {
+        public static EventSystem current { get; set; }
+
+        GameObject m_CurrentSelected;
+        bool m_SelectionGuard;
+
+        public bool sendNavigationEvents { get; set; } = true;
+        public GameObject firstSelectedGameObject { get; set; }
+        public GameObject currentSelectedGameObject => m_CurrentSelected;
+        public bool alreadySelecting => m_SelectionGuard;
+
+        void OnEnable()
+        {
+            if (current == null)
+                current = this;
+        }
+
+        void OnDisable()
+        {
+            if (current == this)
+                current = null;
+        }
+
+        // No pointer device is attached: the pointer is over no object.
+        public bool IsPointerOverGameObject() { return false; }
+        public bool IsPointerOverGameObject(int pointerId) { return false; }
+
+        public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
+
+        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        {
+            if (m_SelectionGuard || selected == m_CurrentSelected)
+                return;
+            m_SelectionGuard = true;
+            ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.deselectHandler);
+            m_CurrentSelected = selected;
+            ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.selectHandler);
+            m_SelectionGuard = false;
+        }
+    }
+}

@@ -1,0 +1,63 @@
+// Stand-in for the engine (UnityEngine.Collider): a shape that physics queries test against; there is no simulation.
+namespace UnityEngine
+{
+    public abstract class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
+
+        // The world-space point of the shape nearest to position (position itself when inside).
+        public abstract Vector3 ClosestPoint(Vector3 position);
+
+        // The first hit of the ray within maxDistance, the ray's direction being of unit length.
+        internal abstract bool RaycastShape(Ray ray, float maxDistance, out RaycastHit hit);
+
+        // The world-space box around the shape.
+        public abstract Bounds bounds { get; }
+
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            ray = new Ray(ray.origin, ray.direction);
+            if (RaycastShape(ray, maxDistance, out hitInfo))
+            {
+                hitInfo.collider = this;
+                return true;
+            }
+            return false;
+        }
+
+        public Vector3 ClosestPointOnBounds(Vector3 position)
+        {
+            Bounds b = bounds;
+            return Vector3.Max(b.min, Vector3.Min(b.max, position));
+        }
+
+        internal bool IsQueryable => enabled && gameObject != null && gameObject.activeInHierarchy;
+
+        internal bool OverlapsSphere(Vector3 center, float radius)
+        {
+            return (ClosestPoint(center) - center).sqrMagnitude <= radius * radius;
+        }
+
+        // The largest of the transform's scale factors, for shapes that only take a uniform scale.
+        internal float MaxScale
+        {
+            get
+            {
+                Vector3 s = transform.lossyScale;
+                return Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
+            }
+        }
+
+        // World bounds of a local box, through the transform.
+        internal Bounds WorldBounds(Vector3 localCenter, Vector3 localSize)
+        {
+            var b = new Bounds(transform.TransformPoint(localCenter), Vector3.zero);
+            Vector3 e = localSize * 0.5f;
+            for (int i = 0; i < 8; i++)
+                b.Encapsulate(transform.TransformPoint(localCenter + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
+            return b;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the engine (UnityEngine.MeshRenderer): the renderer of a MeshFilter's mesh.
+namespace UnityEngine
+{
+    public class MeshRenderer : Renderer
+    {
+    }
+}

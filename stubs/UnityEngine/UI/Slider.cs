@@ -1,0 +1,52 @@
+// Stand-in for the engine (UnityEngine.UI.Slider): the value is kept within its range; a change fires onValueChanged.
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public class Slider : Selectable
+    {
+        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+
+        public class SliderEvent : UnityEvent<float> { }
+
+        float m_MinValue;
+        float m_MaxValue = 1f;
+        bool m_WholeNumbers;
+        float m_Value;
+
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+        public Direction direction { get; set; }
+        public RectTransform fillRect { get; set; }
+        public RectTransform handleRect { get; set; }
+
+        public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
+        public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
+        public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value); } }
+
+        public float value
+        {
+            get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
+            set { Set(value); }
+        }
+
+        public float normalizedValue
+        {
+            get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value); }
+            set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
+        }
+
+        public void SetValueWithoutNotify(float input) { Set(input, false); }
+
+        void Set(float input, bool sendCallback = true)
+        {
+            float newValue = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+            if (m_WholeNumbers)
+                newValue = Mathf.Round(newValue);
+            if (m_Value == newValue)
+                return;
+            m_Value = newValue;
+            if (sendCallback)
+                onValueChanged.Invoke(newValue);
+        }
+    }
+}

@@ -1,0 +1,31 @@
+// Stand-in for the engine (UnityEngine.UI.Text): keeps its string and font settings; sizes are estimated from the characters.
+namespace UnityEngine.UI
+{
+    public class Text : MaskableGraphic
+    {
+        string m_Text = string.Empty;
+
+        public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
+        public Font font { get; set; }
+        public int fontSize { get; set; } = 14;
+        public FontStyle fontStyle { get; set; }
+        public TextAnchor alignment { get; set; }
+        public bool supportRichText { get; set; } = true;
+        public bool resizeTextForBestFit { get; set; }
+        public float lineSpacing { get; set; } = 1f;
+
+        // No font is rasterised: a character is taken as half the font size wide and a line as the font size high.
+        public float preferredWidth
+        {
+            get
+            {
+                int longest = 0;
+                foreach (var line in m_Text.Split('\n'))
+                    longest = Mathf.Max(longest, line.Length);
+                return longest * fontSize * 0.5f;
+            }
+        }
+
+        public float preferredHeight => m_Text.Split('\n').Length * fontSize * lineSpacing;
+    }
+}
