@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Delaunay.Geo;
 
 namespace Delaunay
 {

@@ -1,6 +1,5 @@
 using System.Linq;
 using ylands;
-using FarsScript.Bindings;
 using ylands.persistence;
 
 namespace ylands

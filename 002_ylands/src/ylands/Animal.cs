@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BehaviorDesigner.Runtime;
 using UnityEngine;
 
 using TerrainEngine;
 using RootMotion.FinalIK;
-using VoxeLibPCL;
 using Ext;
 using ylands.persistence;
 

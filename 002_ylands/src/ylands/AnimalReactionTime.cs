@@ -1,4 +1,3 @@
-using BehaviourMachine;
 using UnityEngine;
 
 namespace ylands

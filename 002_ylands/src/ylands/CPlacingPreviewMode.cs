@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using YarnEditor;
-using YarnModel;
 using ylands.gui;
 using ylands.scripts;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;
 using ylands.Base.Assets;
-using Yarn.Utils.Common;
 
 namespace ylands
 {

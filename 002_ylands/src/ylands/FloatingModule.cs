@@ -1,5 +1,4 @@
 using Bolt;
-using g3;
 using UnityEngine;
 using ylands.persistence;
 

@@ -1,4 +1,3 @@
-using PhotonNuevo;
 using System.Collections;
 using System.Linq;
 using ylands.gui;

@@ -1,7 +1,5 @@
 using LibNoise;
 using LibNoise.Operator;
-using FreeImageAPI;
-using FreeImageAPI.IO;
 
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using Base;
 using Base.Assets;
-using Photon;
 using UnityEngine;
 
 

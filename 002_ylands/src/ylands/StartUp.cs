@@ -4,9 +4,7 @@ namespace ylands
   using System.Collections;
   using System.Collections.Generic;
   using Base.Assets;
-  using ch.sycoforge.Decal;
   using g = ylands.g;
-  using ForceFields;
   using gui;
   using mp;
   using persistence;

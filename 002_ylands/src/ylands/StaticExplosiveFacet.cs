@@ -1,4 +1,3 @@
-using Farmhash;
 using ylands.persistence;
 
 namespace ylands

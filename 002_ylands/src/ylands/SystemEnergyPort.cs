@@ -1,4 +1,3 @@
-using NeoFPS;
 using UnityEngine;
 using ylands.enclosure;
 using ylands.persistence;

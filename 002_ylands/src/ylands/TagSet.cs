@@ -1,5 +1,3 @@
-using FarsScript;
-using FarsScript.Bindings;
 using UnityEngine;
 using ylands;
 using System;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Bolt;
-using g3;
 using UnityEngine;
 using ylands.persistence;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Bolt;
-using Farmhash;
 using UnityEngine;
 using ylands.persistence;
 

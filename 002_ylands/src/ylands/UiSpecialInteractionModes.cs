@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using FullSerializer;
 using ylands;
 
 namespace ylands

@@ -1,5 +1,4 @@
 using System;
-using I2.Loc;
 using UnityEngine;
 
 namespace ylands

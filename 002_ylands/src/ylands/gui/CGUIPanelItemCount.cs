@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using System.Flo;
 using System;
 
 namespace ylands.gui

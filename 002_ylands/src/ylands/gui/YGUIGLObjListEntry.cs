@@ -1,10 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
-using DG.Tweening.Core.Enums;
-using Anotar.Slf4Net;
 using ylands.network;
 
 namespace ylands.gui {

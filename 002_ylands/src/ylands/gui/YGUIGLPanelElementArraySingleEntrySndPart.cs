@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using CielaSpike;
-using Photon;
 using ylands.scripts;
 
 namespace ylands.gui {

@@ -1,4 +1,3 @@
-using SolviniaWrappers;
 using UnityEngine;
 using UnityEngine.UI;
 using ylands.gui;
