@@ -1,0 +1,727 @@
+// Stand-in for the middleware's core (BoltCore): runs the network for the launcher and BoltNetwork.
+// Within one process the host calls its own listeners directly; between processes connections,
+// stream data and global events travel as UDP datagrams (on this machine's loopback address).
+// Hosts answer LAN session queries on a port of this machine (BoltConfig.lanBroadcastPort).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Bolt;
+using BoltInternal;
+using UdpKit;
+using UnityEngine;
+
+public static class BoltCore
+{
+    const byte MsgConnectRequest = 1, MsgAccept = 2, MsgRefuse = 3, MsgStream = 4, MsgDisconnect = 5,
+        MsgEvent = 6, MsgSessionQuery = 7, MsgSessionInfo = 8;
+    const int StreamPiece = 60000;
+
+    static readonly List<GlobalEventListenerBase> s_Listeners = new List<GlobalEventListenerBase>();
+    static readonly List<BoltConnection> s_Connections = new List<BoltConnection>();
+    static readonly List<BoltEntity> s_Entities = new List<BoltEntity>();
+    static readonly List<string> s_Channels = new List<string>();
+    static readonly Dictionary<UdpEndPoint, IProtocolToken> s_PendingRequests = new Dictionary<UdpEndPoint, IProtocolToken>();
+    static readonly Dictionary<string, List<byte[]>> s_Incoming = new Dictionary<string, List<byte[]>>();
+    static readonly Dictionary<Guid, UdpSession> s_Sessions = new Dictionary<Guid, UdpSession>();
+    static readonly byte[] s_Receive = new byte[65536];
+
+    static BoltNetworkModes s_Mode;
+    static BoltConfig s_Config;
+    static UdpPlatformSocket s_Socket;
+    static UdpPlatformSocket s_LanSocket;
+    static GameObject s_Control;
+    static string s_HostName;
+    static Guid s_SessionId;
+    static uint s_NextConnectionId;
+    static ulong s_NextNetworkId;
+    static float s_NextLanQuery;
+    static UdpEndPoint s_ConnectingTo;
+    static IProtocolToken s_ConnectToken;
+
+    public static UdpPlatform Platform;
+    public static bool isRunning { get; private set; }
+    public static bool isServer { get { return isRunning && s_Mode == BoltNetworkModes.Server; } }
+    public static bool isClient { get { return isRunning && s_Mode == BoltNetworkModes.Client; } }
+    public static bool isSinglePlayer { get; private set; }
+    public static int Frame { get; private set; }
+    internal static BoltConnection Server { get; private set; }
+    internal static bool CanReceiveEntities = true;
+    internal static bool LanBroadcast;
+    internal static IEnumerable<BoltConnection> Connections { get { return s_Connections; } }
+    internal static IEnumerable<BoltEntity> Entities { get { return s_Entities; } }
+    internal static UdpEndPoint LocalEndPoint { get { return s_Socket != null ? s_Socket.EndPoint : default(UdpEndPoint); } }
+
+    // ---- start and stop ----
+
+    internal static void Start(BoltNetworkModes mode, bool singlePlayer, UdpEndPoint endpoint, BoltConfig config, string scene)
+    {
+        if (isRunning)
+            Shutdown();
+        s_Mode = mode;
+        isSinglePlayer = singlePlayer;
+        s_Config = config;
+        s_SessionId = Guid.NewGuid();
+        Frame = 0;
+        CanReceiveEntities = true;
+        LanBroadcast = false;
+        s_Channels.Clear();
+        s_Sessions.Clear();
+        CallGameStatic("BoltInternal.BoltNetworkInternal_User", "EnvironmentSetup");
+
+        s_Control = new GameObject("BoltControl");
+        UnityEngine.Object.DontDestroyOnLoad(s_Control);
+        s_Control.AddComponent<BoltPoll>();
+        foreach (Type type in GlobalBehaviourTypes(mode))
+            s_Control.AddComponent(type);
+        isRunning = true;
+
+        if (!singlePlayer)
+        {
+            try
+            {
+                s_Socket = (Platform ?? new DotNetPlatform()).CreateSocket();
+                s_Socket.Bind(endpoint);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                ForEachGlobalListener(l => l.BoltStartFailed());
+                Shutdown();
+                return;
+            }
+        }
+        ForEachGlobalListener(l => l.BoltStartBegin());
+        ForEachGlobalListener(l => l.BoltStartDone());
+    }
+
+    internal static void Shutdown()
+    {
+        if (!isRunning)
+            return;
+        List<Action> done = new List<Action>();
+        ForEachGlobalListener(l => l.BoltShutdownBegin(cb => done.Add(cb)));
+        foreach (BoltConnection connection in s_Connections.ToArray())
+            Disconnect(connection, null, true);
+        if (Server != null)
+            Disconnect(Server, null, true);
+        foreach (BoltEntity entity in s_Entities.ToArray())
+            Destroy(entity);
+        if (s_Socket != null)
+            s_Socket.Close();
+        if (s_LanSocket != null)
+            s_LanSocket.Close();
+        s_Socket = s_LanSocket = null;
+        s_PendingRequests.Clear();
+        s_Incoming.Clear();
+        isRunning = false;
+        isSinglePlayer = false;
+        UnityEngine.Object.Destroy(s_Control);
+        s_Control = null;
+        CallGameStatic("BoltInternal.BoltNetworkInternal_User", "EnvironmentReset");
+        Factory.UnregisterAll();
+        foreach (Action callback in done)
+            callback();
+    }
+
+    static IEnumerable<Type> GlobalBehaviourTypes(BoltNetworkModes mode)
+    {
+        foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+        {
+            Type[] types;
+            try { types = assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            foreach (Type type in types)
+            {
+                if (type.IsAbstract || !typeof(GlobalEventListenerBase).IsAssignableFrom(type))
+                    continue;
+                BoltGlobalBehaviourAttribute attribute = (BoltGlobalBehaviourAttribute)Attribute.GetCustomAttribute(type, typeof(BoltGlobalBehaviourAttribute));
+                if (attribute != null && (attribute.Mode & mode) != 0)
+                    yield return type;
+            }
+        }
+    }
+
+    static Type FindGameType(string name)
+    {
+        foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+        {
+            Type type = assembly.GetType(name);
+            if (type != null)
+                return type;
+        }
+        return null;
+    }
+
+    static void CallGameStatic(string typeName, string method)
+    {
+        Type type = FindGameType(typeName);
+        MethodInfo info = type == null ? null : type.GetMethod(method, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+        if (info != null)
+            info.Invoke(null, null);
+    }
+
+    // ---- listeners ----
+
+    internal static void AddGlobalListener(GlobalEventListenerBase listener)
+    {
+        if (!s_Listeners.Contains(listener))
+            s_Listeners.Add(listener);
+    }
+
+    internal static void RemoveGlobalListener(GlobalEventListenerBase listener) { s_Listeners.Remove(listener); }
+
+    internal static void ForEachGlobalListener(Action<GlobalEventListenerBase> call)
+    {
+        foreach (GlobalEventListenerBase listener in s_Listeners.ToArray())
+        {
+            if (listener == null)
+                continue;
+            try { call(listener); }
+            catch (Exception e) { Debug.LogException(e); }
+        }
+    }
+
+    static EntityEventListenerBase[] EntityListeners(BoltEntity entity)
+    {
+        return entity.GetComponents<EntityEventListenerBase>();
+    }
+
+    static void ForEachEntityListener(BoltEntity entity, Action<EntityEventListenerBase> call)
+    {
+        foreach (EntityEventListenerBase listener in EntityListeners(entity))
+        {
+            try { call(listener); }
+            catch (Exception e) { Debug.LogException(e); }
+        }
+    }
+
+    /// <summary>Calls the target's OnEvent overload that takes the event's own type, if it has one.</summary>
+    static void Dispatch(Bolt.Event evnt, object target)
+    {
+        MethodInfo method = target.GetType().GetMethod("OnEvent", new[] { evnt.GetType() });
+        if (method == null)
+            return;
+        try { method.Invoke(target, new object[] { evnt }); }
+        catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+    }
+
+    // ---- entities ----
+
+    internal static BoltEntity Instantiate(PrefabId prefabId, IProtocolToken token, Vector3 position, Quaternion rotation)
+    {
+        string name = PrefabName(prefabId);
+        GameObject prefab = Resources.Load<GameObject>(name);
+        GameObject go = prefab != null
+            ? (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation)
+            : new GameObject(name);
+        go.transform.position = position;
+        go.transform.rotation = rotation;
+        return Attach(go, prefabId, token);
+    }
+
+    static string PrefabName(PrefabId prefabId)
+    {
+        Type prefabs = FindGameType("BoltPrefabs");
+        if (prefabs != null)
+        {
+            foreach (FieldInfo field in prefabs.GetFields(BindingFlags.Static | BindingFlags.Public))
+            {
+                if (field.FieldType == typeof(PrefabId) && ((PrefabId)field.GetValue(null)) == prefabId)
+                    return field.Name;
+            }
+        }
+        return "BoltEntity" + prefabId.Value;
+    }
+
+    internal static BoltEntity Attach(GameObject go, PrefabId prefabId, IProtocolToken token)
+    {
+        BoltEntity entity = go.GetComponent<BoltEntity>() ?? go.AddComponent<BoltEntity>();
+        Bolt.Entity e = new Bolt.Entity
+        {
+            UnityObject = entity,
+            NetworkId = new NetworkId(++s_NextNetworkId),
+            PrefabId = prefabId,
+            IsOwner = true,
+            AttachToken = token,
+        };
+        foreach (EntityEventListenerBase listener in EntityListeners(entity))
+        {
+            IFactory factory = Factory.GetFactory(listener.StateType);
+            if (factory != null)
+            {
+                e.State = Factory.NewState(factory);
+                e.State.EntityObject = entity;
+                break;
+            }
+        }
+        entity.m_Entity = e;
+        s_Entities.Add(entity);
+        ForEachEntityListener(entity, l => l.Initialized());
+        ForEachEntityListener(entity, l => l.Attached());
+        ForEachGlobalListener(l => l.EntityAttached(entity));
+        return entity;
+    }
+
+    internal static void Detach(BoltEntity entity)
+    {
+        if (entity == null || entity.m_Entity == null)
+            return;
+        if (entity.m_Entity.HasControl)
+            ReleaseControl(entity, null);
+        ForEachEntityListener(entity, l => l.Detached());
+        ForEachGlobalListener(l => l.EntityDetached(entity));
+        s_Entities.Remove(entity);
+        entity.m_Entity = null;
+    }
+
+    internal static void Destroy(BoltEntity entity)
+    {
+        if (entity == null)
+            return;
+        Detach(entity);
+        UnityEngine.Object.Destroy(entity.gameObject);
+    }
+
+    internal static void TakeControl(BoltEntity entity, IProtocolToken token)
+    {
+        Bolt.Entity e = entity.m_Entity;
+        if (e == null || !e.IsOwner || e.HasControl)
+            return;
+        e.Controller = null;
+        e.HasControl = true;
+        e.ControlToken = token;
+        ForEachEntityListener(entity, l => l.ControlGained());
+        ForEachGlobalListener(l => l.ControlOfEntityGained(entity));
+    }
+
+    internal static void ReleaseControl(BoltEntity entity, IProtocolToken token)
+    {
+        Bolt.Entity e = entity.m_Entity;
+        if (e == null || !e.HasControl)
+            return;
+        e.HasControl = false;
+        e.CommandQueue.Clear();
+        ForEachEntityListener(entity, l => l.ControlLost());
+        ForEachGlobalListener(l => l.ControlOfEntityLost(entity));
+    }
+
+    internal static void AssignControl(BoltEntity entity, BoltConnection connection, IProtocolToken token)
+    {
+        Bolt.Entity e = entity.m_Entity;
+        if (e == null || !e.IsOwner)
+            return;
+        if (e.HasControl)
+            ReleaseControl(entity, null);
+        e.Controller = connection;
+        e.ControlToken = token;
+    }
+
+    internal static void RevokeControl(BoltEntity entity, IProtocolToken token)
+    {
+        Bolt.Entity e = entity.m_Entity;
+        if (e != null)
+            e.Controller = null;
+    }
+
+    // ---- frames ----
+
+    /// <summary>One network frame: reads what arrived, then simulates the entities and runs their commands.</summary>
+    internal static void Poll()
+    {
+        if (!isRunning)
+            return;
+        Frame++;
+        if (Platform != null)
+            Platform.NetworkLoopUpdate();
+        Receive(s_Socket);
+        UpdateLan();
+        foreach (BoltEntity entity in s_Entities.ToArray())
+        {
+            Bolt.Entity e = entity.m_Entity;
+            if (e == null || e.IsFrozen)
+                continue;
+            if (e.IsOwner)
+                ForEachEntityListener(entity, l => l.SimulateOwner());
+            if (e.HasControl)
+                ForEachEntityListener(entity, l => l.SimulateController());
+            if (e.CommandQueue.Count == 0)
+                continue;
+            Command[] commands = e.CommandQueue.ToArray();
+            e.CommandQueue.Clear();
+            foreach (Command command in commands)
+            {
+                ForEachEntityListener(entity, l => l.ExecuteCommand(command, false));
+                command.MarkExecuted();
+                IFactory factory = Factory.GetFactory(command.Meta.TypeId);
+                command.Reset();
+                if (factory != null)
+                    factory.Return(command);
+            }
+        }
+    }
+
+    // ---- connections ----
+
+    internal static void Connect(UdpSession session, IProtocolToken token)
+    {
+        Connect(session.LanEndPoint, token);
+    }
+
+    internal static void Connect(UdpEndPoint endpoint, IProtocolToken token)
+    {
+        if (s_Socket == null)
+            return;
+        s_ConnectingTo = endpoint;
+        s_ConnectToken = token;
+        UdpPacket packet = Begin(MsgConnectRequest);
+        Factory.WriteToken(packet, token);
+        SendTo(endpoint, packet);
+        ForEachGlobalListener(l => l.ConnectAttempt(endpoint, token));
+    }
+
+    internal static void Accept(UdpEndPoint endpoint, IProtocolToken token)
+    {
+        IProtocolToken connectToken;
+        if (!s_PendingRequests.TryGetValue(endpoint, out connectToken))
+            return;
+        s_PendingRequests.Remove(endpoint);
+        BoltConnection connection = new BoltConnection(s_Socket, endpoint, ++s_NextConnectionId) { ConnectToken = connectToken, AcceptToken = token };
+        s_Connections.Add(connection);
+        UdpPacket packet = Begin(MsgAccept);
+        Factory.WriteToken(packet, token);
+        SendTo(endpoint, packet);
+        ForEachGlobalListener(l => l.Connected(connection));
+    }
+
+    internal static void Refuse(UdpEndPoint endpoint, IProtocolToken token)
+    {
+        s_PendingRequests.Remove(endpoint);
+        UdpPacket packet = Begin(MsgRefuse);
+        Factory.WriteToken(packet, token);
+        SendTo(endpoint, packet);
+    }
+
+    internal static void Disconnect(BoltConnection connection, IProtocolToken token, bool tellPeer)
+    {
+        if (connection.IsDisconnected)
+            return;
+        if (tellPeer && s_Socket != null)
+        {
+            UdpPacket packet = Begin(MsgDisconnect);
+            Factory.WriteToken(packet, token);
+            SendTo(connection.RemoteEndPoint, packet);
+        }
+        connection.IsDisconnected = true;
+        if (!tellPeer)
+            connection.DisconnectToken = token;
+        s_Connections.Remove(connection);
+        if (connection == Server)
+            Server = null;
+        foreach (BoltEntity entity in s_Entities.ToArray())
+        {
+            if (entity.m_Entity != null && entity.m_Entity.Controller == connection)
+                entity.m_Entity.Controller = null;
+        }
+        ForEachGlobalListener(l => l.Disconnected(connection));
+    }
+
+    internal static UdpChannelName CreateStreamChannel(string name)
+    {
+        s_Channels.Add(name);
+        return new UdpChannelName(s_Channels.Count, name);
+    }
+
+    /// <summary>Sends a block of bytes on a channel, in pieces that fit a datagram.</summary>
+    internal static void SendStream(BoltConnection connection, UdpChannelName channel, byte[] data)
+    {
+        if (connection == null || connection.IsDisconnected || s_Socket == null)
+            return;
+        int offset = 0;
+        do
+        {
+            int count = Math.Min(StreamPiece, data.Length - offset);
+            UdpPacket packet = Begin(MsgStream);
+            packet.WriteInt(channel.Id);
+            packet.WriteInt(data.Length);
+            packet.WriteInt(offset);
+            packet.WriteInt(count);
+            packet.WriteByteArray(data, offset, count);
+            SendTo(connection.RemoteEndPoint, packet);
+            offset += count;
+        }
+        while (offset < data.Length);
+    }
+
+    // ---- events ----
+
+    internal static void Send(Bolt.Event evnt)
+    {
+        if (evnt.TargetEntity != null)
+        {
+            // Entity events reach the listeners of the entity in this process.
+            BoltEntity entity = evnt.TargetEntity.UnityObject;
+            if (entity != null)
+                foreach (EntityEventListenerBase listener in EntityListeners(entity))
+                    Dispatch(evnt, listener);
+            return;
+        }
+
+        bool local, remote;
+        List<BoltConnection> to = new List<BoltConnection>(s_Connections);
+        if (Server != null)
+            to.Add(Server);
+        switch (evnt.Targets)
+        {
+            case (byte)GlobalTargets.Everyone: local = true; remote = true; break;
+            case (byte)GlobalTargets.Others: local = false; remote = true; break;
+            case (byte)GlobalTargets.OnlyServer: local = isServer; remote = !isServer; break;
+            case (byte)GlobalTargets.AllClients: local = isClient || isServer; remote = isServer; break;
+            case (byte)GlobalTargets.OnlyClients:
+            case (byte)GlobalTargets.OnlyReplicas: local = isClient; remote = isServer; break;
+            case (byte)GlobalTargets.OnlySimulation: local = isServer; remote = !isServer; break;
+            case Bolt.Event.TargetConnection_:
+                local = false;
+                remote = true;
+                to = new List<BoltConnection> { evnt.TargetConnection };
+                break;
+            default: local = true; remote = false; break;
+        }
+        if (remote && s_Socket != null)
+        {
+            foreach (BoltConnection connection in to)
+            {
+                if (connection == null || connection.IsDisconnected)
+                    continue;
+                UdpPacket packet = Begin(MsgEvent);
+                packet.WriteByteArray(((IFactory)FactoryOf(evnt)).TypeKey.Guid.ToByteArray());
+                packet.WriteByte(evnt.Targets);
+                evnt.WriteAll(packet);
+                SendTo(connection.RemoteEndPoint, packet);
+            }
+        }
+        if (local)
+            ForEachGlobalListener(l => Dispatch(evnt, l));
+    }
+
+    static IFactory FactoryOf(NetworkObj obj) { return Factory.GetFactory(obj.Meta.TypeId); }
+
+    // ---- LAN sessions ----
+
+    internal static void SetHostInfo(string hostName, IProtocolToken token) { s_HostName = hostName; }
+
+    static void UpdateLan()
+    {
+        if (isSinglePlayer || s_Socket == null)
+            return;
+        if (isServer)
+        {
+            if (LanBroadcast && s_LanSocket == null)
+            {
+                try
+                {
+                    s_LanSocket = (Platform ?? new DotNetPlatform()).CreateBroadcastSocket(default(UdpEndPoint));
+                    s_LanSocket.Bind(new UdpEndPoint(UdpIPv4Address.Parse(s_Config.lanBroadcastAddress), s_Config.lanBroadcastPort));
+                }
+                catch (Exception e)
+                {
+                    Debug.LogWarning("LAN session port not available: " + e.Message);
+                    s_LanSocket = null;
+                    LanBroadcast = false;
+                }
+            }
+            else if (!LanBroadcast && s_LanSocket != null)
+            {
+                s_LanSocket.Close();
+                s_LanSocket = null;
+            }
+            Receive(s_LanSocket);
+        }
+        else if (isClient && LanBroadcast && Time.time >= s_NextLanQuery)
+        {
+            s_NextLanQuery = Time.time + 1f;
+            SendTo(new UdpEndPoint(UdpIPv4Address.Parse(s_Config.lanBroadcastAddress), s_Config.lanBroadcastPort), Begin(MsgSessionQuery));
+        }
+    }
+
+    // ---- datagrams ----
+
+    static UdpPacket Begin(byte kind)
+    {
+        UdpPacket packet = new UdpPacket();
+        packet.WriteByte(kind);
+        return packet;
+    }
+
+    static void SendTo(UdpEndPoint endpoint, UdpPacket packet)
+    {
+        s_Socket.SendTo(packet.ByteBuffer, packet.Size, endpoint);
+    }
+
+    static void Receive(UdpPlatformSocket socket)
+    {
+        if (socket == null)
+            return;
+        UdpEndPoint from = default(UdpEndPoint);
+        int size;
+        while (isRunning && (size = socket.RecvFrom(s_Receive, ref from)) > 0)
+        {
+            byte[] copy = new byte[size];
+            Buffer.BlockCopy(s_Receive, 0, copy, 0, size);
+            try { Handle(from, new UdpPacket(copy, size)); }
+            catch (Exception e) { Debug.LogException(e); }
+        }
+    }
+
+    static BoltConnection FindConnection(UdpEndPoint endpoint)
+    {
+        if (Server != null && Server.RemoteEndPoint == endpoint)
+            return Server;
+        return s_Connections.Find(c => c.RemoteEndPoint == endpoint);
+    }
+
+    static void Handle(UdpEndPoint from, UdpPacket packet)
+    {
+        byte kind = packet.ReadByte();
+        BoltConnection connection = FindConnection(from);
+        switch (kind)
+        {
+            case MsgConnectRequest:
+            {
+                if (!isServer || connection != null)
+                    return;
+                IProtocolToken token = Factory.ReadToken(packet);
+                s_PendingRequests[from] = token;
+                if (s_Config.serverConnectionAcceptMode == BoltConnectionAcceptMode.Auto)
+                    Accept(from, null);
+                else
+                    ForEachGlobalListener(l => l.ConnectRequest(from, token));
+                break;
+            }
+            case MsgAccept:
+            {
+                if (!isClient || Server != null || from != s_ConnectingTo)
+                    return;
+                Server = new BoltConnection(s_Socket, from, ++s_NextConnectionId) { ConnectToken = s_ConnectToken, AcceptToken = Factory.ReadToken(packet) };
+                ForEachGlobalListener(l => l.Connected(Server));
+                break;
+            }
+            case MsgRefuse:
+            {
+                if (!isClient || from != s_ConnectingTo)
+                    return;
+                IProtocolToken token = Factory.ReadToken(packet);
+                ForEachGlobalListener(l => l.ConnectRefused(from, token));
+                break;
+            }
+            case MsgDisconnect:
+                if (connection != null)
+                    Disconnect(connection, Factory.ReadToken(packet), false);
+                break;
+            case MsgStream:
+            {
+                if (connection == null)
+                    return;
+                int channel = packet.ReadInt();
+                int total = packet.ReadInt();
+                int offset = packet.ReadInt();
+                byte[] piece = packet.ReadByteArray(packet.ReadInt());
+                byte[] data = Join(from + "/" + channel, total, offset, piece);
+                if (data != null)
+                {
+                    UdpStreamData stream = new UdpStreamData { Channel = new UdpChannelName(channel, s_Channels[channel - 1]), Data = data };
+                    ForEachGlobalListener(l => l.StreamDataReceived(connection, stream));
+                }
+                break;
+            }
+            case MsgEvent:
+            {
+                if (connection == null)
+                    return;
+                UniqueId key = new UniqueId(new Guid(packet.ReadByteArray(16)));
+                byte targets = packet.ReadByte();
+                Bolt.Event evnt = Factory.NewEvent(key);
+                evnt.ReadAll(packet);
+                evnt.Targets = targets;
+                evnt.RaisedBy = connection;
+                ForEachGlobalListener(l => Dispatch(evnt, l));
+                // The server hands on what one client sends to every client.
+                if (isServer && (targets == (byte)GlobalTargets.Everyone || targets == (byte)GlobalTargets.Others))
+                {
+                    foreach (BoltConnection other in s_Connections)
+                    {
+                        if (other == connection)
+                            continue;
+                        UdpPacket forward = Begin(MsgEvent);
+                        forward.WriteByteArray(key.Guid.ToByteArray());
+                        forward.WriteByte(targets);
+                        evnt.WriteAll(forward);
+                        SendTo(other.RemoteEndPoint, forward);
+                    }
+                }
+                break;
+            }
+            case MsgSessionQuery:
+            {
+                if (!isServer || !LanBroadcast || s_HostName == null)
+                    return;
+                UdpPacket info = Begin(MsgSessionInfo);
+                info.WriteByteArray(s_SessionId.ToByteArray());
+                info.WriteString(s_HostName);
+                info.WriteUShort(s_Socket.EndPoint.Port);
+                info.WriteInt(s_Connections.Count);
+                info.WriteInt(s_Config.serverConnectionLimit);
+                s_LanSocket.SendTo(info.ByteBuffer, info.Size, from);
+                break;
+            }
+            case MsgSessionInfo:
+            {
+                if (!isClient)
+                    return;
+                UdpSession session = new UdpSession
+                {
+                    Id = new Guid(packet.ReadByteArray(16)),
+                    HostName = packet.ReadString(),
+                    Source = UdpSessionSource.Lan,
+                };
+                session.LanEndPoint = new UdpEndPoint(from.Address, packet.ReadUShort());
+                session.ConnectionsCurrent = packet.ReadInt();
+                session.ConnectionsMax = packet.ReadInt();
+                session.LastSeen = DateTime.UtcNow;
+                s_Sessions[session.Id] = session;
+                Map<Guid, UdpSession> list = new Map<Guid, UdpSession>(new Dictionary<Guid, UdpSession>(s_Sessions));
+                ForEachGlobalListener(l => l.SessionListUpdated(list));
+                break;
+            }
+        }
+    }
+
+    /// <summary>Joins the pieces of a stream block; returns the block once all of it is in.</summary>
+    static byte[] Join(string key, int total, int offset, byte[] piece)
+    {
+        if (offset == 0 && piece.Length == total)
+            return piece;
+        List<byte[]> pieces;
+        if (!s_Incoming.TryGetValue(key, out pieces))
+            s_Incoming[key] = pieces = new List<byte[]>();
+        pieces.Add(piece);
+        int have = pieces.Sum(p => p.Length);
+        if (have < total)
+            return null;
+        s_Incoming.Remove(key);
+        byte[] data = new byte[total];
+        int at = 0;
+        foreach (byte[] p in pieces)
+        {
+            Buffer.BlockCopy(p, 0, data, at, p.Length);
+            at += p.Length;
+        }
+        return data;
+    }
+}
+
+/// <summary>Runs the middleware's frame each engine frame.</summary>
+internal class BoltPoll : MonoBehaviour
+{
+    void Update() { BoltCore.Poll(); }
+}

@@ -1,0 +1,28 @@
+// Stand-in for Bolt.Entity: the middleware's side of a BoltEntity (its state, owner, controller
+// and queued commands).
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Bolt
+{
+    public class Entity
+    {
+        internal BoltEntity UnityObject;
+        internal NetworkId NetworkId;
+        internal PrefabId PrefabId;
+        internal NetworkState State;
+        internal bool IsOwner;
+        internal bool HasControl;
+        internal bool IsFrozen;
+        internal BoltConnection Controller;
+        internal BoltConnection Source;
+        internal IProtocolToken AttachToken;
+        internal IProtocolToken ControlToken;
+        internal readonly List<Command> CommandQueue = new List<Command>();
+
+        public override string ToString()
+        {
+            return string.Format("[Entity {0} {1}]", NetworkId, UnityObject != null ? UnityObject.name : "");
+        }
+    }
+}
