@@ -27,7 +27,7 @@ public static class TerrainNoiseFactory
 
         // A missing asset or XML whose root is not an INoiseFactory throws here; nothing is
         // caught.
-        var biomeDataset = (INoiseFactory)XmlPersistence.ReadStringAsObject(asset.text, new Context());
+        var biomeDataset = (INoiseFactory)XmlPersistence.ReadStringAsObject(asset.text, new Context(null));
         return biomeDataset;
     }
 }

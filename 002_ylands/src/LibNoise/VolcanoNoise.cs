@@ -21,7 +21,7 @@ namespace LibNoise
 		public double Persistence;
 
 		public Perlin Perlin;
-		public FastTurbulence Turbulence;
+		public FastTurbulence2 Turbulence;
 
 		public bool GenerateRivers = true;
 
@@ -33,7 +33,7 @@ namespace LibNoise
 			Perlin.NoiseQuality = NoiseQuality.Low;
 
 			// Hummm... Perlins within perlins? Do you even need fractal noise if... yeah whatever, they're different patterns
-			Turbulence = new FastTurbulence( Perlin );
+			Turbulence = new FastTurbulence2( Perlin );
 			// Copies the current value; assigning ErosionFrequency later does not change
 			// Turbulence.
 			Turbulence.Frequency = ErosionFrequency;
