@@ -5,9 +5,8 @@ using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
 
 /// Collection of utility methods for working Lists.
-public class ListUtility
+public static class ListUtility
 {
-	private ListUtility() { }
 
 	private class Impl<T>
 	{
@@ -78,7 +77,7 @@ public class ListUtility
 	}
 
 	/// Dumps data array of given list to pool.	
-	public static void PoolDataArray<T>(List<T> list) where T : struct
+	public static void PoolDataArray<T>(this List<T> list) where T : struct
 	{
 		T[] data = SetData(list, EmptyArray<T>.Instance, 0);
 		// The list is left empty. Arrays shorter than 32 are not returned to the pool.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using ylands.persistence;
-using ylands.persistence.SegmentedFile;
+using static ylands.persistence.SegmentedFile;
 using SegmentedFile = ylands.persistence.SegmentedFile;
 
 using UnityEngine;

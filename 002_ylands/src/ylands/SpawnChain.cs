@@ -18,7 +18,7 @@ namespace ylands
         [NoAutoSerialize]
         public SpawnChainLink Root;
 
-        [ArrayEditor(CollapseElements = true, Expand = ArrayEditor.ExpandState.Expanded)]
+        [ArrayEditor(CollapseElements = true, Expand = ExpandState.Expanded)]
         [NoAutoSerialize]
         public SpawnChainLink[] Links;
 

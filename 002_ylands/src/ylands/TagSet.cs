@@ -14,7 +14,7 @@ namespace ylands
 	[HandleAsSealed]
 	public class TagSet
 	{
-		[SerializeAsReference(Target = SerializeAsReferenceAttribute.TargetType.AllButTag)]
+		[SerializeAsReference(Target = RAT.Elements)]
 		public readonly Tag[] Members;
 
 		public readonly BitArray m_Types;

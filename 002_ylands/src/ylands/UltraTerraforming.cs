@@ -508,7 +508,7 @@ namespace ylands {
             info.shape = m_Shape;
             info.mode = m_Mode;
             // Paint with no chosen type reuses the voxel picked at the start of the stroke.
-            if (m_Mode == Mode.Paint && m_VoxelType == AssetID.InvalidAssetID)
+            if (m_Mode == Mode.Paint && m_VoxelType == AssetID.INVALID)
                 info.voxelType = m_PickedVoxelType;
             else
                 info.voxelType = m_VoxelType;
@@ -677,7 +677,7 @@ namespace ylands {
 
 
         public override string ToString() {
-            return m_Mode.ToString() + " " + m_Shape.ToString() + " " + (m_VoxelType == AssetID.InvalidAssetID ? "Same as target voxel" : g.DB.GetVoxel(m_VoxelType).Name) + " " + m_Size;
+            return m_Mode.ToString() + " " + m_Shape.ToString() + " " + (m_VoxelType == AssetID.INVALID ? "Same as target voxel" : g.DB.GetVoxel(m_VoxelType).Name) + " " + m_Size;
         }
 
         public override UnityEngine.GameObject GetGizmoObject()
@@ -692,7 +692,7 @@ namespace ylands {
             
             bool voxelVariable = false;
             // An invalid type means the operation uses whatever voxel is already there.
-            if (VoxelType == AssetID.InvalidAssetID) {
+            if (VoxelType == AssetID.INVALID) {
                 voxelVariable = true;
             } else {
                 opTarget = g.DB.GetVoxel(VoxelType).NameTr;

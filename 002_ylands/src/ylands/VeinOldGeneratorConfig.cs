@@ -12,9 +12,9 @@ namespace ylands
     {
         public const string ResourceFolder = "Definitions/VeinGenerators/";
         
-        [ReferenceEditor(Target = SerializeReferenceAttribute.RefTarget.ToContext)]
+        [ReferenceEditor(Target = RAT.ToContext)]
         [DictionaryEditor(CanEditValues = true, NoValueInAddField = true, InlineFields = true, ValueName = "[Veins in biotope]", SlimStyle = true)]
-        [SerializeAsReference(Target = SerializeReferenceAttribute.RefTarget.ToContext)]
+        [SerializeAsReference(Target = RAT.ToContext)]
         public Dictionary<Biotope, VeinOldOccurence[]> Occurances;
 
         /// <summary>

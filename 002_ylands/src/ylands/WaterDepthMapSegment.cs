@@ -4,7 +4,7 @@ namespace ylands
     using TerrainEngine;
     using UnityEngine;
     using ylands.persistence;
-    using ylands.persistence.SegmentedFile;
+    using static ylands.persistence.SegmentedFile;
 
     public class WaterDepthMapSegment : ByteArraySegment
     {

@@ -195,7 +195,7 @@ public class WorldBlockData {
 				chunkDataEntry.Value.CompressedChunk = temp.GetInternalByteArray();
 					
 				// Make sure the one we gave to the chunk isn't referenced now by us.
-				ListUtility.SetData(temp._bytes, EmptyArray<byte>.Instance);
+				ListUtility.SetData(temp._bytes, EmptyArray<byte>.Instance, 0);
 
 				// Clear the delta.
 				delta.Clear();

@@ -9,7 +9,7 @@ namespace ylands
     using ylands.mp;
     using ylands.mp.proto;
     using ylands.persistence;
-    using ylands.persistence.SegmentedFile;
+    using static ylands.persistence.SegmentedFile;
 
     class WorldEngineStarter
     {

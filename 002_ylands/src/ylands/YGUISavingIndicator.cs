@@ -18,7 +18,7 @@ namespace ylands
 
 		private void Awake()
 		{
-			SingletonInit(this, dontDestroyOnSceneLoad: true, clearOnSceneLoad: true);
+			SingletonInit(this, persistent: true, failOnDupes: true);
 		}
 
 		private void OnDestroy()

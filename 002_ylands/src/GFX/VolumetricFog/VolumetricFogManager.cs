@@ -64,20 +64,6 @@ namespace GFX.VolumetricFog
 			}
 		}
 
-		private struct VectorI3
-		{
-			public int x;
-			public int y;
-			public int z;
-
-			public VectorI3(int x, int y, int z)
-			{
-				this.x = x;
-				this.y = y;
-				this.z = z;
-			}
-		}
-
 		public float ActualFarClipPlane
 		{
 			get

@@ -803,7 +803,7 @@ namespace ylands.gui
         /// </summary>
         private int GetProperIngredSlot(ItemPrototype proto)
         {
-            if (proto.ID == 2343)
+            if ((int)proto.ID == 2343)
             {
                 return 1;
             }

@@ -1,0 +1,39 @@
+using UnityEngine;
+
+/// <summary>
+/// A MonoBehaviour of which one instance at a time is the Instance. The instance registers itself with
+/// SingletonInit (from Awake or OIAwake) and unregisters with SingletonDestroy.
+/// </summary>
+public abstract class CSingleton<T> : MonoBehaviour where T : CSingleton<T>
+{
+	public static T Instance { get; set; }
+
+	/// <summary>
+	/// Makes instance the Instance; persistent keeps its object across scene loads. Returns false, leaving the
+	/// current Instance in place, when another instance already holds it; failOnDupes logs that as an error.
+	/// </summary>
+	public static bool SingletonInit(T instance, bool persistent = false, bool failOnDupes = false)
+	{
+		if (Instance != null && Instance != instance)
+		{
+			if (failOnDupes)
+				Debug.LogError(string.Format("Second instance of singleton {0}", typeof(T).Name));
+			return false;
+		}
+		Instance = instance;
+		if (persistent)
+			DontDestroyOnLoad(instance.gameObject);
+		return true;
+	}
+
+	/// <summary>
+	/// Clears the Instance; returns false when there was none.
+	/// </summary>
+	public static bool SingletonDestroy()
+	{
+		if (Instance == null)
+			return false;
+		Instance = null;
+		return true;
+	}
+}
