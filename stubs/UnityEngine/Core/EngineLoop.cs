@@ -69,15 +69,19 @@ namespace UnityEngine
         // Runs frames until Application.Quit, paced to Application.targetFrameRate (60 when unset), then quits.
         public static void Run()
         {
-            while (!QuitRequested)
+            while (true)
             {
+                if (QuitRequested)
+                {
+                    Shutdown();
+                    if (QuitRequested) return;
+                }
                 double frameStart = RealTime;
                 Step();
                 int rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
                 double wait = 1.0 / rate - (RealTime - frameStart);
                 if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
             }
-            Shutdown();
         }
 
         // One frame with the real time elapsed since the last one.
@@ -406,7 +410,14 @@ namespace UnityEngine
             bool more = false;
             try { more = c.m_Routine.MoveNext(); }
             catch (Exception e) { Debug.LogException(e); }
-            if (!more || c.m_Done) { c.m_Done = true; s_Coroutines.Remove(c); return; }
+            if (!more || c.m_Done)
+            {
+                c.m_Done = true;
+                s_Coroutines.Remove(c);
+                foreach (Coroutine waiter in s_Coroutines.ToArray())
+                    if (waiter.m_Wait == c && !waiter.m_Done) Advance(waiter);
+                return;
+            }
             object wait = c.m_Routine.Current;
             c.m_ResumeFrame = Time.frameCount + 1;
             if (wait is WaitForSeconds) c.m_ResumeTime = Time.time + ((WaitForSeconds)wait).m_Seconds;
