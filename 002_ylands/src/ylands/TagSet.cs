@@ -1,5 +1,3 @@
-using FarsScript;
-using FarsScript.Bindings;
 using UnityEngine;
 using ylands;
 using System;
@@ -14,7 +12,7 @@ namespace ylands
 	[HandleAsSealed]
 	public class TagSet
 	{
-		[SerializeAsReference(Target = SerializeAsReferenceAttribute.TargetType.AllButTag)]
+		[SerializeAsReference(Target = RAT.Elements)]
 		public readonly Tag[] Members;
 
 		public readonly BitArray m_Types;
