@@ -66,13 +66,13 @@ namespace ylands
 			{
 				ConsoleCommand.ExecutionContext context = new ConsoleCommand.ExecutionContext
 				{
-					Instigator = GGame.Player != null ? GGame.Player : null,
+					Instigator = g.Player != null ? g.Player : null,
 					Input = rawInput,
 				};
 				
 				processor.Process(context);
 				
-				if (GGame.WithUi)
+				if (g.WithUi)
 				{
 					// Responses are shown only after Process returns, so a command that throws
 					// shows none of the responses it had already collected.
@@ -98,7 +98,7 @@ namespace ylands
 			catch (Exception e)
 			{
 				// exception occurred processing this command
-				if (GGame.WithUi)
+				if (g.WithUi)
 				{
 					CChat.WarningMessage("Error in command processing");
 				}

@@ -894,7 +894,7 @@ namespace ylands
 
                     int yDist = yw - yGround;
 
-                    var biotope = YlandsContent.DB.GetBiotope(new AssetID(biome));
+                    var biotope = g.DB.GetBiotope(new AssetID(biome));
 
                     var bioChance = biotope.EntitySpawnChance;
 
@@ -1102,7 +1102,7 @@ namespace ylands
                 {
                     var spawn = spawns[i];
                     var pos = new Vector3(spawn.position.x, TerrainSurfaceUtility.GetHeight(block, spawn.position).y, spawn.position.z);
-                    AnimalPrototype prototype = YlandsContent.DB.GetEntity(spawn.id) as AnimalPrototype;
+                    AnimalPrototype prototype = g.DB.GetEntity(spawn.id) as AnimalPrototype;
                     // The prototype lookup is assumed to return an AnimalPrototype. The prefab
                     // index is drawn from that prototype's WorldPrefabs.
                     variant._prefabIndex = (short)rng.Range(0, prototype.WorldPrefabs.Length);

@@ -29,7 +29,7 @@ namespace ylands
 			Player player = target as Player;
 
 			// Only clients overwrite HP from the sent value; the host keeps its own computed HP.
-			if (CGame.IsClient) {
+			if (g.IsClient) {
 				player._properties[(int)UnitProperties.HP] = this.ResultingHp;
 				player.Callbacks.OnHpChanged.Invoke(player);
 			}

@@ -5,7 +5,7 @@ namespace ylands
 
 		public static float Get(Player player) {
 			// The master's own player always gets the top level, whatever its stored level.
-			if (CGame.IsMaster && player == CGame.Player) {
+			if (g.IsMaster && player == g.Player) {
 				return MASTER_PLAYER_PRIVILEDGE;
 			} else {
 				return player._InternalPrivilegeAccessLevel;

@@ -27,13 +27,13 @@ namespace ylands {
                 var data = terrainBlock.GetUserData<EntityProcessor.EntityBlockData>(typeof(EntityProcessor.EntityBlockData));
                 if (data != null && !(entity is Unit))
                 {
-                    var player = CGame.Instance.Player;
+                    var player = g.Player;
                     if (player != null)
                     {
                         var distanceToPlayerSquared = (player.Position - entity.Position).sqrMagnitude;
                         if (2500f > distanceToPlayerSquared && block.TerrainBlock != null)
                         {
-                            EntityProcessor.SpawnStaticEntity(job, data, CGame.Instance.World.TerrainInfo);
+                            EntityProcessor.SpawnStaticEntity(job, data, g.World.TerrainInfo);
                             return;
                         }
                     }
@@ -43,7 +43,7 @@ namespace ylands {
         }
 
         public override bool UpdateClientState(ClientGameState state) {
-            var world = CGame.Instance.World;
+            var world = g.World;
             Entity storage = null;
             if (StorageId.IsValid) {
                 storage = world.GetEntity(StorageId);

@@ -13,7 +13,7 @@ namespace ylands {
         }
 
         public override bool UpdateClientState(ClientGameState state) {
-            var entity = CGame.Instance.GameState.World.GetEntity(_entityId);
+            var entity = g.GameState.World.GetEntity(_entityId);
             if (entity != null) {
                 NotifyLocalListeners(state);
                 if (!(entity is Unit) && !entity.GO.IsNull()) {

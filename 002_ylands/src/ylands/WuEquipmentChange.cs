@@ -30,7 +30,7 @@ namespace ylands {
             player._equipment[(int) slot] = newEquipment;
             if (newEquipment != null) {
                 player._OnItemEquipped(newEquipment.Prototype);
-                CGame.Instance.StoreAndDespawnStaticEntity(newEquipment.Entity, player, false);
+                g.StoreAndDespawnStaticEntity(newEquipment.Entity, player, false);
             }
             player._UpdateEquipmentVisual(slot);
 
@@ -38,7 +38,7 @@ namespace ylands {
         }
 
         public override bool UpdateClientState(ClientGameState state) {
-            var world = CGame.Instance.World;
+            var world = g.World;
             Player = world.GetEntity(_entityId) as Player;
             NewEquipment = _itemId.IsValid ? world.GetItem(_itemId) : null;
 

@@ -16,7 +16,7 @@ namespace ylands {
 
         public override bool UpdateClientState(ClientGameState state)
         {
-            Player = (Player) CGame.Instance.GameState.World.GetEntity(_entityId);
+            Player = (Player) g.GameState.World.GetEntity(_entityId);
             if (Player != null)
             {
                 Apply(Player, Index);

@@ -38,7 +38,7 @@ namespace ylands {
 
         public override bool UpdateClientState(ClientGameState state)
         {
-            Player = (Player) CGame.Instance.GameState.World.GetEntity(_entityId);
+            Player = (Player) g.GameState.World.GetEntity(_entityId);
             Apply(Player, Content, Index);
             NotifyLocalListeners(state);
             return false;

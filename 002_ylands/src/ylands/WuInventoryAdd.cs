@@ -21,11 +21,11 @@ namespace ylands {
 
         public static void Apply(Player player, Item item, int slotIndex) {
             player.Inventory.Slots[slotIndex] = item;
-            CGame.Instance.StoreAndDespawnStaticEntity(item.Object, player, CGame.Instance.IsMaster);
+            g.StoreAndDespawnStaticEntity(item.Object, player, g.IsMaster);
         }
 
         public override bool UpdateClientState(ClientGameState state) {
-            var world = CGame.Instance.World;
+            var world = g.World;
             AddedItem = world.GetItem(_itemId);
             Player = world.GetEntity(_entityId) as Player;
 

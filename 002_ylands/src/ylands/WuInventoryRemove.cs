@@ -28,7 +28,7 @@ namespace ylands {
         }
 
         public override bool UpdateClientState(ClientGameState state) {
-            var world = CGame.Instance.World;
+            var world = g.World;
             Player = world.GetEntity(_entityId) as Player;
 
             if (Player != null) {

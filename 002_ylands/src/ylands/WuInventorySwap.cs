@@ -21,7 +21,7 @@ namespace ylands {
 
         public override bool UpdateClientState(ClientGameState state)
         {
-            var player = CGame.Instance.World.GetEntity(_entityId) as Player;
+            var player = g.World.GetEntity(_entityId) as Player;
             if (player != null)
             {
                 Apply(player, Slot1, Slot2);

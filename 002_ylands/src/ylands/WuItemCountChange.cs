@@ -20,7 +20,7 @@ namespace ylands {
         }
 
         public override bool UpdateClientState(ClientGameState state) {
-            Item = CGame.Instance.World.GetItem(_itemId);
+            Item = g.World.GetItem(_itemId);
             if (Item != null) {
                 OldCount = Item.Count;
                 Item._SetCountClient(NewCount);

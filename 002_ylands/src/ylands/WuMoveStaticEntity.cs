@@ -14,7 +14,7 @@ namespace ylands {
         }
 
         public override bool UpdateClientState(ClientGameState state) {
-            Entity entity = CGame.Instance.World.GetEntity(EntityId);
+            Entity entity = g.World.GetEntity(EntityId);
             if (entity != null) {
                 CCollisionStructure.Instance.OnDespawn(entity);
                 entity._SetGlobalPosition(Position, true);

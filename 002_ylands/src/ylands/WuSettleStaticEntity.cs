@@ -17,7 +17,7 @@ namespace ylands {
         }
 
         public override bool UpdateClientState(ClientGameState state) {
-            var entity = CGame.Instance.World.GetEntity(EntityId);
+            var entity = g.World.GetEntity(EntityId);
             if (entity != null) {
                 Apply(entity);
             } else {

@@ -10,7 +10,7 @@ namespace ylands {
 
         public override bool UpdateClientState(ClientGameState state)
         {
-            var item = CGame.Instance.World.GetItem(ItemId);
+            var item = g.World.GetItem(ItemId);
             if (item != null)
             {
                 Apply(item, Mod);

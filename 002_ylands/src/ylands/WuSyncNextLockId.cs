@@ -11,7 +11,7 @@ namespace ylands {
         }
 
         public override bool UpdateClientState(ClientGameState state) {
-            CGame.Instance.World._ClientIncrementNextLockId(LastAllocatedLockId);
+            g.World._ClientIncrementNextLockId(LastAllocatedLockId);
             return false;
         }
 

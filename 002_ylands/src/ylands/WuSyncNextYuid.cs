@@ -11,7 +11,7 @@ namespace ylands {
         }
 
         public override bool UpdateClientState(ClientGameState state) {
-            CGame.Instance.World._ClientNotifyUsedYuid(LastAllocatedYuid);
+            g.World._ClientNotifyUsedYuid(LastAllocatedYuid);
             return false;
         }
 

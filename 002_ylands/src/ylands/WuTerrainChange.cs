@@ -30,7 +30,7 @@ namespace ylands {
         public override bool UpdateClientState(ClientGameState state) {
             ApplyToClientTerrainData();
 
-            var engine = CGame.Instance.World.Engine;
+            var engine = g.World.Engine;
             if (engine != null) {
                 var om = engine.GetModificationInterface();
                 om.AddTerrainChange(this);
@@ -47,7 +47,7 @@ namespace ylands {
             {
                 VectorI3 pos = ChunkDelimiters[currentGroup].BlockCoordinates;
 
-                WorldBlockData bdata = CGame.Instance.World.GetBlockData(pos, true);
+                WorldBlockData bdata = g.World.GetBlockData(pos, true);
                 var dataLayer = bdata._voxelData;
 
                 lock (dataLayer) {
