@@ -30,7 +30,7 @@ namespace ylands
 
 			// Only clients overwrite HP from the sent value; the host keeps its own computed HP.
 			if (g.IsClient) {
-				player._properties[(int)UnitProperties.HP] = this.ResultingHp;
+				player._properties[(int)PlayerProperties.HP] = this.ResultingHp;
 				player.Callbacks.OnHpChanged.Invoke(player);
 			}
 

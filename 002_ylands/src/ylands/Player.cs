@@ -1758,13 +1758,13 @@ namespace ylands
 			_stateToPropertyIndex = new int[(int) UnitState._COUNT];
 			ArrayUtility.Fill(_stateToPropertyIndex, -1);
 
-			_stateToPropertyIndex[(int)UnitState.HP] = (int)PlayerProperties._STATES_HP_BEGIN;
-			_stateToPropertyIndex[(int)UnitState.HUNGER] = (int)PlayerProperties._STATES_HUNGER_BEGIN;
-			_stateToPropertyIndex[(int)UnitState.THIRST] = (int)PlayerProperties._STATES_THIRST_BEGIN;
-			_stateToPropertyIndex[(int)UnitState.OVERHEATING] = (int)PlayerProperties._STATES_OVERHEATING_BEGIN;
-			_stateToPropertyIndex[(int)UnitState.HYPOTERMIA] = (int)PlayerProperties._STATES_HYPOTERMIA_BEGIN;
-			_stateToPropertyIndex[(int)UnitState.HYDROPHOBIA] = (int)PlayerProperties._STATES_HYDROPHOBIA_BEGIN;
-			_stateToPropertyIndex[(int)UnitState.STAMINA] = (int)PlayerProperties._STATES_STAMINA_BEGIN;
+			_stateToPropertyIndex[(int)UnitState.HP] = (int)PlayerProperties.HP;
+			_stateToPropertyIndex[(int)UnitState.HUNGER] = (int)PlayerProperties.HUNGER;
+			_stateToPropertyIndex[(int)UnitState.THIRST] = (int)PlayerProperties.THIRST;
+			_stateToPropertyIndex[(int)UnitState.OVERHEATING] = (int)PlayerProperties.OVERHEAT;
+			_stateToPropertyIndex[(int)UnitState.HYPOTERMIA] = (int)PlayerProperties.HYPOTHERMIA;
+			_stateToPropertyIndex[(int)UnitState.HYDROPHOBIA] = (int)PlayerProperties.SUFFOCATION;
+			_stateToPropertyIndex[(int)UnitState.STAMINA] = (int)PlayerProperties.DIGESTION;
 
 			_propertyToState = new int[(int)PlayerProperties._COUNT];
 			ArrayUtility.Fill(_propertyToState, -1);
@@ -1777,11 +1777,11 @@ namespace ylands
 
 			_unitStateToDamageCauseIndex = new int[(int)UnitState._COUNT];
 			ArrayUtility.Fill(_unitStateToDamageCauseIndex, -1);
-			_unitStateToDamageCauseIndex[(int)UnitState.HP] = (int)DamageCause.HUNGER;
-			_unitStateToDamageCauseIndex[(int)UnitState.HUNGER] = (int)DamageCause.EXHAUSTION;
+			_unitStateToDamageCauseIndex[(int)UnitState.HP] = (int)DamageCause.STARVING;
+			_unitStateToDamageCauseIndex[(int)UnitState.HUNGER] = (int)DamageCause.STARVING;
 			_unitStateToDamageCauseIndex[(int)UnitState.OVERHEATING] = (int)DamageCause.OVERHEATING;
 			_unitStateToDamageCauseIndex[(int)UnitState.HYPOTERMIA] = (int)DamageCause.FREEZING;
-			_unitStateToDamageCauseIndex[(int)UnitState.HYDROPHOBIA] = (int)DamageCause.DROWNING;
+			_unitStateToDamageCauseIndex[(int)UnitState.HYDROPHOBIA] = (int)DamageCause.SUFFOCATION;
 
 			// attributes
 			_propertyToAttribute = new int[(int)PlayerProperties._COUNT];
