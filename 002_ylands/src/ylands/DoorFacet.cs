@@ -39,7 +39,7 @@ namespace ylands
                 return EcLocked;
             }
 
-            return (int)ActionErrorCode.Ok;
+            return EcSuccess;
         }
 
         public override void OnResult_Local(int errorCode, Player player, ActionTarget target)
@@ -85,7 +85,7 @@ namespace ylands
                 return EcLocked;
             }
 
-            return (int)ActionErrorCode.Ok;
+            return EcSuccess;
         }
 
         public override void OnResult_Local(int errorCode, Player player, ActionTarget target)

@@ -78,7 +78,7 @@ namespace ylands
             if (spawn.Bounce || spawn.Fall || (spawn.Entity.Flags & EntityFlags.SimulateFall) != 0)
             {
                 bool elevate = !spawn.DoNotElevateInitPosition;
-                bool onSurface = (spawn.Flags & SpawnFlags.OnBlockSurface) != 0;
+                bool onSurface = (spawn.Flags & EntityActivationFlags.SnapDropPosition) != 0;
                 CItemDropMovement.SimulateFall(spawn.Entity, !spawn.Bounce, elevate, onSurface);
             }
 
@@ -93,8 +93,8 @@ namespace ylands
             if (entity.Anchor == null)
                 entity.Transform.parent = parent;
 
-            if ((spawn.Flags & (SpawnFlags.Placed | SpawnFlags.ContactFeedback)) != 0 && (spawn.Flags & (SpawnFlags.OnMouseClick | SpawnFlags.OnMouseDrag)) == 0)
-                EntityUtility.ContactFeedbackLocal(spawn.Entity.Prototype, spawn.Entity.Position, (spawn.Flags & (SpawnFlags.Silent)) == 0);
+            if ((spawn.Flags & EntityActivationFlags.Mask_ContactEffect) != 0)
+                EntityUtility.ContactFeedbackLocal(spawn.Entity.Prototype, spawn.Entity.Position, (spawn.Flags & EntityActivationFlags.ContactSound) == 0);
             return true;
         }
 
@@ -272,7 +272,7 @@ namespace ylands
         private void DestroyObjectsInSphere(Vector3 center, float radius, bool bDisintegrate, TransientPlayerId optInstigator)
         {
             // Results are capped at the 64-entry buffer, so colliders beyond 64 are ignored.
-            int delisions = Physics.OverlapSphereNonAlloc(center, radius, _overlapSphereBuffer, Stage.MaskAllStaticInteractive);
+            int delisions = Physics.OverlapSphereNonAlloc(center, radius, _overlapSphereBuffer, g.Constant.MaskAllStaticInteractive);
             if (delisions == 0)
                 return;
 
@@ -311,7 +311,7 @@ namespace ylands
                 }
                 else
                 {
-                    if (collider.gameObject.layer != Stage.LayerBuildings)
+                    if (collider.gameObject.layer != g.Constant.LayerBuildings)
                         TerrainModificationFlusher.Instance.AddFudgeFall(entity);
                 }
             }

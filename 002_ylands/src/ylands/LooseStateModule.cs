@@ -23,7 +23,7 @@ namespace ylands {
     public TimePeriod GetRemainingLooseStateDuration() {
       return new TimePeriod {
         Duration = _expirationTime - Object.World.RealTimeSeconds,
-        Unit = TimeUnit.SECONDS
+        Unit = TimeUnit.RealSeconds
       };
     }
 

@@ -262,7 +262,7 @@ namespace ylands
         /// </summary>
         public float GetRebaseOffset(TimeUnit unit)
         {
-            if (unit == TimeUnit.REAL)
+            if (unit == TimeUnit.RealSeconds)
             {
                 return WorldContext.RealTimeSeconds;
             }

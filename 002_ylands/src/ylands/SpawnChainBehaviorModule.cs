@@ -66,7 +66,7 @@ namespace ylands
                 _tDurationExpires = Object.World.RealTimeSeconds + Duration.Value;
                 if (g.IsMaster)
                 {
-                    _expirationTimerHandle = Object.World.StartTimer(Duration.Value, TimeUnit.RawSeconds, TimerCompletionData.FromEventAndTarget(Object.Uid, "_int.timed_out"));
+                    _expirationTimerHandle = Object.World.StartTimer(Duration.Value, TimeUnit.RealSeconds, TimerCompletionData.FromEventAndTarget(Object.Uid, "_int.timed_out"));
                 }
             }
         }

@@ -201,7 +201,7 @@ public sealed class WorldData
     /// Gets the world time, in real time seconds or in game time hours.
     /// </summary>
     public float GetTime(ylands.TimeUnit unit) {
-        return unit == ylands.TimeUnit.RealTime ? RealTimeSeconds : GameTimeHours;
+        return unit == ylands.TimeUnit.RealSeconds ? RealTimeSeconds : GameTimeHours;
     }
 
     /// <summary>
@@ -573,7 +573,7 @@ public sealed class WorldData
 
         float priority = 0f;
         int internalHandle = 0;
-        if (timeUnit == TimeUnit.GameTime)
+        if (timeUnit == TimeUnit.GameHours)
         {
             // Game time durations are in hours and queue priorities are in seconds: 2 hours
             // starting at GameTimeSeconds 30 gives priority 7230.
@@ -657,7 +657,7 @@ public sealed class WorldData
         if (handle.Value > 0)
         {
             // game time
-            timeUnit = TimeUnit.GameTime; 
+            timeUnit = TimeUnit.GameHours; 
             success = _gameTimeTimers.TryGetElementData(handle.Value, out priority, out data);
             // Converts the stored seconds back to game hours so the value matches the StartTimer
             // unit. If the lookup fails, this is computed from whatever priority the queue
@@ -668,7 +668,7 @@ public sealed class WorldData
         else if (handle.Value < 0)
         {
             // real time
-            timeUnit = TimeUnit.RealTime;
+            timeUnit = TimeUnit.RealSeconds;
             success = _realTimeTimers.TryGetElementData(~handle.Value, out priority, out data);
             remainingTime = priority - RealTimeSeconds;
             return success;
@@ -676,7 +676,7 @@ public sealed class WorldData
                 
         // e.g. invalid handle
         remainingTime = 0f;
-        timeUnit = TimeUnit.GameTime;
+        timeUnit = TimeUnit.GameHours;
         data = new TimerCompletionData();
         return false;
     }
