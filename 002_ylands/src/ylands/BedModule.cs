@@ -15,15 +15,15 @@ namespace ylands
 		public class Facet : EntityPrototypeFacet
 		{
 			/// <summary>
-			/// LieNormal is compared against K.Anim.LieOnGround to tell a bed from a ground-style
+			/// LieNormal is compared against AnimatorNameHash.Sleep to tell a bed from a ground-style
 			/// lying spot when choosing the lying position.
 			/// </summary>
-			public AnimatorNameHash LieNormal = K.Anim.LieOnBed0;
+			public AnimatorNameHash LieNormal = AnimatorNameHash.Bed;
 			
 			/// <summary>
 			/// When LieMirrored equals LieNormal, the mirrored animator bool is never set.
 			/// </summary>
-			public AnimatorNameHash LieMirrored = K.Anim.LieOnBed1;
+			public AnimatorNameHash LieMirrored = AnimatorNameHash.BedMirrored;
 			
 			public override void SetupInstance(Entity newObject)
 			{
@@ -274,7 +274,7 @@ namespace ylands
 			var facet = Entity.Prototype.GetFacet<Facet>();
 			// For beds the player lies lengthwise from whichever end, 0.65 units along the local
 			// right axis, is nearer; the far end turns the pose by 180 degrees.
-			if (facet.LieNormal != K.Anim.LieOnGround) { // it's a bed
+			if (facet.LieNormal != AnimatorNameHash.Sleep) { // it's a bed
 				var endA = beginning + Entity.Transform.right * 0.65f;
 				var endB = beginning - Entity.Transform.right * 0.65f;
 				if ((player.EGlobalPosition - endA).sqrMagnitude < (player.EGlobalPosition - endB).sqrMagnitude) {

@@ -78,7 +78,7 @@ namespace ylands
             // it by string, so the parameter is written twice on every call.
             if (loop_id == "ShootingBow")
             {
-                SetBoolParam(AnimatorNames.ShootingBow, enabled);
+                SetBoolParam(AnimatorNameHash.ShootingBow, enabled);
             }
         }
 
@@ -133,7 +133,7 @@ namespace ylands
             // wrong moment.
             if (current != MotionType.WALK)
             {
-                Animator.ResetTrigger(AnimatorNames.Landed);
+                Animator.ResetTrigger(AnimatorNameHash.Landed);
             }
 
             // landing
@@ -145,7 +145,7 @@ namespace ylands
                 }
             }
 
-            SetBoolParam(AnimatorNames.IsSwimming, current == MotionType.SWIM);
+            SetBoolParam(AnimatorNameHash.IsSwimming, current == MotionType.SWIM);
 
             UpdateFallingAnimation(current == MotionType.FREE_FALL);
             UpdateFlyingAnimation(current == MotionType.FLY);
@@ -329,7 +329,7 @@ namespace ylands
         public void PlayRandomHitAnim()
         {
             // Range(0, 2) with int arguments excludes the upper bound, so the result is 0 or 1.
-            SetIntParam(AnimatorNames.HitAnimType, UnityEngine.Random.Range(0, 2));
+            SetIntParam(AnimatorNameHash.HitAnimType, UnityEngine.Random.Range(0, 2));
             ToggleAnimationLoop("HitMe", true);
         }
 
@@ -366,23 +366,23 @@ namespace ylands
         public void OnMishapEnd()
         {
             _attachedPlayer.OnAnimationEvent(_attachedPlayer, "OnMishapEnd");
-            SetFloatParam(AnimatorNames.StateOverride, 0);
+            SetFloatParam(AnimatorNameHash.StateOverride, 0);
         }
 
         public void OnBrakeEnd()
         {
             _attachedPlayer.OnAnimationEvent(_attachedPlayer, "OnBrakeEnd");
-            SetBoolParam(AnimatorNames.Braking, false);
+            SetBoolParam(AnimatorNameHash.Braking, false);
         }
 
         static AnimatorNameHash[] _emoteToParameter = new AnimatorNameHash[]
         {
-            AnimatorNames.Emote01,
-            AnimatorNames.Emote02,
-            AnimatorNames.Emote03,
-            AnimatorNames.Emote04,
-            AnimatorNames.Emote05,
-            AnimatorNames.Emote06,
+            AnimatorNameHash.Emote01,
+            AnimatorNameHash.Emote02,
+            AnimatorNameHash.Emote03,
+            AnimatorNameHash.Emote04,
+            AnimatorNameHash.Emote05,
+            AnimatorNameHash.Emote06,
         };
 
         static AnimatorNameHash GetEmoteName(PlayerEmote emote)
@@ -437,9 +437,9 @@ namespace ylands
             float speed = CurrentMotionSpeed;
             Vector2 motionVelocity = CurrentMotionFlatVelocity;
 
-            SetFloatParam(AnimatorNames.Speed, speed);
-            SetFloatParam(AnimatorNames.DirVertical, motionVelocity.y);
-            SetFloatParam(AnimatorNames.DirHorizontal, motionVelocity.x);
+            SetFloatParam(AnimatorNameHash.Speed, speed);
+            SetFloatParam(AnimatorNameHash.DirVertical, motionVelocity.y);
+            SetFloatParam(AnimatorNameHash.DirHorizontal, motionVelocity.x);
 
             // A dead zone of 0.1 on each axis keeps small velocity noise from switching the
             // direction bools.
@@ -458,10 +458,10 @@ namespace ylands
             dirHorizontalLeft = dirHorizontalLeft && !(dirForwards || dirBackwards);
             dirHorizontalRight = dirHorizontalRight && !(dirForwards || dirBackwards);
 
-            SetBoolParam(AnimatorNames.DirForwards, dirForwards);
-            SetBoolParam(AnimatorNames.DirBackwards, dirBackwards);
-            SetBoolParam(AnimatorNames.DirHorizontalLeft, dirHorizontalLeft);
-            SetBoolParam(AnimatorNames.DirHorizontalRight, dirHorizontalRight);
+            SetBoolParam(AnimatorNameHash.DirForwards, dirForwards);
+            SetBoolParam(AnimatorNameHash.DirBackwards, dirBackwards);
+            SetBoolParam(AnimatorNameHash.DirHorizontalLeft, dirHorizontalLeft);
+            SetBoolParam(AnimatorNameHash.DirHorizontalRight, dirHorizontalRight);
 
             if (_emoteIsActive)
             {
@@ -496,7 +496,7 @@ namespace ylands
             if (param != _lastWeatherParam)
             {
                 _lastWeatherParam = param;
-                SetFloatParam(AnimatorNames.StormOrFlooded, param);
+                SetFloatParam(AnimatorNameHash.StormOrFlooded, param);
             }
         }
 
@@ -509,11 +509,11 @@ namespace ylands
 
             if (isSwimming || isFalling)
             {
-                if (!Animator.GetBool(AnimatorNames.Landed))
+                if (!Animator.GetBool(AnimatorNameHash.Landed))
                 {
                     if (isSwimming)
                     {
-                        SetTrigger(AnimatorNames.Landed);
+                        SetTrigger(AnimatorNameHash.Landed);
                     }
                     else if (_attachedPlayer.Motion.Velocity.y <= 0)
                     {
@@ -530,7 +530,7 @@ namespace ylands
                         {
                             if (hit.distance <= kLandingHeight)
                             {
-                                SetTrigger(AnimatorNames.Landed);
+                                SetTrigger(AnimatorNameHash.Landed);
                             }
                         }
                     }
@@ -566,7 +566,7 @@ namespace ylands
             }
             if (bFalling)
             {
-                float speed = Animator.GetFloat(AnimatorNames.Speed);
+                float speed = Animator.GetFloat(AnimatorNameHash.Speed);
                 // When almost stationary in the air, the hips layer is switched off and LateUpdate
                 // is stopped from switching it back on.
                 if (speed < 0.1f)
@@ -575,13 +575,13 @@ namespace ylands
                     _revertHipsMoverWeight = true;
                 }
             }
-            SetBoolParam(AnimatorNames.Falling, bFalling);
+            SetBoolParam(AnimatorNameHash.Falling, bFalling);
         }
 
         void TryToCancelEmote()
         {
-            if (Animator.GetBool(AnimatorNames.DirForwards) || Animator.GetBool(AnimatorNames.DirBackwards) || Animator.GetBool(AnimatorNames.DirHorizontalLeft) || Animator.GetBool(AnimatorNames.DirHorizontalRight) ||
-                Animator.GetBool(AnimatorNames.ShootingBow) || Animator.GetBool(AnimatorNames.IsSwimming) || Animator.GetBool(AnimatorNames.Falling) || Animator.GetBool(AnimatorNames.IsFlying) || Animator.GetBool(AnimatorNames.IsFlyingFlyingSkill))
+            if (Animator.GetBool(AnimatorNameHash.DirForwards) || Animator.GetBool(AnimatorNameHash.DirBackwards) || Animator.GetBool(AnimatorNameHash.DirHorizontalLeft) || Animator.GetBool(AnimatorNameHash.DirHorizontalRight) ||
+                Animator.GetBool(AnimatorNameHash.ShootingBow) || Animator.GetBool(AnimatorNameHash.IsSwimming) || Animator.GetBool(AnimatorNameHash.Falling) || Animator.GetBool(AnimatorNameHash.IsFlying) || Animator.GetBool(AnimatorNameHash.IsFlyingFlyingSkill))
             {
                 CancelEmote();
             }
@@ -601,7 +601,7 @@ namespace ylands
 
             if (bFlying)
             {
-                float speed = Animator.GetFloat(AnimatorNames.Speed);
+                float speed = Animator.GetFloat(AnimatorNameHash.Speed);
                 if (speed < 0.1f)
                 {
                     Animator.SetLayerWeight(_hipsMoverLayerId, 0f);
@@ -614,7 +614,7 @@ namespace ylands
         {
             if (_attachedPlayer.IsMounted())
             {
-                float speed = Animator.GetFloat(AnimatorNames.Speed);
+                float speed = Animator.GetFloat(AnimatorNameHash.Speed);
                 if (speed < 0.1f)
                 {
                     Animator.SetLayerWeight(_hipsMoverLayerId, 0f);
@@ -631,8 +631,8 @@ namespace ylands
         {
             try
             {
-                SetBoolParam(AnimatorNames.IsFlying, playerAttributeFlyingValue <= 0 && bFlying);
-                SetBoolParam(AnimatorNames.IsFlyingFlyingSkill, playerAttributeFlyingValue > 0 && bFlying);
+                SetBoolParam(AnimatorNameHash.IsFlying, playerAttributeFlyingValue <= 0 && bFlying);
+                SetBoolParam(AnimatorNameHash.IsFlyingFlyingSkill, playerAttributeFlyingValue > 0 && bFlying);
             }
             catch (Exception ex)
             {
@@ -642,8 +642,8 @@ namespace ylands
 
         public void EnableFpsCameraAnimations(bool fps)
         {
-            SetBoolParam(AnimatorNames.FPSCamAttached, fps);
-            SetFloatParam(AnimatorNames.FPSMode, fps ? 1f : 0f);
+            SetBoolParam(AnimatorNameHash.FPSCamAttached, fps);
+            SetFloatParam(AnimatorNameHash.FPSMode, fps ? 1f : 0f);
         }
 
         /// <summary>
@@ -681,8 +681,8 @@ namespace ylands
 
         public void SetJump()
         {
-            SetIntParam(AnimatorNames.JumpAnimType, UnityEngine.Random.Range(0, 2));
-            SetTrigger(AnimatorNames.Jump);
+            SetIntParam(AnimatorNameHash.JumpAnimType, UnityEngine.Random.Range(0, 2));
+            SetTrigger(AnimatorNameHash.Jump);
             Animator.SetLayerWeight(_hipsMoverLayerId, 0f);
             _revertHipsMoverWeight = true;
         }
@@ -754,8 +754,8 @@ namespace ylands
         public void Melee(int animation = -1)
         {
             animation = animation >= 0 ? animation : UnityEngine.Random.Range(0, kMeleeAttackVariations);
-            SetIntParam(AnimatorNames.MeleeIndex, animation);
-            SetTrigger(AnimatorNames.Melee);
+            SetIntParam(AnimatorNameHash.MeleeIndex, animation);
+            SetTrigger(AnimatorNameHash.Melee);
 
             if (_emoteIsActive)
             {
@@ -765,13 +765,13 @@ namespace ylands
 
         public MeleeAttackAnimationType MeleeAnimationType
         {
-            get { return (MeleeAttackAnimationType)Animator.GetInteger(AnimatorNames.MeleeType); }
-            private set { SetIntParam(AnimatorNames.MeleeType, (int)value); }
+            get { return (MeleeAttackAnimationType)Animator.GetInteger(AnimatorNameHash.MeleeType); }
+            private set { SetIntParam(AnimatorNameHash.MeleeType, (int)value); }
         }
 
         private void SynchronizeMeleeAnimationTypeWithWeapon(Item activeItem)
         {
-            SetFloatParam(AnimatorNames.ActiveItem, activeItem == null ? 0 : 1);
+            SetFloatParam(AnimatorNameHash.ActiveItem, activeItem == null ? 0 : 1);
 
             MeleeAttackAnimationType animType = MeleeAttackAnimationType.Default;
 
@@ -958,14 +958,14 @@ namespace ylands
             }
             if (g.IsClient && !_attachedPlayer.IsLocal)
             {
-                SetIntParam(AnimatorNames.MeleeIndex, UnityEngine.Random.Range(0, kMeleeAttackVariations));
+                SetIntParam(AnimatorNameHash.MeleeIndex, UnityEngine.Random.Range(0, kMeleeAttackVariations));
             }
 
             // Unless something has frozen it, the hips layer is fully on when nearly stationary
             // (speed < 0.1) and off when moving.
             if (!_revertHipsMoverWeight)
             {
-                float speed = Animator.GetFloat(AnimatorNames.Speed);
+                float speed = Animator.GetFloat(AnimatorNameHash.Speed);
                 if (speed < 0.1f)
                 {
                     Animator.SetLayerWeight(_hipsMoverLayerId, 1f);

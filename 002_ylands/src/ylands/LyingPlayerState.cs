@@ -15,11 +15,11 @@ namespace ylands
 		{
 			script.Controller.enabled = !moveIn;
 			script.ModelSpecification.LyingOnGroundCollider.SetActive(moveIn);
-			script.Animations.Animator.SetBool(K.Anim.LieOnGround, moveIn);
+			script.Animations.Animator.SetBool(AnimatorNameHash.Sleep, moveIn);
 			// Clears sitting so switching straight from sitting to lying does not leave both
 			// animator bools on.
 			if(moveIn)
-				script.Animations.Animator.SetBool(K.Anim.SitDown, false);
+				script.Animations.Animator.SetBool(AnimatorNameHash.Sit, false);
 		}
 
 		public override float OutTransitionTime => 2;

@@ -299,7 +299,7 @@ namespace ylands
 				resident.Script.Controller.enabled = !enter;
 				resident.Script.ModelSpecification.SittingOnChairCollider.SetActive(enter);
 				var animator = resident.Script.Animations.Animator;
-				animator.SetBool(K.Anim.SitOnChair, enter);
+				animator.SetBool(AnimatorNameHash.Chair, enter);
 
 				// Read after the visuals change, so on leave the entry must still be in
 				// _residents; Leave removes it only afterwards.

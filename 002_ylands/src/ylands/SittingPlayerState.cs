@@ -15,10 +15,10 @@ namespace ylands
 		{
 			script.Controller.enabled = !moveIn;
 			script.ModelSpecification.SittingOnGroundCollider.SetActive(moveIn);
-			script.Animations.Animator.SetBool(K.Anim.SitDown, moveIn);
+			script.Animations.Animator.SetBool(AnimatorNameHash.Sit, moveIn);
 			// Clears lying so moving from lying to sitting leaves only one ground pose active.
 			if(moveIn)
-				script.Animations.Animator.SetBool(K.Anim.LieOnGround, false);
+				script.Animations.Animator.SetBool(AnimatorNameHash.Sleep, false);
 		}
 
 		public override float OutTransitionTime => 1.4f;
