@@ -126,10 +126,5 @@ namespace ylands
                 return button.Value.ToString();
             return AsKeyCode().ToString();
         }
-
-        public override string ToString()
-        {
-            return GetRepName();
-        }
     }
 }

@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using ylands;
-using EntityPropertyAddress = ylands.entity.EntityPropertyAddress;
 
 namespace ylands
 {

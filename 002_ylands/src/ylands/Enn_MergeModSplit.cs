@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using ylands.persistence;
-using EntityPropertyAddress = ylands.entity.EntityPropertyAddress;
 
 namespace ylands
 {

@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using ylands;
-using EntityPropertyAddress = ylands.entity.EntityPropertyAddress;
 
 namespace ylands
 {

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using ylands;
-using EntityPropertyAddress = ylands.entity.EntityPropertyAddress;
 using Random = System.Random;
 using Type = System.Type;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using ylands;
-using EntityPropertyAddress = ylands.entity.EntityPropertyAddress;
 
 namespace ylands
 {
