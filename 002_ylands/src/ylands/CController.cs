@@ -599,7 +599,7 @@ namespace ylands
 						break;
 
 					case HotbarSlotContentType.RECIPE:
-						g.Placer.Enable( new CraftInPlaceBusinessLogic( slot.Recipe, g.Placer.BuildInGrid ));
+						g.Placer.Enable( new CraftInPlaceBusinessLogic( slot.Recipe, true ));
 						break;
 
 					case HotbarSlotContentType.EMPTY: 

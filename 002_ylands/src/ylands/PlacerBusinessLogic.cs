@@ -37,6 +37,17 @@ namespace ylands
 	
 		
 		/// <summary>
+		/// Grid where the preview snaps to the grid; otherwise the object falls to the ground
+		/// unless it may hang in the air or needs water.
+		/// </summary>
+		protected PlacingMode GetPlacingMode()
+		{
+			if (Placer.CanPlaceGrid)
+				return PlacingMode.Grid;
+			return CanHangInTheAir || !Placer.ShouldFall ? PlacingMode.Free : PlacingMode.FreeWithFall;
+		}
+
+		/// <summary>
 		/// Returns whether the placer should be disabled. Gets called after every placement.
 		/// </summary>
 		public virtual bool ShouldCancelPlacingMode()
