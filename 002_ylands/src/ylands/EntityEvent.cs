@@ -23,6 +23,7 @@ namespace ylands {
 		public const string INCOMING_DAMAGE = "_int.damage";
 		public const string TIMED_OUT = "_int.timed_out";
 		public const string DISINTEGRATE = "_int.disintegrate";
+		public const string PROPERTY_CHANGED = "_int.propertyChanged";
 
 		// editor properties
 		public string InternalName = string.Empty;

@@ -131,7 +131,7 @@ namespace ylands
       {
         switch (evtName)
         {
-          case EntityEventNames.EVENT_DAMAGE_RECEIVED:
+          case EntityEvent.INCOMING_DAMAGE:
             var damageInstance = (DamageInstance) evtData;
             // Only slashing hits from actors leave a mark.
             if (damageInstance.Cause == DamageCause.HIT_BY_ACTOR &&
@@ -141,7 +141,7 @@ namespace ylands
               scriptAspect.AddSlashDecal(damageInstance.Source);
             }
             break;
-          case EntityEventNames.EVENT_PROPERTY_CHANGED:
+          case EntityEvent.PROPERTY_CHANGED:
             var changes = (WuEntityPropertyChange)evtData;
             if (changes.HasPropertyChanged((int)PropertyAspect.Properties.HP))
             {
