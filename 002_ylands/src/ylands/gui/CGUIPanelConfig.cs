@@ -368,7 +368,7 @@ namespace ylands.gui
             g.PanelManager.ShowPanel( gameOverviewPanel );
             
             // show default
-            gameOverviewPanel.GameVisibility = (defaultSettings.mNetworkVisibility == EGameVisibility.PRIVATE) ? CGUIPanelGameOverview.EVisibility.PRIVATE : CGUIPanelGameOverview.EVisibility.PUBLIC;
+            gameOverviewPanel.GameVisibility = (defaultSettings.mNetworkVisibility == NetworkGameVisibility.NONE) ? CGUIPanelGameOverview.EVisibility.OFFLINE : CGUIPanelGameOverview.EVisibility.ONLINE_ALL;
             gameOverviewPanel.TotalPlayersMax = defaultSettings.mMaxConcurrentPlayers;
             gameOverviewPanel.m_VisibilityDrop.interactable = true;
 

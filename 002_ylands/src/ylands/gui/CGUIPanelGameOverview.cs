@@ -55,14 +55,14 @@ namespace ylands.gui
         }
 
         /// <summary>
-        /// Only OFFLINE maps to PRIVATE. Both online choices, including friends only, map to
-        /// PUBLIC.
+        /// Only OFFLINE maps to NONE. Both online choices, including friends only, map to
+        /// LAN_AND_INTERNET.
         /// </summary>
         public static NetworkGameVisibility TranslateGameVisibility(EVisibility vis)
         {
             return vis == EVisibility.OFFLINE 
-                ? NetworkGameVisibility.PRIVATE 
-                : NetworkGameVisibility.PUBLIC;
+                ? NetworkGameVisibility.NONE 
+                : NetworkGameVisibility.LAN_AND_INTERNET;
         }
 
         /// <summary>

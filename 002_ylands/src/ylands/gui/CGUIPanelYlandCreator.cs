@@ -182,22 +182,22 @@ namespace ylands.gui
 		{
 			if (m_StoredSize == null)
 			{
-				m_StoredSize = GameConfig.FindOrCreateVariable("general.lastYCreated.size", 0.75f, ConfigVariableFlags.StoreInUserProfile);
-				m_StoredHeight = GameConfig.FindOrCreateVariable("general.lastYCreated.height", 3.0f, ConfigVariableFlags.StoreInUserProfile);
-				m_StoredRandomEncounters = GameConfig.FindOrCreateVariable("general.lastYCreated.randomEncounters", 1, ConfigVariableFlags.StoreInUserProfile);
-				m_StoredLandCount = GameConfig.FindOrCreateVariable("general.lastYCreated.landCount", 1, ConfigVariableFlags.StoreInUserProfile);
+				m_StoredSize = GameConfig.FindOrCreateVariable("general.lastYCreated.size", 0.75f, ConfigVariableFlags.SaveToUserConfig);
+				m_StoredHeight = GameConfig.FindOrCreateVariable("general.lastYCreated.height", 3.0f, ConfigVariableFlags.SaveToUserConfig);
+				m_StoredRandomEncounters = GameConfig.FindOrCreateVariable("general.lastYCreated.randomEncounters", 1, ConfigVariableFlags.SaveToUserConfig);
+				m_StoredLandCount = GameConfig.FindOrCreateVariable("general.lastYCreated.landCount", 1, ConfigVariableFlags.SaveToUserConfig);
 
-				m_StoredYlandName = GameConfig.FindOrCreateVariable("general.yCreating.nsaame", string.Empty, ConfigVariableFlags.StoreInUserProfile);
-				m_StoredLat = GameConfig.FindOrCreateVariable("general.lastYCreated.latitude", 0f, ConfigVariableFlags.StoreInUserProfile);
-				m_StoredLong = GameConfig.FindOrCreateVariable("general.lastYCreated.longitude", -16f, ConfigVariableFlags.StoreInUserProfile);
-				m_StoredBiomeAreaID = GameConfig.FindOrCreateVariable("general.lastYCreated.biomeAreaID", (int)BaseLocationType.Hills, ConfigVariableFlags.StoreInUserProfile);
-				m_StoredYlandDate = GameConfig.FindOrCreateVariable("general.yCreating.datetime", DEFAULT_DATETIME, ConfigVariableFlags.StoreInUserProfile);
+				m_StoredYlandName = GameConfig.FindOrCreateVariable("general.yCreating.nsaame", string.Empty, ConfigVariableFlags.SaveToUserConfig);
+				m_StoredLat = GameConfig.FindOrCreateVariable("general.lastYCreated.latitude", 0f, ConfigVariableFlags.SaveToUserConfig);
+				m_StoredLong = GameConfig.FindOrCreateVariable("general.lastYCreated.longitude", -16f, ConfigVariableFlags.SaveToUserConfig);
+				m_StoredBiomeAreaID = GameConfig.FindOrCreateVariable("general.lastYCreated.biomeAreaID", (int)BaseLocationType.Hills, ConfigVariableFlags.SaveToUserConfig);
+				m_StoredYlandDate = GameConfig.FindOrCreateVariable("general.yCreating.datetime", DEFAULT_DATETIME, ConfigVariableFlags.SaveToUserConfig);
 				// Defaults to the first landscape that is not explore-only, matching the filter
 				// used to fill the dropdown; the First call throws if every landscape is
 				// explore-only.
-				m_StoredLandscapeDefinition = GameConfig.FindOrCreateVariable("general.yCreating.landscapeDef", g.DB.Landscapes.First(x => !x.OnlyInExplore).ID.m_Id, ConfigVariableFlags.StoreInUserProfile);
-				m_StoredSeed = GameConfig.FindOrCreateVariable("general.yCreating.seed", string.Empty, ConfigVariableFlags.StoreInUserProfile);
-				m_StoredGameTimeScale = GameConfig.FindOrCreateVariable("general.yCreating.gameTimeScale", GAME_TIME_SPEED_MAX, ConfigVariableFlags.StoreInUserProfile);
+				m_StoredLandscapeDefinition = GameConfig.FindOrCreateVariable("general.yCreating.landscapeDef", g.DB.Landscapes.First(x => !x.OnlyInExplore).ID.m_Id, ConfigVariableFlags.SaveToUserConfig);
+				m_StoredSeed = GameConfig.FindOrCreateVariable("general.yCreating.seed", string.Empty, ConfigVariableFlags.SaveToUserConfig);
+				m_StoredGameTimeScale = GameConfig.FindOrCreateVariable("general.yCreating.gameTimeScale", GAME_TIME_SPEED_MAX, ConfigVariableFlags.SaveToUserConfig);
 			}
 		}
 

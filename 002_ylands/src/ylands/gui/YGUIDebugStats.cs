@@ -41,25 +41,25 @@ namespace ylands.gui
             {
                 yield return YieldersUtil.WaitForSeconds(0.25f);
 
-                StatisticValue hpVal = g.Player.GetStateValue(StateType.HP);
+                StatisticValue hpVal = g.Player.GetStateValue(YUnitState.BODY_HP);
                 // fillAmount is current/max; for example 50 of 200 gives 0.25. Only the current
                 // value is cut to an integer in the text.
                 m_SliderImageHealth.fillAmount = hpVal.Current /hpVal.Max;
                 m_ValTextHealth.text = ((int)hpVal.Current) + " / " + hpVal.Max;
 
-                StatisticValue hungerVal = g.Player.GetStateValue(StateType.Hunger);
+                StatisticValue hungerVal = g.Player.GetStateValue(YUnitState.HUNGER);
                 m_SliderImageHunger.fillAmount = hungerVal.Current / hungerVal.Max;
                 m_ValTextHunger.text = ((int)hungerVal.Current) + " / " + hungerVal.Max;
 
-                StatisticValue coldVal = g.Player.GetStateValue(StateType.Cold);
+                StatisticValue coldVal = g.Player.GetStateValue(YUnitState.HYPOTHERMIA);
                 m_SliderImageCold.fillAmount = coldVal.Current / coldVal.Max;
                 m_ValTextCold.text = ((int)coldVal.Current) + " / " + coldVal.Max;
 
-                StatisticValue warmthVal = g.Player.GetStateValue(StateType.Warmth);
+                StatisticValue warmthVal = g.Player.GetStateValue(YUnitState.OVERHEAT);
                 m_SliderImageWarmth.fillAmount = warmthVal.Current / warmthVal.Max;
                 m_ValTextWarmth.text = ((int)warmthVal.Current) + " / " + warmthVal.Max;
 
-                StatisticValue oxygenVal = g.Player.GetStateValue(StateType.Oxygen);
+                StatisticValue oxygenVal = g.Player.GetStateValue(YUnitState.SUFFOCATION);
                 m_SliderImageOxygen.fillAmount = oxygenVal.Current / oxygenVal.Max;
                 m_ValTextOxygen.text = ((int)oxygenVal.Current) + " / " + oxygenVal.Max;
             }

@@ -444,7 +444,7 @@ namespace ylands.gui
 
             // State indices follow the button setup: vertical mode Up is 0, coordinate space World
             // is 0, snapping on is 1, camera collision on is 0.
-            m_ButtonVerticalMode.SetState(g.Editor.CurrentVerticalMode == RaycastVerticalMode.Up ? 0 : 1);
+            m_ButtonVerticalMode.SetState(g.Editor.CurrentVerticalMode == VerticalMode.SurfaceLevel ? 0 : 1);
             m_ButtonCoordinateSpace.SetState(g.Editor.SelectionWidgetCoordinateSystem == CoordinateSystem.World ? 0 : 1);
             m_ButtonSnapping.SetState(g.Editor.SurfaceSnappingEnabled ? 1 : 0);
             m_ButtonObjectSnapping.SetState(g.Editor.ObjectSnappingEnabled ? 1 : 0);

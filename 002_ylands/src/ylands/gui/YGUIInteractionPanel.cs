@@ -309,7 +309,7 @@ namespace ylands.gui
         void OnUpgradeModSelf(CmdWorkstationUpgradeMod.Response respose)
         {
             LanguageManager langManager = LanguageManager.Instance;
-            if (respose.Result == CmdResult.Success)
+            if (respose.Result == CmdWorkstationUpgradeMod.RC.OK)
             {
                 Item item = respose.Command.IssuerLocalItem;
                 if (item != null)

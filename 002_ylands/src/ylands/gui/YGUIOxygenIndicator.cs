@@ -88,7 +88,7 @@ namespace ylands.gui
         {
             while (true)
             {
-                var oxygenVal = _player.GetStateValue(StatisticType.OXYGEN);
+                var oxygenVal = _player.GetStateValue(YUnitState.SUFFOCATION);
 
                 // The bar is hidden while oxygen is full, so it only appears once oxygen starts to
                 // drop. A zero Max would make this ratio NaN or infinite.

@@ -20,9 +20,9 @@ namespace ylands.gui
         /// </summary>
         private void OnEnable()
         {
-            Eventail.LocalOnly<WuInventoryAdd>.Subscriptions += OnInvItemAdded;
-            Eventail.LocalOnly<WuItemCountChange>.Subscriptions += OnInvItemCountChanged;
-            Eventail.LocalOnly<WuInventoryRemove>.Subscriptions += OnInvItemRemoved;
+            LocalOnly<WuInventoryAdd>.Subscriptions += OnInvItemAdded;
+            LocalOnly<WuItemCountChange>.Subscriptions += OnInvItemCountChanged;
+            LocalOnly<WuInventoryRemove>.Subscriptions += OnInvItemRemoved;
         }
 
         /// <summary>
@@ -31,9 +31,9 @@ namespace ylands.gui
         /// </summary>
         private void OnDisable()
         {
-            Eventail.LocalOnly<WuInventoryAdd>.Subscriptions -= OnInvItemAdded;
-            Eventail.LocalOnly<WuItemCountChange>.Subscriptions -= OnInvItemCountChanged;
-            Eventail.LocalOnly<WuInventoryRemove>.Subscriptions -= OnInvItemRemoved;
+            LocalOnly<WuInventoryAdd>.Subscriptions -= OnInvItemAdded;
+            LocalOnly<WuItemCountChange>.Subscriptions -= OnInvItemCountChanged;
+            LocalOnly<WuInventoryRemove>.Subscriptions -= OnInvItemRemoved;
         }
         #endregion
 

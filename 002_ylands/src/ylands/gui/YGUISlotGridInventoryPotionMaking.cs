@@ -15,9 +15,9 @@ namespace ylands.gui
 
         private void OnEnable()
         {
-            Eventail.LocalOnly<WuInventoryAdd>.Subscriptions += OnInvItemAdded;
-            Eventail.LocalOnly<WuItemCountChange>.Subscriptions += OnInvItemCountChanged;
-            Eventail.LocalOnly<WuInventoryRemove>.Subscriptions += OnInvItemRemoved;
+            LocalOnly<WuInventoryAdd>.Subscriptions += OnInvItemAdded;
+            LocalOnly<WuItemCountChange>.Subscriptions += OnInvItemCountChanged;
+            LocalOnly<WuInventoryRemove>.Subscriptions += OnInvItemRemoved;
             // A colour change alters how an item looks without any add, remove or count event, so
             // it needs its own refresh.
             LocalCallbacks.OnPlayerItemColorChange += OnLocalItemColorChanged;
@@ -25,9 +25,9 @@ namespace ylands.gui
 
         private void OnDisable()
         {
-            Eventail.LocalOnly<WuInventoryAdd>.Subscriptions -= OnInvItemAdded;
-            Eventail.LocalOnly<WuItemCountChange>.Subscriptions -= OnInvItemCountChanged;
-            Eventail.LocalOnly<WuInventoryRemove>.Subscriptions -= OnInvItemRemoved;
+            LocalOnly<WuInventoryAdd>.Subscriptions -= OnInvItemAdded;
+            LocalOnly<WuItemCountChange>.Subscriptions -= OnInvItemCountChanged;
+            LocalOnly<WuInventoryRemove>.Subscriptions -= OnInvItemRemoved;
             LocalCallbacks.OnPlayerItemColorChange -= OnLocalItemColorChanged;
         }
         #endregion

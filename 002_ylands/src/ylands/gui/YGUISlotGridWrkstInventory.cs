@@ -18,16 +18,16 @@ namespace ylands.gui
 
         private void OnEnable()
         {
-            Eventail.LocalOnly<WuInventoryAdd>.Subscriptions += OnInvItemAdded;
-            Eventail.LocalOnly<WuItemCountChange>.Subscriptions += OnInvItemCountChanged;
-            Eventail.LocalOnly<WuInventoryRemove>.Subscriptions += OnInvItemRemoved;
+            LocalOnly<WuInventoryAdd>.Subscriptions += OnInvItemAdded;
+            LocalOnly<WuItemCountChange>.Subscriptions += OnInvItemCountChanged;
+            LocalOnly<WuInventoryRemove>.Subscriptions += OnInvItemRemoved;
         }
 
         private void OnDisable()
         {
-            Eventail.LocalOnly<WuInventoryAdd>.Subscriptions -= OnInvItemAdded;
-            Eventail.LocalOnly<WuItemCountChange>.Subscriptions -= OnInvItemCountChanged;
-            Eventail.LocalOnly<WuInventoryRemove>.Subscriptions -= OnInvItemRemoved;
+            LocalOnly<WuInventoryAdd>.Subscriptions -= OnInvItemAdded;
+            LocalOnly<WuItemCountChange>.Subscriptions -= OnInvItemCountChanged;
+            LocalOnly<WuInventoryRemove>.Subscriptions -= OnInvItemRemoved;
         }
         #endregion
 

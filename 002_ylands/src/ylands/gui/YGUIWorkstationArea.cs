@@ -150,11 +150,11 @@ namespace ylands.gui
                 return;
             }
 
-            CPlayerPanel charPanel = g.CharPanel;
+            YGUICharPanel charPanel = g.CharPanel;
 
-            // In build mode the improvement grid is always shown at full alpha. Outside it, the
-            // grid is only dimmed (alpha 0.15) while nothing is installed.
-            if (charPanel.CurrentMode != CPlayerPanel.EMode.BUILD && !IsAnyImprovementInstalled())
+            // In the catalog (build) mode the improvement grid is always shown at full alpha.
+            // Outside it, the grid is only dimmed (alpha 0.15) while nothing is installed.
+            if (charPanel.CurrentMode != YGUICharPanel.EMode.CATALOG && !IsAnyImprovementInstalled())
             {
                 m_ImprovsCanvasGroup.alpha = 0.15f;
                 m_ImprovsHintText.enabled = true;
@@ -274,7 +274,7 @@ namespace ylands.gui
         {
             LanguageManager langM = LanguageManager.Instance;
 
-            if (respose.Result == CmdWorkstationUpgradeMod.EResult.Success)
+            if (respose.Result == CmdWorkstationUpgradeMod.RC.OK)
             {
                 Item upgradeItem = respose.Command.IssuerLocalItem;
                 if (upgradeItem != null)
