@@ -301,7 +301,7 @@ namespace ylands.gui {
             string[] lines = feedbackEmail.text.Split(seperator, StringSplitOptions.None);
             string sender = lines[0];
             string password = lines[1];
-            var smtpClient = new SmtpClient("smtp.gmail.com") {
+            var smtpClient = new SmtpClient(CvarFeedbackSmtpServer.Value) {
                 Port = 587,
                 DeliveryMethod = SmtpDeliveryMethod.Network,
                 UseDefaultCredentials = false,
