@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
-using ylands.gui.panel;
 using ylands.gui;
 using UnityEngine;
 using UnityEngine.UI;
