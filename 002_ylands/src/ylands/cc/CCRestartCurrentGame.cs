@@ -35,7 +35,7 @@ namespace ylands.cc
 			ScenarioSaveData saveData = g.Saves.GetScenarioSaveData(scenarioSettings);
 			ScenarioWorld scenarioWorld = saveData.LoadScenarioWorld();
 			// An empty world source has no exact yland to rebuild from.
-			if (scenarioWorld.YlandDataType == ScenarioSettings.WorldSourceType.EMPTY)
+			if (scenarioWorld.YlandDataType == ScenarioWorld.DataType.NONE)
 			{
 				throw new Exception("only use with exact ylands");
 			}

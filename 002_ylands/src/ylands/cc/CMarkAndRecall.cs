@@ -38,9 +38,5 @@ namespace ylands.cc
 				context.Instigator.DoMaybeLongMove(mark + Vector3.up * 0.2f, () => { });
 			}
 		}
-
-		public override void Process(ExecutionContext c) 
-		{
-		}
 	}
 }

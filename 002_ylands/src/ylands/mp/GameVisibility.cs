@@ -33,7 +33,7 @@ namespace ylands.mp
                 // Also recomputes the full-server hide flag and re-sends host info.
                 FlagHostInfoDirty();
                 // Drop all connections when the lobby is hidden.
-                if (_visibility == NetworkGameVisibility.NOBODY)
+                if (_visibility == NetworkGameVisibility.NONE)
                 {
                     Server.Instance.DropAllConnections();
                 }

@@ -143,12 +143,12 @@ namespace ylands.mp
 
             ServerToClientConnection conn = new ServerToClientConnection(
                 server: this,
-                id: new ServerToClientConnectionId(index: 0, version: 1),
+                connectionId: new ServerToClientConnectionId(index: 0, version: 1),
                 selrovelId: selrovelId,
-                boltConn: null,
-                initialWorldUpdates: updates,
+                connection: null,
+                wuQueue: updates,
                 joinUtc: DateTime.UtcNow,
-                auxMessageStream: null,
+                msgStream: null,
                 wuStream: null);
 
             conn.ReceiveWorldUpdates = true;
@@ -257,7 +257,7 @@ namespace ylands.mp
 
             try // General catch-all
             {
-                if (_state.Settings.mNetworkVisibility == ServerVisibility.LocalOnly)
+                if (_state.Settings.mNetworkVisibility == NetworkGameVisibility.NONE)
                 {
                     BoltNetwork.Refuse(
                         endpoint: endpoint,
@@ -452,12 +452,12 @@ namespace ylands.mp
             ServerToClientConnection pc = new ServerToClientConnection
             (
                 server: this,
-                id: connId,
+                connectionId: connId,
                 selrovelId: acceptedConn.Token.SelrovelId,
-                boltConn: connection,
-                initialWorldUpdates: new Queue<WorldUpdate>(),
+                connection: connection,
+                wuQueue: new Queue<WorldUpdate>(),
                 joinUtc: acceptedConn.UtcJoin,
-                auxMessageStream: auxChannel,
+                msgStream: auxChannel,
                 wuStream: wuChannel
             );
 

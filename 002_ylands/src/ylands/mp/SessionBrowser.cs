@@ -176,7 +176,7 @@ namespace ylands.mp
                 }
             }
 
-            NetLog.Log(NetTag.Net, "[net] accepted {0}/{1} sessions\n{2}", _sessions.Count, _pendingSessionList.Count, log);
+            NetLog.Log(NetLogFlags.Net, "[net] accepted {0}/{1} sessions\n{2}", _sessions.Count, _pendingSessionList.Count, log);
             FireSessionListUpdated();
 
             _pendingSessionList = null;

@@ -696,11 +696,11 @@ namespace ylands.persistence
         /// <returns>Returns <c>true</c> if the data was scussesfully written to disk. Otherwise returns false.</returns>
         public bool Save(ScenarioSaveData data)
         {
-            // Scenarios whose world is EMPTY_WORLD are never written, and Save returns false for
+            // Scenarios with no world (NONE) are never written, and Save returns false for
             // them.
             ScenarioSettings settings = data.LoadScenarioSettings();
 
-            if (data.LoadScenarioWorld().YlandDataType == ScenarioWorld.DataType.EMPTY_WORLD)
+            if (data.LoadScenarioWorld().YlandDataType == ScenarioWorld.DataType.NONE)
             {
                 return false;
             }

@@ -149,7 +149,7 @@ namespace ylands.scripts
                 bool hit = false;
                 // The ray is lowered by the object's height and the result is raised by it again,
                 // so the pivot floats at its original gap above the hit surface.
-                if (_editor.CurrentVerticalMode == EVerticalMode.TerrainHitOffset)
+                if (_editor.CurrentVerticalMode == VerticalMode.SurfaceLevel)
                 {
                     Vector3 start = ray.origin;
                     start.y -= m_draggedObjectHeight;
@@ -258,7 +258,7 @@ namespace ylands.scripts
                     newPosition[i].y = _transformedObjects[i].PivotPosition.y;
                 }
 
-                if (_editor.CurrentVerticalMode == EVerticalMode.TerrainHitOffset)
+                if (_editor.CurrentVerticalMode == VerticalMode.SurfaceLevel)
                 {
                     for (int i = 0; i < _transformedObjects.Count; i++)
                     {

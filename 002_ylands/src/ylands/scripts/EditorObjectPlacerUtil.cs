@@ -179,7 +179,7 @@ namespace ylands.scripts
             Tuple<bool, float> alignementParams = new Tuple<bool, float>();
 
             Vector3 desiredPosition = centralPosition + copiedObject._centerOffset;
-            if (placingParameters.verticalMode == VerticalMode.AlignToTerrain)
+            if (placingParameters.verticalMode == VerticalMode.SurfaceLevel)
             {
                 float collisionHeight;
                 if (placingParameters.UsePhysicsRaycast)

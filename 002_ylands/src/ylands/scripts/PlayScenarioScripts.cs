@@ -609,7 +609,7 @@ namespace ylands.scripts {
                         FinalizeDeserialization();
                         Yuid entity = (yObject == null ? ylands.Yuid.Empty : yObject.Uid);
                         PostponedActions newPostponedAction = new PostponedActions(wait.Time.duration, postponed, entity);
-                        if (wait.Time.kind == Gameplay.Time.Kind.RealTime) {
+                        if (wait.Time.kind == EditTime.Kind.RealTimeSeconds) {
                             _postponedByRealTimeActions.Add(newPostponedAction);
                         }
                         else {

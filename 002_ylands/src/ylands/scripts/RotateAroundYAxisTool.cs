@@ -98,7 +98,7 @@ namespace ylands.scripts{
         }
        
 
-        if (_editor.CurrentVerticalMode == GenesysEditor.VerticalMode.Free) {
+        if (_editor.CurrentVerticalMode == VerticalMode.SurfaceLevel) {
           for (int index = 0; index < _transformedObjects.Count; index++) {
             var newPosition = _newPositions[index];
             newPosition.y = _transformedObjects[index].PivotPosition.y;

@@ -29,6 +29,18 @@ public class ScriptRealEntity : ScriptEntity, IReferencingEntity
 		}
 	}
 
+	protected override void DoSerialize(BinarySerializer bs)
+	{
+		bs.Write(_entityID);
+	}
+
+	protected override bool DoDeserialize(BinaryDeserializer bd, int version, IAssignMeLaterScripts css)
+	{
+		// The id is handed over once the whole level is read, as entity ids may be remapped.
+		css.AssignMeLater(this, bd.ReadYuid());
+		return true;
+	}
+
 	#endregion
 
 

@@ -287,12 +287,12 @@ namespace ylands.scripts
                     flag2 = false;
                     // The first element fixes the reference storage; non-entities count as null
                     // storage.
-                    entityStorage = ((i.Type == IEditorObjectType.Entity) ? ((Entity)i).Storage : null);
+                    entityStorage = ((i.Type == EditorObjectType.Entity) ? ((Entity)i).Storage : null);
                 }
                 else
                 {
                     // Recomputed per element, so the loop breaks on the first mismatch.
-                    flag = i.Type == IEditorObjectType.Entity ? ((Entity)i).Storage != entityStorage : null != entityStorage;
+                    flag = i.Type == EditorObjectType.Entity ? ((Entity)i).Storage != entityStorage : null != entityStorage;
                 }
                 if (flag)
                 {
@@ -309,7 +309,7 @@ namespace ylands.scripts
             {
                 // Only entities with a storage are swapped; non-entities and storage-less entities
                 // remain in the set as they were.
-                if (i.Type == IEditorObjectType.Entity)
+                if (i.Type == EditorObjectType.Entity)
                 {
                     var entityCast = (Entity)i;
                     if (entityCast.Storage != null)
