@@ -4,6 +4,7 @@ namespace ylands.ServerMonitor
 	using System.IO;
 	using ylands.persistence;
 
+	using quarero.ServerMonitor;
 	using UnityEngine;
 	using UnityEngine.UI;
 

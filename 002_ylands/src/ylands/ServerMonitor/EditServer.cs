@@ -2,6 +2,7 @@ namespace ylands.ServerMonitor
 {
 	using System;
 	using System.IO;
+	using quarero.ServerMonitor;
 	using UnityEngine;
 	using UnityEngine.UI;
 
