@@ -1,14 +1,10 @@
 using System.Collections;
 using ylands.persistence;
 using ylands.gui;
-using ylands.framework;
-using ylands.world;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using System;
 using System.Collections.Generic;
-using Message = ylands.mp.Message;
-using Player = ylands.world.Player;
 
 namespace ylands.mp
 {

@@ -10,17 +10,17 @@ namespace ylands.scripts
     {
         public enum Kind : int
         {
-            [global::ylands.scripts.Script(Name = "Real time seconds")]
+            [global::ylands.Script(Name = "Real time seconds")]
             RealTimeSeconds = 0,
             
-            [global::ylands.scripts.Script(Name = "In game hours")] 
+            [global::ylands.Script(Name = "In game hours")] 
             GameHours       = 1
         }
 
-        [global::ylands.scripts.Script(Name = "Duration")]
+        [global::ylands.Script(Name = "Duration")]
         public float duration;
 
-        [global::ylands.scripts.Script(Name = "Type")] 
+        [global::ylands.Script(Name = "Type")] 
         public Kind kind;
 
         public void Serialize(global::ylands.persistence.BinarySerializer bs)

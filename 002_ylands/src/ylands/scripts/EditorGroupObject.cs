@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ylands.db;
 using ylands.persistence;
 using UnityEngine;
 using System.Linq;
