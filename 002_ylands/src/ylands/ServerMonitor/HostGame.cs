@@ -4,6 +4,7 @@ namespace ylands.ServerMonitor
 	using System.Globalization;
 	using System.Threading;
 	using System.Linq;
+	using quarero;
 	using quarero.ServerMonitor;
 	using UnityEngine;
 	using UnityEngine.UI;

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
+using quarero;
 using quarero.ServerMonitor;
 using UnityEngine;
 using UnityEngine.Networking;
