@@ -3,7 +3,7 @@ using ylands.persistence;
 using UnityEngine;
 using System.Linq;
 using ylands;
-using ylands.g;
+using static ylands.g;
 using System;
 
 namespace ylands.scripts {

@@ -10,9 +10,9 @@ namespace ylands.scripts
             this.m_terraformer = editorTerraformer;
         }
 
-        public global::TransientPlayerId TransientPlayerId
+        public TransientPlayerId TransientPlayerId
         {
-            get { return new global::TransientPlayerId(0); }
+            get { return new TransientPlayerId(0); }
         }
 
         public IUltraTerraformer Terraformer
