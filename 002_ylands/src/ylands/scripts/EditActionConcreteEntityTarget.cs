@@ -15,6 +15,17 @@ namespace ylands.scripts
         {
         }
 
+        protected override void DoSerialize(global::ylands.persistence.BinarySerializer bs)
+        {
+            bs.Write(Target);
+        }
+
+        protected override bool DoDeserialize(global::ylands.persistence.BinaryDeserializer bd, int version, IAssignMeLaterScripts css)
+        {
+            css.AssignMeLater(this, bd.ReadYuid());
+            return true;
+        }
+
         public override List<IDataDefinition> FilterActions(List<IDataDefinition> allActions)
         {
             List<Entity> entities = new List<Entity>();

@@ -17,6 +17,19 @@ namespace ylands.scripts
         {
         }
 
+        protected override void DoSerialize(global::ylands.persistence.BinarySerializer bs)
+        {
+            bs.Write(EntityID);
+            bs.Write((int)AssetID);
+        }
+
+        protected override bool DoDeserialize(global::ylands.persistence.BinaryDeserializer bd, int version, IAssignMeLaterScripts css)
+        {
+            EntityID = bd.ReadYuid();
+            AssetID = new AssetID(bd.ReadInt());
+            return true;
+        }
+
         public override List<IDataDefinition> FilterActions(List<IDataDefinition> allActions)
         {
             List<Entity> entities = new List<Entity>();

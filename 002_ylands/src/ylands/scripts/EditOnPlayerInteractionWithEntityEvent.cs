@@ -50,6 +50,15 @@ namespace ylands.scripts
             bs.Write( (int) Action.ID );
         }
 
+        protected override bool DoDeserialize(global::ylands.persistence.BinaryDeserializer bd, int version, IAssignMeLaterScripts css)
+        {
+            Sender = NotSealedClassSeriazable<EditEventPlayerSender>.Deserialize( bd, version, css );
+            EntityTarget = NotSealedClassSeriazable<EditActionEntityTarget>.Deserialize( bd, version, css );
+            Type = (EventType) bd.ReadByte();
+            Action = g.DB.GetAction( new AssetID( bd.ReadInt() ) );
+            return true;
+        }
+
         public List<IDataDefinition> FilterActions(List<IDataDefinition> allActions)
         {
             var filteredActions = new List<IDataDefinition>();
