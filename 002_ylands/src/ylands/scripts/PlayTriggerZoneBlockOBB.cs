@@ -19,11 +19,11 @@ namespace ylands.scripts
             Vector3 v = center - _obb.pos;
 
             // First check whether the center lies inside the box; the projection on each axis is
-            // compared with that axis's size, so size holds half-extents.
+            // compared with that axis's half size (size holds the full size).
             bool inside = true;
             for (int i = 0; i < 3; i++)
             {
-                if (Mathf.Abs(Vector3.Dot(v, _obb.axis[i])) > _obb.size[i])
+                if (Mathf.Abs(Vector3.Dot(v, _obb.axis[i])) > _obb.size[i] * 0.5f)
                 {
                     inside = false;
                     break;
@@ -37,9 +37,9 @@ namespace ylands.scripts
 
             for (int i = 0; i < 3; i++)
             {
-                // Clamping the projection on each axis to [-size, size] gives the box point
+                // Clamping the projection on each axis to [-size/2, size/2] gives the box point
                 // nearest the center.
-                closest += Mathf.Clamp(Vector3.Dot(v, _obb.axis[i]), -_obb.size[i], _obb.size[i]) * _obb.axis[i];
+                closest += Mathf.Clamp(Vector3.Dot(v, _obb.axis[i]), -_obb.size[i] * 0.5f, _obb.size[i] * 0.5f) * _obb.axis[i];
             }
 
             return (center - closest).sqrMagnitude < (radius * radius);

@@ -55,7 +55,7 @@ namespace ylands.scripts
 
             for (int i = 0; i < 3; i++)
             {
-                closest += Mathf.Clamp(Vector3.Dot(v, obb.axis[i]), -obb.size[i], obb.size[i]) * obb.axis[i];
+                closest += Mathf.Clamp(Vector3.Dot(v, obb.axis[i]), -obb.size[i] * 0.5f, obb.size[i] * 0.5f) * obb.axis[i];
             }
 
             return (_center - closest).sqrMagnitude < _radius * _radius;
