@@ -1,7 +1,5 @@
-using HedgehogTeam.EasyTouch;
 using UnityEngine;
 using UnityEngine.UI;
-using ylands.n.lobby;
 using System;
 using System.Collections.Generic;
 
