@@ -82,11 +82,30 @@ namespace UnityEngine
             return null;
         }
 
+        static readonly string[] s_ImageExtensions = { ".png", ".jpg", ".jpeg", ".tga", ".psd", ".bmp", ".tif", ".exr" };
+        static readonly string[] s_SoundExtensions = { ".wav", ".ogg", ".mp3", ".aiff", ".aif" };
+
+        // Text and data as TextAsset; images as a Texture2D holding the picture (or a Sprite of all of it); sounds
+        // as a blank AudioClip; anything else as a blank object of the asked type.
         static Object LoadFile(string file, string path, Type type)
         {
             string name = Path.GetFileName(path);
-            if (type == typeof(Object) || type == typeof(TextAsset))
-                return file.EndsWith(".prefab") ? null : new TextAsset(name, File.ReadAllBytes(file));
+            string ext = Path.GetExtension(file).ToLowerInvariant();
+            bool image = Array.IndexOf(s_ImageExtensions, ext) >= 0, sound = Array.IndexOf(s_SoundExtensions, ext) >= 0;
+            if (file.EndsWith(".prefab")) return null;
+            if (type == typeof(TextAsset) || (type == typeof(Object) && !image && !sound))
+                return new TextAsset(name, File.ReadAllBytes(file));
+            if (image && (type == typeof(Object) || type.IsAssignableFrom(typeof(Texture2D)) || type == typeof(Sprite)))
+            {
+                var texture = new Texture2D(2, 2) { name = name };
+                texture.LoadImage(File.ReadAllBytes(file));
+                if (type != typeof(Sprite)) return texture;
+                Sprite sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+                sprite.name = name;
+                return sprite;
+            }
+            if (type == typeof(AudioClip) || (type == typeof(Object) && sound))
+                return AudioClip.Create(name, 44100, 2, 44100, false);
             return Placeholder(type, name);
         }
 
