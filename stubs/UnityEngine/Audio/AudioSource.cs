@@ -23,6 +23,7 @@ namespace UnityEngine
         public int priority { get; set; } = 128;
         public float spatialBlend { get; set; }
         public bool spatialize { get; set; }
+        public bool spatializePostEffects { get; set; }
         public float panStereo { get; set; }
         public float reverbZoneMix { get; set; } = 1f;
         public float dopplerLevel { get; set; } = 1f;

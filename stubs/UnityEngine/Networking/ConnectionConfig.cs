@@ -18,10 +18,10 @@ namespace UnityEngine.Networking
 
     public class HostTopology
     {
-        public HostTopology(ConnectionConfig defaultConfig, int maxDefaultConnections)
+        public HostTopology(ConnectionConfig defaultConfig, int maxConnections)
         {
             DefaultConfig = defaultConfig;
-            MaxDefaultConnections = maxDefaultConnections;
+            MaxDefaultConnections = maxConnections;
         }
 
         public ConnectionConfig DefaultConfig { get; }

@@ -18,6 +18,8 @@ namespace UnityEngine
             set { System.Array.Resize(ref m_Positions, value); }
         }
 
+        public int numPositions { get { return positionCount; } set { positionCount = value; } }
+
         public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
         public Vector3 GetPosition(int index) { return m_Positions[index]; }
 

@@ -19,6 +19,8 @@ namespace UnityEngine
         public void SetColor(int nameID, Color value) { Set(nameID, value); }
         public void SetVector(string name, Vector4 value) { Set(Shader.PropertyToID(name), value); }
         public void SetVector(int nameID, Vector4 value) { Set(nameID, value); }
+        public void SetFloatArray(string name, float[] values) { Set(Shader.PropertyToID(name), (float[])values.Clone()); }
+        public void SetFloatArray(int nameID, float[] values) { Set(nameID, (float[])values.Clone()); }
         public void SetTexture(string name, Texture value) { Set(Shader.PropertyToID(name), value); }
         public void SetTexture(int nameID, Texture value) { Set(nameID, value); }
 

@@ -30,6 +30,9 @@ namespace UnityEngine
         public bool IsCreated() { return m_Created; }
         public void DiscardContents() { }
 
+        // There is no graphics device: the texture has no native handle.
+        public System.IntPtr GetNativeTexturePtr() { return System.IntPtr.Zero; }
+
         public static RenderTexture GetTemporary(int width, int height) { return GetTemporary(width, height, 0, RenderTextureFormat.Default); }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default); }
 

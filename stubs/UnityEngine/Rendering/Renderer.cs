@@ -13,6 +13,7 @@ namespace UnityEngine
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
         public bool isVisible => m_Enabled && gameObject.activeInHierarchy;
 
         public Material sharedMaterial

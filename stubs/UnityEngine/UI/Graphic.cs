@@ -3,10 +3,10 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform), typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour
     {
         Color m_Color = Color.white;
-        float m_AlphaFactor = 1f;
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
         public virtual Material material { get; set; }
@@ -27,10 +27,17 @@ namespace UnityEngine.UI
             }
         }
 
-        // The alpha a cross fade has reached: there is no renderer, so the fade ends at once.
-        public float crossFadeAlpha => m_AlphaFactor;
+        public CanvasRenderer canvasRenderer
+        {
+            get
+            {
+                var r = GetComponent<CanvasRenderer>();
+                return r != null ? r : gameObject.AddComponent<CanvasRenderer>();
+            }
+        }
 
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { m_AlphaFactor = alpha; }
+        // A cross fade sets the canvas renderer's alpha; nothing is drawn, so it arrives at once.
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
         public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { }
 
         public virtual void SetAllDirty() { }

@@ -17,6 +17,7 @@ namespace UnityEngine.UI
         public int fillOrigin { get; set; }
         public bool fillClockwise { get; set; } = true;
         public bool preserveAspect { get; set; }
+        public bool fillCenter { get; set; } = true;
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
 
         public override void SetNativeSize()

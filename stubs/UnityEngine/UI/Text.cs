@@ -27,5 +27,18 @@ namespace UnityEngine.UI
         }
 
         public float preferredHeight => m_Text.Split('\n').Length * fontSize * lineSpacing;
+
+        public TextGenerator cachedTextGenerator => new TextGenerator(LineCount());
+
+        // Lines of the text as laid out in the element's width, at the estimated character width.
+        int LineCount()
+        {
+            float width = rectTransform != null ? rectTransform.rect.width : 0f;
+            int perLine = width > 0f ? Mathf.Max(1, (int)(width / (fontSize * 0.5f))) : int.MaxValue;
+            int lines = 0;
+            foreach (var line in m_Text.Split('\n'))
+                lines += Mathf.Max(1, (line.Length + perLine - 1) / perLine);
+            return lines;
+        }
     }
 }
