@@ -1,9 +1,6 @@
-using g.ldef;
-using g;
 using ylands.gui;
 using UnityEngine;
 using System.Collections.Generic;
-using ylands.input;
 using ylands.scripts;
 
 namespace ylands.scripts{
@@ -98,7 +95,7 @@ namespace ylands.scripts{
         }
        
 
-        if (_editor.CurrentVerticalMode == GenesysEditor.VerticalMode.Free) {
+        if (_editor.CurrentVerticalMode == VerticalMode.SurfaceLevel) {
           for (int index = 0; index < _transformedObjects.Count; index++) {
             var newPosition = _newPositions[index];
             newPosition.y = _transformedObjects[index].PivotPosition.y;
