@@ -17,6 +17,7 @@ namespace UnityEngine
         public static string graphicsDeviceName { get { return "Null Device"; } }
         public static string graphicsDeviceVendor { get { return ""; } }
         public static int graphicsDeviceID { get { return 0; } }
+        public static Rendering.GraphicsDeviceType graphicsDeviceType { get { return Rendering.GraphicsDeviceType.Null; } }
         public static int graphicsDeviceVendorID { get { return 0; } }
         public static string graphicsDeviceVersion { get { return "NULL 1.0"; } }
         public static int graphicsMemorySize { get { return 0; } }
@@ -36,5 +37,21 @@ namespace UnityEngine
         Handheld = 1,
         Console = 2,
         Desktop = 3
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    // Used by SystemInfo.graphicsDeviceType only; the stand-in has the null device.
+    public enum GraphicsDeviceType
+    {
+        OpenGL2 = 0,
+        Direct3D9 = 1,
+        Direct3D11 = 2,
+        Null = 4,
+        OpenGLCore = 17,
+        Direct3D12 = 18,
+        Vulkan = 21,
+        Metal = 16
     }
 }
