@@ -12,6 +12,7 @@ namespace UnityEngine
         static void Write(LogType type, string text, string stackTrace)
         {
             if (type == LogType.Log) Console.WriteLine(text);
+            else if (type == LogType.Exception) Console.Error.WriteLine(type + ": " + text + Environment.NewLine + stackTrace);
             else Console.Error.WriteLine(type + ": " + text);
             Application.RaiseLog(text, stackTrace ?? "", type);
         }
