@@ -48,7 +48,7 @@ namespace UnityEngine
             }
         }
         public static string inputString { get { return ""; } }
-        public static Vector3 mousePosition { get; set; }
+        public static Vector3 mousePosition { get { return Vector3.zero; } }
         public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
         public static bool mousePresent { get { return false; } }
         public static bool touchSupported { get { return false; } }
