@@ -57,7 +57,6 @@ namespace UnityEngine
             copy.m_ActiveSelf = go.m_ActiveSelf;
             copy.tag = go.tag;
             copy.layer = go.layer;
-            copy.isStatic = go.isStatic;
             copy.hideFlags = go.hideFlags;
             Transform src = go.m_Transform, dst = copy.m_Transform;
             dst.localPosition = src.localPosition;

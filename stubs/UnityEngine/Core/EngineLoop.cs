@@ -36,7 +36,6 @@ namespace UnityEngine
             public MonoBehaviour Owner;
             public string Method;
             public float Time;
-            public float Repeat;
         }
 
         internal static double RealTime { get { return s_Clock.Elapsed.TotalSeconds; } }
@@ -47,7 +46,7 @@ namespace UnityEngine
         public static void Start(string firstScene, params Assembly[] gameAssemblies)
         {
             RunInitializeHooks(gameAssemblies, true);
-            SceneManager.LoadSceneNow(firstScene, LoadSceneMode.Single);
+            SceneManager.LoadSceneNow(firstScene);
             RunInitializeHooks(gameAssemblies, false);
         }
 
@@ -108,7 +107,6 @@ namespace UnityEngine
                 RunStarts();
                 Broadcast("FixedUpdate");
                 Time.inFixedTimeStep = false;
-                RunCoroutines(c => c.m_Wait is WaitForFixedUpdate);
             }
 
             RunStarts();
@@ -129,7 +127,6 @@ namespace UnityEngine
                 foreach (Component c in go.m_Components.ToArray())
                     if (c is MonoBehaviour) Send(c, "OnApplicationQuit");
             if (Application.s_QuitCancelled) { QuitRequested = false; return; }
-            Application.RaiseQuitting();
             foreach (GameObject go in s_GameObjects.ToArray())
                 if (go.m_Transform.m_Parent == null) DestroyNow(go);
         }
@@ -429,7 +426,7 @@ namespace UnityEngine
         static bool IsReadyInUpdate(Coroutine c)
         {
             object w = c.m_Wait;
-            if (w is WaitForEndOfFrame || w is WaitForFixedUpdate) return false;
+            if (w is WaitForEndOfFrame) return false;
             if (w is WaitForSeconds) return Time.frameCount >= c.m_ResumeFrame && Time.time >= c.m_ResumeTime;
             if (w is Coroutine) return ((Coroutine)w).m_Done;
             if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
@@ -459,9 +456,9 @@ namespace UnityEngine
 
         // ---- Invoke ----
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time)
         {
-            s_Invokes.Add(new InvokeEntry { Owner = owner, Method = method, Time = Time.time + time, Repeat = repeat });
+            s_Invokes.Add(new InvokeEntry { Owner = owner, Method = method, Time = Time.time + time });
         }
 
         internal static void CancelInvoke(MonoBehaviour owner, string method)
@@ -469,20 +466,12 @@ namespace UnityEngine
             s_Invokes.RemoveAll(e => e.Owner == owner && (method == null || e.Method == method));
         }
 
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return s_Invokes.Any(e => e.Owner == owner && (method == null || e.Method == method));
-        }
-
         static void RunInvokes()
         {
             foreach (InvokeEntry e in s_Invokes.ToArray())
             {
-                if (e.Time > Time.time || !s_Invokes.Contains(e)) continue;
-                if (e.Owner.m_Destroyed) { s_Invokes.Remove(e); continue; }
-                if (e.Repeat > 0f) e.Time += e.Repeat;
-                else s_Invokes.Remove(e);
-                if (e.Owner.isActiveAndEnabled || e.Repeat <= 0f) SendMessage(e.Owner, e.Method, null);
+                if (e.Time > Time.time || !s_Invokes.Remove(e) || e.Owner.m_Destroyed) continue;
+                SendMessage(e.Owner, e.Method, null);
             }
         }
     }

@@ -4,12 +4,6 @@ namespace UnityEngine
 {
     public static class GeometryUtility
     {
-        public static Plane[] CalculateFrustumPlanes(Matrix4x4 worldToProjectionMatrix)
-        {
-            var planes = new Plane[6];
-            INTERNAL_CALL_Internal_ExtractPlanes(planes, ref worldToProjectionMatrix);
-            return planes;
-        }
 
         // The engine's internal call, bound by name by the game (TerrainProcessorUpdate): fills left, right,
         // bottom, top, near, far planes of the matrix, normals pointing inwards.

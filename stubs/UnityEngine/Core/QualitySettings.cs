@@ -3,12 +3,7 @@ namespace UnityEngine
 {
     public static partial class QualitySettings
     {
-        static int s_Level = 3;
 
-        public static string[] names { get { return new[] { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" }; } }
-        public static int GetQualityLevel() { return s_Level; }
-        public static void SetQualityLevel(int index) { s_Level = index; }
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { s_Level = index; }
 
         public static int antiAliasing { get; set; }
         public static int asyncUploadBufferSize { get; set; } = 4;
@@ -25,7 +20,5 @@ namespace UnityEngine
         public static float shadowDistance { get; set; } = 150f;
         public static float shadowNearPlaneOffset { get; set; } = 3f;
         public static int vSyncCount { get; set; }
-        public static int pixelLightCount { get; set; } = 4;
-        public static bool softParticles { get; set; }
     }
 }

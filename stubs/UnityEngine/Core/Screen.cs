@@ -7,15 +7,9 @@ namespace UnityEngine
 
         public static int width { get { return s_Current.width; } }
         public static int height { get { return s_Current.height; } }
-        public static float dpi { get { return 96f; } }
         public static bool fullScreen { get; set; }
-        public static FullScreenMode fullScreenMode { get; set; }
         public static Resolution currentResolution { get { return s_Current; } }
         public static Resolution[] resolutions { get { return new[] { s_Current }; } }
-        public static bool showCursor { get { return Cursor.visible; } set { Cursor.visible = value; } }
-        public static bool lockCursor { get { return Cursor.lockState != CursorLockMode.None; } set { Cursor.lockState = value ? CursorLockMode.Locked : CursorLockMode.None; } }
-        public static int sleepTimeout { get; set; }
-        public static ScreenOrientation orientation { get; set; }
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
@@ -36,24 +30,6 @@ namespace UnityEngine
         public int height { get; set; }
         public int refreshRate { get; set; }
         public override string ToString() { return string.Format("{0} x {1} @ {2}Hz", width, height, refreshRate); }
-    }
-
-    public enum FullScreenMode
-    {
-        ExclusiveFullScreen = 0,
-        FullScreenWindow = 1,
-        MaximizedWindow = 2,
-        Windowed = 3
-    }
-
-    public enum ScreenOrientation
-    {
-        Unknown = 0,
-        Portrait = 1,
-        PortraitUpsideDown = 2,
-        LandscapeLeft = 3,
-        LandscapeRight = 4,
-        AutoRotation = 5
     }
 
     public static class Cursor

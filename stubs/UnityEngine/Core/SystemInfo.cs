@@ -11,23 +11,16 @@ namespace UnityEngine
         public static int processorFrequency { get { return 0; } }
         public static int systemMemorySize { get { return 4096; } }
         public static string deviceModel { get { return "PC"; } }
-        public static string deviceName { get { return Environment.MachineName; } }
-        public static string deviceUniqueIdentifier { get { return Environment.MachineName; } }
         public static DeviceType deviceType { get { return DeviceType.Desktop; } }
         public static string graphicsDeviceName { get { return "Null Device"; } }
         public static string graphicsDeviceVendor { get { return ""; } }
         public static int graphicsDeviceID { get { return 0; } }
         public static Rendering.GraphicsDeviceType graphicsDeviceType { get { return Rendering.GraphicsDeviceType.Null; } }
-        public static int graphicsDeviceVendorID { get { return 0; } }
         public static string graphicsDeviceVersion { get { return "NULL 1.0"; } }
         public static int graphicsMemorySize { get { return 0; } }
         public static int graphicsShaderLevel { get { return 50; } }
         public static bool graphicsMultiThreaded { get { return false; } }
         public static bool supportsInstancing { get { return true; } }
-        public static bool supportsComputeShaders { get { return false; } }
-        public static bool supportsImageEffects { get { return true; } }
-        public static bool supportsRenderTextures { get { return true; } }
-        public static bool supportsShadows { get { return true; } }
         public static int maxTextureSize { get { return 16384; } }
     }
 

@@ -10,17 +10,14 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float smoothDeltaTime { get { return deltaTime; } }
-        public static float fixedTime { get { return time; } }
-        public static float fixedUnscaledTime { get { return unscaledTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
+        internal const float maximumDeltaTime = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static int renderedFrameCount { get { return frameCount; } }
         public static float realtimeSinceStartup { get { return (float)EngineLoop.RealTime; } }
         public static float timeSinceLevelLoad { get { return time - s_LevelLoadTime; } }
-        public static bool inFixedTimeStep { get; internal set; }
-        public static int captureFramerate { get; set; }
+        internal static bool inFixedTimeStep { get; set; }
 
         static float s_DeltaTime;
 
