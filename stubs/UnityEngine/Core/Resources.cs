@@ -143,6 +143,14 @@ namespace UnityEngine
             return result.ToArray();
         }
 
+        // Loads at once; the request is done when returned.
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object
+        {
+            var request = new ResourceRequest { asset = Load(path, typeof(T)) };
+            request.Finish();
+            return request;
+        }
+
         public static void UnloadAsset(Object assetToUnload) { }
 
         public static AsyncOperation UnloadUnusedAssets()
@@ -152,9 +160,18 @@ namespace UnityEngine
             return op;
         }
 
-
         public static Object[] FindObjectsOfTypeAll(Type type) { return EngineLoop.FindObjects(type, true).ToArray(); }
         public static T[] FindObjectsOfTypeAll<T>() where T : Object { return FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray(); }
     }
 
+    public class ResourceRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+    }
+
+    // Loads from asset bundles; the game ships none, so no request is ever made.
+    public class AssetBundleRequest : AsyncOperation
+    {
+        public Object asset { get { return null; } }
+    }
 }
