@@ -168,10 +168,4 @@ namespace UnityEngine
     {
         public Object asset { get; internal set; }
     }
-
-    // Loads from asset bundles; the game ships none, so no request is ever made.
-    public class AssetBundleRequest : AsyncOperation
-    {
-        public Object asset { get { return null; } }
-    }
 }
