@@ -25,7 +25,6 @@ namespace UnityEngine
         public int length => m_Keys.Count;
         public Keyframe this[int index] => m_Keys[index];
 
-        public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
 
         public int AddKey(Keyframe key)
         {
@@ -45,7 +44,6 @@ namespace UnityEngine
             return i >= 0 ? i : index;
         }
 
-        public void RemoveKey(int index) { m_Keys.RemoveAt(index); }
 
         public float Evaluate(float time)
         {

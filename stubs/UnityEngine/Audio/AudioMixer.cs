@@ -27,7 +27,6 @@ namespace UnityEngine.Audio
             return true;
         }
 
-        public bool ClearFloat(string name) { return m_Values.Remove(name); }
 
         public AudioMixerGroup[] FindMatchingGroups(string subPath)
         {

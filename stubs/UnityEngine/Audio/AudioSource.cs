@@ -87,12 +87,5 @@ namespace UnityEngine
             m_PausedAt = Time.time;
         }
 
-        public void UnPause()
-        {
-            if (!m_Paused)
-                return;
-            m_StartTime += Time.time - m_PausedAt;
-            m_Paused = false;
-        }
     }
 }

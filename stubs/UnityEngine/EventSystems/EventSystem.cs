@@ -9,7 +9,6 @@ namespace UnityEngine.EventSystems
         bool m_SelectionGuard;
 
         public bool sendNavigationEvents { get; set; } = true;
-        public GameObject firstSelectedGameObject { get; set; }
         public GameObject currentSelectedGameObject => m_CurrentSelected;
         public bool alreadySelecting => m_SelectionGuard;
 

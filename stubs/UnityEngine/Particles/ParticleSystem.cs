@@ -80,7 +80,6 @@ namespace UnityEngine
         public EmissionModule emission => new EmissionModule(this);
         public bool isPlaying => m_Playing && !m_Paused;
         public bool isPaused => m_Paused;
-        public bool isStopped => !m_Playing && !m_Paused;
         public int particleCount => m_Particles.Length;
         public uint randomSeed { get; set; }
         public float time { get { return m_Time; } set { m_Time = value; } }

@@ -14,7 +14,6 @@ namespace UnityEngine
         public float skinWidth { get; set; } = 0.08f;
         public bool detectCollisions { get; set; } = true;
         public CollisionFlags collisionFlags { get; private set; }
-        public bool isGrounded => (collisionFlags & CollisionFlags.Below) != 0;
         public Vector3 velocity { get; private set; }
 
         void Capsule(out Vector3 a, out Vector3 b, out float r)
@@ -61,12 +60,6 @@ namespace UnityEngine
             collisionFlags = flags;
             velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
             return flags;
-        }
-
-        public bool SimpleMove(Vector3 speed)
-        {
-            Move((new Vector3(speed.x, 0f, speed.z) + Physics.gravity) * Time.deltaTime);
-            return isGrounded;
         }
 
         CollisionFlags MovePart(Vector3 motion)

@@ -3,6 +3,5 @@ namespace UnityEngine
 {
     public class Joint : Component
     {
-        public Rigidbody connectedBody { get; set; }
     }
 }

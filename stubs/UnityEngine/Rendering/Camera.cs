@@ -4,11 +4,6 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
-    [System.Flags]
-    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
-
     public sealed class Camera : Behaviour
     {
         readonly List<CommandBuffer> m_CommandBuffers = new List<CommandBuffer>();
@@ -21,14 +16,8 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public DepthTextureMode depthTextureMode { get; set; }
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public bool useOcclusionCulling { get; set; } = true;
-        public bool allowHDR { get; set; }
-        public float[] layerCullDistances { get; set; } = new float[32];
 
         // The camera being rendered with: nothing is rendered, so there is none.
         public static Camera current => null;
@@ -45,7 +34,6 @@ namespace UnityEngine
             }
         }
 
-        public static int allCamerasCount => allCameras.Length;
 
         public static Camera main
         {
@@ -60,7 +48,6 @@ namespace UnityEngine
 
         public int pixelWidth => targetTexture != null ? targetTexture.width : (int)(Screen.width * rect.width);
         public int pixelHeight => targetTexture != null ? targetTexture.height : (int)(Screen.height * rect.height);
-        public Rect pixelRect => new Rect(0f, 0f, pixelWidth, pixelHeight);
 
         public float aspect
         {
@@ -68,7 +55,6 @@ namespace UnityEngine
             set { m_Aspect = value; }
         }
 
-        public void ResetAspect() { m_Aspect = -1f; }
 
         public Matrix4x4 worldToCameraMatrix
         {
@@ -147,11 +133,6 @@ namespace UnityEngine
             return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
         }
 
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
-        }
-
         public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
 
         // The ray starts on the near plane and runs through the viewport point.
@@ -167,7 +148,5 @@ namespace UnityEngine
         public void Render() { }
 
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer) { m_CommandBuffers.Add(buffer); }
-        public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer) { m_CommandBuffers.Remove(buffer); }
-        public CommandBuffer[] GetCommandBuffers(CameraEvent evt) { return m_CommandBuffers.ToArray(); }
     }
 }

@@ -23,7 +23,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public LODFadeMode fadeMode { get; set; }
-        public int lodCount => m_LODs.Length;
         public Vector3 localReferencePoint { get; set; }
         public float size { get; set; } = 1f;
         public int forcedLOD { get; private set; } = -1;

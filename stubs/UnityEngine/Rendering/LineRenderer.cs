@@ -9,7 +9,6 @@ namespace UnityEngine
         public float endWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
         public bool loop { get; set; }
 
         public int positionCount
@@ -21,12 +20,6 @@ namespace UnityEngine
         public int numPositions { get { return positionCount; } set { positionCount = value; } }
 
         public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
-        public Vector3 GetPosition(int index) { return m_Positions[index]; }
 
-        public void SetPositions(Vector3[] positions)
-        {
-            for (int i = 0; i < positions.Length && i < m_Positions.Length; i++)
-                m_Positions[i] = positions[i];
-        }
     }
 }

@@ -20,18 +20,10 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
         public int renderQueue { get { return m_RenderQueue; } set { m_RenderQueue = value; } }
-        public int passCount => 1;
-
-        public string[] shaderKeywords
-        {
-            get { return new List<string>(m_Keywords).ToArray(); }
-            set { m_Keywords.Clear(); foreach (var k in value) m_Keywords.Add(k); }
-        }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
         public void CopyPropertiesFromMaterial(Material mat)
         {
@@ -40,8 +32,6 @@ namespace UnityEngine
             m_RenderQueue = mat.m_RenderQueue;
         }
 
-        public bool HasProperty(string name) { return m_Properties.Has(Shader.PropertyToID(name)); }
-        public bool HasProperty(int nameID) { return m_Properties.Has(nameID); }
 
         public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
@@ -82,13 +72,6 @@ namespace UnityEngine
 
         public void SetTextureOffset(string name, Vector2 value) { m_Properties.Set(Shader.PropertyToID(name + "_ST_Offset"), value); }
         public Vector2 GetTextureOffset(string name) { return m_Properties.Get<Vector2>(Shader.PropertyToID(name + "_ST_Offset")); }
-        public void SetTextureScale(string name, Vector2 value) { m_Properties.Set(Shader.PropertyToID(name + "_ST_Scale"), value); }
-
-        public Vector2 GetTextureScale(string name)
-        {
-            int id = Shader.PropertyToID(name + "_ST_Scale");
-            return m_Properties.Has(id) ? m_Properties.Get<Vector2>(id) : new Vector2(1f, 1f);
-        }
 
         // Nothing is drawn: a pass is always ready.
         public bool SetPass(int pass) { return true; }

@@ -7,7 +7,6 @@ namespace UnityEngine
 
         int m_Count;
 
-        public bool isEmpty => m_Count == 0;
 
         public void Clear() { m_Properties.Clear(); m_Count = 0; }
 
@@ -25,7 +24,6 @@ namespace UnityEngine
         public void SetTexture(int nameID, Texture value) { Set(nameID, value); }
 
         public float GetFloat(int nameID) { return m_Properties.Get<float>(nameID); }
-        public Color GetColor(int nameID) { return m_Properties.Get<Color>(nameID); }
         public Vector4 GetVector(int nameID) { return m_Properties.Get<Vector4>(nameID); }
     }
 }

@@ -23,7 +23,6 @@ namespace UnityEngine
         public Vector3[] normals { get { return (Vector3[])m_Normals.Clone(); } set { m_Normals = (Vector3[])value.Clone(); } }
         public Vector4[] tangents { get { return (Vector4[])m_Tangents.Clone(); } set { m_Tangents = (Vector4[])value.Clone(); } }
         public Vector2[] uv { get { return (Vector2[])m_UV.Clone(); } set { m_UV = (Vector2[])value.Clone(); } }
-        public Vector2[] uv2 { get { return (Vector2[])m_UV2.Clone(); } set { m_UV2 = (Vector2[])value.Clone(); } }
         public Color[] colors { get { return (Color[])m_Colors.Clone(); } set { m_Colors = (Color[])value.Clone(); } }
 
         public Color32[] colors32
@@ -119,8 +118,6 @@ namespace UnityEngine
         }
 
         public int[] GetTriangles(int submesh) { return (int[])m_SubMeshes[submesh].Clone(); }
-        public int[] GetIndices(int submesh) { return (int[])m_SubMeshes[submesh].Clone(); }
-        public MeshTopology GetTopology(int submesh) { return m_Topologies[submesh]; }
 
         public void RecalculateBounds()
         {
@@ -187,8 +184,5 @@ namespace UnityEngine
             SetTriangles(tris.ToArray(), 0);
         }
 
-        public void RecalculateTangents() { }
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
     }
 }

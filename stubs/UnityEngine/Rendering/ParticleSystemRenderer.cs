@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         public ParticleSystemRenderMode renderMode { get; set; }
         public Mesh mesh { get; set; }
-        public float maxParticleSize { get; set; } = 0.5f;
         public float velocityScale { get; set; }
     }
 }

@@ -22,13 +22,9 @@ namespace UnityEngine
         public bool enableRandomWrite { get; set; }
         public int volumeDepth { get; set; }
         public int antiAliasing { get; set; } = 1;
-        public bool useMipMap { get; set; }
-        bool m_Created;
 
-        public bool Create() { m_Created = true; return true; }
-        public void Release() { m_Created = false; }
-        public bool IsCreated() { return m_Created; }
-        public void DiscardContents() { }
+        public bool Create() { return true; }
+        public void Release() { }
 
         // There is no graphics device: the texture has no native handle.
         public System.IntPtr GetNativeTexturePtr() { return System.IntPtr.Zero; }

@@ -33,7 +33,6 @@ namespace UnityEngine
             return shader;
         }
 
-        public bool isSupported => true;
 
         public static void EnableKeyword(string keyword) { s_Keywords.Add(keyword); }
         public static void DisableKeyword(string keyword) { s_Keywords.Remove(keyword); }
@@ -48,10 +47,5 @@ namespace UnityEngine
         public static void SetGlobalTexture(string name, Texture value) { s_Globals[PropertyToID(name)] = value; }
         public static void SetGlobalTexture(int nameID, Texture value) { s_Globals[nameID] = value; }
 
-        public static float GetGlobalFloat(string name)
-        {
-            object value;
-            return s_Globals.TryGetValue(PropertyToID(name), out value) ? (float)value : 0f;
-        }
     }
 }

@@ -20,7 +20,6 @@ namespace UnityEngine
         }
 
         public TextureFormat format { get; private set; }
-        public int mipmapCount => 1;
 
         void Allocate(int w, int h)
         {

@@ -25,7 +25,6 @@ namespace UnityEngine.UI
         public List<OptionData> options { get; set; } = new List<OptionData>();
         public Text captionText { get; set; }
         public Image captionImage { get; set; }
-        public Text itemText { get; set; }
         public RectTransform template { get; set; }
         bool m_Shown;
 
@@ -57,19 +56,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public void AddOptions(List<OptionData> options)
-        {
-            this.options.AddRange(options);
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<string> options)
-        {
-            foreach (var text in options)
-                this.options.Add(new OptionData(text));
-            RefreshShownValue();
-        }
-
         public void ClearOptions()
         {
             options.Clear();
@@ -77,7 +63,6 @@ namespace UnityEngine.UI
             RefreshShownValue();
         }
 
-        public bool IsExpanded => m_Shown;
         public void Show() { if (IsActive() && IsInteractable()) m_Shown = true; }
         public void Hide() { m_Shown = false; }
     }

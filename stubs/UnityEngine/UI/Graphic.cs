@@ -38,14 +38,9 @@ namespace UnityEngine.UI
 
         // A cross fade sets the canvas renderer's alpha; nothing is drawn, so it arrives at once.
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
-        public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { }
-
-        public virtual void SetAllDirty() { }
-        public virtual void SetNativeSize() { }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 }

@@ -19,7 +19,6 @@ namespace UnityEngine.UI
         public int characterLimit { get; set; }
         public Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
-        public bool readOnly { get; set; }
         public bool isFocused { get; private set; }
         public int caretPosition { get; set; }
 

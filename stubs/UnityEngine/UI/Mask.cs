@@ -5,6 +5,5 @@ namespace UnityEngine.UI
 {
     public class Mask : UIBehaviour
     {
-        public bool showMaskGraphic { get; set; } = true;
     }
 }
