@@ -18,7 +18,6 @@ namespace UnityEngine
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
-            ray = new Ray(ray.origin, ray.direction);
             if (RaycastShape(ray, maxDistance, out hitInfo))
             {
                 hitInfo.collider = this;

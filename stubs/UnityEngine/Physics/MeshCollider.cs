@@ -14,7 +14,7 @@ namespace UnityEngine
         {
             if (m_Mesh == null)
                 return transform.position;
-            Vector3[] v = m_Mesh.vertices;
+            Vector3[] v = m_Mesh.m_Vertices;
             int[] tris = m_Mesh.triangles;
             Vector3 best = transform.position;
             float bestSqr = float.MaxValue;
@@ -41,9 +41,9 @@ namespace UnityEngine
             float boxIn, boxOut;
             if (!PhysicsMath.RayBounds(ray, bounds, out boxIn, out boxOut) || boxIn > maxDistance)
                 return false;
-            Vector3[] v = m_Mesh.vertices;
+            Vector3[] v = m_Mesh.m_Vertices;
             int[] tris = m_Mesh.triangles;
-            Vector2[] uv = m_Mesh.uv;
+            Vector2[] uv = m_Mesh.m_UV;
             bool found = false;
             float best = maxDistance;
             for (int i = 0; i + 2 < tris.Length; i += 3)

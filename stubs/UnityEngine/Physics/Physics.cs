@@ -39,7 +39,6 @@ namespace UnityEngine
 
         static List<RaycastHit> RaycastHits(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction triggers)
         {
-            ray = new Ray(ray.origin, ray.direction.normalized);
             var hits = new List<RaycastHit>();
             foreach (var c in Candidates(layerMask, triggers))
             {
@@ -101,7 +100,7 @@ namespace UnityEngine
 
         static List<RaycastHit> SphereCastHits(Ray ray, float radius, float maxDistance, int layerMask, QueryTriggerInteraction triggers)
         {
-            Vector3 dir = ray.direction.normalized;
+            Vector3 dir = ray.direction;
             var hits = new List<RaycastHit>();
             foreach (var c in Candidates(layerMask, triggers))
             {

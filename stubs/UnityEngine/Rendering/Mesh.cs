@@ -7,10 +7,10 @@ namespace UnityEngine
 
     public sealed class Mesh : Object
     {
-        Vector3[] m_Vertices = new Vector3[0];
+        internal Vector3[] m_Vertices = new Vector3[0];
         Vector3[] m_Normals = new Vector3[0];
         Vector4[] m_Tangents = new Vector4[0];
-        Vector2[] m_UV = new Vector2[0];
+        internal Vector2[] m_UV = new Vector2[0];
         Vector2[] m_UV2 = new Vector2[0];
         Color[] m_Colors = new Color[0];
         readonly List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
