@@ -3,11 +3,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
+    [System.Serializable]
     public abstract class UnityEventBase
     {
         public abstract void RemoveAllListeners();
     }
 
+    [System.Serializable]
     public class UnityEvent : UnityEventBase
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
@@ -22,6 +24,7 @@ namespace UnityEngine.Events
         }
     }
 
+    [System.Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();

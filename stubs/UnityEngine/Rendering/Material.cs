@@ -18,6 +18,9 @@ namespace UnityEngine
             CopyPropertiesFromMaterial(source);
         }
 
+        // Instantiate gives a material with its own values.
+        internal override Object CloneAsset() { return new Material(this); }
+
         public Shader shader { get; set; }
         public int renderQueue { get { return m_RenderQueue; } set { m_RenderQueue = value; } }
 

@@ -11,10 +11,25 @@ namespace UnityEngine
         Vector3[] m_Normals = new Vector3[0];
         Vector4[] m_Tangents = new Vector4[0];
         internal Vector2[] m_UV = new Vector2[0];
-        Vector2[] m_UV2 = new Vector2[0];
         Color[] m_Colors = new Color[0];
         readonly List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
         readonly List<MeshTopology> m_Topologies = new List<MeshTopology> { MeshTopology.Triangles };
+
+        // Instantiate gives a mesh with its own data.
+        internal override Object CloneAsset()
+        {
+            var copy = new Mesh { name = name, bounds = bounds };
+            copy.m_Vertices = m_Vertices;
+            copy.m_Normals = m_Normals;
+            copy.m_Tangents = m_Tangents;
+            copy.m_UV = m_UV;
+            copy.m_Colors = m_Colors;
+            copy.m_SubMeshes.Clear();
+            copy.m_SubMeshes.AddRange(m_SubMeshes);
+            copy.m_Topologies.Clear();
+            copy.m_Topologies.AddRange(m_Topologies);
+            return copy;
+        }
 
         public Bounds bounds { get; set; }
         public int vertexCount => m_Vertices.Length;
@@ -86,7 +101,6 @@ namespace UnityEngine
             m_Normals = new Vector3[0];
             m_Tangents = new Vector4[0];
             m_UV = new Vector2[0];
-            m_UV2 = new Vector2[0];
             m_Colors = new Color[0];
             for (int i = 0; i < m_SubMeshes.Count; i++)
                 m_SubMeshes[i] = new int[0];
@@ -97,12 +111,11 @@ namespace UnityEngine
         public void SetNormals(List<Vector3> inNormals) { m_Normals = inNormals.ToArray(); }
         public void SetColors(List<Color> inColors) { m_Colors = inColors.ToArray(); }
 
+        // Only the first channel is kept: no other is read.
         public void SetUVs(int channel, List<Vector2> uvs)
         {
             if (channel == 0)
                 m_UV = uvs.ToArray();
-            else if (channel == 1)
-                m_UV2 = uvs.ToArray();
         }
 
         public void SetTriangles(int[] triangles, int submesh) { SetIndices(triangles, MeshTopology.Triangles, submesh); }

@@ -19,6 +19,14 @@ namespace UnityEngine
             Allocate(width, height);
         }
 
+        // Instantiate gives a texture with its own pixels.
+        internal override Object CloneAsset()
+        {
+            var copy = new Texture2D(width, height, format, false) { name = name, filterMode = filterMode };
+            copy.SetPixels(m_Pixels);
+            return copy;
+        }
+
         public TextureFormat format { get; private set; }
 
         void Allocate(int w, int h)

@@ -6,6 +6,7 @@ namespace UnityEngine.UI
 {
     public class Button : Selectable, IPointerClickHandler, ISubmitHandler
     {
+        [System.Serializable]
         public class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();

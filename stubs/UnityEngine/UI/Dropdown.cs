@@ -6,6 +6,7 @@ namespace UnityEngine.UI
 {
     public class Dropdown : Selectable
     {
+        [System.Serializable]
         public class OptionData
         {
             public OptionData() { }
@@ -17,6 +18,7 @@ namespace UnityEngine.UI
             public Sprite image { get; set; }
         }
 
+        [System.Serializable]
         public class DropdownEvent : UnityEvent<int> { }
 
         int m_Value;

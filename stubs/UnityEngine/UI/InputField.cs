@@ -8,7 +8,9 @@ namespace UnityEngine.UI
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
 
+        [System.Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
+        [System.Serializable]
         public class SubmitEvent : UnityEvent<string> { }
 
         string m_Text = string.Empty;

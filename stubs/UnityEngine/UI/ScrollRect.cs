@@ -7,6 +7,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour
     {
+        [System.Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();

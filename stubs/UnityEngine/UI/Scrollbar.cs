@@ -7,6 +7,7 @@ namespace UnityEngine.UI
     {
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
 
+        [System.Serializable]
         public class ScrollEvent : UnityEvent<float> { }
 
         float m_Value;

@@ -6,6 +6,7 @@ namespace UnityEngine.UI
 {
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
+        [System.Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
 
         bool m_IsOn;
