@@ -3,17 +3,18 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
+    [System.Serializable]
     public abstract class UnityEventBase
     {
         public abstract void RemoveAllListeners();
     }
 
+    [System.Serializable]
     public class UnityEvent : UnityEventBase
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public override void RemoveAllListeners() { listeners.Clear(); }
 
         public void Invoke()
@@ -23,12 +24,12 @@ namespace UnityEngine.Events
         }
     }
 
+    [System.Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
         public override void RemoveAllListeners() { listeners.Clear(); }
 
         public void Invoke(T0 arg0)

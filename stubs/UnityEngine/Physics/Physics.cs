@@ -39,7 +39,6 @@ namespace UnityEngine
 
         static List<RaycastHit> RaycastHits(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction triggers)
         {
-            ray = new Ray(ray.origin, ray.direction.normalized);
             var hits = new List<RaycastHit>();
             foreach (var c in Candidates(layerMask, triggers))
             {
@@ -87,16 +86,6 @@ namespace UnityEngine
             return Raycast(ray.origin, ray.direction, out hit, maxDistance, layerMask, queryTriggerInteraction);
         }
 
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return RaycastHits(ray, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-        }
-
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return RaycastAll(new Ray(origin, direction), maxDistance, layerMask, queryTriggerInteraction);
-        }
-
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             Vector3 d = end - start;
@@ -111,7 +100,7 @@ namespace UnityEngine
 
         static List<RaycastHit> SphereCastHits(Ray ray, float radius, float maxDistance, int layerMask, QueryTriggerInteraction triggers)
         {
-            Vector3 dir = ray.direction.normalized;
+            Vector3 dir = ray.direction;
             var hits = new List<RaycastHit>();
             foreach (var c in Candidates(layerMask, triggers))
             {

@@ -19,8 +19,15 @@ namespace UnityEngine
             Allocate(width, height);
         }
 
+        // Instantiate gives a texture with its own pixels.
+        internal override Object CloneAsset()
+        {
+            var copy = new Texture2D(width, height, format, false) { name = name, filterMode = filterMode };
+            copy.SetPixels(m_Pixels);
+            return copy;
+        }
+
         public TextureFormat format { get; private set; }
-        public int mipmapCount => 1;
 
         void Allocate(int w, int h)
         {

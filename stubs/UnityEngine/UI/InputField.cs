@@ -8,7 +8,9 @@ namespace UnityEngine.UI
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
 
+        [System.Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
+        [System.Serializable]
         public class SubmitEvent : UnityEvent<string> { }
 
         string m_Text = string.Empty;
@@ -19,7 +21,6 @@ namespace UnityEngine.UI
         public int characterLimit { get; set; }
         public Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
-        public bool readOnly { get; set; }
         public bool isFocused { get; private set; }
         public int caretPosition { get; set; }
 
