@@ -1,4 +1,3 @@
-using BoltExtensions;
 using UdpKit;
 using UnityEngine;
 
