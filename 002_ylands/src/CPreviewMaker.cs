@@ -1,7 +1,4 @@
 using Base.Assets;
-using Base.Serialization;
-using Base.Utils;
-using DayNight;
 using TerrainEngine;
 using UnityEngine;
 using ylands;

@@ -1,4 +1,3 @@
-using ylands.Debugging;
 using UnityEngine;
 
 class ChunkVoxelSaveDataDebugDraw : MonoBehaviour

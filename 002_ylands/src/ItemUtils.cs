@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using Ylands.Game.Utils;
 using System;
 using UnityEngine;
-using Base.ResourceManagement;
 
 public static class ItemUtils
 {

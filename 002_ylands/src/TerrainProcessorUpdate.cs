@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.Experimental.Rendering;
 using UnityEngine.Rendering;
 using ylands;
-using ylands.terrain;
 
 /// <summary>
 /// Updates <see cref="TerrainProcessor"/>

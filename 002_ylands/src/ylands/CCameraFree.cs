@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace ylands
 {
-	using gui.g;
 	using UnitySampleAssets.ImageEffects;
 
 	/// <summary>

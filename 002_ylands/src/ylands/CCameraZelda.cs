@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using ylands.gui.g;
 
 namespace ylands
 {

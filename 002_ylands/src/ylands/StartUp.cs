@@ -8,10 +8,7 @@ namespace ylands
   using gui;
   using mp;
   using persistence;
-  using plants;
   using scripts;
-  using seasons;
-  using sound;
   using UnityEngine;
   using Debug = UnityEngine.Debug;
   using Object = UnityEngine.Object;

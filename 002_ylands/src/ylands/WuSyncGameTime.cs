@@ -1,6 +1,5 @@
 using System.Collections.Generic; 
 using ylands;
-using ylands.utils;
 using args = System.Collections.Generic.Dictionary<object,object>;
 using fbjson = Facebook.MiniJSON.Json;
 using ylands.persistence;

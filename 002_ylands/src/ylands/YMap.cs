@@ -6,7 +6,6 @@ using System.IO;
 using System.Drawing;
 using ylands.persistence;
 using ylands.gui;
-using ylands.gui.g;
 
 namespace ylands {
 	public class YMap : PermanentModuleBase {

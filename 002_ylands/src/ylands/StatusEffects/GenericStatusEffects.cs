@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using common;
 using UnityEngine;
 using ylands.persistence;
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using ylands.entities;
 namespace ylands.cc
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ylands.entities;
 namespace ylands.cc
 {
     /// <summary>

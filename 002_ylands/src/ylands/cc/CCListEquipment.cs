@@ -1,4 +1,3 @@
-using ylands.item;
 using UnityEngine;
 
 using ylands.gui;

@@ -1,5 +1,4 @@
 using System.Linq;
-using ylands.sw;
 using UnityEngine;
 
 using ylands.gui;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ylands.sw;
 using UnityEngine;
 
 using ylands.gui;

@@ -1,4 +1,3 @@
-using ylands.sw;
 using UnityEngine;
 
 using ylands.gui;

@@ -1,4 +1,3 @@
-using ylands.entities;
 
 namespace ylands.cc
 {

@@ -7,7 +7,6 @@ namespace ylands.gui
   using UnityEngine.EventSystems;
   using UnityEngine.SceneManagement;
   using UnityEngine.UI;
-  using YlandsGameSettings;
 
   /// <summary>
   /// Character creator panel. Setup must be called before the panel opens, because opening and

@@ -3,7 +3,6 @@ namespace ylands.gui
   using System.Collections.Generic;
   using System.Linq;
   using Ionic.Zlib;
-  using YlandsGameSettings;
 
   using UnityEngine;
   using UnityEngine.SceneManagement;

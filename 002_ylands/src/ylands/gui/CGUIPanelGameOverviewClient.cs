@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using ylands.n.lobby;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using Base.Assets;
-using g;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ylands.g;
 using ylands.persistence;
 using ylands.scripts;
 

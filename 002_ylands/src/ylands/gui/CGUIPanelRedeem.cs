@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using ylands;
-using Base.BiAccount;
 
 namespace ylands.gui
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using ylands;
-using ylands.g;
 using ylands.persistence;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using System.Collections;
-using ui.core;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using ylands;
 using ylands.scripts;
-using Base.Diagnostics;
-using Base.Threading;
 using Base.Assets;
 
 namespace ylands.gui

@@ -1,11 +1,4 @@
 using ylands.scripts;
-using ylands.scripts.editor;
-using ylands.scripts.entities;
-using ylands.scripts.gamestate;
-using ylands.scripts.simulation;
-using ylands.scripts.simulation.components;
-using ylands.scripts.utils;
-using ylands.scripts.utils.base64;
 using ylands.persistence;
 
 using System;

@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using ylands.networking;
 using UnityEngine.UI;
 using ylands.scripts;
-using languages;
 
 namespace ylands.gui
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using ylands.world;
 
 namespace ylands.gui
 {

@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ylands.networking;
 using ylands.scripts;
 using UnityEngine.UI;
 using Base;
-using languages;
 
 namespace ylands.gui
 {

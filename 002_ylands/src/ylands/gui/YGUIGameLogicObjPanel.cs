@@ -8,11 +8,7 @@ using UnityEngine.Assertions;
 using UnityEngine.UI;
 using ylands.gui;
 using ylands.scripts;
-using ylands.scripts.api;
-using ylands.scripts.api.builtin.genesys;
-using ylands.scripts.api.util;
 using ylands.scripts.history;
-using ylands.scripts.sound;
 using Rect = UnityEngine.Rect;
 
 namespace ylands.gui {

@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Assets.Extra.YlandsExtra;
 using UnityEngine.Events;
 
 namespace ylands.gui

@@ -3,7 +3,6 @@ namespace ylands.gui
     using System;
     using System.Collections;
     using System.Linq;
-    using ylands.constants;
     using UnityEngine;
     using UnityEngine.EventSystems;
     using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using System.Linq;
 using UnityEngine;
 using ylands;
-using ylands.core;
 
 namespace ylands.gui
 {

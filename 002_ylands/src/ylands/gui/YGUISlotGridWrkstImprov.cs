@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using ylands;
-using ylands.core;
 
 namespace ylands.gui
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using ylands;
-using ylands.core;
 
 namespace ylands.gui
 {

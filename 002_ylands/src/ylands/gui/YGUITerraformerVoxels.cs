@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using ylands.g;
 using System;
 using UnityEngine.UI;
 

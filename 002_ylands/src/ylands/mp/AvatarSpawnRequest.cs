@@ -1,8 +1,6 @@
 using System.Collections;
 using ylands.persistence;
 using ylands.gui;
-using ylands.framework;
-using ylands.world;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using System;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Base.Assets;
-using Base.Utils.GameSystem;
 
 namespace ylands.scripts
 {

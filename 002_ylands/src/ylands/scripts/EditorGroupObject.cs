@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using ylands.db;
 using ylands.persistence;
 using UnityEngine;
 using System.Linq;
 using ylands;
-using ylands.g;
 using System;
 
 namespace ylands.scripts {

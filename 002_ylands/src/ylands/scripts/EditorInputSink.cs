@@ -5,10 +5,7 @@ using ylands.gui;
 using g = ylands.g;
 using YBW = ylands.Web;
 using YPT = ylands.Prototype;
-using ylands.gui.Lobby;
-using ylands.Web;
 using System.Xml.Serialization;
-using ylands.Web.User;
 using YHU = ylands.Helpers.UnityObjectHelper;
 
 namespace ylands.scripts

@@ -1,8 +1,5 @@
-using g.ldef;
 using UnityEngine;
-using g;
 using ylands.gui;
-using ylands.input;
 using ylands.scripts;
 
 namespace ylands.scripts{

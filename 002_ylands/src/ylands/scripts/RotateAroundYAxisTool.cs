@@ -1,9 +1,6 @@
-using g.ldef;
-using g;
 using ylands.gui;
 using UnityEngine;
 using System.Collections.Generic;
-using ylands.input;
 using ylands.scripts;
 
 namespace ylands.scripts{

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using ylands.input;
 using UnityEngine;
 using ylands.scripts.history;
-using g.g;
 using ylands.scripts;
 
 namespace ylands.scripts{
