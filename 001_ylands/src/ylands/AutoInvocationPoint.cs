@@ -7,6 +7,13 @@ namespace ylands
 		/// </summary>
 		StarterSceneStartup,
 		YlandsSceneStartup,
-		_COUNT
+		_COUNT,
+
+		// Other names of the two points: the starter scene runs its hooks on Awake (Immediate), the ylands
+		// scene when play begins (BeginPlay).
+		StarterScene = StarterSceneStartup,
+		Immediate = StarterSceneStartup,
+		Game = YlandsSceneStartup,
+		BeginPlay = YlandsSceneStartup,
 	}
 }

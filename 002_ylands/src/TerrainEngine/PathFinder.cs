@@ -119,7 +119,7 @@ namespace TerrainEngine
 
             Node node = null;
             while (_openVoxels.Count > 0) {
-                _openVoxels.PeekMinUnchecked(ref node);
+                _openVoxels.PeekMinUnchecked(out node);
                 _openVoxels.Dequeue();
                 // Closed before expanding so its neighbours cannot send it back into the queue.
                 node.State = -1; //CLOSED

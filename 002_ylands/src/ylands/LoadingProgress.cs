@@ -165,8 +165,7 @@ namespace ylands
     {
         static CvarLoadMinimumBlocks()
         {
-            Setup("LoadMinimumBlocks", false,
-                  ConfigVariableFlags.InitialReset | ConfigVariableFlags.SearchPersistent);
+            Setup("LoadMinimumBlocks", false, false);
         }
     }
 

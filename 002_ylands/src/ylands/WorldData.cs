@@ -693,7 +693,7 @@ public sealed class WorldData
         TimerCompletionData data = default(TimerCompletionData);
         while (timers.Count > 0)
         {
-            float priority = timers.PeekMinUnchecked(ref data);
+            float priority = timers.PeekMinUnchecked(out data);
 
             if (priority <= now)
             {
@@ -717,16 +717,16 @@ public sealed class WorldData
     public void _CompleteTransientTimers()
     {
         float priority;
-        Callback cb = null;
+        Callback cb;
         float now = RealTimeSeconds;
         
         while (_transientCallbacks.Count > 0)
         {
-            priority = _transientCallbacks.PeekMinUnchecked(ref cb);
+            priority = _transientCallbacks.PeekMinUnchecked(out cb);
             if (priority <= now)
             {
                 _transientCallbacks.DequeueUnchecked();
-                cb();
+                cb.Invoke();
             }
             else
             {
