@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using ylands;
-using ylands.core;
 
 namespace ylands.gui
 {
@@ -20,9 +19,9 @@ namespace ylands.gui
         /// </summary>
         private void OnEnable()
         {
-            Eventail.LocalOnly<WuInventoryAdd>.Subscriptions += OnInvItemAdded;
-            Eventail.LocalOnly<WuItemCountChange>.Subscriptions += OnInvItemCountChanged;
-            Eventail.LocalOnly<WuInventoryRemove>.Subscriptions += OnInvItemRemoved;
+            LocalOnly<WuInventoryAdd>.Subscriptions += OnInvItemAdded;
+            LocalOnly<WuItemCountChange>.Subscriptions += OnInvItemCountChanged;
+            LocalOnly<WuInventoryRemove>.Subscriptions += OnInvItemRemoved;
         }
 
         /// <summary>
@@ -31,9 +30,9 @@ namespace ylands.gui
         /// </summary>
         private void OnDisable()
         {
-            Eventail.LocalOnly<WuInventoryAdd>.Subscriptions -= OnInvItemAdded;
-            Eventail.LocalOnly<WuItemCountChange>.Subscriptions -= OnInvItemCountChanged;
-            Eventail.LocalOnly<WuInventoryRemove>.Subscriptions -= OnInvItemRemoved;
+            LocalOnly<WuInventoryAdd>.Subscriptions -= OnInvItemAdded;
+            LocalOnly<WuItemCountChange>.Subscriptions -= OnInvItemCountChanged;
+            LocalOnly<WuInventoryRemove>.Subscriptions -= OnInvItemRemoved;
         }
         #endregion
 
