@@ -2,7 +2,8 @@ using System;
 
 /// <summary>
 /// Which part of a member's value a recursive attribute applies to: the value itself (ToContext), the elements of
-/// a collection, the keys or values of a dictionary (Both for keys and values), or a named part of a compound value.
+/// a collection (also named after what the elements are: PREFAB, Entity, Prototype, BiomeArea), or the keys or
+/// values of a dictionary (Both for keys and values).
 /// </summary>
 [Flags]
 public enum RAT
@@ -17,8 +18,8 @@ public enum RAT
 	Value = DictionaryValue,
 	Values = DictionaryValue,
 	Both = DictionaryKey | DictionaryValue,
-	PREFAB = 8,
-	Entity = 16,
-	Prototype = 32,
-	BiomeArea = 64,
+	PREFAB = Element,
+	Entity = Element,
+	Prototype = Element,
+	BiomeArea = Element,
 }

@@ -58,6 +58,17 @@ public static class ReflectionUtil
 	}
 
 	/// <summary>
+	/// Every instance field, public or not, of the type and its base classes.
+	/// </summary>
+	public static FieldInfo[] GetAllFields(this Type type)
+	{
+		var fields = new List<FieldInfo>();
+		for (; type != null; type = type.BaseType)
+			fields.AddRange(type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
+		return fields.ToArray();
+	}
+
+	/// <summary>
 	/// Public instance fields and properties.
 	/// </summary>
 	public static MemberInfo[] GetPublicMembers(Type type)
@@ -70,7 +81,7 @@ public static class ReflectionUtil
 	/// <summary>
 	/// Sorts members in the order their class declares them, base class members first.
 	/// </summary>
-	public static void SortByDeclarationOrder<T>(T[] members) where T : MemberInfo
+	public static void SortByDeclarationOrder<T>(this T[] members) where T : MemberInfo
 	{
 		Array.Sort(members, (a, b) =>
 		{

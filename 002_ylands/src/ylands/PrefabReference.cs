@@ -1,0 +1,74 @@
+using System;
+using TerrainEngine;
+using UnityEngine;
+
+namespace ylands
+{
+	/// <summary>
+	/// A prefab registered in a PrefabRegistry, by its id there. The default value is no prefab.
+	/// </summary>
+	public struct PrefabReference : IEquatable<PrefabReference>
+	{
+		readonly PrefabRegistry _registry;
+		public readonly int _id;
+
+		public static readonly PrefabReference INVALID = default(PrefabReference);
+
+		public PrefabReference(PrefabRegistry registry, int id)
+		{
+			_registry = registry;
+			_id = id;
+		}
+
+		public int InternalID
+		{
+			get { return _id; }
+		}
+
+		public bool IsValid
+		{
+			get { return _registry != null && _registry.IsValid(_id); }
+		}
+
+		/// <summary>
+		/// The prefab's resource path.
+		/// </summary>
+		public string Name
+		{
+			get { return _registry != null ? _registry.GetPath(_id) : null; }
+		}
+
+		public GameObject Prefab
+		{
+			get { return _registry != null ? _registry.GetPrefab(_id) : null; }
+		}
+
+		/// <summary>
+		/// The pool of instances of the prefab.
+		/// </summary>
+		public GameObjectPoolInfo Pool
+		{
+			get { return _registry != null ? _registry.GetPool(_id) : null; }
+		}
+
+		public bool Equals(PrefabReference other)
+		{
+			return _id == other._id && _registry == other._registry;
+		}
+
+		public override bool Equals(object obj)
+		{
+			return obj is PrefabReference && Equals((PrefabReference)obj);
+		}
+
+		public override int GetHashCode()
+		{
+			return _id;
+		}
+
+		public override string ToString()
+		{
+			return Name ?? "(no prefab)";
+		}
+	}
+}
