@@ -28,6 +28,14 @@ namespace ylands
             Write(serializer, id.Variant);
         }
 
+        public static EntityVariantId ReadEntityVariantId(this BinaryDeserializer ds)
+        {
+            EntityVariantId id = default(EntityVariantId);
+            id.PrototypeId = new AssetID(ds.ReadInt());
+            id.Variant = ReadEntityVariantDescriptor(ds);
+            return id;
+        }
+
         public static void Write(this BinarySerializer serializer, YItemReference id)
         {
             serializer.Write(id.zentaVioCatalogEntry);

@@ -23,12 +23,12 @@ namespace ylands.cc
 			// Empty input stores a mark; any non-empty input recalls it.
 			if (context.Input.Length == 0)
 			{
-				_marks[context.Instigator.Uid] = context.Instigator.Position;
+				_marks[(int)context.Instigator.Uid.Value] = context.Instigator.Position;
 			}
 			else
 			{
 				Vector3 mark;
-				if (!_marks.TryGetValue(context.Instigator.Uid, out mark))
+				if (!_marks.TryGetValue((int)context.Instigator.Uid.Value, out mark))
 				{
 					context.WarningMessage("no mark stored");
 					return;
