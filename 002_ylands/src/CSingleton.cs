@@ -12,7 +12,7 @@ public abstract class CSingleton<T> : MonoBehaviour where T : CSingleton<T>
 	/// Makes instance the Instance; persistent keeps its object across scene loads. Returns false, leaving the
 	/// current Instance in place, when another instance already holds it; failOnDupes logs that as an error.
 	/// </summary>
-	public static bool SingletonInit(T instance, bool persistent = false, bool failOnDupes = false)
+	public bool SingletonInit(T instance, bool persistent = false, bool failOnDupes = false)
 	{
 		if (Instance != null && Instance != instance)
 		{
@@ -27,11 +27,11 @@ public abstract class CSingleton<T> : MonoBehaviour where T : CSingleton<T>
 	}
 
 	/// <summary>
-	/// Clears the Instance; returns false when there was none.
+	/// Clears the Instance when this object holds it; returns false otherwise.
 	/// </summary>
-	public static bool SingletonDestroy()
+	public bool SingletonDestroy()
 	{
-		if (Instance == null)
+		if (Instance != this)
 			return false;
 		Instance = null;
 		return true;

@@ -87,7 +87,7 @@ namespace ylands.gui
 		private void Awake()
 		{
 			// Registers as the single persistent instance and fails if a second panel is created.
-			CSingleton<YGUIEditorCatalogPanel>.SingletonInit(this, persistent: true, failOnDupes: true);
+			SingletonInit(this, persistent: true, failOnDupes: true);
 			g.OnGameReady += HandleGameReady;
 			ResetFilterButtons();
 			MaximizePanel();
@@ -96,7 +96,7 @@ namespace ylands.gui
 
 		private void OnDestroy()
 		{
-			CSingleton<YGUIEditorCatalogPanel>.SingletonDestroy();
+			SingletonDestroy();
 			g.OnGameReady -= HandleGameReady;
 		}
 

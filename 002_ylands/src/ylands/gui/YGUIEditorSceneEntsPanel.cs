@@ -36,7 +36,7 @@ namespace ylands.gui
 
         private void Awake()
         {
-            CSingleton<YGUIEditorSceneEntsPanel>.SingletonInit(this, persistent: true, failOnDupes: true);
+            SingletonInit(this, persistent: true, failOnDupes: true);
             g.OnGameReady += HandleGameReady;
         }
 
@@ -47,7 +47,7 @@ namespace ylands.gui
 
         private void OnDestroy()
         {
-            CSingleton<YGUIEditorSceneEntsPanel>.SingletonDestroy();
+            SingletonDestroy();
             // Unsubscribes only in scenario editor mode, matching HandleGameReady, which
             // subscribes only there.
             if (g.IsScenarioEditorMode)
