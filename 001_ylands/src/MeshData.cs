@@ -7,6 +7,8 @@ public class MeshData
     public List<Vector3> Vertices;
     public List<Vector3> Normals;
     public List<Color> Colors;
+    public List<Vector2> Uvs;
+    public List<Vector4> Tangents;
     public List<int>[] Indices;
     public Material[] Materials;
 

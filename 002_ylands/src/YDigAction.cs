@@ -248,7 +248,7 @@ public class YDrinkEnvAction : YAction
 
     public override void ChangeWorldState(ActionExecution ae) 
     {
-        ae.Player.UModStateValue(HumanStateEntry.THIRST, 100.0f);
+        ae.Player.UModStateValue(YUnitState.THIRST, 100.0f);
         base.ChangeWorldState(ae);
     }
 

@@ -22,5 +22,10 @@ namespace TerrainEngine
             _userData[key] = value;
             return value;
         }
+
+        public void RemoveUserData(object key)
+        {
+            _userData.Remove(key);
+        }
     }
 }

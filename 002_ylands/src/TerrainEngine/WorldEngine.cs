@@ -469,8 +469,8 @@ namespace TerrainEngine
 
         void UpdateBlockLoadState(ref BlockStateInfo blockInfo, BlockLoadLevel targetLoadLevel, List<VectorI3> taskPositions, List<ITask> tasks)
         {
-            // BlockLoadLevel.None only needs voxel data. Any other level also needs a built mesh.
-            BlockState targetState = targetLoadLevel == BlockLoadLevel.None
+            // BlockLoadLevel.Load only needs voxel data. Any other level also needs a built mesh.
+            BlockState targetState = targetLoadLevel == BlockLoadLevel.Load
                                    ? BlockState.Loaded
                                    : BlockState.Built;
 
@@ -567,7 +567,7 @@ namespace TerrainEngine
                 {
                     BlockStateInfo info = default(BlockStateInfo);
                     info.CurrentState = BlockState.Unloaded;
-                    info.TargetState = pair.Value == BlockLoadLevel.None ? BlockState.Loaded : BlockState.Built;
+                    info.TargetState = pair.Value == BlockLoadLevel.Load ? BlockState.Loaded : BlockState.Built;
                     WorldBlockLoader loader = _loaderPool.Count > 0 ? _loaderPool.Pop() : new WorldBlockLoader(this);
                     VectorI3 unpacked = BlockCoordinatePacker.Unpack(pair.Key);
                     loader.Setup(unpacked, AllocateBlockUid());

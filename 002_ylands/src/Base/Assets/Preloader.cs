@@ -67,7 +67,7 @@ namespace Base.Assets
 		{
 			this._drmLoginResult = null;
 			// The code and message are ignored; only the result matters. Any result other than
-			// Authorized leads to the launcher and quit.
+			// Success leads to the launcher and quit.
 			Action<DrmWatcher.InitialLoginResult, int, string> cb = delegate(DrmWatcher.InitialLoginResult result, int code, string message)
 			{
 				this._drmLoginResult = new Nullable<DrmWatcher.InitialLoginResult>(result);
@@ -158,8 +158,8 @@ namespace Base.Assets
 			if (!Commandline.Has("launcherToken"))
 			{
 				string message = string.Empty;
-				string requiresLauncher = global::ylands.LocalizeExt.LocalizeBase("general.requiresLauncher", false);
-				this.MessageBox.Show(message, requiresLauncher, global::ylands.LocalizeExt.LocalizeBase("general.quit", false), new Action(Preloader.LauncherAndQuit));
+				string requiresLauncher = LocalizeExt.LocalizeBase("general.requiresLauncher", false);
+				this.MessageBox.Show(message, requiresLauncher, LocalizeExt.LocalizeBase("general.quit", false), new Action(Preloader.LauncherAndQuit));
 				yield break;
 			}
 			CoroHostProvider.CoroHost = ApplicationQuit.Instance;
@@ -189,7 +189,7 @@ namespace Base.Assets
 			{
 				yield return null;
 			}
-			if (this._drmLoginResult.Value != DrmWatcher.InitialLoginResult.Authorized)
+			if (this._drmLoginResult.Value != DrmWatcher.InitialLoginResult.Success)
 			{
 				Preloader.LauncherAndQuit();
 			}
@@ -307,7 +307,7 @@ namespace Base.Assets
 			}
 			// An unauthorised result ends the coroutine silently, since Start has already sent the
 			// user to the launcher.
-			if (this._drmLoginResult.Value != DrmWatcher.InitialLoginResult.Authorized)
+			if (this._drmLoginResult.Value != DrmWatcher.InitialLoginResult.Success)
 			{
 				yield break;
 			}

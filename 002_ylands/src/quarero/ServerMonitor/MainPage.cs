@@ -6,12 +6,15 @@ using LitJson;
 using quarero;
 using quarero.ServerMonitor;
 using UnityEngine;
+using ylands;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 
 namespace quarero.ServerMonitor
 {
+	using ylands.ServerMonitor;
+
 	/// <summary>
 	/// Main launcher panel. Shows the selected server's state and console log, and routes the
 	/// buttons to that server or to other panels.

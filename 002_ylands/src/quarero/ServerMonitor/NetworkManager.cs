@@ -5,11 +5,14 @@ using System.IO;
 using System.Linq;
 using LitJson;
 using UnityEngine;
+using ylands;
 using UnityEngine.Networking;
 using Debug = UnityEngine.Debug;
 
 namespace quarero.ServerMonitor
 {
+	using ylands.ServerMonitor;
+
 	/// <summary>
 	/// This class handles all of the networking with the dedicated servers. It recieves messages from the servers and
 	/// translates them into commands which are stored in each servers* queue

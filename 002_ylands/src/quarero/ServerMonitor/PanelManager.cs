@@ -4,6 +4,8 @@ using UnityEngine;
 
 namespace quarero.ServerMonitor
 {
+	using ylands.ServerMonitor;
+
 	/// <summary>
 	/// This handles the switching between multiple GUI panels. It creates lists of previous panels
 	/// so multiple layers of panels can be navigated forward and back.

@@ -1,5 +1,7 @@
 namespace ylands.ServerMonitor
 {
+	using quarero.ServerMonitor;
+
 	using System.Collections.Generic;
 	using System.IO;
 	using ylands.persistence;

@@ -1,5 +1,7 @@
 namespace ylands.ServerMonitor
 {
+	using quarero.ServerMonitor;
+
 	using System;
 	using System.IO;
 	using UnityEngine;

@@ -1,5 +1,8 @@
 namespace ylands.ServerMonitor
 {
+	using quarero.ServerMonitor;
+	using quarero;
+
 	using System;
 	using System.Globalization;
 	using System.Threading;

@@ -12,6 +12,9 @@ using UnityEngine.Networking.Types;
 
 namespace ylands.ServerMonitor
 {
+	using quarero.ServerMonitor;
+	using quarero;
+
     public class Server
     {
         public enum ServerState
