@@ -62,9 +62,19 @@ public static class ListUtility
 		return Impl<T>.SetDataImpl(list, newData, newCount);
 	}
 
-	public static T[] GetData<T>(List<T> list)
+	public static T[] GetData<T>(this List<T> list)
 	{
 		return Impl<T>.GetDataImpl(list);
+	}
+
+	/// <summary>
+	/// Removes the item at index by moving the last item into its place, so the order is not kept.
+	/// </summary>
+	public static void RemoveAtViaEndSwap<T>(this List<T> list, int index)
+	{
+		int last = list.Count - 1;
+		list[index] = list[last];
+		list.RemoveAt(last);
 	}
 
 	public static void SetCount<T>(List<T> list, int count) where T : struct

@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using ylands;
 
 public class CLightIntensityModifier : EntityScriptAspect
 {

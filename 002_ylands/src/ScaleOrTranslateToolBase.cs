@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using ylands.input;
 using UnityEngine;
-using g.ldef;
-using g.g;
 using ylands.scripts;
-using g; using System;using ylands.gui; namespace ylands.scripts{
+using System;using ylands.gui; namespace ylands.scripts{
   /// <summary>
   /// Shared drag logic: the mouse is projected onto the screen-space direction of the drag axis,
   /// then back onto the world axis line through the pivot.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ylands;
 
 /// <summary>
 /// Estimates how enclosed the tested position is by casting voxel rays upward, and eases

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using UnityEngine;
+using TerrainEngine;
 using ylands;
 using ylands.scripts;
 

@@ -22,6 +22,11 @@ public enum VoxelModificationType : byte {
 	/// Removes volume from specified positions
 	/// </summary>
 	REMOVE_VOLUME = 4,
+
+	/// <summary>
+	/// Sets the volume as a fluid's level (YFlatAction's water mode)
+	/// </summary>
+	SET_WATER_LEVEL = 5,
 	
 	/// <summary>
 	/// Set type and add volume

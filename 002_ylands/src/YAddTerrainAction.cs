@@ -91,7 +91,7 @@ public class YAddTerrainAction : YAction, ITerraformingModeProvider {
 		}
 
 		var addedVoxelID = (byte)payload.VoxelToAdd.ID;
-		using (var vms = DirectTerrainModificationSource.New(block, VoxelModificationType.ADD_VOL, default(VoxelModificationPayload))) {
+		using (var vms = DirectTerrainModificationSource.New(block, VoxelModificationType.ADD_VOLUME, default(VoxelModificationPayload))) {
 			// Two layers: i=0 puts the strength 0.5/0.3 plus shape one above the target, i=1 puts
 			// 0.75/0.55 at the target's own height.
 			const int PILLAR_COUNT = 2;
