@@ -1,7 +1,5 @@
 using Base.Assets;
-using Base.Serialization;
 using Base.Utils;
-using DayNight;
 using TerrainEngine;
 using UnityEngine;
 using ylands;

@@ -1,4 +1,4 @@
-using ylands.Debugging;
+using ylands;
 using UnityEngine;
 
 class ChunkVoxelSaveDataDebugDraw : MonoBehaviour
@@ -24,7 +24,7 @@ class ChunkVoxelSaveDataDebugDraw : MonoBehaviour
 	public void DebugDrawTerrainBlockSaveData(TerrainEngine.TerrainBlock block)
 	{
 		var data = block.GetWorldBlockData();
-		var chunkSize = ylands.TerrainUtil.ChunkSize(block.Information);
+		var chunkSize = TerrainUtil.ChunkSize(block.Information);
 
 		// The lock is held for the whole loop, so code locking the same dictionary cannot change
 		// it while it is enumerated.

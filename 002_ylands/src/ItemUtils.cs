@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using Ylands.Game.Utils;
 using System;
 using UnityEngine;
-using Base.ResourceManagement;
 
 public static class ItemUtils
 {
@@ -144,7 +142,7 @@ public static class ItemUtils
 
     public static void ExecuteItemContactEffect(ylands.Entity itemEntity, ylands.ItemPrototype representedItem, Vector3 position)
     {
-        var terrainArt = ylands.TerrainUtil.GetArtCategoryAt(itemEntity.World.Engine, position);
+        var terrainArt = TerrainUtil.GetArtCategoryAt(itemEntity.World.Engine, position);
         var kitsStore = ylands.g.DB.ArtPresets.ItemPlaceArt;
         var artKit = kitsStore.Get(representedItem.ArtCategory, terrainArt);
         if (artKit != null)

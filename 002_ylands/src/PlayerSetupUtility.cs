@@ -6,7 +6,6 @@ using UnityEngine;
 using ylands;
 using ylands.scripts;
 using ylands.persistence;
-using ylands.terrain;
 
 public static class PlayerSetupUtility
 {	

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ylands.input;
 using UnityEngine;
 using ylands.scripts;
 using System;using ylands.gui; namespace ylands.scripts{

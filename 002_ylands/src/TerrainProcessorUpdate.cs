@@ -2,10 +2,8 @@ using System;
 using System.Reflection;
 using TerrainEngine;
 using UnityEngine;
-using UnityEngine.Experimental.Rendering;
 using UnityEngine.Rendering;
 using ylands;
-using ylands.terrain;
 
 /// <summary>
 /// Updates <see cref="TerrainProcessor"/>

@@ -1,6 +1,5 @@
 using LibNoise;
 using UnityEngine;
-using Ylands.Shared.Generated;
 using ylands;
 
 namespace TerrainEngine
