@@ -77,6 +77,16 @@ public static class ListUtility
 		list.RemoveAt(last);
 	}
 
+	public static T Back<T>(this List<T> list)
+	{
+		return list[list.Count - 1];
+	}
+
+	public static void PopBack<T>(this List<T> list)
+	{
+		list.RemoveAt(list.Count - 1);
+	}
+
 	public static void SetCount<T>(List<T> list, int count) where T : struct
 	{
 		if(list.Capacity < count)

@@ -78,7 +78,7 @@ public sealed class ITerrainModificationInterface : MonoBehaviour {
 		public void ExecuteMeshUpdatedCallbacks() {
 			for (int i = 0; i < MeshUpdateCallbacks.Count; ++i) {
 				try {
-					MeshUpdateCallbacks[i](Flush);
+					MeshUpdateCallbacks[i].Invoke(Flush);
 				}
 				catch (Exception e) {
 					Debug.LogException(e);

@@ -42,6 +42,13 @@ public struct VectorI3 : IEquatable<VectorI3> {
 		}
 	}
 
+	/// <summary>
+	/// The number of cells of a box this size: x * y * z.
+	/// </summary>
+	public int size {
+		get { return x * y * z; }
+	}
+
 	public Vector3 ToVector3() {
 		return new Vector3(x, y, z);
 	}
@@ -114,6 +121,14 @@ public struct VectorI3 : IEquatable<VectorI3> {
 
 	public static Vector3 operator *(VectorI3 a, float b) {
 		return new Vector3(a.x * b, a.y * b, a.z * b);
+	}
+
+	public static Vector3 operator *(VectorI3 a, Vector3 b) {
+		return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
+	}
+
+	public static VectorI3 operator %(VectorI3 a, VectorI3 b) {
+		return new VectorI3(a.x % b.x, a.y % b.y, a.z % b.z);
 	}
 
 	public static VectorI3 operator /(VectorI3 a, VectorI3 b) {

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using TerrainEngine;
 using ylands;
 using ylands.persistence;
 

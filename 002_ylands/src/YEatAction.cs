@@ -8,7 +8,7 @@ public class YEatAction : YAction {
 	public override ActionTargetFlags AllowedTargets
 	{
 		get {
-			return ActionTargetFlags.ENTITY | ActionTargetFlags.PLACE;
+			return ActionTargetFlags.ENTITY | ActionTargetFlags.PRECISE;
 		}
 	}
 

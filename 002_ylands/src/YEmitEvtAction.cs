@@ -20,7 +20,7 @@ public class YEmitEvtAction : YAction {
 		get {
 			if (EventTarget == Target.ActionTarget)
 				return ActionTargetFlags.ENTITY;
-			return ActionTargetFlags.ENTITY | ActionTargetFlags.PLACE | ActionTargetFlags.UNSPECIFIED;
+			return ActionTargetFlags.ENTITY | ActionTargetFlags.PRECISE | ActionTargetFlags.UNSPECIFIED;
 		}
 	}
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using TerrainEngine;
 using ylands;
 
 public class YFillHoleAction : YAction {

@@ -78,7 +78,7 @@ public class YIgniteAction : YAction {
 	
 	public override ActionTargetFlags AllowedTargets {
 		get {
-			return ActionTargetFlags.PLACE | ActionTargetFlags.UNSPECIFIED;
+			return ActionTargetFlags.PRECISE | ActionTargetFlags.UNSPECIFIED;
 		}
 	}
 }

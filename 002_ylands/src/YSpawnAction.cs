@@ -98,7 +98,7 @@ public class YSpawnAction : YAction
 	{
 		get
 		{
-			return ActionTargetFlags.UNSPECIFIED | ActionTargetFlags.TERRAIN_ONLY | ActionTargetFlags.TERRAIN_AND_ENTITIES;
+			return ActionTargetFlags.UNSPECIFIED | ActionTargetFlags.PRECISE | ActionTargetFlags.ENTITY;
 		}
 	}
 

@@ -506,7 +506,7 @@ namespace TerrainEngine.Fluid
 								fluidVolumes[neighborIndex] = (byte)(fluidVolumes[neighborIndex] + volumeBelow);
 								//NOTE: this actually is wrong, but seems to create nicer results
 								fluidDirections[i]		   =
-								fluidDirections[neighborIndex] = FluidDirections.ABOVE;
+								fluidDirections[neighborIndex] = FluidDirections.BOTTOM;
 								voxelVTypes[neighborIndex] = fluidVType;
 
 								// An emptied cell has nothing left to spread sideways.

@@ -199,7 +199,7 @@ namespace TerrainEngine
             }
 
             // Water does not count as ground, so walkers never path across a water surface.
-            if (!IsFull(Info.Terrain, px, py - 1, pz, VoxelTypes.Water))
+            if (!IsFull(Info.Terrain, px, py - 1, pz, VoxelTypes.FLUID))
             {
                 return false;
             }

@@ -198,7 +198,7 @@ namespace TerrainEngine
                 {
                     // still fading; 
                     float normalizedTime = Mathf.Clamp01((kFadeInSeconds - timeRemaining) * kFadeInSecondsReciprocal);
-                    _.FadeMaterial.SetFadeMaterialAlpha(normalizedTime);
+                    FadeMaterialUtility.SetFadeMaterialAlpha(_.FadeMaterial, normalizedTime);
                     ++i;
                 }
                 else
@@ -329,7 +329,7 @@ namespace TerrainEngine
                 }
 
                 RetainReleaseBlocks(retain:false);
-                OnMeshesAssigned();
+                OnMeshesAssigned.Invoke();
                 // All chunks are done in one call no matter how much of the frame budget is used.
                 return BudgetedUpdateStatus.UpdateDone;
             }
@@ -343,7 +343,7 @@ namespace TerrainEngine
         {
             if (chunks.Count == 0)
             {
-                onMeshesUpdated();
+                onMeshesUpdated.Invoke();
                 return;
             }
 
@@ -655,7 +655,7 @@ namespace TerrainEngine
             {
                 data.Mesh.Clear();
             }
-            MeshUtils.ApplyMeshData(mesh, data.Mesh, allowUV2: true, allowUV3: true, allowColors: false);
+            MeshUtils.ApplyMeshData(mesh, data.Mesh, Normals: true, Colors: false);
         }
 
         void AssignChunkCollider(ref TerrainChunkData data, Transform rootTransform)
