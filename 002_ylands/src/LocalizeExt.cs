@@ -1,3 +1,5 @@
+using ylands;
+
 public static class LocalizeExt
 {
     /// <summary>

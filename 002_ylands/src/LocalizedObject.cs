@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using ylands;
 
 public class LocalizedObject : MonoBehaviour 
 {
