@@ -308,7 +308,7 @@ namespace ylands
                 {
                     ApplicationQuit.Instance.StartCoroutine(AccountClient.Instance.RefreshAccessTokenCoro(status =>
                     {
-                        if (status == AccountClient.Status.Success)
+                        if (status == AccountClient.Status.Ok)
                             RedeemCode(code, retries - 1, onDone); //try redeem again
                         else
                             onDone(error);
