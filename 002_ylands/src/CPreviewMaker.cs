@@ -1,4 +1,5 @@
 using Base.Assets;
+using Base.Utils;
 using TerrainEngine;
 using UnityEngine;
 using ylands;
