@@ -64,7 +64,7 @@ namespace ylands.scripts
         /// </summary>
         internal override bool CanCancel()
         {
-            return CPutWireMode.Instance.FocusedPort == null && CPutWireMode.Instance.CurrentState == CPutWireMode.State.NoClicks;
+            return CPutWireMode.Instance.FocusedPort == null && CPutWireMode.Instance.CurrentState == CPutWireMode.State.NoClick;
         }
 
         protected override bool ConfirmImpl()
