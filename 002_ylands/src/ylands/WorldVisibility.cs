@@ -223,7 +223,7 @@ namespace ylands
 
         private bool IsCulledByGraphicSettings(WorldEngine.BlockInfo blockInfo, float cullingDistanceSqr, float cullingVerticalDistance)
         {
-            var player = Globals.Player;
+            var player = g.Player;
             // With no player every block counts as culled, so all visible blocks produce exit
             // events.
             if (player == null) return true;
