@@ -1,0 +1,27 @@
+using TerrainEngine;
+
+namespace ylands
+{
+	/// <summary>
+	/// Gives every block the world engine starts to load its MapBlockData, which the mesh
+	/// builders colour and the map panel reads; a recycled block keeps its data, cleared.
+	/// </summary>
+	public class MapProcessor
+	{
+		private readonly WorldData _world;
+		private readonly WorldEngine _engine;
+
+		public MapProcessor(WorldData world, WorldEngine engine)
+		{
+			_world = world;
+			_engine = engine;
+			engine.UserLogic.OnBlockLoadBegun += OnBlockLoadBegun;
+		}
+
+		private void OnBlockLoadBegun(TerrainDatas data)
+		{
+			if (data.GetCustomData<MapBlockData>() == null)
+				data.SetUserData(typeof(MapBlockData), new MapBlockData(data));
+		}
+	}
+}
