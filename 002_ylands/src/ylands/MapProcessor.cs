@@ -8,13 +8,8 @@ namespace ylands
 	/// </summary>
 	public class MapProcessor
 	{
-		private readonly WorldData _world;
-		private readonly WorldEngine _engine;
-
 		public MapProcessor(WorldData world, WorldEngine engine)
 		{
-			_world = world;
-			_engine = engine;
 			engine.UserLogic.OnBlockLoadBegun += OnBlockLoadBegun;
 		}
 
