@@ -5,7 +5,6 @@ using UnityEngine;
 
 using TerrainEngine;
 using RootMotion.FinalIK;
-using Ext;
 using ylands.persistence;
 
 namespace ylands

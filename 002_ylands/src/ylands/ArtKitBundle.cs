@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using ylands.persistence;
-using ylands.DataLoader;
 
 namespace ylands
 {

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using ylands.persistence;
-using ylands.DataLoader;
 
 namespace ylands
 {        

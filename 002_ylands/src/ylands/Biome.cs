@@ -1,6 +1,5 @@
 using System;
 using ylands.persistence;
-using ylands.DataLoader;
 
 namespace ylands
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ylands.persistence;
-using ylands.DataLoader;
 using UnityEngine;
 
 namespace ylands

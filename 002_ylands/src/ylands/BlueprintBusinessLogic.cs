@@ -1,4 +1,3 @@
-using Base.Defs;
 using UnityEngine;
 using ylands.scripts;
 

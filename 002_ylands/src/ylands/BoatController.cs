@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Dynamic;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using ylands.mp;
 
 namespace ylands

@@ -1,6 +1,5 @@
 using System;
 using Base.Assets;
-using Base.Math;
 using UnityEngine;
 using ylands.gui;
 using ylands.persistence;

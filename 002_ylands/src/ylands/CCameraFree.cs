@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace ylands
 {
-	using gui.g;
+	using static ylands.gui.g;
 	using UnitySampleAssets.ImageEffects;
 
 	/// <summary>

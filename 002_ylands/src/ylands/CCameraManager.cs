@@ -4,8 +4,6 @@ using UnityEngine;
 
 namespace ylands
 {
-	using gui.g;
-	using CCameraClasses;
 
 	/// <summary>
 	/// Singleton owning every camera; only one camera and one AudioListener are meant to be active

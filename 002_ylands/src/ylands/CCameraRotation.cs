@@ -2,13 +2,12 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using AssemblyCSharp;
 using ExitGames.Client.Photon;
 using g = ylands.gui.g;
 using LitJson;
 using ylands;
 using ylands.gui;
-using ylands.gui.g;
+using static ylands.gui.g;
 using Ionic.Zlib;
 using TerrainEngine;
 

@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using ylands.gui.g;
+using static ylands.gui.g;
 
 namespace ylands
 {

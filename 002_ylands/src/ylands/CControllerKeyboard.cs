@@ -1,5 +1,4 @@
 using UnityEngine;
-using CommonExtensions;
 using ylands.gui;
 
 namespace ylands

@@ -1,9 +1,5 @@
 using ylands.gui;
 using UnityEngine;
-using Base.Logging;
-using Base.Defs;
-using Base.Shortcuts;
-using Base.Input;
 using Base.Assets;
 
 namespace ylands

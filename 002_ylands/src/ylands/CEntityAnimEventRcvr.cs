@@ -1,4 +1,3 @@
-using Base.Network;
 using UnityEngine;
 
 namespace ylands

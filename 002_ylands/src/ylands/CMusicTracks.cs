@@ -5,7 +5,6 @@ using System.IO;
 using ylands.persistence;
 using System.Linq;
 using Base.Assets;
-using Base.Audio;
 using UnityEngine.Audio;
 
 namespace ylands

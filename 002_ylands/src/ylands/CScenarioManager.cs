@@ -1,4 +1,3 @@
-using Base.Utils.GameSystem;
 using UnityEngine;
 
 namespace ylands

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 using ylands.persistence;
-using ylands.generation;
 using TerrainEngine;
 using UnityEngine;
 namespace ylands

@@ -1,4 +1,3 @@
-using LibNoise.Generator;
 using System;
 using UnityEngine;
 using ylands.persistence;

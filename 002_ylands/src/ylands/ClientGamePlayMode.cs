@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using ylands.gui;
-using ylands.gui.hud;
 using ylands.mp;
 using ylands.scripts;
 

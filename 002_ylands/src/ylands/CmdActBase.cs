@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using ylands.mp;
-using ylands.yworld;
 using ylands.persistence;
 using UdpKit;
 using UnityEngine;
-using ylands.sound;
 using System;
 using System.Runtime.CompilerServices;
 

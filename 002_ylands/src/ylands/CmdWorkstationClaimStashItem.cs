@@ -1,6 +1,5 @@
 using System;
 using ylands.gui;
-using ylands.rtc;
 using UdpKit;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using SharedTypes;
 using UnityEngine;
 
 namespace ylands

@@ -1,5 +1,3 @@
-using ylands.cheats;
-using YL;
 
 namespace ylands
 {

@@ -1,5 +1,4 @@
 using System;
-using ylands.gui.editor;
 using ylands.persistence;
 
 namespace ylands

@@ -1,11 +1,4 @@
 using Base.Assets;
-using Ylands.Client.InteractiveContext.EntityStates;
-using Ylands.Client.UI;
-using Ylands.Sim;
-using Ylands.Sim.Entity;
-using Ylands.Sim.Entity.Facets;
-using Ylands.Sim.Entity.Facets.MicroPhysics;
-using Ylands.Sim.Item;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using myYLANDS;
 using UnityEngine;
 
 namespace ylands

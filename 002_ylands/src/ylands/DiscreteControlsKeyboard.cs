@@ -1,4 +1,3 @@
-using myYLANDS;
 
 namespace ylands
 {

@@ -1,6 +1,4 @@
 using Base.GarleVex;
-using Base.Io.Api;
-using Base.Web;
 using System;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UdpKit;
-using UnityEngine.SocialPlatforms;
 
 namespace ylands
 {

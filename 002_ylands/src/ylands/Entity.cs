@@ -8,9 +8,6 @@ using ylands.scripts;
 using Debug = UnityEngine.Debug;
 using Mathf = UnityEngine.Mathf;
 using Object = UnityEngine.Object;
-using ObjectFlags = ylands.persistence.ObjectFlags;
-using ObjectInfo = ylands.persistence.ObjectInfo;
-using ObjectType = ylands.persistence.ObjectType;
 using Transform = UnityEngine.Transform;
 using Vector3 = UnityEngine.Vector3;
 

@@ -3,10 +3,8 @@ using UnityEngine;
 using ylands;
 using ylands.persistence;
 using ylands.scripts;
-using ylands.serialization;
 using System;
 using ylands.legacy;
-using ylands.scripts.interop;
 
 namespace ylands {
 	public class EntityPrototype : DataDefinition {

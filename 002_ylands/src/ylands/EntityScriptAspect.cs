@@ -1,5 +1,4 @@
 using UnityEngine;
-using ylands.serialization;
 namespace ylands {
 	public class EntityScriptAspect : MonoBehaviour {
 		public EntityScriptAspect Next { get; set; }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;
-using ylands.Base.Assets;
 
 namespace ylands
 {

@@ -1,6 +1,5 @@
 using System;
 using Bolt;
-using TerrainEditorAlgorithms;
 using TerrainEngine;
 using UdpKit;
 using UnityEngine;

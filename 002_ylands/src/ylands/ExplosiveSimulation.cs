@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TerrainEditorAlgorithms;
 using TerrainEngine;
 using UnityEngine;
 using ylands.gui;

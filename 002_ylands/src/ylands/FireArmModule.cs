@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using Base.Assets;
-using Base.Math;
 using UnityEngine;
 using ylands.gui;
 using ylands.persistence;

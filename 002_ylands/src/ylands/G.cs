@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Base.Assets;
-using Base.Logging;
 using TerrainEngine;
 using UnityEngine;
 using UnityEngine.SceneManagement;

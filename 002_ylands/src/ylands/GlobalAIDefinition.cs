@@ -1,4 +1,3 @@
-using ylands.navigation;
 using ylands.persistence;
 
 namespace ylands

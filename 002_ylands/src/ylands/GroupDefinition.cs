@@ -1,5 +1,4 @@
 using ylands.persistence;
-using ylands.DataLoader;
 using UnityEngine;
 
 namespace ylands

@@ -1,6 +1,5 @@
 using UnityEngine;
 using ylands.persistence;
-using ylands.schema;
 
 namespace ylands
 {

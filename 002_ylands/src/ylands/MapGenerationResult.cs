@@ -1,5 +1,4 @@
 using LibNoise;
-using LibNoise.Operator;
 
 using UnityEngine;
 

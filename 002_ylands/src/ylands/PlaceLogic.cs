@@ -1,6 +1,3 @@
-using Base.Communication;
-using g;
-using g.Bindings;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BoltInternal;
-using YlandsDB;
 using UnityEngine;
 using ylands.persistence;
-using ylands.trial;
 using ylands.gui;
 using ylands.mp;
 

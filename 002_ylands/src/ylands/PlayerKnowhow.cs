@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ylands.persistence;
 using UnityEngine;
-using ylands.type;
 
 namespace ylands
 {

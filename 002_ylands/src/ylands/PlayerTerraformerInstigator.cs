@@ -1,4 +1,3 @@
-using ylands.g;
 
 namespace ylands
 {

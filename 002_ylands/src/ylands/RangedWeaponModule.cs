@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Base.Math;
 using UnityEngine;
 using ylands.gui;
 

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
-using yled;
 using ylands.persistence;
-using ylands.terrain;
 
 namespace ylands
 {

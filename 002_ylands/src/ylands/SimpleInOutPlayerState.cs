@@ -1,5 +1,4 @@
 using UnityEngine;
-using ylands.schema;
 
 namespace ylands 
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using ylands.persistence;
-using ylands.schema;
 
 #pragma warning disable 649
 

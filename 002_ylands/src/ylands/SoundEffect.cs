@@ -1,6 +1,5 @@
 using System;
 using Bolt;
-using Globalization;
 using ylands.persistence;
 
 namespace ylands

@@ -8,15 +8,11 @@ namespace ylands
   using gui;
   using mp;
   using persistence;
-  using plants;
   using scripts;
-  using seasons;
-  using sound;
   using UnityEngine;
   using Debug = UnityEngine.Debug;
   using Object = UnityEngine.Object;
   using Random = UnityEngine.Random;
-  using EdgeMode = TerrainEngine.TerrainManager.EdgeMode;
   using TerrainManager = TerrainEngine.TerrainManager;
   using WorldEngine = TerrainEngine.WorldEngine;
 

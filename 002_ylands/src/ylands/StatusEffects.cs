@@ -1,5 +1,4 @@
 using System;
-using common;
 using UnityEngine;
 using ylands.persistence;
 

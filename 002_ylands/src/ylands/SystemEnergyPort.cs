@@ -1,5 +1,4 @@
 using UnityEngine;
-using ylands.enclosure;
 using ylands.persistence;
 
 namespace ylands {

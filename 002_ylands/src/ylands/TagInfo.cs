@@ -1,7 +1,6 @@
 using ylands.persistence;
 using System;
 using ylands;
-using ylands.i18n;
 using UnityEngine;
 
 namespace ylands

@@ -5,7 +5,6 @@ using UnityEngine;
 using ylands.gui;
 using ylands.mp;
 using ylands.persistence;
-using ylands.tracking;
 
 namespace ylands
 {

@@ -1,5 +1,4 @@
 using ylands;
-using ylands.controls;
 
 namespace ylands {
 	public class VehicleControls

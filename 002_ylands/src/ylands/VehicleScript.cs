@@ -1,11 +1,8 @@
 using UnityEngine;
 using System;
 using System.Collections;
-using ylands.controls;
 using System.Collections.Generic;
 using ylands.mp;
-using ylands.restrictions;
-using ylands.tracking;
 using ylands.gui;
 
 namespace ylands

@@ -1,10 +1,4 @@
-using YHelperFunctions;
-using WorldFunctions;
-using GameObjectFunctions;
-using YMath;
 using UnityEngine;
-using CameraFunctions;
-using YTools;
 using ylands.persistence;
 
 namespace ylands

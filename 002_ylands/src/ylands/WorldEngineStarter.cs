@@ -1,13 +1,10 @@
 namespace ylands
 {
     using System;
-    using ns;
     using System.IO;
     using TerrainEngine;
-    using TerrainEngine.Generators;
     using UnityEngine;
     using ylands.mp;
-    using ylands.mp.proto;
     using ylands.persistence;
     using static ylands.persistence.SegmentedFile;
 

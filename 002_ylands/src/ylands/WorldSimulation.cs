@@ -1,7 +1,5 @@
-using ylands.workstations;
 using UnityEngine;
 using ylands;
-using ylands.workstationplugins;
 
 namespace ylands
 {

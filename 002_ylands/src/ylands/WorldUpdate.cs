@@ -4,7 +4,6 @@ using ylands.mp;
 
 using Debug = UnityEngine.Debug;
 using Profiler = UnityEngine.Profiling.Profiler;
-using Time = Utility.Time;
 namespace ylands {
 public abstract class WorldUpdate : Message {
 

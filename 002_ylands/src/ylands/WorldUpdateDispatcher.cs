@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Base.Network;
 using ylands.mp;
 using Debug = UnityEngine.Debug;
 

@@ -1,4 +1,3 @@
-using ylands.controls;
 using ylands.gui;
 
 namespace ylands

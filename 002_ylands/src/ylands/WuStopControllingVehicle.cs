@@ -1,5 +1,4 @@
 using System;
-using ylands.controls;
 using ylands.gui;
 
 namespace ylands

@@ -1,8 +1,6 @@
 using System.Collections.Generic; 
 using ylands;
-using ylands.utils;
 using args = System.Collections.Generic.Dictionary<object,object>;
-using fbjson = Facebook.MiniJSON.Json;
 using ylands.persistence;
 
 namespace ylands {

@@ -6,7 +6,7 @@ using System.IO;
 using System.Drawing;
 using ylands.persistence;
 using ylands.gui;
-using ylands.gui.g;
+using static ylands.gui.g;
 
 namespace ylands {
 	public class YMap : PermanentModuleBase {

@@ -1,4 +1,3 @@
-using ylands.network;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;

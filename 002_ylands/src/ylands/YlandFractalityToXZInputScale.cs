@@ -1,11 +1,8 @@
 namespace ylands
 {
-    using ns;
     using UnityEngine;
     using LibNoise;
     using LibNoise.Modifiers;
-    using LibNoise.Steppers;
-    using XmlObjectLoader;
 
     /// <summary>
     /// Scales the XZ input frequency between MinFrequency and MaxFrequency by the world fractality

@@ -1,5 +1,4 @@
 using LibNoise;
-using TerrainEngine.MultiInput;
 using UnityEngine;
 
 namespace ylands

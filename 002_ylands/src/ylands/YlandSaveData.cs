@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 
 using ylands.persistence;
-using ylands.utils.datatypes;
 
 
 namespace ylands

@@ -1,5 +1,4 @@
 using System;
-using PlanetBuilder;
 using UnityEngine.SceneManagement;
 
 namespace ylands

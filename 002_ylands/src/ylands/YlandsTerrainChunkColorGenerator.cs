@@ -1,6 +1,4 @@
 using Base.Assets;
-using Base.Profile;
-using Base.Utils.System;
 using System;
 using System.Collections.Generic;
 using System.Linq;

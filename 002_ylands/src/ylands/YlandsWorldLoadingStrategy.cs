@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Base.Utils.Cvars;
 using TerrainEngine;
 using UnityEngine;
 
