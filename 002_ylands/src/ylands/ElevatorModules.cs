@@ -25,6 +25,13 @@ namespace ylands
         public override void SerializeToBinary(BinarySerializer s, ObjectWriteContext context)
         {
         }
+
+        /// <summary>
+        /// Rail pieces and stop blocks have no ports, so no energy flows through them.
+        /// </summary>
+        public override void SettleFlow(EnergyNetworkFlowContext context)
+        {
+        }
     }
 
     public class ElevatorPlatformModule : PermanentModuleBase

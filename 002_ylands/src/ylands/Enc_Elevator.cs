@@ -6,16 +6,6 @@ using ylands;
 namespace ylands
 {
 	/// <summary>
-	/// Shared base so stop blocks and connectors can sit in the same rail network.
-	/// </summary>
-	public class ElevatorAbstractRail : InOutEnergyNode
-    {
-		public ElevatorAbstractRail()
-		{
-		}
-	}
-
-	/// <summary>
 	/// Powered rail piece: a single input whose required energy comes from the designation's
 	/// PowerThreshold.
 	/// </summary>
