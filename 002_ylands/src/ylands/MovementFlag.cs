@@ -3,22 +3,6 @@ using UdpKit;
 
 namespace ylands
 {
-    /// <summary>
-    /// Flag values are powers of two so several can be combined in one packed uint.
-    /// </summary>
-    [Flags]
-    public enum MovementFlag
-    {
-        None = 0,
-        Forward = 1,
-        Backward = 2,
-        Strafe_Left = 4,
-        Strafe_Right = 8,
-        Fly = 16,
-        Fly_Up = 32,
-        Swim = 64
-    }
-
     public struct MovementInstructions
     {
         public MovementFlag Flags;
