@@ -31,8 +31,9 @@ namespace ylands {
     public abstract bool IsAboveTerrain(HeightMapGenerator heightMapGenerator);
     public abstract void InitBiotopeInfo(CaveBiomePiece caveBiomePiece);
 
-    // Generation of sub-stuff
-    public abstract void GenerateJoints(List<CaveJoint> joints, CaveStructurePassageRulePart partRule, CaveStructurePart part, FastRandom rnd, CaveBlueprintShape ownerBlueprint);
+    // Generation of sub-stuff; the parts of a room make no joints of their own, the room picks them
+    public virtual void GenerateJoints(List<CaveJoint> joints, CaveStructurePassageRulePart partRule, CaveStructurePart part, FastRandom rnd, CaveBlueprintShape ownerBlueprint) {
+    }
 
     // Animal spawn
     public abstract Vector3 GetRandomAnimalSpawnPoint(FastRandom random);
@@ -170,6 +171,18 @@ namespace ylands {
       bs.Write(_floorPavementDistanceFromWalls);
       bs.Write((int)_biotopeId);
       bs.Write((int)_vein);
+    }
+
+    public virtual void DoDeserialize(BinaryDeserializer bd, int ylandSettingsVersion) {
+      _shapeId = bd.ReadUInt();
+      _caveId = bd.ReadUInt();
+      _wallTransitionThickness = bd.ReadFloat();
+      _wallNoise = new AssetID(bd.ReadInt());
+      _doNotChangeWallVoxelType = bd.ReadBool();
+      _floorSmoothMutliplier = bd.ReadFloat();
+      _floorPavementDistanceFromWalls = bd.ReadFloat();
+      _biotopeId = new AssetID(bd.ReadInt());
+      _vein = new AssetID(bd.ReadInt());
     }
 
     public static void Serialize(BinarySerializer bs, ICaveShape shape) {
