@@ -267,6 +267,48 @@ namespace ylands
 			}
 		}
 
+		/// <summary>
+		/// Reads what SerializeToBinary wrote; definitions no longer in the database are skipped.
+		/// </summary>
+		public void DeserializeFromBinary(BinaryDeserializer bu, ObjectReadContext context, int formatVersion)
+		{
+			var db = g.DB;
+			if (!context.IsMpReplicate)
+			{
+				_encounteredItems = new HashSet<ItemPrototype>();
+				for (int i = bu.ReadInt(); i > 0; i--)
+				{
+					var item = db.GetItem(new AssetID(bu.ReadInt()));
+					if (item != null)
+						_encounteredItems.Add(item);
+				}
+			}
+
+			_knownRecipes.Clear();
+			for (int i = bu.ReadInt(); i > 0; i--)
+			{
+				var recipe = db.GetRecipe(new AssetID(bu.ReadInt()));
+				if (recipe != null)
+					_knownRecipes.Add(recipe);
+			}
+
+			_knownKeyEntities.Clear();
+			for (int i = bu.ReadInt(); i > 0; i--)
+			{
+				var entity = db.GetEntity(new AssetID(bu.ReadInt()));
+				if (entity != null)
+					_knownKeyEntities.Add(entity);
+			}
+
+			_craftingHistory.Clear();
+			for (int i = bu.ReadInt(); i > 0; i--)
+			{
+				var recipe = db.GetRecipe(new AssetID(bu.ReadInt()));
+				if (recipe != null)
+					_craftingHistory.Add(recipe);
+			}
+		}
+
 		internal void TryDiscoverKeyEntity(EntityPrototype proto)
 		{
 			if (proto.Class.Contains(KnownTags.KeyItem))
