@@ -157,6 +157,13 @@ namespace ylands {
             s.Write(_temperature);
         }
 
+        public override void DeserializeFromBinary(BinaryDeserializer s, ObjectReadContext context, int formatVersion) {
+            Model = g.DB.GetHeatInteraction(new AssetID(s.ReadInt()));
+            _elapsedTransitionTime = s.ReadFloat();
+            _lastEvalTime = s.ReadFloat();
+            _temperature = s.ReadInt();
+        }
+
     }
 
 }

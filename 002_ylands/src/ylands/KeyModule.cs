@@ -28,6 +28,11 @@ namespace ylands
             s.Write(Lock);
         }
 
+        public override void DeserializeFromBinary(BinaryDeserializer s, ObjectReadContext context, int formatVersion)
+        {
+            Lock = s.ReadUInt();
+        }
+
         public bool LockIsEmpty
         {
             get { return Lock == 0; }

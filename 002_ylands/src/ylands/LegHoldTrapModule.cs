@@ -89,6 +89,13 @@ namespace ylands
       s.Write(TrappedUnit);
     }
 
+    public override void DeserializeFromBinary(BinaryDeserializer s, ObjectReadContext context, int formatVersion)
+    {
+      IsActive = s.ReadBool();
+      Camouflage = s.ReadInt();
+      TrappedUnit = s.ReadUInt();
+    }
+
     /// <summary>
     /// Damage to an armed trap springs it. A player hitting it harms their held item, or the player
     /// if no item is held.

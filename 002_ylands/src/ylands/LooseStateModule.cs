@@ -192,6 +192,24 @@ namespace ylands {
       s.Write(expirationIn);
     }
 
+    public override void DeserializeFromBinary(BinaryDeserializer s, ObjectReadContext context, int formatVersion) {
+      _reclaimable = s.ReadInt() != 0;
+      int recipeId = s.ReadInt();
+      _craftInfo = new MinimalCraftInfo();
+      if (recipeId != 0) {
+        _craftInfo.CraftedRecipe = g.DB.GetRecipe(new AssetID(recipeId));
+        _craftInfo.NonDeterminedIngredients = new ItemCountPair[s.ReadInt()];
+        for (int i = 0; i < _craftInfo.NonDeterminedIngredients.Length; i++) {
+          _craftInfo.NonDeterminedIngredients[i] = new ItemCountPair {
+            Item = g.DB.GetItem(new AssetID(s.ReadInt())),
+            Count = s.ReadInt()
+          };
+        }
+      }
+
+      _remainingDuration = s.ReadFloat();
+    }
+
     public static TimePeriod? GetRemainingLooseTime(Entity entity) =>
         entity?.GetModule<LooseStateModule>()?.GetRemainingLooseStateDuration();
 

@@ -121,6 +121,31 @@ namespace ylands
             }
         }
 
+        /// <summary>
+        /// Reads either layout of SerializeToBinary; a stored duration is the time that was left.
+        /// </summary>
+        public override void DeserializeFromBinary(BinaryDeserializer s, ObjectReadContext context, int formatVersion)
+        {
+            bool hasDuration;
+            if (context.IsMpReplicate)
+            {
+                Link = g.DB.GetEntity(new AssetID(s.ReadInt())).ParentLink;
+                byte flags = s.ReadByte();
+                VisualIndex = flags & 0x7f;
+                hasDuration = (flags & 0x80) != 0;
+            }
+            else
+            {
+                SpawnChain chain = g.DB.GetSC(new AssetID(s.ReadInt()));
+                string linkId = s.ReadString();
+                Link = Array.Find(chain.Links, x => x.ID == linkId);
+                VisualIndex = s.ReadByte();
+                hasDuration = s.ReadBool();
+            }
+
+            Duration = hasDuration ? s.ReadFloat() : (float?)null;
+        }
+
         //
         // Private
         //

@@ -65,6 +65,12 @@ namespace ylands
             s.Write(IsLocked);
         }
 
+        public override void DeserializeFromBinary(BinaryDeserializer s, ObjectReadContext context, int formatVersion)
+        {
+            Key = s.ReadUInt();
+            IsLocked = s.ReadBool();
+        }
+
         [Script(Name = "Is Locked")]
         public bool IsLocked
         {
