@@ -13,8 +13,8 @@ namespace ylands {
 
 		public VectorI2 PartCountRange = new VectorI2(2, 5);
 
-		[SerializeAsReference(Target = RuleApplicationTarget.Selector)]
-		[ReferenceEditor(Target = RuleApplicationTarget.Selector)]
+		[SerializeAsReference(Target = RAT.Elements)]
+		[ReferenceEditor(Target = RAT.Elements)]
 		public CaveStructureShape[] PartShape;
 
 		public CaveExitPercentagePair[] ExitCount;
