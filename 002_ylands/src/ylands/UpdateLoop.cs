@@ -2,7 +2,6 @@ using System;
 using ylands.mp;
 using g = ylands.g;
 using UnityEngine;
-using scripts;
 using Random = UnityEngine.Random;
 
 
