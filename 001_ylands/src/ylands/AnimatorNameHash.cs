@@ -120,6 +120,14 @@ namespace ylands
 		ShootingBow,
 		StateOverride,
 		StormOrFlooded,
+		IsMoving,
+		FaceViewVertical,
+		FaceViewHorizontal,
+		ArtificialGrounder,
+		Crouching,
+		IsCrouching,
+		ControlVehicle,
+		SwitchControlVehicle,
 		_END,
 		_COUNT = _END
 	}

@@ -23,7 +23,7 @@ namespace ylands {
 			animalTemp.DisableAIForSeconds (true, 10.0f);
 			if (animalTemp.Script) 
 			{
-				animalTemp.Script.Animation.m_Animator.SetBool(AnimatorParamIDs.Moveset.Feeding, false);
+				animalTemp.Script.Animation.m_Animator.SetBool(AnimatorNameHash.Feed, false);
 			}
 		};
 		
@@ -71,7 +71,7 @@ namespace ylands {
 		        //FEEDING ANIMAL DONE IN USUAL WAY - NOW EVERYBODY
 
 		        animal.DisableAI = true;
-				animal.Script.Animation.m_Animator.SetBool(AnimatorParamIDs.Moveset.Feeding, true);
+				animal.Script.Animation.m_Animator.SetBool(AnimatorNameHash.Feed, true);
 
 				animal.OnAnimationEvent += OnEatingAnimlAnimationEnd;
 
@@ -122,7 +122,7 @@ namespace ylands {
 				return ec.GENERIC_ERROR;
 			}
 			
-			if (animal.Script.Animation.m_Animator.GetBool(AnimatorParamIDs.Moveset.Feeding) == true) 
+			if (animal.Script.Animation.m_Animator.GetBool(AnimatorNameHash.Feed) == true) 
 			{
 				return ec.GENERIC_ERROR;
 			}

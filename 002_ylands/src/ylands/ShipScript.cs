@@ -149,7 +149,7 @@ namespace ylands
 
         public override void HandleMovementEnd()
         {
-            GetHelmAnimator().SetBool(AnimatorHash.IsMoving, false);
+            GetHelmAnimator().SetBool(AnimatorNameHash.IsMoving, false);
         }
 
         public void UpdateHelmAnimations()
@@ -159,8 +159,8 @@ namespace ylands
                 var faceViewVerticalAxis = Boat.ControllingPlayer.FacingRelativeTravelVelocity.y;
                 var faceViewHorizontalAxis = Boat.ControllingPlayer.FacingRelativeTravelVelocity.x;
                 var animator = GetHelmAnimator();
-                animator.SetFloat(AnimatorHash.FaceViewVertical, faceViewVerticalAxis);
-                animator.SetFloat(AnimatorHash.FaceViewHorizontal, faceViewHorizontalAxis);
+                animator.SetFloat(AnimatorNameHash.FaceViewVertical, faceViewVerticalAxis);
+                animator.SetFloat(AnimatorNameHash.FaceViewHorizontal, faceViewHorizontalAxis);
             }
         }
 
@@ -177,7 +177,7 @@ namespace ylands
             RecalculateObjectsOnSurface();
             if (Boat.Helm != null)
             {
-                GetHelmAnimator().SetBool(AnimatorHash.IsMoving, true);
+                GetHelmAnimator().SetBool(AnimatorNameHash.IsMoving, true);
             }
 
             Boat.CanMove = true;

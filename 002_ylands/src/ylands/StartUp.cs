@@ -13,7 +13,6 @@ namespace ylands
   using Debug = UnityEngine.Debug;
   using Object = UnityEngine.Object;
   using Random = UnityEngine.Random;
-  using TerrainManager = TerrainEngine.TerrainManager;
   using WorldEngine = TerrainEngine.WorldEngine;
 
   /// <summary>

@@ -560,7 +560,7 @@ namespace ylands
 					player.Script.FollowDynamicObject.ResetDelta();
 				}
 
-				player.Script.Animations.SetBoolParam(_anim.PRM_CTRL_VEHICLE, enter);
+				player.Script.Animations.SetBoolParam(AnimatorNameHash.ControlVehicle, enter);
 
 				player._LoadDataFromTransform();
 				player.EnableGrounder(!enter);

@@ -144,12 +144,12 @@ namespace ylands
 
 		public virtual void StartControlAnimation(Player player)
 		{
-			player.Script.Animations.SetBoolParam(_anim.PRM_SWIMMING, false);
-			player.Script.Animations.SetBoolParam(_anim.PRM_ARTIFICIAL_GRONDER, false);
-			player.Script.Animations.SetBoolParam(_anim.PRM_CROUCHING, false);
-			player.Script.Animations.SetBoolParam(_anim.PRM_IS_CROUCHING, false);
+			player.Script.Animations.SetBoolParam(AnimatorNameHash.Swimming, false);
+			player.Script.Animations.SetBoolParam(AnimatorNameHash.ArtificialGrounder, false);
+			player.Script.Animations.SetBoolParam(AnimatorNameHash.Crouching, false);
+			player.Script.Animations.SetBoolParam(AnimatorNameHash.IsCrouching, false);
 			
-			player.Script.Animations.SetTrigger(_anim.TRG_SWITCH_CONTROL_VEHICLE);
+			player.Script.Animations.SetTrigger(AnimatorNameHash.SwitchControlVehicle);
 		}
 		
 		public virtual void UpdateVehicleControls()

@@ -44,7 +44,7 @@ namespace ylands
 			player.Anchor.Leave(player);
 			player.Motion.Type = MotionType.WALK;
 			player.UsedVehicle = null;
-			player.Script.Animations.SetBoolParam(_anim.PRM_CTRL_VEHICLE, false);
+			player.Script.Animations.SetBoolParam(AnimatorNameHash.ControlVehicle, false);
 			
 			player.Relocate(vehicle.Script.GetCharacterAnchor().position, true);
 			
