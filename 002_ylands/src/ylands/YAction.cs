@@ -109,11 +109,11 @@ namespace ylands {
 		/// </summary>
 		public virtual void Start(ActionExecution ai) {
 			if (ai.Target.IsEntity) {
-				ai.Art = g.DB.ArtPresets.AttackArt.Get(ai.Player.ActiveItem, ai.Target.Entity);
+				ai.Art = ArtBundle.Get(ai.Player.ActiveItem, ai.Target.Entity);
 			} else if (ai.Target.IsPrecise) {
-				ai.Art = g.DB.ArtPresets.AttackArt.Get(ai.Player.ActiveItem.Prototype.ArtCategory, TerrainUtil.GetArtCategoryAt(g.World.Engine, ai.Target.PrecisePosition));
+				ai.Art = ArtBundle.Get(ai.Player.ActiveItem.Prototype.ArtCategory, TerrainUtil.GetArtCategoryAt(g.World.Engine, ai.Target.PrecisePosition));
 			} else {
-				ai.Art = g.DB.ArtPresets.AttackArt.Get(ai.Player.ActiveItem, (Entity)ai.Player);
+				ai.Art = ArtBundle.Get(ai.Player.ActiveItem, (Entity)ai.Player);
 			}
 
 			// An instant first tick gets zero duration and skips the warm-up entirely.
