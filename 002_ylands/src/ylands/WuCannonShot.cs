@@ -28,6 +28,18 @@ namespace ylands
 			ProjectileHandler.Launch( ray, cannon.Entity, cannon );
 		}
 
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    base.DoSerialize(s);
+		    s.Write(Cannon);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    base.DoDeserialize(d);
+		    Cannon = new Yuid(d.ReadUInt());
+		}
+
 		public override bool UpdateClientState(ClientGameState state)
 		{
 			var cannon = g.World.GetEntity(Cannon).GetModule<Cannon>();

@@ -17,6 +17,27 @@ namespace ylands
             update.Apply();
         }
 
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            base.DoSerialize(s);
+            s.Write(Catapult);
+            s.Write(tStart);
+            s.Write(Entities.Count);
+            for (int i = 0; i < Entities.Count; i++)
+                s.Write(Entities[i]);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            base.DoDeserialize(d);
+            Catapult = new Yuid(d.ReadUInt());
+            tStart = d.ReadFloat();
+            int count = d.ReadInt();
+            Entities = new List<Yuid>(count);
+            for (int i = 0; i < count; i++)
+                Entities.Add(new Yuid(d.ReadUInt()));
+        }
+
         public override bool UpdateClientState(ClientGameState state)
         {
             Apply();

@@ -21,6 +21,18 @@ namespace ylands
 			// for the update to come back.
 			update.Apply ();
 		}
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s) {
+		    base.DoSerialize(s);
+		    s.Write(Catapult);
+		    s.Write(tEnd);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d) {
+		    base.DoDeserialize(d);
+		    Catapult = new Yuid(d.ReadUInt());
+		    tEnd = d.ReadFloat();
+		}
+
 		public override bool UpdateClientState(ClientGameState state) {
 			Apply();
 			return base.UpdateClientState( state);

@@ -39,6 +39,37 @@ namespace ylands
 				ShotStrength = strength
 			});
 		}
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s) {
+		    base.DoSerialize(s);
+		    s.Write(Catapult);
+		    s.Write(ShotStrength);
+		    s.Write(EntitiesPrototypeIDs.Length);
+		    for (int i = 0; i < EntitiesPrototypeIDs.Length; i++) {
+		        s.Write(PrefabIDs[i]);
+		        s.Write(Descriptors[i]);
+		        s.Write(Rays[i].origin);
+		        s.Write(Rays[i].direction);
+		        s.Write(EntitiesPrototypeIDs[i]);
+		    }
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d) {
+		    base.DoDeserialize(d);
+		    Catapult = new Yuid(d.ReadUInt());
+		    ShotStrength = d.ReadFloat();
+		    int count = d.ReadInt();
+		    PrefabIDs = new int[count];
+		    Descriptors = new EntityVariantDescriptor[count];
+		    Rays = new Ray[count];
+		    EntitiesPrototypeIDs = new int[count];
+		    for (int i = 0; i < count; i++) {
+		        PrefabIDs[i] = d.ReadInt();
+		        Descriptors[i] = d.ReadEntityVariantDescriptor();
+		        Rays[i] = new Ray(d.ReadVector3(), d.ReadVector3());
+		        EntitiesPrototypeIDs[i] = d.ReadInt();
+		    }
+		}
+
 		public override bool UpdateClientState(ClientGameState state) {
 			// GetModule is called on the result without a null check, so the entity must exist on
 			// every client.

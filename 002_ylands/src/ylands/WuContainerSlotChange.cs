@@ -38,6 +38,20 @@ namespace ylands
 
 		Yuid _itemId;
 
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    base.DoSerialize(s);
+		    s.Write(_itemId);
+		    s.Write(SlotIndex);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    base.DoDeserialize(d);
+		    _itemId = new Yuid(d.ReadUInt());
+		    SlotIndex = d.ReadInt();
+		}
+
 		public override bool UpdateClientState (ClientGameState state)
 		{
 			var world = g.World;

@@ -37,6 +37,18 @@ namespace ylands {
             return oldItem;
         }
 
+        protected override void DoSerialize(BinarySerializer s) {
+            base.DoSerialize(s);
+            s.Write(_itemId);
+            s.Write((int) Slot);
+        }
+
+        protected override void DoDeserialize(BinaryDeserializer d) {
+            base.DoDeserialize(d);
+            _itemId = new Yuid(d.ReadUInt());
+            Slot = (EquipmentSlot) d.ReadInt();
+        }
+
         public override bool UpdateClientState(ClientGameState state) {
             var world = g.World;
             Player = world.GetEntity(_entityId) as Player;
