@@ -48,6 +48,20 @@ namespace ylands
             return result;
         }
 
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            base.DoSerialize(s);
+            s.Write(FeedingPlayer);
+            s.Write(ModifierValue);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            base.DoDeserialize(d);
+            FeedingPlayer = new Yuid(d.ReadUInt());
+            ModifierValue = d.ReadInt();
+        }
+
         public override bool UpdateClientState(ClientGameState state)
         {
             Animal animal = g.World.GetEntity(_entityId) as Animal;

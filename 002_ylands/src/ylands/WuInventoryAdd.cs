@@ -24,6 +24,20 @@ namespace ylands {
             g.StoreAndDespawnStaticEntity(item.Object, player, g.IsMaster);
         }
 
+        protected override void DoSerialize(BinarySerializer s) {
+            base.DoSerialize(s);
+            s.Write(_itemId);
+            s.Write(InventoryIndex);
+            s.Write((int) Cause);
+        }
+
+        protected override void DoDeserialize(BinaryDeserializer d) {
+            base.DoDeserialize(d);
+            _itemId = new Yuid(d.ReadUInt());
+            InventoryIndex = d.ReadInt();
+            Cause = (InventoryChangeCause) d.ReadInt();
+        }
+
         public override bool UpdateClientState(ClientGameState state) {
             var world = g.World;
             AddedItem = world.GetItem(_itemId);

@@ -19,6 +19,20 @@ namespace ylands {
             });
         }
 
+        protected override void DoSerialize(BinarySerializer s) {
+            base.DoSerialize(s);
+            s.Write(_itemId);
+            s.Write(_causeBits);
+            s.Write(NewCount);
+        }
+
+        protected override void DoDeserialize(BinaryDeserializer d) {
+            base.DoDeserialize(d);
+            _itemId = new Yuid(d.ReadUInt());
+            _causeBits = d.ReadUInt();
+            NewCount = d.ReadInt();
+        }
+
         public override bool UpdateClientState(ClientGameState state) {
             Item = g.World.GetItem(_itemId);
             if (Item != null) {

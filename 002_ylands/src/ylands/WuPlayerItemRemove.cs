@@ -12,6 +12,16 @@ namespace ylands {
             });
         }
 
+        protected override void DoSerialize(BinarySerializer s) {
+            base.DoSerialize(s);
+            s.Write(Item);
+        }
+
+        protected override void DoDeserialize(BinaryDeserializer d) {
+            base.DoDeserialize(d);
+            Item = new Yuid(d.ReadUInt());
+        }
+
         public Yuid Item {get; private set;}
     }
 }

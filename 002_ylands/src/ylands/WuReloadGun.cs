@@ -17,6 +17,18 @@ namespace ylands
         /// Applied locally first, then dispatched; other clients apply it again through
         /// UpdateClientState.
         /// </summary>
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            base.DoSerialize(s);
+            s.Write(Weapon);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            base.DoDeserialize(d);
+            Weapon = new Yuid(d.ReadUInt());
+        }
+
         public static void Fire(Player player)
         {
             Apply(player);
