@@ -22,6 +22,16 @@ namespace ylands {
 			anchor.Leave(player);
 		}
 
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    s.Write(PlayerId);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    PlayerId = new Yuid(d.ReadUInt());
+		}
+
 		public override bool UpdateClientState(ClientGameState state) {
 			var player = g.World.GetEntity(PlayerId) as Player;
             if (player != null)

@@ -8,6 +8,20 @@ namespace ylands
         private ITemporaryPlayerState State;
         private Yuid BoatId;
 
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            s.Write(PlayerId);
+            s.Write(BoatId);
+            s.Write((IBinarySerializable) State, g.World.MpReplicateWriteContext);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            PlayerId = new Yuid(d.ReadUInt());
+            BoatId = new Yuid(d.ReadUInt());
+            State = (ITemporaryPlayerState) d.ReadBinarySerializable(g.World.MpReplicateReadContext);
+        }
+
         public static void Fire(Player player, Boat boat, ITemporaryPlayerState state)
         {
             var wu = new WuBoatAnchorOtherPlayers

@@ -40,6 +40,22 @@ namespace ylands
                     force);
         }
 
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            s.Write(PlayerId);
+            s.Write(InitialForceRigidBodyTarget);
+            s.Write(InitialForce);
+            s.Write(Force);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            PlayerId = new Yuid(d.ReadUInt());
+            InitialForceRigidBodyTarget = d.ReadInt();
+            InitialForce = d.ReadVector3();
+            Force = d.ReadBool();
+        }
+
         public override bool UpdateClientState(ClientGameState state)
         {
             var player = g.World.GetEntity(PlayerId) as Player;

@@ -42,6 +42,20 @@ namespace ylands {
             }
         }
 
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            s.Write(StorageId);
+            s.Write((ushort) ActivationFlags);
+            Entity.SerializeToBinary(s, g.World.MpReplicateWriteContext);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            StorageId = new Yuid(d.ReadUInt());
+            ActivationFlags = (EntityActivationFlags) d.ReadUShort();
+            Entity = Entity.Deserialize(d, g.World.MpReplicateReadContext);
+        }
+
         public override bool UpdateClientState(ClientGameState state) {
             var world = g.World;
             Entity storage = null;

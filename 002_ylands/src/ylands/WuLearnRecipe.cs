@@ -22,6 +22,18 @@ namespace ylands
 				});
 		}
 		
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    s.Write(_playerId);
+		    s.Write(_recipeId);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    _playerId = new Yuid(d.ReadUInt());
+		    _recipeId = new AssetID(d.ReadInt());
+		}
+
 		public override bool Filter(mp.ServerToClientConnection connection)
 		{
 			// Sent only to the learning player's own connection.

@@ -31,6 +31,24 @@ namespace ylands
 			Dispatch(wu);
 		}
 
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    s.Write(BedId);
+		    s.Write(PlayerId);
+		    s.Write(LocalEuler);
+		    s.Write(LocalOffset);
+		    s.Write(Mirrored);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    BedId = new Yuid(d.ReadUInt());
+		    PlayerId = new Yuid(d.ReadUInt());
+		    LocalEuler = d.ReadVector3();
+		    LocalOffset = d.ReadVector3();
+		    Mirrored = d.ReadBool();
+		}
+
 		public override bool UpdateClientState(ClientGameState state)
 		{
 			var entity = g.World.GetEntity(BedId).GetModule<BedModule>();

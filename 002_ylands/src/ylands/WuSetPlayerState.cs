@@ -36,6 +36,18 @@ namespace ylands
             }
         }
 		
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    s.Write(PlayerId);
+		    s.Write((IBinarySerializable) State, g.World.MpReplicateWriteContext);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    PlayerId = new Yuid(d.ReadUInt());
+		    State = (ITemporaryPlayerState) d.ReadBinarySerializable(g.World.MpReplicateReadContext);
+		}
+
 		public override bool UpdateClientState(ClientGameState state)
 		{
 			var player = g.World.GetEntity(PlayerId) as Player;

@@ -24,6 +24,20 @@ namespace ylands
 		}
 
 		//---------------------------------------------------------------------------------------------
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    base.DoSerialize(s);
+		    s.Write(ControlledVehicle);
+		    s.Write(VehicleOwner);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    base.DoDeserialize(d);
+		    ControlledVehicle = new Yuid(d.ReadUInt());
+		    VehicleOwner = new Yuid(d.ReadUInt());
+		}
+
 		public override bool UpdateClientState(ClientGameState state)
 		{
 			Player newMaster = g.World.GetEntity(this.VehicleOwner) as Player;

@@ -24,6 +24,23 @@ namespace ylands
 			Apply(grenade, player, ray, strength);
 		}
 
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    base.DoSerialize(s);
+		    s.Write(Ray.origin);
+		    s.Write(Ray.direction);
+		    s.Write(PlayerID);
+		    s.Write(Strength);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    base.DoDeserialize(d);
+		    Ray = new Ray(d.ReadVector3(), d.ReadVector3());
+		    PlayerID = new Yuid(d.ReadUInt());
+		    Strength = d.ReadFloat();
+		}
+
 		public override bool UpdateClientState(ClientGameState state)
 		{
 
