@@ -157,6 +157,20 @@ namespace ylands
 				afterEnd();
 		}
 
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    s.Write(TargetEntityId);
+		    s.Write(EntityId);
+		    s.Write(ActiveItem);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    TargetEntityId = new Yuid(d.ReadUInt());
+		    EntityId = new Yuid(d.ReadUInt());
+		    ActiveItem = d.ReadBool();
+		}
+
 		public override bool UpdateClientState(ClientGameState state)
 		{
 			Entity target = g.World.GetEntity(TargetEntityId);

@@ -25,6 +25,18 @@ namespace ylands
         /// Resolves both entities by id on the receiving client. Both the mount lookup and its
         /// module are used without null checks, so the entities must already exist there.
         /// </summary>
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            s.Write(MountId);
+            s.Write(PlayerId);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            MountId = new Yuid(d.ReadUInt());
+            PlayerId = new Yuid(d.ReadUInt());
+        }
+
         public override bool UpdateClientState(ClientGameState state)
         {
             var mount = g.World.GetEntity(MountId).GetModule<MountModule>();

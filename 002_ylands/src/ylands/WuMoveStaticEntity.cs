@@ -13,6 +13,22 @@ namespace ylands {
             });
         }
 
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            s.Write(EntityId);
+            s.Write(Position);
+            s.Write(Orientation);
+            s.Write((ushort) ActivationFlags);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            EntityId = new Yuid(d.ReadUInt());
+            Position = d.ReadVector3();
+            Orientation = d.ReadQuat();
+            ActivationFlags = (EntityActivationFlags) d.ReadUShort();
+        }
+
         public override bool UpdateClientState(ClientGameState state) {
             Entity entity = g.World.GetEntity(EntityId);
             if (entity != null) {

@@ -28,7 +28,7 @@ namespace ylands
 				mp.Server.AssignCharacterControl(connection);
 				Dispatch(wu);
 			};
-			WuSynchronizeLoadState.Fire(connection, onSyncComplete);
+			WuSynchronizeLoadState.Fire(connection, onSyncComplete, null);
 		}
 
 		private static void Apply(ClientGameState localState, Player newCharacter)
@@ -49,6 +49,16 @@ namespace ylands
 			localState.ChangeLocalPlayer(newCharacter);
 
 			YGUILoadingScreenInst.OnLoadingStateChange(false);
+		}
+
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    s.Write(_characterId);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    _characterId = new Yuid(d.ReadUInt());
 		}
 
 		public override void NotifyLocalListeners(ClientGameState state) {

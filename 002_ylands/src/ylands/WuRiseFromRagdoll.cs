@@ -19,6 +19,7 @@ namespace ylands
             wu.PlayerId = player.Uid;
             wu.TargetFacing = player.EulerAngles.y;
             wu.TargetPosition = player.Position;
+            wu.ClearOnly = clearOnly;
 
             if (player.RagdollController != null)
             {
@@ -51,6 +52,22 @@ namespace ylands
             {
                 player.RelocateAndOrientate(position, new Vector3(0f, facing, 0f), true);
             }
+        }
+
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            s.Write(PlayerId);
+            s.Write(TargetPosition);
+            s.Write(TargetFacing);
+            s.Write(ClearOnly);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            PlayerId = new Yuid(d.ReadUInt());
+            TargetPosition = d.ReadVector3();
+            TargetFacing = d.ReadFloat();
+            ClearOnly = d.ReadBool();
         }
 
         public override bool UpdateClientState(ClientGameState state)

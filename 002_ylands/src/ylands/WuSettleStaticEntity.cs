@@ -16,6 +16,16 @@ namespace ylands {
             CItemDropMovement.SimulateFall(entity, true, false, false, default(Callback));
         }
 
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            s.Write(EntityId);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            EntityId = new Yuid(d.ReadUInt());
+        }
+
         public override bool UpdateClientState(ClientGameState state) {
             var entity = g.World.GetEntity(EntityId);
             if (entity != null) {

@@ -28,6 +28,22 @@ namespace ylands
 			Dispatch(wu);
 		}
 
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    s.Write(SittableId);
+		    s.Write(PlayerId);
+		    s.Write(LocalOffset);
+		    s.Write(LocalEuler);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    SittableId = new Yuid(d.ReadUInt());
+		    PlayerId = new Yuid(d.ReadUInt());
+		    LocalOffset = d.ReadVector3();
+		    LocalEuler = d.ReadVector3();
+		}
+
 		public override bool UpdateClientState(ClientGameState state)
 		{
 			var entity = g.World.GetEntity(SittableId).GetModule<SittableModule>();

@@ -131,6 +131,18 @@ namespace ylands
             }
         }
 
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            s.Write(OldEntityId);
+            s.Write(TransitionIndex);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            OldEntityId = new Yuid(d.ReadUInt());
+            TransitionIndex = d.ReadInt();
+        }
+
         public override bool UpdateClientState(ClientGameState state)
         {
             var entity = g.World.GetEntity(OldEntityId);

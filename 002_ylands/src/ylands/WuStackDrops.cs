@@ -8,6 +8,18 @@ namespace ylands {
         {
         }
 
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            s.Write(ItemId);
+            s.Write(Mod);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            ItemId = new Yuid(d.ReadUInt());
+            Mod = d.ReadInt();
+        }
+
         public override bool UpdateClientState(ClientGameState state)
         {
             var item = g.World.GetItem(ItemId);

@@ -30,6 +30,18 @@ namespace ylands
 				g.CameraMgr.activeCamera.UpdateCameraPositionAfterPlayerInstantRotation(newRotation);
 		}
 		
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    s.Write(PlayerId);
+		    s.Write(NewRotation);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    PlayerId = new Yuid(d.ReadUInt());
+		    NewRotation = d.ReadVector3();
+		}
+
 		public override bool UpdateClientState(ClientGameState state)
 		{
 			Apply(PlayerId, NewRotation);
