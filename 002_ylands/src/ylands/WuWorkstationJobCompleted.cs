@@ -19,6 +19,20 @@ namespace ylands
 			                      } );
 		}
 
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    s.Write(WorkstationModule);
+		    s.Write(CompletedJobIndex);
+		    s.Write(Product);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    WorkstationModule = new Yuid(d.ReadUInt());
+		    CompletedJobIndex = d.ReadInt();
+		    Product = new Yuid(d.ReadUInt());
+		}
+
 		public override bool UpdateClientState( ClientGameState state )
 		{
 			WorkstationModule workstation = g.World._workstationSimulation.InWorldModules[this.WorkstationModule];

@@ -17,6 +17,19 @@ namespace ylands
 			                      } );
 		}
 
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    s.Write(WorkstationModule);
+		    Job.SerializeToBinary(s, g.World.MpReplicateWriteContext);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    WorkstationModule = new Yuid(d.ReadUInt());
+		    Job = new PendingWorkstationJob();
+		    Job.DeserializeFromBinary(d, g.World.MpReplicateReadContext);
+		}
+
 		public override bool UpdateClientState( ClientGameState state )
 		{
 			WorkstationModule workstation = g.World._workstationSimulation.InWorldModules[this.WorkstationModule];

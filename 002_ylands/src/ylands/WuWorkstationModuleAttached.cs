@@ -17,6 +17,18 @@ namespace ylands
 			} );
 		}
 
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    s.Write(TargetEntity);
+		    s.Write(WorkstationModule, g.World.MpReplicateWriteContext);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    TargetEntity = new Yuid(d.ReadUInt());
+		    WorkstationModule = (WorkstationModule) d.ReadBinarySerializable(g.World.MpReplicateReadContext);
+		}
+
 		public override bool UpdateClientState( ClientGameState state )
 		{
 			if( this.TargetEntity.IsValid )

@@ -17,6 +17,18 @@ namespace ylands
 			} );
 		}
 
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    s.Write(WorkstationModule);
+		    s.Write(Item);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    WorkstationModule = new Yuid(d.ReadUInt());
+		    Item = new Yuid(d.ReadUInt());
+		}
+
 		public override bool UpdateClientState( ClientGameState state )
 		{
 			WorkstationModule workstation = g.World._workstationSimulation.InWorldModules[this.WorkstationModule];

@@ -41,6 +41,22 @@ namespace ylands
             });
         }
 
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            s.Write(WorkstationModule);
+            s.Write(Item);
+            s.Write(UpgradeIndex_Add);
+            s.Write(ItemIndex_Add);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            WorkstationModule = new Yuid(d.ReadUInt());
+            Item = new Yuid(d.ReadUInt());
+            UpgradeIndex_Add = d.ReadInt();
+            ItemIndex_Add = d.ReadInt();
+        }
+
         public override bool UpdateClientState(ClientGameState state)
         {
             var workstation = g.World._workstationSimulation.InWorldModules[WorkstationModule];
