@@ -160,6 +160,33 @@ namespace ylands
                 Dispatch(wu);
             }
 
+            protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+            {
+                base.DoSerialize(s);
+                s.Write(Action.ID);
+                s.Write((int) Target.TargetType);
+                if (Target.IsEntity)
+                    s.Write(Target.Entity.Uid);
+                else if (Target.IsPrecise)
+                {
+                    s.Write(Target.PrecisePosition);
+                    s.Write(Target.PreciseOrientation);
+                }
+            }
+
+            protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+            {
+                base.DoDeserialize(d);
+                Action = g.DB.GetAction(new AssetID(d.ReadInt()));
+                var type = (ActionTargetFlags) d.ReadInt();
+                if (type == ActionTargetFlags.ENTITY)
+                    Target = new ActionTarget(g.World.GetEntity(new Yuid(d.ReadUInt())));
+                else if (type == ActionTargetFlags.PRECISE)
+                    Target = new ActionTarget(d.ReadVector3(), d.ReadQuat());
+                else
+                    Target = ActionTarget.Unspecified;
+            }
+
             public override bool Filter(ServerToClientConnection connection)
             {
                 // Skips the local connection and the acting player, who already runs or predicts

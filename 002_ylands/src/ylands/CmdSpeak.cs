@@ -119,6 +119,22 @@ namespace ylands {
             /// </summary>
             private const float SAY_RADIUS2 = 625;
 
+            protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+            {
+                s.Write(Speaker.Uid);
+                s.Write(Text);
+                s.Write(IsWhisper);
+                s.Write(HideSpeakerName);
+            }
+
+            protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+            {
+                Speaker = g.World.GetEntity(new Yuid(d.ReadUInt()));
+                Text = d.ReadString();
+                IsWhisper = d.ReadBool();
+                HideSpeakerName = d.ReadBool();
+            }
+
             public override bool Filter(ServerToClientConnection connection) {
                 var player = (Speaker as Player);
                 // The connection of the speaking remote player is skipped, since that client

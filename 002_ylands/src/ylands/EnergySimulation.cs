@@ -80,6 +80,17 @@ namespace ylands
         {
             public YuidAllocationBlock Block;
 
+            protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+            {
+                s.Write(Block.PeekNext());
+                s.Write(Block.Remaining);
+            }
+
+            protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+            {
+                Block = new YuidAllocationBlock(new Yuid(d.ReadUInt()), d.ReadInt());
+            }
+
             public override bool UpdateClientState(ClientGameState state)
             {
                 var energy = g.World._energySimulation;

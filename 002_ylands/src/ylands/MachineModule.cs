@@ -349,6 +349,18 @@ namespace ylands {
       Apply(machine);
     }
     
+    protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+    {
+        base.DoSerialize(s);
+        s.Write(ControlledMachine);
+    }
+
+    protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+    {
+        base.DoDeserialize(d);
+        ControlledMachine = new Yuid(d.ReadUInt());
+    }
+
     public override bool UpdateClientState(ClientGameState state) {
       var entity = g.World.GetEntity(ControlledMachine);
       if (entity != null) {
@@ -391,6 +403,20 @@ namespace ylands {
       Apply(machine, newMaster);
     }
     
+    protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+    {
+        base.DoSerialize(s);
+        s.Write(ControlledMachine);
+        s.Write(MachineOwner);
+    }
+
+    protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+    {
+        base.DoDeserialize(d);
+        ControlledMachine = new Yuid(d.ReadUInt());
+        MachineOwner = new Yuid(d.ReadUInt());
+    }
+
     public override bool UpdateClientState(ClientGameState state) {
       var player = g.World.GetEntity(MachineOwner) as Player;
       var entity = g.World.GetEntity(ControlledMachine);

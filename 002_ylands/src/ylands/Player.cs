@@ -245,6 +245,18 @@ namespace ylands
 				});
 			}
 
+			protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+			{
+			    base.DoSerialize(s);
+			    s.Write(Item);
+			}
+
+			protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+			{
+			    base.DoDeserialize(d);
+			    Item = new Yuid(d.ReadUInt());
+			}
+
 			public override bool				UpdateClientState(ClientGameState state)
 			{
 				var player = g.World.GetEntity(_entityId) as Player;

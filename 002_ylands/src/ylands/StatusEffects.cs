@@ -118,6 +118,16 @@ namespace ylands
 			this.SerializeToBinary(s, context);
 		}
 
+		/// <summary>
+		/// Reads what Serialize wrote: the prototype makes the instance, which then reads its data.
+		/// </summary>
+		public static StatusEffectInstance Deserialize(BinaryDeserializer d, ObjectReadContext context)
+		{
+			StatusEffectInstance instance = g.DB.GetStatusEffect(new AssetID(d.ReadInt())).CreateInstance();
+			instance.DeserializeFromBinary(d, context);
+			return instance;
+		}
+
 		protected virtual void SerializeToBinary(BinarySerializer s, ObjectWriteContext context)
 		{
 		}
@@ -154,6 +164,20 @@ namespace ylands
 				Effect = effect,
 				Merge = merge
 			});
+		}
+
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    s.Write(Target.Uid);
+		    Effect.Serialize(s, g.World.MpReplicateWriteContext);
+		    s.Write(Merge);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    Target = g.World.GetEntity(new Yuid(d.ReadUInt())) as Unit;
+		    Effect = UnitStatusEffectInstance.Deserialize(d, g.World.MpReplicateReadContext);
+		    Merge = d.ReadBool();
 		}
 
 		public override bool UpdateClientState(ClientGameState state)
@@ -197,6 +221,18 @@ namespace ylands
 			});
 		}
 
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    s.Write(Target.Uid);
+		    s.Write(EffectSourceId);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    Target = g.World.GetEntity(new Yuid(d.ReadUInt())) as Unit;
+		    EffectSourceId = new Yuid(d.ReadUInt());
+		}
+
 		public override bool UpdateClientState(ClientGameState state)
 		{
 			if (this.Target != null)
@@ -232,6 +268,18 @@ namespace ylands
 				Effect = statusEffectInstance
 			});
 			return statusEffectInstance;
+		}
+
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    s.Write(Target.Uid);
+		    Effect.Serialize(s, g.World.MpReplicateWriteContext);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    Target = g.World.GetEntity(new Yuid(d.ReadUInt())) as Player;
+		    Effect = StatusEffectInstance.Deserialize(d, g.World.MpReplicateReadContext);
 		}
 
 		public override bool UpdateClientState(ClientGameState state)
@@ -271,6 +319,18 @@ namespace ylands
 		public static void Apply(Player target, int index)
 		{
 			target._RemoveStatusEffect(index);
+		}
+
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    s.Write(Target.Uid);
+		    s.Write(Index);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    Target = g.World.GetEntity(new Yuid(d.ReadUInt())) as Player;
+		    Index = d.ReadInt();
 		}
 
 		public override bool UpdateClientState(ClientGameState state)

@@ -180,6 +180,18 @@ public class WuChangeObjectColor : WorldUpdate {
 	    }
 	}
 	
+	protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+	{
+	    s.Write(Item);
+	    s.Write((int) Color);
+	}
+
+	protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+	{
+	    Item = new Yuid(d.ReadUInt());
+	    Color = (ETextureColors) d.ReadInt();
+	}
+
 	public override bool UpdateClientState(ClientGameState state) {
 		var item = g.World.GetItem(Item);
 		if (item != null) {

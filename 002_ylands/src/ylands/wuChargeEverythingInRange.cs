@@ -18,6 +18,25 @@ namespace ylands
             wu.Apply();
         }
         
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            base.DoSerialize(s);
+            s.Write(Charger);
+            s.Write(Rechargeables.Count);
+            for (int i = 0; i < Rechargeables.Count; i++)
+                s.Write(Rechargeables[i]);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            base.DoDeserialize(d);
+            Charger = new Yuid(d.ReadUInt());
+            int count = d.ReadInt();
+            Rechargeables = new List<Yuid>(count);
+            for (int i = 0; i < count; i++)
+                Rechargeables.Add(new Yuid(d.ReadUInt()));
+        }
+
         public override bool UpdateClientState(ClientGameState state)
         {
             // GetEntity is called on an id that may be unknown before the null check, and only the

@@ -19,6 +19,20 @@ namespace ylands
             wu.Apply();
         }
         
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            base.DoSerialize(s);
+            s.Write(Charger);
+            s.Write(Item);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            base.DoDeserialize(d);
+            Charger = new Yuid(d.ReadUInt());
+            Item = new Yuid(d.ReadUInt());
+        }
+
         public override bool UpdateClientState(ClientGameState state)
         {
             Apply();

@@ -21,6 +21,20 @@ namespace ylands
             eneryRecharger.SetReadyToUse(ready);
         }
 
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            base.DoSerialize(s);
+            s.Write(EnergyRecharger);
+            s.Write(ReadyToUse);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            base.DoDeserialize(d);
+            EnergyRecharger = new Yuid(d.ReadUInt());
+            ReadyToUse = d.ReadBool();
+        }
+
         public override bool UpdateClientState(ClientGameState state)
         {
             Entity entity = g.World.GetEntity(EnergyRecharger);
