@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using TerrainEngine;
 using UnityEngine;
-using UnityEngine.Experimental.Rendering;
 using UnityEngine.Rendering;
 using ylands;
 
