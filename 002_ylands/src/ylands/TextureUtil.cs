@@ -15,7 +15,7 @@ namespace ylands
             int width, height;
             GetCropSize(texture, aspectWidth, aspectHeight, out width, out height);
 
-            Color[] pixels = texture.GetPixels((texture.width - width) / 2, (texture.height - height) / 2, width, height);
+            Color[] pixels = GetMiddle(texture, width, height);
             texture.Resize(width, height);
             texture.SetPixels(pixels);
             texture.Apply();
@@ -31,7 +31,7 @@ namespace ylands
             GetCropSize(texture, aspectWidth, aspectHeight, out width, out height);
 
             Texture2D copy = new Texture2D(width, height, texture.format, false);
-            copy.SetPixels(texture.GetPixels((texture.width - width) / 2, (texture.height - height) / 2, width, height));
+            copy.SetPixels(GetMiddle(texture, width, height));
             copy.Apply();
             return copy;
         }
@@ -58,6 +58,24 @@ namespace ylands
             texture.Resize(width, height);
             texture.SetPixels(pixels);
             texture.Apply();
+        }
+
+        /// <summary>
+        /// The pixels of the width x height block in the middle of the texture, row by row.
+        /// </summary>
+        static Color[] GetMiddle(Texture2D texture, int width, int height)
+        {
+            int left = (texture.width - width) / 2;
+            int bottom = (texture.height - height) / 2;
+            Color[] pixels = new Color[width * height];
+            for (int y = 0; y < height; y++)
+            {
+                for (int x = 0; x < width; x++)
+                {
+                    pixels[y * width + x] = texture.GetPixel(left + x, bottom + y);
+                }
+            }
+            return pixels;
         }
 
         /// <summary>

@@ -73,6 +73,13 @@ namespace ylands.gui
             get { return false; }
         }
 
+        /// <summary>
+        /// A class group holds whatever the library has of its class, so it carries every flag.
+        /// </summary>
+        public override CatalogFilterFlags Flags {
+            get { return CatalogFilterFlags.WithEverything; }
+        }
+
         public override string GetLocalizedFocusHint()
         {
             return LocalizedName;
@@ -208,6 +215,11 @@ namespace ylands.gui
         public override bool HasSubentries
         {
             get { return false; }
+        }
+
+        public override void CollectGroupSubentries(List<ICatalogEntry> outSubentries, CatalogEntryFilter filter)
+        {
+            throw new System.NotSupportedException("variant entries are never expanded");
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using ylands.scripts;
-using DBModels;
 using UnityEngine;
 using UnityEngine.UI;
 

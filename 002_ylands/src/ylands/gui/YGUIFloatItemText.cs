@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using UnityEngine;
 using UnityEngine.UI;
 
-using safecsharp;
 using GamepadInput;
 
 

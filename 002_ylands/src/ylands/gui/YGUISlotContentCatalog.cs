@@ -1,4 +1,3 @@
-using ScriptEngine.Hlp;
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;

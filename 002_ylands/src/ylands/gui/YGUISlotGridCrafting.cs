@@ -278,7 +278,7 @@ namespace ylands.gui
         {
             YGUIIneractionHintManager.Instance.HideHint();
 
-            if (response.Result == YSControl.ACommandC.EResult.SUCCESS)
+            if (response.Result == CmdCraft.RC.OK)
             {
                 // A pending delayed refresh is cancelled because the grid is rebuilt right away,
                 // so the pop animation can find the slot now.

@@ -1,4 +1,3 @@
-using YSControl;
 
 namespace ylands.gui
 {
