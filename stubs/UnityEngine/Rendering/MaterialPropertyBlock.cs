@@ -7,7 +7,6 @@ namespace UnityEngine
 
         int m_Count;
 
-        public bool isEmpty => m_Count == 0;
 
         public void Clear() { m_Properties.Clear(); m_Count = 0; }
 
@@ -19,11 +18,12 @@ namespace UnityEngine
         public void SetColor(int nameID, Color value) { Set(nameID, value); }
         public void SetVector(string name, Vector4 value) { Set(Shader.PropertyToID(name), value); }
         public void SetVector(int nameID, Vector4 value) { Set(nameID, value); }
+        public void SetFloatArray(string name, float[] values) { Set(Shader.PropertyToID(name), (float[])values.Clone()); }
+        public void SetFloatArray(int nameID, float[] values) { Set(nameID, (float[])values.Clone()); }
         public void SetTexture(string name, Texture value) { Set(Shader.PropertyToID(name), value); }
         public void SetTexture(int nameID, Texture value) { Set(nameID, value); }
 
         public float GetFloat(int nameID) { return m_Properties.Get<float>(nameID); }
-        public Color GetColor(int nameID) { return m_Properties.Get<Color>(nameID); }
         public Vector4 GetVector(int nameID) { return m_Properties.Get<Vector4>(nameID); }
     }
 }

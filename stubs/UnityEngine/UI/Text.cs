@@ -8,10 +8,7 @@ namespace UnityEngine.UI
         public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
         public Font font { get; set; }
         public int fontSize { get; set; } = 14;
-        public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
-        public bool supportRichText { get; set; } = true;
-        public bool resizeTextForBestFit { get; set; }
         public float lineSpacing { get; set; } = 1f;
 
         // No font is rasterised: a character is taken as half the font size wide and a line as the font size high.
@@ -27,5 +24,18 @@ namespace UnityEngine.UI
         }
 
         public float preferredHeight => m_Text.Split('\n').Length * fontSize * lineSpacing;
+
+        public TextGenerator cachedTextGenerator => new TextGenerator(LineCount());
+
+        // Lines of the text as laid out in the element's width, at the estimated character width.
+        int LineCount()
+        {
+            float width = rectTransform != null ? rectTransform.rect.width : 0f;
+            int perLine = width > 0f ? Mathf.Max(1, (int)(width / (fontSize * 0.5f))) : int.MaxValue;
+            int lines = 0;
+            foreach (var line in m_Text.Split('\n'))
+                lines += Mathf.Max(1, (line.Length + perLine - 1) / perLine);
+            return lines;
+        }
     }
 }
