@@ -11,7 +11,7 @@ namespace ylands.ServerMonitor
 	/// </summary>
 	public class EditServer : GUI
 	{
-		[HideInInspector] public Server Server { get; set; }
+		[field: HideInInspector] public Server Server { get; set; }
 
 		#region GUI Variables
 

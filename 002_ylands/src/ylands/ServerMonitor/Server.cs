@@ -10,7 +10,6 @@ using quarero;
 using quarero.ServerMonitor;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.Networking.Types;
 
 namespace ylands.ServerMonitor
 {

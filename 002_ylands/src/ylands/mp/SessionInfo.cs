@@ -5,7 +5,6 @@ using UnityEngine;
 using bolt = Bolt;
 using maths = UnityEngine.Mathf;
 using UnityEngine.Networking;
-using UnityEngine.Networking.Types;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace ylands.mp

@@ -116,6 +116,33 @@ public abstract class EditGameLogicObject : NotSealedClassSeriazable<EditGameLog
 		bs.WriteAt(patch, bs.Position - patch - 4);
 	}
 
+	/// <summary>
+	/// Reads the layout DoSerialize writes. Data before version 3 has no prototype id and no body
+	/// length: the prototype comes from the subclass and the body is not checked.
+	/// </summary>
+	protected sealed override bool DoDeserialize(BinaryDeserializer bd, int version, IAssignMeLaterScripts css)
+	{
+		enabled = bd.ReadBool();
+		uid = bd.ReadSuid();
+		if (version < 3)
+		{
+			name = bd.ReadString();
+			AssignPrototypeFromClassType();
+			return DoDeserializeImpl(bd, version, css);
+		}
+		prototype = g.DB.GetGameLogic(new AssetID(bd.ReadInt()));
+		name = bd.ReadString();
+
+		int bodySize = bd.ReadInt();
+		int bound = bd.Position + bodySize;
+		bool result = DoDeserializeImpl(bd, version, css);
+		if (bd.Position != bound)
+		{
+			HandleDeserializationMissmatch(bd.Position, bound);
+		}
+		return result;
+	}
+
 	protected virtual void HandleDeserializationMissmatch(int pos, int bound)
 	{
 		throw new Exception("read missmatch by {0} when deserializing {1}".Format(bound - pos, this));

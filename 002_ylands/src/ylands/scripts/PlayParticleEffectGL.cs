@@ -41,6 +41,18 @@ namespace ylands.scripts
             m.IsActive = enabled;
         }
 
+        /// <summary>
+        /// The effect keeps its state on its dummy entity, so its data section is empty.
+        /// </summary>
+        protected override void DoSerialize(BinarySerializer bs)
+        {
+        }
+
+        protected override bool DoDeserialize(BinaryDeserializer bd, int version, ObjectReadContext context)
+        {
+            return true;
+        }
+
         public override void ResetToDefaultValues()
         {
             

@@ -30,6 +30,20 @@ public partial class PlayTriggerZone : PlayTriggerZoneBase
         triggerCount = 0;
     }
 
+    /// <summary>
+    /// Only the count is kept: the entities inside are found again when the zone starts.
+    /// </summary>
+    protected override void DoSerialize(BinarySerializer bs)
+    {
+        bs.Write(triggerCount);
+    }
+
+    protected override bool DoDeserialize(BinaryDeserializer bd, int version, ObjectReadContext context)
+    {
+        triggerCount = bd.ReadInt();
+        return true;
+    }
+
     internal override void Start(GameObject scriptParent, PlayScenarioScripts playScripts)
     {
         base.Start(scriptParent, playScripts);
