@@ -13,6 +13,9 @@ using UnityEngine.Networking;
 
 namespace ylands.ServerMonitor
 {
+	using quarero.ServerMonitor;
+	using quarero;
+
     public class Server
     {
         public enum ServerState
