@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ylands.persistence;
 using UnityEngine;
-using ylands.type;
 
 namespace ylands
 {
@@ -265,6 +264,48 @@ namespace ylands
 			foreach (Recipe recipe in _craftingHistory)
 			{
 				bu.Write((int) recipe.ID);
+			}
+		}
+
+		/// <summary>
+		/// Reads what SerializeToBinary wrote; definitions no longer in the database are skipped.
+		/// </summary>
+		public void DeserializeFromBinary(BinaryDeserializer bu, ObjectReadContext context, int formatVersion)
+		{
+			var db = g.DB;
+			if (!context.IsMpReplicate)
+			{
+				_encounteredItems = new HashSet<ItemPrototype>();
+				for (int i = bu.ReadInt(); i > 0; i--)
+				{
+					var item = db.GetItem(new AssetID(bu.ReadInt()));
+					if (item != null)
+						_encounteredItems.Add(item);
+				}
+			}
+
+			_knownRecipes.Clear();
+			for (int i = bu.ReadInt(); i > 0; i--)
+			{
+				var recipe = db.GetRecipe(new AssetID(bu.ReadInt()));
+				if (recipe != null)
+					_knownRecipes.Add(recipe);
+			}
+
+			_knownKeyEntities.Clear();
+			for (int i = bu.ReadInt(); i > 0; i--)
+			{
+				var entity = db.GetEntity(new AssetID(bu.ReadInt()));
+				if (entity != null)
+					_knownKeyEntities.Add(entity);
+			}
+
+			_craftingHistory.Clear();
+			for (int i = bu.ReadInt(); i > 0; i--)
+			{
+				var recipe = db.GetRecipe(new AssetID(bu.ReadInt()));
+				if (recipe != null)
+					_craftingHistory.Add(recipe);
 			}
 		}
 

@@ -10,10 +10,12 @@ using quarero;
 using quarero.ServerMonitor;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.Networking.Types;
 
 namespace ylands.ServerMonitor
 {
+	using quarero.ServerMonitor;
+	using quarero;
+
     public class Server
     {
         public enum ServerState
