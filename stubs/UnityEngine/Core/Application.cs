@@ -78,5 +78,4 @@ namespace UnityEngine
         tvOS = 31,
         Switch = 32
     }
-
 }

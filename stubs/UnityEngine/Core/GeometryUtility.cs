@@ -4,7 +4,6 @@ namespace UnityEngine
 {
     public static class GeometryUtility
     {
-
         // The engine's internal call, bound by name by the game (TerrainProcessorUpdate): fills left, right,
         // bottom, top, near, far planes of the matrix, normals pointing inwards.
         static void INTERNAL_CALL_Internal_ExtractPlanes(Plane[] planes, ref Matrix4x4 worldToProjectionMatrix)

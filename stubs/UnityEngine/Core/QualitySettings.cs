@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public static partial class QualitySettings
     {
-
-
         public static int antiAliasing { get; set; }
         public static int asyncUploadBufferSize { get; set; } = 4;
         public static int asyncUploadTimeSlice { get; set; } = 2;

@@ -8,7 +8,6 @@ namespace UnityEngine.Profiling
     {
         public static uint usedHeapSize { get { return (uint)Math.Min(uint.MaxValue, GC.GetTotalMemory(false)); } }
 
-
         public static uint GetMonoUsedSize() { return (uint)Math.Min(uint.MaxValue, GC.GetTotalMemory(false)); }
         public static uint GetMonoHeapSize() { return (uint)Math.Min(uint.MaxValue, Process.GetCurrentProcess().PrivateMemorySize64); }
         public static uint GetTotalAllocatedMemory() { return (uint)Math.Min(uint.MaxValue, Process.GetCurrentProcess().WorkingSet64); }
