@@ -10,12 +10,13 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         internal const int DontDestroyOnLoadHandle = -1;
+        const int InitialHandle = 1;
 
         static readonly List<string> s_BuildOrder = new List<string>();
         static readonly Dictionary<string, Action> s_Builders = new Dictionary<string, Action>();
-        static readonly Dictionary<int, string> s_Loaded = new Dictionary<int, string> { { 1, "" }, { DontDestroyOnLoadHandle, "DontDestroyOnLoad" } };
+        static readonly Dictionary<int, string> s_Loaded = new Dictionary<int, string> { { InitialHandle, "" }, { DontDestroyOnLoadHandle, "DontDestroyOnLoad" } };
         static readonly List<AsyncOperation> s_Pending = new List<AsyncOperation>();
-        static int s_ActiveHandle = 1;
+        static int s_ActiveHandle = InitialHandle;
         static int s_NextHandle = 2;
 
         // Registers the code that builds the scene of that name; the order of registration is the build index.
@@ -61,12 +62,16 @@ namespace UnityEngine.SceneManagement
                 Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings");
                 return;
             }
+            int newHandle = s_NextHandle++;
             foreach (int handle in s_Loaded.Keys.Where(h => h > 0).ToArray())
             {
-                foreach (GameObject root in new Scene(handle).GetRootGameObjects()) EngineLoop.DestroyNow(root);
+                // Objects made before the first load (by the BeforeSceneLoad hooks) go into the first scene.
+                foreach (GameObject root in new Scene(handle).GetRootGameObjects())
+                    if (handle == InitialHandle) root.SetSceneRecursive(newHandle);
+                    else EngineLoop.DestroyNow(root);
                 s_Loaded.Remove(handle);
             }
-            s_ActiveHandle = s_NextHandle++;
+            s_ActiveHandle = newHandle;
             s_Loaded[s_ActiveHandle] = sceneName;
             EngineLoop.BeginDefer();
             try { build(); }
