@@ -22,7 +22,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Object, float>> s_TimedDestroys = new List<KeyValuePair<Object, float>>();
         static readonly List<Object> s_DestroyQueue = new List<Object>();
         static readonly List<Component> s_PendingAwake = new List<Component>();
-        static readonly Dictionary<string, MethodInfo> s_Messages = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<Type, Dictionary<KeyValuePair<string, int>, MethodInfo>> s_Messages = new Dictionary<Type, Dictionary<KeyValuePair<string, int>, MethodInfo>>();
         static readonly Stopwatch s_Clock = Stopwatch.StartNew();
         static int s_DeferDepth;
         static double s_LastFrameClock;
@@ -381,13 +381,15 @@ namespace UnityEngine
         // The instance method of that name and parameter count on the class or its bases, private ones included.
         internal static MethodInfo FindMessage(Type type, string name, int parameterCount)
         {
-            string key = type.AssemblyQualifiedName + ":" + name + ":" + parameterCount;
+            Dictionary<KeyValuePair<string, int>, MethodInfo> messages;
+            if (!s_Messages.TryGetValue(type, out messages)) s_Messages[type] = messages = new Dictionary<KeyValuePair<string, int>, MethodInfo>();
+            var key = new KeyValuePair<string, int>(name, parameterCount);
             MethodInfo found;
-            if (s_Messages.TryGetValue(key, out found)) return found;
+            if (messages.TryGetValue(key, out found)) return found;
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Object) && found == null; t = t.BaseType)
                 foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (m.Name == name && m.GetParameters().Length == parameterCount && !m.IsGenericMethodDefinition) { found = m; break; }
-            s_Messages[key] = found;
+            messages[key] = found;
             return found;
         }
 
