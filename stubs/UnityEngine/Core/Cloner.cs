@@ -142,6 +142,8 @@ namespace UnityEngine
                 foreach (object item in src) dst.Add(CopyValue(item, map, engineType, depth + 1));
                 return dst;
             }
+            if (t.IsGenericType && (t.GetGenericTypeDefinition() == typeof(Dictionary<,>) || t.GetGenericTypeDefinition() == typeof(HashSet<>)))
+                return Activator.CreateInstance(t, value);
             if (!t.IsValueType && t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t) && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
             {
                 object copy = Activator.CreateInstance(t, true);
