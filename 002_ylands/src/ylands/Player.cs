@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BoltInternal;
-using YlandsDB;
 using UnityEngine;
 using ylands.persistence;
-using ylands.trial;
 using ylands.gui;
 using ylands.mp;
 
@@ -245,6 +243,18 @@ namespace ylands
 					_entityId = 	player.Uid,
 					Item =			item.Uid
 				});
+			}
+
+			protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+			{
+			    base.DoSerialize(s);
+			    s.Write(Item);
+			}
+
+			protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+			{
+			    base.DoDeserialize(d);
+			    Item = new Yuid(d.ReadUInt());
 			}
 
 			public override bool				UpdateClientState(ClientGameState state)

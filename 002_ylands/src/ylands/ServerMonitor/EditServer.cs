@@ -1,5 +1,7 @@
 namespace ylands.ServerMonitor
 {
+	using quarero.ServerMonitor;
+
 	using System;
 	using System.IO;
 	using quarero.ServerMonitor;
@@ -11,7 +13,7 @@ namespace ylands.ServerMonitor
 	/// </summary>
 	public class EditServer : GUI
 	{
-		[HideInInspector] public Server Server { get; set; }
+		[field: HideInInspector] public Server Server { get; set; }
 
 		#region GUI Variables
 
