@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using PhotonHashtable = ExitGames.Client.Photon.Hashtable;
 
 namespace ylands
 {

@@ -3,7 +3,6 @@ using System.Collections;
 
 
 using System.Collections.Generic;
-using PhotonHashtable = ExitGames.Client.Photon.Hashtable;
 
 namespace ylands
 {
