@@ -7,6 +7,7 @@ using g = ylands.gui.g;
 using LitJson;
 using ylands;
 using ylands.gui;
+using static ylands.gui.g;
 using Ionic.Zlib;
 using TerrainEngine;
 

@@ -2,20 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using ylands;
-using EntityPropertyAddress = ylands.entity.EntityPropertyAddress;
 
 namespace ylands
 {
-	/// <summary>
-	/// Shared base so stop blocks and connectors can sit in the same rail network.
-	/// </summary>
-	public class ElevatorAbstractRail : InOutEnergyNode
-    {
-		public ElevatorAbstractRail()
-		{
-		}
-	}
-
 	/// <summary>
 	/// Powered rail piece: a single input whose required energy comes from the designation's
 	/// PowerThreshold.

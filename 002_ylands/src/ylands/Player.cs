@@ -245,6 +245,18 @@ namespace ylands
 				});
 			}
 
+			protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+			{
+			    base.DoSerialize(s);
+			    s.Write(Item);
+			}
+
+			protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+			{
+			    base.DoDeserialize(d);
+			    Item = new Yuid(d.ReadUInt());
+			}
+
 			public override bool				UpdateClientState(ClientGameState state)
 			{
 				var player = g.World.GetEntity(_entityId) as Player;
@@ -1756,13 +1768,13 @@ namespace ylands
 			_stateToPropertyIndex = new int[(int) UnitState._COUNT];
 			ArrayUtility.Fill(_stateToPropertyIndex, -1);
 
-			_stateToPropertyIndex[(int)UnitState.HP] = (int)PlayerProperties._STATES_HP_BEGIN;
-			_stateToPropertyIndex[(int)UnitState.HUNGER] = (int)PlayerProperties._STATES_HUNGER_BEGIN;
-			_stateToPropertyIndex[(int)UnitState.THIRST] = (int)PlayerProperties._STATES_THIRST_BEGIN;
-			_stateToPropertyIndex[(int)UnitState.OVERHEATING] = (int)PlayerProperties._STATES_OVERHEATING_BEGIN;
-			_stateToPropertyIndex[(int)UnitState.HYPOTERMIA] = (int)PlayerProperties._STATES_HYPOTERMIA_BEGIN;
-			_stateToPropertyIndex[(int)UnitState.HYDROPHOBIA] = (int)PlayerProperties._STATES_HYDROPHOBIA_BEGIN;
-			_stateToPropertyIndex[(int)UnitState.STAMINA] = (int)PlayerProperties._STATES_STAMINA_BEGIN;
+			_stateToPropertyIndex[(int)UnitState.HP] = (int)PlayerProperties.HP;
+			_stateToPropertyIndex[(int)UnitState.HUNGER] = (int)PlayerProperties.HUNGER;
+			_stateToPropertyIndex[(int)UnitState.THIRST] = (int)PlayerProperties.THIRST;
+			_stateToPropertyIndex[(int)UnitState.OVERHEATING] = (int)PlayerProperties.OVERHEAT;
+			_stateToPropertyIndex[(int)UnitState.HYPOTERMIA] = (int)PlayerProperties.HYPOTHERMIA;
+			_stateToPropertyIndex[(int)UnitState.HYDROPHOBIA] = (int)PlayerProperties.SUFFOCATION;
+			_stateToPropertyIndex[(int)UnitState.STAMINA] = (int)PlayerProperties.DIGESTION;
 
 			_propertyToState = new int[(int)PlayerProperties._COUNT];
 			ArrayUtility.Fill(_propertyToState, -1);
@@ -1775,11 +1787,11 @@ namespace ylands
 
 			_unitStateToDamageCauseIndex = new int[(int)UnitState._COUNT];
 			ArrayUtility.Fill(_unitStateToDamageCauseIndex, -1);
-			_unitStateToDamageCauseIndex[(int)UnitState.HP] = (int)DamageCause.HUNGER;
-			_unitStateToDamageCauseIndex[(int)UnitState.HUNGER] = (int)DamageCause.EXHAUSTION;
+			_unitStateToDamageCauseIndex[(int)UnitState.HP] = (int)DamageCause.STARVING;
+			_unitStateToDamageCauseIndex[(int)UnitState.HUNGER] = (int)DamageCause.STARVING;
 			_unitStateToDamageCauseIndex[(int)UnitState.OVERHEATING] = (int)DamageCause.OVERHEATING;
 			_unitStateToDamageCauseIndex[(int)UnitState.HYPOTERMIA] = (int)DamageCause.FREEZING;
-			_unitStateToDamageCauseIndex[(int)UnitState.HYDROPHOBIA] = (int)DamageCause.DROWNING;
+			_unitStateToDamageCauseIndex[(int)UnitState.HYDROPHOBIA] = (int)DamageCause.SUFFOCATION;
 
 			// attributes
 			_propertyToAttribute = new int[(int)PlayerProperties._COUNT];

@@ -66,7 +66,7 @@ namespace ylands
                 _tDurationExpires = Object.World.RealTimeSeconds + Duration.Value;
                 if (g.IsMaster)
                 {
-                    _expirationTimerHandle = Object.World.StartTimer(Duration.Value, TimeUnit.RawSeconds, TimerCompletionData.FromEventAndTarget(Object.Uid, "_int.timed_out"));
+                    _expirationTimerHandle = Object.World.StartTimer(Duration.Value, TimeUnit.RealSeconds, TimerCompletionData.FromEventAndTarget(Object.Uid, "_int.timed_out"));
                 }
             }
         }
@@ -119,6 +119,31 @@ namespace ylands
 
                 s.Write(rt);
             }
+        }
+
+        /// <summary>
+        /// Reads either layout of SerializeToBinary; a stored duration is the time that was left.
+        /// </summary>
+        public override void DeserializeFromBinary(BinaryDeserializer s, ObjectReadContext context, int formatVersion)
+        {
+            bool hasDuration;
+            if (context.IsMpReplicate)
+            {
+                Link = g.DB.GetEntity(new AssetID(s.ReadInt())).ParentLink;
+                byte flags = s.ReadByte();
+                VisualIndex = flags & 0x7f;
+                hasDuration = (flags & 0x80) != 0;
+            }
+            else
+            {
+                SpawnChain chain = g.DB.GetSC(new AssetID(s.ReadInt()));
+                string linkId = s.ReadString();
+                Link = Array.Find(chain.Links, x => x.ID == linkId);
+                VisualIndex = s.ReadByte();
+                hasDuration = s.ReadBool();
+            }
+
+            Duration = hasDuration ? s.ReadFloat() : (float?)null;
         }
 
         //

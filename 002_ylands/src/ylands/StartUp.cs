@@ -13,8 +13,6 @@ namespace ylands
   using Debug = UnityEngine.Debug;
   using Object = UnityEngine.Object;
   using Random = UnityEngine.Random;
-  using EdgeMode = TerrainEngine.TerrainManager.EdgeMode;
-  using TerrainManager = TerrainEngine.TerrainManager;
   using WorldEngine = TerrainEngine.WorldEngine;
 
   /// <summary>

@@ -27,13 +27,13 @@ namespace ylands {
                 var data = terrainBlock.GetUserData<EntityProcessor.EntityBlockData>(typeof(EntityProcessor.EntityBlockData));
                 if (data != null && !(entity is Unit))
                 {
-                    var player = CGame.Instance.Player;
+                    var player = g.Player;
                     if (player != null)
                     {
                         var distanceToPlayerSquared = (player.Position - entity.Position).sqrMagnitude;
                         if (2500f > distanceToPlayerSquared && block.TerrainBlock != null)
                         {
-                            EntityProcessor.SpawnStaticEntity(job, data, CGame.Instance.World.TerrainInfo);
+                            EntityProcessor.SpawnStaticEntity(job, data, g.World.TerrainInfo);
                             return;
                         }
                     }
@@ -42,8 +42,22 @@ namespace ylands {
             }
         }
 
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+        {
+            s.Write(StorageId);
+            s.Write((ushort) ActivationFlags);
+            Entity.SerializeToBinary(s, g.World.MpReplicateWriteContext);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+        {
+            StorageId = new Yuid(d.ReadUInt());
+            ActivationFlags = (EntityActivationFlags) d.ReadUShort();
+            Entity = Entity.Deserialize(d, g.World.MpReplicateReadContext);
+        }
+
         public override bool UpdateClientState(ClientGameState state) {
-            var world = CGame.Instance.World;
+            var world = g.World;
             Entity storage = null;
             if (StorageId.IsValid) {
                 storage = world.GetEntity(StorageId);

@@ -30,15 +30,27 @@ namespace ylands {
             player._equipment[(int) slot] = newEquipment;
             if (newEquipment != null) {
                 player._OnItemEquipped(newEquipment.Prototype);
-                CGame.Instance.StoreAndDespawnStaticEntity(newEquipment.Entity, player, false);
+                g.StoreAndDespawnStaticEntity(newEquipment.Entity, player, false);
             }
             player._UpdateEquipmentVisual(slot);
 
             return oldItem;
         }
 
+        protected override void DoSerialize(BinarySerializer s) {
+            base.DoSerialize(s);
+            s.Write(_itemId);
+            s.Write((int) Slot);
+        }
+
+        protected override void DoDeserialize(BinaryDeserializer d) {
+            base.DoDeserialize(d);
+            _itemId = new Yuid(d.ReadUInt());
+            Slot = (EquipmentSlot) d.ReadInt();
+        }
+
         public override bool UpdateClientState(ClientGameState state) {
-            var world = CGame.Instance.World;
+            var world = g.World;
             Player = world.GetEntity(_entityId) as Player;
             NewEquipment = _itemId.IsValid ? world.GetItem(_itemId) : null;
 

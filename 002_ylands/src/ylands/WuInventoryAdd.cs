@@ -21,11 +21,25 @@ namespace ylands {
 
         public static void Apply(Player player, Item item, int slotIndex) {
             player.Inventory.Slots[slotIndex] = item;
-            CGame.Instance.StoreAndDespawnStaticEntity(item.Object, player, CGame.Instance.IsMaster);
+            g.StoreAndDespawnStaticEntity(item.Object, player, g.IsMaster);
+        }
+
+        protected override void DoSerialize(BinarySerializer s) {
+            base.DoSerialize(s);
+            s.Write(_itemId);
+            s.Write(InventoryIndex);
+            s.Write((int) Cause);
+        }
+
+        protected override void DoDeserialize(BinaryDeserializer d) {
+            base.DoDeserialize(d);
+            _itemId = new Yuid(d.ReadUInt());
+            InventoryIndex = d.ReadInt();
+            Cause = (InventoryChangeCause) d.ReadInt();
         }
 
         public override bool UpdateClientState(ClientGameState state) {
-            var world = CGame.Instance.World;
+            var world = g.World;
             AddedItem = world.GetItem(_itemId);
             Player = world.GetEntity(_entityId) as Player;
 

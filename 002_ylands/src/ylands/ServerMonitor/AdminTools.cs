@@ -1,9 +1,12 @@
 namespace ylands.ServerMonitor
 {
+	using quarero.ServerMonitor;
+
 	using System.Collections.Generic;
 	using System.IO;
 	using ylands.persistence;
 
+	using quarero.ServerMonitor;
 	using UnityEngine;
 	using UnityEngine.UI;
 

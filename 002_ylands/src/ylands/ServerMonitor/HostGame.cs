@@ -1,9 +1,14 @@
 namespace ylands.ServerMonitor
 {
+	using quarero.ServerMonitor;
+	using quarero;
+
 	using System;
 	using System.Globalization;
 	using System.Threading;
 	using System.Linq;
+	using quarero;
+	using quarero.ServerMonitor;
 	using UnityEngine;
 	using UnityEngine.UI;
 

@@ -6,12 +6,16 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
+using quarero;
+using quarero.ServerMonitor;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.Networking.Types;
 
 namespace ylands.ServerMonitor
 {
+	using quarero.ServerMonitor;
+	using quarero;
+
     public class Server
     {
         public enum ServerState

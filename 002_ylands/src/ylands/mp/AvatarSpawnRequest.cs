@@ -5,8 +5,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using System;
 using System.Collections.Generic;
-using Message = ylands.mp.Message;
-using Player = ylands.world.Player;
 
 namespace ylands.mp
 {

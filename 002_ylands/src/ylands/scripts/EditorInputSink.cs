@@ -3,10 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using ylands.gui;
 using g = ylands.g;
-using YBW = ylands.Web;
-using YPT = ylands.Prototype;
 using System.Xml.Serialization;
-using YHU = ylands.Helpers.UnityObjectHelper;
 
 namespace ylands.scripts
 {
