@@ -341,6 +341,8 @@ public static class BoltCore
             Bolt.Entity e = entity.m_Entity;
             if (e == null || e.IsFrozen)
                 continue;
+            if (e.IsOwner && e.State != null)
+                e.State.PullMecanim();
             if (e.IsOwner)
                 ForEachEntityListener(entity, l => l.SimulateOwner());
             if (e.HasControl)

@@ -1,6 +1,7 @@
 // Stand-in for the middleware's property descriptions (Bolt.NetworkProperty and its kinds,
 // Bolt.NetworkPropertyInfo): where a property's value lives, and how it is written to a packet.
 using UdpKit;
+using UnityEngine;
 
 namespace Bolt
 {
@@ -48,12 +49,22 @@ namespace Bolt
 
         internal abstract void Write(UdpPacket packet, ref NetworkValue value);
         internal abstract void Read(UdpPacket packet, ref NetworkValue value);
+
+        /// <summary>Copies the animator parameter of the same name into the value; true when it changed.</summary>
+        internal virtual bool PullMecanim(Animator animator, ref NetworkValue value) { return false; }
     }
 
     public class NetworkProperty_Bool : NetworkProperty
     {
         internal override void Write(UdpPacket packet, ref NetworkValue value) { packet.WriteBool(value.Bool); }
         internal override void Read(UdpPacket packet, ref NetworkValue value) { value.Bool = packet.ReadBool(); }
+
+        internal override bool PullMecanim(Animator animator, ref NetworkValue value)
+        {
+            bool old = value.Bool;
+            value.Bool = animator.GetBool(PropertyName);
+            return old != value.Bool;
+        }
     }
 
     public class NetworkProperty_Trigger : NetworkProperty
@@ -68,6 +79,13 @@ namespace Bolt
         public void Settings_Integer(PropertyIntCompressionSettings compression) { Compression = compression; }
         internal override void Write(UdpPacket packet, ref NetworkValue value) { packet.WriteInt(value.Int0); }
         internal override void Read(UdpPacket packet, ref NetworkValue value) { value.Int0 = packet.ReadInt(); }
+
+        internal override bool PullMecanim(Animator animator, ref NetworkValue value)
+        {
+            int old = value.Int0;
+            value.Int0 = animator.GetInteger(PropertyName);
+            return old != value.Int0;
+        }
     }
 
     public class NetworkProperty_Float : NetworkProperty
@@ -78,6 +96,13 @@ namespace Bolt
         public void Settings_Float(PropertyFloatSettings settings) { Settings = settings; }
         internal override void Write(UdpPacket packet, ref NetworkValue value) { packet.WriteFloat(value.Float0); }
         internal override void Read(UdpPacket packet, ref NetworkValue value) { value.Float0 = packet.ReadFloat(); }
+
+        internal override bool PullMecanim(Animator animator, ref NetworkValue value)
+        {
+            float old = value.Float0;
+            value.Float0 = animator.GetFloat(PropertyName);
+            return old != value.Float0;
+        }
     }
 
     public class NetworkProperty_Vector : NetworkProperty

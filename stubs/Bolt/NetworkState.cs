@@ -1,5 +1,5 @@
 // Stand-in for Bolt.IState and Bolt.NetworkState: the replicated state of an entity, with its
-// property callbacks and transforms.
+// property callbacks, animator and transforms.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -8,6 +8,8 @@ namespace Bolt
 {
     public interface IState : IDisposable
     {
+        Animator Animator { get; }
+        void SetAnimator(Animator animator);
         void SetTransforms(NetworkTransform transform, Transform simulate);
         void SetTransforms(NetworkTransform transform, Transform simulate, Transform render);
         void AddCallback(string path, PropertyCallback callback);
@@ -25,6 +27,10 @@ namespace Bolt
         {
             InitRoot();
         }
+
+        public Animator Animator { get; private set; }
+
+        public void SetAnimator(Animator animator) { Animator = animator; }
 
         public void SetTransforms(NetworkTransform transform, Transform simulate) { SetTransforms(transform, simulate, null); }
 
@@ -67,6 +73,24 @@ namespace Bolt
                     simple();
                 else
                     ((PropertyCallback)callback)(this, path, default(ArrayIndices));
+            }
+        }
+
+        /// <summary>
+        /// On the owner, properties bound to animator parameters take the animator's values, as
+        /// the middleware reads them each frame.
+        /// </summary>
+        internal void PullMecanim()
+        {
+            if (Animator == null)
+                return;
+            for (int i = 0; i < Meta.CountProperties; i++)
+            {
+                NetworkProperty p = Meta.Properties[i].Property;
+                if (p.MecanimMode == MecanimMode.Disabled || p.MecanimDirection != MecanimDirection.UsingAnimatorMethods)
+                    continue;
+                if (p.PullMecanim(Animator, ref Storage.Values[p.OffsetStorage]))
+                    Storage.PropertyChanged(i);
             }
         }
 
