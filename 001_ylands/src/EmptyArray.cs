@@ -1,7 +1,12 @@
+using System;
+
 /// <summary>
-/// One shared empty array per element type.
+/// The shared empty arrays of EmptyArray&lt;T&gt; for element types known only at run time.
 /// </summary>
-public static class EmptyArray<T>
+public static class EmptyArray
 {
-	public static readonly T[] Instance = new T[0];
+	public static Array InstanceOfType(Type elementType)
+	{
+		return (Array)typeof(EmptyArray<>).MakeGenericType(elementType).GetField("Instance").GetValue(null);
+	}
 }
