@@ -174,14 +174,15 @@ namespace TerrainEngine
         }
 
         /// <summary>
-        /// The chunk x,y,z chunks away from the given chunk of this block.
+        /// A chunk around the given chunk of this block, indexed as the blocks around a block:
+        /// [1,1,1] is the chunk itself, 0 and 2 the chunks before and after it on an axis.
         /// </summary>
         public TerrainChunk GetAdjacentChunk(ushort chunkId, int x, int y, int z)
         {
             VectorI3 local = new TerrainChunk(this, chunkId).Local;
-            int vx = (local.x + x) * TerrainInformation.kVoxelsPerChunk;
-            int vy = (local.y + y) * TerrainInformation.kVoxelsPerChunk;
-            int vz = (local.z + z) * TerrainInformation.kVoxelsPerChunk;
+            int vx = (local.x + x - 1) * TerrainInformation.kVoxelsPerChunk;
+            int vy = (local.y + y - 1) * TerrainInformation.kVoxelsPerChunk;
+            int vz = (local.z + z - 1) * TerrainInformation.kVoxelsPerChunk;
             return GetSafeChunkFromVoxel(vx, vy, vz);
         }
 

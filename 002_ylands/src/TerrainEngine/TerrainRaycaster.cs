@@ -72,9 +72,9 @@ namespace TerrainEngine
             float deltaX = direction.x != 0f ? Mathf.Abs(1f / direction.x) : float.PositiveInfinity;
             float deltaY = direction.y != 0f ? Mathf.Abs(1f / direction.y) : float.PositiveInfinity;
             float deltaZ = direction.z != 0f ? Mathf.Abs(1f / direction.z) : float.PositiveInfinity;
-            float nextX = deltaX * (stepX > 0 ? x + 1 - start.x : start.x - x);
-            float nextY = deltaY * (stepY > 0 ? y + 1 - start.y : start.y - y);
-            float nextZ = deltaZ * (stepZ > 0 ? z + 1 - start.z : start.z - z);
+            float nextX = direction.x != 0f ? deltaX * (stepX > 0 ? x + 1 - start.x : start.x - x) : float.PositiveInfinity;
+            float nextY = direction.y != 0f ? deltaY * (stepY > 0 ? y + 1 - start.y : start.y - y) : float.PositiveInfinity;
+            float nextZ = direction.z != 0f ? deltaZ * (stepZ > 0 ? z + 1 - start.z : start.z - z) : float.PositiveInfinity;
             VoxelPalette palette = engine.Palette;
             for (float travelled = 0f; travelled <= maxVoxels; )
             {
