@@ -1,5 +1,4 @@
 using System;
-using ylands.controls;
 using ylands.gui;
 
 namespace ylands
@@ -24,6 +23,20 @@ namespace ylands
 		}
 
 		//---------------------------------------------------------------------------------------------
+		protected override void DoSerialize(ylands.persistence.BinarySerializer s)
+		{
+		    base.DoSerialize(s);
+		    s.Write(ControlledVehicle);
+		    s.Write(VehicleOwner);
+		}
+
+		protected override void DoDeserialize(ylands.persistence.BinaryDeserializer d)
+		{
+		    base.DoDeserialize(d);
+		    ControlledVehicle = new Yuid(d.ReadUInt());
+		    VehicleOwner = new Yuid(d.ReadUInt());
+		}
+
 		public override bool UpdateClientState(ClientGameState state)
 		{
 			Player newMaster = g.World.GetEntity(this.VehicleOwner) as Player;
@@ -45,7 +58,7 @@ namespace ylands
 			player.Anchor.Leave(player);
 			player.Motion.Type = MotionType.WALK;
 			player.UsedVehicle = null;
-			player.Script.Animations.SetBoolParam(_anim.PRM_CTRL_VEHICLE, false);
+			player.Script.Animations.SetBoolParam(AnimatorNameHash.ControlVehicle, false);
 			
 			player.Relocate(vehicle.Script.GetCharacterAnchor().position, true);
 			

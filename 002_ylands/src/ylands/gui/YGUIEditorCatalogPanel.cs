@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using ylands.scripts;
-using DBModels;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -87,7 +86,7 @@ namespace ylands.gui
 		private void Awake()
 		{
 			// Registers as the single persistent instance and fails if a second panel is created.
-			CSingleton<YGUIEditorCatalogPanel>.SingletonInit(this, persistent: true, failOnDupes: true);
+			SingletonInit(this, persistent: true, failOnDupes: true);
 			g.OnGameReady += HandleGameReady;
 			ResetFilterButtons();
 			MaximizePanel();
@@ -96,7 +95,7 @@ namespace ylands.gui
 
 		private void OnDestroy()
 		{
-			CSingleton<YGUIEditorCatalogPanel>.SingletonDestroy();
+			SingletonDestroy();
 			g.OnGameReady -= HandleGameReady;
 		}
 
