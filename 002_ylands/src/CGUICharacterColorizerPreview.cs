@@ -50,7 +50,7 @@ public class CGUICharacterColorizerPreview : CSingleton<CGUICharacterColorizerPr
             }
             Destroy(r);
         }
-        go.SanitizeGuiGo();
+        YGuiUtility.SanitizeGuiGo(go);
         Visuals = go.GetComponent<ylands.CActorModelVisuals>();
         Visuals.PostProcessSlotSwap = (Action<GameObject>) YGuiUtility.SanitizeGuiGo;
         Visuals.CareAboutShadowNoMirror = false;

@@ -46,7 +46,7 @@ public class CGUICharacterPreview : CSingleton<CGUICharacterPreview> {
             }
             Destroy(r);
         }
-        go.SanitizeGuiGo();
+        YGuiUtility.SanitizeGuiGo(go);
         Visuals = go.GetComponent<ylands.CActorModelVisuals>();
         Visuals.PostProcessSlotSwap = (Action<GameObject>) ylands.gui.YGuiUtility.SanitizeGuiGo;
         Visuals.CareAboutShadowNoMirror = false;

@@ -11,7 +11,7 @@ public static class PlayerSetupUtility
 {	
 	public static Player CreateNewPlayer(GameState state, string selrovelId, ScenarioAvatarDescriptor avatar)
 	{
-		PlayerRole role = state.Scenario.PlayerRoles.Find((x) => { return x.Uid == avatar.RoleId; });
+		PlayerRole role = Array.Find(state.Scenario.PlayerRoles, (x) => { return x.Uid == avatar.RoleId; });
 		
 		// An unknown role falls back to the first scenario role and rewrites the avatar to match;
 		// this throws if the scenario has no roles.
