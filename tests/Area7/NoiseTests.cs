@@ -6,9 +6,10 @@ using Xunit;
 // NoiseBuildContext whose seed reaches the generators.
 public class NoiseTests
 {
-    sealed class PerlinLeaf : INoiseFactory
+    public sealed class PerlinLeaf : INoiseFactory
     {
-        public string Name { get; set; }
+        public string Label;
+        string INoiseFactory.Name { get { return Label; } set { Label = value; } }
         public IModule CreateNoise(NoiseBuildContext create) { return new Perlin { Seed = create.Seed }; }
         public bool GeneratesSameNoise(INoiseFactory other) { return other is PerlinLeaf; }
     }
@@ -55,5 +56,18 @@ public class NoiseTests
             differs |= value != otherSeed.GetValue(p.x, p.y, p.z);
         }
         Assert.True(differs);
+    }
+
+    [Fact]
+    public void DefinitionsComeBackFromXmlAsTheSameNoise()
+    {
+        var copy = (INoiseFactory)ylands.persistence.XmlPersistence.CloneViaSerialization<object>(Graph());
+
+        Assert.NotNull(copy);
+        Assert.True(copy.GeneratesSameNoise(Graph()));
+        IModule original = new NoiseBuildContext(3).GetCachedOrCreate(Graph());
+        IModule restored = new NoiseBuildContext(3).GetCachedOrCreate(copy);
+        foreach (var p in Points)
+            Assert.Equal(original.GetValue(p.x, p.y, p.z), restored.GetValue(p.x, p.y, p.z));
     }
 }
