@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using ylands;
 
 /// <summary>
 /// Bubble that sits 1.5 units above its parent and turns to face the active camera.

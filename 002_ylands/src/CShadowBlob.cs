@@ -1,4 +1,5 @@
 using UnityEngine;
+using ylands;
 using System.Collections;
 
 public class CShadowBlob : MonoBehaviour
