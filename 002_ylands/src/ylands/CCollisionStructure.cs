@@ -1,3 +1,4 @@
+using TerrainEngine;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

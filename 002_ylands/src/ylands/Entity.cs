@@ -445,7 +445,7 @@ namespace ylands
 
             Storage = null;
 
-            _properties[(int)EntityProperties.MaxHP] =
+            _properties[(int)EntityProperties.HP_MAX] =
                 _properties[(int)EntityProperties.HP] = prototype.MaxHP;
 
             UniformScale = 1.0f;
@@ -658,7 +658,7 @@ namespace ylands
         protected void ApplyDamageInstance(DamageInstance damage)
         {
             var hp = _GetProperty((int)EntityProperties.HP);
-            var maxhp = _GetProperty((int)EntityProperties.MaxHP);
+            var maxhp = _GetProperty((int)EntityProperties.HP_MAX);
             // HP stays within 0..MaxHP, so overkill damage leaves exactly zero and UCheckDeath can
             // fire.
             hp = Mathf.Clamp(hp - damage.Damage, 0, maxhp);
@@ -668,7 +668,7 @@ namespace ylands
         protected virtual void ApplyHealPoints(float hpPoints)
         {
             var hp = _GetProperty((int)EntityProperties.HP);
-            var maxhp = _GetProperty((int)EntityProperties.MaxHP);
+            var maxhp = _GetProperty((int)EntityProperties.HP_MAX);
             hp = Mathf.Clamp(hp + hpPoints, 0, maxhp);
             SetProperty((int)EntityProperties.HP, hp);
         }
@@ -1166,7 +1166,7 @@ namespace ylands
                 if (!ReadBool())
                 {
                     var maxHp = bu.ReadFloat();
-                    self._properties[(int)EntityProperties.MaxHP] = maxHp;
+                    self._properties[(int)EntityProperties.HP_MAX] = maxHp;
                     self._properties[(int)EntityProperties.HP] = maxHp;
                 }
                 if (!ReadBool())
@@ -1492,7 +1492,7 @@ namespace ylands
             else
             {
                 bu.Write(_GetProperty((int) EntityProperties.HP));
-                bu.Write(_GetProperty((int) EntityProperties.MaxHP));    
+                bu.Write(_GetProperty((int) EntityProperties.HP_MAX));    
             }
 
             start_ = bu.Position;
@@ -1590,7 +1590,7 @@ namespace ylands
             else
             {
                 a._properties[(int) EntityProperties.HP] = bu.ReadFloat();
-                a._properties[(int) EntityProperties.MaxHP] = bu.ReadFloat();
+                a._properties[(int) EntityProperties.HP_MAX] = bu.ReadFloat();
 
                 // On save-load, a MaxHP that no longer matches the prototype is replaced while
                 // keeping the HP ratio, e.g. 50 of 200 stored with prototype MaxHP 400 becomes 100
@@ -1599,13 +1599,13 @@ namespace ylands
                 {
                     // reset hp to max based on prototype hp
                     float expectedMaxHP = a.Prototype.MaxHP;
-                    if (a._properties[(int)EntityProperties.MaxHP] != expectedMaxHP)
+                    if (a._properties[(int)EntityProperties.HP_MAX] != expectedMaxHP)
                     {
                         // The ratio uses the integer HP and MaxHP properties, so fractional hit
                         // points are truncated before scaling; a stored MaxHP of zero yields a
                         // non-finite ratio.
                         float percentage = (float)a.HP / (float)a.MaxHP;
-                        a._properties[(int)EntityProperties.MaxHP] = expectedMaxHP;
+                        a._properties[(int)EntityProperties.HP_MAX] = expectedMaxHP;
                         a._properties[(int)EntityProperties.HP] = expectedMaxHP * percentage;
                     }
                 }
@@ -2078,8 +2078,8 @@ namespace ylands
 
         public int MaxHP
         {
-            get { return (int)_GetProperty((int)EntityProperties.MaxHP); }
-            set { SetProperty((int)EntityProperties.MaxHP, value); }
+            get { return (int)_GetProperty((int)EntityProperties.HP_MAX); }
+            set { SetProperty((int)EntityProperties.HP_MAX, value); }
         }
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace ylands {
 			Damage = bd.ReadFloat();
 			// Payloads written before data version 9 carry no damage type byte, so they are read
 			// as physical damage and the stream is not advanced past the float.
-			Type = version < 9 ? DamageType.PHYSICAL : (DamageType)bd.ReadByte();
+			Type = version < 9 ? DamageType._BEGIN : (DamageType)bd.ReadByte();
 			return true;
 		}
 

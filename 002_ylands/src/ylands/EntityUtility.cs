@@ -338,7 +338,7 @@ namespace ylands
 			
 		public static Entity CreateScLink(SpawnChainBehaviorModule scdata, Vector3 position, Quaternion orientation, Yuid forcedUid)
 		{
-			Entity go = Entity.Create(scdata.Link.Prototype, position, orientation, scdata.Link.SelectPrefabForIndex(scdata.VisualIndex), new PrefabAdornments(), scdata, forcedUid: forcedUid);
+			Entity go = Entity.Create(scdata.Link.Prototype, position, orientation, scdata.Link.SelectPrefabForIndex(scdata.VisualIndex), new PrefabAdornments(), scdata, uid: forcedUid);
 			
 			float lifespan = scdata.Link.Duration;
 			if (lifespan > 0 && !scdata.Link.FixedDuration)

@@ -19,13 +19,13 @@ namespace ylands
 			_slots[(int)EquipmentSlot.FEET] = VisualSlot.FEET;
 			_slots[(int)EquipmentSlot.BACK] = VisualSlot.BACK;
 			// The left hand is set INVALID on purpose, so it has no visual slot.
-			_slots[(int)EquipmentSlot.HANDLEFT] = VisualSlot.INVALID;
+			_slots[(int)EquipmentSlot.HAND_INTERNAL] = VisualSlot.INVALID;
 		}
 
 		public static VisualSlot ToVisualSlot(this EquipmentSlot slot) {
 			// Values at or below INVALID or at or above COUNT return INVALID instead of indexing
 			// out of range.
-			if (slot > EquipmentSlot.INVALID && slot < EquipmentSlot.COUNT) {
+			if (slot > EquipmentSlot.INVALID && slot < EquipmentSlot._COUNT) {
 				return _slots[(int)slot];
 			} else {
 				return VisualSlot.INVALID;
@@ -40,7 +40,7 @@ namespace ylands
 		}
 
 		public static bool IsValidSlot(this EquipmentSlot slot) {
-			return slot > EquipmentSlot.INVALID && slot < EquipmentSlot.COUNT;
+			return slot > EquipmentSlot.INVALID && slot < EquipmentSlot._COUNT;
 		}
 	}
 }

@@ -90,7 +90,7 @@ namespace ylands
                 case GameModeLifecycleEvent.Start_BeginSimulation:
                     // The energy network is solved once in edit mode, so wires and machines show
                     // their state without the simulation actually running.
-                    g.World._energySimulation.Simulate(new EnergyNetworkFlowContext(null, isEditMode: true));
+                    g.World._energySimulation.Simulate(new EnergyNetworkFlowContext(null, skipSideEffects: true));
                     g.CurrentScripts.Start();
                     break;
             }

@@ -28,7 +28,7 @@ namespace ylands
       }
     }
 
-    public HeatSourceModule() { this._event = new HeatEvent((object) this); }
+    public HeatSourceModule() { this._event = new HeatEvent(this); }
 
     public override void OnGoAttached()
     {

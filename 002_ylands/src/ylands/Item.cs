@@ -892,7 +892,7 @@ namespace ylands
             }
 
             int decrement = 0;
-            if (loss.Type == DurabilityLossType.FLAT)
+            if (loss.Type == DurabilityLossType.ABSOLUTE)
             {
                 decrement = loss.Value;
             }

@@ -1,3 +1,4 @@
+using ylands.persistence;
 using System;
 using UnityEngine;
 

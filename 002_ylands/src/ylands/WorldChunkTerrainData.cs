@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using ylands.persistence;
 using TerrainEngine;
