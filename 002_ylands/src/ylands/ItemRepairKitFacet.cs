@@ -4,7 +4,7 @@ using ylands.persistence;
 
 namespace ylands
 {
-	[global::ylands.RequiresPrototypeFacetsAttribute(typeof(ItemPrototype))]
+	[global::RequiresPrototypeFacets(typeof(ItemPrototype))]
 	public class ItemRepairKitFacet : EntityPrototypeFacet
 	{
 		public override void SetupInstance(Entity newObject)
