@@ -5,7 +5,6 @@ using JetBrains.Annotations;
 namespace ylands
 {
 	[DataVersion(0)]
-	[SerializationBinding(typeof(SerializeAsReferenceAttribute), typeof(CodecProvider), "GetCustomXmlCodec")]
 	[UsedImplicitly(ImplicitUseTargetFlags.WithMembers)]
 	public sealed class ParticleEffect : DataDefinition
 	{

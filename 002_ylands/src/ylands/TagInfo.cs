@@ -8,7 +8,6 @@ namespace ylands
 	/// <summary>
 	/// Reference bindings are serialized as a tag ID through the custom codec below.
 	/// </summary>
-	[SerializationBinding(typeof(ylands.SerializeAsReferenceAttribute), typeof(CodecProvider), "GetCustomXmlCodec")]
 	public sealed class TagInfo : DataDefinition, ITranslatableDataDefinition
 	{
 		[SerializeAsReference]
