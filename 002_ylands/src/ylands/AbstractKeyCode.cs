@@ -43,6 +43,26 @@ namespace ylands
             return new AbstractKeyCode(keyCode);
         }
 
+        public static bool operator ==(AbstractKeyCode a, AbstractKeyCode b)
+        {
+            return a._code == b._code;
+        }
+
+        public static bool operator !=(AbstractKeyCode a, AbstractKeyCode b)
+        {
+            return a._code != b._code;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is AbstractKeyCode && ((AbstractKeyCode)obj)._code == _code;
+        }
+
+        public override int GetHashCode()
+        {
+            return _code;
+        }
+
         public bool IsEmpty
         {
             get { return _code == (int)KeyCode.None; }

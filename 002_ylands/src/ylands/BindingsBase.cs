@@ -25,6 +25,26 @@ namespace ylands
 				ResetToDefault();
 			else 
 				ReloadFromPreferences();
+			LastPlayedVersion = GameVersion.Current;
+		}
+
+		/// <summary>
+		/// The game version that last loaded the bindings, kept in the preferences.
+		/// </summary>
+		static GameVersion LastPlayedVersion
+		{
+			get
+			{
+				return new GameVersion(PlayerPrefs.GetInt("bindings.version.major", 0), PlayerPrefs.GetInt("bindings.version.minor", 0),
+					PlayerPrefs.GetInt("bindings.version.revision", 0), PlayerPrefs.GetString("bindings.version.branch", string.Empty));
+			}
+			set
+			{
+				PlayerPrefs.SetInt("bindings.version.major", value.Major);
+				PlayerPrefs.SetInt("bindings.version.minor", value.Minor);
+				PlayerPrefs.SetInt("bindings.version.revision", value.SvnRevision);
+				PlayerPrefs.SetString("bindings.version.branch", value.Branch);
+			}
 		}
 		
 		public void Save()

@@ -29,7 +29,7 @@ namespace ylands
 		void IOrderlyInitialized.OIAwake()
 		{
 			// Setup runs only for the instance that wins the singleton slot; duplicates skip it.
-			if (base.SingletonInit(this, instanceNotDestroyOnLoad: true, singletonApplicationDuration: true))
+			if (base.SingletonInit(this, true, true))
 			{
 				GameObject sunLight = GameObject.Find("Directional light");
 				if (!sunLight)

@@ -34,7 +34,7 @@ public class COutlineController : CSingleton<COutlineController>, IOrderlyInitia
 	
     void IOrderlyInitialized.OIAwake()
     {
-        SingletonInit(this, instanceNotDestroyOnLoad: true, singletonApplicationDuration: true);
+        SingletonInit(this, true, true);
     }
 
     void IOrderlyInitialized.OIDestroy()

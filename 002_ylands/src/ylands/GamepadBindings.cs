@@ -104,7 +104,7 @@ namespace ylands {
             // Values below 2 are cast straight to GamePad.Trigger, so the two enums must agree on
             // those first values.
             if((int)trigger < 2) {
-                return triggerDeadZone <= GamepadInput.GamePad.GetTrigger((GamepadInput.GamePad.Trigger)trigger);
+                return triggerDeadZone <= GamepadInput.GamePad.GetTrigger((GamepadInput.GamePad.Trigger)trigger, GamepadInput.GamePad.Index.Any);
             } else {
                 var rawAxis = GamepadInput.GamePad.GetAxis(GamepadInput.GamePad.Axis.Dpad);
                 bool bState = false;
