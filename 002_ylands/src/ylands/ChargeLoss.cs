@@ -48,7 +48,7 @@ namespace ylands
             // Read expects the type element first and the value element second, which is the order
             // Write emits.
             string tn = reader.ReadElementContentAsString();
-            dl.Type = tn.FromName<ChargeLossType>();
+            dl.Type = EnumUtil.FromName<ChargeLossType>(tn);
             // The byte cast keeps only the low eight bits, so a stored 300 reads back as 44.
             dl.Value = (byte)reader.ReadElementContentAsInt();
             return dl;
