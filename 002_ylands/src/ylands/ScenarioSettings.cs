@@ -49,7 +49,7 @@ namespace ylands
         {
             if (uid.IsEmpty)
                 return PlayerRoles[0];
-            return PlayerRoles.Find(x => x.Uid == uid);
+            return Array.Find(PlayerRoles, x => x.Uid == uid);
         }
 
         public static string GetLocalizedNameStatic(string Name, bool BuiltIn)

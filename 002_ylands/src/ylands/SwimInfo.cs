@@ -65,19 +65,19 @@ namespace ylands {
 						{ break; }
 						if(f>0.2f) {
 							if(palette.GetType(b)==VoxelTypes.FLUID) { outWaterInfo.bAboveWater = true; break; }
-							if(palette.GetType(b)==VoxelTypes.NONE) { outWaterInfo.bAboveWater = false; break; }
+							if(palette.GetType(b)==VoxelTypes.OPAQUE) { outWaterInfo.bAboveWater = false; break; }
 						}
 					}
 				}
 
-				VoxelTypes valueUp = Util.TerrainUtil.GetVoxelType(block, new VectorI3(voxelCoord.x, voxelCoord.y+1, voxelCoord.z), false);
+				VoxelTypes valueUp = TerrainUtil.GetVoxelType(block, new VectorI3(voxelCoord.x, voxelCoord.y+1, voxelCoord.z), false);
 				if(valueUp == VoxelTypes.FLUID) {
 					outWaterInfo.bInWater = true;
 
 					// Get top voxel of water
 					{
 						int y = voxelCoord.y;
-						while(Util.TerrainUtil.GetVoxelType(block, new VectorI3(voxelCoord.x, ++y, voxelCoord.z), false) == VoxelTypes.FLUID);
+						while(TerrainUtil.GetVoxelType(block, new VectorI3(voxelCoord.x, ++y, voxelCoord.z), false) == VoxelTypes.FLUID);
 						--y;
 						// The surface is the top of the highest connected fluid voxel plus 0.6.
 						outWaterInfo.WaterSurfaceLevel = TerrainEngine.TerrainSurfaceUtility.GetTopWorldPosition(block, voxelCoord.x, y, voxelCoord.z, false).y+0.6f;
@@ -124,7 +124,7 @@ namespace ylands {
 
 				// Get top voxel of water
 				y = voxelCoord.y;
-				while(Util.TerrainUtil.GetVoxelType(block, new VectorI3(voxelCoord.x, ++y, voxelCoord.z), false) == VoxelTypes.FLUID && y < maxY);
+				while(TerrainUtil.GetVoxelType(block, new VectorI3(voxelCoord.x, ++y, voxelCoord.z), false) == VoxelTypes.FLUID && y < maxY);
 				--y;
 			}
 			return TerrainEngine.TerrainSurfaceUtility.GetTopWorldPosition(block, voxelCoord.x, y, voxelCoord.z, false).y+0.6f;

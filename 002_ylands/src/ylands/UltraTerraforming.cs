@@ -462,7 +462,7 @@ namespace ylands {
             m_SolidVoxels = new List<AssetID>();
             m_SolidVoxels.Add(new AssetID());
             foreach (var v in g.DB.Voxels) {
-                if (v.VoxelType == VoxelTypes.SOLID || v.VoxelType == VoxelTypes.FLUID)
+                if (v.VoxelType == VoxelTypes.OPAQUE || v.VoxelType == VoxelTypes.FLUID)
                     m_SolidVoxels.Add(v.ID);
             }
             m_modeColorDict = new Dictionary<Mode, Color>();
