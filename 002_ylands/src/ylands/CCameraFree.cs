@@ -3,6 +3,7 @@ using UnityEngine;
 
 namespace ylands
 {
+	using static ylands.gui.g;
 	using UnitySampleAssets.ImageEffects;
 
 	/// <summary>

@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using static ylands.gui.g;
 
 namespace ylands
 {
