@@ -22,7 +22,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Object, float>> s_TimedDestroys = new List<KeyValuePair<Object, float>>();
         static readonly List<Object> s_DestroyQueue = new List<Object>();
         static readonly List<Component> s_PendingAwake = new List<Component>();
-        static readonly Dictionary<string, MethodInfo> s_Messages = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<Type, Dictionary<KeyValuePair<string, int>, MethodInfo>> s_Messages = new Dictionary<Type, Dictionary<KeyValuePair<string, int>, MethodInfo>>();
         static readonly Stopwatch s_Clock = Stopwatch.StartNew();
         static int s_DeferDepth;
         static double s_LastFrameClock;
@@ -36,7 +36,6 @@ namespace UnityEngine
             public MonoBehaviour Owner;
             public string Method;
             public float Time;
-            public float Repeat;
         }
 
         internal static double RealTime { get { return s_Clock.Elapsed.TotalSeconds; } }
@@ -47,7 +46,7 @@ namespace UnityEngine
         public static void Start(string firstScene, params Assembly[] gameAssemblies)
         {
             RunInitializeHooks(gameAssemblies, true);
-            SceneManager.LoadSceneNow(firstScene, LoadSceneMode.Single);
+            SceneManager.LoadSceneNow(firstScene);
             RunInitializeHooks(gameAssemblies, false);
         }
 
@@ -108,7 +107,6 @@ namespace UnityEngine
                 RunStarts();
                 Broadcast("FixedUpdate");
                 Time.inFixedTimeStep = false;
-                RunCoroutines(c => c.m_Wait is WaitForFixedUpdate);
             }
 
             RunStarts();
@@ -129,7 +127,6 @@ namespace UnityEngine
                 foreach (Component c in go.m_Components.ToArray())
                     if (c is MonoBehaviour) Send(c, "OnApplicationQuit");
             if (Application.s_QuitCancelled) { QuitRequested = false; return; }
-            Application.RaiseQuitting();
             foreach (GameObject go in s_GameObjects.ToArray())
                 if (go.m_Transform.m_Parent == null) DestroyNow(go);
         }
@@ -384,13 +381,15 @@ namespace UnityEngine
         // The instance method of that name and parameter count on the class or its bases, private ones included.
         internal static MethodInfo FindMessage(Type type, string name, int parameterCount)
         {
-            string key = type.AssemblyQualifiedName + ":" + name + ":" + parameterCount;
+            Dictionary<KeyValuePair<string, int>, MethodInfo> messages;
+            if (!s_Messages.TryGetValue(type, out messages)) s_Messages[type] = messages = new Dictionary<KeyValuePair<string, int>, MethodInfo>();
+            var key = new KeyValuePair<string, int>(name, parameterCount);
             MethodInfo found;
-            if (s_Messages.TryGetValue(key, out found)) return found;
+            if (messages.TryGetValue(key, out found)) return found;
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Object) && found == null; t = t.BaseType)
                 foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (m.Name == name && m.GetParameters().Length == parameterCount && !m.IsGenericMethodDefinition) { found = m; break; }
-            s_Messages[key] = found;
+            messages[key] = found;
             return found;
         }
 
@@ -429,7 +428,7 @@ namespace UnityEngine
         static bool IsReadyInUpdate(Coroutine c)
         {
             object w = c.m_Wait;
-            if (w is WaitForEndOfFrame || w is WaitForFixedUpdate) return false;
+            if (w is WaitForEndOfFrame) return false;
             if (w is WaitForSeconds) return Time.frameCount >= c.m_ResumeFrame && Time.time >= c.m_ResumeTime;
             if (w is Coroutine) return ((Coroutine)w).m_Done;
             if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
@@ -459,9 +458,9 @@ namespace UnityEngine
 
         // ---- Invoke ----
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time)
         {
-            s_Invokes.Add(new InvokeEntry { Owner = owner, Method = method, Time = Time.time + time, Repeat = repeat });
+            s_Invokes.Add(new InvokeEntry { Owner = owner, Method = method, Time = Time.time + time });
         }
 
         internal static void CancelInvoke(MonoBehaviour owner, string method)
@@ -469,20 +468,12 @@ namespace UnityEngine
             s_Invokes.RemoveAll(e => e.Owner == owner && (method == null || e.Method == method));
         }
 
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return s_Invokes.Any(e => e.Owner == owner && (method == null || e.Method == method));
-        }
-
         static void RunInvokes()
         {
             foreach (InvokeEntry e in s_Invokes.ToArray())
             {
-                if (e.Time > Time.time || !s_Invokes.Contains(e)) continue;
-                if (e.Owner.m_Destroyed) { s_Invokes.Remove(e); continue; }
-                if (e.Repeat > 0f) e.Time += e.Repeat;
-                else s_Invokes.Remove(e);
-                if (e.Owner.isActiveAndEnabled || e.Repeat <= 0f) SendMessage(e.Owner, e.Method, null);
+                if (e.Time > Time.time || !s_Invokes.Remove(e) || e.Owner.m_Destroyed) continue;
+                SendMessage(e.Owner, e.Method, null);
             }
         }
     }

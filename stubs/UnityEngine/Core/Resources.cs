@@ -143,6 +143,14 @@ namespace UnityEngine
             return result.ToArray();
         }
 
+        // Loads at once; the request is done when returned.
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object
+        {
+            var request = new ResourceRequest { asset = Load(path, typeof(T)) };
+            request.Finish();
+            return request;
+        }
+
         public static void UnloadAsset(Object assetToUnload) { }
 
         public static AsyncOperation UnloadUnusedAssets()
@@ -150,16 +158,6 @@ namespace UnityEngine
             var op = new AsyncOperation();
             op.Finish();
             return op;
-        }
-
-        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var request = new ResourceRequest { asset = Load(path, type) };
-            request.Finish();
-            return request;
         }
 
         public static Object[] FindObjectsOfTypeAll(Type type) { return EngineLoop.FindObjects(type, true).ToArray(); }
