@@ -18,7 +18,7 @@ namespace ylands.editor {
       ae.Player.OnAnimationEvent += OnMountCompleted;
       ae.Player.Motion.Type = MotionType.ANIMATION_LOCKED;
       mount.Motion.Type = MountMotionType.ANIMATION_LOCKED;
-      ae.Player.Script.Animations.RevertHipsMovement();
+      ae.Player.Script.Animations.RevertHipsMovement(true, 0f);
     }
     public override bool ShouldOfferAsAction(Player player, ActionTarget target) {
       return base.ShouldOfferAsAction(player, target) && CanPerform(player, target) == (int)EditorErrorCode.OK;
@@ -45,10 +45,10 @@ namespace ylands.editor {
       if (animal.DomesticationLevel(player.Uid) < animal.Prototype.Behaviour.Domestication.WildTill) {
         return (int)EditorErrorCode.CANT_DO_THAT_NOW;
       }
-      if (animal.Behaviour.CurrentStateID == global::YFSM.States.Sleep) {
+      if (animal.Behaviour.CurrentStateID == YFSM.States.Sleep) {
         return (int)EditorErrorCode.CANT_DO_THAT_NOW;
       }
-      if (animal.Behaviour.CurrentStateID == global::YFSM.States.FuriousAttack) {
+      if (animal.Behaviour.CurrentStateID == YFSM.States.FuriousAttack) {
         return (int)EditorErrorCode.CANT_DO_THAT_NOW;
       }
       return (int)EditorErrorCode.OK;

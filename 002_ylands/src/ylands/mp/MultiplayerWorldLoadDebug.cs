@@ -298,7 +298,7 @@ namespace ylands.mp
                 var curState = info.CurrentState;
                 var target = info.TargetState;
 
-                if (curState == WorldEngine.BlockState.None && target != WorldEngine.BlockState.None)
+                if (curState == WorldEngine.BlockState.Unloaded && target != WorldEngine.BlockState.Unloaded)
                 {
                     state = BlockLoadState.Loading;
                 }

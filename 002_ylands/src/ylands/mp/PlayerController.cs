@@ -369,7 +369,7 @@ namespace ylands.mp
 		public override void SimulateOwner()
 		{
 			// only tick session action on master
-			if ( Player != null  && Player.ExecutingAction != null && Player.ExecutingAction.Mode == ActionExecutionMode.MasterSession )
+			if ( Player != null  && Player.ExecutingAction != null && Player.ExecutingAction.Mode == ActionExecutionMode.Master )
 				CmdActBase.TickAction( Player.ExecutingAction );
 		}
 

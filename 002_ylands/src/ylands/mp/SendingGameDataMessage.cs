@@ -22,7 +22,7 @@ namespace ylands.mp
 
 		protected override void DoDeserialize(BinaryDeserializer d)
 		{
-			LocalPlayerId = d.ReadYuid();
+			LocalPlayerId = new Yuid(d.ReadUInt());
 			SessionGuid = d.ReadGuid();
 			GameStateChunkCount = d.ReadInt();
 		}

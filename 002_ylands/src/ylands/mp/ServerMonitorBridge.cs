@@ -55,7 +55,7 @@ namespace ylands.mp
         //INIT
         void Awake()
         {
-            SingletonInit(this, shouldBeCarriedBetweenScenes : true, destroyNewInstanceIfAlreadyExists : true);
+            SingletonInit(this, true, true);
         }
 
         void OnDestroy()
@@ -243,7 +243,7 @@ namespace ylands.mp
                         if (activeScene.name == "Ylands")
                         {
                             CScene.CallProxy callProxy = CScene.Instance;
-                            callProxy.ExitAsync(checkModified: false, forceNow: false);
+                            callProxy.ExitAsync();
                         }
                         else
                         {
@@ -300,10 +300,10 @@ namespace ylands.mp
             GetBiomeLatAndLong(location, out biome, out latit, out longit);
 
             YlandSettings ylandSetting = CMapGenerator.CreateSettings(
-                name: ylandName, mapSizeInMeters: landSize,heightScale: landHeight, seed: seed, latitude: latit, longitude: longit,
-                numberOfIslands: landCount, biomeId: biome, expectedBiomeRadiusMult: terrainType,
-                dateTime: DateTime.ParseExact(datetime, "O", System.Globalization.CultureInfo.InvariantCulture),
-                numberOfRandomSites: randomSites,isProperTerrainYland:false,
+                name: ylandName, ysize: landSize,height: landHeight, seed: seed, lat: latit, longit: longit,
+                count: landCount, biomeID: biome, landscapeID: terrainType,
+                date: DateTime.ParseExact(datetime, "O", System.Globalization.CultureInfo.InvariantCulture),
+                randomEnc: randomSites,multipleBiomes:false,
                 scenarioGuid : scenarioGuid             
                 );
 

@@ -631,7 +631,7 @@ namespace ylands.persistence
             catch (SegmentedFile.RestoreFailedException ex)
             {
                 // Restore failures with a cause other than Corrupted are dropped without a log.
-                if (ex.Cause == SegmentedFile.RestoreFailCause.Corrupted)
+                if (ex.Cause == SegmentedFile.RestoreFailCause.CORRUPTED)
                 {
                     Debug.LogErrorFormat("Save file '{0}' is corrupted", filePath);
                 }
@@ -1056,7 +1056,7 @@ namespace ylands.persistence
                     YlandSaveData save = g.Saves.GetSaveData(yland);
                     string myId = Credentials.Id;
                     // Throws if a recent settings entry has no cached save data.
-                    if (save.LoadMinimalWorldInfo().PresentAvatars.Find(x => x.SelrovelId == myId) != null)
+                    if (ArrayUtility.Find(save.LoadMinimalWorldInfo().PresentAvatars, x => x.SelrovelId == myId, null) != null)
                     {
                         data.Type = RecentPlayType.Play;
                         data.Data = save;
@@ -1144,13 +1144,13 @@ namespace ylands.persistence
             // Throws if the settings have no cached save data.
             YlandSaveData yland = GetSaveData(settings);
             world.YlandDataType = ScenarioWorld.DataType.EXACT_YLAND;
-            var data = yland.LoadWorld();
+            var data = yland.LoadWorld(ObjectSerializationFlags.SaveLoad, false);
 
             ObjectWriteContext context = new ObjectWriteContext(ObjectSerializationFlags.SaveLoad);
             var ylandSettings = data.Settings;
             ylandSettings.mNetworkVisibility = NetworkGameVisibility.NONE;
             WorldData.ClearAllPlayers(data);
-            world.ExactYland.SerializeWorldAndSettings(data, context);
+            world.ExactYland.SerializeWorldAndSettings(data, context, false);
             world.ExactYland.SetWaterDepthMapData(yland.WaterDepthMapBytes, yland.mWaterDepthMapWorldPos, yland.mWaterDepthMapWorldSize);
             world.ExactYland.MapPngBytes = yland.MapPngBytes;
 
@@ -1183,7 +1183,7 @@ namespace ylands.persistence
             ScenarioWorld world = new ScenarioWorld();
             world.YlandDataType = ScenarioWorld.DataType.EXACT_YLAND;
             YlandSaveData yland = GetSaveData(TutorialSave);
-            var worldData = yland.LoadWorld();
+            var worldData = yland.LoadWorld(ObjectSerializationFlags.SaveLoad, false);
 
             var ylandSettings = worldData.Settings;
             ylandSettings.mName = "LEARN";
@@ -1191,7 +1191,7 @@ namespace ylands.persistence
 
             Debug.Log("Tutorial date " + ylandSettings.mYlandDateTime);
 
-            world.ExactYland.SerializeWorldAndSettings(worldData, new ObjectWriteContext(ObjectSerializationFlags.SaveLoad));
+            world.ExactYland.SerializeWorldAndSettings(worldData, new ObjectWriteContext(ObjectSerializationFlags.SaveLoad), false);
             world.ExactYland.SetWaterDepthMapData(yland.WaterDepthMapBytes, yland.mWaterDepthMapWorldPos, yland.mWaterDepthMapWorldSize);
             world.ExactYland.MapPngBytes = yland.MapPngBytes;
 

@@ -37,7 +37,7 @@ namespace ylands.scripts
                 // into these arrays must be checked against None first.
                 m_Widgets = new GameObject[4];
                 m_Widgets[(int)SelectionPivotWidget.None] = null;
-                m_Widgets[(int)SelectionPivotWidget.Position] = Object.Instantiate(AssetManager.Instance
+                m_Widgets[(int)SelectionPivotWidget.Translation] = Object.Instantiate(AssetManager.Instance
                     .Load<GameObject>("Prefabs/Editor/Position"));
                 m_Widgets[(int)SelectionPivotWidget.Rotation] = Object.Instantiate(AssetManager.Instance
                     .Load<GameObject>("Prefabs/Editor/Rotation"));

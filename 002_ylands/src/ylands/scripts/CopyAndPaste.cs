@@ -94,6 +94,44 @@ namespace ylands.scripts
             _editor = editor;
         }
 
+        /// <summary>
+        /// Clipboard layout: object count, each object, energy connection count, each connection.
+        /// The objects are centred on their mean position, as blueprints are.
+        /// </summary>
+        internal void Copy(List<IEditorObject> list, IEditorObject pivot) {
+            List<CopyPasteObject> copyPasteObjects;
+            List<EnergyConnection> energyConnections;
+            Blueprint.CreateBlueprintBase(list, out copyPasteObjects, out energyConnections);
+
+            var bs = new BinarySerializer();
+            bs.Write(copyPasteObjects.Count);
+            foreach (var copyPasteObject in copyPasteObjects) {
+                copyPasteObject.Serialize(bs);
+            }
+            bs.Write(energyConnections.Count);
+            foreach (var connection in energyConnections) {
+                bs.Write(connection.entityId1);
+                bs.Write(connection.portId1);
+                bs.Write(connection.entityId2);
+                bs.Write(connection.portId2);
+            }
+            _clipBoard = bs.Bytes;
+        }
+
+        private static List<EnergyConnection> DeserializeEnergy(BinaryDeserializer bd) {
+            int count = bd.ReadInt();
+            var energyConnections = new List<EnergyConnection>(count);
+            for (int i = 0; i < count; i++) {
+                energyConnections.Add(new EnergyConnection {
+                    entityId1 = new Yuid(bd.ReadUInt()),
+                    portId1 = bd.ReadByte(),
+                    entityId2 = new Yuid(bd.ReadUInt()),
+                    portId2 = bd.ReadByte(),
+                });
+            }
+            return energyConnections;
+        }
+
         public bool IsClipboardFull() {
             return _clipBoard != null;
         }
@@ -111,7 +149,7 @@ namespace ylands.scripts
                 list[i].Delete();
             }
 
-            _editor.SetSelection(null);
+            _editor.SetSelection(null, false);
         }
 
         private void CreateCutHistoryPoint(List<IEditorObject> cuttedObjects) {
@@ -197,7 +235,7 @@ namespace ylands.scripts
             };
 
             var objects = EditorObjectPlacerUtil.Instance.Place(position, editorPlacingParameters,
-                copyableObjects, energyConnections, cloneContext, egloContext, g.World);
+                copyableObjects, energyConnections, cloneContext, egloContext, g.World, null);
             cloneContext.FinalizeDeserialization();
             if(objects.Count > 0) {
                 foreach(IEditorObject obj in objects) {
@@ -221,10 +259,10 @@ namespace ylands.scripts
                 }
                 // The first placed object becomes the pivot. When nothing is placed, the selection
                 // is cleared and no undo point is added.
-                _editor.SetSelection(objects[0], objects);
+                _editor.SetSelection(objects[0], objects, false);
                 CreatePasteHistoryPoint(objects);
             } else {
-                _editor.SetSelection(null);
+                _editor.SetSelection(null, false);
             }
         }
 

@@ -143,7 +143,7 @@ namespace ylands.scripts
 			ItemUtils.GetSnappedDropPosition(player, item.Prototype, out pos, out rot);
 
 			player.RemoveStoredObject(item.Object);
-			ItemUtils.DropItemEntity(item, rot, pos, true, EntityActivationFlags.UNPACKING);
+			ItemUtils.DropItemEntity(item, rot, pos, true, EntityActivationFlags.Fall);
 		}
 	}
 

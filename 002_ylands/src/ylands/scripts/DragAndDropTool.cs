@@ -33,7 +33,7 @@ namespace ylands.scripts
             // instead of dragging the old selection.
             if (!editor.SelectionContains(firstClickFocusObject))
             {
-                editor.SetSelection(firstClickFocusObject);
+                editor.SetSelection(firstClickFocusObject, false);
             }
             CombinedMeshManager combinedMeshManager = g.World.Engine.GetCombinedMeshManager();
 
@@ -80,7 +80,7 @@ namespace ylands.scripts
                 // The offset is relative to the clicked object's pivot, so the group keeps its
                 // shape when it moves.
                 m_pivotOffsets.Add(editorObject.EGlobalPosition - refPosition);
-                m_originHeights.Add(g.World.Engine.GetNearestOffsetFromMask(editorObject.EGlobalPosition, HitMask));
+                m_originHeights.Add(TerrainUtil.GetNearestOffsetFromMask(g.World.Engine, editorObject.EGlobalPosition, HitMask));
                 editorObject.GetAlignementParameters(EditorObjectPlacerUtil.Instance, out placeOnTerrain, out alignment);
                 m_alignementParameters.Add(new Tuple<bool, float>(placeOnTerrain, alignment));
             }
@@ -263,7 +263,7 @@ namespace ylands.scripts
                     for (int i = 0; i < _transformedObjects.Count; i++)
                     {
                         Vector3 hitAxis;
-                        float groundOffset = newPosition[i].GetNearestHitMaskPoint(HitMask, out hitAxis, out hasHit).y;
+                        float groundOffset = TerrainUtil.GetNearestHitMaskPoint(newPosition[i], HitMask, out hitAxis, out hasHit).y;
 
                         AdjustAlignement(_transformedObjects[i], m_originHeights[i], m_alignementParameters[i], hitAxis);
 
@@ -282,7 +282,7 @@ namespace ylands.scripts
                 }
             }
             
-            UpdatePreviewPosition(_transformedObjects, _newPositions);
+            UpdatePreviewPosition(_transformedObjects, _newPositions, false);
 
             if (settingAltitude)
             {
@@ -320,11 +320,11 @@ namespace ylands.scripts
 
         private void UpdateOriginHeights()
         {
-            m_draggedObjectHeight = g.World.Engine.GetNearestOffsetFromMask(m_draggedObject.PivotPosition, HitMask);
+            m_draggedObjectHeight = TerrainUtil.GetNearestOffsetFromMask(g.World.Engine, m_draggedObject.PivotPosition, HitMask);
 
             for (int i = 0; i < m_originHeights.Count; i++)
             {
-                m_originHeights[i] = g.World.Engine.GetNearestOffsetFromMask(_transformedObjects[i].PivotPosition, HitMask);
+                m_originHeights[i] = TerrainUtil.GetNearestOffsetFromMask(g.World.Engine, _transformedObjects[i].PivotPosition, HitMask);
             }
         }
 

@@ -269,7 +269,7 @@ namespace ylands.scripts
                 // The copied uid is cleared before the clone is added to the world, so it does not
                 // collide with the original.
                 entityClone.ClearUid();
-                entityClone.AddToWorld(ylands.g.GameState.World);
+                entityClone.AddToWorld(ylands.g.GameState.World, null);
                 entityClone._SetGlobalPosition(cloneSpawnPosition);
                 // A game object is attached only if the block at the clone's position exists.
                 if(worldEngine.GetBlockFromCoordinates(entityClone.ResidentBlockIndex) != null)

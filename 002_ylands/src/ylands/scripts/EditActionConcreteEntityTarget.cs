@@ -22,7 +22,7 @@ namespace ylands.scripts
 
         protected override bool DoDeserialize(global::ylands.persistence.BinaryDeserializer bd, int version, IAssignMeLaterScripts css)
         {
-            css.AssignMeLater(this, bd.ReadYuid());
+            css.AssignMeLater(this, new Yuid(bd.ReadUInt()));
             return true;
         }
 

@@ -25,7 +25,7 @@ namespace ylands.scripts
 
         protected override bool DoDeserialize(global::ylands.persistence.BinaryDeserializer bd, int version, IAssignMeLaterScripts css)
         {
-            EntityID = bd.ReadYuid();
+            EntityID = new Yuid(bd.ReadUInt());
             AssetID = new AssetID(bd.ReadInt());
             return true;
         }

@@ -496,7 +496,7 @@ public abstract class EditGameLogicObject : NotSealedClassSeriazable<EditGameLog
 
 		EditorObjectRelationAttribute attribute = fieldInfo.GetAttribute<EditorObjectRelationAttribute>(false);
 		// A field with no attribute counts as outgoing.
-		rel.type = (attribute == null || attribute.Out) ? EditorObjectRelation.Type.Outcomming : EditorObjectRelation.Type.Incomming;
+		rel.type = (attribute == null || attribute.Out) ? EditorObjectRelation.Type.Out : EditorObjectRelation.Type.In;
 
 		rel.owner = this;
 		rel.target = target;

@@ -19,7 +19,7 @@ namespace ylands.scripts
         /// </summary>
         public void Serialize(BinarySerializer bs)
         {
-            bs.Write((int)(Particle == null ? AssetID.Null : Particle.ID));
+            bs.Write((int)(Particle == null ? AssetID.INVALID : Particle.ID));
             bs.Write(Scale);
         }
 

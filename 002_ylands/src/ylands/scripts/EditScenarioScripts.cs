@@ -144,6 +144,27 @@ namespace ylands.scripts {
             }
         }
 
+        /// <summary>
+        /// Reads what ToBytes writes after the version. Objects that fail to read are left out, and
+        /// references between objects are resolved once all are read.
+        /// </summary>
+        private void FromBytesV0(BinaryDeserializer deserializer, int version, int entityBinaryFormatVersion) {
+            this._entityBinaryFormatVersion = entityBinaryFormatVersion;
+            this.InitDeserialization();
+            this._nextSuid = deserializer.ReadInt();
+            int count = deserializer.ReadInt();
+            this._gameLogicObjects.Clear();
+            for (int i = 0; i < count; i++) {
+                var eglo = NotSealedClassSeriazable<EditGameLogicObject>.Deserialize(deserializer, version, this);
+                if (eglo != null) {
+                    this._gameLogicObjects[eglo.Uid] = eglo;
+                }
+            }
+            this.FinalizeDeserialization();
+            this._entityBinaryFormatVersion = null;
+            OnGameLogicListChanged.Invoke(GameLogicObjects);
+        }
+
         public void DeepMoveGameLogics(UnityEngine.Vector3 offset) {
             foreach (EditGameLogicObject eglo in _gameLogicObjects.Values)
             {

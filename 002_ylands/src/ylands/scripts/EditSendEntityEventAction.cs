@@ -44,7 +44,7 @@ namespace ylands.scripts
         protected override void DoSerialize(BinarySerializer bs)
         {
             Target.Serialize(bs);
-            bs.Write((int)(Event == null ? AssetID.Null : Event.ID));
+            bs.Write((int)(Event == null ? AssetID.INVALID : Event.ID));
             Payload.Serialize(bs);
         }
 

@@ -20,7 +20,7 @@ namespace ylands.scripts
         /// </summary>
         public void Serialize(BinarySerializer bs)
         {
-            bs.Write((int)(Sound == null ? AssetID.Null : Sound.ID));
+            bs.Write((int)(Sound == null ? AssetID.INVALID : Sound.ID));
             bs.Write(ClipName);
         }
 

@@ -426,7 +426,7 @@ public class EditorGroupObject : IEditorObject {
         else {
           var childrenBounds = GetVisualBounds(t.gameObject);
           if (t.transform.rotation != Quaternion.identity) {
-            childrenBounds = childrenBounds.RotateBounds(t.transform.rotation);
+            childrenBounds = GameObjectUtil.RotateBounds(childrenBounds, t.transform.rotation);
           }
           childrenBounds.center += t.transform.localPosition;
           // Children with empty bounds are skipped, so they do not pull the box toward the origin.

@@ -199,7 +199,7 @@ namespace ylands.scripts
             {
                 if (input.EvtTap(ActionTrigger.EDITOR_DEBUG_SCENARIO))
                 {
-                    CGameModeManager.Instance.EditMode.StartDebug();
+                    CGameModeManager.Instance.EditMode.StartDebug(false);
                     return true;
                 }
                 else if (input.EvtTap(ActionTrigger.EDITOR_DEBUG_SCENARIO_FROM_CAMERA_POSITION))

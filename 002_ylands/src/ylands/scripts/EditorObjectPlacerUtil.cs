@@ -229,7 +229,7 @@ namespace ylands.scripts
                         // The uid is cleared before AddToWorld so the world gives a fresh one. The
                         // old-to-new pair lets scripts and energy links be remapped.
                         entity.ClearUid();
-                        entity.AddToWorld(world);
+                        entity.AddToWorld(world, null);
                         
                         cloneScripts.AddEntityUidChange(uidBeforeChange, entity.Uid);
                         

@@ -16,7 +16,7 @@ namespace ylands.scripts
         public EnergyLinkerTool(GenesysEditor editor)
             : base(editor)
         {
-            editor.SetSelection(null);
+            editor.SetSelection(null, false);
             _putWireSink = g.WirePutter;
 
             g.WirePutter.Enable(null);

@@ -90,7 +90,7 @@ namespace ylands.scripts
             {
                 entry.Categories = EditorCatalogCategoryFlags.VEHICLES;
             }
-            entry.Variant = entity.GetVariantDescriptor();
+            entry.Variant = EntityUtility.GetVariantDescriptor(entity);
             return entry;
         }
     }

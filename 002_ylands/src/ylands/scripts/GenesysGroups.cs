@@ -130,7 +130,7 @@ namespace ylands.scripts {
     					newSelection.Add(editorObject);
     				}
     			}
-    			m_editor.SetSelection(pivotObject, newSelection, refreshPosAndRot: false);
+    			m_editor.SetSelection(pivotObject, newSelection, updateSelection: false);
     		}
 
     		return editorGroup.EditorObjects;
@@ -168,7 +168,7 @@ namespace ylands.scripts {
 
     		// The final selection holds only members of broken groups; non-group objects passed in
     		// are dropped from it.
-    		m_editor.SetSelection(pivotObject, retval, refreshPosAndRot: false);
+    		m_editor.SetSelection(pivotObject, retval, updateSelection: false);
     	}
 
         // Add editor group

@@ -532,9 +532,9 @@ namespace ylands.scripts
             {
                 foreach (var col in colliderUpdateEvents)
                 {
-                    // Only full recreation resets colliders here; other update kinds are left as
-                    // they come.
-                    if (col.Type == TerrainProcessor.ColliderUpdateEvent.Types.RecreateAll)
+                    // Only newly assigned colliders take the view's setting; removed ones are
+                    // left as they come.
+                    if (col.Type == TerrainProcessor.ColliderUpdateType.Assign)
                     {
                         ((Collider)col.Collider).enabled = m_showTerrain;
                     }

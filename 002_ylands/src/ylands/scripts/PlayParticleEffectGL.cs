@@ -19,7 +19,7 @@ namespace ylands.scripts
                 //Create dummy entity
                 Entity dummy = EntityUtility.CreateVariant(DummyGLEntityPrototype(),
                     EntityVariantDescriptor.Random, Eglo.Position, Quaternion.Euler(Eglo.EulerAngles));
-                dummy.AddToWorld(worldData);
+                dummy.AddToWorld(worldData, null);
                 dummyEntity = dummy;
                 
                 //Set effect

@@ -296,6 +296,24 @@ namespace ylands.scripts {
                 _actions = actions;
                 _entity = entity;
             }
+
+            public void Serialize(BinarySerializer bs) {
+                bs.Write(_time);
+                bs.Write(_actions.Length);
+                for (int i = 0; i < _actions.Length; i++) {
+                    _actions[i].Serialize(bs);
+                }
+                bs.Write(_entity);
+            }
+
+            public static PostponedActions Deserialize(BinaryDeserializer bd, int version, IAssignMeLaterScripts css) {
+                float time = bd.ReadFloat();
+                var actions = new EditScriptAction[bd.ReadInt()];
+                for (int i = 0; i < actions.Length; i++) {
+                    actions[i] = NotSealedClassSeriazable<EditScriptAction>.Deserialize(bd, version, css);
+                }
+                return new PostponedActions(time, actions, new Yuid(bd.ReadUInt()));
+            }
         }
 
         private class PlayerCallbacks {

@@ -109,7 +109,7 @@ namespace ylands.scripts{
           }
         }
 
-        UpdatePreviewPosition(_transformedObjects, _newPositions);
+        UpdatePreviewPosition(_transformedObjects, _newPositions, false);
 
         if (CGameModeManager.Instance.EditMode.Editor.OnPositionChanged != null)
         {

@@ -37,7 +37,7 @@ public class ScriptRealEntity : ScriptEntity, IReferencingEntity
 	protected override bool DoDeserialize(BinaryDeserializer bd, int version, IAssignMeLaterScripts css)
 	{
 		// The id is handed over once the whole level is read, as entity ids may be remapped.
-		css.AssignMeLater(this, bd.ReadYuid());
+		css.AssignMeLater(this, new Yuid(bd.ReadUInt()));
 		return true;
 	}
 

@@ -125,7 +125,7 @@ namespace ylands.scripts
                 // The batch is generated first; the snapshot below then reads the positions it
                 // lists.
                 var batchGenerator = YUltraTerraformAction.BatchGenerator.Acquire(m_info, m_instigator);
-                batchGenerator.GenerateBatch(newCommand);
+                ((ITerrainModificationSource)batchGenerator).GenerateBatch(newCommand);
                 VoxelModificationPayload voxelModificationPayload;
                 voxelModificationPayload = new VoxelModificationPayload();
                 voxelModificationPayload.Flags = VoxelModificationFlags.NONE;

@@ -31,14 +31,14 @@ namespace ylands.scripts.history
                 {
                     // Blocks are looked up again by coordinates at apply time, not kept as
                     // references.
-                    voxelUpdates.Add(new ylands.TerrainEngine.VoxelPoint(
+                    voxelUpdates.Add(new TerrainEngine.VoxelPoint(
                         worldEngine.GetBlockFromCoordinates(voxelHistory.blockPos),
                         voxelHistory.voxelPos.x,
                         voxelHistory.voxelPos.y,
                         voxelHistory.voxelPos.z,
                         voxelHistory.originType,
                         voxelHistory.originVolume,
-                        global::VoxelModificationType.CHANGE_TYPE_AND_VOLUME,
+                        global::VoxelModificationType.SET_TYPE_SET_VOLUME,
                         payload._rawView));
                 }
             }
@@ -57,14 +57,14 @@ namespace ylands.scripts.history
             {
                 foreach (VoxelHistory voxelHistory in m_VoxelsHistory)
                 {
-                    voxelUpdates.Add(new ylands.TerrainEngine.VoxelPoint(
+                    voxelUpdates.Add(new TerrainEngine.VoxelPoint(
                         worldEngine.GetBlockFromCoordinates(voxelHistory.blockPos),
                         voxelHistory.voxelPos.x,
                         voxelHistory.voxelPos.y,
                         voxelHistory.voxelPos.z,
                         voxelHistory.newType,
                         voxelHistory.newVolume,
-                        global::VoxelModificationType.CHANGE_TYPE_AND_VOLUME,
+                        global::VoxelModificationType.SET_TYPE_SET_VOLUME,
                         payload._rawView));
                 }
             }
