@@ -95,7 +95,7 @@ namespace UnityEngine
                 bool engineType = t.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!engineType && !IsSerialized(f)) continue;
+                    if (engineType ? f.IsNotSerialized : !IsSerialized(f)) continue;
                     f.SetValue(dst, CopyValue(f.GetValue(src), map, engineType, 0));
                 }
             }
@@ -149,7 +149,7 @@ namespace UnityEngine
                 object copy = Activator.CreateInstance(t, true);
                 bool engine = t.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo f in AllFields(t))
-                    if (engine || IsSerialized(f)) f.SetValue(copy, CopyValue(f.GetValue(value), map, engine, depth + 1));
+                    if (engine ? !f.IsNotSerialized : IsSerialized(f)) f.SetValue(copy, CopyValue(f.GetValue(value), map, engine, depth + 1));
                 return copy;
             }
             return value;
