@@ -6,7 +6,7 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
 
-        public override Bounds bounds => WorldBounds(center, size);
+        public override Bounds bounds => PhysicsMath.WorldBounds(transform, center, size);
 
         public override Vector3 ClosestPoint(Vector3 position)
         {

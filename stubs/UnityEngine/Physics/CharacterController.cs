@@ -28,9 +28,7 @@ namespace UnityEngine
                 Vector3 a, b;
                 float r;
                 Capsule(out a, out b, out r);
-                var box = new Bounds(a, Vector3.one * (2f * r));
-                box.Encapsulate(new Bounds(b, Vector3.one * (2f * r)));
-                return box;
+                return PhysicsMath.CapsuleBounds(a, b, r);
             }
         }
 

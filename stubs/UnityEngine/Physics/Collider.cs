@@ -48,15 +48,5 @@ namespace UnityEngine
                 return Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
             }
         }
-
-        // World bounds of a local box, through the transform.
-        internal Bounds WorldBounds(Vector3 localCenter, Vector3 localSize)
-        {
-            var b = new Bounds(transform.TransformPoint(localCenter), Vector3.zero);
-            Vector3 e = localSize * 0.5f;
-            for (int i = 0; i < 8; i++)
-                b.Encapsulate(transform.TransformPoint(localCenter + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
-            return b;
-        }
     }
 }

@@ -8,7 +8,7 @@ namespace UnityEngine
         public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
         public bool convex { get; set; }
 
-        public override Bounds bounds => m_Mesh != null ? WorldBounds(m_Mesh.bounds.center, m_Mesh.bounds.size) : new Bounds(transform.position, Vector3.zero);
+        public override Bounds bounds => m_Mesh != null ? PhysicsMath.WorldBounds(transform, m_Mesh.bounds.center, m_Mesh.bounds.size) : new Bounds(transform.position, Vector3.zero);
 
         public override Vector3 ClosestPoint(Vector3 position)
         {

@@ -1,4 +1,5 @@
-// Stand-in for the engine: the geometry the physics queries use (ray against sphere, box, capsule, triangle; closest points).
+// Stand-in for the engine: the geometry the physics queries and renderers use (ray against sphere, box, capsule, triangle;
+// closest points; world boxes).
 namespace UnityEngine
 {
     internal static class PhysicsMath
@@ -45,6 +46,16 @@ namespace UnityEngine
             }
             t = tMin;
             return tMin > 0f;
+        }
+
+        // World bounds of a box in the transform's space.
+        public static Bounds WorldBounds(Transform t, Vector3 localCenter, Vector3 localSize)
+        {
+            var b = new Bounds(t.TransformPoint(localCenter), Vector3.zero);
+            Vector3 e = localSize * 0.5f;
+            for (int i = 0; i < 8; i++)
+                b.Encapsulate(t.TransformPoint(localCenter + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
+            return b;
         }
 
         // Where the ray is inside the box b (the part from tMin to tMax of it), if anywhere.
@@ -138,6 +149,13 @@ namespace UnityEngine
             Vector3 w = t.rotation * axis * half;
             a = c - w;
             b = c + w;
+        }
+
+        public static Bounds CapsuleBounds(Vector3 a, Vector3 b, float r)
+        {
+            var box = new Bounds(a, Vector3.one * (2f * r));
+            box.Encapsulate(new Bounds(b, Vector3.one * (2f * r)));
+            return box;
         }
 
         public static Vector3 CapsuleClosestPoint(Vector3 a, Vector3 b, float r, Vector3 p)

@@ -7,9 +7,8 @@ namespace UnityEngine
     {
         Material[] m_Materials = new Material[0];
         MaterialPropertyBlock m_Block;
-        bool m_Enabled = true;
 
-        public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+        public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public string sortingLayerName { get; set; } = "Default";
 
@@ -73,15 +72,10 @@ namespace UnityEngine
                 if (filter == null || filter.sharedMesh == null)
                     return new Bounds(transform.position, Vector3.zero);
                 Bounds local = filter.sharedMesh.bounds;
-                var world = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
-                Vector3 e = local.extents;
-                for (int i = 0; i < 8; i++)
-                    world.Encapsulate(transform.TransformPoint(local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
-                return world;
+                return PhysicsMath.WorldBounds(transform, local.center, local.size);
             }
         }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties) { m_Block = properties; }
-
     }
 }

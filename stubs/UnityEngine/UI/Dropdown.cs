@@ -28,7 +28,6 @@ namespace UnityEngine.UI
         public Text captionText { get; set; }
         public Image captionImage { get; set; }
         public RectTransform template { get; set; }
-        bool m_Shown;
 
         public int value
         {
@@ -65,7 +64,8 @@ namespace UnityEngine.UI
             RefreshShownValue();
         }
 
-        public void Show() { if (IsActive() && IsInteractable()) m_Shown = true; }
-        public void Hide() { m_Shown = false; }
+        // The list of options would be drawn: there is nothing to show or hide.
+        public void Show() { }
+        public void Hide() { }
     }
 }

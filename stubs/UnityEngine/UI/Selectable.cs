@@ -8,13 +8,7 @@ namespace UnityEngine.UI
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
 
-        bool m_Interactable = true;
-
-        public bool interactable
-        {
-            get { return m_Interactable; }
-            set { m_Interactable = value; }
-        }
+        public bool interactable { get; set; } = true;
 
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
@@ -32,7 +26,7 @@ namespace UnityEngine.UI
                 if (group != null && group.ignoreParentGroups)
                     break;
             }
-            return m_Interactable;
+            return interactable;
         }
 
         public virtual void Select()
