@@ -1,7 +1,7 @@
 // Stand-in for the engine (UnityEngine.Networking.NetworkTransport): hosts are UDP sockets on the loopback address;
-// connect, data and disconnect go as datagrams (a kind byte, the channel byte, the payload), so processes of this
-// machine talk for real. Loopback does not lose datagrams, so nothing is resent but an unanswered connect, which
-// gives up with a timeout.
+// connect, data, keep-alive and disconnect go as datagrams (a kind byte, the channel byte, the payload), so processes
+// of this machine talk for real. Loopback does not lose datagrams, so nothing is resent but an unanswered connect;
+// a connect left unanswered, or a connection not heard from, ends with a timeout.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -11,16 +11,16 @@ namespace UnityEngine.Networking
 {
     public static class NetworkTransport
     {
-        const byte KindConnect = 1, KindAccept = 2, KindData = 3, KindDisconnect = 4;
+        const byte KindConnect = 1, KindAccept = 2, KindData = 3, KindDisconnect = 4, KindAlive = 5;
         const int MaxMessage = 65000;
-        const float ConnectRetry = 1f, ConnectTimeout = 10f;
+        const float ConnectRetry = 1f, ConnectTimeout = 10f, AliveEvery = 1f, SilenceTimeout = 10f;
 
         class Connection
         {
             public int Id;
             public IPEndPoint Remote;
             public bool Established;
-            public float StartedAt, LastTry;
+            public float StartedAt, LastTry, LastHeard, LastSent;
         }
 
         struct TransportEvent
@@ -55,6 +55,7 @@ namespace UnityEngine.Networking
                 datagram[1] = (byte)channel;
                 if (size > 0)
                     Buffer.BlockCopy(payload, 0, datagram, 2, size);
+                c.LastSent = Now;
                 try { Socket.Send(datagram, datagram.Length, c.Remote); }
                 catch (SocketException) { }
             }
@@ -212,6 +213,8 @@ namespace UnityEngine.Networking
                 if (datagram.Length < 2)
                     continue;
                 Connection c = host.Find(remote);
+                if (c != null)
+                    c.LastHeard = Now;
                 switch (datagram[0])
                 {
                     case KindConnect:
@@ -219,7 +222,7 @@ namespace UnityEngine.Networking
                         {
                             if (host.Connections.Count >= host.Topology.MaxDefaultConnections)
                                 break;
-                            c = new Connection { Id = host.NextConnectionId++, Remote = remote };
+                            c = new Connection { Id = host.NextConnectionId++, Remote = remote, LastHeard = Now };
                             host.Connections.Add(c.Id, c);
                         }
                         host.Send(c, KindAccept, 0, null, 0);
@@ -256,7 +259,16 @@ namespace UnityEngine.Networking
             foreach (var c in new List<Connection>(host.Connections.Values))
             {
                 if (c.Established)
+                {
+                    if (Now - c.LastHeard > SilenceTimeout)
+                    {
+                        host.Connections.Remove(c.Id);
+                        host.Events.Enqueue(new TransportEvent { Type = NetworkEventType.DisconnectEvent, ConnectionId = c.Id, Error = NetworkError.Timeout });
+                    }
+                    else if (Now - c.LastSent > AliveEvery)
+                        host.Send(c, KindAlive, 0, null, 0);
                     continue;
+                }
                 if (Now - c.StartedAt > ConnectTimeout)
                 {
                     host.Connections.Remove(c.Id);
