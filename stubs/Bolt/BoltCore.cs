@@ -14,7 +14,7 @@ using UnityEngine;
 public static class BoltCore
 {
     const byte MsgConnectRequest = 1, MsgAccept = 2, MsgRefuse = 3, MsgStream = 4, MsgDisconnect = 5,
-        MsgEvent = 6, MsgSessionQuery = 7, MsgSessionInfo = 8;
+        MsgEvent = 6, MsgSessionQuery = 7, MsgSessionInfo = 8, MsgKeepAlive = 9;
     const int StreamPiece = 60000;
 
     static readonly List<GlobalEventListenerBase> s_Listeners = new List<GlobalEventListenerBase>();
@@ -38,6 +38,9 @@ public static class BoltCore
     static float s_NextLanQuery;
     static UdpEndPoint s_ConnectingTo;
     static IProtocolToken s_ConnectToken;
+    static bool s_Connecting;
+    static uint s_ConnectStarted;
+    static uint s_NextKeepAlive;
 
     public static UdpPlatform Platform;
     public static bool isRunning { get; private set; }
@@ -69,12 +72,12 @@ public static class BoltCore
         s_Sessions.Clear();
         CallGameStatic("BoltInternal.BoltNetworkInternal_User", "EnvironmentSetup");
 
+        isRunning = true;
         s_Control = new GameObject("BoltControl");
         UnityEngine.Object.DontDestroyOnLoad(s_Control);
         s_Control.AddComponent<BoltPoll>();
         foreach (Type type in GlobalBehaviourTypes(mode))
             s_Control.AddComponent(type);
-        isRunning = true;
 
         if (!singlePlayer)
         {
@@ -114,8 +117,11 @@ public static class BoltCore
         s_Socket = s_LanSocket = null;
         s_PendingRequests.Clear();
         s_Incoming.Clear();
+        s_Connecting = false;
         isRunning = false;
         isSinglePlayer = false;
+        // The global behaviours go with the middleware's object; they hear nothing more.
+        s_Listeners.RemoveAll(l => l == null || l.gameObject == s_Control);
         UnityEngine.Object.Destroy(s_Control);
         s_Control = null;
         CallGameStatic("BoltInternal.BoltNetworkInternal_User", "EnvironmentReset");
@@ -208,16 +214,21 @@ public static class BoltCore
 
     // ---- entities ----
 
+    /// <summary>The prefab of an id is the resource named as the id's field of BoltPrefabs.</summary>
     internal static BoltEntity Instantiate(PrefabId prefabId, IProtocolToken token, Vector3 position, Quaternion rotation)
     {
         string name = PrefabName(prefabId);
         GameObject prefab = Resources.Load<GameObject>(name);
-        GameObject go = prefab != null
-            ? (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation)
-            : new GameObject(name);
-        go.transform.position = position;
-        go.transform.rotation = rotation;
-        return Attach(go, prefabId, token);
+        if (prefab == null)
+            throw new BoltException("No prefab {0} for {1}", name, prefabId);
+        return Attach((GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation), prefabId, token);
+    }
+
+    internal static BoltEntity Instantiate(GameObject prefab, IProtocolToken token, Vector3 position, Quaternion rotation)
+    {
+        BoltEntity prefabEntity = prefab.GetComponent<BoltEntity>();
+        PrefabId prefabId = prefabEntity != null && prefabEntity.m_Entity != null ? prefabEntity.m_Entity.PrefabId : default(PrefabId);
+        return Attach((GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation), prefabId, token);
     }
 
     static string PrefabName(PrefabId prefabId)
@@ -231,7 +242,7 @@ public static class BoltCore
                     return field.Name;
             }
         }
-        return "BoltEntity" + prefabId.Value;
+        return prefabId.ToString();
     }
 
     internal static BoltEntity Attach(GameObject go, PrefabId prefabId, IProtocolToken token)
@@ -335,6 +346,7 @@ public static class BoltCore
         if (Platform != null)
             Platform.NetworkLoopUpdate();
         Receive(s_Socket);
+        UpdateTimeouts();
         UpdateLan();
         foreach (BoltEntity entity in s_Entities.ToArray())
         {
@@ -376,6 +388,8 @@ public static class BoltCore
             return;
         s_ConnectingTo = endpoint;
         s_ConnectToken = token;
+        s_Connecting = true;
+        s_ConnectStarted = Now;
         UdpPacket packet = Begin(MsgConnectRequest);
         Factory.WriteToken(packet, token);
         SendTo(endpoint, packet);
@@ -388,7 +402,7 @@ public static class BoltCore
         if (!s_PendingRequests.TryGetValue(endpoint, out connectToken))
             return;
         s_PendingRequests.Remove(endpoint);
-        BoltConnection connection = new BoltConnection(s_Socket, endpoint, ++s_NextConnectionId) { ConnectToken = connectToken, AcceptToken = token };
+        BoltConnection connection = new BoltConnection(s_Socket, endpoint, ++s_NextConnectionId) { ConnectToken = connectToken, AcceptToken = token, m_LastReceived = Now };
         s_Connections.Add(connection);
         UdpPacket packet = Begin(MsgAccept);
         Factory.WriteToken(packet, token);
@@ -546,6 +560,42 @@ public static class BoltCore
         }
     }
 
+    // ---- time-outs ----
+
+    static uint Now { get { return (Platform ?? s_Clock).GetPrecisionTime(); } }
+    static readonly UdpPlatform s_Clock = new DotNetPlatform();
+
+    /// <summary>
+    /// Connections say they are alive each second; one not heard from within the connection
+    /// time-out is disconnected, and a connect attempt not answered within it fails.
+    /// </summary>
+    static void UpdateTimeouts()
+    {
+        if (s_Socket == null)
+            return;
+        uint now = Now;
+        if (s_Connecting && now - s_ConnectStarted > s_Config.connectionTimeout)
+        {
+            s_Connecting = false;
+            UdpEndPoint endpoint = s_ConnectingTo;
+            IProtocolToken token = s_ConnectToken;
+            ForEachGlobalListener(l => l.ConnectFailed(endpoint, token));
+        }
+        List<BoltConnection> all = new List<BoltConnection>(s_Connections);
+        if (Server != null)
+            all.Add(Server);
+        bool keepAlive = now >= s_NextKeepAlive;
+        if (keepAlive)
+            s_NextKeepAlive = now + 1000;
+        foreach (BoltConnection connection in all)
+        {
+            if (now - connection.m_LastReceived > s_Config.connectionTimeout)
+                Disconnect(connection, null, false);
+            else if (keepAlive)
+                SendTo(connection.RemoteEndPoint, Begin(MsgKeepAlive));
+        }
+    }
+
     // ---- datagrams ----
 
     static UdpPacket Begin(byte kind)
@@ -586,6 +636,8 @@ public static class BoltCore
     {
         byte kind = packet.ReadByte();
         BoltConnection connection = FindConnection(from);
+        if (connection != null)
+            connection.m_LastReceived = Now;
         switch (kind)
         {
             case MsgConnectRequest:
@@ -604,7 +656,8 @@ public static class BoltCore
             {
                 if (!isClient || Server != null || from != s_ConnectingTo)
                     return;
-                Server = new BoltConnection(s_Socket, from, ++s_NextConnectionId) { ConnectToken = s_ConnectToken, AcceptToken = Factory.ReadToken(packet) };
+                s_Connecting = false;
+                Server = new BoltConnection(s_Socket, from, ++s_NextConnectionId) { ConnectToken = s_ConnectToken, AcceptToken = Factory.ReadToken(packet), m_LastReceived = Now };
                 ForEachGlobalListener(l => l.Connected(Server));
                 break;
             }
@@ -612,6 +665,7 @@ public static class BoltCore
             {
                 if (!isClient || from != s_ConnectingTo)
                     return;
+                s_Connecting = false;
                 IProtocolToken token = Factory.ReadToken(packet);
                 ForEachGlobalListener(l => l.ConnectRefused(from, token));
                 break;

@@ -25,6 +25,11 @@ public static class BoltNetwork
     public static BoltEntity Instantiate(PrefabId prefabId, Vector3 position, Quaternion rotation) { return BoltCore.Instantiate(prefabId, null, position, rotation); }
     public static BoltEntity Instantiate(PrefabId prefabId, IProtocolToken token, Vector3 position, Quaternion rotation) { return BoltCore.Instantiate(prefabId, token, position, rotation); }
 
+    public static BoltEntity Instantiate(GameObject prefab) { return BoltCore.Instantiate(prefab, null, prefab.transform.position, prefab.transform.rotation); }
+    public static BoltEntity Instantiate(GameObject prefab, IProtocolToken token) { return BoltCore.Instantiate(prefab, token, prefab.transform.position, prefab.transform.rotation); }
+    public static BoltEntity Instantiate(GameObject prefab, Vector3 position, Quaternion rotation) { return BoltCore.Instantiate(prefab, null, position, rotation); }
+    public static BoltEntity Instantiate(GameObject prefab, IProtocolToken token, Vector3 position, Quaternion rotation) { return BoltCore.Instantiate(prefab, token, position, rotation); }
+
     public static BoltEntity Attach(GameObject gameObject) { return BoltCore.Attach(gameObject, default(PrefabId), null); }
     public static BoltEntity Attach(GameObject gameObject, IProtocolToken token) { return BoltCore.Attach(gameObject, default(PrefabId), token); }
 
