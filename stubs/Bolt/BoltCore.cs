@@ -1,6 +1,7 @@
 // Stand-in for the middleware's core (BoltCore): runs the network for the launcher and BoltNetwork.
 // Within one process the host calls its own listeners directly; between processes connections,
-// stream data and global events travel as UDP datagrams (on this machine's loopback address).
+// stream data, global events, the server's entities with their states and control, and the
+// controller's commands travel as UDP datagrams (on this machine's loopback address).
 // Hosts answer LAN session queries on a port of this machine (BoltConfig.lanBroadcastPort).
 using System;
 using System.Collections.Generic;
@@ -14,7 +15,8 @@ using UnityEngine;
 public static class BoltCore
 {
     const byte MsgConnectRequest = 1, MsgAccept = 2, MsgRefuse = 3, MsgStream = 4, MsgDisconnect = 5,
-        MsgEvent = 6, MsgSessionQuery = 7, MsgSessionInfo = 8, MsgKeepAlive = 9;
+        MsgEvent = 6, MsgSessionQuery = 7, MsgSessionInfo = 8, MsgKeepAlive = 9,
+        MsgEntityCreate = 10, MsgEntityState = 11, MsgEntityDestroy = 12, MsgEntityControl = 13, MsgCommand = 14;
     const int StreamPiece = 60000;
 
     static readonly List<GlobalEventListenerBase> s_Listeners = new List<GlobalEventListenerBase>();
@@ -24,6 +26,8 @@ public static class BoltCore
     static readonly Dictionary<UdpEndPoint, IProtocolToken> s_PendingRequests = new Dictionary<UdpEndPoint, IProtocolToken>();
     static readonly Dictionary<string, List<byte[]>> s_Incoming = new Dictionary<string, List<byte[]>>();
     static readonly Dictionary<Guid, UdpSession> s_Sessions = new Dictionary<Guid, UdpSession>();
+    static readonly Dictionary<ulong, BoltEntity> s_Proxies = new Dictionary<ulong, BoltEntity>();
+    static readonly Dictionary<string, GameObject> s_PrefabsByName = new Dictionary<string, GameObject>();
     static readonly byte[] s_Receive = new byte[65536];
 
     static BoltNetworkModes s_Mode;
@@ -117,6 +121,7 @@ public static class BoltCore
         s_Socket = s_LanSocket = null;
         s_PendingRequests.Clear();
         s_Incoming.Clear();
+        s_Proxies.Clear();
         s_Connecting = false;
         isRunning = false;
         isSinglePlayer = false;
@@ -221,14 +226,19 @@ public static class BoltCore
         GameObject prefab = Resources.Load<GameObject>(name);
         if (prefab == null)
             throw new BoltException("No prefab {0} for {1}", name, prefabId);
-        return Attach((GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation), prefabId, token);
+        BoltEntity entity = Attach((GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation), prefabId, token);
+        entity.m_Entity.PrefabName = name;
+        return entity;
     }
 
     internal static BoltEntity Instantiate(GameObject prefab, IProtocolToken token, Vector3 position, Quaternion rotation)
     {
         BoltEntity prefabEntity = prefab.GetComponent<BoltEntity>();
         PrefabId prefabId = prefabEntity != null && prefabEntity.m_Entity != null ? prefabEntity.m_Entity.PrefabId : default(PrefabId);
-        return Attach((GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation), prefabId, token);
+        s_PrefabsByName[prefab.name] = prefab;
+        BoltEntity entity = Attach((GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation), prefabId, token);
+        entity.m_Entity.PrefabName = prefab.name;
+        return entity;
     }
 
     static string PrefabName(PrefabId prefabId)
@@ -247,13 +257,18 @@ public static class BoltCore
 
     internal static BoltEntity Attach(GameObject go, PrefabId prefabId, IProtocolToken token)
     {
+        return Attach(go, prefabId, token, new NetworkId(++s_NextNetworkId), true);
+    }
+
+    static BoltEntity Attach(GameObject go, PrefabId prefabId, IProtocolToken token, NetworkId networkId, bool owner)
+    {
         BoltEntity entity = go.GetComponent<BoltEntity>() ?? go.AddComponent<BoltEntity>();
         Bolt.Entity e = new Bolt.Entity
         {
             UnityObject = entity,
-            NetworkId = new NetworkId(++s_NextNetworkId),
+            NetworkId = networkId,
             PrefabId = prefabId,
-            IsOwner = true,
+            IsOwner = owner,
             AttachToken = token,
         };
         foreach (EntityEventListenerBase listener in EntityListeners(entity))
@@ -280,9 +295,16 @@ public static class BoltCore
             return;
         if (entity.m_Entity.HasControl)
             ReleaseControl(entity, null);
+        foreach (BoltConnection connection in entity.m_Entity.SentTo)
+        {
+            UdpPacket packet = Begin(MsgEntityDestroy);
+            packet.WriteULong(entity.m_Entity.NetworkId.Packed);
+            SendTo(connection.RemoteEndPoint, packet);
+        }
         ForEachEntityListener(entity, l => l.Detached());
         ForEachGlobalListener(l => l.EntityDetached(entity));
         s_Entities.Remove(entity);
+        s_Proxies.Remove(entity.m_Entity.NetworkId.Packed);
         entity.m_Entity = null;
     }
 
@@ -324,15 +346,157 @@ public static class BoltCore
             return;
         if (e.HasControl)
             ReleaseControl(entity, null);
+        if (e.Controller != null && e.Controller != connection)
+            SendControl(e, e.Controller, false);
         e.Controller = connection;
         e.ControlToken = token;
+        if (connection != null && e.SentTo.Contains(connection))
+            SendControl(e, connection, true);
     }
 
     internal static void RevokeControl(BoltEntity entity, IProtocolToken token)
     {
         Bolt.Entity e = entity.m_Entity;
-        if (e != null)
-            e.Controller = null;
+        if (e == null)
+            return;
+        if (e.Controller != null)
+            SendControl(e, e.Controller, false);
+        e.Controller = null;
+    }
+
+    static void SendControl(Bolt.Entity e, BoltConnection connection, bool gained)
+    {
+        if (s_Socket == null || connection.IsDisconnected)
+            return;
+        UdpPacket packet = Begin(MsgEntityControl);
+        packet.WriteULong(e.NetworkId.Packed);
+        packet.WriteBool(gained);
+        SendTo(connection.RemoteEndPoint, packet);
+    }
+
+    /// <summary>
+    /// The server sends each entity it owns to every connection that may receive entities, then
+    /// its state every third frame; a controller sends the commands it queued.
+    /// </summary>
+    static void Replicate(BoltEntity entity)
+    {
+        Bolt.Entity e = entity.m_Entity;
+        if (s_Socket == null)
+            return;
+        if (e.IsOwner && isServer)
+        {
+            foreach (BoltConnection connection in s_Connections)
+            {
+                if (!connection.m_CanReceiveEntities)
+                    continue;
+                if (e.SentTo.Add(connection))
+                {
+                    UdpPacket create = Begin(MsgEntityCreate);
+                    create.WriteULong(e.NetworkId.Packed);
+                    create.WriteInt(e.PrefabId.Value);
+                    create.WriteString(e.PrefabName ?? entity.name);
+                    create.WriteVector3(entity.transform.position);
+                    create.WriteQuaternion(entity.transform.rotation);
+                    Factory.WriteToken(create, e.AttachToken);
+                    create.WriteBool(e.Controller == connection);
+                    SendTo(connection.RemoteEndPoint, create);
+                }
+                if (e.State != null && Frame % 3 == 0)
+                {
+                    UdpPacket state = Begin(MsgEntityState);
+                    state.WriteULong(e.NetworkId.Packed);
+                    e.State.WriteAll(state);
+                    SendTo(connection.RemoteEndPoint, state);
+                }
+            }
+        }
+    }
+
+    static void SendCommand(Bolt.Entity e, Command command)
+    {
+        if (s_Socket == null || Server == null)
+            return;
+        UdpPacket packet = Begin(MsgCommand);
+        packet.WriteULong(e.NetworkId.Packed);
+        packet.WriteByteArray(FactoryOf(command).TypeKey.Guid.ToByteArray());
+        command.WriteAll(packet);
+        SendTo(Server.RemoteEndPoint, packet);
+    }
+
+    static void ReceiveEntity(BoltConnection connection, byte kind, UdpPacket packet)
+    {
+        ulong id = packet.ReadULong();
+        BoltEntity entity;
+        s_Proxies.TryGetValue(id, out entity);
+        switch (kind)
+        {
+            case MsgEntityCreate:
+            {
+                if (entity != null || connection != Server)
+                    return;
+                PrefabId prefabId = new PrefabId(packet.ReadInt());
+                string name = packet.ReadString();
+                Vector3 position = packet.ReadVector3();
+                Quaternion rotation = packet.ReadQuaternion();
+                IProtocolToken token = Factory.ReadToken(packet);
+                bool control = packet.ReadBool();
+                GameObject prefab;
+                if (!s_PrefabsByName.TryGetValue(name, out prefab))
+                    prefab = Resources.Load<GameObject>(name);
+                GameObject go = prefab != null ? (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation) : new GameObject(name);
+                go.transform.position = position;
+                go.transform.rotation = rotation;
+                entity = Attach(go, prefabId, token, new NetworkId(id), false);
+                entity.m_Entity.Source = connection;
+                entity.m_Entity.PrefabName = name;
+                s_Proxies[id] = entity;
+                BoltEntity received = entity;
+                ForEachGlobalListener(l => l.EntityReceived(received));
+                if (control)
+                    GainControl(entity);
+                break;
+            }
+            case MsgEntityState:
+                if (entity != null && entity.m_Entity.State != null)
+                {
+                    entity.m_Entity.State.ReadAll(packet);
+                    entity.m_Entity.State.PushMecanim();
+                }
+                break;
+            case MsgEntityDestroy:
+                if (entity != null)
+                    Destroy(entity);
+                break;
+            case MsgEntityControl:
+                if (entity == null)
+                    return;
+                if (packet.ReadBool())
+                    GainControl(entity);
+                else
+                    ReleaseControl(entity, null);
+                break;
+            case MsgCommand:
+            {
+                BoltEntity owned = s_Entities.Find(x => x.m_Entity != null && x.m_Entity.NetworkId.Packed == id);
+                if (owned == null || owned.m_Entity.Controller != connection)
+                    return;
+                Command command = Factory.NewCommand(new UniqueId(new Guid(packet.ReadByteArray(16))));
+                command.ReadAll(packet);
+                command.ServerFrame = Frame;
+                owned.m_Entity.CommandQueue.Add(command);
+                break;
+            }
+        }
+    }
+
+    static void GainControl(BoltEntity entity)
+    {
+        Bolt.Entity e = entity.m_Entity;
+        if (e.HasControl)
+            return;
+        e.HasControl = true;
+        ForEachEntityListener(entity, l => l.ControlGained());
+        ForEachGlobalListener(l => l.ControlOfEntityGained(entity));
     }
 
     // ---- frames ----
@@ -359,6 +523,7 @@ public static class BoltCore
                 ForEachEntityListener(entity, l => l.SimulateOwner());
             if (e.HasControl)
                 ForEachEntityListener(entity, l => l.SimulateController());
+            Replicate(entity);
             if (e.CommandQueue.Count == 0)
                 continue;
             Command[] commands = e.CommandQueue.ToArray();
@@ -366,6 +531,8 @@ public static class BoltCore
             foreach (Command command in commands)
             {
                 ForEachEntityListener(entity, l => l.ExecuteCommand(command, false));
+                if (!e.IsOwner)
+                    SendCommand(e, command);
                 command.MarkExecuted();
                 IFactory factory = Factory.GetFactory(command.Meta.TypeId);
                 command.Reset();
@@ -436,8 +603,13 @@ public static class BoltCore
             Server = null;
         foreach (BoltEntity entity in s_Entities.ToArray())
         {
-            if (entity.m_Entity != null && entity.m_Entity.Controller == connection)
+            if (entity.m_Entity == null)
+                continue;
+            entity.m_Entity.SentTo.Remove(connection);
+            if (entity.m_Entity.Controller == connection)
                 entity.m_Entity.Controller = null;
+            if (entity.m_Entity.Source == connection)
+                Destroy(entity);
         }
         ForEachGlobalListener(l => l.Disconnected(connection));
     }
@@ -717,6 +889,14 @@ public static class BoltCore
                 }
                 break;
             }
+            case MsgEntityCreate:
+            case MsgEntityState:
+            case MsgEntityDestroy:
+            case MsgEntityControl:
+            case MsgCommand:
+                if (connection != null)
+                    ReceiveEntity(connection, kind, packet);
+                break;
             case MsgSessionQuery:
             {
                 if (!isServer || !LanBroadcast || s_HostName == null)

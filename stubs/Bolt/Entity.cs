@@ -19,6 +19,8 @@ namespace Bolt
         internal IProtocolToken AttachToken;
         internal IProtocolToken ControlToken;
         internal readonly List<Command> CommandQueue = new List<Command>();
+        internal readonly HashSet<BoltConnection> SentTo = new HashSet<BoltConnection>();
+        internal string PrefabName;
 
         public override string ToString()
         {

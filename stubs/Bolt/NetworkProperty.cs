@@ -52,6 +52,9 @@ namespace Bolt
 
         /// <summary>Copies the animator parameter of the same name into the value; true when it changed.</summary>
         internal virtual bool PullMecanim(Animator animator, ref NetworkValue value) { return false; }
+
+        /// <summary>Sets the animator parameter of the same name to the value, on a replica.</summary>
+        internal virtual void PushMecanim(Animator animator, ref NetworkValue value) { }
     }
 
     public class NetworkProperty_Bool : NetworkProperty
@@ -65,6 +68,8 @@ namespace Bolt
             value.Bool = animator.GetBool(PropertyName);
             return old != value.Bool;
         }
+
+        internal override void PushMecanim(Animator animator, ref NetworkValue value) { animator.SetBool(PropertyName, value.Bool); }
     }
 
     public class NetworkProperty_Trigger : NetworkProperty
@@ -86,6 +91,8 @@ namespace Bolt
             value.Int0 = animator.GetInteger(PropertyName);
             return old != value.Int0;
         }
+
+        internal override void PushMecanim(Animator animator, ref NetworkValue value) { animator.SetInteger(PropertyName, value.Int0); }
     }
 
     public class NetworkProperty_Float : NetworkProperty
@@ -103,6 +110,8 @@ namespace Bolt
             value.Float0 = animator.GetFloat(PropertyName);
             return old != value.Float0;
         }
+
+        internal override void PushMecanim(Animator animator, ref NetworkValue value) { animator.SetFloat(PropertyName, value.Float0); }
     }
 
     public class NetworkProperty_Vector : NetworkProperty

@@ -94,6 +94,19 @@ namespace Bolt
             }
         }
 
+        /// <summary>On a replica, the received values of animator-bound properties go to the animator.</summary>
+        internal void PushMecanim()
+        {
+            if (Animator == null)
+                return;
+            for (int i = 0; i < Meta.CountProperties; i++)
+            {
+                NetworkProperty p = Meta.Properties[i].Property;
+                if (p.MecanimMode != MecanimMode.Disabled)
+                    p.PushMecanim(Animator, ref Storage.Values[p.OffsetStorage]);
+            }
+        }
+
         public void Dispose() { }
     }
 }
