@@ -64,12 +64,19 @@ namespace Bolt
             }
         }
 
+        /// <summary>Reads every property's value; each one that changed runs its callbacks.</summary>
         internal void ReadAll(UdpPacket packet)
         {
             for (int i = 0; i < Meta.CountProperties; i++)
             {
                 NetworkProperty p = Meta.Properties[i].Property;
+                UdpPacket before = new UdpPacket();
+                p.Write(before, ref m_Storage.Values[p.OffsetStorage]);
                 p.Read(packet, ref m_Storage.Values[p.OffsetStorage]);
+                UdpPacket after = new UdpPacket();
+                p.Write(after, ref m_Storage.Values[p.OffsetStorage]);
+                if (!System.Linq.Enumerable.SequenceEqual(before.ToArray(), after.ToArray()))
+                    m_Storage.PropertyChanged(i);
             }
         }
     }
