@@ -13,4 +13,9 @@ public class DictionaryEditorAttribute : EditorAttribute
 	public bool NoValueInAddField;
 
 	public string ValueName;
+
+	/// <summary>
+	/// Entries are shown in a compact layout.
+	/// </summary>
+	public bool SlimStyle;
 }

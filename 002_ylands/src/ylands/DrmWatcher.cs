@@ -1,4 +1,6 @@
 using Base.GarleVex;
+using Base.Io.Api;
+using Base.Web;
 using System;
 using UnityEngine;
 
