@@ -62,3 +62,25 @@ public class PersistenceTests
         Assert.Equal(0, ds.RemainingBytes);
     }
 }
+
+public class DefinitionXmlTests
+{
+    [Fact]
+    public void DefinitionReadsFieldsByNameAndWritesBackTheSame()
+    {
+        var context = new ylands.persistence.Context(null, null);
+        var text = "<object type=\"ylands.YearTemperature\">" +
+                   "<MarchTemperature><Max>8</Max><Min>-2</Min></MarchTemperature>" +
+                   "<RetiredField>1</RetiredField>" +
+                   "</object>";
+
+        var year = (ylands.YearTemperature)ylands.persistence.XmlPersistence.ReadStringAsObject(text, context);
+
+        Assert.Equal(3f, year.GetMonthTemperature(2).Avg);
+        Assert.Equal(0f, year.JanuaryTemperature.Max);
+        Assert.Single(context.Warnings);
+        var copy = ylands.persistence.XmlPersistence.CloneViaSerialization(year);
+        Assert.Equal(-2f, copy.MarchTemperature.Min);
+        Assert.Equal(8f, copy.MarchTemperature.Max);
+    }
+}
