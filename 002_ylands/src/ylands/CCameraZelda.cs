@@ -540,7 +540,7 @@ namespace ylands
 			float t = 0f;
 			while (t < 1f) 
 			{
-			    t = CTools.GetSmoothLerpValue(duration, (Time.time - lerpStart) / duration);
+			    t = CTools.GetSmoothLerpValue(duration, Time.time - lerpStart);
 
 				m_Transform.rotation = Quaternion.Slerp(alteredRot, initRot, t);
 				m_Transform.position = Vector3.Lerp(alteredPos, initPos, t);

@@ -82,7 +82,7 @@ namespace ylands
             float t = 0;
             while (t < 1.0f)
             {
-                t = CTools.GetSmoothLerpValue(duration, (Time.time - lerpStart) / duration);
+                t = CTools.GetSmoothLerpValue(duration, Time.time - lerpStart);
                 LCDDisplay.transform.position = Vector3.Lerp(LCDMaxPosition, _lcdMinPosition, t);
                 yield return null;
             }
