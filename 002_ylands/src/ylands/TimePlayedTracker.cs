@@ -4,15 +4,28 @@ namespace ylands
 {
 	/// <summary>
 	/// Counts the real seconds played while not paused. With a preference key the count is kept in the player
-	/// preferences, so it goes on across runs.
+	/// preferences (every ten seconds of play and on each pause), so it goes on across runs.
 	/// </summary>
 	public class TimePlayedTracker : MonoBehaviour
 	{
-		public bool Paused { get; set; }
+		const double kStorePeriodSeconds = 10.0;
+
+		private bool _paused;
+		private string _preferenceKey;
+		private double _storedSeconds;
+
+		public bool Paused
+		{
+			get { return _paused; }
+			set
+			{
+				_paused = value;
+				if (value)
+					Store();
+			}
+		}
 
 		public double SecondsPlayed { get; private set; }
-
-		private string _preferenceKey;
 
 		/// <summary>
 		/// Continues the count stored under key and stores the count there from now on.
@@ -20,16 +33,24 @@ namespace ylands
 		public void SetTimingPreferenceKey(string key)
 		{
 			_preferenceKey = key;
-			SecondsPlayed = PlayerPrefs.GetFloat(key, 0f);
+			SecondsPlayed = _storedSeconds = PlayerPrefs.GetFloat(key, 0f);
 		}
 
 		void Update()
 		{
-			if (Paused)
+			if (_paused)
 				return;
 			SecondsPlayed += Time.unscaledDeltaTime;
-			if (_preferenceKey != null)
-				PlayerPrefs.SetFloat(_preferenceKey, (float)SecondsPlayed);
+			if (SecondsPlayed - _storedSeconds >= kStorePeriodSeconds)
+				Store();
+		}
+
+		void Store()
+		{
+			if (_preferenceKey == null)
+				return;
+			PlayerPrefs.SetFloat(_preferenceKey, (float)SecondsPlayed);
+			_storedSeconds = SecondsPlayed;
 		}
 	}
 }
