@@ -127,6 +127,18 @@ public struct VectorI3 : IEquatable<VectorI3> {
 		return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 	}
 
+	public static Vector3 operator *(Vector3 a, VectorI3 b) {
+		return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
+	}
+
+	public static Vector3 operator +(VectorI3 a, Vector3 b) {
+		return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+	}
+
+	public static Vector3 operator /(VectorI3 a, float b) {
+		return new Vector3(a.x / b, a.y / b, a.z / b);
+	}
+
 	public static VectorI3 operator %(VectorI3 a, VectorI3 b) {
 		return new VectorI3(a.x % b.x, a.y % b.y, a.z % b.z);
 	}

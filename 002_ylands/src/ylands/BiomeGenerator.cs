@@ -1,6 +1,7 @@
 using Delaunay;
 using KDTreeN;
 using LibNoise;
+using Math = System.Math;
 using System;
 using System.Collections.Generic;
 using System.Linq;
