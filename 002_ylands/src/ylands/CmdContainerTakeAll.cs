@@ -61,7 +61,7 @@ namespace ylands
 
 				rc = RC.OK;
 			} catch (System.Exception e) {
-				Debug.LogError (ComposeExecutionErrorReport (e));
+				Debug.LogError (ComposeExecutionErrorReport (this, e));
 				rc = RC.INTERNAL_ERROR;
 			}
 

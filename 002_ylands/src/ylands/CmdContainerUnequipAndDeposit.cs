@@ -84,7 +84,7 @@ namespace ylands
 				WuContainerSlotChange.Fire (container, ContainerSlot, item);
 				rc = RC.OK;
 			} catch (System.Exception e) {
-				Debug.LogError (ComposeExecutionErrorReport (e));
+				Debug.LogError (ComposeExecutionErrorReport (this, e));
 				rc = RC.INTERNAL_ERROR;
 			}
 

@@ -84,7 +84,7 @@ namespace ylands
 
 				rc = RC.OK;
 			} catch (Exception e) {
-				Debug.LogError (ComposeExecutionErrorReport (e));
+				Debug.LogError (ComposeExecutionErrorReport (this, e));
 				rc = RC.INTERNAL_ERROR;
 			}
 

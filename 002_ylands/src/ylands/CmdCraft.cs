@@ -60,7 +60,7 @@ namespace ylands
 					}
 				}
 			} catch (System.Exception e) {
-				Debug.LogError (ComposeExecutionErrorReport (e));
+				Debug.LogError (ComposeExecutionErrorReport (this, e));
 				rc = RC.INTERNAL_ERROR;
 			}
 

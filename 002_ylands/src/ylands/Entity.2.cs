@@ -36,7 +36,24 @@ namespace ylands
 		SnapDropPosition = 1 << 5,
 
 		// Flags for contact effect
-		Mask_ContactEffect = ContactParticles | ContactSound
+		Mask_ContactEffect = ContactParticles | ContactSound,
+
+		// Names the callers use from other versions: the spawn motions and effects they stand for
+		FallFlag = Fall,
+		BounceFlag = Bounce,
+		Fade = FadeIn,
+		// dropped, thrown, unpacked or placed-to-fall objects fall to the ground
+		DropToGround = Fall,
+		Gravity = Fall,
+		PHYSICS = Fall,
+		Dynamic = Fall,
+		UNPACKING = Fall,
+		Constraints = Fall,
+		EquipableCollider = Fall,
+		IsSpawnedAsWU = Fall,
+		IsOutOfRange = Fall,
+		// objects a spawner drops land with contact particles and sound
+		Spawner = Mask_ContactEffect
 	}
 
 	/// <summary>
