@@ -24,6 +24,18 @@ public class CvarLastPlayedGame : CvarBase<string, CvarLastPlayedGame> {
 	public static void Set(RecentPlayType type, Guid guid) {
 		Variable.ValueAsObject = string.Format("{0};{1}", type, guid);
 	}
+
+	/// <summary>
+	/// Reads back what Set stored; false when nothing valid is stored.
+	/// </summary>
+	public static bool Get(out RecentPlayType type, out Guid guid) {
+		guid = Guid.Empty;
+		type = default(RecentPlayType);
+		string[] parts = Value.Split(';');
+		return parts.Length == 2
+			&& Enum.TryParse(parts[0], out type)
+			&& Guid.TryParse(parts[1], out guid);
+	}
 }
 
 public struct RecentPlayData {
