@@ -95,7 +95,7 @@ namespace ylands
         /// </summary>
         static XmlCodec GetCustomXmlCodec()
         {
-            XmlVersionedSerializer linkserializer = new XmlVersionedSerializerBuilder(typeof(SpawnChainLink))
+            var linkserializer = new XmlVersionedSerializerBuilder(typeof(SpawnChainLink))
             {
                 CustomSerializer = (obj, writer, self) =>
                 {
@@ -131,7 +131,7 @@ namespace ylands
             }.Build();
 
 
-            XmlVersionedSerializer serializer = new XmlVersionedSerializerBuilder(typeof(SpawnChain))
+            var serializer = new XmlVersionedSerializerBuilder(typeof(SpawnChain))
             {
                 CustomSerializer = (obj, writer, self) =>
                 {
