@@ -19,7 +19,7 @@ namespace ylands.scripts
                 //Create dummy entity
                 Entity dummy = EntityUtility.CreateVariant(DummyGLEntityPrototype(),
                     EntityVariantDescriptor.Random, Eglo.Position, Quaternion.Euler(Eglo.EulerAngles));
-                dummy.AddToWorld(worldData);
+                dummy.AddToWorld(worldData, null);
                 dummyEntity = dummy;
                 
                 //Set effect
@@ -39,6 +39,18 @@ namespace ylands.scripts
             // dummyEntity stays null when no particle was set in Init.
             PlayParticleEffectGLModule m = dummyEntity.GetModule<PlayParticleEffectGLModule>();
             m.IsActive = enabled;
+        }
+
+        /// <summary>
+        /// The effect keeps its state on its dummy entity, so its data section is empty.
+        /// </summary>
+        protected override void DoSerialize(BinarySerializer bs)
+        {
+        }
+
+        protected override bool DoDeserialize(BinaryDeserializer bd, int version, ObjectReadContext context)
+        {
+            return true;
         }
 
         public override void ResetToDefaultValues()
