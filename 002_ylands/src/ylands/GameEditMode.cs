@@ -29,6 +29,17 @@ namespace ylands
                 // split on ';' and check the prefix.
                 Value = ( isGame ? "G" : "S" ) + ";" + guid;
             }
+
+            /// <summary>
+            /// Reads back what Set stored; false when nothing valid is stored.
+            /// </summary>
+            public static bool Get(out bool isGame, out Guid guid)
+            {
+                string[] parts = (Value ?? string.Empty).Split(';');
+                isGame = parts[0] == "G";
+                guid = Guid.Empty;
+                return parts.Length == 2 && (isGame || parts[0] == "S") && Guid.TryParse(parts[1], out guid);
+            }
         }
 
         private const float MaxDistCommonObject = float.MaxValue;

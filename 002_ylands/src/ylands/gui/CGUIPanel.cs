@@ -638,7 +638,7 @@ namespace ylands.gui
 				}
 				else
 				{
-					if(controls.ActiveControllerType == ControllerType.MOUSE_AND_KEYBOARD)
+					if(controls.ActiveControllerType == ControllerType.KEYBOARD)
 					{
 						if(m_ScrBarToScrollWMWheel != null && m_ScrBarToScrollWMWheel.gameObject.activeInHierarchy)
 						{
@@ -678,7 +678,7 @@ namespace ylands.gui
 			}
 			
 			YGUIButtonPressListener brnc = gameObject.AddComponent<YGUIButtonPressListener>();
-			brnc.SetupGamepadControl(GamepadInput.GamePad.Button.A, YGUIGeneralControlHint.ENonButtonGamepadControl.RIGHT_STICK_AXIS, "general.hint.scroll");
+			brnc.SetupGamepadControl(GamepadInput.GamePad.Button.A, YGUIGeneralControlHint.ENonButtonGamepadControl.RIGHT_STICK_AXIS, "general.hint.scroll", gameObject, null);
 		}
 
 		/// <summary>

@@ -687,7 +687,7 @@ namespace ylands.gui
 
         // In the hand slot, building materials, placed items and items with ShowWhenActive off are
         // skipped. Firearms also switch the animator into a weapon-holding pose.
-        if (visSlot == VisualSlot.HAND)
+        if (visSlot == VisualSlot.HANDS)
         {
           if (item.IsClass(KnownTags.BuildingMaterials) || item.IsClass(KnownTags.PlacedItem)) { continue; }
           if (!item.Prototype.ShowWhenActive) { continue; }

@@ -1,4 +1,5 @@
 using Base.Assets;
+using static ylands.gui.g;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using static ylands.g;
+using static ylands.gui.g;
 using ylands.persistence;
 using ylands.scripts;
 
@@ -443,7 +445,7 @@ namespace ylands.gui
 				bool validData = false;
 				string outputStr = string.Empty;
 				EditScenarioScripts scenarioScripts = YSaveManager.Instance.GetScenarioSaveData(m_ActiveScenario).LoadScenarioScripts();
-				List<EditGameLogicObject> allRespawns = scenarioScripts.GetEditGameLogicObjects(typeof(EditPlayerRole));
+				List<EditGameLogicObject> allRespawns = scenarioScripts.GetEditGameLogicObjects(typeof(EditPlayerRole)).ToList();
 
 				foreach (EditGameLogicObject elo in allRespawns)
 				{
@@ -521,7 +523,7 @@ namespace ylands.gui
 			DeathPenaltyType savedDeathPenalty = DeathPenaltyType.None;
 
 			EditScenarioScripts scenarioScripts = YSaveManager.Instance.GetScenarioSaveData(m_ActiveScenario).LoadScenarioScripts();
-			List<EditGameLogicObject> allRespawns = scenarioScripts.GetEditGameLogicObjects(typeof(EditPlayerRole));
+			List<EditGameLogicObject> allRespawns = scenarioScripts.GetEditGameLogicObjects(typeof(EditPlayerRole)).ToList();
 
 			foreach (EditGameLogicObject elo in allRespawns)
 			{

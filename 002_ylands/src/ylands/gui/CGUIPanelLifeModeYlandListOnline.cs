@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using static ylands.gui.g;
 using ylands.mp;
 
 namespace ylands.gui

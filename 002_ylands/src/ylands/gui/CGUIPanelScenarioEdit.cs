@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using ylands;
+using static ylands.g;
+using static ylands.gui.g;
 using ylands.persistence;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using ylands;
+using static ylands.gui.g;
 using ylands.persistence;
 using UnityEngine;
 using UnityEngine.EventSystems;

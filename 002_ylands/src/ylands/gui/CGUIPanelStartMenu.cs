@@ -259,7 +259,7 @@ namespace ylands.gui
 				// The type decides which save class Data is cast to. Any type other than the two
 				// scenario types is treated as a game world backed by YlandSaveData, and a
 				// mismatched type would make the cast throw.
-				if (_recentPlay.Type == RecentPlayType.PlayScenario) {
+				if (_recentPlay.Type == RecentPlayType.Play) {
 					YlandSaveData saveData = (YlandSaveData)_recentPlay.Data;
 					ScenarioSettings scenarioSettings = saveData.LoadScenario().LoadScenarioSettings();
 					m_SceneManager.ContinueGame(saveData.LoadSettings(), scenarioSettings);

@@ -149,7 +149,7 @@ namespace ylands.gui
 		{
 			yield return null;
 
-			if (CSingleton<CControls>.Instance.ActiveControllerType == ControllerType.MOUSE_KEYS && Input.GetKey(KeyCode.Escape))
+			if (CSingleton<CControls>.Instance.ActiveControllerType == ControllerType.KEYBOARD && Input.GetKey(KeyCode.Escape))
 			{
 				OnCancel();
 				yield break;

@@ -598,8 +598,8 @@ namespace ylands.gui
             CSingleton<UiLoadingOverlay>.Instance.ActivateImageOverlay(null, Color.black);
 
             yield return CSingleton<UiLoadingOverlay>.Instance.FadeAlpha(
-                fromAlpha: 1f,
-                toAlpha: 0f, duration: 0.5f
+                from: 1f,
+                to: 0f, duration: 0.5f
             );
 
             CSingleton<UiLoadingOverlay>.Instance.IsOverlayActive = false;

@@ -421,7 +421,7 @@ namespace ylands.gui
 			// trending while no class is set.
 			bool isNonspecialCategory = CurrentMode != EMode.CATALOG
 				? !(m_ShowingAllObjects || m_ShowingAllItems || m_CurrentSortingClass == Tag.Invalid)
-				: !(m_CatalogGrid.GetFilterMode() == CatalogFilterMode.None && m_CurrentSortingClass == Tag.Invalid);
+				: !(m_CatalogGrid.GetFilterMode() == CatalogFilterMode.Class && m_CurrentSortingClass == Tag.Invalid);
 			if (isNonspecialCategory) {
 				// Item grid is now filtered by specific category/type -
 				// we will display that in a frail search field label

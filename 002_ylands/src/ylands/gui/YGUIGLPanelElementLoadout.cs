@@ -12,7 +12,7 @@ namespace ylands.gui
         public Text m_InventoryContentText;
         public Text m_EquipContentText;
         
-        private PlayerLoadoutPreset m_LoadOut = null;
+        private PlayerLoadoutPreset m_LoadOut;
 
         public YGUIGLPanelElementLoadout() { }
 
@@ -71,7 +71,7 @@ namespace ylands.gui
             // Counted first so the empty text is chosen before any item names are appended.
             foreach (EntityVariantId equipment in m_LoadOut.Equipment)
             {
-                if (equipment.PrototypeId > 0) equipmentItemCount++;
+                if (equipment.PrototypeId.IsValid) equipmentItemCount++;
             }
 
             if (equipmentItemCount == 0)
@@ -85,7 +85,7 @@ namespace ylands.gui
                 m_EquipContentText.text += "<color=#FFC745>";
                 foreach (EntityVariantId equipment in m_LoadOut.Equipment)
                 {
-                    if (equipment.PrototypeId > 0) {
+                    if (equipment.PrototypeId.IsValid) {
                         m_EquipContentText.text += "\n  " + g.DB.GetItem(equipment.PrototypeId).NameTr;
                     }
                 }

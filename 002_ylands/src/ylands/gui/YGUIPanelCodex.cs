@@ -149,19 +149,19 @@ namespace ylands.gui {
             for( int i = 0; i < m_TopicButtons.Count; i++ ) {
                 if( i < m_TopicButtons.Count-1 ) {
                     YGuiUtility.SetNavigation(m_TopicButtons[i].gameObject, m_TopicButtons[i+1].gameObject,
-                                              new Vector2(0f, -1f), bothSides:true);
+                                              new Vector2(0f, -1f), makeExplicit:true);
                 } else {
                       YGuiUtility.SetNavigation(m_TopicButtons[i].gameObject, m_ButtonDone,
-                                                new Vector2(0f, -1f), bothSides:true);
+                                                new Vector2(0f, -1f), makeExplicit:true);
                 }
 
                 if( i > 0 ) {
                     YGuiUtility.SetNavigation(m_TopicButtons[i].gameObject, m_TopicButtons[i-1].gameObject,
-                                              new Vector2(0f, 1f), bothSides:true);
+                                              new Vector2(0f, 1f), makeExplicit:true);
                 }
             }
             YGuiUtility.SetNavigation(m_ButtonDone, m_TopicButtons[m_TopicButtons.Count-1].gameObject,
-                                      new Vector2(0f, 1f), bothSides:true);
+                                      new Vector2(0f, 1f), makeExplicit:true);
         }
 
         private YGUIPanelCodexTopicButton CreateTopicButton(int topicIdx) {

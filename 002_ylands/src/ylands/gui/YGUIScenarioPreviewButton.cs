@@ -215,11 +215,11 @@ namespace ylands.gui
         public void ShowAdvOptions()
         {
             if (m_ButtonType == EButtonType.GameList) {
-                SceneManager.m_PanelGameAdvOptions.Init(m_Game, Input.mousePosition, triggeredByEnter: true);
+                SceneManager.m_PanelGameAdvOptions.Init(m_Game, Input.mousePosition, isScreenPos: true);
             } else if (m_ButtonType == EButtonType.EditScenarioList) {
-                SceneManager.m_PanelGameAdvOptions.Init(m_Scenario, Input.mousePosition, triggeredByEnter: true);
+                SceneManager.m_PanelGameAdvOptions.Init(m_Scenario, Input.mousePosition, isScreenPos: true);
             } else {
-                SceneManager.m_PanelGameAdvOptions.Init(m_Scenario, Input.mousePosition, triggeredByEnter: true);
+                SceneManager.m_PanelGameAdvOptions.Init(m_Scenario, Input.mousePosition, isScreenPos: true);
             }
             g.PanelManager.ShowPanel(SceneManager.m_PanelGameAdvOptions);
         }
@@ -415,11 +415,11 @@ namespace ylands.gui
             // Built-in tiles never show the options hint, matching the right-click rule in Update.
             if (!m_IsBuiltIn) {
                 if (m_ButtonType == EButtonType.PlayGameScenarioList) {
-                    SceneManager.ScenarioSelectionPanel.OnEntrySelectedOrMouseOver(this, enable);
+                    ((CGUIPanelScenariosList)SceneManager.ScenarioSelectionPanel).OnEntrySelectedOrMouseOver(this, enable);
                 } else if (m_ButtonType == EButtonType.GameList) {
-                    SceneManager.GameSelectionPanel.OnEntrySelectedOrMouseOver(this, enable);
+                    ((CGUIPanelLifeModeYlandList)SceneManager.GameSelectionPanel).OnEntrySelectedOrMouseOver(this, enable);
                 } else {
-                    SceneManager.EditScenarioListPanel.OnEntrySelectedOrMouseOver(this, enable);
+                    ((CGUIPanelEditScenariosList)SceneManager.EditScenarioListPanel).OnEntrySelectedOrMouseOver(this, enable);
                 }
             }
         }

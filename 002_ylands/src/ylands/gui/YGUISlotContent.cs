@@ -1087,6 +1087,18 @@ namespace ylands.gui
 
         protected CachedSlotGo _activeCacheEntry;
 
+        /// <summary>
+        /// Control ids that OnExecute receives: a click passes its pointer id (-1 the left mouse
+        /// button, which a gamepad or Enter press stands for, -2 the right one).
+        /// </summary>
+        protected const int OnClickIndexEventIndicator = -1;
+        protected const int ActionIdAddContent = -1;
+        protected const int ActionIdRemoveContent = -2;
+        /// <summary>
+        /// A held primary activation, an id no pointer has.
+        /// </summary>
+        protected const int OnPrimaryActivationHoldIndexEventIndicator = -10;
+
         public enum EModelChangeAnimation { None, MoveIn, MoveOut }
 
         protected EModelChangeAnimation m_CurrentModelChangeAnim;

@@ -46,7 +46,7 @@ namespace ylands.gui
 			this.RefreshFavoriteSymbol();
 			// Any set Disabled bit tints the background magenta, so disabled entries stay visible
 			// but stand out.
-			if ((displayFlags & CatalogEntryDisplayFlags.Disabled) != CatalogEntryDisplayFlags.Normal)
+			if ((displayFlags & CatalogEntryDisplayFlags.Disabled) != 0)
 			{
 				this.m_SlotContentBcgImage.color = Color.magenta;
 			}

@@ -121,7 +121,7 @@ namespace ylands.gui
 			if(controlId == ActionIdAddContent)
 			{
 				// In Recipes mode, clicking a slot does not remove ingredients.
-				if(g.YCanvasGUI.PotMakingPanel.CurrMode == PotionMakingPanel.Mode.Recipes)
+				if(g.YCanvasGUI.PotMakingPanel.CurrMode == YGUIPotionMakingPanel.EMakingMode.CREATING_KNOWN)
 				{
 					return;
 				}

@@ -295,7 +295,7 @@ public static class YGUISlotContentInteractions
     private static bool ClearIngredient(YGUISlotContentIngredients first, YGUISlotContentInventoryPotIngredients second,
         bool onlyCheck)
     {
-        if (g.YCanvasGUI.PotMakingPanel.CurrMode != PotMakingPanel.MakingMode.DEFAULT)
+        if (g.YCanvasGUI.PotMakingPanel.CurrMode != YGUIPotionMakingPanel.EMakingMode.EXPERIMENT)
             return false;
 
         if (!onlyCheck)
@@ -308,7 +308,7 @@ public static class YGUISlotContentInteractions
     private static bool SetIngredient(YGUISlotContentInventoryPotIngredients first, YGUISlotContentIngredients second,
         bool onlyCheck)
     {
-        if (g.YCanvasGUI.PotMakingPanel.CurrMode != PotMakingPanel.MakingMode.DEFAULT)
+        if (g.YCanvasGUI.PotMakingPanel.CurrMode != YGUIPotionMakingPanel.EMakingMode.EXPERIMENT)
             return false;
 
 

@@ -20,7 +20,7 @@ namespace ylands.gui
 		private void Awake()
 		{
 			// Starts hidden only when this instance became the singleton.
-			if (SingletonInit(this, dontDestroyOnSceneLoad: true, clearOnSceneLoad: true)) {
+			if (SingletonInit(this, persistent: true)) {
 				gameObject.SetActive(false);
 			}
 		}
