@@ -10,4 +10,12 @@ public static class StringUtil
 	{
 		return string.IsNullOrEmpty(text) || text.Trim().Length == 0;
 	}
+
+	/// <summary>
+	/// True for one address of the form name@domain.tld, with no spaces around or inside it.
+	/// </summary>
+	public static bool IsEmailAddress(this string text)
+	{
+		return System.Text.RegularExpressions.Regex.IsMatch(text, @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+	}
 }

@@ -101,11 +101,11 @@ namespace ylands.gui
 
         void Awake()
         {
-            m_LastPinPosition = GameConfig.FindOrCreateVariable<Vector3>("general.lastYCreated.pinPosition", Vector3.zero, ConfigVariableFlags.SceneManagerSetting);
-            m_StoredLat = GameConfig.FindOrCreateVariable<float>("general.lastYCreated.latitude", DEFAULT_LOC_LAT, ConfigVariableFlags.SceneManagerSetting);
-            m_StoredLong = GameConfig.FindOrCreateVariable<float>("general.lastYCreated.longitude", DEFAULT_LOC_LONG, ConfigVariableFlags.SceneManagerSetting);
-            m_BiomeAreaID = GameConfig.FindOrCreateVariable<int>("general.lastYCreated.biomeAreaID", DEFAULT_LOC_AREA, ConfigVariableFlags.SceneManagerSetting);
-            m_YlandDate = GameConfig.FindOrCreateVariable<DateTime>("general.yCreating.datetime", CGUIPanelYlandCreator.DEFAULT_DATETIME, ConfigVariableFlags.SceneManagerSetting);
+            m_LastPinPosition = GameConfig.FindOrCreateVariable<Vector3>("general.lastYCreated.pinPosition", Vector3.zero, ConfigVariableFlags.SaveToUserConfig);
+            m_StoredLat = GameConfig.FindOrCreateVariable<float>("general.lastYCreated.latitude", DEFAULT_LOC_LAT, ConfigVariableFlags.SaveToUserConfig);
+            m_StoredLong = GameConfig.FindOrCreateVariable<float>("general.lastYCreated.longitude", DEFAULT_LOC_LONG, ConfigVariableFlags.SaveToUserConfig);
+            m_BiomeAreaID = GameConfig.FindOrCreateVariable<int>("general.lastYCreated.biomeAreaID", DEFAULT_LOC_AREA, ConfigVariableFlags.SaveToUserConfig);
+            m_YlandDate = GameConfig.FindOrCreateVariable<DateTime>("general.yCreating.datetime", CGUIPanelYlandCreator.DEFAULT_DATETIME, ConfigVariableFlags.SaveToUserConfig);
             // Casts the shared material's texture; the cast throws if that texture is not a
             // Texture2D. GetPixel in CheckBiome also needs the texture to be readable.
             m_BiomeMapTexture = (Texture2D)m_BiomeMapObj.GetComponent<MeshRenderer>().sharedMaterial.mainTexture;

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using ylands;
+using Base.GarleVex;
 
 namespace ylands.gui
 {

@@ -790,7 +790,7 @@ namespace ylands.gui
 			if (IsGeneratingMap)
 				return;
 
-			this.g.PanelManager.ShowPanel(this.m_GlobePanel);
+			g.PanelManager.ShowPanel(this.m_GlobePanel);
 
 			YGUICanvas.OnGUIElementClicked();
 		}
@@ -807,7 +807,7 @@ namespace ylands.gui
 
 		public void OnCreateYland()
 		{
-			if (m_InputName.text.IsNullOrWhitespaces())
+			if (StringUtil.IsNullOrWhitespaces(m_InputName.text))
 			{
 				m_WarningText.enabled = true;
 				m_WarningText.CrossFadeAlpha(1.0f, 0.0f, true);
@@ -878,7 +878,7 @@ namespace ylands.gui
 			{
 				// Resolved lazily from the current thread culture's short date pattern and cached
 				// for the panel's lifetime.
-				if (m_DateFormat.IsNullOrWhitespaces())
+				if (StringUtil.IsNullOrWhitespaces(m_DateFormat))
 					m_DateFormat = Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern;
 
 				return m_DateFormat;

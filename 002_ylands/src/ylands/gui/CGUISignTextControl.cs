@@ -66,8 +66,8 @@ namespace ylands.gui
             if (_bubble)
             {
                 _bubble.FadeOutAndHide();
-                _bubble = CSingleton<YGUITextBubbleManager>.Instance.GetBubbleToUse();
-                _bubble.ShowUntilFadeoutRequest(_text, transform.position + SignOffset);
+                _bubble = CSingleton<YGUITextBubbleManager>.Instance.GetBubbleToUse(null);
+                _bubble.ShowUntilFadeoutRequest(_text, transform.position + SignOffset, false);
             }
         }
 
@@ -107,8 +107,8 @@ namespace ylands.gui
                     if (!_bubble)
                     {
                         RefreshText();
-                        _bubble = CSingleton<YGUITextBubbleManager>.Instance.GetBubbleToUse();
-                        _bubble.ShowUntilFadeoutRequest(_text, transform.position + SignOffset);
+                        _bubble = CSingleton<YGUITextBubbleManager>.Instance.GetBubbleToUse(null);
+                        _bubble.ShowUntilFadeoutRequest(_text, transform.position + SignOffset, false);
                     }
                 }
                 else if (_bubble)

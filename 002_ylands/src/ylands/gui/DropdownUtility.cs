@@ -130,5 +130,35 @@ namespace ylands.gui
                 drop.captionText.text = drop.options[drop.value].text;
             }
         }
+
+        /// <summary>
+        /// Fills the dropdown with the quality levels from maxLevel down to the lowest (0), each
+        /// option carrying its level as payload.
+        /// </summary>
+        public static void InitializeDropdown(this Dropdown drop, int maxLevel)
+        {
+            drop.ClearOptions();
+            for (int level = maxLevel; level >= 0; level--)
+            {
+                drop.options.Add(CreateOption(LocalizeExt.LocalizeBase("gui.configMenu.GFXSettings.quality." + (GfxQualityPresetLevel)level), level));
+            }
+        }
+
+        /// <summary>
+        /// Selects the option that carries the level. A level that no option carries (-1 for
+        /// custom settings) leaves nothing selected and the caption empty.
+        /// </summary>
+        public static void SetDropdownValue(this Dropdown drop, int level)
+        {
+            int index = drop.FindOptionByPayload(level);
+            if (index < 0)
+            {
+                drop.ForceDirtyValue();
+                drop.captionText.text = string.Empty;
+                return;
+            }
+            drop.value = index;
+            drop.MatchCaptionTextToSelection();
+        }
     }
 }

@@ -435,7 +435,7 @@ namespace ylands.gui
                     for (int i = 0; i < 9; i++)
                     {
                         HotbarSlotData item = ylands.g.Player.GetHotbarSlot(i);
-                        if (item.Type == HotbarSlotContentType.NONE)
+                        if (item.Type == HotbarSlotContentType.EMPTY)
                         {
                             if (emptySlot < 0)
                             {

@@ -82,7 +82,7 @@ namespace ylands.gui
 
 			if(YGUISlotContent.s_ContentDragged != null)
 			{
-				YGUISlotContentInteractions.Evaluate(YGUISlotContent.s_ContentDragged, this);
+				YGUISlotContentInteractions.Evaluate(YGUISlotContent.s_ContentDragged, this, false);
 			}
 		}
 

@@ -92,7 +92,7 @@ namespace ylands.gui
 			if(!m_Content.IsEmpty)
 			{
 				// Dropping clears this hotbar index by setting it to empty slot data.
-				CmdHotbarSet.Fire(default(HotbarSlotData), IndexInHotbar);
+				CmdHotbarSet.Fire(default(HotbarSlotData), IndexInHotbar, false);
 			}
 		}
 
