@@ -87,6 +87,16 @@ public static class ListUtility
 		list.RemoveAt(list.Count - 1);
 	}
 
+	/// <summary>
+	/// Exchanges the items at the two indices.
+	/// </summary>
+	public static void Swap<T>(this List<T> list, int first, int second)
+	{
+		T item = list[first];
+		list[first] = list[second];
+		list[second] = item;
+	}
+
 	public static void SetCount<T>(List<T> list, int count) where T : struct
 	{
 		if(list.Capacity < count)
