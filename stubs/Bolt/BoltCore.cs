@@ -1,6 +1,7 @@
 // Stand-in for the middleware's core (BoltCore): runs the network for the launcher and BoltNetwork.
 // Within one process the host calls its own listeners directly; between processes connections,
-// stream data and global events travel as UDP datagrams (on this machine's loopback address).
+// stream data, global events, the server's entities with their states and control, and the
+// controller's commands travel as UDP datagrams (on this machine's loopback address).
 // Hosts answer LAN session queries on a port of this machine (BoltConfig.lanBroadcastPort).
 using System;
 using System.Collections.Generic;
@@ -14,7 +15,8 @@ using UnityEngine;
 public static class BoltCore
 {
     const byte MsgConnectRequest = 1, MsgAccept = 2, MsgRefuse = 3, MsgStream = 4, MsgDisconnect = 5,
-        MsgEvent = 6, MsgSessionQuery = 7, MsgSessionInfo = 8;
+        MsgEvent = 6, MsgSessionQuery = 7, MsgSessionInfo = 8, MsgKeepAlive = 9,
+        MsgEntityCreate = 10, MsgEntityState = 11, MsgEntityDestroy = 12, MsgEntityControl = 13, MsgCommand = 14;
     const int StreamPiece = 60000;
 
     static readonly List<GlobalEventListenerBase> s_Listeners = new List<GlobalEventListenerBase>();
@@ -24,6 +26,8 @@ public static class BoltCore
     static readonly Dictionary<UdpEndPoint, IProtocolToken> s_PendingRequests = new Dictionary<UdpEndPoint, IProtocolToken>();
     static readonly Dictionary<string, List<byte[]>> s_Incoming = new Dictionary<string, List<byte[]>>();
     static readonly Dictionary<Guid, UdpSession> s_Sessions = new Dictionary<Guid, UdpSession>();
+    static readonly Dictionary<ulong, BoltEntity> s_Proxies = new Dictionary<ulong, BoltEntity>();
+    static readonly Dictionary<string, GameObject> s_PrefabsByName = new Dictionary<string, GameObject>();
     static readonly byte[] s_Receive = new byte[65536];
 
     static BoltNetworkModes s_Mode;
@@ -38,6 +42,9 @@ public static class BoltCore
     static float s_NextLanQuery;
     static UdpEndPoint s_ConnectingTo;
     static IProtocolToken s_ConnectToken;
+    static bool s_Connecting;
+    static uint s_ConnectStarted;
+    static uint s_NextKeepAlive;
 
     public static UdpPlatform Platform;
     public static bool isRunning { get; private set; }
@@ -69,12 +76,12 @@ public static class BoltCore
         s_Sessions.Clear();
         CallGameStatic("BoltInternal.BoltNetworkInternal_User", "EnvironmentSetup");
 
+        isRunning = true;
         s_Control = new GameObject("BoltControl");
         UnityEngine.Object.DontDestroyOnLoad(s_Control);
         s_Control.AddComponent<BoltPoll>();
         foreach (Type type in GlobalBehaviourTypes(mode))
             s_Control.AddComponent(type);
-        isRunning = true;
 
         if (!singlePlayer)
         {
@@ -114,8 +121,12 @@ public static class BoltCore
         s_Socket = s_LanSocket = null;
         s_PendingRequests.Clear();
         s_Incoming.Clear();
+        s_Proxies.Clear();
+        s_Connecting = false;
         isRunning = false;
         isSinglePlayer = false;
+        // The global behaviours go with the middleware's object; they hear nothing more.
+        s_Listeners.RemoveAll(l => l == null || l.gameObject == s_Control);
         UnityEngine.Object.Destroy(s_Control);
         s_Control = null;
         CallGameStatic("BoltInternal.BoltNetworkInternal_User", "EnvironmentReset");
@@ -208,16 +219,26 @@ public static class BoltCore
 
     // ---- entities ----
 
+    /// <summary>The prefab of an id is the resource named as the id's field of BoltPrefabs.</summary>
     internal static BoltEntity Instantiate(PrefabId prefabId, IProtocolToken token, Vector3 position, Quaternion rotation)
     {
         string name = PrefabName(prefabId);
         GameObject prefab = Resources.Load<GameObject>(name);
-        GameObject go = prefab != null
-            ? (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation)
-            : new GameObject(name);
-        go.transform.position = position;
-        go.transform.rotation = rotation;
-        return Attach(go, prefabId, token);
+        if (prefab == null)
+            throw new BoltException("No prefab {0} for {1}", name, prefabId);
+        BoltEntity entity = Attach((GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation), prefabId, token);
+        entity.m_Entity.PrefabName = name;
+        return entity;
+    }
+
+    internal static BoltEntity Instantiate(GameObject prefab, IProtocolToken token, Vector3 position, Quaternion rotation)
+    {
+        BoltEntity prefabEntity = prefab.GetComponent<BoltEntity>();
+        PrefabId prefabId = prefabEntity != null && prefabEntity.m_Entity != null ? prefabEntity.m_Entity.PrefabId : default(PrefabId);
+        s_PrefabsByName[prefab.name] = prefab;
+        BoltEntity entity = Attach((GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation), prefabId, token);
+        entity.m_Entity.PrefabName = prefab.name;
+        return entity;
     }
 
     static string PrefabName(PrefabId prefabId)
@@ -231,18 +252,23 @@ public static class BoltCore
                     return field.Name;
             }
         }
-        return "BoltEntity" + prefabId.Value;
+        return prefabId.ToString();
     }
 
     internal static BoltEntity Attach(GameObject go, PrefabId prefabId, IProtocolToken token)
+    {
+        return Attach(go, prefabId, token, new NetworkId(++s_NextNetworkId), true);
+    }
+
+    static BoltEntity Attach(GameObject go, PrefabId prefabId, IProtocolToken token, NetworkId networkId, bool owner)
     {
         BoltEntity entity = go.GetComponent<BoltEntity>() ?? go.AddComponent<BoltEntity>();
         Bolt.Entity e = new Bolt.Entity
         {
             UnityObject = entity,
-            NetworkId = new NetworkId(++s_NextNetworkId),
+            NetworkId = networkId,
             PrefabId = prefabId,
-            IsOwner = true,
+            IsOwner = owner,
             AttachToken = token,
         };
         foreach (EntityEventListenerBase listener in EntityListeners(entity))
@@ -269,9 +295,16 @@ public static class BoltCore
             return;
         if (entity.m_Entity.HasControl)
             ReleaseControl(entity, null);
+        foreach (BoltConnection connection in entity.m_Entity.SentTo)
+        {
+            UdpPacket packet = Begin(MsgEntityDestroy);
+            packet.WriteULong(entity.m_Entity.NetworkId.Packed);
+            SendTo(connection.RemoteEndPoint, packet);
+        }
         ForEachEntityListener(entity, l => l.Detached());
         ForEachGlobalListener(l => l.EntityDetached(entity));
         s_Entities.Remove(entity);
+        s_Proxies.Remove(entity.m_Entity.NetworkId.Packed);
         entity.m_Entity = null;
     }
 
@@ -313,15 +346,157 @@ public static class BoltCore
             return;
         if (e.HasControl)
             ReleaseControl(entity, null);
+        if (e.Controller != null && e.Controller != connection)
+            SendControl(e, e.Controller, false);
         e.Controller = connection;
         e.ControlToken = token;
+        if (connection != null && e.SentTo.Contains(connection))
+            SendControl(e, connection, true);
     }
 
     internal static void RevokeControl(BoltEntity entity, IProtocolToken token)
     {
         Bolt.Entity e = entity.m_Entity;
-        if (e != null)
-            e.Controller = null;
+        if (e == null)
+            return;
+        if (e.Controller != null)
+            SendControl(e, e.Controller, false);
+        e.Controller = null;
+    }
+
+    static void SendControl(Bolt.Entity e, BoltConnection connection, bool gained)
+    {
+        if (s_Socket == null || connection.IsDisconnected)
+            return;
+        UdpPacket packet = Begin(MsgEntityControl);
+        packet.WriteULong(e.NetworkId.Packed);
+        packet.WriteBool(gained);
+        SendTo(connection.RemoteEndPoint, packet);
+    }
+
+    /// <summary>
+    /// The server sends each entity it owns to every connection that may receive entities, then
+    /// its state every third frame; a controller sends the commands it queued.
+    /// </summary>
+    static void Replicate(BoltEntity entity)
+    {
+        Bolt.Entity e = entity.m_Entity;
+        if (s_Socket == null)
+            return;
+        if (e.IsOwner && isServer)
+        {
+            foreach (BoltConnection connection in s_Connections)
+            {
+                if (!connection.m_CanReceiveEntities)
+                    continue;
+                if (e.SentTo.Add(connection))
+                {
+                    UdpPacket create = Begin(MsgEntityCreate);
+                    create.WriteULong(e.NetworkId.Packed);
+                    create.WriteInt(e.PrefabId.Value);
+                    create.WriteString(e.PrefabName ?? entity.name);
+                    create.WriteVector3(entity.transform.position);
+                    create.WriteQuaternion(entity.transform.rotation);
+                    Factory.WriteToken(create, e.AttachToken);
+                    create.WriteBool(e.Controller == connection);
+                    SendTo(connection.RemoteEndPoint, create);
+                }
+                if (e.State != null && Frame % 3 == 0)
+                {
+                    UdpPacket state = Begin(MsgEntityState);
+                    state.WriteULong(e.NetworkId.Packed);
+                    e.State.WriteAll(state);
+                    SendTo(connection.RemoteEndPoint, state);
+                }
+            }
+        }
+    }
+
+    static void SendCommand(Bolt.Entity e, Command command)
+    {
+        if (s_Socket == null || Server == null)
+            return;
+        UdpPacket packet = Begin(MsgCommand);
+        packet.WriteULong(e.NetworkId.Packed);
+        packet.WriteByteArray(FactoryOf(command).TypeKey.Guid.ToByteArray());
+        command.WriteAll(packet);
+        SendTo(Server.RemoteEndPoint, packet);
+    }
+
+    static void ReceiveEntity(BoltConnection connection, byte kind, UdpPacket packet)
+    {
+        ulong id = packet.ReadULong();
+        BoltEntity entity;
+        s_Proxies.TryGetValue(id, out entity);
+        switch (kind)
+        {
+            case MsgEntityCreate:
+            {
+                if (entity != null || connection != Server)
+                    return;
+                PrefabId prefabId = new PrefabId(packet.ReadInt());
+                string name = packet.ReadString();
+                Vector3 position = packet.ReadVector3();
+                Quaternion rotation = packet.ReadQuaternion();
+                IProtocolToken token = Factory.ReadToken(packet);
+                bool control = packet.ReadBool();
+                GameObject prefab;
+                if (!s_PrefabsByName.TryGetValue(name, out prefab))
+                    prefab = Resources.Load<GameObject>(name);
+                GameObject go = prefab != null ? (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation) : new GameObject(name);
+                go.transform.position = position;
+                go.transform.rotation = rotation;
+                entity = Attach(go, prefabId, token, new NetworkId(id), false);
+                entity.m_Entity.Source = connection;
+                entity.m_Entity.PrefabName = name;
+                s_Proxies[id] = entity;
+                BoltEntity received = entity;
+                ForEachGlobalListener(l => l.EntityReceived(received));
+                if (control)
+                    GainControl(entity);
+                break;
+            }
+            case MsgEntityState:
+                if (entity != null && entity.m_Entity.State != null)
+                {
+                    entity.m_Entity.State.ReadAll(packet);
+                    entity.m_Entity.State.PushMecanim();
+                }
+                break;
+            case MsgEntityDestroy:
+                if (entity != null)
+                    Destroy(entity);
+                break;
+            case MsgEntityControl:
+                if (entity == null)
+                    return;
+                if (packet.ReadBool())
+                    GainControl(entity);
+                else
+                    ReleaseControl(entity, null);
+                break;
+            case MsgCommand:
+            {
+                BoltEntity owned = s_Entities.Find(x => x.m_Entity != null && x.m_Entity.NetworkId.Packed == id);
+                if (owned == null || owned.m_Entity.Controller != connection)
+                    return;
+                Command command = Factory.NewCommand(new UniqueId(new Guid(packet.ReadByteArray(16))));
+                command.ReadAll(packet);
+                command.ServerFrame = Frame;
+                owned.m_Entity.CommandQueue.Add(command);
+                break;
+            }
+        }
+    }
+
+    static void GainControl(BoltEntity entity)
+    {
+        Bolt.Entity e = entity.m_Entity;
+        if (e.HasControl)
+            return;
+        e.HasControl = true;
+        ForEachEntityListener(entity, l => l.ControlGained());
+        ForEachGlobalListener(l => l.ControlOfEntityGained(entity));
     }
 
     // ---- frames ----
@@ -335,6 +510,7 @@ public static class BoltCore
         if (Platform != null)
             Platform.NetworkLoopUpdate();
         Receive(s_Socket);
+        UpdateTimeouts();
         UpdateLan();
         foreach (BoltEntity entity in s_Entities.ToArray())
         {
@@ -347,6 +523,7 @@ public static class BoltCore
                 ForEachEntityListener(entity, l => l.SimulateOwner());
             if (e.HasControl)
                 ForEachEntityListener(entity, l => l.SimulateController());
+            Replicate(entity);
             if (e.CommandQueue.Count == 0)
                 continue;
             Command[] commands = e.CommandQueue.ToArray();
@@ -354,6 +531,8 @@ public static class BoltCore
             foreach (Command command in commands)
             {
                 ForEachEntityListener(entity, l => l.ExecuteCommand(command, false));
+                if (!e.IsOwner)
+                    SendCommand(e, command);
                 command.MarkExecuted();
                 IFactory factory = Factory.GetFactory(command.Meta.TypeId);
                 command.Reset();
@@ -376,6 +555,8 @@ public static class BoltCore
             return;
         s_ConnectingTo = endpoint;
         s_ConnectToken = token;
+        s_Connecting = true;
+        s_ConnectStarted = Now;
         UdpPacket packet = Begin(MsgConnectRequest);
         Factory.WriteToken(packet, token);
         SendTo(endpoint, packet);
@@ -388,7 +569,7 @@ public static class BoltCore
         if (!s_PendingRequests.TryGetValue(endpoint, out connectToken))
             return;
         s_PendingRequests.Remove(endpoint);
-        BoltConnection connection = new BoltConnection(s_Socket, endpoint, ++s_NextConnectionId) { ConnectToken = connectToken, AcceptToken = token };
+        BoltConnection connection = new BoltConnection(s_Socket, endpoint, ++s_NextConnectionId) { ConnectToken = connectToken, AcceptToken = token, m_LastReceived = Now };
         s_Connections.Add(connection);
         UdpPacket packet = Begin(MsgAccept);
         Factory.WriteToken(packet, token);
@@ -422,8 +603,13 @@ public static class BoltCore
             Server = null;
         foreach (BoltEntity entity in s_Entities.ToArray())
         {
-            if (entity.m_Entity != null && entity.m_Entity.Controller == connection)
+            if (entity.m_Entity == null)
+                continue;
+            entity.m_Entity.SentTo.Remove(connection);
+            if (entity.m_Entity.Controller == connection)
                 entity.m_Entity.Controller = null;
+            if (entity.m_Entity.Source == connection)
+                Destroy(entity);
         }
         ForEachGlobalListener(l => l.Disconnected(connection));
     }
@@ -546,6 +732,42 @@ public static class BoltCore
         }
     }
 
+    // ---- time-outs ----
+
+    static uint Now { get { return (Platform ?? s_Clock).GetPrecisionTime(); } }
+    static readonly UdpPlatform s_Clock = new DotNetPlatform();
+
+    /// <summary>
+    /// Connections say they are alive each second; one not heard from within the connection
+    /// time-out is disconnected, and a connect attempt not answered within it fails.
+    /// </summary>
+    static void UpdateTimeouts()
+    {
+        if (s_Socket == null)
+            return;
+        uint now = Now;
+        if (s_Connecting && now - s_ConnectStarted > s_Config.connectionTimeout)
+        {
+            s_Connecting = false;
+            UdpEndPoint endpoint = s_ConnectingTo;
+            IProtocolToken token = s_ConnectToken;
+            ForEachGlobalListener(l => l.ConnectFailed(endpoint, token));
+        }
+        List<BoltConnection> all = new List<BoltConnection>(s_Connections);
+        if (Server != null)
+            all.Add(Server);
+        bool keepAlive = now >= s_NextKeepAlive;
+        if (keepAlive)
+            s_NextKeepAlive = now + 1000;
+        foreach (BoltConnection connection in all)
+        {
+            if (now - connection.m_LastReceived > s_Config.connectionTimeout)
+                Disconnect(connection, null, false);
+            else if (keepAlive)
+                SendTo(connection.RemoteEndPoint, Begin(MsgKeepAlive));
+        }
+    }
+
     // ---- datagrams ----
 
     static UdpPacket Begin(byte kind)
@@ -586,6 +808,8 @@ public static class BoltCore
     {
         byte kind = packet.ReadByte();
         BoltConnection connection = FindConnection(from);
+        if (connection != null)
+            connection.m_LastReceived = Now;
         switch (kind)
         {
             case MsgConnectRequest:
@@ -604,7 +828,8 @@ public static class BoltCore
             {
                 if (!isClient || Server != null || from != s_ConnectingTo)
                     return;
-                Server = new BoltConnection(s_Socket, from, ++s_NextConnectionId) { ConnectToken = s_ConnectToken, AcceptToken = Factory.ReadToken(packet) };
+                s_Connecting = false;
+                Server = new BoltConnection(s_Socket, from, ++s_NextConnectionId) { ConnectToken = s_ConnectToken, AcceptToken = Factory.ReadToken(packet), m_LastReceived = Now };
                 ForEachGlobalListener(l => l.Connected(Server));
                 break;
             }
@@ -612,6 +837,7 @@ public static class BoltCore
             {
                 if (!isClient || from != s_ConnectingTo)
                     return;
+                s_Connecting = false;
                 IProtocolToken token = Factory.ReadToken(packet);
                 ForEachGlobalListener(l => l.ConnectRefused(from, token));
                 break;
@@ -663,6 +889,14 @@ public static class BoltCore
                 }
                 break;
             }
+            case MsgEntityCreate:
+            case MsgEntityState:
+            case MsgEntityDestroy:
+            case MsgEntityControl:
+            case MsgCommand:
+                if (connection != null)
+                    ReceiveEntity(connection, kind, packet);
+                break;
             case MsgSessionQuery:
             {
                 if (!isServer || !LanBroadcast || s_HostName == null)
