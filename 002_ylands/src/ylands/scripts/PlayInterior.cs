@@ -64,29 +64,23 @@ public struct OBB
             Vector3.Cross(obb1.up, obb2.up).normalized,
         };
         var pos = obb1.pos - obb2.pos;
-        // Two half-diagonals per box, with forward added and subtracted, are projected on each
-        // axis.
-        var hr1 = 0.5f * (obb1.right * obb1.size.x + obb1.up * obb1.size.y + obb1.forward * obb1.size.z);
-        var hr2 = 0.5f * (obb1.right * obb1.size.x + obb1.up * obb1.size.y - obb1.forward * obb1.size.z);
-        var hr3 = 0.5f * (obb2.right * obb2.size.x + obb2.up * obb2.size.y + obb2.forward * obb2.size.z);
-        var hr4 = 0.5f * (obb2.right * obb2.size.x + obb2.up * obb2.size.y - obb2.forward * obb2.size.z);
 
         float len;
-        var half1 = new float[2];
-        var half2 = new float[2];
 
         for (uint i = 0; i < 15; i++)
         {
             if (test[i] == Vector3.zero) continue;
             len = Mathf.Abs(Vector3.Dot(pos, test[i]));
-            half1[0] = Mathf.Abs(Vector3.Dot(hr1, test[i]));
-            half1[1] = Mathf.Abs(Vector3.Dot(hr2, test[i]));
-            half2[0] = Mathf.Abs(Vector3.Dot(hr3, test[i]));
-            half2[1] = Mathf.Abs(Vector3.Dot(hr4, test[i]));
-            if (len > half1[0] + half2[0] || len > half1[1] + half2[1]) return false;
+            // Each box's half size projected on the axis, summed over its three edges.
+            if (len > HalfProjection(obb1, test[i]) + HalfProjection(obb2, test[i])) return false;
         }
 
         return true;
+    }
+
+    static float HalfProjection(OBB obb, Vector3 axis)
+    {
+        return 0.5f * (Mathf.Abs(Vector3.Dot(obb.right, axis)) * obb.size.x + Mathf.Abs(Vector3.Dot(obb.up, axis)) * obb.size.y + Mathf.Abs(Vector3.Dot(obb.forward, axis)) * obb.size.z);
     }
 }
 
