@@ -30,7 +30,6 @@ namespace UnityEngine
             Encapsulate(bounds.center + bounds.extents);
         }
         public void Expand(float amount) { m_Extents += new Vector3(amount, amount, amount) * 0.5f; }
-        public void Expand(Vector3 amount) { m_Extents += amount * 0.5f; }
 
         public bool Contains(Vector3 point)
         {

@@ -33,16 +33,5 @@ namespace UnityEngine
             for (int i = 0; i < 32; i++) if (s_Names[i] == layerName) return i;
             return -1;
         }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer != -1) mask |= 1 << layer;
-            }
-            return mask;
-        }
     }
 }

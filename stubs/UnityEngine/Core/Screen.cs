@@ -16,12 +16,6 @@ namespace UnityEngine
             s_Current = new Resolution { width = width, height = height, refreshRate = s_Current.refreshRate };
             fullScreen = fullscreen;
         }
-
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreen);
-            s_Current.refreshRate = preferredRefreshRate;
-        }
     }
 
     public struct Resolution

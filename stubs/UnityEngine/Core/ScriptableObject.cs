@@ -7,16 +7,6 @@ namespace UnityEngine
     {
         public ScriptableObject() { EngineLoop.Register(this); }
 
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type t = asm.GetType(className);
-                if (t != null) return CreateInstance(t);
-            }
-            return null;
-        }
-
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
@@ -24,7 +14,5 @@ namespace UnityEngine
             EngineLoop.Send(so, "OnEnable");
             return so;
         }
-
-        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
     }
 }

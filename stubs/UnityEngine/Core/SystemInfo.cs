@@ -26,9 +26,6 @@ namespace UnityEngine
 
     public enum DeviceType
     {
-        Unknown = 0,
-        Handheld = 1,
-        Console = 2,
         Desktop = 3
     }
 }
@@ -38,13 +35,6 @@ namespace UnityEngine.Rendering
     // Used by SystemInfo.graphicsDeviceType only; the stand-in has the null device.
     public enum GraphicsDeviceType
     {
-        OpenGL2 = 0,
-        Direct3D9 = 1,
-        Direct3D11 = 2,
-        Null = 4,
-        OpenGLCore = 17,
-        Direct3D12 = 18,
-        Vulkan = 21,
-        Metal = 16
+        Null = 4
     }
 }
