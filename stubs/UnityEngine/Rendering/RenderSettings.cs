@@ -1,8 +1,6 @@
 // Stand-in for the engine (UnityEngine.RenderSettings): the scene's fog and ambient values, kept.
 namespace UnityEngine
 {
-    public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
-
     public sealed class RenderSettings : Object
     {
         public static bool fog { get; set; }
