@@ -60,8 +60,6 @@ namespace UnityEngine
                 m_Pixels[y * width + x] = color;
         }
 
-        public Color[] GetPixels() { return (Color[])m_Pixels.Clone(); }
-
         public void SetPixels(Color[] colors) { Array.Copy(colors, m_Pixels, Math.Min(colors.Length, m_Pixels.Length)); }
 
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
