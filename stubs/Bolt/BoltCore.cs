@@ -16,14 +16,14 @@ public static class BoltCore
 {
     const byte MsgConnectRequest = 1, MsgAccept = 2, MsgRefuse = 3, MsgStream = 4, MsgDisconnect = 5,
         MsgEvent = 6, MsgSessionQuery = 7, MsgSessionInfo = 8, MsgKeepAlive = 9,
-        MsgEntityCreate = 10, MsgEntityState = 11, MsgEntityDestroy = 12, MsgEntityControl = 13, MsgCommand = 14;
+        MsgEntityCreate = 10, MsgEntityState = 11, MsgEntityDestroy = 12, MsgEntityControl = 13, MsgCommand = 14, MsgKeepAliveAnswer = 15;
     const int StreamPiece = 60000;
 
     static readonly List<GlobalEventListenerBase> s_Listeners = new List<GlobalEventListenerBase>();
     static readonly List<BoltConnection> s_Connections = new List<BoltConnection>();
     static readonly List<BoltEntity> s_Entities = new List<BoltEntity>();
     static readonly List<string> s_Channels = new List<string>();
-    static readonly Dictionary<UdpEndPoint, IProtocolToken> s_PendingRequests = new Dictionary<UdpEndPoint, IProtocolToken>();
+    static readonly HashSet<UdpEndPoint> s_PendingRequests = new HashSet<UdpEndPoint>();
     static readonly Dictionary<string, List<byte[]>> s_Incoming = new Dictionary<string, List<byte[]>>();
     static readonly Dictionary<Guid, UdpSession> s_Sessions = new Dictionary<Guid, UdpSession>();
     static readonly Dictionary<ulong, BoltEntity> s_Proxies = new Dictionary<ulong, BoltEntity>();
@@ -37,7 +37,6 @@ public static class BoltCore
     static GameObject s_Control;
     static string s_HostName;
     static Guid s_SessionId;
-    static uint s_NextConnectionId;
     static ulong s_NextNetworkId;
     static float s_NextLanQuery;
     static UdpEndPoint s_ConnectingTo;
@@ -55,13 +54,10 @@ public static class BoltCore
     internal static BoltConnection Server { get; private set; }
     internal static bool CanReceiveEntities = true;
     internal static bool LanBroadcast;
-    internal static IEnumerable<BoltConnection> Connections { get { return s_Connections; } }
-    internal static IEnumerable<BoltEntity> Entities { get { return s_Entities; } }
-    internal static UdpEndPoint LocalEndPoint { get { return s_Socket != null ? s_Socket.EndPoint : default(UdpEndPoint); } }
 
     // ---- start and stop ----
 
-    internal static void Start(BoltNetworkModes mode, bool singlePlayer, UdpEndPoint endpoint, BoltConfig config, string scene)
+    internal static void Start(BoltNetworkModes mode, bool singlePlayer, UdpEndPoint endpoint, BoltConfig config)
     {
         if (isRunning)
             Shutdown();
@@ -257,10 +253,10 @@ public static class BoltCore
 
     internal static BoltEntity Attach(GameObject go, PrefabId prefabId, IProtocolToken token)
     {
-        return Attach(go, prefabId, token, new NetworkId(++s_NextNetworkId), true);
+        return Attach(go, prefabId, token, ++s_NextNetworkId, true);
     }
 
-    static BoltEntity Attach(GameObject go, PrefabId prefabId, IProtocolToken token, NetworkId networkId, bool owner)
+    static BoltEntity Attach(GameObject go, PrefabId prefabId, IProtocolToken token, ulong networkId, bool owner)
     {
         BoltEntity entity = go.GetComponent<BoltEntity>() ?? go.AddComponent<BoltEntity>();
         Bolt.Entity e = new Bolt.Entity
@@ -277,7 +273,6 @@ public static class BoltCore
             if (factory != null)
             {
                 e.State = Factory.NewState(factory);
-                e.State.EntityObject = entity;
                 break;
             }
         }
@@ -294,17 +289,17 @@ public static class BoltCore
         if (entity == null || entity.m_Entity == null)
             return;
         if (entity.m_Entity.HasControl)
-            ReleaseControl(entity, null);
+            ReleaseControl(entity);
         foreach (BoltConnection connection in entity.m_Entity.SentTo)
         {
             UdpPacket packet = Begin(MsgEntityDestroy);
-            packet.WriteULong(entity.m_Entity.NetworkId.Packed);
+            packet.WriteULong(entity.m_Entity.NetworkId);
             SendTo(connection.RemoteEndPoint, packet);
         }
         ForEachEntityListener(entity, l => l.Detached());
         ForEachGlobalListener(l => l.EntityDetached(entity));
         s_Entities.Remove(entity);
-        s_Proxies.Remove(entity.m_Entity.NetworkId.Packed);
+        s_Proxies.Remove(entity.m_Entity.NetworkId);
         entity.m_Entity = null;
     }
 
@@ -316,19 +311,18 @@ public static class BoltCore
         UnityEngine.Object.Destroy(entity.gameObject);
     }
 
-    internal static void TakeControl(BoltEntity entity, IProtocolToken token)
+    internal static void TakeControl(BoltEntity entity)
     {
         Bolt.Entity e = entity.m_Entity;
         if (e == null || !e.IsOwner || e.HasControl)
             return;
         e.Controller = null;
         e.HasControl = true;
-        e.ControlToken = token;
         ForEachEntityListener(entity, l => l.ControlGained());
         ForEachGlobalListener(l => l.ControlOfEntityGained(entity));
     }
 
-    internal static void ReleaseControl(BoltEntity entity, IProtocolToken token)
+    internal static void ReleaseControl(BoltEntity entity)
     {
         Bolt.Entity e = entity.m_Entity;
         if (e == null || !e.HasControl)
@@ -339,22 +333,21 @@ public static class BoltCore
         ForEachGlobalListener(l => l.ControlOfEntityLost(entity));
     }
 
-    internal static void AssignControl(BoltEntity entity, BoltConnection connection, IProtocolToken token)
+    internal static void AssignControl(BoltEntity entity, BoltConnection connection)
     {
         Bolt.Entity e = entity.m_Entity;
         if (e == null || !e.IsOwner)
             return;
         if (e.HasControl)
-            ReleaseControl(entity, null);
+            ReleaseControl(entity);
         if (e.Controller != null && e.Controller != connection)
             SendControl(e, e.Controller, false);
         e.Controller = connection;
-        e.ControlToken = token;
         if (connection != null && e.SentTo.Contains(connection))
             SendControl(e, connection, true);
     }
 
-    internal static void RevokeControl(BoltEntity entity, IProtocolToken token)
+    internal static void RevokeControl(BoltEntity entity)
     {
         Bolt.Entity e = entity.m_Entity;
         if (e == null)
@@ -366,10 +359,10 @@ public static class BoltCore
 
     static void SendControl(Bolt.Entity e, BoltConnection connection, bool gained)
     {
-        if (s_Socket == null || connection.IsDisconnected)
+        if (s_Socket == null || connection.m_Disconnected)
             return;
         UdpPacket packet = Begin(MsgEntityControl);
-        packet.WriteULong(e.NetworkId.Packed);
+        packet.WriteULong(e.NetworkId);
         packet.WriteBool(gained);
         SendTo(connection.RemoteEndPoint, packet);
     }
@@ -392,7 +385,7 @@ public static class BoltCore
                 if (e.SentTo.Add(connection))
                 {
                     UdpPacket create = Begin(MsgEntityCreate);
-                    create.WriteULong(e.NetworkId.Packed);
+                    create.WriteULong(e.NetworkId);
                     create.WriteInt(e.PrefabId.Value);
                     create.WriteString(e.PrefabName ?? entity.name);
                     create.WriteVector3(entity.transform.position);
@@ -404,7 +397,7 @@ public static class BoltCore
                 if (e.State != null && Frame % 3 == 0)
                 {
                     UdpPacket state = Begin(MsgEntityState);
-                    state.WriteULong(e.NetworkId.Packed);
+                    state.WriteULong(e.NetworkId);
                     e.State.WriteAll(state);
                     SendTo(connection.RemoteEndPoint, state);
                 }
@@ -417,8 +410,8 @@ public static class BoltCore
         if (s_Socket == null || Server == null)
             return;
         UdpPacket packet = Begin(MsgCommand);
-        packet.WriteULong(e.NetworkId.Packed);
-        packet.WriteByteArray(FactoryOf(command).TypeKey.Guid.ToByteArray());
+        packet.WriteULong(e.NetworkId);
+        WriteGuid(packet, FactoryOf(command).TypeKey.Guid);
         command.WriteAll(packet);
         SendTo(Server.RemoteEndPoint, packet);
     }
@@ -446,7 +439,7 @@ public static class BoltCore
                 GameObject go = prefab != null ? (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation) : new GameObject(name);
                 go.transform.position = position;
                 go.transform.rotation = rotation;
-                entity = Attach(go, prefabId, token, new NetworkId(id), false);
+                entity = Attach(go, prefabId, token, id, false);
                 entity.m_Entity.Source = connection;
                 entity.m_Entity.PrefabName = name;
                 s_Proxies[id] = entity;
@@ -473,14 +466,14 @@ public static class BoltCore
                 if (packet.ReadBool())
                     GainControl(entity);
                 else
-                    ReleaseControl(entity, null);
+                    ReleaseControl(entity);
                 break;
             case MsgCommand:
             {
-                BoltEntity owned = s_Entities.Find(x => x.m_Entity != null && x.m_Entity.NetworkId.Packed == id);
+                BoltEntity owned = s_Entities.Find(x => x.m_Entity != null && x.m_Entity.NetworkId == id);
                 if (owned == null || owned.m_Entity.Controller != connection)
                     return;
-                Command command = Factory.NewCommand(new UniqueId(new Guid(packet.ReadByteArray(16))));
+                Command command = Factory.NewCommand(new UniqueId(ReadGuid(packet)));
                 command.ReadAll(packet);
                 command.ServerFrame = Frame;
                 owned.m_Entity.CommandQueue.Add(command);
@@ -544,11 +537,6 @@ public static class BoltCore
 
     // ---- connections ----
 
-    internal static void Connect(UdpSession session, IProtocolToken token)
-    {
-        Connect(session.LanEndPoint, token);
-    }
-
     internal static void Connect(UdpEndPoint endpoint, IProtocolToken token)
     {
         if (s_Socket == null)
@@ -565,11 +553,9 @@ public static class BoltCore
 
     internal static void Accept(UdpEndPoint endpoint, IProtocolToken token)
     {
-        IProtocolToken connectToken;
-        if (!s_PendingRequests.TryGetValue(endpoint, out connectToken))
+        if (!s_PendingRequests.Remove(endpoint))
             return;
-        s_PendingRequests.Remove(endpoint);
-        BoltConnection connection = new BoltConnection(s_Socket, endpoint, ++s_NextConnectionId) { ConnectToken = connectToken, AcceptToken = token, m_LastReceived = Now };
+        BoltConnection connection = new BoltConnection(endpoint) { m_LastReceived = Now };
         s_Connections.Add(connection);
         UdpPacket packet = Begin(MsgAccept);
         Factory.WriteToken(packet, token);
@@ -587,7 +573,7 @@ public static class BoltCore
 
     internal static void Disconnect(BoltConnection connection, IProtocolToken token, bool tellPeer)
     {
-        if (connection.IsDisconnected)
+        if (connection.m_Disconnected)
             return;
         if (tellPeer && s_Socket != null)
         {
@@ -595,7 +581,7 @@ public static class BoltCore
             Factory.WriteToken(packet, token);
             SendTo(connection.RemoteEndPoint, packet);
         }
-        connection.IsDisconnected = true;
+        connection.m_Disconnected = true;
         if (!tellPeer)
             connection.DisconnectToken = token;
         s_Connections.Remove(connection);
@@ -623,7 +609,7 @@ public static class BoltCore
     /// <summary>Sends a block of bytes on a channel, in pieces that fit a datagram.</summary>
     internal static void SendStream(BoltConnection connection, UdpChannelName channel, byte[] data)
     {
-        if (connection == null || connection.IsDisconnected || s_Socket == null)
+        if (connection == null || connection.m_Disconnected || s_Socket == null)
             return;
         int offset = 0;
         do
@@ -679,10 +665,10 @@ public static class BoltCore
         {
             foreach (BoltConnection connection in to)
             {
-                if (connection == null || connection.IsDisconnected)
+                if (connection == null || connection.m_Disconnected)
                     continue;
                 UdpPacket packet = Begin(MsgEvent);
-                packet.WriteByteArray(((IFactory)FactoryOf(evnt)).TypeKey.Guid.ToByteArray());
+                WriteGuid(packet, ((IFactory)FactoryOf(evnt)).TypeKey.Guid);
                 packet.WriteByte(evnt.Targets);
                 evnt.WriteAll(packet);
                 SendTo(connection.RemoteEndPoint, packet);
@@ -764,7 +750,11 @@ public static class BoltCore
             if (now - connection.m_LastReceived > s_Config.connectionTimeout)
                 Disconnect(connection, null, false);
             else if (keepAlive)
-                SendTo(connection.RemoteEndPoint, Begin(MsgKeepAlive));
+            {
+                UdpPacket ping = Begin(MsgKeepAlive);
+                ping.WriteUInt(now);
+                SendTo(connection.RemoteEndPoint, ping);
+            }
         }
     }
 
@@ -776,6 +766,14 @@ public static class BoltCore
         packet.WriteByte(kind);
         return packet;
     }
+
+    static void WriteGuid(UdpPacket packet, Guid guid)
+    {
+        byte[] bytes = guid.ToByteArray();
+        packet.WriteByteArray(bytes, 0, bytes.Length);
+    }
+
+    static Guid ReadGuid(UdpPacket packet) { return new Guid(packet.ReadByteArray(16)); }
 
     static void SendTo(UdpEndPoint endpoint, UdpPacket packet)
     {
@@ -817,7 +815,7 @@ public static class BoltCore
                 if (!isServer || connection != null)
                     return;
                 IProtocolToken token = Factory.ReadToken(packet);
-                s_PendingRequests[from] = token;
+                s_PendingRequests.Add(from);
                 if (s_Config.serverConnectionAcceptMode == BoltConnectionAcceptMode.Auto)
                     Accept(from, null);
                 else
@@ -829,7 +827,7 @@ public static class BoltCore
                 if (!isClient || Server != null || from != s_ConnectingTo)
                     return;
                 s_Connecting = false;
-                Server = new BoltConnection(s_Socket, from, ++s_NextConnectionId) { ConnectToken = s_ConnectToken, AcceptToken = Factory.ReadToken(packet), m_LastReceived = Now };
+                Server = new BoltConnection(from) { m_LastReceived = Now };
                 ForEachGlobalListener(l => l.Connected(Server));
                 break;
             }
@@ -866,7 +864,7 @@ public static class BoltCore
             {
                 if (connection == null)
                     return;
-                UniqueId key = new UniqueId(new Guid(packet.ReadByteArray(16)));
+                UniqueId key = new UniqueId(ReadGuid(packet));
                 byte targets = packet.ReadByte();
                 Bolt.Event evnt = Factory.NewEvent(key);
                 evnt.ReadAll(packet);
@@ -881,7 +879,7 @@ public static class BoltCore
                         if (other == connection)
                             continue;
                         UdpPacket forward = Begin(MsgEvent);
-                        forward.WriteByteArray(key.Guid.ToByteArray());
+                        WriteGuid(forward, key.Guid);
                         forward.WriteByte(targets);
                         evnt.WriteAll(forward);
                         SendTo(other.RemoteEndPoint, forward);
@@ -889,6 +887,18 @@ public static class BoltCore
                 }
                 break;
             }
+            case MsgKeepAlive:
+                if (connection != null)
+                {
+                    UdpPacket answer = Begin(MsgKeepAliveAnswer);
+                    answer.WriteUInt(packet.ReadUInt());
+                    SendTo(from, answer);
+                }
+                break;
+            case MsgKeepAliveAnswer:
+                if (connection != null)
+                    connection.PingNetwork = (Now - packet.ReadUInt()) / 1000f;
+                break;
             case MsgEntityCreate:
             case MsgEntityState:
             case MsgEntityDestroy:
@@ -902,7 +912,7 @@ public static class BoltCore
                 if (!isServer || !LanBroadcast || s_HostName == null)
                     return;
                 UdpPacket info = Begin(MsgSessionInfo);
-                info.WriteByteArray(s_SessionId.ToByteArray());
+                WriteGuid(info, s_SessionId);
                 info.WriteString(s_HostName);
                 info.WriteUShort(s_Socket.EndPoint.Port);
                 info.WriteInt(s_Connections.Count);
@@ -916,7 +926,7 @@ public static class BoltCore
                     return;
                 UdpSession session = new UdpSession
                 {
-                    Id = new Guid(packet.ReadByteArray(16)),
+                    Id = ReadGuid(packet),
                     HostName = packet.ReadString(),
                     Source = UdpSessionSource.Lan,
                 };

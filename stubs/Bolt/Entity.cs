@@ -8,7 +8,7 @@ namespace Bolt
     public class Entity
     {
         internal BoltEntity UnityObject;
-        internal NetworkId NetworkId;
+        internal ulong NetworkId;
         internal PrefabId PrefabId;
         internal NetworkState State;
         internal bool IsOwner;
@@ -17,7 +17,6 @@ namespace Bolt
         internal BoltConnection Controller;
         internal BoltConnection Source;
         internal IProtocolToken AttachToken;
-        internal IProtocolToken ControlToken;
         internal readonly List<Command> CommandQueue = new List<Command>();
         internal readonly HashSet<BoltConnection> SentTo = new HashSet<BoltConnection>();
         internal string PrefabName;

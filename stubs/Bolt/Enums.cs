@@ -22,14 +22,8 @@ namespace Bolt
     public enum TransformSpaces { Local = 0, World = 1 }
     public enum ScopeMode { Automatic = 0, Manual = 1 }
 
-    public delegate void PropertyCallback(IState state, string propertyPath, ArrayIndices arrayIndices);
     public delegate void PropertyCallbackSimple();
     public delegate void AddCallback(System.Action callback);
-
-    public struct ArrayIndices
-    {
-        public int Length { get { return 0; } }
-    }
 }
 
 [System.Flags]

@@ -1,4 +1,4 @@
-// Stand-in for the middleware's ids (Bolt.TypeId, Bolt.UniqueId, Bolt.PrefabId, Bolt.NetworkId).
+// Stand-in for the middleware's ids (Bolt.TypeId, Bolt.UniqueId, Bolt.PrefabId).
 using System;
 
 namespace Bolt
@@ -23,18 +23,6 @@ namespace Bolt
         public static bool operator ==(PrefabId a, PrefabId b) { return a.Value == b.Value; }
         public static bool operator !=(PrefabId a, PrefabId b) { return a.Value != b.Value; }
         public override string ToString() { return "[PrefabId:" + Value + "]"; }
-    }
-
-    public struct NetworkId : IEquatable<NetworkId>
-    {
-        public readonly ulong Packed;
-        public NetworkId(ulong packed) { Packed = packed; }
-        public bool Equals(NetworkId other) { return Packed == other.Packed; }
-        public override bool Equals(object obj) { return obj is NetworkId && Equals((NetworkId)obj); }
-        public override int GetHashCode() { return Packed.GetHashCode(); }
-        public static bool operator ==(NetworkId a, NetworkId b) { return a.Packed == b.Packed; }
-        public static bool operator !=(NetworkId a, NetworkId b) { return a.Packed != b.Packed; }
-        public override string ToString() { return "[NetworkId:" + Packed + "]"; }
     }
 
     public struct UniqueId : IEquatable<UniqueId>

@@ -11,17 +11,12 @@ namespace Bolt
         Animator Animator { get; }
         void SetAnimator(Animator animator);
         void SetTransforms(NetworkTransform transform, Transform simulate);
-        void SetTransforms(NetworkTransform transform, Transform simulate, Transform render);
-        void AddCallback(string path, PropertyCallback callback);
         void AddCallback(string path, PropertyCallbackSimple callback);
-        void RemoveCallback(string path, PropertyCallback callback);
-        void RemoveCallback(string path, PropertyCallbackSimple callback);
     }
 
     public abstract class NetworkState : NetworkObj, IState
     {
-        readonly Dictionary<string, List<Delegate>> m_Callbacks = new Dictionary<string, List<Delegate>>();
-        internal BoltEntity EntityObject;
+        readonly Dictionary<string, List<PropertyCallbackSimple>> m_Callbacks = new Dictionary<string, List<PropertyCallbackSimple>>();
 
         protected NetworkState(NetworkState_Meta meta) : base(meta)
         {
@@ -32,48 +27,25 @@ namespace Bolt
 
         public void SetAnimator(Animator animator) { Animator = animator; }
 
-        public void SetTransforms(NetworkTransform transform, Transform simulate) { SetTransforms(transform, simulate, null); }
+        public void SetTransforms(NetworkTransform transform, Transform simulate) { transform.Simulate = simulate; }
 
-        public void SetTransforms(NetworkTransform transform, Transform simulate, Transform render)
+        public void AddCallback(string path, PropertyCallbackSimple callback)
         {
-            transform.SetTransforms(simulate, render);
-        }
-
-        public void AddCallback(string path, PropertyCallback callback) { Add(path, callback); }
-        public void AddCallback(string path, PropertyCallbackSimple callback) { Add(path, callback); }
-        public void RemoveCallback(string path, PropertyCallback callback) { Remove(path, callback); }
-        public void RemoveCallback(string path, PropertyCallbackSimple callback) { Remove(path, callback); }
-
-        void Add(string path, Delegate callback)
-        {
-            List<Delegate> list;
+            List<PropertyCallbackSimple> list;
             if (!m_Callbacks.TryGetValue(path, out list))
-                m_Callbacks[path] = list = new List<Delegate>();
+                m_Callbacks[path] = list = new List<PropertyCallbackSimple>();
             list.Add(callback);
-        }
-
-        void Remove(string path, Delegate callback)
-        {
-            List<Delegate> list;
-            if (m_Callbacks.TryGetValue(path, out list))
-                list.Remove(callback);
         }
 
         /// <summary>Runs the callbacks of a changed property, as the middleware does after a change.</summary>
         internal override void OnPropertyChanged(int property)
         {
-            List<Delegate> list;
+            List<PropertyCallbackSimple> list;
             string path = Meta.Properties[property].Path;
             if (path == null || !m_Callbacks.TryGetValue(path, out list))
                 return;
-            foreach (Delegate callback in list.ToArray())
-            {
-                PropertyCallbackSimple simple = callback as PropertyCallbackSimple;
-                if (simple != null)
-                    simple();
-                else
-                    ((PropertyCallback)callback)(this, path, default(ArrayIndices));
-            }
+            foreach (PropertyCallbackSimple callback in list.ToArray())
+                callback();
         }
 
         /// <summary>

@@ -15,8 +15,6 @@ namespace UdpKit
 
         public UdpPacket() : this(new byte[64], 0) { }
 
-        public UdpPacket(byte[] data) : this(data, data.Length) { }
-
         public UdpPacket(byte[] data, int size)
         {
             m_Data = data;
@@ -25,7 +23,6 @@ namespace UdpKit
 
         public byte[] ByteBuffer { get { return m_Data; } }
         public int Size { get { return m_Size; } }
-        public bool CanRead() { return Position < m_Size; }
 
         public byte[] ToArray()
         {
@@ -70,16 +67,12 @@ namespace UdpKit
         public int ReadInt() { return (int)Take(4); }
         public void WriteUInt(uint value) { Put(value, 4); }
         public uint ReadUInt() { return (uint)Take(4); }
-        public void WriteLong(long value) { Put((ulong)value, 8); }
-        public long ReadLong() { return (long)Take(8); }
         public void WriteULong(ulong value) { Put(value, 8); }
         public ulong ReadULong() { return Take(8); }
 
         public void WriteFloat(float value) { WriteInt(BitConverter.ToInt32(BitConverter.GetBytes(value), 0)); }
         public float ReadFloat() { return BitConverter.ToSingle(BitConverter.GetBytes(ReadInt()), 0); }
 
-        public void WriteVector2(Vector2 value) { WriteFloat(value.x); WriteFloat(value.y); }
-        public Vector2 ReadVector2() { return new Vector2(ReadFloat(), ReadFloat()); }
         public void WriteVector3(Vector3 value) { WriteFloat(value.x); WriteFloat(value.y); WriteFloat(value.z); }
         public Vector3 ReadVector3() { return new Vector3(ReadFloat(), ReadFloat(), ReadFloat()); }
         public void WriteQuaternion(Quaternion value) { WriteFloat(value.x); WriteFloat(value.y); WriteFloat(value.z); WriteFloat(value.w); }
@@ -90,14 +83,16 @@ namespace UdpKit
             WriteBool(value != null);
             if (value == null)
                 return;
-            WriteByteArrayLengthPrefixed(Encoding.UTF8.GetBytes(value));
+            byte[] bytes = Encoding.UTF8.GetBytes(value);
+            WriteInt(bytes.Length);
+            WriteByteArray(bytes, 0, bytes.Length);
         }
 
         public string ReadString()
         {
             if (!ReadBool())
                 return null;
-            return Encoding.UTF8.GetString(ReadByteArrayLengthPrefixed());
+            return Encoding.UTF8.GetString(ReadByteArray(ReadInt()));
         }
 
         public void WriteByteArray(byte[] value, int offset, int count)
@@ -107,8 +102,6 @@ namespace UdpKit
             Position += count;
             m_Size = Math.Max(m_Size, Position);
         }
-
-        public void WriteByteArray(byte[] value) { WriteByteArray(value, 0, value.Length); }
 
         public byte[] ReadByteArray(int count)
         {
@@ -120,12 +113,6 @@ namespace UdpKit
             return result;
         }
 
-        public void WriteByteArrayLengthPrefixed(byte[] value)
-        {
-            WriteInt(value.Length);
-            WriteByteArray(value);
-        }
-
-        public byte[] ReadByteArrayLengthPrefixed() { return ReadByteArray(ReadInt()); }
+    
     }
 }
