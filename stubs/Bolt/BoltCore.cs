@@ -29,6 +29,7 @@ public static class BoltCore
     static readonly Dictionary<ulong, BoltEntity> s_Proxies = new Dictionary<ulong, BoltEntity>();
     static readonly Dictionary<string, GameObject> s_PrefabsByName = new Dictionary<string, GameObject>();
     static readonly byte[] s_Receive = new byte[65536];
+    static readonly List<Action> s_Later = new List<Action>();
 
     static BoltNetworkModes s_Mode;
     static BoltConfig s_Config;
@@ -118,6 +119,7 @@ public static class BoltCore
         s_PendingRequests.Clear();
         s_Incoming.Clear();
         s_Proxies.Clear();
+        s_Later.Clear();
         s_Connecting = false;
         isRunning = false;
         isSinglePlayer = false;
@@ -167,6 +169,9 @@ public static class BoltCore
         if (info != null)
             info.Invoke(null, null);
     }
+
+    /// <summary>Runs the action at the start of the next network frame.</summary>
+    internal static void Later(Action action) { s_Later.Add(action); }
 
     // ---- listeners ----
 
@@ -500,6 +505,10 @@ public static class BoltCore
         if (!isRunning)
             return;
         Frame++;
+        Action[] later = s_Later.ToArray();
+        s_Later.Clear();
+        foreach (Action action in later)
+            action();
         if (Platform != null)
             Platform.NetworkLoopUpdate();
         Receive(s_Socket);

@@ -1,5 +1,5 @@
 // Stand-in for the middleware's master server client (Bolt.Zeus): no master server is reached,
-// so it is never connected and a connect attempt fails at once.
+// so it is never connected and a connect attempt fails on the next network frame.
 using UdpKit;
 
 namespace Bolt
@@ -10,7 +10,7 @@ namespace Bolt
 
         public static void Connect(UdpEndPoint endpoint)
         {
-            BoltCore.ForEachGlobalListener(l => l.ZeusConnectFailed(endpoint));
+            BoltCore.Later(() => BoltCore.ForEachGlobalListener(l => l.ZeusConnectFailed(endpoint)));
         }
 
         public static void Disconnect() { }
