@@ -52,9 +52,10 @@ namespace Base.GarleVex
 		}
 
 		/// <summary>
-		/// Reads the launcher's token file: "key=value" lines with user_id, user_name, access_token, refresh_token
-		/// and owns_game. A null path is the file that the command line's -launcherToken names; a userName other than
-		/// null must match the file's. Returns false when there is no such file or it holds no access token.
+		/// Reads the launcher's token file: "key=value" lines with user_id, user_name, access_token and refresh_token.
+		/// A null path is the file that the command line's -launcherToken names; a userName other than null must match
+		/// the file's. Returns false when there is no such file or it holds no access token. The file cannot prove
+		/// that the account owns the game, so ownsGame comes back false and the game server decides.
 		/// </summary>
 		public bool LoadFromFile(string path, string userName, ref bool ownsGame)
 		{
@@ -71,7 +72,7 @@ namespace Base.GarleVex
 					values[line.Substring(0, separator).Trim()] = line.Substring(separator + 1).Trim();
 			}
 
-			string accessToken, fileUserName, userId, refreshToken, owns;
+			string accessToken, fileUserName, userId, refreshToken;
 			if (!values.TryGetValue("access_token", out accessToken) || accessToken.Length == 0)
 				return false;
 			values.TryGetValue("user_name", out fileUserName);
@@ -79,13 +80,12 @@ namespace Base.GarleVex
 				return false;
 			values.TryGetValue("user_id", out userId);
 			values.TryGetValue("refresh_token", out refreshToken);
-			values.TryGetValue("owns_game", out owns);
 
 			AccessToken = accessToken;
 			_refreshToken = refreshToken;
 			Account.Instance.Id = userId;
 			Account.Instance.UserName = fileUserName;
-			ownsGame = owns == "true";
+			ownsGame = false;
 			return true;
 		}
 
