@@ -1,6 +1,7 @@
 using System;
 using TerrainEngine;
 using UnityEngine;
+using ylands.persistence;
 
 namespace ylands
 {
@@ -49,6 +50,23 @@ namespace ylands
 		public GameObjectPoolInfo Pool
 		{
 			get { return _registry != null ? _registry.GetPool(_id) : null; }
+		}
+
+		/// <summary>
+		/// In definitions a prefab is written as its resource path and registered with the definitions' prefab
+		/// registry when read.
+		/// </summary>
+		public static XmlCodec GetCustomXmlCodec()
+		{
+			return new XmlCodec
+			{
+				Writer = (obj, writer) => writer.WriteString(((PrefabReference)obj).Name ?? string.Empty),
+				Reader = (reader, context) =>
+				{
+					string path = reader.ReadContentAsString();
+					return path.Length == 0 ? INVALID : context.DB.PrefabDb.AddResourcePrefab(path, false);
+				},
+			};
 		}
 
 		public bool Equals(PrefabReference other)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ylands.persistence;
 
 namespace ylands
 {
@@ -86,6 +87,18 @@ namespace ylands
 					return true;
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// In definitions a tag is written as its name.
+		/// </summary>
+		public static XmlCodec GetCustomXmlCodec()
+		{
+			return new XmlCodec
+			{
+				Writer = (obj, writer) => writer.WriteString(((Tag)obj).IsValid ? ((Tag)obj).Info.Name : string.Empty),
+				Reader = (reader, context) => FromName(reader.ReadContentAsString()),
+			};
 		}
 
 		public override bool Equals(object obj)
