@@ -141,7 +141,7 @@ namespace ylands.persistence
             Type[]      typeArray  = tag != null ? _customCodecParameterTypes : Type.EmptyTypes;
             MethodInfo  methodInfo = null;
             while (type != typeof (object)) {
-                methodInfo = type.GetMethod("GetCustomXmlCodec", BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy, null, typeArray, null);
+                methodInfo = type.GetMethod("GetCustomXmlCodec", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy, null, typeArray, null);
                 if (methodInfo != null) {
                     break;
                 }
