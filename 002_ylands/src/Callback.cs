@@ -11,6 +11,10 @@ public struct Callback
 
 	public static readonly Callback Empty = default(Callback);
 
+	public Callback(Action<object> function) : this(function, null)
+	{
+	}
+
 	public Callback(Action<object> function, object state)
 	{
 		_function = function;
