@@ -46,6 +46,11 @@ namespace Base.Assets
 			return Resources.LoadAll<T>(path);
 		}
 
+		public AsyncOperation LoadUnityAsync<T>(string path) where T : UnityEngine.Object
+		{
+			return Resources.LoadAsync<T>(path);
+		}
+
 		/// <summary>
 		/// Clears the downloaded bundles; there are none to clear.
 		/// </summary>
