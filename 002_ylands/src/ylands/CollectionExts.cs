@@ -17,6 +17,12 @@ namespace ylands
             list.AddRange(sorted);
         }
 
+        public static void SortBy<T, TKey>(this T[] array, Func<T, TKey> key)
+        {
+            var sorted = array.OrderBy(key).ToArray();
+            Array.Copy(sorted, array, sorted.Length);
+        }
+
         public static void SortBy<T, TKey1, TKey2>(this List<T> list, Func<T, TKey1> key1, Func<T, TKey2> key2)
         {
             var sorted = list.OrderBy(key1).ThenBy(key2).ToList();

@@ -1214,7 +1214,7 @@ namespace ylands
 			{
 				var id = (int)item.ID;
 				_items[id] = item;
-				_allDefinitions[new DataDefinitionReference(DataDefinitionType.Item, new AssetID(id))] = item;
+				_allDefinitions[new DataDefinitionReference(DataDefinitionType.ITEM, new AssetID(id))] = item;
 			}
 		}
 

@@ -155,14 +155,14 @@ namespace ylands
 					UnityEngine.Vector3 orientationEuler;
 					PlayerSetupUtility.GetValidStartingPosition( state.World, player.ScenarioRoleID, out position, out orientationEuler );
 					
-					player.Orientate( UnityEngine.Quaternion.Euler( orientationEuler ), tryDirectFirst: false );
+					player.Orientate( UnityEngine.Quaternion.Euler( orientationEuler ) );
 				}
 
 				// If player doesnt have at least movement or fixed movement effect, relocate them do not spawned on corner.
 				// It will be removed when player starts moving, or actually moves (selects) another avatar
 				if (!StartUp.HasStickyPosition(player))
 				{
-					player.Relocate( position + StartUp.spawnSlackSpace, holyForce: true );
+					player.Relocate( position + StartUp.spawnSlackSpace );
 				}
 			}
 

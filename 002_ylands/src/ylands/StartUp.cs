@@ -4,7 +4,6 @@ namespace ylands
   using System.Collections;
   using System.Collections.Generic;
   using Base.Assets;
-  using g = ylands.g;
   using gui;
   using mp;
   using persistence;
@@ -278,7 +277,7 @@ namespace ylands
         procUpdate.Visibility = engine.GetWorldVisibility();
         CombinedMeshManager meshMgr = engine.RootGameObject.AddComponent<CombinedMeshManager>();
         meshMgr.Initialize(state.World, engine, engine.GetWorldVisibility());
-        engine.SetCombinedMeshManagerManager( meshMgr);
+        YlandsWorldEngineExt.SetCombinedMeshManagerManager(engine, meshMgr);
 
         // Rest other things to setup
         new FlashEntityOnHit(state.World, engine.GetCombinedMeshManager());
@@ -319,7 +318,7 @@ namespace ylands
                   gui.g.YCanvasGUI.m_HotbarPanel.SetVisible(true);
                   if (!showPaxSplash)
                     g.OnStartedPlaying();
-                });
+                }, null);
       }
 
       CSingleton<CCameraManager>.Instance.activeCamera.MorphFromLoading(1f);

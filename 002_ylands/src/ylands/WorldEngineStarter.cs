@@ -28,13 +28,13 @@ namespace ylands
             _engine = WorldEngine.Create(new GameObject("WorldEngine"), world.TerrainInfo, _palette);
 
             WorldVisibility worldVisibility = new WorldVisibility(_engine, _world, !withUi);
-            _engine.SetWorldVisibility(worldVisibility);
-            _engine.SetWorldModel(_world);
+            YlandsWorldEngineExt.SetWorldVisibility(_engine, worldVisibility);
+            YlandsWorldEngineExt.SetWorldModel(_engine, _world);
 
             _engineLogic = _engine.UserLogic;
 
             _noiseBuilder = new YlandNoiseBuildContext(_settings);
-            _engine.SetYlandNoiseBuilder(_noiseBuilder);
+            YlandsWorldEngineExt.SetYlandNoiseBuilder(_engine, _noiseBuilder);
 
             BiomeGenerator biomeGen = BiomeGenerator.LoadFromSettings(_settings);
             // This path only applies to scenario editor mode.
@@ -45,10 +45,10 @@ namespace ylands
             }
             PersistentBiomeData.InitializeCache(_world, biomeGen, _hmGen);
             PersistentCaveBiomeData.InitializeCache();
-            _engine.SetHeightMapGenerator(_hmGen);
+            YlandsWorldEngineExt.SetHeightMapGenerator(_engine, _hmGen);
 
             _engine.LoadingStrategy = _loadStrat = new YlandsWorldLoadingStrategy(_settings, world.TerrainInfo);
-            _engine.SetYlandsLoadingStrategy(_loadStrat);
+            YlandsWorldEngineExt.SetYlandsLoadingStrategy(_engine, _loadStrat);
 
             GameObject pf = new GameObject("Chunk");
             pf.AddComponent<MeshCollider>();
@@ -56,11 +56,11 @@ namespace ylands
             pf.layer = g.Constant.LayerTerrain;
             GameObjectPoolInfo chunkPoolInfo = new GameObjectPoolInfo("Chunk", pf);
             _terrainProcessor = new TerrainProcessor(_engine, chunkPoolInfo, g.WithUi);
-            _engine.SetTerrainProcessor(_terrainProcessor);
+            YlandsWorldEngineExt.SetTerrainProcessor(_engine, _terrainProcessor);
 
             _modInterface = _engine.RootGameObject.AddComponent<ITerrainModificationInterface>();
             _modInterface.Initialize(_engine, _terrainProcessor);
-            _engine.SetModificationInterface(_modInterface);
+            YlandsWorldEngineExt.SetModificationInterface(_engine, _modInterface);
 
             // Throws if the reflection object or its Tile child is missing from the scene.
             GameObject reflectionTile = 
@@ -68,13 +68,13 @@ namespace ylands
                 .transform.FindChild("Tile").gameObject;
             _fluidProcessor = new FluidProcessor(_engine, _palette.VTypeToVoxelType, reflectionTile);
             _fluidGenerator = _fluidProcessor.CreateGenerator();
-            _engine.SetFluidProcessor(_fluidProcessor );
+            YlandsWorldEngineExt.SetFluidProcessor(_engine, _fluidProcessor );
 
             _caveGenerator = new CaveGenerator(_settings, _noiseBuilder);
             _veinGenerator = new VeinGenerator(_settings, _noiseBuilder);
 
             _entityProcessor = new EntityProcessor(_engine, _world);
-            _engine.SetEntityProcessor(_entityProcessor);
+            YlandsWorldEngineExt.SetEntityProcessor(_engine, _entityProcessor);
 
             CCollisionStructure CCollision = new CCollisionStructure(_world, _fluidProcessor);
             _engine.SetUserData (typeof(CCollisionStructure), CCollision);
