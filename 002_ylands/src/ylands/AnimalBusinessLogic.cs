@@ -32,7 +32,7 @@ namespace ylands
             // Editor placement creates the animal directly, then records undo history and selects
             // it.
             var animal = ylands.Animal.Create(Animal.ID, Placer.PreviewPosition, Placer.PreviewRotation, Variant);
-            animal.AddToWorld(g.GameState.World);
+            animal.AddToWorld(g.GameState.World, null);
             AddPlacedEditorObjectHistoryPointToEditor(animal);
             
             animal.UAssignGO();

@@ -260,12 +260,12 @@ namespace ylands
                         if (context.FormatVersion < 26)
                         {
                             for (var i = 0; i < playerCount; i++)
-                                (Entity.DeserializeLegacy(s, context) as Player)?.AddToWorld(world);
+                                (Entity.DeserializeLegacy(s, context) as Player)?.AddToWorld(world, null);
                         }
                         else
                         {
                             for (var i = 0; i < playerCount; i++)
-                                (Entity.Deserialize(s, context) as Player)?.AddToWorld(world);
+                                (Entity.Deserialize(s, context) as Player)?.AddToWorld(world, null);
                         }
                     }
                 }

@@ -184,6 +184,42 @@ namespace ylands
         {
         }
 
+        /// <summary>
+        /// Saves the id blocks for split networks (the active one and the spares). Networks
+        /// themselves are not written: ports name their network when they load, and each network
+        /// is recreated and settled from its ports.
+        /// </summary>
+        public void SerializeToBinary(BinarySerializer bu, ObjectWriteContext context)
+        {
+            bu.Write(BinaryFormatVersion);
+            WriteBlock(bu, _uidBlock);
+            bu.Write(_uidBlockBuffer.Count);
+            foreach (var block in _uidBlockBuffer)
+                WriteBlock(bu, block);
+        }
+
+        public void DeserializeFromBinary(BinaryDeserializer bu, ObjectReadContext context)
+        {
+            int version = bu.ReadInt();
+            _uidBlock = ReadBlock(bu);
+            _uidBlockBuffer.Clear();
+            int count = bu.ReadInt();
+            for (int i = 0; i < count; i++)
+                _uidBlockBuffer.Add(ReadBlock(bu));
+            ReadPastUnknownNetworkData(bu, version);
+        }
+
+        private static void WriteBlock(BinarySerializer bu, YuidAllocationBlock block)
+        {
+            bu.Write(block.PeekNext());
+            bu.Write(block.Remaining);
+        }
+
+        private static YuidAllocationBlock ReadBlock(BinaryDeserializer bu)
+        {
+            return new YuidAllocationBlock(new Yuid(bu.ReadUInt()), bu.ReadInt());
+        }
+
         private void ReadPastUnknownNetworkData(BinaryDeserializer bu, int formatVersion)
         {
             

@@ -1328,6 +1328,42 @@ namespace ylands
             bu.ReadFloat();
         }
 
+        /// <summary>
+        /// Entity part of a record older than LegacyVersionThreshold. Only the object header
+        /// (uid and two unused values) is known for that layout; whatever follows is left to the
+        /// caller's body-length skip.
+        /// </summary>
+        public static void DeserializeEntityLegacy(Entity a, BinaryDeserializer bu, ObjectReadContext context)
+        {
+            DeserializeObjectLegacy(a, bu, context);
+        }
+
+        /// <summary>
+        /// Reads an entity record written before LegacyVersionThreshold: the prototype id, then a
+        /// body read by DeserializeFromBinaryLegacy. An unknown prototype is skipped by its body
+        /// length (a ushort before format 13, an int after) and gives null.
+        /// </summary>
+        public static Entity DeserializeLegacy(BinaryDeserializer bu, ObjectReadContext context)
+        {
+            var id = bu.ReadAndUpgradeEntityAssetId(context.FormatVersion);
+            var proto = g.DB.GetEntity(id);
+            if (proto == null)
+            {
+                context.LogError("Attempting to deserialize legacy object with unknown id {0}", id);
+                var length = context.FormatVersion >= 13 ? bu.ReadInt() : bu.ReadUShort();
+                bu.Position = bu.Position + length;
+                return null;
+            }
+
+            var entity = proto.New();
+            entity.InitializeLegacy(proto);
+            if (!entity.DeserializeFromBinaryLegacy(bu, context))
+                return null;
+
+            entity.ClearDirtyFlags();
+            return entity;
+        }
+
         // more partial initialization
         public void InitializeLegacy(EntityPrototype proto)
         {
@@ -2197,7 +2233,7 @@ namespace ylands
         /// </summary>
         public bool URemoveGO()
         {
-            if (UnityEngine.UnityObjectExtensions.IsNull(Script))
+            if (UnityObjectExtensions.IsNull(Script))
             {
                 Debug.LogErrorFormat("Removing entity without go. {0}", this);
                 return false;

@@ -868,6 +868,53 @@ namespace ylands
 
     public static class ItemExt
     {
+        /// <summary>
+        /// An entity held inside another record. When the context writes subobjects as
+        /// references only the uid is written (0 for none); otherwise a presence flag and the
+        /// whole entity record follow.
+        /// </summary>
+        public static void WriteSubobject(ylands.persistence.BinarySerializer bu, Entity obj, ObjectWriteContext context)
+        {
+            if (context.bSubobjectsAsReferences)
+            {
+                bu.Write(obj != null ? obj.Uid.Value : 0u);
+                return;
+            }
+
+            bu.Write(obj != null);
+            if (obj != null)
+                obj.SerializeToBinary(bu, context);
+        }
+
+        /// <summary>
+        /// Reads what WriteSubobject wrote; a reference is looked up in the context's world, and
+        /// an unknown one gives null.
+        /// </summary>
+        public static Entity ReadSubobject(ylands.persistence.BinaryDeserializer bu, ObjectReadContext context)
+        {
+            if (context.bSubobjectsAsReferences)
+            {
+                var uid = bu.ReadUInt();
+                if (uid == 0 || context.SubobjectContext == null)
+                    return null;
+                return context.SubobjectContext.GetEntity(new Yuid(uid));
+            }
+
+            if (!bu.ReadBool())
+                return null;
+            return Entity.Deserialize(bu, context);
+        }
+
+        /// <summary>
+        /// A subobject that must be an item; null when absent or when the entity has no item
+        /// module.
+        /// </summary>
+        public static Item ReadItemSubobjectLegacy(ylands.persistence.BinaryDeserializer bu, ObjectReadContext context)
+        {
+            var entity = ReadSubobject(bu, context);
+            return entity != null ? entity.GetModule<Item>() : null;
+        }
+
         public static bool CanFitStacks(this Item obj, int stacks)
         {
             return obj.GetRemainingStackCapacity() >= stacks;

@@ -300,14 +300,14 @@ namespace ylands
 			if(firstFreeIdx >= 0)
 			{
 				// The first free slot is filled only if no slot already holds an equivalent item.
-				replacedFirstFree |= CmdHotbarSet.Apply(this, new HotbarSlotData(item), firstFreeIdx, networkEcho: false);
+				replacedFirstFree |= CmdHotbarSet.Apply(this, new HotbarSlotData(item), firstFreeIdx, bRemoveDuplicate: false);
 			}
 
 			// While the dynamic slot is active and holds something, it is not overwritten.
 			if(_activeHotbarIndex == HOTBAR_DYNAMIC_SLOT_INDEX && !_hotbarSlots[HOTBAR_DYNAMIC_SLOT_INDEX].IsEmpty)
 				return replacedFirstFree;
 
-			replacedFirstFree |= CmdHotbarSet.Apply(this, new HotbarSlotData(item), HOTBAR_DYNAMIC_SLOT_INDEX, networkEcho: false);
+			replacedFirstFree |= CmdHotbarSet.Apply(this, new HotbarSlotData(item), HOTBAR_DYNAMIC_SLOT_INDEX, bRemoveDuplicate: false);
 			return replacedFirstFree;
 		}
 
@@ -426,7 +426,7 @@ namespace ylands
 				return null;
 			}
 
-			if(!checkspace || Inventory.HasSpaceFor(item.Prototype, item.Count, asNewSlot: false))
+			if(!checkspace || Inventory.HasSpaceFor(item.Prototype, item.Count, nomerge: false))
 			{
 				// Packs two values into one code: the low 16 bits hold 2 and the high bits hold
 				// the change cause. For example, cause 3 gives 0x00030002.
@@ -456,7 +456,7 @@ namespace ylands
 
 		public Item AddItem(ItemPrototype proto, int count, InventoryChangeCause cause, bool checkspace)
 		{
-			if(!checkspace || Inventory.HasSpaceFor(proto, count, asNewSlot: false))
+			if(!checkspace || Inventory.HasSpaceFor(proto, count, nomerge: false))
 			{
 				Item addedItem = null;
 
@@ -1275,7 +1275,7 @@ namespace ylands
 			}
 
 			if(state == (int) UnitState.HP)
-				UCheckDeath(StatesCurrentValue((int) UnitState.HP));
+				UCheckDeath(StatesCurrentValue((int) UnitState.HP), null);
 		}
 
 		public void						USetStateValue(int state, StatisticValue val)
@@ -1300,7 +1300,7 @@ namespace ylands
 			if(_stateStages[state] != before) DispatchStateChangeCallbacks(state);
 
 			if(g.IsMaster && state == (int) UnitState.HP)
-				UCheckDeath(StatesCurrentValue((int) UnitState.HP));
+				UCheckDeath(StatesCurrentValue((int) UnitState.HP), null);
 		}
 
 		public static readonly EquipmentSlot[] HitZoneToEquipSlot =
@@ -1648,7 +1648,7 @@ namespace ylands
 
 			UpdateStateStage((int) UnitState.HP, StatesPercentage((int) UnitState.HP));
 			DispatchStateChangeCallbacks((int) UnitState.HP);
-			UCheckDeath(StatesCurrentValue((int) UnitState.HP));
+			UCheckDeath(StatesCurrentValue((int) UnitState.HP), null);
 		}
 
 		public bool				CanRespawn()
@@ -2168,7 +2168,7 @@ namespace ylands
 			}
 
 			var previousPosition = player.Position;
-			player._SetGlobalPosition(target, ignoreDistanceChecks: true);
+			player._SetGlobalPosition(target);
 			// Moves over 100 units wait for the client to sync the load state before onDone runs.
 			// Everything else completes at once.
 			if(Vector3.Distance(previousPosition, target) > 100 &&
@@ -2722,6 +2722,42 @@ namespace ylands
                     self._mutableCatalogInstances.Add(itemOnyOne);
                 }
             }
+        }
+
+        /// <summary>
+        /// One hotbar slot: the content type as a byte, then an item subobject, or a prototype id
+        /// for the kinds that name a prototype (the variant is not stored and stays default).
+        /// </summary>
+        private static void              DeserializeHotbarSlot(Player self, int index, BinaryDeserializer bu, ObjectReadContext context)
+        {
+            var data = new HotbarSlotData();
+            data.Type = (HotbarSlotContentType)bu.ReadByte();
+            switch (data.Type)
+            {
+                case HotbarSlotContentType.EMPTY:
+                    break;
+                case HotbarSlotContentType.ITEM:
+                    data.Data = ItemExt.ReadItemSubobjectLegacy(bu, context);
+                    break;
+                case HotbarSlotContentType.CUBE_ANIMAL:
+                case HotbarSlotContentType.CUBE_ENTITY:
+                case HotbarSlotContentType.CUBE_VEHICLE:
+                    data.Data = g.DB.GetEntity(new AssetID(bu.ReadInt()));
+                    break;
+                case HotbarSlotContentType.RECIPE:
+                    data.Data = g.DB.GetRecipe(new AssetID(bu.ReadInt()));
+                    break;
+                case HotbarSlotContentType.CUBE_SPAWN_CHAIN_LINK:
+                    var entity = g.DB.GetEntity(new AssetID(bu.ReadInt()));
+                    data.Data = entity != null ? entity.ParentLink : null;
+                    break;
+                default:
+                    data.Type = HotbarSlotContentType.EMPTY;
+                    break;
+            }
+            if (data.Data == null)
+                data = new HotbarSlotData();
+            self._hotbarSlots[index] = data;
         }
 
         private static void              DeserializeHotbar(Player self, BinaryDeserializer bu, ObjectReadContext context)

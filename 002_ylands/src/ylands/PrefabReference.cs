@@ -74,6 +74,16 @@ namespace ylands
 			return _id == other._id && _registry == other._registry;
 		}
 
+		public static bool operator ==(PrefabReference a, PrefabReference b)
+		{
+			return a.Equals(b);
+		}
+
+		public static bool operator !=(PrefabReference a, PrefabReference b)
+		{
+			return !a.Equals(b);
+		}
+
 		public override bool Equals(object obj)
 		{
 			return obj is PrefabReference && Equals((PrefabReference)obj);

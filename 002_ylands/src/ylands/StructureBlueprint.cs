@@ -69,6 +69,63 @@ namespace ylands
 			return true;
 		}
 
+		/// <summary>
+		/// Binary record of a blueprint kept in a world save: format version, uid, name, the
+		/// pieces and the energy connections between them.
+		/// </summary>
+		public void SerializeToBinary(ylands.persistence.BinarySerializer bu, ObjectWriteContext context)
+		{
+			bu.Write(BlueprintVersion);
+			bu.Write(Uid);
+			bu.Write(m_Name);
+			bu.Write(m_StructurePieces.Count);
+			foreach (var piece in m_StructurePieces)
+			{
+				bu.Write(piece.ItemID);
+				bu.Write(piece.PosX);
+				bu.Write(piece.PosY);
+				bu.Write(piece.PosZ);
+				bu.Write(piece.RotID);
+			}
+			bu.Write(m_energyConnections.Count);
+			foreach (var connection in m_energyConnections)
+			{
+				bu.Write(connection.structurePiece1Id);
+				bu.Write(connection.portId1);
+				bu.Write(connection.structurePiece2Id);
+				bu.Write(connection.portId2);
+			}
+		}
+
+		public static StructureBlueprint Deserialize(ylands.persistence.BinaryDeserializer bu, ObjectReadContext context)
+		{
+			var blueprint = new StructureBlueprint();
+			bu.ReadInt(); // BlueprintVersion; only version 1 exists
+			blueprint.Uid = new Yuid(bu.ReadUInt());
+			blueprint.m_Name = bu.ReadString();
+			int pieceCount = bu.ReadInt();
+			for (int i = 0; i < pieceCount; i++)
+			{
+				var id = new AssetID(bu.ReadInt());
+				byte x = bu.ReadByte();
+				byte y = bu.ReadByte();
+				byte z = bu.ReadByte();
+				byte rot = bu.ReadByte();
+				blueprint.m_StructurePieces.Add(new StructurePiece(id, x, y, z, rot));
+			}
+			int connectionCount = bu.ReadInt();
+			for (int i = 0; i < connectionCount; i++)
+			{
+				var connection = new BlueprintEnergyConnection();
+				connection.structurePiece1Id = bu.ReadShort();
+				connection.portId1 = bu.ReadByte();
+				connection.structurePiece2Id = bu.ReadShort();
+				connection.portId2 = bu.ReadByte();
+				blueprint.m_energyConnections.Add(connection);
+			}
+			return blueprint;
+		}
+
 		public void FromYaml(string name)
 		{
 			string[] lines = System.IO.File.ReadAllLines( g.Constant.PlayerFolderPath + Path.DirectorySeparatorChar + "Yprints" + Path.DirectorySeparatorChar + name + ".yprint");

@@ -441,7 +441,7 @@ public class WorldBlockData {
 					try {
 						e = Entity.DeserializeLegacy(bs, context);
 						if(e != null) {
-							e.AddToWorld(self.World);
+							e.AddToWorld(self.World, null);
 						}
 					}
 					catch(Exception x) {
@@ -459,7 +459,7 @@ public class WorldBlockData {
 					try {
 						e = Entity.Deserialize(bs, context);
 						if(e != null) {
-							e.AddToWorld(self.World);
+							e.AddToWorld(self.World, null);
 						}
 					}
 					catch(Exception x) {

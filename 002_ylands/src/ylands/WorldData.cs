@@ -698,7 +698,7 @@ public sealed class WorldData
             if (priority <= now)
             {
                 timers.DequeueUnchecked();
-                data.Complete();
+                TimerCompletionData.Complete(ref data);
 
                 if (++processed >= nMaxProcessed)
                     break;
@@ -1233,7 +1233,7 @@ public sealed class WorldData
             _players = new Dictionary<Yuid, Player>(npCount);
             for (var i = 0; i < npCount; ++i) {
                 var player = (Player) Entity.Deserialize(bu, context);
-                if (player != null) player.AddToWorld(this);
+                if (player != null) player.AddToWorld(this, null);
             }
         }
 
@@ -1246,14 +1246,14 @@ public sealed class WorldData
         {
             for (var i = 0; i < nuCount; ++i) {
                 var unit = Entity.DeserializeLegacy(bu, context) as Unit;
-                if (unit != null) unit.AddToWorld(this);
+                if (unit != null) unit.AddToWorld(this, null);
             }
         }
         else
         {
             for (var i = 0; i < nuCount; ++i) {
                 var unit = Entity.Deserialize(bu, context) as Unit;
-                if (unit != null) unit.AddToWorld(this);
+                if (unit != null) unit.AddToWorld(this, null);
             }        
         }
         _saveStats.UnitBytes += bu.Position - rollback;

@@ -255,8 +255,8 @@ namespace ylands
 			serializer.Write(mSize);
 			serializer.Write(mFractality);
 			serializer.Write(mYlandCount);
-			serializer.Write(mLatitude);
-			serializer.Write(mLongitude);
+			serializer.Write(BitConverter.DoubleToInt64Bits(mLatitude));
+			serializer.Write(BitConverter.DoubleToInt64Bits(mLongitude));
 			serializer.Write(mTimeZoneAdjustment);
 			serializer.Write(mLandscapeDefinition);
 			serializer.Write(mShapeMapResourcePath);
@@ -264,7 +264,7 @@ namespace ylands
 			serializer.Write(mSeaHeightMapResourcePath);
 			serializer.Write(mVeinOldProcessorResourcePath);
 			serializer.Write(mEntityProcessorResourcePath);
-			serializer.Write(mPuckerScale);
+			serializer.Write(BitConverter.DoubleToInt64Bits(mPuckerScale));
 			serializer.Write((int)mBiomeAreaID);
 			serializer.Write(mMultipleBiomes);
 			serializer.Write((int)mGlobalAIDefinitionID);
@@ -417,6 +417,135 @@ namespace ylands
 				Debug.LogException(exception);
 				mSaveInvalid = true;
 			}
+		}
+
+		/// <summary>
+		/// Reads the fields in the order ToBytes writes them (after the two version ints, which
+		/// FromBytes has read already).
+		/// </summary>
+		private static void FromBytesV0(YlandSettings s, BinaryDeserializer d, int settingsVersion, int entityBinaryFormatVersion)
+		{
+			s.mCreativeMode = d.ReadBool();
+			s.mDebugSession = d.ReadBool();
+			d.ReadString();
+			d.ReadString();
+			s.mName = d.ReadString();
+			s.mSeed = d.ReadString();
+			s.mSize = d.ReadFloat();
+			s.mFractality = d.ReadFloat();
+			s.mYlandCount = d.ReadInt();
+			s.mLatitude = BitConverter.Int64BitsToDouble(d.ReadLong());
+			s.mLongitude = BitConverter.Int64BitsToDouble(d.ReadLong());
+			s.mTimeZoneAdjustment = d.ReadInt();
+			s.mLandscapeDefinition = d.ReadInt();
+			s.mShapeMapResourcePath = d.ReadString();
+			s.mLandHeightMapResourcePath = d.ReadString();
+			s.mSeaHeightMapResourcePath = d.ReadString();
+			s.mVeinOldProcessorResourcePath = d.ReadString();
+			s.mEntityProcessorResourcePath = d.ReadString();
+			s.mPuckerScale = BitConverter.Int64BitsToDouble(d.ReadLong());
+			s.mBiomeAreaID = new AssetID(d.ReadInt());
+			s.mMultipleBiomes = d.ReadBool();
+			s.mGlobalAIDefinitionID = new AssetID(d.ReadInt());
+			s.mModifiedDateTime = d.ReadDateTime();
+
+			s.mBiotopePiecesLand = ReadBiomePieces(d);
+			s.mBiotopePiecesSea = ReadBiomePieces(d);
+
+			int blockCount = d.ReadInt();
+			s.mAnimalOccurences = new Dictionary<VectorI3, List<AnimalBlockData>>(blockCount);
+			for (int i = 0; i < blockCount; i++)
+			{
+				VectorI3 key = d.ReadVectorI3();
+				int count = d.ReadInt();
+				var animals = new List<AnimalBlockData>(count);
+				for (int j = 0; j < count; j++)
+				{
+					var animal = new AnimalBlockData();
+					animal.id = new AssetID(d.ReadInt());
+					animal.position = d.ReadVector3();
+					animal.eulerRotation = d.ReadVector3();
+					animals.Add(animal);
+				}
+				s.mAnimalOccurences[key] = animals;
+			}
+
+			int encounterCount = d.ReadInt();
+			s.mRandomEncounters = new List<RandomEncounterOccurance>(encounterCount);
+			for (int i = 0; i < encounterCount; i++)
+			{
+				var encounter = new RandomEncounterOccurance();
+				encounter.EncounterID = new AssetID(d.ReadInt());
+				encounter.BlueprintID = d.ReadInt();
+				encounter.Position = d.ReadVector3();
+				s.mRandomEncounters.Add(encounter);
+			}
+
+			s.mRandomEncounterDensity = d.ReadInt();
+			s.mActorName = d.ReadString();
+			s.mHeight = d.ReadFloat();
+			s.mSeaWaterLevel = d.ReadInt();
+			s.mChunksInBlock = d.ReadVectorI3();
+			s.mVoxelsInChunk = d.ReadVectorI3();
+			s.mTimePlayed = d.ReadFloat();
+			s.mIsFavorite = d.ReadBool();
+			var bounds = new VectorI4();
+			bounds.x = d.ReadInt();
+			bounds.y = d.ReadInt();
+			bounds.z = d.ReadInt();
+			bounds.w = d.ReadInt();
+			s.mSeaBlockBounds = bounds;
+			s.mYlandDateTime = d.ReadDateTime();
+			s.mInitialGameTimeScale = d.ReadFloat();
+			s.mNetworkVisibility = (NetworkGameVisibility)d.ReadInt();
+
+			int centerCount = d.ReadInt();
+			s.mYlandCenters = centerCount > 0 ? new YlandCenter[centerCount] : null;
+			for (int i = 0; i < centerCount; i++)
+			{
+				float x = d.ReadFloat();
+				float y = d.ReadFloat();
+				var center = new YlandCenter(new Vector2(x, y));
+				center.IslandiseHeightMultiplier = d.ReadFloat();
+				center.Biome = new AssetID(d.ReadInt());
+				center.Theme = new AssetID(d.ReadInt());
+				center.LandHeightMapPrefabPath = d.ReadString();
+				center.SeaHeightMapPrefabPath = d.ReadString();
+				s.mYlandCenters[i] = center;
+			}
+
+			s.mMaxConcurrentPlayers = d.ReadInt();
+			s.mMpPassword = d.ReadString();
+			s.mGuid = d.ReadGuid();
+			s.mScenarioGuid = d.ReadGuid();
+			s.mAuthorSelrovelId = d.ReadString();
+			if (d.ReadBool())
+			{
+				var area = new MpArea();
+				area.Center = d.ReadVectorI3();
+				area.GridHalf = d.ReadInt();
+				s.MpAreaOverride = area;
+			}
+			else
+			{
+				s.MpAreaOverride = null;
+			}
+
+			s.mHeightmapRangeBias = d.ReadInt();
+			s.mCaves = CaveData.FromBytes(d.ReadByteArray(), settingsVersion);
+			s.mVeins = CaveData.FromBytes(d.ReadByteArray(), settingsVersion);
+		}
+
+		private static List<BiomePieceData> ReadBiomePieces(BinaryDeserializer d)
+		{
+			int count = d.ReadInt();
+			var pieces = new List<BiomePieceData>(count);
+			for (int i = 0; i < count; i++)
+			{
+				Vector2 center = d.ReadVector2();
+				pieces.Add(new BiomePieceData(center, new AssetID(d.ReadInt())));
+			}
+			return pieces;
 		}
 
 		internal YlandSettings Clone()
