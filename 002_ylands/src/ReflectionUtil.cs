@@ -47,7 +47,7 @@ public static class ReflectionUtil
 		return member.IsDefined(typeof(T), inherit);
 	}
 
-	public static ConstructorInfo GetEmptyArgumentConstructor(Type type)
+	public static ConstructorInfo GetEmptyArgumentConstructor(this Type type)
 	{
 		return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
 	}

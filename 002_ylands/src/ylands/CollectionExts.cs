@@ -23,5 +23,12 @@ namespace ylands
             list.Clear();
             list.AddRange(sorted);
         }
+
+        public static void SortBy<T, TKey1, TKey2, TKey3>(this List<T> list, Func<T, TKey1> key1, Func<T, TKey2> key2, Func<T, TKey3> key3)
+        {
+            var sorted = list.OrderBy(key1).ThenBy(key2).ThenBy(key3).ToList();
+            list.Clear();
+            list.AddRange(sorted);
+        }
     }
 }

@@ -218,7 +218,7 @@ namespace ylands.gui
             switch (genConditionName)
             {
                 case "OpenContainerNotEmpty":
-                    ContainerModule container = ylands.g.CharPanel.ActiveContainer;
+                    ContainerModule container = g.CharPanel.ActiveContainer;
                     if (container == null || !container.IsOpen)
                     {
                         return false;

@@ -53,7 +53,7 @@ namespace ylands.gui
             this.ShowWorkstationInfo();
             // The cover and hint over the slots are only toggled while the interaction panel is
             // active.
-            if (ylands.g.InteractionPanelGUI.IsActive)
+            if (g.InteractionPanelGUI.IsActive)
             {
                 this.m_SlotsCover.SetActive(true);
                 this.m_HintText.enabled = true;
@@ -67,7 +67,7 @@ namespace ylands.gui
                 // A recipe with no craftable batch only warns; nothing is fired.
                 if (co.Count <= 0)
                 {
-                    ylands.g.ShowWarning(LanguageManager.Instance.GetTextValue("general.warning.requiredMaterialMissing"));
+                    g.ShowWarning(LanguageManager.Instance.GetTextValue("general.warning.requiredMaterialMissing"));
                 }
                 else if (co.Recipe.Workstations.Length == 0)
                 {
@@ -76,16 +76,16 @@ namespace ylands.gui
                         YlandSceneCoroutineHost.Instance.StartCoroutine(this.PlaceCraftLater(co.Recipe));
                         // Placing a product in the world needs the character panel out of the way,
                         // so it steps back one panel.
-                        if (ylands.g.CharPanel.IsActive)
+                        if (g.CharPanel.IsActive)
                         {
-                            ylands.g.PanelManager.GoBackInPanelSuccession();
+                            g.PanelManager.GoBackInPanelSuccession();
                         }
                     }
                     else
                     {
                         // The count panel allows one up to the number of craftable batches; zero
                         // or less fires nothing.
-                        ylands.g.YCanvasGUI.ItemCountPanel.Init(1, co.Count, 1, null, (x, y) => { if (y > 0) { CmdCraft.Fire(co.Recipe, y); } }, false, 1, true);
+                        g.YCanvasGUI.ItemCountPanel.Init(1, co.Count, 1, null, (x, y) => { if (y > 0) { CmdCraft.Fire(co.Recipe, y); } }, false, 1, true);
                     }
                 }
                 else
@@ -155,7 +155,7 @@ namespace ylands.gui
                 this.ShowTargetItem(option);
                 int itemSlot = 0;
                 // Ingredients fill slots in three passes, item prototypes first, then item groups,
-                // then catalog entries, so the shown order does not follow the recipe array; a
+                // then object classes, so the shown order does not follow the recipe array; a
                 // type outside these three gets no slot.
                 for (int i = 0; i < option.Recipe.Ingredients.Length; i++)
                 {
@@ -173,7 +173,7 @@ namespace ylands.gui
                 }
                 for (int i = 0; i < option.Recipe.Ingredients.Length; i++)
                 {
-                    if (option.Recipe.Ingredients[i].Type == Recipe.IngredientType.CATALOG_ENTRY)
+                    if (option.Recipe.Ingredients[i].Type == Recipe.IngredientType.OBJECT_CLASS)
                     {
                         this.ShowIngredience(itemSlot++, i, option);
                     }
@@ -185,7 +185,7 @@ namespace ylands.gui
                     this.ClearIngredience(itemSlot);
                     itemSlot++;
                 }
-                if (ylands.g.InteractionPanelGUI.IsActive)
+                if (g.InteractionPanelGUI.IsActive)
                 {
                     this.m_SlotsCover.SetActive(false);
                     this.m_HintText.enabled = false;
@@ -197,12 +197,12 @@ namespace ylands.gui
                 bool craftingAllowed = option.Count > 0 && this.m_WrkstReqMet;
                 // A workstation recipe is also blocked while the open workstation's area has no
                 // free space, even when materials and upgrades are present.
-                if (option.Recipe.Workstations.Length > 0 && ylands.g.CharPanel.ActiveWorkstation != null && !ylands.g.CharPanel.WorkstationArea.HasFreeSpace())
+                if (option.Recipe.Workstations.Length > 0 && g.CharPanel.ActiveWorkstation != null && !g.CharPanel.WorkstationArea.HasFreeSpace())
                 {
                     craftingAllowed = false;
                 }
                 this.ToggleCraftingButton(craftingAllowed);
-                ylands.g.CharPanel.RefreshCraftingButtonText(this.m_CurrentRecipe.Recipe);
+                g.CharPanel.RefreshCraftingButtonText(this.m_CurrentRecipe.Recipe);
             }
         }
 
@@ -218,13 +218,13 @@ namespace ylands.gui
                 this.m_WorkstationInfoName.enabled = true;
                 this.m_WorkstationInfoName.text = string.Empty;
                 this.m_WorkstationInfoLabel.color = this.m_WorkstationInfoTextColorActive;
-                bool hasActiveWorkstation = ylands.g.CharPanel.ActiveWorkstation != null;
+                bool hasActiveWorkstation = g.CharPanel.ActiveWorkstation != null;
                 if (hasActiveWorkstation)
                 {
                     // The index of the recipe prerequisite whose workstation model is the open
                     // one; the upgrade list below is read at this index, so it must be found in
                     // the recipe's workstations.
-                    int requiredWorkstationIdx = ArrayUtility.FindIndex<Recipe.WorkstationPrerequisite>(this.m_CurrentRecipe.Recipe.Workstations, x => (object) x.Workstation == (object) ylands.g.CharPanel.ActiveWorkstation.Model);
+                    int requiredWorkstationIdx = ArrayUtility.FindIndex<Recipe.WorkstationPrerequisite>(this.m_CurrentRecipe.Recipe.Workstations, x => (object) x.Workstation == (object) g.CharPanel.ActiveWorkstation.Model);
                     foreach (ItemPrototype prototype in this.m_CurrentRecipe.Recipe.Workstations[requiredWorkstationIdx].Upgrades)
                     {
                         if (this.m_WorkstationInfoName.text != string.Empty)

@@ -26,7 +26,7 @@ namespace ylands.gui
             bool enableButton = false;
             // The field must carry Vector3TypeAttribute or this throws. The button is enabled only
             // when the clipboard holds a valid value of the field's kind, position or rotation.
-            if ((fieldInfo.Info.GetAttribute<Vector3TypeAttribute>().Type == Vector3Type.Absolut && g.Editor.IsClipboardPosValid) ||
+            if ((fieldInfo.Info.GetAttribute<Vector3TypeAttribute>().Type == Vector3Type.Position && g.Editor.IsClipboardPosValid) ||
                  fieldInfo.Info.GetAttribute<Vector3TypeAttribute>().Type == Vector3Type.Rotation && g.Editor.IsClipboardRotValid)
             {
                 enableButton = true;
@@ -39,7 +39,7 @@ namespace ylands.gui
         public void OnCopyValueFromClipboard()
         {
             Vector3 newVector;
-            if (FieldInfo.Info.GetAttribute<Vector3TypeAttribute>().Type == Vector3Type.Absolut && g.Editor.IsClipboardPosValid)
+            if (FieldInfo.Info.GetAttribute<Vector3TypeAttribute>().Type == Vector3Type.Position && g.Editor.IsClipboardPosValid)
             {
                 newVector = g.Editor.ClipboardPos;
             }

@@ -126,7 +126,7 @@ namespace ylands.gui
 
 		public void OnClosePressed()
 		{
-			m_ParentPanel.EnableObjectSelectionArea(false);
+			m_ParentPanel.EnableObjectSelectionArea(false, null, null);
 		}
 	}
 }

@@ -325,7 +325,7 @@ namespace ylands.gui {
         /// <param name="item">Item.</param>
         private void HandleItemCountChanged(Item item) {
             // Only items stored in this player's storage affect the hotbar.
-            if (item.Object.Storage == (IItemStorageController)_player) {
+            if (item.Object.Storage == _player) {
                 IList<YGUISlotContentHotbarBase> items = GetHotbarContentsWithItem(item);
                 foreach (YGUISlotContentHotbarBase content in items) {
                     content.ShowItemPopAnimation(true);

@@ -1375,7 +1375,7 @@ public class YGUIIneractionHintManager : CSingleton<YGUIIneractionHintManager>
                 // Game seconds per real game hour. Example: a 1440 s game day gives 60.
                 float irl = CGameTimeManager.Instance.GameDayDurationRealSeconds / 24f;
                 int incgame = 0;
-                if (studType.Value.Unit == TimeUnit.GameTime)
+                if (studType.Value.Unit == TimeUnit.RealSeconds)
                 {
                     incgame = (int) studType.Value.Duration;
                 }
@@ -1783,7 +1783,7 @@ public class YGUIIneractionHintManager : CSingleton<YGUIIneractionHintManager>
         if (mountModule != null)
         {
             if (mountModule.Motion.Type != MountMotionType.SWIM &&
-                mountModule.Motion.Type != MountMotionType.STAND &&
+                mountModule.Motion.Type != MountMotionType.REARING &&
                 mountModule.Rider.CanDismount())
             {
                 AddElement(ActionTrigger.DISMOUNT, Trnslt("interactionHint.movement.mounted.dismount"),
@@ -1830,7 +1830,7 @@ public class YGUIIneractionHintManager : CSingleton<YGUIIneractionHintManager>
             if (vehicle is Boat)
             {
                 Boat boat = vehicle as Boat;
-                if (boat.Prototype.BoatType == BoatPrototype.Boat_Type.RIB)
+                if (boat.Prototype.BoatType == BoatPrototype.Boat_Type.SHIP)
                 {
                     AddElement(ActionTrigger.MOVE_BACK,
                         Trnslt("interactionHint.movement.vehicle.lowerSails"), rowIdx: GetFreeSideRowIdx());

@@ -79,7 +79,7 @@ namespace ylands.gui
 			if( !exists )
 				actionTrigger2 = ActionTrigger._COUNT;
 			
-			m_HintElementsList = YGUIIneractionHintManager.Instance.AddElement( actionTrigger, string.Empty, throttle : false, forceType : -1, sprite : null, vrActionTrigger : actionTrigger2, needsHolding : true );
+			m_HintElementsList = YGUIIneractionHintManager.Instance.AddElement( actionTrigger, string.Empty, controlHeld : true, overrideImage : null, kAction2 : actionTrigger2, usedOutsideHintManager : true );
 			for( var i = 0; i < m_HintElementsList.Count; ++i )
 			{
 				var elem = m_HintElementsList[i];

@@ -96,7 +96,7 @@ namespace ylands.gui
                 YGUICanvas.OnItemPreviewPanelToggled.Invoke(false);
                 CSingleton<CItemScreenTextManager>.Instance.ShowTexts = true;
 
-                ylands.g.Tooltip.Hide();
+                g.Tooltip.Hide();
             }
         }
 
@@ -127,7 +127,7 @@ namespace ylands.gui
             }
             this.m_IsActive = true;
             YGUICanvas.OnItemPreviewPanelToggled.Invoke(true);
-            ylands.g.Tooltip.Hide();
+            g.Tooltip.Hide();
             CSingleton<YGUIIneractionHintManager>.Instance.HideHint();
             CSingleton<CItemScreenTextManager>.Instance.ShowTexts = false;
 
@@ -168,8 +168,8 @@ namespace ylands.gui
 
         private void RefreshRotateAndZoomControlsHint()
         {
-            this.m_ZoomAndRotateCtrlHintGOKeyboard.SetActive(!ylands.g.GamepadActive);
-            this.m_ZoomAndRotateCtrlHintGOGamepad.SetActive(ylands.g.GamepadActive);
+            this.m_ZoomAndRotateCtrlHintGOKeyboard.SetActive(!g.GamepadActive);
+            this.m_ZoomAndRotateCtrlHintGOGamepad.SetActive(g.GamepadActive);
         }
 
         private void OnItemCharged(WuChargeItem obj)
@@ -295,12 +295,12 @@ namespace ylands.gui
 
         public void OnDone()
         {
-            ylands.g.PanelManager.GoBackInPanelSuccession();
+            g.PanelManager.GoBackInPanelSuccession();
         }
 
         public void OnClosePressed()
         {
-            ylands.g.PanelManager.GoBackInPanelSuccession();
+            g.PanelManager.GoBackInPanelSuccession();
         }
 
         public void OnExtract()
@@ -309,13 +309,13 @@ namespace ylands.gui
             {
                 // The count panel starts at the whole stack; after the command fires the preview
                 // is shown again for the same item.
-                ylands.g.YCanvasGUI.ItemCountPanel.Init(1, _selectedItem.Count, _selectedItem.Count, _selectedItem, (x, y) => 
+                g.YCanvasGUI.ItemCountPanel.Init(1, _selectedItem.Count, _selectedItem.Count, _selectedItem, (x, y) => 
                 {
                     if (y > 0)
                     {
                         HarvestCommandBase<CmdExtractItemIngredients>.Fire(x, y);
                     }
-                    ylands.g.YCanvasGUI.ShowPreviewPanel(x);
+                    g.YCanvasGUI.ShowPreviewPanel(x);
                 }, false, 1, true);
             }
         }
@@ -324,13 +324,13 @@ namespace ylands.gui
         {
             if (_selectedItem != null)
             {
-                ylands.g.YCanvasGUI.ItemCountPanel.Init(1, _selectedItem.Count, _selectedItem.Count, _selectedItem, (x, y) =>
+                g.YCanvasGUI.ItemCountPanel.Init(1, _selectedItem.Count, _selectedItem.Count, _selectedItem, (x, y) =>
                 {
                     if (y > 0)
                     {
                         HarvestCommandBase<CmdBreakdownItem>.Fire(x, y);
                     }
-                    ylands.g.YCanvasGUI.ShowPreviewPanel(x);
+                    g.YCanvasGUI.ShowPreviewPanel(x);
                 }, false, 1, true);
             }
         }
@@ -347,13 +347,13 @@ namespace ylands.gui
         {
             if (_selectedItem != null)
             {
-                ylands.g.YCanvasGUI.ItemCountPanel.Init(1, _selectedItem.Count, _selectedItem.Count, _selectedItem, (x, y) => 
+                g.YCanvasGUI.ItemCountPanel.Init(1, _selectedItem.Count, _selectedItem.Count, _selectedItem, (x, y) => 
                 {
                     if (y > 0)
                     {
                         CmdDestroyItem.Fire(x, y);
                     }
-                    ylands.g.YCanvasGUI.ShowPreviewPanel(x);
+                    g.YCanvasGUI.ShowPreviewPanel(x);
                 }, false, 1, true);
             }
         }
@@ -368,7 +368,7 @@ namespace ylands.gui
             if (_selectedItem != null)
             {
                 // Unlike the other count actions, dropping does not reopen the preview afterward.
-                ylands.g.YCanvasGUI.ItemCountPanel.Init(1, SelectedItem.Count, SelectedItem.Count, _selectedItem, (x, y) => 
+                g.YCanvasGUI.ItemCountPanel.Init(1, SelectedItem.Count, SelectedItem.Count, _selectedItem, (x, y) => 
                 {
                     if (y > 0)
                     {
@@ -405,7 +405,7 @@ namespace ylands.gui
                         CmdContainerWithdraw.Fire(_inContainer, _selectedItem, freeHotbarSlot);
                     }
                 }
-                ylands.g.PanelManager.GoBackInPanelSuccession();
+                g.PanelManager.GoBackInPanelSuccession();
             }
             else
             {
@@ -424,7 +424,7 @@ namespace ylands.gui
                     if (equipItem != null)
                     {
                         CmdEquip.Fire(equipItem, slot);
-                        ylands.g.PanelManager.GoBackInPanelSuccession();
+                        g.PanelManager.GoBackInPanelSuccession();
                     }
                 }
                 else
@@ -445,7 +445,7 @@ namespace ylands.gui
                         else if (item.HoldsEquivalentItem(equipItem))
                         {
                             CmdHotbarActivate.Fire_Slot(i);
-                            ylands.g.PanelManager.GoBackInPanelSuccession();
+                            g.PanelManager.GoBackInPanelSuccession();
                             return;
                         }
                     }
@@ -454,10 +454,10 @@ namespace ylands.gui
                     if (emptySlot >= 0)
                     {
                         CmdHotbarSet.Fire(new HotbarSlotData(equipItem), emptySlot, false, true);
-                        ylands.g.PanelManager.GoBackInPanelSuccession();
+                        g.PanelManager.GoBackInPanelSuccession();
                         return;
                     }
-                    ylands.g.ShowWarning(LanguageManager.Instance.GetTextValue("general.message.noSpaceInHotbar"));
+                    g.ShowWarning(LanguageManager.Instance.GetTextValue("general.message.noSpaceInHotbar"));
                 }
             }
         }

@@ -150,7 +150,7 @@ namespace ylands.gui {
 															break;
 														}
 														float realSeconds = 0;
-														if (remainingLooseTime.Value.Unit == TimeUnit.Seconds)
+														if (remainingLooseTime.Value.Unit == TimeUnit.RealSeconds)
 														{
 															realSeconds = remainingLooseTime.Value.Duration;
 														}

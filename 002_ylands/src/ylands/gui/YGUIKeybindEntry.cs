@@ -200,7 +200,7 @@ namespace ylands.gui
             }
             else
             {
-                ylands.g.Menu.ConfigPanels.ConfigPanelKeybinds.InitKeybindChange(this, idx == 1);
+                g.Menu.ConfigPanels.ConfigPanelKeybinds.InitKeybindChange(this, idx == 1);
             }
         }
 

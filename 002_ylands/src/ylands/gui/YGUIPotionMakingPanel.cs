@@ -950,7 +950,7 @@ namespace ylands.gui
 
         public void OnClosePressed()
         {
-            ylands.g.PanelManager.GoBackInPanelSuccession();
+            g.PanelManager.GoBackInPanelSuccession();
         }
 
         #endregion BUTTON CALLBACKS

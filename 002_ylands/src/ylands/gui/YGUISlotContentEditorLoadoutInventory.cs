@@ -173,7 +173,7 @@ namespace ylands.gui
 			if(controlId == ActionIdRemoveContent)
 			{
 				RemoveContent();
-				ylands.g.EditorGUI.LoadoutPanel.AddInventoryItem(new EntityVariantId(), SlotIdx);
+				g.EditorGUI.LoadoutPanel.AddInventoryItem(new EntityVariantId(), SlotIdx);
 				return;
 			}
 			else if(controlId == ActionIdAddContent)

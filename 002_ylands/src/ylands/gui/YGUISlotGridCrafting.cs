@@ -129,9 +129,9 @@ namespace ylands.gui
             // Craftability depends on the current inventory and workstation; with no workstation
             // set, _workstation is null.
             var knownRecipes = Crafting.EvaluateRecipes(
-                knownRecipes: g.Player.KnowHow.KnownRecipes,
-                inventory: g.Player.Inventory,
-                station: _workstation
+                recipes: g.Player.KnowHow.KnownRecipes,
+                materials: g.Player.Inventory,
+                workstation: _workstation
             );
             var matchedRecipes = MatchEntriesWithFilter(knownRecipes);
 

@@ -85,7 +85,7 @@ namespace ylands.gui {
 		}
 
 		private bool Is2DMode {
-			get { return m_TerraformerGUI.ActiveOperation != UltraTerraformingContext.Mode.Normal && 
+			get { return m_TerraformerGUI.ActiveOperation != UltraTerraformingContext.Mode.AddVolume && 
 					m_TerraformerGUI.ActiveOperation != UltraTerraformingContext.Mode.RemoveVolume; }
 		}
 

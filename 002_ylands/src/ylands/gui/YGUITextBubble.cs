@@ -344,7 +344,7 @@ namespace ylands.gui
                 if (bubblePos.z < 0)
                     return;
 
-                float canvasScaleFactor = ylands.g.YCanvasGUI.Scaler.scaleFactor;
+                float canvasScaleFactor = g.YCanvasGUI.Scaler.scaleFactor;
                 float resolutionScaler = CvarBase<float, CvarGfxScreenResolutionScale>.Value;
 
                 // Force positioning the label, otherwise it will be relative to  the center of the gui and not the canvas.
