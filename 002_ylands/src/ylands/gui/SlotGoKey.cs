@@ -34,7 +34,7 @@ namespace ylands.gui
 
         public static SlotGoKey ForItem(Item item)
         {
-            return FromEntityVariant(item.Entity.Prototype, item.Entity.GetVariantDescriptor());
+            return FromEntityVariant(item.Entity.Prototype, EntityUtility.GetVariantDescriptor(item.Entity));
         }
 
         public static SlotGoKey FromEntityVariant(EntityPrototype proto, EntityVariantDescriptor desc)
