@@ -107,7 +107,7 @@ namespace ylands.gui
         private CanvasScaler m_CanvasScale;
         private bool m_IsVisible = true;
         private Canvas m_Canvas;
-        public YGuiLookAndFeel LookAndFeel;
+        public YGuiLookAndFeel LookAndFeel = new YGuiLookAndFeel();
 
         public YGUICanvas.EHUDState HUDVisibilityState { get { return m_HUDVisibilityState; } private set { m_HUDVisibilityState = value; } }
         private EHUDState m_HUDVisibilityState = EHUDState.HUDVisible;
