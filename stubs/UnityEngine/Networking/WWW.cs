@@ -1,5 +1,6 @@
 // Stand-in for the engine (UnityEngine.WWW): fetches a URL (file:// from disk, http(s) through System.Net) on a worker
-// thread; an audio clip from it is a blank placeholder named after the URL, as sounds are not decoded.
+// thread; an audio clip from it is a blank one-second placeholder named after the file, as Resources gives, since
+// sounds are not decoded.
 using System;
 using System.Net;
 using System.Threading;
@@ -47,7 +48,7 @@ namespace UnityEngine
             {
                 if (!m_Done || m_Bytes == null)
                     return null;
-                return new AudioClip { name = System.IO.Path.GetFileNameWithoutExtension(new Uri(url).LocalPath) };
+                return AudioClip.Create(System.IO.Path.GetFileNameWithoutExtension(new Uri(url).LocalPath), 44100, 2, 44100, false);
             }
         }
 
