@@ -49,9 +49,15 @@ namespace UnityEngine
             return m_Pixels[y * width + x];
         }
 
+        // The four pixels around (u, v) mixed by nearness, edges clamped.
         public Color GetPixelBilinear(float u, float v)
         {
-            return GetPixel(Mathf.FloorToInt(u * width), Mathf.FloorToInt(v * height));
+            float x = u * width - 0.5f, y = v * height - 0.5f;
+            int x0 = Mathf.FloorToInt(x), y0 = Mathf.FloorToInt(y);
+            float fx = x - x0, fy = y - y0;
+            Color bottom = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), fx);
+            Color top = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), fx);
+            return Color.Lerp(bottom, top, fy);
         }
 
         public void SetPixel(int x, int y, Color color)
