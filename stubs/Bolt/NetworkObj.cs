@@ -29,7 +29,7 @@ namespace Bolt
         {
             Root = this;
             Path = "";
-            m_Storage = new NetworkStorage(Meta.CountStorage, Meta.CountProperties) { Root = this };
+            m_Storage = new NetworkStorage(Meta.CountStorage) { Root = this };
             m_Objects = new List<NetworkObj>(new NetworkObj[Meta.CountObjects]);
             m_Objects[0] = this;
             Meta.InitObject(this, new NetworkObj_Meta.Offsets(0, 0, 0));

@@ -1,5 +1,5 @@
 // Stand-in for Bolt.NetworkValue and Bolt.NetworkStorage: the value slots of a state, command or
-// event; setters mark a property changed.
+// event; a setter that changes a value runs the property's callbacks.
 using System;
 using UnityEngine;
 
@@ -12,39 +12,30 @@ namespace Bolt
         public float Float0;
         public Vector3 Vector3;
         public Quaternion Quaternion;
-        public string String;
         public IProtocolToken ProtocolToken;
         public NetworkTransform Transform;
         public Action Action;
 
-        public static bool Diff(bool a, bool b) { return a != b; }
         public static bool Diff(int a, int b) { return a != b; }
         public static bool Diff(float a, float b) { return a != b; }
-        public static bool Diff(string a, string b) { return a != b; }
-        public static bool Diff(Vector2 a, Vector2 b) { return a.x != b.x || a.y != b.y; }
         public static bool Diff(Vector3 a, Vector3 b) { return a.x != b.x || a.y != b.y || a.z != b.z; }
-        public static bool Diff(Quaternion a, Quaternion b) { return a.x != b.x || a.y != b.y || a.z != b.z || a.w != b.w; }
         public static bool Diff(IProtocolToken a, IProtocolToken b) { return !ReferenceEquals(a, b); }
     }
 
     public class NetworkStorage
     {
         public readonly NetworkValue[] Values;
-        public readonly bool[] Changed;
         internal NetworkObj Root;
 
-        public NetworkStorage(int storageCount, int propertyCount)
+        public NetworkStorage(int storageCount)
         {
             Values = new NetworkValue[storageCount];
-            Changed = new bool[propertyCount];
         }
 
+        /// <summary>Runs the root's callbacks of the property.</summary>
         public void PropertyChanged(int property)
         {
-            if (property < Changed.Length)
-                Changed[property] = true;
-            if (Root != null)
-                Root.OnPropertyChanged(property);
+            Root.OnPropertyChanged(property);
         }
     }
 }
