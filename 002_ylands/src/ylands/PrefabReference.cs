@@ -1,6 +1,7 @@
 using System;
 using TerrainEngine;
 using UnityEngine;
+using ylands.persistence;
 
 namespace ylands
 {
@@ -51,9 +52,36 @@ namespace ylands
 			get { return _registry != null ? _registry.GetPool(_id) : null; }
 		}
 
+		/// <summary>
+		/// In definitions a prefab is written as its resource path and registered with the definitions' prefab
+		/// registry when read.
+		/// </summary>
+		public static XmlCodec GetCustomXmlCodec()
+		{
+			return new XmlCodec
+			{
+				Writer = (obj, writer) => writer.WriteString(((PrefabReference)obj).Name ?? string.Empty),
+				Reader = (reader, context) =>
+				{
+					string path = reader.ReadContentAsString();
+					return path.Length == 0 ? INVALID : context.DB.PrefabDb.AddResourcePrefab(path, false);
+				},
+			};
+		}
+
 		public bool Equals(PrefabReference other)
 		{
 			return _id == other._id && _registry == other._registry;
+		}
+
+		public static bool operator ==(PrefabReference a, PrefabReference b)
+		{
+			return a.Equals(b);
+		}
+
+		public static bool operator !=(PrefabReference a, PrefabReference b)
+		{
+			return !a.Equals(b);
 		}
 
 		public override bool Equals(object obj)
