@@ -1,6 +1,6 @@
 // Stand-in for the middleware's BoltConnection: a peer connected over UDP; its stream channels
 // carry byte blocks, split into datagrams and joined again; its ping is the last keep-alive's
-// round trip.
+// round trip, its traffic counted each second.
 using Bolt;
 using UdpKit;
 
@@ -10,6 +10,7 @@ public class BoltConnection
     internal bool m_CanReceiveEntities = true;
     internal bool m_Disconnected;
     internal uint m_LastReceived;
+    internal int m_BytesIn, m_BytesOut;
 
     internal BoltConnection(UdpEndPoint endpoint)
     {
@@ -21,6 +22,9 @@ public class BoltConnection
     public object UserData { get; set; }
     /// <summary>Round trip in seconds.</summary>
     public float PingNetwork { get; internal set; }
+    /// <summary>Traffic of the last whole second.</summary>
+    public int BitsPerSecondIn { get; internal set; }
+    public int BitsPerSecondOut { get; internal set; }
 
     public void SetCanReceiveEntities(bool value) { m_CanReceiveEntities = value; }
 

@@ -385,8 +385,17 @@ public static class BoltCore
         {
             foreach (BoltConnection connection in s_Connections)
             {
-                if (!connection.m_CanReceiveEntities)
+                bool inScope = s_Config.scopeMode == ScopeMode.Automatic || e.InScope.Contains(connection);
+                if (!connection.m_CanReceiveEntities || !inScope)
+                {
+                    if (e.SentTo.Remove(connection))
+                    {
+                        UdpPacket destroy = Begin(MsgEntityDestroy);
+                        destroy.WriteULong(e.NetworkId);
+                        SendTo(connection.RemoteEndPoint, destroy);
+                    }
                     continue;
+                }
                 if (e.SentTo.Add(connection))
                 {
                     UdpPacket create = Begin(MsgEntityCreate);
@@ -601,6 +610,7 @@ public static class BoltCore
             if (entity.m_Entity == null)
                 continue;
             entity.m_Entity.SentTo.Remove(connection);
+            entity.m_Entity.InScope.Remove(connection);
             if (entity.m_Entity.Controller == connection)
                 entity.m_Entity.Controller = null;
             if (entity.m_Entity.Source == connection)
@@ -756,6 +766,12 @@ public static class BoltCore
             s_NextKeepAlive = now + 1000;
         foreach (BoltConnection connection in all)
         {
+            if (keepAlive)
+            {
+                connection.BitsPerSecondIn = connection.m_BytesIn * 8;
+                connection.BitsPerSecondOut = connection.m_BytesOut * 8;
+                connection.m_BytesIn = connection.m_BytesOut = 0;
+            }
             if (now - connection.m_LastReceived > s_Config.connectionTimeout)
                 Disconnect(connection, null, false);
             else if (keepAlive)
@@ -787,6 +803,9 @@ public static class BoltCore
     static void SendTo(UdpEndPoint endpoint, UdpPacket packet)
     {
         s_Socket.SendTo(packet.ByteBuffer, packet.Size, endpoint);
+        BoltConnection connection = FindConnection(endpoint);
+        if (connection != null)
+            connection.m_BytesOut += packet.Size;
     }
 
     static void Receive(UdpPlatformSocket socket)
@@ -816,7 +835,10 @@ public static class BoltCore
         byte kind = packet.ReadByte();
         BoltConnection connection = FindConnection(from);
         if (connection != null)
+        {
             connection.m_LastReceived = Now;
+            connection.m_BytesIn += packet.Size;
+        }
         switch (kind)
         {
             case MsgConnectRequest:

@@ -22,6 +22,15 @@ public class BoltEntity : MonoBehaviour
     public void AssignControl(BoltConnection connection) { BoltCore.AssignControl(this, connection); }
     public void RevokeControl() { BoltCore.RevokeControl(this); }
 
+    /// <summary>With manual scoping, an entity reaches only the connections it is in scope for.</summary>
+    public void SetScope(BoltConnection connection, bool inScope)
+    {
+        if (inScope)
+            m_Entity.InScope.Add(connection);
+        else
+            m_Entity.InScope.Remove(connection);
+    }
+
     public void Freeze(bool freeze)
     {
         if (m_Entity == null || m_Entity.IsFrozen == freeze)

@@ -16,7 +16,16 @@ namespace Bolt
         public object UserToken { get; set; }
 
         internal void MarkExecuted() { Flags |= CommandFlags.HasExecuted; }
-        internal void Reset() { Flags = CommandFlags.None; }
+        internal void Reset()
+        {
+            Flags = CommandFlags.None;
+            foreach (NetworkObj part in Objects)
+            {
+                NetworkCommand_Data data = part as NetworkCommand_Data;
+                if (data != null)
+                    data.Token = null;
+            }
+        }
 
         [System.Flags]
         enum CommandFlags

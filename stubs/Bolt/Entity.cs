@@ -19,6 +19,7 @@ namespace Bolt
         internal IProtocolToken AttachToken;
         internal readonly List<Command> CommandQueue = new List<Command>();
         internal readonly HashSet<BoltConnection> SentTo = new HashSet<BoltConnection>();
+        internal readonly HashSet<BoltConnection> InScope = new HashSet<BoltConnection>();
         internal string PrefabName;
 
         public override string ToString()

@@ -54,13 +54,19 @@ namespace Bolt
 
         internal virtual void OnPropertyChanged(int property) { }
 
-        /// <summary>Writes every property's value of this root to the packet.</summary>
+        /// <summary>Writes every property's value of this root to the packet, then its parts' tokens.</summary>
         internal void WriteAll(UdpPacket packet)
         {
             for (int i = 0; i < Meta.CountProperties; i++)
             {
                 NetworkProperty p = Meta.Properties[i].Property;
                 p.Write(packet, ref m_Storage.Values[p.OffsetStorage]);
+            }
+            foreach (NetworkObj part in m_Objects)
+            {
+                NetworkCommand_Data data = part as NetworkCommand_Data;
+                if (data != null)
+                    Factory.WriteToken(packet, data.Token);
             }
         }
 
@@ -78,14 +84,25 @@ namespace Bolt
                 if (!System.Linq.Enumerable.SequenceEqual(before.ToArray(), after.ToArray()))
                     m_Storage.PropertyChanged(i);
             }
+            foreach (NetworkObj part in m_Objects)
+            {
+                NetworkCommand_Data data = part as NetworkCommand_Data;
+                if (data != null)
+                    data.Token = Factory.ReadToken(packet);
+            }
         }
     }
 
-    public interface INetworkCommandData { }
+    public interface INetworkCommandData
+    {
+        IProtocolToken Token { get; set; }
+    }
 
     public abstract class NetworkCommand_Data : NetworkObj, INetworkCommandData
     {
         protected NetworkCommand_Data(NetworkObj_Meta meta) : base(meta) { }
+
+        public IProtocolToken Token { get; set; }
 
         /// <summary>The command that this input or result belongs to.</summary>
         internal Command RootCommand { get { return (Command)Root; } }

@@ -23,6 +23,7 @@ namespace UdpKit
 
         public byte[] ByteBuffer { get { return m_Data; } }
         public int Size { get { return m_Size; } }
+        public bool CanRead() { return Position < m_Size; }
 
         public byte[] ToArray()
         {
