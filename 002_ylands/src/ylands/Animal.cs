@@ -263,7 +263,7 @@ namespace ylands
         public bool IsTrapped()
         {
             for (int i = _statusEffects.Count - 1; i >= 0; --i)
-                if (_statusEffects[i].Attribute == UnitAttribute.SPEED && _statusEffects[i].Mod <= -1000f)
+                if (_statusEffects[i].Attribute == UnitAttribute.SPEED_FACTOR && _statusEffects[i].Mod <= -1000f)
                     return true;
             return false;
         }
@@ -909,7 +909,7 @@ namespace ylands
                 Vector3 terrainSlope;
                 TerrainUtil.IsSolidGround(Transform.position, out terrainSlope);
 
-                float currentDesiredSpeed = DesiredSpeed * MaxMoveSpeed * Mathf.Max(0.0f, GetAttributeValue(UnitAttribute.SPEED) / MAX_STAT_VALUE);
+                float currentDesiredSpeed = DesiredSpeed * MaxMoveSpeed * Mathf.Max(0.0f, GetAttributeValue(UnitAttribute.SPEED_FACTOR) / MAX_STAT_VALUE);
 
                 Vector3 desiredDirection = MoveDirection;
                 
@@ -1066,7 +1066,7 @@ namespace ylands
 
                 // The AI speed is scaled by the player-proximity ratio, the maximum speed and the
                 // speed attribute as a fraction of 100, floored at zero.
-                float desiredSpeed = speedRatio * Behaviour.MoveSpeed * MaxMoveSpeed * Mathf.Max(0.0f, GetAttributeValue(UnitAttribute.SPEED) / MAX_STAT_VALUE);
+                float desiredSpeed = speedRatio * Behaviour.MoveSpeed * MaxMoveSpeed * Mathf.Max(0.0f, GetAttributeValue(UnitAttribute.SPEED_FACTOR) / MAX_STAT_VALUE);
 
                 Vector3 desiredDirection = Behaviour.MoveDirection;
 
@@ -1272,7 +1272,7 @@ namespace ylands
 
             // A speed attribute of zero or less counts as trapped: the input step is thrown away
             // and the animal is pulled toward the trap's source entity.
-            if (GetAttributeValue(UnitAttribute.SPEED) <= 0)
+            if (GetAttributeValue(UnitAttribute.SPEED_FACTOR) <= 0)
             {
                 desiredMove = SnapByTrap();
             }
@@ -1320,7 +1320,7 @@ namespace ylands
             {
                 UnitStatusEffectInstance statusEffect = _statusEffects[i];
 
-                if (statusEffect.Attribute == UnitAttribute.SPEED)
+                if (statusEffect.Attribute == UnitAttribute.SPEED_FACTOR)
                 {
                     // This needs a mod strictly below -1000. IsTrapped accepts exactly -1000, so
                     // at that value the animal counts as trapped but is not pulled.
@@ -1788,7 +1788,7 @@ namespace ylands
         protected override void HandleDeath(DamageInstance damageInstance)
         {
             // Callbacks for destroyed animal
-            HandleEvent("AnimalDeath");
+            HandleEvent("AnimalDeath", null);
             // The handlers added in OnGOAssigned are removed here, before despawn, so no hint
             // refresh fires for a dead animal.
             OnAIStateChanged -= new Action<YFSM.States, YFSM.States>(OnUpdateState);
@@ -1846,13 +1846,13 @@ namespace ylands
                 return;
 
             YPathToFollow result = null;
-            if (_currentPathFind.State != PathFinderState.Unreachable)
+            if (_currentPathFind.State != PathFinderState.Failed)
             {
                 result = new YPathToFollow();
                 _currentPathFind.GetWorldSpacePath(result._breads);
             }
 
-            _currentPathFindCb(result);
+            _currentPathFindCb.Invoke(result);
 
             PathFinder.Release(_currentPathFind);
             _currentPathFind = null;
@@ -1878,7 +1878,7 @@ namespace ylands
 
             VectorI3 voxelSpaceDest = targetBlock.GetWorldVoxel(targetBlock.GetVoxelFromWorldPosition(worldPosition));
 
-            if (pathType == PathTypes.RUNNING)
+            if (pathType == PathTypes.GROUND_PATH)
             {
                 // For running paths, the target is moved up to the first voxel whose fill is below
                 // one half, so the goal is open space.
@@ -1909,7 +1909,7 @@ namespace ylands
             _currentPathFind = PathFinderUtility.AcquireType(targetBlock, voxelSpaceStart, voxelSpaceDest, pathType, DEFAULT_PATH_FIND_QUANTUM_MS, pathVoxelLimit);
             if (_currentPathFind == null)
             {
-                onPathFoundCB(null);
+                onPathFoundCB.Invoke(null);
                 return false;
             }
 
@@ -1975,7 +1975,7 @@ namespace ylands
         public static Animal Create(AnimalPrototype animalProto, Vector3 position, Quaternion orientation, EntityVariantDescriptor variant)
         {
             int prefabIndex = EntityUtility.SanitizeEntityPrefabIndex(animalProto, variant.PrefabIndex, true);
-            GameObject prefab = animalProto.WorldPrefabs[prefabIndex];
+            PrefabReference prefab = animalProto.WorldPrefabs[prefabIndex];
 
             Animal a = (Animal)Entity.Create(animalProto, position, orientation, prefab);
             

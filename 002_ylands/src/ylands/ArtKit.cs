@@ -82,7 +82,7 @@ namespace ylands
         {
             if (pa is SerializeAsReferenceAttribute)
             {
-                return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.ArtKit);
+                return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.ART_KIT);
             }
             else
             {
@@ -91,7 +91,7 @@ namespace ylands
         }
         public sealed override DataDefinitionType Type
         {
-            get { return DataDefinitionType.ArtKit; }
+            get { return DataDefinitionType.ART_KIT; }
         }
     }          
 }

@@ -150,7 +150,7 @@ namespace ylands
         {
             if (pa is SerializeAsReferenceAttribute)
             {
-                return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.ArtKitBundle);
+                return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.ART_KIT_BUNDLE);
             }
             else
             {
@@ -160,7 +160,7 @@ namespace ylands
 
         public sealed override DataDefinitionType Type
         {
-            get { return DataDefinitionType.ArtKitBundle; }
+            get { return DataDefinitionType.ART_KIT_BUNDLE; }
         }
     }
 }

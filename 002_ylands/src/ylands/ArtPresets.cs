@@ -49,7 +49,7 @@ namespace ylands
 
         public override DataDefinitionType Type
         {
-            get { return DataDefinitionType.ArtPresets; }
+            get { return DataDefinitionType.ART_PRESETS; }
         }
     }
 }

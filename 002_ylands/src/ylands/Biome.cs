@@ -24,7 +24,7 @@ namespace ylands
         {
             if (pa is SerializeAsReferenceAttribute)
             {
-                return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.Biome);
+                return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.BIOME);
             }
             else
             {
@@ -34,7 +34,7 @@ namespace ylands
 
         public sealed override DataDefinitionType Type
         {
-            get { return DataDefinitionType.Biome; }
+            get { return DataDefinitionType.BIOME; }
         }
     }
 

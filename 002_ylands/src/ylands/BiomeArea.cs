@@ -96,7 +96,7 @@ namespace ylands
         {
             if (pa is SerializeAsReferenceAttribute)
             {
-                return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.BiomeArea);
+                return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.BIOME_AREA);
             }
             else
             {
@@ -106,7 +106,7 @@ namespace ylands
 
         public sealed override DataDefinitionType Type
         {
-            get { return DataDefinitionType.BiomeArea; }
+            get { return DataDefinitionType.BIOME_AREA; }
         }
 
         #region internal members

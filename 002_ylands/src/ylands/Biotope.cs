@@ -66,12 +66,12 @@ namespace ylands
 		protected static XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa)
 		{
 			if (pa is SerializeAsReferenceAttribute)
-				return MakeReferenceXmlCodec(DataDefinitionType.Biotope);
+				return MakeReferenceXmlCodec(DataDefinitionType.BIOTOPE);
 
 			throw new System.Exception("no codec for binding of type {0}".Fmt(pa.GetType()));
 		}
 
-		public sealed override DataDefinitionType Type => DataDefinitionType.Biotope;
+		public sealed override DataDefinitionType Type => DataDefinitionType.BIOTOPE;
 
 		public override string ToString()
 		{

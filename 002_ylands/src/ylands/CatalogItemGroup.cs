@@ -36,14 +36,14 @@ namespace ylands
     {
       get
       {
-        return DataDefinitionType.ItemGroup;
+        return DataDefinitionType.CATALOG_ITEM_GROUP;
       }
     }
 
     protected static XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa)
     {
       if (pa is SerializeAsReferenceAttribute)
-        return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.ItemGroup);
+        return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.CATALOG_ITEM_GROUP);
       throw new Exception(MiscExtensions.Fmt("no codec for binding of type {0}", (object) pa.GetType()));
     }
 

@@ -16,7 +16,7 @@ namespace ylands {
 		public CaveJointDataStructure JointDataStructureType = CaveJointDataStructure.Stack;
 
 		#region Data
-		public sealed override DataDefinitionType Type { get { return DataDefinitionType.CaveStructure; } }
+		public sealed override DataDefinitionType Type { get { return DataDefinitionType.CAVE_STRUCTURE; } }
 
 		/// <summary>
 		/// Only reference bindings are supported, so any other binding attribute throws.
@@ -24,7 +24,7 @@ namespace ylands {
 		private static XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa) {
 			var refAttr = pa as SerializeAsReferenceAttribute;
 			if(refAttr != null) {
-				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.CaveStructure);
+				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.CAVE_STRUCTURE);
 			}
 
 			throw new Exception("no codec for binding of type {0}".Fmt(pa.GetType()));

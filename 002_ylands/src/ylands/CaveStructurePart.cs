@@ -27,12 +27,12 @@ namespace ylands {
 		protected static XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa) {
 			var refAttr = pa as SerializeAsReferenceAttribute;
 			if(refAttr != null) {
-				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.CaveStructurePart);
+				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.CAVE_STRUCTURE_PART);
 			}
 
 			throw new Exception("no codec for binding of type {0}".Fmt(pa.GetType()));
 		}
-		public sealed override DataDefinitionType Type { get { return DataDefinitionType.CaveStructurePart; } }
+		public sealed override DataDefinitionType Type { get { return DataDefinitionType.CAVE_STRUCTURE_PART; } }
 		#endregion
 	}
 }

@@ -121,12 +121,12 @@ namespace ylands {
 		protected static XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa) {
 			var refAttr = pa as SerializeAsReferenceAttribute;
 			if(refAttr != null) {
-				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.CaveStructurePassageRule);
+				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.CAVE_PASSAGE_RULE);
 			}
 
 			throw new Exception("no codec for binding of type {0}".Fmt(pa.GetType()));
 		}
-		public sealed override DataDefinitionType Type { get { return DataDefinitionType.CaveStructurePassageRule; } }
+		public sealed override DataDefinitionType Type { get { return DataDefinitionType.CAVE_PASSAGE_RULE; } }
 		#endregion
 
 		#region Code

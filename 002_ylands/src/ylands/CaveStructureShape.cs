@@ -29,12 +29,12 @@ namespace ylands {
 		private static XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa) {
 			var refAttr = pa as SerializeAsReferenceAttribute;
 			if(refAttr != null) {
-				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.CaveStructureShape);
+				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.CAVE_SHAPE);
 			}
 
 			throw new Exception("no codec for binding of type {0}".Fmt(pa.GetType()));
 		}
-		public sealed override DataDefinitionType Type { get { return DataDefinitionType.CaveStructureShape; } }
+		public sealed override DataDefinitionType Type { get { return DataDefinitionType.CAVE_SHAPE; } }
 		#endregion
 	}
 }

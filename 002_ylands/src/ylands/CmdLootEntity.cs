@@ -160,12 +160,12 @@ namespace ylands
                 if (lootedItemInstance == null) //not unique item
                 {
                     lootedItemInstance = player.AddItem(lootedItemProto, lootedItemCount,
-                        InventoryChangeCause.LOOT_MANUAL);
+                        InventoryChangeCause.LOOT_MANUAL, true);
                 }
                 else
                 {
                     Item addedItem = player.AddItem(lootedItemInstance,
-                        InventoryChangeCause.LOOT_MANUAL);
+                        InventoryChangeCause.LOOT_MANUAL, true);
                     if (addedItem == lootedItemInstance)
                         lootedItemInstance.CanPickup = true;
                 }

@@ -420,7 +420,7 @@ namespace ylands
         {
             try
             {
-                if (ActivationIndex < -1 || ActivationIndex >= Player.kHotbarSize)
+                if (ActivationIndex < -1 || ActivationIndex >= Player.HOTBAR_SLOT_COUNT)
                 {
                     Debug.LogError("Attempting to activate invalid hotbar index " + ActivationIndex);
                     ActivationIndex = -1;
@@ -506,7 +506,7 @@ namespace ylands
         /// <returns>If the hotbar slot was modified by the command (rejected because item already exists etc.)</returns>
         public static bool Apply(Player player, HotbarSlotData data, int index, bool bRemoveDuplicate)
         {
-            if (index < 0 || index >= Player.kHotbarSize)
+            if (index < 0 || index >= Player.HOTBAR_SLOT_COUNT)
             {
                 Debug.LogError("invalid hotbar slot index");
                 return false;
@@ -514,7 +514,7 @@ namespace ylands
 
             if (bRemoveDuplicate)
             {
-                for (var i = 0; i < (Player.kHotbarSize - 1); i++)
+                for (var i = 0; i < (Player.HOTBAR_SLOT_COUNT - 1); i++)
                 {
                     if (i != index && data.HoldEquivalentContent(player._hotbarSlots[i]))
                     {
@@ -675,7 +675,7 @@ namespace ylands
         {
             try
             {
-                if (First >= 0 && First < Player.kHotbarSize && Second >= 0 && Second < Player.kHotbarSize)
+                if (First >= 0 && First < Player.HOTBAR_SLOT_COUNT && Second >= 0 && Second < Player.HOTBAR_SLOT_COUNT)
                 {
                     if (!player._hotbarSlots[First].Equals(player._hotbarSlots[Second]))
                     {
@@ -852,7 +852,7 @@ namespace ylands
                             item2.SetCount(item2.Count + stacksToEqualize, ItemCountChangeCause.ContainerManagement);
                             if (stacksToEqualize == item1.Count)
                             {
-                                for (var i = 0; i < Player.kHotbarSize; ++i)
+                                for (var i = 0; i < Player.HOTBAR_SLOT_COUNT; ++i)
                                 {
                                     if (player._hotbarSlots[i].Data == item1)
                                     {

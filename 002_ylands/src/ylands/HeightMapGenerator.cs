@@ -68,7 +68,7 @@ namespace ylands
         public void Write (BinarySerializer bs)
         {
             AssetID id = Definition.ID;
-            uint assetid = (uint)id;
+            uint assetid = (uint)id.m_Id;
             // IDs below 128 take a single byte. Larger IDs are written as marker byte 128 followed
             // by a 4-byte int, so 128 itself never denotes an ID directly.
             if (assetid < 128)
@@ -83,6 +83,22 @@ namespace ylands
             bs.Write(QuantizedRotationY);
             bs.Write(QuantizedScale);
             // Position itself is no longer written
+        }
+
+        /// <summary>
+        /// Reads what Write wrote: a one-byte id, or marker 128 and an int id, then rotation and
+        /// scale. An id with no spawn definition leaves Definition null.
+        /// </summary>
+        public static GeneratedEntitySpawnData Read(BinaryDeserializer bs)
+        {
+            var data = new GeneratedEntitySpawnData();
+            int id = bs.ReadByte();
+            if (id == 128)
+                id = bs.ReadInt();
+            data.Definition = g.DB.GetSpawnDefinition(new AssetID(id));
+            data.QuantizedRotationY = bs.ReadByte();
+            data.QuantizedScale = bs.ReadByte();
+            return data;
         }
 
     }

@@ -960,10 +960,10 @@ namespace ylands
                 return;
             }
 
-            var recharge = item.GetModule<RechargeableModule>();
+            var recharge = item.Object.GetModule<RechargeableModule>();
 
             float decrement = 0;
-            if (loss.Type == ChargeLossType.ALL)
+            if (loss.Type == ChargeLossType.FULL)
             {
                 // ALL drains the full max charge; otherwise the loss value is divided by ten, so
                 // 25 removes 2.5 charge.
@@ -1014,7 +1014,7 @@ namespace ylands
             }
             else if (cost.Type == ItemActionUseCostType.CHARGE_LOSS)
             {
-                var rec = item.GetModule<RechargeableModule>();
+                var rec = item.Object.GetModule<RechargeableModule>();
                 return item.IsRechargeable && rec.CurrentCharge >= cost.ChargeLoss.Value;
             }
             return true;

@@ -230,7 +230,7 @@ namespace ylands
 			// index.
 			if(variant.IsRandom)
 			{
-				original = (UnityEngine.GameObject)proto.WorldPrefabs[0];
+				original = proto.WorldPrefabs[0].Prefab;
 			}
 			else
 			{
@@ -307,7 +307,7 @@ namespace ylands
 				{
 					// Members are looked up by reference, so the exact prototype instance must be
 					// a member of the group.
-					int iProtoInGroup = pgroup.Members.FindIndexReferenceEquals(proto);
+					int iProtoInGroup = ArrayUtility.FindIndexReferenceEquals(pgroup.Members, proto);
 					iProtoInGroup = Cycle.Advance(iProtoInGroup, pgroup.Members.Length, bForward);
 					proto = pgroup.Members[iProtoInGroup];
 				}
@@ -352,7 +352,7 @@ namespace ylands
 			// An item instance for this prototype and variant wins over vehicle and entity
 			// placement.
 			Item item = g.DB.GetItemVariantInstance(new EntityVariantId(proto.ID, variant));
-			HotbarSlotData hotbarItem = HotbarSlotData.EMPTY;
+			HotbarSlotData hotbarItem = default(HotbarSlotData);
 			
 			if(item != null)
 			{

@@ -40,5 +40,25 @@ namespace ylands
             Mod = mod;
             SourceEntity = effectSource;
         }
+
+        /// <summary>
+        /// Attribute as an int, remaining duration, modifier and the uid of the source entity.
+        /// </summary>
+        public void Serialize(ylands.persistence.BinarySerializer s, ObjectWriteContext context)
+        {
+            s.Write((int)Attribute);
+            s.Write(RemainingDuration);
+            s.Write(Mod);
+            s.Write(SourceEntity);
+        }
+
+        public static UnitStatusEffectInstance Deserialize(ylands.persistence.BinaryDeserializer d, ObjectReadContext context)
+        {
+            var attribute = (UnitAttribute)d.ReadInt();
+            var remaining = d.ReadFloat();
+            var mod = d.ReadFloat();
+            var source = new Yuid(d.ReadUInt());
+            return new UnitStatusEffectInstance(attribute, remaining, mod, source);
+        }
     }
 }
