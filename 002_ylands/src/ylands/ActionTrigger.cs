@@ -194,6 +194,14 @@ namespace ylands
 		/// </summary>
 		MAIN_MENU,
 		/// <summary>
+		/// Held to nudge a placed object by small steps with the four direction triggers below.
+		/// </summary>
+		[AssignToKeybindCategory(KeybindCategory.Placing)] ENABLE_PERCISION_MODE,
+		[AssignToKeybindCategory(KeybindCategory.Placing)] LEFT,
+		[AssignToKeybindCategory(KeybindCategory.Placing)] RIGHT,
+		[AssignToKeybindCategory(KeybindCategory.Placing)] UP,
+		[AssignToKeybindCategory(KeybindCategory.Placing)] DOWN,
+		/// <summary>
 		/// Equals the number of triggers before it and serves as the count; it must stay last.
 		/// </summary>
 		_COUNT

@@ -44,7 +44,7 @@ namespace ylands
 
         public override void RefreshReticle()
         {
-            g.YCanvasGUI.ReticleShown = ShowReticle;
+            gui.g.YCanvasGUI.ReticleShown = ShowReticle;
         }
 
         public override CCameraManager.ECameraType GetCameraType()
@@ -83,19 +83,19 @@ namespace ylands
             if (!TerrainRaycaster.Raycast(engine, ControlledMachine.GetCameraPositionTransform(true).position, -ControlledMachine.GetCameraPositionTransform(true).right, 0.5f, ref voxelRaycastHit, 0.2f, false, -1f) &&
                 !TerrainRaycaster.Raycast(engine, ControlledMachine.GetCameraPositionTransform(true).position, ControlledMachine.GetCameraPositionTransform(true).right, 0.5f, ref voxelRaycastHit, 0.2f, false, -1f))
             {
-                MachineOperatingMode.ForceFPS = false;
+                g.MachineOperatingMode.ForceFPS = false;
 				           
                 RaycastHit hit;
 				// If the first hit is the machine's own collider, that object is briefly moved to
 				// the default layer so the second linecast can look past it.
-				if (Physics.Linecast ((ControlledMachine.Entity.Transform.position + Vector3.up * 0.5f), (ControlledMachine.GetCameraPositionTransform (true).position), out hit, Constant.LayerTerrainOrBuildingMask) && hit.collider.gameObject && hit.collider.gameObject == ControlledMachine.Entity.Transform.gameObject) {
+				if (Physics.Linecast ((ControlledMachine.Entity.Transform.position + Vector3.up * 0.5f), (ControlledMachine.GetCameraPositionTransform (true).position), out hit, g.Constant.LayerTerrainOrBuildingMask) && hit.collider.gameObject && hit.collider.gameObject == ControlledMachine.Entity.Transform.gameObject) {
 					int originalLayer = ControlledMachine.Entity.Transform.gameObject.layer;
-					ControlledMachine.Entity.Transform.gameObject.layer = Constant.LayerDefault;
-                	if (Physics.Linecast((ControlledMachine.Entity.Transform.position + Vector3.up * 0.5f), (ControlledMachine.GetCameraPositionTransform(true).position), out hit, Constant.LayerTerrainOrBuildingMask))
+					ControlledMachine.Entity.Transform.gameObject.layer = g.Constant.LayerDefault;
+                	if (Physics.Linecast((ControlledMachine.Entity.Transform.position + Vector3.up * 0.5f), (ControlledMachine.GetCameraPositionTransform(true).position), out hit, g.Constant.LayerTerrainOrBuildingMask))
 					{
-						MachineOperatingMode.ForceFPS = true;
+						g.MachineOperatingMode.ForceFPS = true;
 					} else {
-						MachineOperatingMode.ForceFPS = false;
+						g.MachineOperatingMode.ForceFPS = false;
 								
 					}
 					// The layer must be restored, or the machine would stay out of
@@ -105,7 +105,7 @@ namespace ylands
             }
             else
             {
-                MachineOperatingMode.ForceFPS = true;
+                g.MachineOperatingMode.ForceFPS = true;
             }
         }
 
@@ -119,7 +119,7 @@ namespace ylands
             ClearHiddenObjects();
             List<Entity> dontHideEntitiesList = ControlledMachine.DontHideEntitiesList();
 
-            RaycastHit[] hit = Physics.SphereCastAll(_controlledMachine.Entity.GO.transform.position, 2f, transform.position - _controlledMachine.Entity.GO.transform.position, 20f, ~Constant.LayerTerrainOrBuildingMask);
+            RaycastHit[] hit = Physics.SphereCastAll(_controlledMachine.Entity.GO.transform.position, 2f, transform.position - _controlledMachine.Entity.GO.transform.position, 20f, ~g.Constant.LayerTerrainOrBuildingMask);
 
             foreach (RaycastHit rh in hit)
             {
@@ -300,7 +300,7 @@ namespace ylands
             ClearHiddenObjects();
 
             // Cleared here so FPS is not still forced after leaving the machine.
-            MachineOperatingMode.ForceFPS = false;
+            g.MachineOperatingMode.ForceFPS = false;
 
             base.Deactivate();
         }

@@ -75,15 +75,15 @@ namespace ylands
 							break;
 
 						case CmdCraft.RC.NOT_ENOUGH_INVENTORY_SPACE:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.notEnoughInvSpace") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.notEnoughInvSpace") );
 							break;
 
 						case CmdCraft.RC.COMPONENTS_MISSING:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.missingMaterial") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.missingMaterial") );
 							break;
 
 						case CmdCraft.RC.INTERNAL_ERROR:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.failed") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.failed") );
 							Debug.LogError( "internal crafting error " + response);
 							break;
 
@@ -99,15 +99,15 @@ namespace ylands
 							break;
 
 						case CmdWorkstationStartJob.RC.NOT_ENOUGH_SPACE:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.workstationFull") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.workstationFull") );
 							break;
 
 						case CmdWorkstationStartJob.RC.MISSING_MATERIALS:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.missingMaterial") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.missingMaterial") );
 							break;
 
 						case CmdWorkstationStartJob.RC.INTERNAL_ERROR:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.failed") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.failed") );
 							Debug.LogError( "internal crafting error " + response);
 							break;
 
@@ -123,7 +123,7 @@ namespace ylands
 				WorldUpdateSubscription.Subscribe<CmdClaimCatalogItem.Response>(response => {
 					switch( response.Result ) {
 						case CmdClaimCatalogItem.RC.NOT_ENOUGH_INVENTORY_SPACE:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.notEnoughInvSpace") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.notEnoughInvSpace") );
 							break;
 						
 						case CmdClaimCatalogItem.RC.OK:
@@ -131,7 +131,7 @@ namespace ylands
 
 						case CmdClaimCatalogItem.RC.INTERNAL_ERROR:
 						case CmdClaimCatalogItem.RC.NO_CATALOG:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.failed") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.failed") );
 							break;
 
 						default:
@@ -144,19 +144,19 @@ namespace ylands
 				System.Action<CmdLootEntity.RC> lootFeedback = a => {
 					switch( a ) {
 						case CmdLootEntity.RC.INTERNAL_ERROR:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.failed") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.failed") );
 							break;
 						case CmdLootEntity.RC.CANT_ACT:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.actionCurrUnavailable") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.actionCurrUnavailable") );
 							break;
 						case CmdLootEntity.RC.NOT_ENOUGH_INVENTORY_SPACE:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.notEnoughInvSpace") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.notEnoughInvSpace") );
 							break;
 						case CmdLootEntity.RC.INVALID_TARGET:
 							// An invalid target is deliberately silent.
 							break;
 						case CmdLootEntity.RC.NOTHING_TO_LOOT:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.nothingToLoot") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.nothingToLoot") );
 							break;
 						case CmdLootEntity.RC.OK:
 							//all good
@@ -179,16 +179,16 @@ namespace ylands
 				WorldUpdateSubscription.Subscribe<CmdTakeback.Response>(response => {
 					switch( response.Result ) {
 						case CmdTakeback.RC.TOO_FAR_AWAY:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.tooFar") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.tooFar") );
 							break;
 						case CmdTakeback.RC.NOTHING_TO_TAKE_BACK:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.noItemToTakeBack") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.noItemToTakeBack") );
 							break;
 						case CmdTakeback.RC.INTERNAL_ERROR:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.failed") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.failed") );
 							break;
 						case CmdTakeback.RC.NOT_ENOUGH_INVENTORY_SPACE:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.notEnoughInvSpace") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.notEnoughInvSpace") );
 							break;
 						case CmdTakeback.RC.OK:
 							break;
@@ -199,16 +199,16 @@ namespace ylands
 				});
 				WorldUpdateSubscription.Subscribe<CmdEquip.Response>(response => {
 					if( response.Result == CmdEquip.RC.NOT_ENOUGH_INVENTORY_SPACE ) {
-						g.ShowWarning( g.LangManager.GetTextValue("general.messages.notEnoughInvSpace") );
+						gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.notEnoughInvSpace") );
 					}
 					if( response.Result == CmdEquip.RC.BROKEN_ITEM ) {
-						g.ShowWarning( g.LangManager.GetTextValue("general.messages.cantEquipBrokenItems") );
+						gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.cantEquipBrokenItems") );
 					}
 				});
 				WorldUpdateSubscription.Subscribe<CmdHotbarSet.Response>(response => {
 					switch( response.Result ) {
 						case CmdHotbarSet.RC.NOT_ENOUGH_INVENTORY_SPACE:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.notEnoughInvSpace") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.notEnoughInvSpace") );
 							break;
 							
 						case CmdHotbarSet.RC.OK:
@@ -216,11 +216,11 @@ namespace ylands
 							
 						case CmdHotbarSet.RC.INTERNAL_ERROR:
 						case CmdHotbarSet.RC.NO_CATALOG:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.failed") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.failed") );
 							break;
 							
 						case CmdHotbarSet.RC.HAS_FIXED_INDEX:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.fixedHotbarIndex") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.fixedHotbarIndex") );
 							break;
 
 						default:
@@ -233,12 +233,12 @@ namespace ylands
 				System.Action<RC_HarvestItem> itemHarvestFeedback = a => {
 					switch( a ) {
 						case RC_HarvestItem.INTERNAL_ERROR:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.failed") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.failed") );
 							break;
 						case RC_HarvestItem.CANT_HARVEST:
 							break;
 						case RC_HarvestItem.NOT_ENOUGH_INVENTORY_SPACE:
-							g.ShowWarning( g.LangManager.GetTextValue("general.messages.notEnoughInvSpace") );
+							gui.g.ShowWarning( g.LangManager.GetTextValue("general.messages.notEnoughInvSpace") );
 							break;
 						case RC_HarvestItem.OK:
 							break;
@@ -405,7 +405,7 @@ namespace ylands
 				} else if(g.Player.IsAlive)
 				{//prevent speaking if dead
 
-					CmdSpeak.Fire( g.Player, false, text );
+					CmdSpeak.Fire( g.Player, false, text, false );
 				} else	// warn that you're dead
 				{
 					AddChatEntry(CChat.WarningMessage("the dead don't speak"));
@@ -456,7 +456,7 @@ namespace ylands
 		}
 
 		public void AddInfoMessage(string text) {
-			if(!g.CharPanel.IsActive) {
+			if(!gui.g.CharPanel.IsActive) {
 				m_QeuedEntriesToShow.Add(text);
 			}
 			else {

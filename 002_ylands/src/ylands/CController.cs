@@ -724,8 +724,8 @@ namespace ylands
 				cm.AddClick( deltaX, deltaY, true );
 			}
 
-			// The camera turns only while selecting.
-			if( cm.CurrentState == CCopyPasteMode.EMode.SELECTING )
+			// The camera turns only while selecting, i.e. until the third click completes the volume.
+			if( cm.CurrentState != CCopyPasteMode.State.ThreeClicks )
 			{
 				DoCameraMotion( input );
 			}
@@ -1461,9 +1461,9 @@ namespace ylands
 		
 		private static bool _SwitchActiveItemEvt( FrameInput input )
 		{
-			// index starts at -1 and i at SELECT_SLOT_01, so the ten triggers from SELECT_SLOT_01
+			// index starts at -1 and i at ACTIVATE_HOTBAR_SLOT_1, so the ten triggers from ACTIVATE_HOTBAR_SLOT_1
 			// map to hotbar indices -1 through 8.
-			for( int i = (int) ActionTrigger.SELECT_SLOT_01, index = -1; index < 9; ++i, ++index )
+			for( int i = (int) ActionTrigger.ACTIVATE_HOTBAR_SLOT_1, index = -1; index < 9; ++i, ++index )
 			{
 				if( input.EvtDown( (ActionTrigger) i ))
 				{
@@ -1574,7 +1574,7 @@ namespace ylands
 		{
 			if( input.EvtDown( ActionTrigger.TOGGLE_GUI ) )
 			{
-				if( CSingleton<gui.YGUICanvas>.Instance.HUDVisibilityState == gui.YGUICanvas.EHUDVisibilityState.NORMAL )
+				if( CSingleton<gui.YGUICanvas>.Instance.HUDVisibilityState == gui.YGUICanvas.EHUDState.HUDVisible )
 				{
 					CSingleton<gui.YGUIWarnings>.Instance.ShowMessage( LanguageManager.Instance.GetTextValue( "general.warning.GUIhidden" ));
 				}

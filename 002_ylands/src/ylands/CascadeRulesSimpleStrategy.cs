@@ -7,26 +7,6 @@ namespace ylands
     public class CascadeRulesSimpleStrategy : ICascadeRulesStrategy
     {
         /// <summary>
-        /// Four passes of swapping each slot with a random one; the result depends only on the
-        /// seed.
-        /// </summary>
-        static void Shuffle<T>(List<T> list, FastRandom random)
-        {
-            int shuffleCount = 4;
-            for (int iShuffle = 0; iShuffle < shuffleCount; ++iShuffle)
-            {
-                int listSize = list.Count;
-                for (int i = 0; i < listSize; ++i)
-                {
-                    int index = random.randomIntAbs(listSize);
-                    T variable = list[index];
-                    list[index] = list[i];
-                    list[i] = variable;
-                }
-            }
-        }
-
-        /// <summary>
         /// Splits pieces among the biomes by percentage, cuts big shares into chunks sized by
         /// connectivity, then grows each chunk from a seed piece by flood fill over same-island
         /// neighbours.
@@ -74,7 +54,7 @@ namespace ylands
                 biomeCountCascades.Add(new Tuple<Biome, int>(biomePercentagePair[i].Biome, count));
             }
             // Shuffled so biomes' chunks alternate instead of one biome growing first everywhere.
-            Shuffle(biomeCountCascades, random);
+            biomeCountCascades.Shuffle(random);
 
             //Create a set of land piece we will be picking from
             HashSet<BiomePiece> pieceCandidates = new HashSet<BiomePiece>();
@@ -171,7 +151,7 @@ namespace ylands
                 biomeCountCascades.Add(new Tuple<Biotope, int>(biotopePercentagePair[i].Biotope, count));
             }
 
-            Shuffle(biomeCountCascades, random);
+            biomeCountCascades.Shuffle(random);
 
             //Create a set of land piece we will be picking from
             HashSet<BiomePiece> pieceCandidates = new HashSet<BiomePiece>();

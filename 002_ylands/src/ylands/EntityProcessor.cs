@@ -122,7 +122,7 @@ namespace ylands
         {
             // Only the master records voxel deltas, destroys objects and drops loot. Flushes that
             // originate from the server stop after the delta recording below.
-            if (!World.IsMaster)
+            if (!g.IsMaster)
                 return;
             VectorI3 blockSize = _world.TerrainInfo.VoxelsPerChunk;
             int chunkIdx = 0;
@@ -188,9 +188,9 @@ namespace ylands
                         {
                             VoxelModificationPayload payload = (VoxelModificationPayload)voxelInfo.UserData;
 
-                            if ((payload.Flags & VoxelModificationPayload.EFlags.Destructive) != 0)
+                            if ((payload.Flags & VoxelModificationFlags.DESTROY_VOXEL_OBJECTS) != 0)
                             {
-                                bool bDisintegrate = (payload.Flags & VoxelModificationPayload.EFlags.DisintegrateObjects) != 0;
+                                bool bDisintegrate = (payload.Flags & VoxelModificationFlags.DISINTEGRATE_VOXEL_OBJECTS) == VoxelModificationFlags.DISINTEGRATE_VOXEL_OBJECTS;
                                 // Chunk-local voxel coordinates are scaled by 0.75, the world size
                                 // of one voxel, the same scale that is used for the loot drop
                                 // position.
@@ -216,7 +216,7 @@ namespace ylands
                         continue;
 
                     VoxelModificationPayload payload = (VoxelModificationPayload)info.PerVoxel[j].UserData;
-                    if ((payload.Flags & VoxelModificationPayload.EFlags.SpawnLoot) != 0)
+                    if ((payload.Flags & VoxelModificationFlags.PROCESS_VOXEL_LOOT) != 0)
                     {
                         VoxelLoot[] loot;
                         if (!_voxelTypeToLoot.TryGetValue((int)n[j].NewType, out loot))
@@ -246,7 +246,7 @@ namespace ylands
                             {
                                 if (player.Inventory.HasSpaceFor(droppedItem, addCount))
                                 {
-                                    player.AddItem(droppedItem, addCount, InventoryChangeCause.LOOT_AUTOMATIC);
+                                    player.AddItem(droppedItem, addCount, InventoryChangeCause.LOOT_AUTOMATIC, true);
                                     continue;
                                 }
                             }
@@ -345,7 +345,7 @@ namespace ylands
             // its spawns directly.
             if (!data.bGeneratedSpawnsProcessed)
             {
-                if (World.IsMaster && data.World.Settings.IsGenerated && GameConfig.GetBool("DebugGenerateEntitites", true))
+                if (g.IsMaster && data.World.Settings.IsGenerated && GameConfig.GetBool("DebugGenerateEntitites", true))
                 {
                     List<AnimalBlockData> animalSpawns;
                     data.World.Settings.mAnimalOccurences.TryGetValue(data.Position, out animalSpawns);
@@ -543,7 +543,7 @@ namespace ylands
                     toDespawn.Capacity = desiredCount ;
                 // On non-master peers units are left out of the despawn, because they are never
                 // spawned there (see EnqueueBlockEntitiesToSpawn).
-                if (World.IsMaster)
+                if (g.IsMaster)
                 {
                     foreach (var entity in worldBlockData._entities)
                     {
@@ -1204,7 +1204,7 @@ namespace ylands
         {
             list.Add(new SpawnJob() { Type = SpawnJobType.AllBlockEntitiesSpawned });
 
-            if (World.IsMaster)
+            if (g.IsMaster)
             {
                 // make sure that units will be the last spawned entities and fall into a localized container 
 
@@ -1215,7 +1215,7 @@ namespace ylands
                 // block. Slot 0 keeps the AllBlockEntitiesSpawned marker added above, so it is
                 // processed last and only after every entity job has run.
                 var spawnArray = list.GetData();
-                list.SetData(spawnArray, data._entities.Count + 1);
+                ListUtility.SetData(list, spawnArray, data._entities.Count + 1);
 
                 // Both indices start at 1 because index 0 holds the AllBlockEntitiesSpawned
                 // marker. unitIdx marks the end of the unit run, and nonUnitIdx is the next free

@@ -577,7 +577,7 @@ namespace ylands
       m_CollisionPreviewObjectParent = new GameObject("Collision preview object parent");
       m_CollisionPreviewObjectParent.transform.parent = m_PlacingObjectsParent.transform;
       m_CollisionPreviewObject = GameObject.Instantiate(m_PreviewObject) as GameObject;
-			m_CollisionPreviewObject.layer = Constant.LayerPlacingPreview;
+			m_CollisionPreviewObject.layer = g.Constant.LayerPlacingPreview;
 			DisableHelperObject(m_CollisionPreviewObject);
 
       Rigidbody colPreObjectRigitBody = m_CollisionPreviewObject.GetComponent<Rigidbody>();
@@ -663,7 +663,7 @@ namespace ylands
         m_SnappingPlane.name = "Colliding plane";
         m_SnappingPlane.GetComponent<Renderer>().enabled = false;
         m_SnappingPlane.GetComponent<Collider>().enabled = false;
-        m_SnappingPlane.layer = Constant.LayerBuildings;
+        m_SnappingPlane.layer = g.Constant.LayerBuildings;
 
         m_Outlines = ItemUtils.CreateLineOutlinesForGridItem(m_PreviewObject, m_PreviewObjectParent.transform, m_ValidMaterial, ValidOutlineColor, ValidOutlineLineWidth);
         m_Outlines.transform.localPosition += helpPos;
@@ -1336,7 +1336,7 @@ namespace ylands
         }
         // By C# precedence this reads (hit terrain, with the plane allowed only while it follows
         // the player) OR nothing was hit. In either case no snapped cube is kept.
-        if (hitBuildingsOk && hitBuildings.collider != null && hitBuildings.collider.gameObject.layer == Constant.LayerTerrain && (hitBuildings.collider.gameObject != m_SnappingPlane || m_SnappingPlaneParent.transform.parent == g.Player.Transform) || !hitBuildingsOk)
+        if (hitBuildingsOk && hitBuildings.collider != null && hitBuildings.collider.gameObject.layer == g.Constant.LayerTerrain && (hitBuildings.collider.gameObject != m_SnappingPlane || m_SnappingPlaneParent.transform.parent == g.Player.Transform) || !hitBuildingsOk)
         {
           snapped = false;
           GameObject.Destroy(m_SnappedCube);
@@ -1387,7 +1387,7 @@ namespace ylands
             SnapSide newSide = GridUtil.GetSnapSide(hitBuildings.normal, GridOrientation);
             m_CurrentPos = ClampBlockPosition(hitBuildings.point, newSide, GridOffset, GridOrientation);
 
-            if(hitBuildings.collider != null && hitBuildings.collider.gameObject.layer == Constant.LayerTerrain)
+            if(hitBuildings.collider != null && hitBuildings.collider.gameObject.layer == g.Constant.LayerTerrain)
             {
               // Terrain hits are tested straight down from half a cell above the clamped position.
               // If ground lies within a third of a cell, the block is raised one full cell, so it
@@ -1570,7 +1570,7 @@ namespace ylands
 
             // Bounds-based correction applies only to building hits. Terrain hits are handled by
             // the ground test above.
-            if (m_IntelligentSnapping && hitBuildings.collider != null && hitBuildings.collider.gameObject.layer != Constant.LayerTerrain)
+            if (m_IntelligentSnapping && hitBuildings.collider != null && hitBuildings.collider.gameObject.layer != g.Constant.LayerTerrain)
             {
               Vector3 local_hitBuildings = GridUtil.ToLocalGrid(hitBuildings.point, GridOffset, GridOrientation);
               Vector3 local_pos = GridUtil.ToLocalGrid(m_CurrentPos, GridOffset, GridOrientation);
@@ -1636,7 +1636,7 @@ namespace ylands
             RaycastHit tempBuildingHit = new RaycastHit();
             bool tempBuildingHitOk = false;
             {
-              tempBuildingHitOk = Physics.Raycast(cameraPlacementRay, out tempBuildingHit, currentMaxDist, Constant.LayerBuildingsMask);
+              tempBuildingHitOk = Physics.Raycast(cameraPlacementRay, out tempBuildingHit, currentMaxDist, g.Constant.LayerBuildingsMask);
             }
             // Normals are compared in the anchor's frame, so the test works on rotated vehicles.
             Vector3 getHitNormalsOrientation = InversedGridOrientation * tempBuildingHit.normal;
@@ -2423,14 +2423,14 @@ namespace ylands
         }
         else
         {
-          m_SnappedCubeNeighboursEnds[i].layer = Constant.LayerBuildings;
+          m_SnappedCubeNeighboursEnds[i].layer = g.Constant.LayerBuildings;
           if (m_ShowSnappingHelperCubes)
           {
             GameObjectUtil.CreateWireBlock(new Bounds(m_SnappedCubeNeighboursEnds[i].transform.position, Vector3.one), m_SnappedCubeNeighboursEnds[i].transform, m_HelperMaterial, colors[i], ValidOutlineLineWidth, false);
           }
           if (m_SnappedCubeNeighbours[i] != null)
           {
-            m_SnappedCubeNeighbours[i].layer = Constant.LayerBuildings;
+            m_SnappedCubeNeighbours[i].layer = g.Constant.LayerBuildings;
             if (m_ShowSnappingHelperCubes)
             {
               GameObjectUtil.CreateWireBlock(new Bounds(m_SnappedCubeNeighbours[i].transform.position, Vector3.one), m_SnappedCubeNeighbours[i].transform, m_HelperMaterial, colors[i] * 0.9f, ValidOutlineLineWidth, false);
@@ -2482,8 +2482,8 @@ namespace ylands
 
       foreach (var col in colliders)
       {
-        if (col.gameObject.layer == Constant.LayerTerrain || col.isTrigger
-          || col.gameObject.layer == Constant.LayerHelperObjects)
+        if (col.gameObject.layer == g.Constant.LayerTerrain || col.isTrigger
+          || col.gameObject.layer == g.Constant.LayerHelperObjects)
         {
           continue;
         }
@@ -2528,7 +2528,7 @@ namespace ylands
       // Radius 0.85 × half a cell (about 0.159) keeps each sphere from touching neighbouring cells
       // or flush surfaces.
       float reduce = 0.85f;
-      int layerMask = ~Constant.LayerHelperObjectsMask;
+      int layerMask = ~g.Constant.LayerHelperObjectsMask;
 
       for (int x = 0; x < m_BlockDimensions.x; x++)
       {
