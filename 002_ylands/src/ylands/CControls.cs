@@ -52,7 +52,7 @@ namespace ylands
 
         static public System.Action OnControllerTypeChanged = () => { };
 
-        CController[] m_Controllers = new CController[(int)ControllerType.AMOUNT];
+        CController[] m_Controllers = new CController[(int)ControllerType._COUNT];
         CController m_ActiveController;
 
         float m_LastControllerTypeChangeTime;
@@ -82,7 +82,7 @@ namespace ylands
 
         void Awake()
         {
-            if (SingletonInit(this, setRootObject: true, setDontDestroyOnLoad: true))
+            if (SingletonInit(this, persistent: true))
             {
                 var kbController = new GameObject("KeyboardController").AddComponent<CControllerKeyboard>();
                 m_Controllers[(int)ControllerType.KEYBOARD] = kbController;
@@ -150,7 +150,7 @@ namespace ylands
 
                 m_ActiveController = value;
 
-                for (ControllerType type = ControllerType.KEYBOARD; type < ControllerType.AMOUNT; ++type)
+                for (ControllerType type = ControllerType.KEYBOARD; type < ControllerType._COUNT; ++type)
                 {
                     if (type == ControllerType.GAMEPAD && !_gamepadConnected)
                     {
@@ -201,7 +201,7 @@ namespace ylands
         {
             get
             {
-                for (int i = 0; i < (int)ControllerType.AMOUNT; ++i)
+                for (int i = 0; i < (int)ControllerType._COUNT; ++i)
                 {
                     if (ActiveController == m_Controllers[i])
                     {
@@ -239,7 +239,7 @@ namespace ylands
 #endif
 
             //Slow, but called once per frame.
-            for (ControllerType type = ControllerType.KEYBOARD; type < ControllerType.AMOUNT; ++type)
+            for (ControllerType type = ControllerType.KEYBOARD; type < ControllerType._COUNT; ++type)
             {
                 if (type == ControllerType.GAMEPAD && !_gamepadConnected)
                 {

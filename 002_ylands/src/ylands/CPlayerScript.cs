@@ -243,7 +243,7 @@ namespace ylands
 			this.Visuals.SetBody(this.Player.BodyDescriptor);
 			this.Player._UpdateActiveItemVisual();
 
-			for (var i = EquipmentSlot.BODY; i < EquipmentSlot._UNDEFINED_COUNT_; i++)
+			for (var i = EquipmentSlot.BODY; i < EquipmentSlot._END; i++)
 			{
 				this.Player._UpdateEquipmentVisual(i);
 			}

@@ -2,7 +2,6 @@ using System;
 using ylands.persistence;
 using TerrainEngine;
 using UnityEngine;
-using Allocator = global::Allocator;
 namespace ylands
 {
 	/// <summary>

@@ -1,7 +1,6 @@
 using ylands.persistence;
 using TerrainEngine;
 using UnityEngine;
-using Allocator = global::Allocator;
 namespace ylands
 {
 	/// <summary>

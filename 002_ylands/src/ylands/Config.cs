@@ -6,6 +6,10 @@ namespace ylands
 	/// </summary>
 	public enum ControllerType : int
 	{
+		/// <summary>
+		/// No controller in use.
+		/// </summary>
+		INVALID = -1,
 		KEYBOARD = 0,
 		GAMEPAD = 1,
 		_COUNT

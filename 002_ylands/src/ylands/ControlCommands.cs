@@ -3,7 +3,6 @@ using ylands.mp;
 using UdpKit;
 using System.Collections.Generic;
 using ylands.gui;
-using Analytics = global::Analytics;
 using System;
 
 
@@ -104,7 +103,7 @@ namespace ylands
                 switch (response.Result)
                 {
                     case RC.CANT_EMOTE_IN_THIS_STATE:
-                        g.ShowWarning(LocalizeExt.LocalizeBase("general.cantDoThatNow", false));
+                        gui.g.ShowWarning(LocalizeExt.LocalizeBase("general.cantDoThatNow", false));
                         break;
 
                     case RC.INTERNAL_ERROR:
@@ -428,7 +427,7 @@ namespace ylands
 
                 if (player.HotbarIndexFixed)
                 {
-                    g.ShowWarning(g.LangManager.GetTextValue("general.messages.fixedHotbarIndex", false));
+                    gui.g.ShowWarning(g.LangManager.GetTextValue("general.messages.fixedHotbarIndex", false));
                     ActivationIndex = -1;
                 }
 
@@ -832,7 +831,7 @@ namespace ylands
                     {
                         if (MovedSlot1Stacks < item1.Count) // split stacks
                         {
-                            var variant = item1.Entity.GetVariantDescriptor();
+                            var variant = EntityUtility.GetVariantDescriptor(item1.Entity);
                             var newItem = EntityUtility.CreateVariant(item1.Entity.Prototype, variant, Vector3.zero, Quaternion.identity).GetModule<Item>();
                             newItem._count = MovedSlot1Stacks;
 

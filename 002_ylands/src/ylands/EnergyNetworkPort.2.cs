@@ -59,6 +59,23 @@ namespace ylands
             portId.PortIndex = d.ReadInt();
             return portId;
         }
+
+        /// <summary>
+        /// The same layout in a world update record: the entity uid, then the port index.
+        /// </summary>
+        public static void Write(ylands.persistence.BinarySerializer s, EnergyPortId portId)
+        {
+            s.Write(portId.EntityId);
+            s.Write(portId.PortIndex);
+        }
+
+        public static EnergyPortId ReadPortId(ylands.persistence.BinaryDeserializer d)
+        {
+            var portId       = new EnergyPortId();
+            portId.EntityId  = new Yuid(d.ReadUInt());
+            portId.PortIndex = d.ReadInt();
+            return portId;
+        }
     }
     
     public class EnergyNetworkPort 

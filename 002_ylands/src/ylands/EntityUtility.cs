@@ -196,7 +196,7 @@ namespace ylands
 			// For example, extents 1, 2, 4 give 8 and a scale of 2.
 			if (entity == null || !entity.Script)
 				return particleScale;
-			Bounds visualBounds = entity.Script.gameObject.GetVisualBounds();
+			Bounds visualBounds = GameObjectUtil.GetVisualBounds(entity.Script.gameObject);
 			float volume = visualBounds.extents.x * visualBounds.extents.y * visualBounds.extents.z;
 			return Mathf.Pow(volume, 0.333333f);
 		}
@@ -212,7 +212,7 @@ namespace ylands
 			if (artKit != null)
 			{
 				if (!muteSound)
-					ArtKit.SoundLocal(artKit.AudioEffectPoint, position);
+					ArtKit.SoundLocal(artKit.AudioEffectPoint, position, null);
 				ArtKit.ParticlesLocal(artKit.ParticlesEffectPoint, position, CSingleton<YlandSceneCoroutineHost>.Instance);
 			}
 			else
@@ -249,8 +249,8 @@ namespace ylands
 						// HIT_BY_ACTOR, the item allows it and the whole count fits; otherwise the
 						// stack drops into the world.
 						if (itemProto.DropToInventory && primaryLootReceiver.Inventory.HasSpaceFor(itemProto, count) && cause == DamageCause.HIT_BY_ACTOR) {
-							primaryLootReceiver.AddItem(itemProto, count, InventoryChangeCause.LOOT_AUTOMATIC);
-							drops.Swap(i, withdrawable - 1);
+							primaryLootReceiver.AddItem(itemProto, count, InventoryChangeCause.LOOT_AUTOMATIC, false);
+							Swapper.Swap(ref drops[i], ref drops[withdrawable - 1]);
 							--withdrawable;
 							continue;
 						}
@@ -259,7 +259,7 @@ namespace ylands
 				}
 				// Only the first withdrawable entries are spawned. The caller's drops array is
 				// reordered by this method.
-				ItemUtils.SpawnDropListContents(drops, withdrawable, dropPosition, dropForward);
+				ItemUtils.SpawnDropListContents(drops, withdrawable, dropPosition, dropForward, 0f);
 			}
 		}
 

@@ -13,7 +13,7 @@ namespace ylands
 		/// The union of the bounds of the enabled colliders of go and its children, leaving out triggers unless
 		/// includeTriggers and colliders on the ignoredLayers mask; an empty box at go's position when there are none.
 		/// </summary>
-		public static Bounds GetBounds(GameObject go, bool includeTriggers = true, int ignoredLayers = 0)
+		public static Bounds GetBounds(this GameObject go, bool includeTriggers = true, int ignoredLayers = 0)
 		{
 			bool any = false;
 			var bounds = new Bounds(go.transform.position, Vector3.zero);
@@ -33,7 +33,7 @@ namespace ylands
 		/// <summary>
 		/// The union of the bounds of the renderers of go and its children.
 		/// </summary>
-		public static Bounds GetVisualBounds(GameObject go)
+		public static Bounds GetVisualBounds(this GameObject go)
 		{
 			bool any = false;
 			var bounds = new Bounds(go.transform.position, Vector3.zero);
@@ -66,7 +66,7 @@ namespace ylands
 			return Mathf.Abs(local.x) <= half.x && Mathf.Abs(local.y) <= half.y && Mathf.Abs(local.z) <= half.z;
 		}
 
-		public static Collider[] GetAllColliders(GameObject go)
+		public static Collider[] GetAllColliders(this GameObject go)
 		{
 			return go != null ? go.GetComponentsInChildren<Collider>(true) : new Collider[0];
 		}
@@ -84,12 +84,12 @@ namespace ylands
 				Object.Destroy(component);
 		}
 
-		public static bool HasSkinnedMeshRenderer(GameObject go)
+		public static bool HasSkinnedMeshRenderer(this GameObject go)
 		{
 			return go.GetComponentInChildren<SkinnedMeshRenderer>(true) != null;
 		}
 
-		public static void SetLayerRecursively(GameObject go, int layer)
+		public static void SetLayerRecursively(this GameObject go, int layer)
 		{
 			go.layer = layer;
 			foreach (Transform child in go.transform)
@@ -99,7 +99,7 @@ namespace ylands
 		/// <summary>
 		/// Sets the layer of go and its children, except of the objects already on exceptLayer.
 		/// </summary>
-		public static void SetLayerRecursivelyExcept(GameObject go, int layer, int exceptLayer)
+		public static void SetLayerRecursivelyExcept(this GameObject go, int layer, int exceptLayer)
 		{
 			if (go.layer != exceptLayer)
 				go.layer = layer;

@@ -76,7 +76,7 @@ namespace ylands
             var treeFacet = Entity.Prototype.GetFacet<TreeFacet>();
 
             // The falling tree is a new entity. The one still standing remains a separate entity.
-            Entity entity = CreateFallingTreePrefab(Entity, treeFacet.TreeTops[Entity.GetPrototypePrefabIndex()], true);
+            Entity entity = CreateFallingTreePrefab(Entity, treeFacet.TreeTops[EntityUtility.GetPrototypePrefabIndex(Entity)], true);
 
             WuCreateFallingTree.Fire(entity, circle);
             break;
@@ -96,7 +96,7 @@ namespace ylands
       Vector3 position = bounds.center;
 
       EntityUtility.PlayAndReplicateEffect(Entity, g.DB.ArtPresets.DestroyArt, ArtCategory.DEFAULT, position, bounds.size.magnitude / 3.0f);
-      ItemUtils.SpawnDropListContents(facet.SourceElements, facet.SourceElements.Length, position, Vector3.zero);
+      ItemUtils.SpawnDropListContents(facet.SourceElements, facet.SourceElements.Length, position, Vector3.zero, 0f);
       Entity.URemoveGO();
       Entity.RemoveFromWorld();
     }
@@ -104,11 +104,11 @@ namespace ylands
     private Entity CreateFallingTreePrefab(Entity entity, PrefabReference prefab, bool master)
     {
       Entity fallingTreeEntity =
-        Entity.Create(entity.Prototype, entity.Position, entity.Orientation, prefab, new PrefabAdornments(), null, forceUid: default(Yuid));
+        Entity.Create(entity.Prototype, entity.Position, entity.Orientation, prefab, new PrefabAdornments(), null, uid: default(Yuid));
       // The spawn-chain module is removed so the falling copy starts no spawn chain.
       fallingTreeEntity.RemoveModule(fallingTreeEntity.GetModule<SpawnChainBehaviorModule>());
 
-      g.SpawnStaticEntity(new SpawnJob(fallingTreeEntity), isMaster: true);
+      g.SpawnStaticEntity(new SpawnJob(fallingTreeEntity), bSpawnImmediate: true);
 
       return fallingTreeEntity;
     }

@@ -184,7 +184,7 @@ namespace ylands
 			if( self == null )
 				return false;
 
-			Recipe.WorkstationPrerequisite requirements = recipe.Workstations.Find( x => x.Workstation == self.Model, null );
+			Recipe.WorkstationPrerequisite requirements = System.Array.Find( recipe.Workstations, x => x.Workstation == self.Model );
 			if( requirements == null )
 				return false;
 
@@ -345,7 +345,7 @@ namespace ylands
 			Upgrade u = Workstation.Upgrades[upgrade.UpgradeIndex];
 
 			PrefabReference prefab = u.UpgradeItem.EntityPrototype.WorldPrefabs[0];
-			var goItem = ( UnityEngine.Object.Instantiate( (GameObject)prefab ) as GameObject ).transform;
+			var goItem = ( UnityEngine.Object.Instantiate( prefab.Prefab ) as GameObject ).transform;
 			goItem.parent = parent;
 			goItem.localPosition = u.GetTransitionOffset( upgrade.Index );
 			goItem.localRotation = u.GetRotation( upgrade.Index );
@@ -406,18 +406,18 @@ namespace ylands
 				dir = q * dir;
 				if( Physics.Raycast( curpos + Vector3.up * 2, -Vector3.up, out hitInfo, 10, g.Constant.LayerTerrainMask ) )
 				{
-					var go = (GameObject)item.Prototype.EntityPrototype.WorldPrefabs[0];
+					var go = item.Prototype.EntityPrototype.WorldPrefabs[0].Prefab;
 					Vector3 center;
 					Quaternion rot = Quaternion.identity;
 					curpos = hitInfo.point;
 					Bounds bounds;
 					if( ItemUtils.GetTransformRelativeRenderBounds( go, out bounds, out center ) )
 					{
-						go.GetComponent<Renderer>().bounds.SnapToSurface( center, hitInfo.normal, ref curpos, out rot );
+						ItemUtils.SnapToSurface( go.GetComponent<Renderer>().bounds, center, hitInfo.normal, ref curpos, out rot );
 					}
 
 					item.Object._storage = null;
-					ItemUtils.DropItemEntity( item, rot, curpos, true );
+					ItemUtils.DropItemEntity( item, rot, curpos, true, EntityActivationFlags.None );
 				}
 			}
 
