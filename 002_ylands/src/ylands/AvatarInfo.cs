@@ -48,7 +48,7 @@ namespace ylands
 			this.VisualSlotContent = new EntityVariantId[6];
 			this.VisualSlotContent[0] = GetVariantId(player.ActiveItem);
 
-			for (var slot = EquipmentSlot.BODY; slot < EquipmentSlot._UNDEFINED_COUNT_; ++slot)
+			for (var slot = EquipmentSlot.BODY; slot < EquipmentSlot._END; ++slot)
 			{
 				var visualSlot = EquipmentSlotUtility.ToVisualSlot(slot);
 				// Equipment slots with no visual slot are skipped and keep their default IDs.

@@ -180,8 +180,8 @@ namespace ylands
 						ResidentOffset, ResidentEuler, 
 						out pos, out rot
 					);
-					resident._SetGlobalPosition(pos, updatePhysicsAndRender: false);
-					resident._SetGlobalRotation(rot, updatePhysicsAndRender: false);
+					resident._SetGlobalPosition(pos, propagate: false);
+					resident._SetGlobalRotation(rot, propagate: false);
 				}
 			}
 		}

@@ -139,8 +139,8 @@ namespace ylands
                         player.Callbacks.OnRangedPrepare(drawTime);
                     }
 
-                    player.ToggleAnimation("ShootingBow");
-                    player.ToggleActiveItemAnimation("ShootingBow");
+                    player.ToggleAnimation("ShootingBow", true);
+                    player.ToggleActiveItemAnimation("ShootingBow", true);
                 }
             }
             else

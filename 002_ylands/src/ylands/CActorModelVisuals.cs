@@ -485,7 +485,7 @@ namespace ylands
             }
             // Hand items use the entity's first world prefab; every other slot uses the equip
             // prefab.
-            var prefab = slot == VisualSlot._BEGIN ? proto.EntityPrototype.WorldPrefabs[0].Prefab : (GameObject)proto.EquipPrefab;
+            var prefab = slot == VisualSlot._BEGIN ? proto.EntityPrototype.WorldPrefabs[0].Prefab : proto.EquipPrefab.Prefab;
             var randomEulers = proto.EquipLinkTranslation;
             var itemEuler = proto.EquipLinkRotEuler;
             var itemScale = proto.EquipLinkScale;

@@ -131,7 +131,7 @@ namespace ylands
 				asrc.outputAudioMixerGroup = mm.GroupImpact;
 				templateAS = mm.ASTemplateImpact;
 			}
-			else if (soundType == ESoundType.General)
+			else if (soundType == ESoundType.GeneralSFX)
 			{
 				asrc.outputAudioMixerGroup = mm.GroupSFX;
 				templateAS = mm.ASTemplateGenFX;
@@ -170,12 +170,6 @@ namespace ylands
 			{
 				asrc.outputAudioMixerGroup = mm.GroupPlayerVO;
 				templateAS = mm.ASTemplatePlayerVO;
-			}
-			else if (soundType == ESoundType.UnknownOrWeird)
-			{
-				// Tjis befalls back on GenFX type
-				asrc.outputAudioMixerGroup = mm.GroupSFX;
-				templateAS = mm.ASTemplateGenFX;
 			}
 			else if (soundType == ESoundType.Music)
 			{

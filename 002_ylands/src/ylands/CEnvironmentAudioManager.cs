@@ -402,7 +402,7 @@ namespace ylands
         void IOrderlyInitialized.OIAwake()
         {
             // Registered as a persistent singleton so the refresh loop can run across scene loads.
-            SingletonInit(this, true, dontDestroyOnLoad: true);
+            SingletonInit(this, true);
 
             GameObject goAudio = GameObject.Find("Audio");
             if (goAudio == null)

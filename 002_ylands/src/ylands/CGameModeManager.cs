@@ -152,13 +152,13 @@ namespace ylands
             // shown and nothing is started.
             if (commonErrors.Length > 0)
             {
-                ylands.gui.g.ShowWarning(commonErrors.Join("\n"));
+                ylands.gui.g.ShowWarning(string.Join("\n", commonErrors));
             }
             else if (gamLogicErrors.Length > 0)
             {
                 ylands.gui.g.ShowWarning(
                     LanguageManager.Instance.GetTextValue("general.message.cantRunGameDueToGameLogicObjProblems")
-                        + "\n" + gamLogicErrors.Join("\n"));
+                        + "\n" + string.Join("\n", gamLogicErrors));
             }
             else
             {

@@ -23,11 +23,11 @@ namespace ylands
 		{
 			// The gamepad flag is negated, so a gamepad inverts when its variable is false; any
 			// other controller type never inverts.
-			get { return ( CSingleton<CControls>.Instance.ActiveControllerType == ControllerType.GAMEPAD && !CvarControlsCamera3rdYInvertGamepad.Value ) || ( CSingleton<CControls>.Instance.ActiveControllerType == ControllerType.MOUSE_AND_KEYBOARD && CvarControlsCamera3rdYInvert.Value ); }
+			get { return ( CSingleton<CControls>.Instance.ActiveControllerType == ControllerType.GAMEPAD && !CvarControlsCamera3rdYInvertGamepad.Value ) || ( CSingleton<CControls>.Instance.ActiveControllerType == ControllerType.KEYBOARD && CvarControlsCamera3rdYInvert.Value ); }
 		}
 		public static bool ControlsCameraInvertFPS
 		{
-			get { return ( CSingleton<CControls>.Instance.ActiveControllerType == ControllerType.GAMEPAD && !CvarControlsCameraFPSYInvertGamepad.Value ) || ( CSingleton<CControls>.Instance.ActiveControllerType == ControllerType.MOUSE_AND_KEYBOARD && CvarControlsCameraFPSYInvert.Value ); }
+			get { return ( CSingleton<CControls>.Instance.ActiveControllerType == ControllerType.GAMEPAD && !CvarControlsCameraFPSYInvertGamepad.Value ) || ( CSingleton<CControls>.Instance.ActiveControllerType == ControllerType.KEYBOARD && CvarControlsCameraFPSYInvert.Value ); }
 		}
 	}
 }

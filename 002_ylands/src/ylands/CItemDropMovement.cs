@@ -69,7 +69,7 @@ namespace ylands
           component._velocityY += 1f / 1000f;
       }
       if (bSnapBasedOnItemBounds)
-        component._bHaveItemBounds = ItemUtils.GetTransformRelativeRenderBounds((GameObject) basePrefab, out component._itemBounds, out component._itemPrefabBase);
+        component._bHaveItemBounds = ItemUtils.GetTransformRelativeRenderBounds(basePrefab.Prefab, out component._itemBounds, out component._itemPrefabBase);
       return component;
     }
 

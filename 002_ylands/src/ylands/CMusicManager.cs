@@ -35,10 +35,10 @@ namespace ylands
             // A period boundary closer than 180 s skips the track but keeps isFirstTrack set, so
             // the short initial delay repeats until a track starts.
             bool isFirstTrack = true;
-            if ((g.YCanvasGUI != null) && (g.YCanvasGUI.ScenarioStartScreenPanel != null))
+            if ((gui.g.YCanvasGUI != null) && (gui.g.YCanvasGUI.ScenarioStartScreenPanel != null))
             {
                 // Music waits until the scenario start screen is closed.
-                while (g.YCanvasGUI.ScenarioStartScreenPanel.IsActive)
+                while (gui.g.YCanvasGUI.ScenarioStartScreenPanel.IsActive)
                 {
                     yield return null;
                 }
@@ -143,7 +143,7 @@ namespace ylands
 
         private void OnStartedPlaying()
         {
-            if (!g.InGenesys)
+            if (!gui.g.InGenesys)
             {
                 this.InitMusic();
             }

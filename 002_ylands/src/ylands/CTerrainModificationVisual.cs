@@ -134,7 +134,7 @@ namespace ylands
                         
                         if (realtime > _tNextSound)
                         {
-	                        ArtKit.SoundLocal(artKit.AudioEffectPoint, position);
+	                        ArtKit.SoundLocal(artKit.AudioEffectPoint, position, null);
 							// Sounds are throttled to one per 0.15 to 0.25 seconds, whatever the
 							// number of voxels.
 							_tNextSound = realtime + kMinTimeBetweenSoundsBase + 

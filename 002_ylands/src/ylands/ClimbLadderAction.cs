@@ -17,7 +17,7 @@ namespace ylands {
 			LadderModule ladderModule = ladder.GetModule<LadderModule>();
 
 			Transform tr = ladderModule.GetExitPosition(ae.Player.Position);
-			ae.Player.RelocateAndOrientate(tr.position, tr.eulerAngles);
+			ae.Player.RelocateAndOrientate(tr.position, tr.eulerAngles, true);
 		}
 	}
 }

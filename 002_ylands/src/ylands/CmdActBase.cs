@@ -76,7 +76,7 @@ namespace ylands
                 {
                     return RC.CANT_ACT;
                 }
-                if (player.Motion.Type == MotionType.Walk && !au.Prototype.AllowMovement)
+                if (player.Motion.Type == MotionType.WALK && !au.Prototype.AllowMovement)
                 {
                     return RC.CANT_ACT;
                 }
@@ -246,7 +246,7 @@ namespace ylands
             {
                 return false;
             }
-            if (player.Motion.Type == MotionType.Walk && !action.AllowMovement)
+            if (player.Motion.Type == MotionType.WALK && !action.AllowMovement)
             {
                 return false;
             }

@@ -66,8 +66,8 @@ namespace ylands
       data.Object.AddToWorld(player.World, player);
       // Storage is cleared after adding to the world so the new item is not linked to storage when
       // AddItem takes it.
-      data.Object._storage = (EntityStorageBase) null;
-      player.AddItem(data, forceHotSlot ? InventoryChangeCause.DefaultEquipHotbar : InventoryChangeCause.DefaultEquipNormal, false);
+      data.Object._storage = null;
+      player.AddItem(data, forceHotSlot ? InventoryChangeCause.FROM_CATALOG : InventoryChangeCause.FROM_CATALOG_NO_HOTSLOT, false);
     }
 
     public override void ExecuteMaster(Player player)

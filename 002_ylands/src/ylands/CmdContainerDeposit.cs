@@ -162,7 +162,7 @@ namespace ylands
                             var newEntity = EntityUtility.CreateVariant(prototype, variant, Vector3.zero, Quaternion.identity).GetModule<Item>();
                             newEntity._count = StackCount;
                             item.SetCount(item.Count - StackCount, ItemCountChangeCause.ContainerManagement);
-                            newEntity.Entity.AddToWorld(item.World);
+                            newEntity.Entity.AddToWorld(item.World, null);
 
                             WuContainerSlotChange.Fire(cm, SlotIndex, newEntity);
                         }

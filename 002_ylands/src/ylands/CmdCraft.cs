@@ -54,7 +54,7 @@ namespace ylands
 
 					rc = VerifyAndConsumeIngredients (recipe, player);
 					if (rc == RC.OK) {
-						player.AddItem (recipe.ItemProduct.Item, recipe.ItemProduct.Count, InventoryChangeCause.CRAFT);
+						player.AddItem (recipe.ItemProduct.Item, recipe.ItemProduct.Count, InventoryChangeCause.CRAFT, true);
 
 						player.KnowHow.OnRecipeCrafted (recipe);
 					}

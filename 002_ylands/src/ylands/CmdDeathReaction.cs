@@ -164,7 +164,7 @@ namespace ylands {
             PlayerSetupUtility.GetValidStartingPosition(state.World, avatar.RoleId, out positionAndForward, out aimDirection);
             var player = PlayerSetupUtility.CreateNewPlayer(positionAndForward, aimDirection, avatar.Name, state.Settings, state.Scenario, avatar.RoleId, avatar.Character, state.Scenario.FindRole(avatar.RoleId).PlayerLoadout);
             player.SelrovelID = oldCharacter.SelrovelID;
-            player.AddToWorld(state.World);
+            player.AddToWorld(state.World, null);
             return player;
         }
 

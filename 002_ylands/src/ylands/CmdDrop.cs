@@ -121,7 +121,7 @@ namespace ylands {
 
                         item = ItemUtils.SanitizePlacedItem(item);
 
-                        ItemUtils.DropItemEntity(item, dropRotation, dropPosition, isThrown: true, enabledFlags: EntityActivationFlags.DropToGround);
+                        ItemUtils.DropItemEntity(item, dropRotation, dropPosition, true, EntityActivationFlags.DropToGround);
                     } else {
                         if (!ItemUtils.TryMergeLoot(item.Prototype, Count, player.Position, 1.5f)) {
                             Vector3 dropPosition;
@@ -129,7 +129,7 @@ namespace ylands {
                             SelectDropPosition(item.Object.Prototype.WorldPrefabs[0], player.Position, player.EulerAngles.y, out dropPosition, out dropRotation);
 
                             var config = EntityUtility.GetVariantDescriptor(item.Entity);
-                            ItemUtils.DropItemEntity(item.Prototype, config, Count, dropRotation, dropPosition, isThrown: true, enabledFlags: EntityActivationFlags.DropToGround);
+                            ItemUtils.DropItemEntity(item.Prototype, config, Count, dropRotation, dropPosition, true, EntityActivationFlags.DropToGround);
                         }
                         item.Count -= Count;
                     }
@@ -153,7 +153,7 @@ namespace ylands {
             Bounds localBounds;
             Vector3 pivotInModelSpace;
 
-            var valid = ItemUtils.GetTransformRelativeRenderBounds((GameObject) prefab, out localBounds, out pivotInModelSpace);
+            var valid = ItemUtils.GetTransformRelativeRenderBounds(prefab.Prefab, out localBounds, out pivotInModelSpace);
             var radiusBound = valid ? localBounds.extents.magnitude : 0f;
             var checkRadius = valid ? radiusBound : 0.1f;
 

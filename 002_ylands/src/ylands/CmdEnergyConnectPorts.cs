@@ -73,7 +73,7 @@ namespace ylands
             var f2 = port2.Function;
 
             // Ports sharing any function flag cannot be paired.
-            if ((f1 & f2) != EnergyNetworkPortFlags.NONE)
+            if ((f1 & f2) != EnergyNetworkPortFlags.None)
             {
                 return CmdEnergyConnectPorts.RC.INVALID_PORT_PAIR;
             }

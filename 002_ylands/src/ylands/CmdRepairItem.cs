@@ -147,13 +147,13 @@ namespace ylands
         switch (response.Result)
         {
           case CmdRepairItem.RC.INVALID_TARGET:
-            global::ylands.gui.g.ShowWarning(LocalizeExt.LocalizeBase("general.messages.cantRepairThis", false), new object[0]);
+            global::ylands.gui.g.ShowWarning(LocalizeExt.LocalizeBase("general.messages.cantRepairThis", false));
             break;
           case CmdRepairItem.RC.NO_REPAIR_KITS:
-            global::ylands.gui.g.ShowWarning(LocalizeExt.LocalizeBase("general.messages.noRepairKits", false), new object[0]);
+            global::ylands.gui.g.ShowWarning(LocalizeExt.LocalizeBase("general.messages.noRepairKits", false));
             break;
           case CmdRepairItem.RC.INTERNAL_ERROR:
-            global::ylands.gui.g.ShowWarning(g.LangManager.GetTextValue("general.messages.failed", false), new object[0]);
+            global::ylands.gui.g.ShowWarning(g.LangManager.GetTextValue("general.messages.failed", false));
             break;
           case CmdRepairItem.RC.OK:
             break;

@@ -50,11 +50,11 @@ namespace ylands {
                 if (result == RC.OK) {
                     // The entity is destroyed before the item is returned; if AddItem throws, the
                     // object is already gone and INTERNAL_ERROR is reported.
-                    g.DestroyEntity(entity, respawn: true);
+                    g.DestroyEntity(entity, true);
                     if (player._takeback.RecoveredItem != null)
                         player.AddItem(player._takeback.RecoveredItem,
                                        1,
-                                       InventoryChangeCause.LOOT_AUTOMATIC);
+                                       InventoryChangeCause.LOOT_AUTOMATIC, true);
                 }
             }
             catch (Exception ex) {

@@ -221,7 +221,7 @@ namespace ylands {
                     continue;
                 }
                 for (int i = 0; i < proto.WorldPrefabs.Length; ++i) {
-                    GameObject representativeGo = (GameObject)proto.WorldPrefabs[i];
+                    GameObject representativeGo = proto.WorldPrefabs[i].Prefab;
                     if (!ShouldBeCombinable(representativeGo)) {
                         continue;
                     }

@@ -212,7 +212,7 @@ namespace ylands
 				placePosition = rotStep * placePosition;
 
 				if (Physics.Raycast (origin + Vector3.up * 2, -Vector3.up, out raycastHit, 10f, g.Constant.LayerTerrainMask)) {
-					GameObject staticPrefab = (GameObject)item.Prototype.EntityPrototype.WorldPrefabs [0];
+					GameObject staticPrefab = item.Prototype.EntityPrototype.WorldPrefabs[0].Prefab;
 					Vector3 position = raycastHit.point;
 					Quaternion rotation = Quaternion.identity;
 
