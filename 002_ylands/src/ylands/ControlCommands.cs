@@ -3,7 +3,6 @@ using ylands.mp;
 using UdpKit;
 using System.Collections.Generic;
 using ylands.gui;
-using Analytics = global::Analytics;
 using System;
 
 
@@ -104,7 +103,7 @@ namespace ylands
                 switch (response.Result)
                 {
                     case RC.CANT_EMOTE_IN_THIS_STATE:
-                        g.ShowWarning(LocalizeExt.LocalizeBase("general.cantDoThatNow", false));
+                        gui.g.ShowWarning(LocalizeExt.LocalizeBase("general.cantDoThatNow", false));
                         break;
 
                     case RC.INTERNAL_ERROR:
@@ -420,7 +419,7 @@ namespace ylands
         {
             try
             {
-                if (ActivationIndex < -1 || ActivationIndex >= Player.kHotbarSize)
+                if (ActivationIndex < -1 || ActivationIndex >= Player.HOTBAR_SLOT_COUNT)
                 {
                     Debug.LogError("Attempting to activate invalid hotbar index " + ActivationIndex);
                     ActivationIndex = -1;
@@ -428,7 +427,7 @@ namespace ylands
 
                 if (player.HotbarIndexFixed)
                 {
-                    g.ShowWarning(g.LangManager.GetTextValue("general.messages.fixedHotbarIndex", false));
+                    gui.g.ShowWarning(g.LangManager.GetTextValue("general.messages.fixedHotbarIndex", false));
                     ActivationIndex = -1;
                 }
 
@@ -506,7 +505,7 @@ namespace ylands
         /// <returns>If the hotbar slot was modified by the command (rejected because item already exists etc.)</returns>
         public static bool Apply(Player player, HotbarSlotData data, int index, bool bRemoveDuplicate)
         {
-            if (index < 0 || index >= Player.kHotbarSize)
+            if (index < 0 || index >= Player.HOTBAR_SLOT_COUNT)
             {
                 Debug.LogError("invalid hotbar slot index");
                 return false;
@@ -514,7 +513,7 @@ namespace ylands
 
             if (bRemoveDuplicate)
             {
-                for (var i = 0; i < (Player.kHotbarSize - 1); i++)
+                for (var i = 0; i < (Player.HOTBAR_SLOT_COUNT - 1); i++)
                 {
                     if (i != index && data.HoldEquivalentContent(player._hotbarSlots[i]))
                     {
@@ -675,7 +674,7 @@ namespace ylands
         {
             try
             {
-                if (First >= 0 && First < Player.kHotbarSize && Second >= 0 && Second < Player.kHotbarSize)
+                if (First >= 0 && First < Player.HOTBAR_SLOT_COUNT && Second >= 0 && Second < Player.HOTBAR_SLOT_COUNT)
                 {
                     if (!player._hotbarSlots[First].Equals(player._hotbarSlots[Second]))
                     {
@@ -832,7 +831,7 @@ namespace ylands
                     {
                         if (MovedSlot1Stacks < item1.Count) // split stacks
                         {
-                            var variant = item1.Entity.GetVariantDescriptor();
+                            var variant = EntityUtility.GetVariantDescriptor(item1.Entity);
                             var newItem = EntityUtility.CreateVariant(item1.Entity.Prototype, variant, Vector3.zero, Quaternion.identity).GetModule<Item>();
                             newItem._count = MovedSlot1Stacks;
 
@@ -852,7 +851,7 @@ namespace ylands
                             item2.SetCount(item2.Count + stacksToEqualize, ItemCountChangeCause.ContainerManagement);
                             if (stacksToEqualize == item1.Count)
                             {
-                                for (var i = 0; i < Player.kHotbarSize; ++i)
+                                for (var i = 0; i < Player.HOTBAR_SLOT_COUNT; ++i)
                                 {
                                     if (player._hotbarSlots[i].Data == item1)
                                     {
