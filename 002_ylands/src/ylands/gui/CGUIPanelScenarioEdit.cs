@@ -168,7 +168,7 @@ namespace ylands.gui
 
             //write the settings and world data to the internal scenario yland
             ObjectWriteContext ctx = new ObjectWriteContext(ObjectSerializationFlags.SaveLoad);
-            scenarioWorld.ExactYland.SerializeWorldAndSettings(worldData, ctx);
+            scenarioWorld.ExactYland.SerializeWorldAndSettings(worldData, ctx, false);
 
             //save the scenario
             byte[] previewImg = settings.mTexture2D.EncodeToPNG();
@@ -188,7 +188,7 @@ namespace ylands.gui
             world.YlandDataType = ScenarioWorld.DataType.EXACT_YLAND;
             YlandSaveData oldGame = YSaveManager.Instance.GetSaveData(settings);
 
-            WorldData worldData = oldGame.LoadWorld();
+            WorldData worldData = oldGame.LoadWorld(ObjectSerializationFlags.SaveLoad, false);
             yield return YieldersUtil.EndOfFrame; // wait for the textures to become Texture2D
             YlandSettings newYlandSettings = worldData.Settings;
             newYlandSettings.mNetworkVisibility = NetworkGameVisibility.NONE;
@@ -202,7 +202,7 @@ namespace ylands.gui
 
             //write the settings and world data to the internal scenario yland
             ObjectWriteContext ctx = new ObjectWriteContext(ObjectSerializationFlags.SaveLoad);
-            world.ExactYland.SerializeWorldAndSettings(worldData, ctx);
+            world.ExactYland.SerializeWorldAndSettings(worldData, ctx, false);
 
             yield return YieldersUtil.EndOfFrame; // wait for the textures to become Texture2D
             yield return YieldersUtil.EndOfFrame; // wait for the textures to become Texture2D
