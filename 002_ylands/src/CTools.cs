@@ -167,4 +167,14 @@ public static class CTools
 		Entity attacker = world != null && cause.attacker.IsValid ? world.GetEntity(cause.attacker) : null;
 		return attacker != null ? text + " (" + attacker.Name + ")" : text;
 	}
+
+	/// <summary>
+	/// The slider's position within its own range, carried over to min..max; for example 5 on a
+	/// 0..10 slider gives 0.5 for 0..1.
+	/// </summary>
+	public static float SliderAdjustedVal(UnityEngine.UI.Slider slider, float min, float max)
+	{
+		float position = (slider.value - slider.minValue) / (slider.maxValue - slider.minValue);
+		return min + position * (max - min);
+	}
 }
