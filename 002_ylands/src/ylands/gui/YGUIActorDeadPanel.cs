@@ -60,7 +60,7 @@ namespace ylands.gui {
 
         public override void ProcessEvents() {
             base.ProcessEvents();
-            if (Keybindings.CurrentBindings[(int)ActionTrigger.DEAD_SCREENSHOT].UiGetKeyDown())
+            if (Keybindings.CurrentBindings[(int)ActionTrigger.TAKE_SCREENSHOT].UiGetKeyDown())
             {
                 CSingleton<YGUIIngameMenu>.Instance.StoreScreenshotAndOpenTopIngameMenu();
             }
