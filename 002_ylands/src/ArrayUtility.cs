@@ -61,10 +61,16 @@ public static class ArrayUtility
 		return Array.FindIndex(array, match);
 	}
 
-	public static T Find<T>(T[] array, Predicate<T> match, T notFound)
+	public static T Find<T>(this T[] array, Predicate<T> match, T notFound)
 	{
 		int index = Array.FindIndex(array, match);
 		return index >= 0 ? array[index] : notFound;
+	}
+
+	/// <summary> The item as a one-element array, to be joined with other sequences. </summary>
+	public static T[] AsOption<T>(this T item)
+	{
+		return new T[] { item };
 	}
 
 	public static int FindIndexReferenceEquals<T>(T[] array, T item) where T : class

@@ -225,7 +225,7 @@ public static class ItemUtils
     }
 
 
-    public static void SnapToSurface(Bounds bounds, Vector3 transformBase, Vector3 surfaceNormal, ref Vector3 surfacePoint, out Quaternion rot)
+    public static void SnapToSurface(this Bounds bounds, Vector3 transformBase, Vector3 surfaceNormal, ref Vector3 surfacePoint, out Quaternion rot)
     {
         rot = Quaternion.identity;
         // The face with the largest area is taken as the resting face, so its axis is turned to

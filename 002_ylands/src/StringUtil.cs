@@ -6,7 +6,7 @@ public static class StringUtil
 	/// <summary>
 	/// True for null, empty and whitespace-only strings.
 	/// </summary>
-	public static bool IsNullOrWhitespaces(string text)
+	public static bool IsNullOrWhitespaces(this string text)
 	{
 		return string.IsNullOrEmpty(text) || text.Trim().Length == 0;
 	}

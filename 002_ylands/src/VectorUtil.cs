@@ -11,6 +11,12 @@ public static class VectorUtil
 		return Mathf.Sqrt(FlatDistanceSqr(a, b));
 	}
 
+	/// <summary> Length on the horizontal (x, z) plane. </summary>
+	public static float FlatMagnitude(this Vector3 v)
+	{
+		return Mathf.Sqrt(v.x * v.x + v.z * v.z);
+	}
+
 	public static float FlatDistanceSqr(Vector3 a, Vector3 b)
 	{
 		float dx = a.x - b.x, dz = a.z - b.z;

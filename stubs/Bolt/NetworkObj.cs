@@ -81,11 +81,17 @@ namespace Bolt
         }
     }
 
-    public interface INetworkCommandData { }
+    public interface INetworkCommandData
+    {
+        /// <summary>The game's own payload carried with the command.</summary>
+        IProtocolToken Token { get; set; }
+    }
 
     public abstract class NetworkCommand_Data : NetworkObj, INetworkCommandData
     {
         protected NetworkCommand_Data(NetworkObj_Meta meta) : base(meta) { }
+
+        public IProtocolToken Token { get; set; }
 
         /// <summary>The command that this input or result belongs to.</summary>
         internal Command RootCommand { get { return (Command)Root; } }

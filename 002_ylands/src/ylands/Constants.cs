@@ -9,6 +9,10 @@ namespace ylands
     /// </summary>
     public class Constants
     {
+        /// <summary> Values of a boolean entity property. </summary>
+        public const float TRUE = 1f;
+        public const float FALSE = 0f;
+
         private int _layerStaticInteractive;
 
         private int _layerStaticBuilding;

@@ -33,12 +33,12 @@ namespace ylands {
 
 		static XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa) {
 			if (pa is SerializeAsReferenceAttribute) {
-				return MakeReferenceXmlCodec(DataDefinitionType.EntityEvent);
+				return MakeReferenceXmlCodec(DataDefinitionType.ENTITY_EVENT);
 			}
 			throw new Exception($"no codec for binding of type {pa.GetType()}");
 		}
 
-		public sealed override DataDefinitionType Type => DataDefinitionType.EntityEvent;
+		public sealed override DataDefinitionType Type => DataDefinitionType.ENTITY_EVENT;
 
 		public string NameTr {
 			get {

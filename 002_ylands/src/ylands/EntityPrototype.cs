@@ -172,7 +172,7 @@ namespace ylands {
 
 		protected static XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa) {
 			if (pa is SerializeAsReferenceAttribute) {
-				return MakeReferenceXmlCodec(DataDefinitionType.Block);
+				return MakeReferenceXmlCodec(DataDefinitionType.ENTITY);
 			}
 			throw new Exception($"no codec for binding of type {pa.GetType()}");
 		}
@@ -180,7 +180,7 @@ namespace ylands {
 		/// <summary>
 		/// Entity prototypes are stored and referenced under the Block definition type.
 		/// </summary>
-		public sealed override DataDefinitionType Type => DataDefinitionType.Block;
+		public sealed override DataDefinitionType Type => DataDefinitionType.ENTITY;
 
 		protected static XmlCodec BuildEntityXmlCodec(Type type) {
 			var x = new XmlVersionedSerializerBuilder(type);

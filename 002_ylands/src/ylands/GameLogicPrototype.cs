@@ -21,7 +21,7 @@ namespace ylands
 		{
 			if (pa is SerializeAsReferenceAttribute)
 			{
-				return MakeReferenceXmlCodec( DataDefinitionType.GameLogic );
+				return MakeReferenceXmlCodec( DataDefinitionType.GAME_LOGIC );
 			}
 			throw new Exception( "no codec for binding of type " + pa.GetType() );
 		}
@@ -29,7 +29,7 @@ namespace ylands
 
 		public override sealed DataDefinitionType Type
 		{
-			get { return DataDefinitionType.GameLogic; }
+			get { return DataDefinitionType.GAME_LOGIC; }
 		}
 
 

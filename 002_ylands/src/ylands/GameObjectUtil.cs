@@ -13,7 +13,7 @@ namespace ylands
 		/// The union of the bounds of the enabled colliders of go and its children, leaving out triggers unless
 		/// includeTriggers and colliders on the ignoredLayers mask; an empty box at go's position when there are none.
 		/// </summary>
-		public static Bounds GetBounds(GameObject go, bool includeTriggers = true, int ignoredLayers = 0)
+		public static Bounds GetBounds(this GameObject go, bool includeTriggers = true, int ignoredLayers = 0)
 		{
 			bool any = false;
 			var bounds = new Bounds(go.transform.position, Vector3.zero);
@@ -33,7 +33,7 @@ namespace ylands
 		/// <summary>
 		/// The union of the bounds of the renderers of go and its children.
 		/// </summary>
-		public static Bounds GetVisualBounds(GameObject go)
+		public static Bounds GetVisualBounds(this GameObject go)
 		{
 			bool any = false;
 			var bounds = new Bounds(go.transform.position, Vector3.zero);
@@ -89,7 +89,7 @@ namespace ylands
 			return go.GetComponentInChildren<SkinnedMeshRenderer>(true) != null;
 		}
 
-		public static void SetLayerRecursively(GameObject go, int layer)
+		public static void SetLayerRecursively(this GameObject go, int layer)
 		{
 			go.layer = layer;
 			foreach (Transform child in go.transform)

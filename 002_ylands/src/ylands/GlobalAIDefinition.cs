@@ -26,7 +26,7 @@ namespace ylands
         [Editor(Group = "Reproduction")]
         public float ReproductionTime = 1;    // in days
         
-        public override DataDefinitionType Type { get { return DataDefinitionType.GlobalAIDefinition; } }
+        public override DataDefinitionType Type { get { return DataDefinitionType.GLOBAL_AI_DEFINITION; } }
 
     }
 }

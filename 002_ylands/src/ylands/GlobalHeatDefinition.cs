@@ -64,11 +64,11 @@ namespace ylands {
         /// </summary>
         protected static ylands.persistence.XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa) {
             if(pa is SerializeAsReferenceAttribute)
-                return MakeReferenceXmlCodec(DataDefinitionType.GlobalHeatDefinition);
+                return MakeReferenceXmlCodec(DataDefinitionType.GLOBAL_HEAT_DEFINITION);
             throw new Exception($"no codec for binding of type {pa.GetType()}");
         }
 
-        public sealed override DataDefinitionType Type { get { return DataDefinitionType.GlobalHeatDefinition; } }
+        public sealed override DataDefinitionType Type { get { return DataDefinitionType.GLOBAL_HEAT_DEFINITION; } }
 
     }
 

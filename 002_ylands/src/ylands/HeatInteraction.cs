@@ -38,11 +38,11 @@ namespace ylands {
 
         static XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa) {
             if(pa is SerializeAsReferenceAttribute)
-                return MakeReferenceXmlCodec(DataDefinitionType.HeatInteraction);
+                return MakeReferenceXmlCodec(DataDefinitionType.HEAT_ITEM_INTERACTION);
             throw new System.Exception($"no codec for binding of type {pa.GetType()}");
         }
 
-        public sealed override DataDefinitionType Type => DataDefinitionType.HeatInteraction;
+        public sealed override DataDefinitionType Type => DataDefinitionType.HEAT_ITEM_INTERACTION;
 
     }
 

@@ -85,6 +85,18 @@ namespace ylands
             // Position itself is no longer written
         }
 
+        public static GeneratedEntitySpawnData Read (BinaryDeserializer bs)
+        {
+            // Mirrors Write: a one-byte ID, or marker 128 followed by a 4-byte int.
+            byte small = bs.ReadByte();
+            int id = small < 128 ? small : bs.ReadInt();
+            GeneratedEntitySpawnData data = default(GeneratedEntitySpawnData);
+            data.Definition = g.DB.GetSpawnDefinition(new AssetID(id));
+            data.QuantizedRotationY = bs.ReadByte();
+            data.QuantizedScale = bs.ReadByte();
+            return data;
+        }
+
     }
 
     #endregion // struct GeneratedEntitySpawnData

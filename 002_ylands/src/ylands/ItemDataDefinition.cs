@@ -102,7 +102,7 @@ namespace ylands
 					writer.WriteValue(item != null ? item.ID.m_Id : 0);
 				}),
 				Reader = new ylands.persistence.XmlDeserializer((reader, context) => {
-					var reference = new DataDefinitionReference(DataDefinitionType.Item, new AssetID(reader.ReadContentAsInt()));
+					var reference = new DataDefinitionReference(DataDefinitionType.ITEM, new AssetID(reader.ReadContentAsInt()));
 					return context.DB._GetOrPatchLater(reference, context.Graph);
 				})
 			};
@@ -176,7 +176,7 @@ namespace ylands
 
         DataDefinitionType IDataDefinition.GetDefinitionType()
         {
-            return DataDefinitionType.Item;
+            return DataDefinitionType.ITEM;
         }
 
         void IDataDefinition.SetID(AssetID id)

@@ -29,12 +29,12 @@ namespace ylands
 		protected static XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa)
 		{
 			if (pa is SerializeAsReferenceAttribute)
-				return MakeReferenceXmlCodec(DataDefinitionType.Landscape);
+				return MakeReferenceXmlCodec(DataDefinitionType.LANDSCAPE_DEFINITION);
 
 			throw new Exception("no codec for binding of type {0}".Fmt(pa.GetType()));
 		}
 
-		public sealed override DataDefinitionType Type => DataDefinitionType.Landscape;
+		public sealed override DataDefinitionType Type => DataDefinitionType.LANDSCAPE_DEFINITION;
 
 		/// <summary>
 		/// Falls back to the untranslated Name when the language manager has no entry for this

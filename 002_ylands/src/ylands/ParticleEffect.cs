@@ -18,7 +18,7 @@ namespace ylands
 		{
 			if (pa is SerializeAsReferenceAttribute)
 			{
-				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.ParticleEffect);
+				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.PARTICLE_EFFECT);
 			}
 
 			throw new Exception($"no codec for binding of type {pa.GetType()}");
@@ -26,7 +26,7 @@ namespace ylands
 
 		public sealed override DataDefinitionType Type
 		{
-			get { return DataDefinitionType.ParticleEffect; }
+			get { return DataDefinitionType.PARTICLE_EFFECT; }
 		}
 	}
 }

@@ -10,12 +10,12 @@ namespace ylands
 		private static ylands.persistence.XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa)
 		{
 			if (pa is SerializeAsReferenceAttribute) {
-				return MakeReferenceXmlCodec(DataDefinitionType.RandomEncounter);
+				return MakeReferenceXmlCodec(DataDefinitionType.RANDOM_ENCOUNTER);
 			}
 			throw new Exception($"no codec for binding of type {pa.GetType()}");
 		}
 
-		public sealed override DataDefinitionType Type => DataDefinitionType.RandomEncounter;
+		public sealed override DataDefinitionType Type => DataDefinitionType.RANDOM_ENCOUNTER;
 
 		[SerializeAsReference, ReferenceEditor]
 		public YlandTheme Theme;

@@ -67,6 +67,6 @@ namespace ylands
 			}
 		}
 
-		public override DataDefinitionType Type { get { return DataDefinitionType.RandomEncounterSettings; } }
+		public override DataDefinitionType Type { get { return DataDefinitionType.RANDOM_ENCOUNTER_SETTINGS; } }
 	}
 }

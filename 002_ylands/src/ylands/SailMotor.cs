@@ -1,3 +1,4 @@
+using TerrainEngine;
 namespace ylands
 {
     using System;
@@ -89,7 +90,7 @@ namespace ylands
                 byte z = 0;
                 block.GetByteAndFloat(voxelCoords.x, voxelCoords.y, voxelCoords.z, ref z, ref h, true);
                 VoxelTypes voxelType = TerrainUtil.GetVoxelType(block, new VectorI3(voxelCoords.x, voxelCoords.y, voxelCoords.z));
-                if (voxelType == VoxelTypes.Terrain && h > 0.02f)
+                if (voxelType == VoxelTypes.OPAQUE && h > 0.02f)
                 {
                     return false;
                 }

@@ -51,7 +51,7 @@ namespace ylands
         static XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa)
         {
             if (pa is SerializeAsReferenceAttribute)
-                return MakeReferenceXmlCodec(DataDefinitionType.SpawnChain);
+                return MakeReferenceXmlCodec(DataDefinitionType.SPAWN_CHAIN);
             else throw new Exception("no codec for binding of type {0}".Fmt((pa).GetType()));
         }
         struct SerializedTransitionData
@@ -85,7 +85,7 @@ namespace ylands
         }
         public override DataDefinitionType Type
         {
-            get { return DataDefinitionType.SpawnChain; }
+            get { return DataDefinitionType.SPAWN_CHAIN; }
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace ylands
 		{
 			get
 			{
-				return DataDefinitionType.SpawnDefinition;
+				return DataDefinitionType.SPAWN_DEFINITION;
 			}
 		}
 
@@ -24,7 +24,7 @@ namespace ylands
 		{
 			if (pa is SerializeAsReferenceAttribute)
 			{
-				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.SpawnDefinition);
+				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.SPAWN_DEFINITION);
 			}
 			throw new Exception("no codec for binding of type {0}".Fmt(new object[] { pa.GetType() }));
 		}

@@ -58,7 +58,7 @@ namespace ylands
 		{
 			get
 			{
-				return DataDefinitionType.StatusEffect;
+				return DataDefinitionType.STATUS_EFFECT;
 			}
 		}
 
@@ -66,7 +66,7 @@ namespace ylands
 		{
 			if (pa is SerializeAsReferenceAttribute)
 			{
-				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.StatusEffect);
+				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.STATUS_EFFECT);
 			}
 			throw new Exception("no codec for binding of type {0}".Fmt(new object[] { pa.GetType() }));
 		}

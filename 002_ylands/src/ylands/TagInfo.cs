@@ -29,14 +29,14 @@ namespace ylands
 
 		public override DataDefinitionType Type
 		{
-			get { return DataDefinitionType.Tag; }
+			get { return DataDefinitionType.TAG; }
 		}
 
 		private static XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa)
 		{
 			if (pa is SerializeAsReferenceAttribute)
 			{
-				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.Tag);
+				return DataDefinition.MakeReferenceXmlCodec(DataDefinitionType.TAG);
 			}
 
 			throw new Exception(string.Format("no codec for binding of type {0}", pa.GetType()));

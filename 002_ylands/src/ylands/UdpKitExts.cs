@@ -26,6 +26,17 @@ namespace ylands
             s.WriteInt(id.m_Id);
         }
 
+        public static Ray ReadRay(this UdpPacket d)
+        {
+            return new Ray(d.ReadVector3(), d.ReadVector3());
+        }
+
+        public static void WriteRay(this UdpPacket s, Ray ray)
+        {
+            s.WriteVector3(ray.origin);
+            s.WriteVector3(ray.direction);
+        }
+
         public static GameVersion ReadGameVersion(this UdpPacket d)
         {
             var r = new GameVersion();

@@ -18,7 +18,7 @@ namespace ylands {
 		/// </summary>
 		protected static XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa) {
 			if (pa is SerializeAsReferenceAttribute) {
-				return MakeReferenceXmlCodec(DataDefinitionType.Vein);
+				return MakeReferenceXmlCodec(DataDefinitionType.VEIN);
 			}
 			throw new Exception("no codec for binding of type {0}".Fmt(pa.GetType()));
 		}
@@ -28,7 +28,7 @@ namespace ylands {
 		/// table.
 		/// </summary>
 		public override DataDefinitionType Type {
-			get { return DataDefinitionType.Vein; }
+			get { return DataDefinitionType.VEIN; }
 		}
 		
 	}

@@ -34,13 +34,13 @@ public class Voxel : DataDefinition
 	/// </summary>
 	protected static XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa) {
 		if (pa is SerializeAsReferenceAttribute) {
-			return MakeReferenceXmlCodec(DataDefinitionType.Voxel);
+			return MakeReferenceXmlCodec(DataDefinitionType.VOXEL);
 		}
 		throw new Exception("no codec for binding of type {0}".Fmt(pa.GetType()));
 	}
 	
 	public sealed override DataDefinitionType Type {
-		get { return DataDefinitionType.Voxel; }
+		get { return DataDefinitionType.VOXEL; }
 	}
 
 

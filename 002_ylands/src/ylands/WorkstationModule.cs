@@ -345,7 +345,7 @@ namespace ylands
 			Upgrade u = Workstation.Upgrades[upgrade.UpgradeIndex];
 
 			PrefabReference prefab = u.UpgradeItem.EntityPrototype.WorldPrefabs[0];
-			var goItem = ( UnityEngine.Object.Instantiate( (GameObject)prefab ) as GameObject ).transform;
+			var goItem = ( UnityEngine.Object.Instantiate( prefab.Prefab ) as GameObject ).transform;
 			goItem.parent = parent;
 			goItem.localPosition = u.GetTransitionOffset( upgrade.Index );
 			goItem.localRotation = u.GetRotation( upgrade.Index );
@@ -406,7 +406,7 @@ namespace ylands
 				dir = q * dir;
 				if( Physics.Raycast( curpos + Vector3.up * 2, -Vector3.up, out hitInfo, 10, g.Constant.LayerTerrainMask ) )
 				{
-					var go = (GameObject)item.Prototype.EntityPrototype.WorldPrefabs[0];
+					var go = item.Prototype.EntityPrototype.WorldPrefabs[0].Prefab;
 					Vector3 center;
 					Quaternion rot = Quaternion.identity;
 					curpos = hitInfo.point;
@@ -417,7 +417,7 @@ namespace ylands
 					}
 
 					item.Object._storage = null;
-					ItemUtils.DropItemEntity( item, rot, curpos, true );
+					ItemUtils.DropItemEntity( item, rot, curpos, true, EntityActivationFlags.None );
 				}
 			}
 

@@ -57,14 +57,14 @@ namespace ylands
         public void DispatchEvents()
         {
             if(_engine == null) return;
-            // Outside the Fast level both limits stay at float.MaxValue, so no block is culled by
+            // Outside the Low level both limits stay at float.MaxValue, so no block is culled by
             // distance or height.
             float cullingDistanceSqr = float.MaxValue;
             float cullingVerticalDistance = float.MaxValue;
             var currentLevel = GfxQualityConfig.Current.LevelOfDetailLevel;
             switch (currentLevel)
             {
-                case (GfxQualityConfig.LevelOfDetail.Fast):
+                case (GfxQualityConfig.LevelOfDetail.Low):
                     // Compared against a squared flat distance, so this culls blocks more than 96
                     // units away horizontally.
                     cullingDistanceSqr = 96*96;

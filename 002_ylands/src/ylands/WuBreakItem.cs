@@ -29,7 +29,7 @@ namespace ylands
         static void ApplyCommon(Player player, Item item)
         {
             // set item hitpoints to zero
-            item.Entity._SetProperty((int)ItemPrototype.Properties.HITPOINTS, 0.0f);
+            item.Entity._SetProperty((int)EntityProperties.HP, 0.0f);
 
             // play break effect
             {

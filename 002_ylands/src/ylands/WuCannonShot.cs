@@ -1,3 +1,4 @@
+using UnityEngine;
 namespace ylands
 {
 	/// <summary>

@@ -64,7 +64,7 @@ namespace ylands
 
                 // if we specified to retain hp, clamp remaining hp to new max
                 if (transition.RetainHp)
-                    newEntity._SetProperty(Prop.HP, Mathf.Clamp(entity.HP, 0, newEntity.MaxHP));
+                    newEntity._SetProperty((int)EntityProperties.HP, Mathf.Clamp(entity.HP, 0, newEntity.MaxHP));
 
                 if (entity.NameTr != entity.NameOrigin)
                     newEntity.SetName(entity.NameTr);
@@ -75,7 +75,7 @@ namespace ylands
             }
 
             if (transition.Particles.IsValid)
-                EffectUtility.ParticlesLocal(entity.Position, transition.Particles, scale: EntityUtility.GetParticleEffectScale(entity, 1));
+                EffectUtility.ParticlesLocal(entity.Position, transition.Particles, particleScale: EntityUtility.GetParticleEffectScale(entity, 1));
 
             // Modules are moved before the old entity is destroyed so that destroying it does not
             // tear them down.

@@ -59,7 +59,7 @@ namespace ylands {
                         for (int i = currentFlushed, count = Math.Min(ChunkDelimiters[currentGroup].Count + currentFlushed, changeCount); i < count; i++) // foreach changed block
                         {
                             int voxelId = changeData[i].VoxelId;
-                            if (voxelId >= data.Length) {
+                            if (voxelId >= TerrainEngine.TerrainInformation.kVoxelsPerChunk * TerrainEngine.TerrainInformation.kVoxelsPerChunk * TerrainEngine.TerrainInformation.kVoxelsPerChunk) {
                                 continue;
                             }
                             data[voxelId] = new TerrainEngine.ByteData(changeData[i].Type, changeData[i].Volume);

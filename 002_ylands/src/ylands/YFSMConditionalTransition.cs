@@ -20,7 +20,7 @@ namespace ylands
 			m_NextTimeCheck = 0;
 		}
 
-		public YFSMConditionalTransition(string name, TriggerCondition condition, YFSM fsm) : this(name, condition, 0, fsm) { }
+		public YFSMConditionalTransition(string name, TriggerCondition condition, YFSM fsm) : this(name, condition, 0f, fsm) { }
 
 		public YFSMConditionalTransition(string name, TriggerCondition condition, float intervalCheckInSeconds, YFSM fsm) : base(name, fsm)
 		{

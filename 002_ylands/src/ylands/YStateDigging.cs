@@ -76,7 +76,7 @@ namespace ylands {
 											.GetVoxelFromWorldPosition(Animal.Transform.position + Animal.Transform.forward + Vector3.up);
 
 					try {
-						if (!m_DiggedVoxels.Contains(voxelToLook) && TerrainEngine.TerrainRaycaster.Raycast(Animal.ResidentTerrainBlock, voxelToLook.x, voxelToLook.y, voxelToLook.z, Vector3.down, 1, out hit, PROBABILITY_TO_DIG_OAK_SEED, false)) {
+						if (!m_DiggedVoxels.Contains(voxelToLook) && TerrainEngine.TerrainRaycaster.Raycast(Animal.ResidentTerrainBlock, voxelToLook.x, voxelToLook.y, voxelToLook.z, Vector3.down, 1, ref hit, PROBABILITY_TO_DIG_OAK_SEED, false)) {
 							// Digs only when ground lies directly under the looked-at voxel.
 							canDig = voxelToLook.y == (hit.y + 1);
 							if (canDig) {
@@ -110,7 +110,7 @@ namespace ylands {
 		bool IsSafeToDig(TerrainEngine.TerrainBlock block, int x, int y, int z) {
 			const float checkingFactor = 1.25f; // better to stop sooner, then has big overpenetration
 
-			var position = ylands.TerrainEngine.TerrainSurfaceUtility.GetWorldPosition(block, x, y, z);
+			var position = global::TerrainEngine.TerrainSurfaceUtility.GetWorldPosition(block, x, y, z);
 			var colliders = Physics.OverlapSphere(position, block.Information.Scale * checkingFactor, ylands.Constants.Instance.MaskAllStaticInteractive);
 
 			foreach (var entityCollider in colliders) {

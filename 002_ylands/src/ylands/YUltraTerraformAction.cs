@@ -1,3 +1,4 @@
+using TerrainEngine;
 using System.IO;
 using UnityEngine;
 

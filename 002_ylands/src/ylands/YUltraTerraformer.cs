@@ -39,7 +39,7 @@ namespace ylands
                 // TerraformerOrder.
                 SOLID_VOXELS = 0.AsOption()
                                 .Concat(g.DB.Voxels
-                                       .Where(x => (x.VoxelType == global::VoxelTypes.SOLID || x.VoxelType == global::VoxelTypes.FLUID) && !x.ObsoleteDoNotShowInTerraformer)
+                                       .Where(x => (x.VoxelType == global::VoxelTypes.OPAQUE || x.VoxelType == global::VoxelTypes.FLUID) && !x.ObsoleteDoNotShowInTerraformer)
                                        .OrderBy(x => x.TerraformerOrder)
                                        .Select(x => x.ID.m_Id))
                                        .ToArray();

@@ -75,7 +75,7 @@ namespace ylands
 
         public override bool InputSlotAcceptsFactory(int inputIndex, INoiseFactory factory)
         {
-            return factory is ns.XzNoiseSourceBase;
+            return factory is XzNoiseSourceBase;
         }
     }
 }

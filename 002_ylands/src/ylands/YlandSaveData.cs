@@ -22,7 +22,7 @@ namespace ylands
 
 		public void SerializeGameState(GameState state, ObjectWriteContext context)
 		{
-			SerializeWorldAndSettings(state.World, context);
+			SerializeWorldAndSettings(state.World, context, false);
 			SaveVersion = FormatVersion;
 			YObjectVersion = 45;
 		}
@@ -135,7 +135,7 @@ namespace ylands
 			if (HasLegacyPlayerData)
 			{
 				var context = new ylands.ObjectWriteContext(ObjectSerializationFlags.SaveLoad, null);
-				SerializeWorldAndSettings(LoadWorld(context.Flags), context);	
+				SerializeWorldAndSettings(LoadWorld(context.Flags, false), context, false);	
 			}
 			
 			// The copy is a full round trip through bytes, so it shares no object state with this

@@ -16,11 +16,11 @@ namespace ylands
 		protected static ylands.persistence.XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa)
 		{
 			if (pa is SerializeAsReferenceAttribute)
-				return MakeReferenceXmlCodec(DataDefinitionType.YlandTheme);
+				return MakeReferenceXmlCodec(DataDefinitionType.YLAND_THEME);
 			
 			throw new Exception($"no codec for binding of type {pa.GetType()}");
 		}
 
-		public sealed override DataDefinitionType Type { get { return DataDefinitionType.YlandTheme; } }
+		public sealed override DataDefinitionType Type { get { return DataDefinitionType.YLAND_THEME; } }
     }
 }

@@ -63,11 +63,11 @@ namespace ylands
 		{
 			// Only reference bindings get a codec; any other binding type throws.
 			if (pa is SerializeAsReferenceAttribute)
-				return MakeReferenceXmlCodec(DataDefinitionType.Cave);
+				return MakeReferenceXmlCodec(DataDefinitionType.CAVE_DEFINITION);
 			else
 				throw new Exception("no codec for binding of type {0}".Fmt(pa.GetType()));
 		}
 
-		public sealed override DataDefinitionType Type { get { return DataDefinitionType.Cave; } }
+		public sealed override DataDefinitionType Type { get { return DataDefinitionType.CAVE_DEFINITION; } }
 	}
 }

@@ -54,7 +54,7 @@ namespace ylands
       _voxelIdToVeinColor = new VeinColorData[maxVoxelId];
       for (int i = 0; i < maxVoxelId; i++)
       {
-        Voxel v = source.GetVoxel(new AssetID((uint) i));
+        Voxel v = source.GetVoxel(new AssetID(i));
         if (v != null && v.ColorData is VeinColorData)
         {
           _voxelIdToVeinColor[i] = v.ColorData as VeinColorData;
@@ -87,7 +87,7 @@ namespace ylands
       _voxelIdToBlendOffsets = new VectorI2[maxVoxelId][];
       for (int i = 0; i < maxVoxelId; i++)
       {
-        Voxel voxel = source.GetVoxel(new AssetID((uint) i));
+        Voxel voxel = source.GetVoxel(new AssetID(i));
         if (voxel != null)
         {
           if (voxel.ColorData is BiomeColors)
