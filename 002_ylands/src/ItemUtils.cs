@@ -130,7 +130,7 @@ public static class ItemUtils
         // The return value is ignored; on failure the snap below uses a default hit normal.
         GetDropPosition(out position, player.Transform, out hit, MAX_DROP_DISTANCE);
 
-        GameObject itemModel = (GameObject) proto.EntityPrototype.WorldPrefabs[0];
+        GameObject itemModel = proto.EntityPrototype.WorldPrefabs[0].Prefab;
         Bounds renderBounds;
         Vector3 extents;
         if (GetTransformRelativeRenderBounds(itemModel, out renderBounds, out extents))
@@ -168,7 +168,7 @@ public static class ItemUtils
             ylands.ItemCountPair toAdd = itemsEnumerator.Current;
             if (player.Inventory.HasSpaceFor(toAdd.Item, toAdd.Count, false))
             {
-                player.AddItem(toAdd.Item, toAdd.Count, cause);
+                player.AddItem(toAdd.Item, toAdd.Count, cause, false);
             }
             else
             {
@@ -475,7 +475,7 @@ public static class ItemUtils
             Collider[] collidersInArea = Physics.OverlapSphere(mergeAreaCenter, mergeAreaRadius, ylands.g.Constant.MaskAllStaticInteractive);
             for (int i = 0; i < collidersInArea.Length; ++i)
             {
-                ylands.CEntityScript entityScript = collidersInArea[i].GetComponent<ylands.CEntityScript>();
+                CEntityScript entityScript = collidersInArea[i].GetComponent<CEntityScript>();
                 if (entityScript)
                 {
                     ylands.Entity entity = entityScript.Entity;
@@ -536,7 +536,7 @@ public static class ItemUtils
             return false;
         }
 
-        var itemModel = (GameObject) proto.EntityPrototype.WorldPrefabs[0];
+        var itemModel = proto.EntityPrototype.WorldPrefabs[0].Prefab;
         Bounds renderBounds = new Bounds();
         Vector3 extents;
 
@@ -550,7 +550,7 @@ public static class ItemUtils
     }
 
 
-    public static void SpawnDropListContents(ylands.ItemCountPair[] drops, int dropsValidEntries, Vector3 dropAreaCenter, Vector3 dropAreaPerimeterStart, float dropMergeRadius)
+    public static void SpawnDropListContents(ylands.ItemCountPair[] drops, int dropsValidEntries, Vector3 dropAreaCenter, Vector3 dropAreaPerimeterStart, float dropMergeRadius = 0.0f)
     {
         if (drops == null || dropsValidEntries == 0)
         {
@@ -580,7 +580,7 @@ public static class ItemUtils
             //	snap to surface
             if (Physics.Raycast(itemSpawnPos + (Vector3.up * 2.0f), -Vector3.up, out hit, 10.0f, ylands.g.Constant.LayerTerrainMask | ylands.g.Constant.LayerBuildingsMask))
             {
-                var itemModel = (GameObject) (itemCount.Item.EntityPrototype.WorldPrefabs[0]);
+                var itemModel = itemCount.Item.EntityPrototype.WorldPrefabs[0].Prefab;
                 //	initial rotation	
                 itemModel.transform.position = Vector3.zero;
                 Quaternion itemOrientation = Quaternion.identity;
@@ -628,10 +628,10 @@ public static class ItemUtils
     {
         // An item facet takes precedence; otherwise the item carried by a loot facet is returned,
         // and null when there is neither.
-        var proto = entity.Prototype.GetFacet<ylands.ItemPrototype>(false);
+        var proto = entity.Prototype.GetFacet<ylands.ItemPrototype>();
         if (proto == null)
         {
-            var lootInstance = entity.Prototype.GetFacet<ylands.LootFacet>(false);
+            var lootInstance = entity.Prototype.GetFacet<ylands.LootFacet>();
             if (lootInstance != null)
             {
                 return lootInstance.Loot.Item;
@@ -653,7 +653,7 @@ public static class ItemUtils
     public static bool IsProbablyItem(ylands.Entity entity, ylands.ItemPrototype testedItem)
     {
         // Both the generic loot prototype id and the item prototype must match.
-        return entity.Prototype.ID == GENERIC_LOOT_ENTITY_PROTOTYPE_ID && GetItemPrototype(entity) == testedItem;
+        return entity.Prototype.ID.m_Id == GENERIC_LOOT_ENTITY_PROTOTYPE_ID && GetItemPrototype(entity) == testedItem;
     }
 
 
@@ -848,7 +848,7 @@ public static class ItemUtils
         if(replace != null)
         {
             playerSlotCheck = (ylands.Player)replace.Entity.Storage;
-            for(int i = 0; i < ylands.Player.NUM_HOTBAR_SLOTS; ++i)
+            for(int i = 0; i < ylands.Player.HOTBAR_SLOT_COUNT; ++i)
             {
                 // The hotbar index is found first; a replacement is searched for only if the item
                 // is on the hotbar.

@@ -52,9 +52,9 @@ public class VegetationSpawnTest : MonoBehaviour
                         Position.z += 8;
                     }
                     if (EntityRandomRotation) {
-                        Instantiate ((GameObject)LinksList [i].Prototype.WorldPrefabs [k], Position, Quaternion.AngleAxis (Random.Range (0, 360), Vector3.up));
+                        Instantiate (LinksList [i].Prototype.WorldPrefabs [k].Prefab, Position, Quaternion.AngleAxis (Random.Range (0, 360), Vector3.up));
                     } else {
-                        Instantiate ((GameObject)LinksList [i].Prototype.WorldPrefabs [k], Position, Quaternion.identity);
+                        Instantiate (LinksList [i].Prototype.WorldPrefabs [k].Prefab, Position, Quaternion.identity);
                     }
                 }
             }

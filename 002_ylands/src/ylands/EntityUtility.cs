@@ -83,7 +83,7 @@ namespace ylands
 			return proxy;
 		}
 
-		public static int GetPrototypePrefabIndex(Entity entity)
+		public static int GetPrototypePrefabIndex(this Entity entity)
 		{
 			// Index 0 is returned for an invalid prefab, a single-prefab prototype, or a prefab
 			// not found in the list.

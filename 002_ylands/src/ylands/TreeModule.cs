@@ -104,11 +104,11 @@ namespace ylands
     private Entity CreateFallingTreePrefab(Entity entity, PrefabReference prefab, bool master)
     {
       Entity fallingTreeEntity =
-        Entity.Create(entity.Prototype, entity.Position, entity.Orientation, prefab, new PrefabAdornments(), null, forceUid: default(Yuid));
+        Entity.Create(entity.Prototype, entity.Position, entity.Orientation, prefab, new PrefabAdornments(), null, uid: default(Yuid));
       // The spawn-chain module is removed so the falling copy starts no spawn chain.
       fallingTreeEntity.RemoveModule(fallingTreeEntity.GetModule<SpawnChainBehaviorModule>());
 
-      g.SpawnStaticEntity(new SpawnJob(fallingTreeEntity), isMaster: true);
+      g.SpawnStaticEntity(new SpawnJob(fallingTreeEntity), bSpawnImmediate: true);
 
       return fallingTreeEntity;
     }

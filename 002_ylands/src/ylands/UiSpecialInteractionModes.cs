@@ -94,7 +94,7 @@ namespace ylands
 					}
 					else if(ItemUtils.IsClass(item, KnownTags.Blueprint))
 					{
-						g.CopyPaster.Enable(item);
+						g.CopyPaster.Enable(item, false);
 					}
 					else if(item.Prototype.AttackOverrideAction.Prototype is YPutWireAction && !item.IsBroken)
 					{

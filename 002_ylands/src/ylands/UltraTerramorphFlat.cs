@@ -96,9 +96,9 @@ namespace ylands
 					IUltraTerramorphVoxel.AddPosInNormal(ref num3, ref num4, ref num5, info.normalDirection, -1);
 					queue.Add(new VoxelPoint(Block, num3, num4, num5, 0, num6, VoxelModificationType.SET_VOLUME, operationParams));
 					IUltraTerramorphVoxel.AddPosInNormal(ref num3, ref num4, ref num5, info.normalDirection, -1);
-					queue.Add(new VoxelPoint(Block, num3, num4, num5, (type == 0) ? originType : type, num6 + 1f, VoxelModificationType.SET_TYPE_FILL_VOLUME, operationParams));
+					queue.Add(new VoxelPoint(Block, num3, num4, num5, (type == 0) ? originType : type, num6 + 1f, VoxelModificationType.SET_TYPE_SET_VOLUME, operationParams));
 					IUltraTerramorphVoxel.AddPosInNormal(ref num3, ref num4, ref num5, info.normalDirection, -1);
-					queue.Add(new VoxelPoint(Block, num3, num4, num5, (type == 0) ? originType : type, 2f, VoxelModificationType.SET_TYPE_FILL_VOLUME, operationParams));
+					queue.Add(new VoxelPoint(Block, num3, num4, num5, (type == 0) ? originType : type, 2f, VoxelModificationType.SET_TYPE_SET_VOLUME, operationParams));
 					return;
 				}
 				b = Block.GetByte(num3, num4, num5, false);
@@ -116,13 +116,13 @@ namespace ylands
 				// out at 0.51.
 				float num7 = 0.51f;
 				IUltraTerramorphVoxel.AddPosInNormal(ref num3, ref num4, ref num5, info.normalDirection, 1);
-				queue.Add(new VoxelPoint(Block, num3, num4, num5, (type == 0) ? originType : type, 0f, VoxelModificationType.SET_TYPE_FILL_VOLUME, operationParams));
+				queue.Add(new VoxelPoint(Block, num3, num4, num5, (type == 0) ? originType : type, 0f, VoxelModificationType.SET_TYPE_SET_VOLUME, operationParams));
 				IUltraTerramorphVoxel.AddPosInNormal(ref num3, ref num4, ref num5, info.normalDirection, -1);
-				queue.Add(new VoxelPoint(Block, num3, num4, num5, (type == 0) ? originType : type, num7, VoxelModificationType.SET_TYPE_FILL_VOLUME, operationParams));
+				queue.Add(new VoxelPoint(Block, num3, num4, num5, (type == 0) ? originType : type, num7, VoxelModificationType.SET_TYPE_SET_VOLUME, operationParams));
 				IUltraTerramorphVoxel.AddPosInNormal(ref num3, ref num4, ref num5, info.normalDirection, -1);
-				queue.Add(new VoxelPoint(Block, num3, num4, num5, (type == 0) ? originType : type, num7 + 1f, VoxelModificationType.SET_TYPE_FILL_VOLUME, operationParams));
+				queue.Add(new VoxelPoint(Block, num3, num4, num5, (type == 0) ? originType : type, num7 + 1f, VoxelModificationType.SET_TYPE_SET_VOLUME, operationParams));
 				IUltraTerramorphVoxel.AddPosInNormal(ref num3, ref num4, ref num5, info.normalDirection, -1);
-				queue.Add(new VoxelPoint(Block, num3, num4, num5, (type == 0) ? originType : type, 2f, VoxelModificationType.SET_TYPE_FILL_VOLUME, operationParams));
+				queue.Add(new VoxelPoint(Block, num3, num4, num5, (type == 0) ? originType : type, 2f, VoxelModificationType.SET_TYPE_SET_VOLUME, operationParams));
 			}
 		}
 

@@ -147,7 +147,7 @@ namespace ylands {
 		private float GetSolidVolume(TerrainEngine.TerrainBlock block, int x, int y, int z) {
 			var type = (byte)0;
 			var volume = 0.0f;
-			block.GetByteAndFloat(x, y, z, out type, out volume);
+			block.GetByteAndFloat(x, y, z, ref type, ref volume);
 			if (type == 0) return 0.0f;
 			return volume;
 		}

@@ -1,0 +1,31 @@
+using UnityEngine;
+
+/// <summary>
+/// Raycasts the engine does not offer.
+/// </summary>
+public static class RaycastUtility
+{
+	/// <summary>
+	/// The nearest hit along the ray that is not on <paramref name="parent"/> or one of its children, so an
+	/// object can cast from inside itself. The hit's distance is measured from <paramref name="origin"/>.
+	/// </summary>
+	public static bool RaycastFirstNotChildOf(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, bool ignoreTriggers, Transform parent, ref RaycastHit hit)
+	{
+		QueryTriggerInteraction triggers = ignoreTriggers ? QueryTriggerInteraction.Ignore : QueryTriggerInteraction.Collide;
+		direction.Normalize();
+		float travelled = 0f;
+		RaycastHit next;
+		while (travelled < maxDistance && Physics.Raycast(origin + direction * travelled, direction, out next, maxDistance - travelled, layerMask, triggers))
+		{
+			if (parent == null || !next.transform.IsChildOf(parent))
+			{
+				next.distance += travelled;
+				hit = next;
+				return true;
+			}
+			// Steps just past the skipped surface and casts on.
+			travelled += next.distance + 0.01f;
+		}
+		return false;
+	}
+}
