@@ -9,6 +9,18 @@ namespace ylands
 	/// </summary>
 	public class BoatScript : VehicleScript
 	{
+		/// <summary>
+		/// While the boat moves, its hull's water sound plays once per this many seconds.
+		/// </summary>
+		const float MOVING_SOUND_INTERVAL = 1f;
+
+		/// <summary>
+		/// Animates sails, flag and rudder; set up by the boats that have them.
+		/// </summary>
+		protected BoatAnimation _boatAnimation;
+
+		float _nextMovingSoundTime;
+
 		public Boat Boat
 		{
 			get { return (Boat) Vehicle; }
@@ -34,6 +46,27 @@ namespace ylands
 		protected virtual Vector2 SetSailorSpeedValues()
 		{
 			return Boat.FacingRelativeTravelVelocity;
+		}
+
+		/// <summary>
+		/// The sound of the voxel the boat is in (the water's, afloat) while it moves.
+		/// </summary>
+		protected void HandleSounds()
+		{
+			if (!Motion.bMoving || Time.time < _nextMovingSoundTime)
+				return;
+			_nextMovingSoundTime = Time.time + MOVING_SOUND_INTERVAL;
+			CUnitSounds sounds = GetComponent<CUnitSounds>();
+			if (sounds != null)
+				sounds.PlayStepSound();
+		}
+
+		/// <summary>
+		/// Keeps the type of the voxel at the boat's origin: fluid afloat, opaque when aground.
+		/// </summary>
+		protected void UpdateCurrentVoxel()
+		{
+			m_CurrentVoxelType = TerrainUtil.GetVoxelType(Boat.World.Engine, transform.position);
 		}
 
 		/// <summary>

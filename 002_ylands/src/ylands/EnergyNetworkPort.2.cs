@@ -59,6 +59,20 @@ namespace ylands
             portId.PortIndex = d.ReadInt();
             return portId;
         }
+
+        public static void Write(this ylands.persistence.BinarySerializer s, EnergyPortId portId)
+        {
+            s.Write(portId.EntityId);
+            s.Write(portId.PortIndex);
+        }
+
+        public static EnergyPortId ReadPortId(this ylands.persistence.BinaryDeserializer d)
+        {
+            var portId       = new EnergyPortId();
+            portId.EntityId  = new Yuid(d.ReadUInt());
+            portId.PortIndex = d.ReadInt();
+            return portId;
+        }
     }
     
     public class EnergyNetworkPort 

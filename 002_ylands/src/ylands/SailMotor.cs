@@ -152,10 +152,10 @@ namespace ylands
             }
 
             bool forward = instructions[MovementFlag.FORWARD];
-            if (boat.Prototype.BoatType == BoatPrototype.Boat_Type.BOAT2)
+            if (boat.Prototype.BoatType == BoatPrototype.Boat_Type.BASIC)
             {
                 // Ends the move for the controlling vehicle unless autorun is on; this fires on
-                // every frame a BOAT2 is steered.
+                // every frame a BASIC boat is steered.
                 if ((boat.VehicleControls != null) && !CSingleton<CControls>.Instance.ActiveController.Autorun)
                 {
                     boat.OnMoveEnd.Invoke();
@@ -205,7 +205,7 @@ namespace ylands
                 return;
             }
 
-            if (boat.Prototype.BoatType == BoatPrototype.Boat_Type.BOAT2 || boat.Prototype.BoatType == BoatPrototype.Boat_Type.SHIP)
+            if (boat.Prototype.BoatType == BoatPrototype.Boat_Type.BASIC || boat.Prototype.BoatType == BoatPrototype.Boat_Type.SHIP)
             {
                 // Get two vectors that move relative to wind manager
                 float windAngle = Vector3.Angle(boat.Transform.forward, CSingleton<WindManager>.Instance.transform.forward);

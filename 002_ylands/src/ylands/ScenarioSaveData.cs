@@ -281,7 +281,7 @@ namespace ylands
         public static bool IsScenarioFile(Image image)
         {
             // A file counts as a scenario when it has a settings segment.
-            return image.Segments.Find(x => x.Name == kCommonDataName) != null;
+            return System.Array.Find(image.Segments, x => x.Name == kCommonDataName) != null;
         }
 
         private SegmentedFile.Writer _writer;

@@ -35,7 +35,7 @@ namespace ylands
 			{
 				if (forward != 0)
 				{
-					movementFlag |= ((forward > 0) ? MovementFlag.MOUNT_FORWARD : MovementFlag.MOUNT_BACKWARD);
+					movementFlag |= ((forward > 0) ? MovementFlag.FORWARD : MovementFlag.BACK);
 					LingerForward(false, 0.1f);
 				}
 				else if (forward == 0)
@@ -66,7 +66,7 @@ namespace ylands
 			{
 				if (forward != 0)
 				{
-					movementFlag |= ((forward > 0) ? MovementFlag.MOUNT_FORWARD : MovementFlag.MOUNT_BACKWARD);
+					movementFlag |= ((forward > 0) ? MovementFlag.FORWARD : MovementFlag.BACK);
 				}
 				else if (forward == 0)
 				{

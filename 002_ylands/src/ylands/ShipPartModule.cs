@@ -14,7 +14,7 @@ namespace ylands
         {
             switch (Facet.BoatPart)
             {
-                case BoatPrototype.Boat_Part.HELM:
+                case BoatPrototype.Boat_Part.STEERING_WHEEL:
                     return SingletonEntityActionBase<ControlVehicleAction>.Instance;
             }
             return null;

@@ -19,7 +19,7 @@ namespace ylands
         private static XmlCodec GetCustomXmlCodec(SerializationBindingAttribute pa)
         {
             if (pa is SerializeAsReferenceAttribute)
-                return MakeReferenceXmlCodec((DataDefinitionType)(int)AssetType.SoundEffect);
+                return MakeReferenceXmlCodec(DataDefinitionType.SOUND_EFFECT);
             else throw new Exception(MiscExtensions.Fmt("no codec for binding of type {0}", pa.GetType()));
         }
 
@@ -27,7 +27,7 @@ namespace ylands
         {
             // The data type is tied to the SoundEffect asset type through an int cast, so the two
             // enum values must match.
-            get { return (DataDefinitionType)(int)AssetType.SoundEffect; }
+            get { return DataDefinitionType.SOUND_EFFECT; }
         }
     }
 }

@@ -382,7 +382,7 @@ namespace ylands
         #region Base translations ------------------------------
         public static void ImportBase()
         {
-            string[] languageNames = CLanguages.LanguageNames;
+            List<string> languageNames = CLanguages.LanguageNames;
             foreach (string language in languageNames)
             {
                 string normalTranslationPath = Application.dataPath + System.IO.Path.AltDirectorySeparatorChar + "Local/Resources/Translations/" + "Base_" + language +".csv";

@@ -143,7 +143,7 @@ namespace ylands
             break;
           case EntityEvent.PROPERTY_CHANGED:
             var changes = (WuEntityPropertyChange)evtData;
-            if (changes.HasPropertyChanged((int)PropertyAspect.Properties.HP))
+            if (changes.HasPropertyChanged((int)EntityProperties.HP))
             {
               var scriptAspect = userdata as TreeDamageIndicatorAspect;
               scriptAspect.SynchronizeDamageIndicatorDecal();

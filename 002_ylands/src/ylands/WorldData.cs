@@ -1130,6 +1130,21 @@ public sealed class WorldData
     /// BinaryFormatVersion or any read fails; errors are logged, and counted in optOutInfo when it
     /// is given.
     /// </summary>
+    /// <summary>
+    /// Worlds saved on the old grid (8 voxels per chunk) are moved onto the current one with their
+    /// sea level brought to 0: the shift of world positions and of global voxels that takes.
+    /// Returns false when the settings are already on the current grid.
+    /// </summary>
+    public static bool GetObsoleteGridShifts(YlandSettings settings, out Vector3 worldPositionShift, out VectorI3 voxelShift) {
+        worldPositionShift = Vector3.zero;
+        voxelShift = default(VectorI3);
+        if (settings.mVoxelsInChunk.y == TerrainEngine.TerrainInformation.kVoxelsPerChunk)
+            return false;
+        voxelShift = new VectorI3(0, -Mathf.RoundToInt(settings.mSeaWaterLevel / TerrainEngine.TerrainInformation.kVoxelSize), 0);
+        worldPositionShift = new Vector3(0, voxelShift.y * TerrainEngine.TerrainInformation.kVoxelSize, 0);
+        return true;
+    }
+
     public static WorldData FromBytes(ArraySegment<byte> byteSegment, YlandSettings settings, int mYObjectVersion, SerializedTypeInfo[] moduleMap, ObjectSerializationFlags flags, DeserializationInfo optOutInfo = null) {
         var world = new WorldData(settings);
         var array = byteSegment.Array;

@@ -28,6 +28,27 @@ namespace ylands.persistence
 		/// </summary>
 		public Action<PostDeserializeContext> PostDeserialize;
 
+		/// <summary>
+		/// What CustomDeserializer is given: the reader at the first element that is not a field, the read's
+		/// context and the object read so far. Instance may be replaced: the codec returns what it holds then.
+		/// </summary>
+		public class CustomDeserializeContext
+		{
+			public XmlReader Reader;
+			public Context xmlContext;
+			public object Instance;
+		}
+
+		/// <summary>
+		/// Writes what the fields do not hold, after them: the object, the writer and the codec.
+		/// </summary>
+		public Action<object, XmlWriter, Serializer> CustomSerializer;
+
+		/// <summary>
+		/// Reads what CustomSerializer wrote; the elements after the fields are left to it.
+		/// </summary>
+		public Action<CustomDeserializeContext> CustomDeserializer;
+
 		readonly Type _type;
 
 		public XmlVersionedSerializerBuilder(Type type)
@@ -37,7 +58,7 @@ namespace ylands.persistence
 
 		public Serializer Build()
 		{
-			return new Serializer(_type, PostDeserialize);
+			return new Serializer(_type, PostDeserialize, CustomSerializer, CustomDeserializer);
 		}
 
 		/// <summary>
@@ -47,14 +68,19 @@ namespace ylands.persistence
 		{
 			readonly Type _type;
 			readonly Action<PostDeserializeContext> _postDeserialize;
+			readonly Action<object, XmlWriter, Serializer> _customSerializer;
+			readonly Action<CustomDeserializeContext> _customDeserializer;
 			readonly FieldInfo[] _fields;
 			readonly Dictionary<string, int> _fieldByName = new Dictionary<string, int>();
 			XmlCodec[] _codecs;
 
-			internal Serializer(Type type, Action<PostDeserializeContext> postDeserialize)
+			internal Serializer(Type type, Action<PostDeserializeContext> postDeserialize,
+				Action<object, XmlWriter, Serializer> customSerializer, Action<CustomDeserializeContext> customDeserializer)
 			{
 				_type = type;
 				_postDeserialize = postDeserialize;
+				_customSerializer = customSerializer;
+				_customDeserializer = customDeserializer;
 				_fields = PersistenceUtil.GetAutoSerializedFields(type);
 				for (int i = 0; i < _fields.Length; i++)
 				{
@@ -89,6 +115,8 @@ namespace ylands.persistence
 					codecs[i].Writer(_fields[i].GetValue(value), writer);
 					writer.WriteFullEndElement();
 				}
+				if (_customSerializer != null)
+					_customSerializer(value, writer, this);
 			}
 
 			public object Deserialize(XmlReader reader, Context context)
@@ -100,6 +128,8 @@ namespace ylands.persistence
 					int index;
 					if (!_fieldByName.TryGetValue(reader.LocalName, out index))
 					{
+						if (_customDeserializer != null)
+							break;
 						context.LogWarning("{0} has no field {1}", _type.Name, reader.LocalName);
 						reader.Skip();
 						continue;
@@ -121,6 +151,12 @@ namespace ylands.persistence
 					reader.ReadEndElement();
 				}
 
+				if (_customDeserializer != null)
+				{
+					var custom = new CustomDeserializeContext { Reader = reader, xmlContext = context, Instance = instance };
+					_customDeserializer(custom);
+					instance = custom.Instance;
+				}
 				if (_postDeserialize != null)
 					_postDeserialize(new PostDeserializeContext { Instance = instance, Context = context });
 				return instance;
