@@ -90,6 +90,24 @@ public static class ListUtility
 	/// <summary>
 	/// Exchanges the items at the two indices.
 	/// </summary>
+	/// <summary>
+	/// Folds the items of each key separately: every key starts from seed and takes its items in order.
+	/// The keys come in the order of their first item.
+	/// </summary>
+	public static Dictionary<TKey, TAcc> GroupwiseAggregate<T, TKey, TAcc>(this IEnumerable<T> items, Func<T, TKey> key, Func<T, TAcc, TAcc> aggregate, TAcc seed)
+	{
+		var result = new Dictionary<TKey, TAcc>();
+		foreach (T item in items)
+		{
+			TKey k = key(item);
+			TAcc acc;
+			if (!result.TryGetValue(k, out acc))
+				acc = seed;
+			result[k] = aggregate(item, acc);
+		}
+		return result;
+	}
+
 	public static void Swap<T>(this List<T> list, int first, int second)
 	{
 		T item = list[first];

@@ -17,6 +17,12 @@ public static class VectorUtil
 		return Mathf.Sqrt(v.x * v.x + v.z * v.z);
 	}
 
+	/// <summary> Each component rounded to the given number of decimals. </summary>
+	public static Vector3 Round(this Vector3 v, int decimals)
+	{
+		return new Vector3((float)System.Math.Round(v.x, decimals), (float)System.Math.Round(v.y, decimals), (float)System.Math.Round(v.z, decimals));
+	}
+
 	public static float FlatDistanceSqr(Vector3 a, Vector3 b)
 	{
 		float dx = a.x - b.x, dz = a.z - b.z;

@@ -180,7 +180,7 @@ namespace ylands
         /// <summary>
         /// Must run before the ports are used, since Node and MyIndex are read everywhere else.
         /// </summary>
-        protected static void SetupPorts(EnergyNetworkNode self, EnergyNetworkPort[] ports)
+        protected static void SetupPorts(EnergyNetworkNode self, params EnergyNetworkPort[] ports)
         {
             self.Ports = ports;
             for (int i = 0; i < self.Ports.Length; i++)

@@ -261,9 +261,9 @@ namespace ylands
           {
             var effect = Facet.StatusEffects[i].CreateInstance(Entity.Uid);
 
-            WuAddUnitStatusEffect.Fire(unit, effect, suppressMessages: false);
+            WuAddUnitStatusEffect.Fire(unit, effect);
 
-            if (effect.Attribute == PlayerAttribute.MOVESPEED && effect.Mod <= -1000)
+            if (effect.Attribute == PlayerAttribute.SPEED_FACTOR_WALKING && effect.Mod <= -1000)
             {
               unitTrapped = true;
             }

@@ -68,13 +68,13 @@ namespace ylands {
           }
 
           if (player.Inventory.HasSpaceFor(proto, current.Count))
-            player.AddItem(proto, current.Count, InventoryChangeCause.LOOT_AUTOMATIC);
+            player.AddItem(proto, current.Count, InventoryChangeCause.LOOT_AUTOMATIC, false);
         }
 
         for (int i = 0; i < _craftInfo.NonDeterminedIngredients.Length; ++i) {
           ItemCountPair currentc = _craftInfo.NonDeterminedIngredients[i];
           if(currentc.Item != null && player.Inventory.HasSpaceFor(currentc.Item, currentc.Count))
-            player.AddItem(currentc.Item, currentc.Count, InventoryChangeCause.LOOT_AUTOMATIC);
+            player.AddItem(currentc.Item, currentc.Count, InventoryChangeCause.LOOT_AUTOMATIC, false);
         }
 
         Object.HandleEvent("_int.reclaim", player);
@@ -87,7 +87,7 @@ namespace ylands {
         WuRemoveModule.Fire(Object, this);
         item.Object.URemoveGO();
 
-        var addedItem = player.AddItem(item, InventoryChangeCause.LOOT_AUTOMATIC);
+        var addedItem = player.AddItem(item, InventoryChangeCause.LOOT_AUTOMATIC, false);
         if (item == addedItem) {
           item.CanPickup = true;
           item.RejectsInWorldStacking = false;

@@ -434,7 +434,7 @@ namespace ylands {
         g.CameraMgr.RotationCam.XTransformToRotate = machine.GetControlledPivotXTransform();
         g.CameraMgr.RotationCam.YTransformToRotate = machine.GetControlledPivotYTransform();
         g.CameraMgr.ActivateCameraType(CCameraManager.ECameraType.Rotation,
-                                       machine.GetCameraPositionTransform(), bRelativeMove: true);
+                                       machine.GetCameraPositionTransform(), alignWithTrackedTransform: true);
         g.MachineOperatingMode.Enable(machine);
 
         YGUICanvas.Instance.EnableMachineOperationMode(true);

@@ -987,7 +987,7 @@ namespace ylands
         CheckValidityOfAskew();
       }
 
-      if(RequiredTerrain != PlacerBusinessLogic.TerrainRequired.IS_NOT_SPECIFIED)
+      if(RequiredTerrain != PlacerBusinessLogic.TerrainRequired.ANY)
       {
         CheckValidityOfTerrain();
       }
@@ -2078,7 +2078,7 @@ namespace ylands
           }
           break;
         case PlacerBusinessLogic.TerrainRequired.ONLY_SOLID:
-          if (voxelType != VoxelTypes.SOLID)
+          if (voxelType != VoxelTypes.OPAQUE)
           {
             return false;
           }
@@ -2832,7 +2832,7 @@ namespace ylands
       {
         return;
       }
-      if (mouseMode == CPlacingPreviewMode.MouseMode.MouseNone)
+      if (mouseMode == CPlacingPreviewMode.MouseMode.None)
       {
         mouseMode = CPlacingPreviewMode.MouseMode.MouseY;
       }
@@ -3691,7 +3691,7 @@ namespace ylands
 
     private void CheckValidityOfTerrain()
     {
-      if (RequiredTerrain == PlacerBusinessLogic.TerrainRequired.IS_NOT_SPECIFIED)
+      if (RequiredTerrain == PlacerBusinessLogic.TerrainRequired.ANY)
       {
         return;
       }

@@ -49,6 +49,11 @@ namespace ylands.persistence
 		/// </summary>
 		public Action<CustomDeserializeContext> CustomDeserializer;
 
+		/// <summary>
+		/// The fields written and read; when left null, every auto-serialized field of the type.
+		/// </summary>
+		public FieldInfo[] SerializedFields;
+
 		readonly Type _type;
 
 		public XmlVersionedSerializerBuilder(Type type)
@@ -58,7 +63,7 @@ namespace ylands.persistence
 
 		public Serializer Build()
 		{
-			return new Serializer(_type, PostDeserialize, CustomSerializer, CustomDeserializer);
+			return new Serializer(_type, SerializedFields, PostDeserialize, CustomSerializer, CustomDeserializer);
 		}
 
 		/// <summary>
@@ -74,14 +79,14 @@ namespace ylands.persistence
 			readonly Dictionary<string, int> _fieldByName = new Dictionary<string, int>();
 			XmlCodec[] _codecs;
 
-			internal Serializer(Type type, Action<PostDeserializeContext> postDeserialize,
+			internal Serializer(Type type, FieldInfo[] fields, Action<PostDeserializeContext> postDeserialize,
 				Action<object, XmlWriter, Serializer> customSerializer, Action<CustomDeserializeContext> customDeserializer)
 			{
 				_type = type;
 				_postDeserialize = postDeserialize;
 				_customSerializer = customSerializer;
 				_customDeserializer = customDeserializer;
-				_fields = PersistenceUtil.GetAutoSerializedFields(type);
+				_fields = fields ?? PersistenceUtil.GetAutoSerializedFields(type);
 				for (int i = 0; i < _fields.Length; i++)
 				{
 					_fieldByName[_fields[i].Name] = i;
