@@ -82,6 +82,11 @@ public static class ListUtility
 		return list[list.Count - 1];
 	}
 
+	public static void PushBack<T>(this List<T> list, T item)
+	{
+		list.Add(item);
+	}
+
 	public static void PopBack<T>(this List<T> list)
 	{
 		list.RemoveAt(list.Count - 1);

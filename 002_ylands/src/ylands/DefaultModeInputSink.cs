@@ -31,7 +31,7 @@ namespace ylands {
                 return false;
 
             CCameraManager.ECameraType activeCamType = CSingleton<CCameraManager>.Instance.activeCameraType;
-            if(activeCamType == CCameraManager.ECameraType._0_None)
+            if(activeCamType == CCameraManager.ECameraType.None)
                 return false;
             CSingleton<CControls>.Instance.ActiveController.DefaultMode(input);
             return true;

@@ -24,7 +24,7 @@ namespace ylands
             if (!lastPlayed.IsValid)
                 return; // no game to play
 
-            if (lastPlayed.Type == RecentPlayType.HostGame)
+            if (lastPlayed.Type == RecentPlayType.Play)
             {
                 StartUp.Starter = new HostGamePlayMode(lastPlayed.Data as YlandSaveData, 
                                                         new ScenarioAvatarDescriptor());

@@ -279,7 +279,7 @@ namespace ylands
 
 		public void SynchronizeGameObjectState()
 		{
-			CEntityScript go = Owner.GO;
+			GameObject go = Owner.GO;
 			if (go)
 			{
 				ParticleSystem[] pss = Owner.GO.GetComponentsInChildren<ParticleSystem>();

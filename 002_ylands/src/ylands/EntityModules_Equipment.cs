@@ -83,7 +83,7 @@ namespace ylands
 
         public float CurrentCharge
         {
-            get { return GetProperty<float>((int)Properties.CURRENT_CHARGE); }
+            get { return GetProperty((int)Properties.CURRENT_CHARGE); }
             private set { SetProperty((int)Properties.CURRENT_CHARGE, value); }
         }
 

@@ -120,8 +120,8 @@ namespace ylands
 
         private void OnFlushVoxels(FlushInfo flush)
         {
-            // Only the master records voxel deltas, destroys objects and drops loot. Flushes that
-            // originate from the server stop after the delta recording below.
+            // Only the master records voxel deltas, destroys objects and drops loot. Fluid-flow
+            // flushes carry no modification payload and stop after the delta recording below.
             if (!g.IsMaster)
                 return;
             VectorI3 blockSize = _world.TerrainInfo.VoxelsPerChunk;
@@ -164,7 +164,7 @@ namespace ylands
                     }
                 }
             }
-            if (flush.Origin == FlushOrigin.Server)
+            if (flush.Origin == FlushInfoOrigin.FluidFlow)
                 return;
 
 
@@ -587,7 +587,7 @@ namespace ylands
 
             public BudgetedUpdateStatus Update(FrameUpdateBudget budget)
             {
-                if (World.IsCleaningUp)
+                if (g.IsCleaningUp)
                     return BudgetedUpdateStatus.Done;
 
                 // The spawn and despawn budgets are added into a single limit that the whole
@@ -595,7 +595,7 @@ namespace ylands
                 // gives 5 ms at a factor of 1.
                 long maxMillis = (long)((BASE_BUDGET_DESPAWN_MS + BASE_BUDGET_SPAWN_MS) * SpawnDespawnBudgetFactor);
 
-                var playerId = World.Player == null ? Yuid.Empty : World.Player.Uid;
+                var playerId = g.Player == null ? Yuid.Empty : g.Player.Uid;
 
                 // Despawning is finished before any spawning starts. While despawn jobs remain and
                 // the budget runs out, Pending is returned and no spawns happen in that frame.

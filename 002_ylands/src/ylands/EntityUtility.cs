@@ -212,7 +212,7 @@ namespace ylands
 			if (artKit != null)
 			{
 				if (!muteSound)
-					ArtKit.SoundLocal(artKit.AudioEffectPoint, position);
+					ArtKit.SoundLocal(artKit.AudioEffectPoint, position, null);
 				ArtKit.ParticlesLocal(artKit.ParticlesEffectPoint, position, CSingleton<YlandSceneCoroutineHost>.Instance);
 			}
 			else
@@ -249,7 +249,7 @@ namespace ylands
 						// HIT_BY_ACTOR, the item allows it and the whole count fits; otherwise the
 						// stack drops into the world.
 						if (itemProto.DropToInventory && primaryLootReceiver.Inventory.HasSpaceFor(itemProto, count) && cause == DamageCause.HIT_BY_ACTOR) {
-							primaryLootReceiver.AddItem(itemProto, count, InventoryChangeCause.LOOT_AUTOMATIC);
+							primaryLootReceiver.AddItem(itemProto, count, InventoryChangeCause.LOOT_AUTOMATIC, false);
 							drops.Swap(i, withdrawable - 1);
 							--withdrawable;
 							continue;

@@ -61,7 +61,7 @@ namespace ylands
 				audio,
 				kit.ParticlesEffectPoint,
 				Source,
-				hitzone: hitzone);
+				parent: hitzone);
 		}
 
 		public override void Read(UdpPacket packet) {

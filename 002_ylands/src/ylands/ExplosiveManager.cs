@@ -163,7 +163,7 @@ namespace ylands
 					{
 						// Knockback direction aims one unit above the player's feet; its magnitude
 						// is capped at 200.
-						WuEnterRagdoll.Fire(player, (player.Position + Vector3.up - position).normalized*Mathf.Min(initialForce,200.0f));
+						WuEnterRagdoll.Fire(player, (player.Position + Vector3.up - position).normalized*Mathf.Min(initialForce,200.0f), 0);
 					}
 				}
 			}		

@@ -34,7 +34,7 @@ namespace ylands
             VectorI3 worldVoxel = sourceBlock.GetWorldVoxel(sourceBlock.GetVoxelFromWorldPosition(worldPosition));
             // Ground paths move the target up to the first voxel whose density is below 0.5, that
             // is, the first open cell at or above the target.
-            if (pathType == TerrainEngine.PathTypes.Ground)
+            if (pathType == TerrainEngine.PathTypes.GROUND_PATH)
             {
                 for (int height = worldVoxel.y; height < sourceBlock.Information.BlockSizeY; height++)
                 {
@@ -63,7 +63,7 @@ namespace ylands
             {
                 _pathFound = false;
                 _searching = false;
-                _currentPathFindCb = null;
+                _currentPathFindCb = default(Callback<PathToFollow>);
                 return false;
             }
             _searching = true;
@@ -87,8 +87,8 @@ namespace ylands
             if (!_searching && _animal.Path.IsInTheEnd())
             {
                 FindPath(_animal.Target, _animal.Prototype.CanFly
-                    ? TerrainEngine.PathTypes.Air :
-                    (_animal.Prototype.CanWalk ? TerrainEngine.PathTypes.Ground : TerrainEngine.PathTypes.Water));
+                    ? TerrainEngine.PathTypes.FLYING_PATH :
+                    (_animal.Prototype.CanWalk ? TerrainEngine.PathTypes.GROUND_PATH : TerrainEngine.PathTypes.FLUID_PATH));
             }
         }
 
@@ -117,8 +117,8 @@ namespace ylands
             {
                 return;
             }
-            // On Error the old path is kept, and the callback still marks the path as found.
-            if (_currentPathFinder.State != TerrainEngine.PathFinderState.Error)
+            // On Failed the old path is kept, and the callback still marks the path as found.
+            if (_currentPathFinder.State != TerrainEngine.PathFinderState.Failed)
             {
                 _animal.Path = new PathToFollow();
                 _currentPathFinder.GetWorldSpacePath(_animal.Path._breads);

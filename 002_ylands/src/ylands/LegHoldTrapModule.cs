@@ -263,7 +263,7 @@ namespace ylands
 
             WuAddUnitStatusEffect.Fire(unit, effect);
 
-            if (effect.Attribute == PlayerAttribute.SPEED_FACTOR_WALKING && effect.Mod <= -1000)
+            if (effect.Attribute == UnitAttribute.SPEED_FACTOR && effect.Mod <= -1000)
             {
               unitTrapped = true;
             }
