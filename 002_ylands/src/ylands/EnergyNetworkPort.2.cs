@@ -60,13 +60,16 @@ namespace ylands
             return portId;
         }
 
-        public static void Write(this ylands.persistence.BinarySerializer s, EnergyPortId portId)
+        /// <summary>
+        /// The same layout in a world update record: the entity uid, then the port index.
+        /// </summary>
+        public static void Write(ylands.persistence.BinarySerializer s, EnergyPortId portId)
         {
             s.Write(portId.EntityId);
             s.Write(portId.PortIndex);
         }
 
-        public static EnergyPortId ReadPortId(this ylands.persistence.BinaryDeserializer d)
+        public static EnergyPortId ReadPortId(ylands.persistence.BinaryDeserializer d)
         {
             var portId       = new EnergyPortId();
             portId.EntityId  = new Yuid(d.ReadUInt());

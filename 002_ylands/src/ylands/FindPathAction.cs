@@ -117,7 +117,7 @@ namespace ylands
             {
                 return;
             }
-            // On Failed the old path is kept, and the callback still marks the path as found.
+            // On Error the old path is kept, and the callback still marks the path as found.
             if (_currentPathFinder.State != TerrainEngine.PathFinderState.Failed)
             {
                 _animal.Path = new PathToFollow();

@@ -66,7 +66,7 @@ namespace ylands
 			return Mathf.Abs(local.x) <= half.x && Mathf.Abs(local.y) <= half.y && Mathf.Abs(local.z) <= half.z;
 		}
 
-		public static Collider[] GetAllColliders(GameObject go)
+		public static Collider[] GetAllColliders(this GameObject go)
 		{
 			return go != null ? go.GetComponentsInChildren<Collider>(true) : new Collider[0];
 		}
@@ -84,7 +84,7 @@ namespace ylands
 				Object.Destroy(component);
 		}
 
-		public static bool HasSkinnedMeshRenderer(GameObject go)
+		public static bool HasSkinnedMeshRenderer(this GameObject go)
 		{
 			return go.GetComponentInChildren<SkinnedMeshRenderer>(true) != null;
 		}
@@ -99,7 +99,7 @@ namespace ylands
 		/// <summary>
 		/// Sets the layer of go and its children, except of the objects already on exceptLayer.
 		/// </summary>
-		public static void SetLayerRecursivelyExcept(GameObject go, int layer, int exceptLayer)
+		public static void SetLayerRecursivelyExcept(this GameObject go, int layer, int exceptLayer)
 		{
 			if (go.layer != exceptLayer)
 				go.layer = layer;

@@ -184,7 +184,7 @@ namespace ylands
 			if( self == null )
 				return false;
 
-			Recipe.WorkstationPrerequisite requirements = recipe.Workstations.Find( x => x.Workstation == self.Model, null );
+			Recipe.WorkstationPrerequisite requirements = System.Array.Find( recipe.Workstations, x => x.Workstation == self.Model );
 			if( requirements == null )
 				return false;
 
@@ -413,7 +413,7 @@ namespace ylands
 					Bounds bounds;
 					if( ItemUtils.GetTransformRelativeRenderBounds( go, out bounds, out center ) )
 					{
-						go.GetComponent<Renderer>().bounds.SnapToSurface( center, hitInfo.normal, ref curpos, out rot );
+						ItemUtils.SnapToSurface( go.GetComponent<Renderer>().bounds, center, hitInfo.normal, ref curpos, out rot );
 					}
 
 					item.Object._storage = null;
