@@ -43,6 +43,6 @@ namespace Start
         // Scenes.cs registers the scene builders (scene 0 first) and names FirstScene.
         static partial void RegisterScenes();
 
-        const string FirstScene = "Preloader";
+        public const string FirstScene = "Preloader";
     }
 }
