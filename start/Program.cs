@@ -25,7 +25,6 @@ namespace Start
             Commandline.Set(args);
             Application.dataPath = Setting("datapath", "GAME_DATA_PATH", Application.dataPath);
             Application.persistentDataPath = Setting("persistentdatapath", "GAME_PERSISTENT_DATA_PATH", Application.persistentDataPath);
-            Directory.CreateDirectory(Application.dataPath);
             Resources.Folders.Clear();
             foreach (string folder in Setting("resources", "GAME_RESOURCES", Path.Combine(Application.dataPath, "Resources")).Split(Path.PathSeparator))
                 Resources.Folders.Add(folder);
