@@ -587,7 +587,7 @@ namespace ylands
 
             public BudgetedUpdateStatus Update(FrameUpdateBudget budget)
             {
-                if (World.IsCleaningUp)
+                if (g.IsCleaningUp)
                     return BudgetedUpdateStatus.Done;
 
                 // The spawn and despawn budgets are added into a single limit that the whole
@@ -595,7 +595,7 @@ namespace ylands
                 // gives 5 ms at a factor of 1.
                 long maxMillis = (long)((BASE_BUDGET_DESPAWN_MS + BASE_BUDGET_SPAWN_MS) * SpawnDespawnBudgetFactor);
 
-                var playerId = World.Player == null ? Yuid.Empty : World.Player.Uid;
+                var playerId = g.Player == null ? Yuid.Empty : g.Player.Uid;
 
                 // Despawning is finished before any spawning starts. While despawn jobs remain and
                 // the budget runs out, Pending is returned and no spawns happen in that frame.

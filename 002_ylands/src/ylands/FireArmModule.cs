@@ -96,7 +96,7 @@ namespace ylands
 
         public override void Reload(Player player)
         {
-            player.ToggleAnimation("Reload");
+            player.ToggleAnimation("Reload", true);
             AudioReference reloadSound = this.FireArmFacet.ReloadSound; 
 			player.World.SimulateSound(player.Position, reloadSound.AudioStrength, player);
 			CSingleton<CAudioManager>.Instance.PlaySound(reloadSound.RandomClip, player.Position, ESoundType.ImpactSound, 1f, "Player");
@@ -146,7 +146,7 @@ namespace ylands
                 AudioReference shotsound =  this.Facet.ShotSound;
                 player.World.SimulateSound(player.Position, shotsound.AudioStrength, player);
 	            CSingleton<CAudioManager>.Instance.PlaySound(shotsound.RandomClip, player.Position, ESoundType.ImpactSound, 1f, "Player");
-                player.ToggleAnimation("Shoot");
+                player.ToggleAnimation("Shoot", true);
                 
                 foreach (var ray in rays)
                 {

@@ -27,6 +27,11 @@ namespace ylands
 			get { return _mapBlockVersion; }
 		}
 
+		/// <summary>
+		/// Set when the colours change, cleared by the map once it has copied them.
+		/// </summary>
+		public bool MapDirty;
+
 		public int GetBlockVoxelSizeX()
 		{
 			return Information.VoxelCountX;
@@ -68,6 +73,7 @@ namespace ylands
 		public void RaiseMapVersion()
 		{
 			System.Threading.Interlocked.Increment(ref _mapBlockVersion);
+			MapDirty = true;
 		}
 
 		/// <summary>

@@ -99,13 +99,13 @@ namespace ylands
 						Vector2 offset = rand.randomFullCircle() * markRadius;
 						Vector3 pos = new Vector3(center.x + offset.x, center.y, center.z + offset.y);
 
-						Entity e = global::EntityUtility.CreateItemWorldRep(
+						Entity e = EntityUtility.CreateItemWorldRep(
 							bpRules.SurfaceMarkItems[iItem],
 							EntityVariantDescriptor.Random,
 							1, pos, Quaternion.Euler(new Vector3(0, rand.Range(0.0f, 360.0f), 0)));
 
 						e.AddModule(new FloatingModule());
-						e.AddToWorld(data);
+						e.AddToWorld(data, null);
 					}
 				}
 			}

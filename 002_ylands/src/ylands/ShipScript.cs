@@ -87,11 +87,11 @@ namespace ylands
                 for (var i = 0; i < numberOfSpeedCategories; i++)
                 {
                     anim = Boat.Prototype.GetAnimatorParams((ShipMovementType) i);
-                    if (!anim.IsNullOrWhitespaces())
+                    if (!StringUtil.IsNullOrWhitespaces(anim))
                         animator.SetBool(anim, false);
                 }
                 anim = Boat.Prototype.GetAnimatorParams((ShipMovementType) Motion.SpeedCategoryIndex);
-                if (!anim.IsNullOrWhitespaces())
+                if (!StringUtil.IsNullOrWhitespaces(anim))
                     animator.SetBool(anim, true);
             }
         }

@@ -49,7 +49,7 @@ namespace ylands {
 
             if (go)
             {
-                GameObject go2 = UnityEngine.Object.Instantiate((GameObject)entity.Prefab);
+                GameObject go2 = UnityEngine.Object.Instantiate(entity.Prefab.Prefab);
                 if (entity.Prototype.HasColorVariants)
                 {
                     entity.Adornments.AdornIfEnabled(go2);

@@ -65,7 +65,7 @@ namespace ylands
 			vehicle.Enter(player);
 			if (player.IsLocal)
 			{
-				global::g.Focusables.SetActive(false);
+				global::ylands.g.Focusables.SetActive(false);
 			}
 		}
 	}
