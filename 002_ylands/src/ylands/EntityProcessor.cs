@@ -120,8 +120,8 @@ namespace ylands
 
         private void OnFlushVoxels(FlushInfo flush)
         {
-            // Only the master records voxel deltas, destroys objects and drops loot. Flushes that
-            // originate from the server stop after the delta recording below.
+            // Only the master records voxel deltas, destroys objects and drops loot. Fluid-flow
+            // flushes carry no modification payload and stop after the delta recording below.
             if (!g.IsMaster)
                 return;
             VectorI3 blockSize = _world.TerrainInfo.VoxelsPerChunk;
@@ -164,7 +164,7 @@ namespace ylands
                     }
                 }
             }
-            if (flush.Origin == FlushOrigin.Server)
+            if (flush.Origin == FlushInfoOrigin.FluidFlow)
                 return;
 
 

@@ -1,3 +1,4 @@
+using TerrainEngine;
 namespace ylands
 {
     using System;
@@ -89,7 +90,7 @@ namespace ylands
                 byte z = 0;
                 block.GetByteAndFloat(voxelCoords.x, voxelCoords.y, voxelCoords.z, ref z, ref h, true);
                 VoxelTypes voxelType = TerrainUtil.GetVoxelType(block, new VectorI3(voxelCoords.x, voxelCoords.y, voxelCoords.z));
-                if (voxelType == VoxelTypes.Terrain && h > 0.02f)
+                if (voxelType == VoxelTypes.OPAQUE && h > 0.02f)
                 {
                     return false;
                 }
@@ -151,10 +152,10 @@ namespace ylands
             }
 
             bool forward = instructions[MovementFlag.FORWARD];
-            if (boat.Prototype.BoatType == BoatPrototype.Boat_Type.BOAT2)
+            if (boat.Prototype.BoatType == BoatPrototype.Boat_Type.BASIC)
             {
                 // Ends the move for the controlling vehicle unless autorun is on; this fires on
-                // every frame a BOAT2 is steered.
+                // every frame a BASIC boat is steered.
                 if ((boat.VehicleControls != null) && !CSingleton<CControls>.Instance.ActiveController.Autorun)
                 {
                     boat.OnMoveEnd.Invoke();
@@ -204,7 +205,7 @@ namespace ylands
                 return;
             }
 
-            if (boat.Prototype.BoatType == BoatPrototype.Boat_Type.BOAT2 || boat.Prototype.BoatType == BoatPrototype.Boat_Type.SHIP)
+            if (boat.Prototype.BoatType == BoatPrototype.Boat_Type.BASIC || boat.Prototype.BoatType == BoatPrototype.Boat_Type.SHIP)
             {
                 // Get two vectors that move relative to wind manager
                 float windAngle = Vector3.Angle(boat.Transform.forward, CSingleton<WindManager>.Instance.transform.forward);
