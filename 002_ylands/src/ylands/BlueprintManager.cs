@@ -98,8 +98,8 @@ namespace ylands
             // blueprint center.
             placingParameters.duplicateAtSpot = false;
             placingParameters.verticalMode = alignWithTerrain ? 
-                VerticalMode.AlignToTerrain :
-                VerticalMode.DoNotAlign;
+                VerticalMode.SurfaceLevel :
+                VerticalMode.SeaLevel;
 
             EditorObjectPlacerUtil.Instance.Place(position, placingParameters, data.CopyPasteObjects, data.EnergyConnections, _cloneScripts, _commonScripts, world, animalsFromBlueprint);
         }
