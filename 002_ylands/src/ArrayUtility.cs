@@ -73,13 +73,6 @@ public static class ArrayUtility
 		return new T[] { item };
 	}
 
-	public static void Swap<T>(this T[] array, int first, int second)
-	{
-		T tmp = array[first];
-		array[first] = array[second];
-		array[second] = tmp;
-	}
-
 	public static int FindIndexReferenceEquals<T>(T[] array, T item) where T : class
 	{
 		for (int i = 0; i < array.Length; i++)
