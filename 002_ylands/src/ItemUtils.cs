@@ -604,7 +604,7 @@ public static class ItemUtils
     }
 
 
-    public static bool IsRepresentingGameLogic(ylands.Entity entity)
+    public static bool IsRepresentingGameLogic(this ylands.Entity entity)
     {
         if (entity.Prototype.Class.Contains(ylands.KnownTags.GameLogic))
         {

@@ -1,3 +1,4 @@
+using TerrainEngine;
 using UnityEngine;
 
 namespace ylands
