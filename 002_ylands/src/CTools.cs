@@ -19,6 +19,23 @@ public static class CTools
 	}
 
 	/// <summary>
+	/// An angle in degrees (as euler angles give them, 0 to 360) as -180 to 180: 270 becomes -90.
+	/// </summary>
+	public static float AngleToSigned180(float angle)
+	{
+		angle = Mathf.Repeat(angle, 360f);
+		return angle > 180f ? angle - 360f : angle;
+	}
+
+	/// <summary>
+	/// The inverse of AngleToSigned180: -90 becomes 270.
+	/// </summary>
+	public static float SignedAngle180To360(float angle)
+	{
+		return angle < 0f ? angle + 360f : angle;
+	}
+
+	/// <summary>
 	/// The shortest turn in degrees from angle a to angle b (-180 to 180).
 	/// </summary>
 	public static float AngleBetween(float a, float b)

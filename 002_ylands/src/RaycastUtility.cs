@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -27,5 +28,21 @@ public static class RaycastUtility
 			travelled += next.distance + 0.01f;
 		}
 		return false;
+	}
+
+	/// <summary>
+	/// Every hit of a sphere swept along the ray, nearest first. Without throughPlayer the sweep stops
+	/// at the local player.
+	/// </summary>
+	public static IEnumerable<RaycastHit> Spherecast(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask, bool throughPlayer)
+	{
+		RaycastHit[] hits = Physics.SphereCastAll(origin, radius, direction, maxDistance, layerMask);
+		System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
+		foreach (RaycastHit hit in hits)
+		{
+			if (!throughPlayer && ylands.g.Player != null && hit.transform.IsChildOf(ylands.g.Player.Transform))
+				yield break;
+			yield return hit;
+		}
 	}
 }
