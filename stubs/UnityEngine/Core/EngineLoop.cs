@@ -25,6 +25,7 @@ namespace UnityEngine
         static readonly Dictionary<Type, Dictionary<KeyValuePair<string, int>, MethodInfo>> s_Messages = new Dictionary<Type, Dictionary<KeyValuePair<string, int>, MethodInfo>>();
         static readonly Stopwatch s_Clock = Stopwatch.StartNew();
         static int s_DeferDepth;
+        static bool s_HasDestroyed;
         static double s_LastFrameClock;
         static float s_FixedAccumulator;
 
@@ -50,7 +51,7 @@ namespace UnityEngine
             RunInitializeHooks(gameAssemblies, false);
         }
 
-        public static void RunInitializeHooks(Assembly[] assemblies, bool beforeSceneLoad)
+        static void RunInitializeHooks(Assembly[] assemblies, bool beforeSceneLoad)
         {
             foreach (Assembly asm in assemblies)
             {
@@ -117,6 +118,7 @@ namespace UnityEngine
             Broadcast("LateUpdate");
             RunCoroutines(c => c.m_Wait is WaitForEndOfFrame);
             FlushDestroyQueue();
+            DropDestroyed();
         }
 
         // Sends OnApplicationQuit (Application.CancelQuit stops the quit), then destroys every object.
@@ -222,9 +224,9 @@ namespace UnityEngine
             SetActiveRecursive(go, now);
         }
 
+        // The children that are inactive themselves keep their state.
         static void SetActiveRecursive(GameObject go, bool active)
         {
-            if (!go.m_ActiveSelf) return;
             foreach (Component c in go.m_Components.ToArray())
             {
                 if (c.m_Destroyed || c.m_PendingAwake) continue;
@@ -235,7 +237,8 @@ namespace UnityEngine
                     if (c is MonoBehaviour) StopCoroutines((MonoBehaviour)c, x => true);
                 }
             }
-            foreach (Transform child in go.m_Transform.m_Children.ToArray()) SetActiveRecursive(child.m_GameObject, active);
+            foreach (Transform child in go.m_Transform.m_Children.ToArray())
+                if (child.m_GameObject.m_ActiveSelf) SetActiveRecursive(child.m_GameObject, active);
         }
 
         internal static void QueueDestroy(Object obj, float t)
@@ -280,12 +283,8 @@ namespace UnityEngine
                 foreach (GameObject g in all)
                     foreach (Component c in g.m_Components.ToArray())
                         DestroyComponent(c);
-                foreach (GameObject g in all)
-                {
-                    g.m_Destroyed = true;
-                    s_GameObjects.Remove(g);
-                    s_Assets.Remove(g);
-                }
+                foreach (GameObject g in all) g.m_Destroyed = true;
+                s_HasDestroyed = true;
                 if (go.m_Transform.m_Parent != null) go.m_Transform.m_Parent.m_Children.Remove(go.m_Transform);
             }
             else if (comp != null)
@@ -308,6 +307,16 @@ namespace UnityEngine
             }
         }
 
+        // Destroyed objects are only marked (every reader skips them); the lists drop them once a frame.
+        internal static void DropDestroyed()
+        {
+            if (!s_HasDestroyed) return;
+            s_HasDestroyed = false;
+            s_GameObjects.RemoveAll(go => go.m_Destroyed);
+            s_Assets.RemoveAll(go => go.m_Destroyed);
+            s_Behaviours.RemoveAll(b => b.m_Destroyed);
+        }
+
         static void CollectTree(GameObject go, List<GameObject> all)
         {
             all.Add(go);
@@ -320,7 +329,7 @@ namespace UnityEngine
             if (c.m_Awoken) Send(c, "OnDestroy");
             c.m_Destroyed = true;
             c.OnDestroyedByEngine();
-            if (c is Behaviour) s_Behaviours.Remove((Behaviour)c);
+            s_HasDestroyed = true;
             MonoBehaviour mb = c as MonoBehaviour;
             if (mb != null)
             {

@@ -71,6 +71,7 @@ namespace UnityEngine.SceneManagement
                     else EngineLoop.DestroyNow(root);
                 s_Loaded.Remove(handle);
             }
+            EngineLoop.DropDestroyed();
             s_ActiveHandle = newHandle;
             s_Loaded[s_ActiveHandle] = sceneName;
             EngineLoop.BeginDefer();
