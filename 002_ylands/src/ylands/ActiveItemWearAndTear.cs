@@ -16,7 +16,7 @@ namespace ylands {
 		
 		public override DataDefinitionType Type {
 			get {
-				return DataDefinitionType.ACTIVE_ITEM_WEAR_AND_TEAR;
+				return DataDefinitionType.ACTIVE_ITEM_WEARTEAR;
 			}
 		}
 		
@@ -25,7 +25,7 @@ namespace ylands {
 				// Damage is drawn from MinDamage to MaxDamage inclusive. Example: 1 to 3 gives 1,
 				// 2 or 3.
 				var num = (this.MinDamage != this.MaxDamage) ? (this.MinDamage + this._random.randomIntAbs(this.MaxDamage + 1 - this.MinDamage)) : this.MinDamage;
-				weapon.Durability -= (float)num;
+				weapon.Durability -= num;
 			}
 		}
 	}

@@ -30,11 +30,6 @@ namespace ylands
 			get { return _mapBlockVersion; }
 		}
 
-		/// <summary>
-		/// Set when the colours change, cleared by the map once it has copied them.
-		/// </summary>
-		public bool MapDirty;
-
 		public int GetBlockVoxelSizeX()
 		{
 			return Information.VoxelCountX;
