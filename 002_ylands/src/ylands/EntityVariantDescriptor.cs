@@ -29,6 +29,15 @@ namespace ylands
 			get { return (ETextureColors)_colorVariant; }
 		}
 
+		/// <summary>
+		/// The prefab index in the high 16 bits and the colour variant in the low 16, as one int that
+		/// stores and sorts the variant.
+		/// </summary>
+		public int Code
+		{
+			get { return (_prefabIndex << 16) | (ushort)_colorVariant; }
+		}
+
 		public bool IsRandom
 		{
 			get { return _prefabIndex < 0; }
