@@ -392,6 +392,20 @@ public static class ItemUtils
     }
 
 
+    /// <summary>
+    /// Link values for a hand item whose prototype sets none: the middle of the bottom of its visual
+    /// bounds is moved to the hand, and it is scaled against the character's scale so it keeps its own
+    /// size in a scaled hand. The rotation stays as given.
+    /// </summary>
+    public static void CountEquipVisualParameters(ylands.ItemPrototype proto, GameObject prefab, float characterScale, ref Vector3 translation, ref Vector3 eulers, ref Vector3 scale)
+    {
+        Bounds bounds = ylands.GameObjectUtil.GetVisualBounds(prefab);
+        Vector3 grip = new Vector3(bounds.center.x, bounds.min.y, bounds.center.z) - prefab.transform.position;
+        scale = Vector3.one / characterScale;
+        translation = -grip / characterScale;
+    }
+
+
     public static VectorI3 GetGridDimensions(GameObject itemObject)
     {
         UnityEngine.Bounds bounds = ylands.GameObjectUtil.GetBounds(itemObject, true);
@@ -604,7 +618,7 @@ public static class ItemUtils
     }
 
 
-    public static bool IsRepresentingGameLogic(ylands.Entity entity)
+    public static bool IsRepresentingGameLogic(this ylands.Entity entity)
     {
         if (entity.Prototype.Class.Contains(ylands.KnownTags.GameLogic))
         {

@@ -28,4 +28,19 @@ public static class RaycastUtility
 		}
 		return false;
 	}
+
+	/// <summary>
+	/// The hits of a sphere swept from <paramref name="origin"/>, nearest first: all of them when
+	/// <paramref name="throughAll"/> is set, else only the nearest.
+	/// </summary>
+	public static RaycastHit[] Spherecast(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask, bool throughAll)
+	{
+		RaycastHit[] hits = Physics.SphereCastAll(origin, radius, direction, maxDistance, layerMask);
+		System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
+		if (!throughAll && hits.Length > 1)
+		{
+			System.Array.Resize(ref hits, 1);
+		}
+		return hits;
+	}
 }

@@ -6,7 +6,7 @@ using UnityEngine;
 public static class VectorUtil
 {
 	/// <summary> Distance on the horizontal (x, z) plane. </summary>
-	public static float FlatDistance(Vector3 a, Vector3 b)
+	public static float FlatDistance(this Vector3 a, Vector3 b)
 	{
 		return Mathf.Sqrt(FlatDistanceSqr(a, b));
 	}

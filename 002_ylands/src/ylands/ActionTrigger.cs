@@ -201,6 +201,7 @@ namespace ylands
 		[AssignToKeybindCategory(KeybindCategory.Placing)] RIGHT,
 		[AssignToKeybindCategory(KeybindCategory.Placing)] UP,
 		[AssignToKeybindCategory(KeybindCategory.Placing)] DOWN,
+		[AssignToKeybindCategory(KeybindCategory.Movement)] MOVE_FORWARD_TOWARDS_CAMERA,
 		/// <summary>
 		/// Equals the number of triggers before it and serves as the count; it must stay last.
 		/// </summary>

@@ -482,13 +482,13 @@ namespace ylands
         {
             float param = 0.0f;
 
-            // The environment state takes priority: 1 means an environment stage is active, 0.5 a
-            // lighting stage, 0 neither. The value is only written when it changes.
-            if (_attachedPlayer.GetStateStage(PlayerState.ENVIRONMENT).Idx >= 1)
+            // Cold takes priority: 1 means a hypothermia stage is active, 0.5 an overheat stage,
+            // 0 neither. The value is only written when it changes.
+            if (_attachedPlayer.GetStateStage(YUnitState.HYPOTHERMIA).Idx >= 1)
             {
                 param = 1.0f;
             }
-            else if (_attachedPlayer.GetStateStage(PlayerState.LIGHTING).Idx >= 1)
+            else if (_attachedPlayer.GetStateStage(YUnitState.OVERHEAT).Idx >= 1)
             {
                 param = 0.5f;
             }

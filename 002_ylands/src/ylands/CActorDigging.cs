@@ -136,7 +136,7 @@ namespace ylands
 				int num = 0;
 				// Steps 0.25 units against the normal until an empty voxel is found; after 6
 				// steps, or at y of 1 or below, it goes back to the first voxel.
-				while (type != VoxelTypes.NONE)
+				while (type != VoxelTypes.TRANSLUCENT)
 				{
 					hitInfo.point += -hitInfo.normal * 0.25f;
 					vectorI = blockFromWorldPosition.GetVoxelFromWorldPosition(hitInfo.point);

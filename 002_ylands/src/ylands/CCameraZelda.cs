@@ -135,7 +135,7 @@ namespace ylands
 		{
 			if (g.Player.IsControllingVehicle) {
 				Boat boat = g.Player.UsedVehicle as Boat;
-				if (boat.Prototype.BoatType == BoatPrototype.Boat_Type.SAIL || boat.Prototype.BoatType == BoatPrototype.Boat_Type.RAFT) {
+				if (boat.Prototype.BoatType == BoatPrototype.Boat_Type.SHIP || boat.Prototype.BoatType == BoatPrototype.Boat_Type.RAFT) {
 					m_ForwardFactor -= 0.2f;
 				}
 				else if (boat.Prototype.BoatType == BoatPrototype.Boat_Type.SHIP) {

@@ -48,7 +48,7 @@ namespace ylands
         /// </summary>
         VectorI3 GetSubvoxel(Vector3 blockPos)
         {
-            return new VectorI3((blockPos.x + PRECISION_DELTA) / m_gridSize, (blockPos.y + PRECISION_DELTA) / m_gridSize, (blockPos.z + PRECISION_DELTA) / m_gridSize);
+            return new VectorI3((int)((blockPos.x + PRECISION_DELTA) / m_gridSize), (int)((blockPos.y + PRECISION_DELTA) / m_gridSize), (int)((blockPos.z + PRECISION_DELTA) / m_gridSize));
         }
 
 

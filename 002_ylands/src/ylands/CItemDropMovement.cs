@@ -143,7 +143,8 @@ namespace ylands
       // Starts the ray 0.1 above the item so a surface level with its pivot is still hit.
       Vector3 position = this.transform.position + Vector3.up * 0.1f;
       int mask = g.Constant.LayerTerrainMask | g.Constant.MaskAllStaticInteractive;
-      bool flag = RaycastUtility.RaycastFirstNotChildOf(position, Vector3.down, 500f, mask, true, this.transform, out hit);
+      hit = default(RaycastHit);
+      bool flag = RaycastUtility.RaycastFirstNotChildOf(position, Vector3.down, 500f, mask, true, this.transform, ref hit);
       if (!flag)
       {
         WorldEngine engine = g.World.Engine;

@@ -104,7 +104,7 @@ namespace ylands
 						result = true;
 					}
 				}
-				else if (attributeValuePair.Attribute != PlayerAttribute.HUNGER_FOOD_FACTOR && attributeValuePair.Attribute != PlayerAttribute.WARMTH_FACTOR_WATER && attributeValuePair.Attribute != PlayerAttribute.HUNGER_FOOD_FACTOR)
+				else if (attributeValuePair.Attribute != PlayerAttribute.WARMTH_FACTOR_AIR && attributeValuePair.Attribute != PlayerAttribute.WARMTH_FACTOR_WATER && attributeValuePair.Attribute != PlayerAttribute.WARMTH_FACTOR_AIR)
 				{
 					result = true;
 				}

@@ -112,11 +112,11 @@ namespace ylands
             {
                 // A crafting session started outside the hotbar ends once the recipe can no longer
                 // be satisfied from the player's inventory. A hotbar session stays open.
-                if (x.Result == CommandResponse.Ok)
+                if (x.Result == CmdCraft.RC.OK)
                 {
                     // items were exhausted
                     if (this.m_Logic is CraftInPlaceBusinessLogic logic && !logic._fromHotbar &&
-                        Crafting.EvaluateRecipe(x.Command.Recipe, g.Player.Inventory).Count == 0)
+                        Crafting.EvaluateRecipe(x.Command.Recipe, g.Player.Inventory, null).Count == 0)
                     {
                         this.Disable();
                     }
@@ -951,7 +951,7 @@ namespace ylands
 
         void InputSink.OnFocusChange(InputSinkFocusChange isfc)
         {
-            if (isfc == InputSinkFocusChange.BecameFocused)
+            if (isfc == InputSinkFocusChange.GAINED)
             {
                 // Regaining focus turns the flag back on without running Enable. The short block
                 // then stops the click that returned focus from also placing.

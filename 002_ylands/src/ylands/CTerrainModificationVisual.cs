@@ -66,7 +66,7 @@ namespace ylands
 
         void OnFlush(FlushInfo flush)
         {
-            if (flush.Origin != FlushInfo.OriginType.Local)
+            if (flush.Origin != FlushInfoOrigin.TerrainModification)
                 return;
 
             if (!CGameModeManager.Instance.HasPlayerCharacterForm())
@@ -119,8 +119,8 @@ namespace ylands
 						var effectPoolId = _terrainParticlePoolId;
 						var artKit = _terrainModificationArt;
 						{
-							if (chunkInfo.PerVoxel[i].OldType == VoxelTypes.Fluid 
-								|| chunkInfo.PerVoxel[i].NewType == VoxelTypes.Fluid)
+							if (chunkInfo.Block.Parent.Palette.GetType(chunkInfo.PerVoxel[i].OldType) == VoxelTypes.FLUID 
+								|| chunkInfo.Block.Parent.Palette.GetType(chunkInfo.PerVoxel[i].NewType) == VoxelTypes.FLUID)
 							{
 								artKit = _fluidModificationArt;
 								effectPoolId = _fluidParticlePoolId;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using TerrainEngine;
 
 namespace ylands
 {

@@ -54,7 +54,7 @@ namespace ylands {
 
 			if(TurningClamping > 0) {
 				var endPoint2D = new Vector2(endPoint.x, endPoint.z);
-				var newEndPoint2D = VectorUtil.ClampDirectionVector(endPoint2D, caveGenerationData.BaseCaveOrientation, TurningClamping, TurningClampingVariance);
+				var newEndPoint2D = VectorUtil.ClampDirectionVector(endPoint2D, caveGenerationData.BaseCaveOrientation, TurningClamping, rnd.Range(TurningClampingVariance.x, TurningClampingVariance.y));
 				// The clamped 2D direction is rescaled to the old flat length so the steepness is
 				// kept.
 				newEndPoint2D *= endPoint2D.magnitude;

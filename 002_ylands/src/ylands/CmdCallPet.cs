@@ -156,7 +156,7 @@ namespace ylands {
 
                     ray = new Ray(circlePos + Vector3.up * 20, (circlePos + Vector3.down * 3) - (circlePos + Vector3.up * 20));
                     if (TerrainRaycaster.Raycast(engine, ray, 100, ref hit, 1.9f, true)) {
-                        if ((byte) hit.VoxelType == (byte) VoxelTypes.GROUND) {
+                        if ((byte) hit.VoxelType == (byte) VoxelTypes.OPAQUE) {
                             newPosition = TerrainSurfaceUtility.GetWorldPosition(hit.Block, hit.x, hit.y, hit.z, true);
                             Debug.Log("Found stable position! : " + newPosition);
                             return true;

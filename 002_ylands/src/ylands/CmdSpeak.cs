@@ -43,7 +43,7 @@ namespace ylands {
             // entry.
             if (entity.Script)
                 CSingleton<YGUITextBubbleManager>.Instance
-                    .ShowBubble(text, entity);
+                    .ShowBubble(text, entity, true);
         }
 
         public override void PredictClient(Player player) {

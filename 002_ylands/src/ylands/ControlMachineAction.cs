@@ -37,8 +37,8 @@ namespace ylands {
 			if (m != null) {
 				if (m.IsControlled) return EcInUse;
 				if (player.CanOperateMachine == false) return EcPlayerCantControlNow;
-				// Idle and flying motion both block control.
-				if (player.Motion.Type == MotionType.IDLE || player.Motion.Type == MotionType.FLY) return EcPlayerCantControlNow;
+				// Falling and flying motion both block control.
+				if (player.Motion.Type == MotionType.FREE_FALL || player.Motion.Type == MotionType.FLY) return EcPlayerCantControlNow;
 				if (m.CanControlMachineNow(player) == false) return EcMachineCantBeControlledNow;
 				return ec.SUCCESS;
 			}

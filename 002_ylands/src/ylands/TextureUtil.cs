@@ -10,7 +10,7 @@ namespace ylands
         /// <summary>
         /// Cuts the texture in place to the aspect aspectWidth:aspectHeight, keeping its middle.
         /// </summary>
-        public static void CropTexture(Texture2D texture, int aspectWidth, int aspectHeight)
+        public static void CropTexture(this Texture2D texture, int aspectWidth, int aspectHeight)
         {
             int width, height;
             GetCropSize(texture, aspectWidth, aspectHeight, out width, out height);
@@ -40,7 +40,7 @@ namespace ylands
         /// Scales the texture in place to width x height, sampling bilinearly or, when bilinear is
         /// false, taking the nearest pixel.
         /// </summary>
-        public static void ScaleTexture(Texture2D texture, int width, int height, bool bilinear)
+        public static void ScaleTexture(this Texture2D texture, int width, int height, bool bilinear)
         {
             Color[] pixels = new Color[width * height];
             for (int y = 0; y < height; y++)

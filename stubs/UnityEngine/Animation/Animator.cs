@@ -39,6 +39,12 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) { m_Floats[StringToHash(name)] = value; }
         public void SetFloat(int id, float value) { m_Floats[id] = value; }
+        /// <summary> Moves the parameter towards value, reaching it over about dampTime seconds. </summary>
+        public void SetFloat(int id, float value, float dampTime, float deltaTime)
+        {
+            float current = GetFloat(id);
+            m_Floats[id] = dampTime > 0f ? current + (value - current) * Mathf.Clamp01(deltaTime / dampTime) : value;
+        }
         public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
         public float GetFloat(int id) { float v; return m_Floats.TryGetValue(id, out v) ? v : 0f; }
 
