@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -30,17 +31,18 @@ public static class RaycastUtility
 	}
 
 	/// <summary>
-	/// The hits of a sphere swept from <paramref name="origin"/>, nearest first: all of them when
-	/// <paramref name="throughAll"/> is set, else only the nearest.
+	/// Every hit of a sphere swept along the ray, nearest first. Without throughPlayer the sweep stops
+	/// at the local player.
 	/// </summary>
-	public static RaycastHit[] Spherecast(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask, bool throughAll)
+	public static IEnumerable<RaycastHit> Spherecast(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask, bool throughPlayer)
 	{
 		RaycastHit[] hits = Physics.SphereCastAll(origin, radius, direction, maxDistance, layerMask);
 		System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
-		if (!throughAll && hits.Length > 1)
+		foreach (RaycastHit hit in hits)
 		{
-			System.Array.Resize(ref hits, 1);
+			if (!throughPlayer && ylands.g.Player != null && hit.transform.IsChildOf(ylands.g.Player.Transform))
+				yield break;
+			yield return hit;
 		}
-		return hits;
 	}
 }

@@ -119,8 +119,8 @@ namespace ylands
 						var effectPoolId = _terrainParticlePoolId;
 						var artKit = _terrainModificationArt;
 						{
-							if (chunkInfo.Block.Parent.Palette.GetType(chunkInfo.PerVoxel[i].OldType) == VoxelTypes.FLUID 
-								|| chunkInfo.Block.Parent.Palette.GetType(chunkInfo.PerVoxel[i].NewType) == VoxelTypes.FLUID)
+							if (TerrainUtil.GetVoxelType(g.World.Engine, chunkInfo.PerVoxel[i].OldType) == VoxelTypes.FLUID 
+								|| TerrainUtil.GetVoxelType(g.World.Engine, chunkInfo.PerVoxel[i].NewType) == VoxelTypes.FLUID)
 							{
 								artKit = _fluidModificationArt;
 								effectPoolId = _fluidParticlePoolId;
