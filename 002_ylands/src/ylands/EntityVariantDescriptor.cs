@@ -29,10 +29,7 @@ namespace ylands
 			get { return (ETextureColors)_colorVariant; }
 		}
 
-		/// <summary>
-		/// The prefab index in the high 16 bits and the colour variant in the low 16, as one int that
-		/// stores and sorts the variant.
-		/// </summary>
+		/// <summary> Prefab index and colour packed in one number, the prefab index in the high half. </summary>
 		public int Code
 		{
 			get { return (_prefabIndex << 16) | (ushort)_colorVariant; }
@@ -55,7 +52,7 @@ namespace ylands
 
 		public override int GetHashCode()
 		{
-			return (_prefabIndex << 16) | (ushort)_colorVariant;
+			return Code;
 		}
 
 		public static bool operator ==(EntityVariantDescriptor a, EntityVariantDescriptor b)
