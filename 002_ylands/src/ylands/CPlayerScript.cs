@@ -180,7 +180,7 @@ namespace ylands
 						var pos = startPos + voxelPos * vscale;
 						if (data != null && data[address].Volume > 0)
 						{
-							if (TerrainUtil.GetVoxelType(g.World.Engine, data[address].Type) == VoxelTypes.OPAQUE)
+							if (data[address].Type == (int)TerrainEngine.TerrainData.TypeId.Solid)
 							{
 								Gizmos.color = Color.blue;
 							}
@@ -199,10 +199,10 @@ namespace ylands
 							if (x < vpc.x - 1 && y < vpc.y - 1 && z < vpc.z - 1)
 							{
 								var yz = address + vx;
-								// Non-short-circuit OR; any empty corner (voxel id 0) marks this voxel cell
+								// Non-short-circuit OR; any Nothing corner marks this voxel cell
 								// as a surface cell drawn in green.
-								if (data[address].Type == 0 | data[address + vz].Type == 0 | data[address + vy].Type == 0 | data[address + vyvz].Type == 0
-								    | data[yz].Type == 0 | data[yz + vz].Type == 0 | data[yz + vy].Type == 0 | data[yz + vyvz].Type == 0)
+								if (data[address].Type == (int)TerrainEngine.TerrainData.TypeId.Nothing | data[address + vz].Type == (int)TerrainEngine.TerrainData.TypeId.Nothing | data[address + vy].Type == (int)TerrainEngine.TerrainData.TypeId.Nothing | data[address + vyvz].Type == (int)TerrainEngine.TerrainData.TypeId.Nothing
+								    | data[yz].Type == (int)TerrainEngine.TerrainData.TypeId.Nothing | data[yz + vz].Type == (int)TerrainEngine.TerrainData.TypeId.Nothing | data[yz + vy].Type == (int)TerrainEngine.TerrainData.TypeId.Nothing | data[yz + vyvz].Type == (int)TerrainEngine.TerrainData.TypeId.Nothing)
 								{
 									Gizmos.color = Color.green;
 									Gizmos.DrawWireCube(pos + new Vector3(vscale, vscale, vscale)/2, new Vector3(vscale, vscale, vscale));
