@@ -21,6 +21,12 @@ namespace KDTreeN
             return true;
         }
 
+        /// <summary> Lets go of the values of the last search. </summary>
+        public void Dispose()
+        {
+            Begin(0);
+        }
+
         internal float WorstDistance
         {
             get { return m_Values.Count < m_Count ? float.MaxValue : m_Distances[m_Distances.Count - 1]; }

@@ -57,6 +57,11 @@ namespace UnityEngine
                 angularVelocity += Change(transform.TransformDirection(torque), mode);
         }
 
+        public void AddRelativeTorque(float x, float y, float z, ForceMode mode = ForceMode.Force)
+        {
+            AddRelativeTorque(new Vector3(x, y, z), mode);
+        }
+
         public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
     }
 }
