@@ -297,7 +297,7 @@ namespace ylands {
             IncreaseCountInDictionary(MandatoryParts, part);
             IncreaseCountInDictionary(SuggestedParts, part);
             
-            if (part.Facet.BoatPart == BoatPrototype.Boat_Part.HELM) {
+            if (part.Facet.BoatPart == BoatPrototype.Boat_Part.STEERING_WHEEL) {
                 SetHelm(entity);
             }
         }

@@ -3,6 +3,7 @@ using Base.Assets;
 using UnityEngine;
 using ylands.gui;
 using ylands.persistence;
+using ylands.net;
 
 namespace ylands
 {

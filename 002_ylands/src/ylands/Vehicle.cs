@@ -385,6 +385,15 @@ namespace ylands
 			return Entity.DeserializerContainer<Vehicle>.Value;
 		}
 
+		/// <summary>
+		/// A vehicle writes what a unit writes, so it reads it back the same way; boats read their own part after it.
+		/// </summary>
+		[BinaryDeserializerSinceVersion(26)]
+		protected static void DeserializeVehicle(Entity a, BinaryDeserializer bu, ObjectReadContext context)
+		{
+			DeserializeUnit(a, bu, context);
+		}
+
 
 		//=====================================================================
 		public List<Entity> ObjectsOnSurface
