@@ -1,5 +1,6 @@
 using TerrainEngine;
 using UnityEngine;
+using TerrainEngine;
 
 namespace ylands
 {
