@@ -85,7 +85,7 @@ namespace ylands
 					int arrId = (i + testAnimal) % this.m_AnimalsInVicinity.Count;
 					if (this.m_Facet.TestAnimal(this.m_AnimalsInVicinity[arrId]))
 					{
-						if (this.m_AnimalsInVicinity[arrId].AIState == YFSM.States.Loaf || this.m_AnimalsInVicinity[arrId].AIState == YFSM.States.Sleep)
+						if (this.m_AnimalsInVicinity[arrId].AIState == YFSM.States.Idle || this.m_AnimalsInVicinity[arrId].AIState == YFSM.States.Sleep)
 						{
 							if (!this.m_AnimalsInVicinity[arrId].Prototype.CanDive)
 							{

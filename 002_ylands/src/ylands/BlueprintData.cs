@@ -95,6 +95,67 @@ namespace ylands
 			StoreObjectsData(copyPasteObjects, energyConnections);
 		}
 
+		/// <summary>
+		/// The objects are kept in the clipboard's layout: object count, each object, energy connection count,
+		/// each connection.
+		/// </summary>
+		private void StoreObjectsData(List<CopyPasteObject> copyPasteObjects, List<EnergyConnection> energyConnections)
+		{
+			var bs = new BinarySerializer();
+			bs.Write(copyPasteObjects.Count);
+			foreach (var copyPasteObject in copyPasteObjects)
+			{
+				copyPasteObject.Serialize(bs);
+			}
+			bs.Write(energyConnections.Count);
+			foreach (var connection in energyConnections)
+			{
+				bs.Write(connection.entityId1);
+				bs.Write(connection.portId1);
+				bs.Write(connection.entityId2);
+				bs.Write(connection.portId2);
+			}
+			m_ObjectData = bs.Bytes;
+		}
+
+		/// <summary>
+		/// Reads the stored objects as new objects of the world, their ids changed through cloneScripts. An
+		/// object that cannot be read ends the reading, as the position in the data is lost; what was read
+		/// before it is returned and success is false.
+		/// </summary>
+		internal BlueprintObjectsData DeserializeObjectsIntoWorld(WorldData world, CloneScenarioScripts cloneScripts, out bool success)
+		{
+			var result = new BlueprintObjectsData();
+			var bd = new BinaryDeserializer(m_ObjectData);
+			success = true;
+			try
+			{
+				int count = bd.ReadInt();
+				for (int i = 0; i < count; i++)
+				{
+					// Read with scenario script version 9, as the clipboard is.
+					result.CopyPasteObjects.Add(CopyPasteObject.Deserialize(bd, 9, world.CloneSubobjectsReadContext, cloneScripts));
+				}
+				int connections = bd.ReadInt();
+				for (int i = 0; i < connections; i++)
+				{
+					result.EnergyConnections.Add(new EnergyConnection
+					{
+						entityId1 = new Yuid(bd.ReadUInt()),
+						portId1 = bd.ReadByte(),
+						entityId2 = new Yuid(bd.ReadUInt()),
+						portId2 = bd.ReadByte(),
+					});
+				}
+			}
+			catch (Exception e)
+			{
+				Debug.LogException(e);
+				success = false;
+			}
+			return result;
+		}
+
 		internal void Serialize(BinarySerializer bs)
 		{
 			bs.Write(m_OriginalMean);
