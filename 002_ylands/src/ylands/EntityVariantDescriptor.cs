@@ -29,6 +29,12 @@ namespace ylands
 			get { return (ETextureColors)_colorVariant; }
 		}
 
+		/// <summary>Prefab index and colour packed in one int; favourites store it and the catalog sorts by it.</summary>
+		public int Code
+		{
+			get { return (_prefabIndex << 16) | (ushort)_colorVariant; }
+		}
+
 		public bool IsRandom
 		{
 			get { return _prefabIndex < 0; }
@@ -46,7 +52,7 @@ namespace ylands
 
 		public override int GetHashCode()
 		{
-			return (_prefabIndex << 16) | (ushort)_colorVariant;
+			return Code;
 		}
 
 		public static bool operator ==(EntityVariantDescriptor a, EntityVariantDescriptor b)

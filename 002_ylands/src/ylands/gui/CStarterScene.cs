@@ -1367,7 +1367,7 @@ namespace ylands.gui
                         SetDateAndLocation(yinfo);
                     }
 
-                    if (data.Type == RecentPlayData.DataType.Actual) 
+                    if (data.Type == RecentPlayType.Play) 
                     {
                         var minimalInfo = data.GetMinimalWorldInfo();
 
@@ -1453,7 +1453,7 @@ namespace ylands.gui
                         else
                         {
                             string predescessorPart = string.Empty;
-                            if (data.Type == RecentPlayData.DataType.Actual)
+                            if (data.Type == RecentPlayType.Play)
                             {
                                 m_RecentYlandInfoTextLabel.text = yinfo.mName;
                                 string continuePlayingText = g.LangManager.GetTextValue(
@@ -1478,7 +1478,7 @@ namespace ylands.gui
                         m_LastYlandPlayedMap.enabled = true;
 
                         m_YlandsMapBcg.enabled = true;
-                        if (data.Type == RecentPlayData.DataType.Actual)
+                        if (data.Type == RecentPlayType.Play)
                         {
                             SetRecentMapImage(yinfo.mScreenshot);
                         }

@@ -1605,7 +1605,7 @@ public class YGUIIneractionHintManager : CSingleton<YGUIIneractionHintManager>
         string str = string.Empty;
         string voxelName = string.Empty;
         bool isRootVoxel = false;
-        if (voxel == AssetID.Null)
+        if (voxel == AssetID.INVALID)
         {
             isRootVoxel = true;
         }

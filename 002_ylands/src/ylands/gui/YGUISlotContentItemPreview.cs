@@ -74,7 +74,7 @@ namespace ylands.gui
       if ((bool) ((Object) this._animation))
       {
         Object.Destroy((Object) this._animation);
-        this._animation = (Animation) null;
+        this._animation = (YGUISlotContentModelAnim) null;
       }
       this._pivotLinkTransform.transform.localPosition = new Vector3(this._pivotLinkTransform.transform.localPosition.x, this._pivotLinkTransform.transform.localPosition.y, -333.3f);
       this._pivotLinkTransform.transform.localEulerAngles = Vector3.zero;
