@@ -29,7 +29,7 @@ namespace ylands
 			get { return (ETextureColors)_colorVariant; }
 		}
 
-		/// <summary>Prefab index and colour packed in one int; favourites store it and the catalog sorts by it.</summary>
+		/// <summary> Prefab index and colour packed in one number, the prefab index in the high half. </summary>
 		public int Code
 		{
 			get { return (_prefabIndex << 16) | (ushort)_colorVariant; }

@@ -14,6 +14,9 @@ namespace ylands
 		private readonly int[] _surfaceHeights;
 		private int _mapBlockVersion;
 
+		/// <summary> Set when the colours change, cleared once the map texture has taken them. </summary>
+		public bool MapDirty;
+
 		public MapBlockData(TerrainDatas terrain) : base(terrain)
 		{
 			int columns = GetBlockVoxelSizeX() * GetBlockVoxelSizeZ();
