@@ -44,23 +44,6 @@ public static class CTools
 	}
 
 	/// <summary>
-	/// An angle of 0..360 degrees in signed form, -180 to 180 (350 becomes -10).
-	/// </summary>
-	public static float AngleToSigned180(float angle)
-	{
-		angle = Mathf.Repeat(angle, 360f);
-		return angle > 180f ? angle - 360f : angle;
-	}
-
-	/// <summary>
-	/// A signed angle of -180 to 180 degrees back in 0..360 form (-10 becomes 350).
-	/// </summary>
-	public static float SignedAngle180To360(float angle)
-	{
-		return angle < 0f ? angle + 360f : angle;
-	}
-
-	/// <summary>
 	/// Eases elapsed time over duration: 0 at the start, 1 from the end on, smooth at both ends.
 	/// </summary>
 	public static float GetSmoothLerpValue(float duration, float elapsed)
