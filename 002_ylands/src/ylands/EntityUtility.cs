@@ -33,7 +33,7 @@ namespace ylands
 			return new EntityVariantDescriptor(prefabIdx, color);
 		}
 
-		public static EntityVariantId GetVariantId(Entity entity)
+		public static EntityVariantId GetVariantId(this Entity entity)
 		{
 			return new EntityVariantId(entity.Prototype.ID, GetVariantDescriptor(entity));
 		}
