@@ -6,7 +6,7 @@ namespace ylands
     {
         public override ActionTargetFlags AllowedTargets
         {
-            get { return ActionTargetFlags.Item | ActionTargetFlags.Entity; }
+            get { return ActionTargetFlags.UNSPECIFIED | ActionTargetFlags.ENTITY; }
         }
 
         static bool GetForwardPosition(Transform transform, out Vector3 pos)
@@ -40,7 +40,7 @@ namespace ylands
                 }
             }
 
-            TimedExplosive activeExplosive = player.ActiveItem.GetModule<TimedExplosive>();
+            TimedExplosive activeExplosive = player.ActiveItem.Entity.GetModule<TimedExplosive>();
             if (activeExplosive != null)
             {
                 return 0;

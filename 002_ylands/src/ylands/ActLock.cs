@@ -23,13 +23,13 @@ namespace ylands
             // A blank lock and a blank key may pair; locking then assigns a new shared cylinder
             // id.
             if (lock1.KeyIsEmpty && key.LockIsEmpty)
-                return ApiAction.EcOk;
+                return ec.SUCCESS;
             // Otherwise the key's cylinder id must match the lock's, including when only one of
             // them is blank.
             if (lock1.Key != key.Lock)
                 return EcBadKey;
 
-            return ApiAction.EcOk;
+            return ec.SUCCESS;
         }
 
         public override ActionTargetFlags AllowedTargets { get { return ActionTargetFlags.ENTITY; } }

@@ -23,7 +23,7 @@ namespace ylands
 
             // Unlike locking there is no blank-pair case; ids must match, so two blank ids also
             // match.
-            return lock1.Key == key.Lock ? ApiAction.EcOk : EcBadKey;
+            return lock1.Key == key.Lock ? ec.SUCCESS : EcBadKey;
         }
 
         public override ActionTargetFlags AllowedTargets { get { return ActionTargetFlags.ENTITY; } }
