@@ -1,0 +1,93 @@
+// The game's scenes, built in code in build order: the preloader (scene 0), the main menu, the play scene and the
+// empty loading scene, each with its entry object and the objects that the game's code finds by name or type.
+using Base.Assets;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using ylands;
+using ylands.gui;
+using ylands.scripts;
+
+namespace Start
+{
+    public static partial class Program
+    {
+        // The names are those the game loads (CScene.ExitMode names the main menu and the empty scene).
+        static partial void RegisterScenes()
+        {
+            SceneManager.RegisterScene(FirstScene, BuildPreloader);
+            SceneManager.RegisterScene("Starter", BuildStarter);
+            SceneManager.RegisterScene("Ylands", BuildYlands);
+            SceneManager.RegisterScene("EmptyScene", BuildEmptyScene);
+        }
+
+        // Scene 0: the preloader with its message box, progress texts and background; the main menu comes next.
+        public static void BuildPreloader()
+        {
+            Transform canvas = new GameObject("Canvas", typeof(Canvas)).transform;
+            var preloader = new GameObject("Preloader").AddComponent<Preloader>();
+            preloader.NextScene = "Starter";
+            preloader.UpdateTexts = new[] { Ui<Text>(canvas, "Update1"), Ui<Text>(canvas, "Update2"), Ui<Text>(canvas, "Update3"), Ui<Text>(canvas, "Update4") };
+            preloader.m_InteractiveGOs = new GameObject[0];
+            preloader.m_DelayedParticles = new GameObject[0];
+            preloader.ProgressText = Ui<Text>(canvas, "ProgressText");
+            preloader.InfoTextGo = Ui<Text>(canvas, "InfoText").gameObject;
+            preloader.m_ProgressbarImg = Ui<Image>(canvas, "Progressbar");
+            preloader.m_BlackOverlayCG = Ui<CanvasGroup>(canvas, "BlackOverlay");
+            preloader.m_BlackOverlayCG.gameObject.SetActive(false);
+            preloader.m_BackgroundImage = Ui<RawImage>(canvas, "Background");
+            preloader.MessageBox = MessageBox(canvas);
+        }
+
+        // The main menu: the object named SceneManager with CStarterScene, and the pixel-perfect canvas it finds.
+        public static void BuildStarter()
+        {
+            var canvas = new GameObject("Canvas (pixel perfect)", typeof(Canvas), typeof(CanvasScaler)).transform;
+            var starter = new GameObject("SceneManager").AddComponent<CStarterScene>();
+            starter._genericMessageBox = MessageBox(canvas);
+            starter.m_Camera = new GameObject("Main Camera").AddComponent<Camera>();
+        }
+
+        // The play scene: StartUp and the scene objects that it and the world engine find by name or type.
+        public static void BuildYlands()
+        {
+            new GameObject("YGUICanvas");
+            new GameObject("SilverLiningPrefab");
+            new GameObject("InfiniteUnterwaterGeom");
+            new GameObject("InfiniteOcean");
+            new GameObject("Level_Dynamic");
+            new GameObject("Directional light").AddComponent<Light>();
+            var reflection = new GameObject("WaterReflection (Advanced)");
+            new GameObject("Tile").transform.SetParent(reflection.transform, false);
+            new GameObject("WaterManager").AddComponent<WaterManager>().enabled = false;
+            new GameObject("StartUp").AddComponent<StartUp>();
+        }
+
+        // The empty scene between two play sessions: its guide post starts the server.
+        public static void BuildEmptyScene()
+        {
+            Transform canvas = new GameObject("Canvas", typeof(Canvas)).transform;
+            var guidePost = new GameObject("GuidePost").AddComponent<CEmptySceneGuidePost>();
+            guidePost.m_RawImage = Ui<RawImage>(canvas, "Loading");
+        }
+
+        static UiOkMessageBox MessageBox(Transform canvas)
+        {
+            var box = Ui<Image>(canvas, "MessageBox");
+            box.gameObject.SetActive(false);
+            var messageBox = box.gameObject.AddComponent<UiOkMessageBox>();
+            messageBox._title = Ui<Text>(box.transform, "Title");
+            messageBox._message = Ui<Text>(box.transform, "Message");
+            messageBox._button = Ui<Button>(box.transform, "Button");
+            messageBox._buttonText = Ui<Text>(messageBox._button.transform, "Text");
+            return messageBox;
+        }
+
+        static T Ui<T>(Transform parent, string name) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            return go.AddComponent<T>();
+        }
+    }
+}
