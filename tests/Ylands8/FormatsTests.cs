@@ -1,0 +1,27 @@
+using System;
+using Xunit;
+using ylands;
+
+public class FormatsTests
+{
+    [Fact]
+    public void BlueprintKeepsHeaderAndDataThroughBytes()
+    {
+        var world = Guid.NewGuid();
+        var blueprint = new Blueprint();
+        blueprint.StoreHeader(new BlueprintHeader("Tower", "author-1", "Nick", world));
+        byte[] bytes = blueprint.ToBytes();
+
+        var loaded = new Blueprint();
+        loaded.FromBytes(bytes);
+        Assert.Equal("Tower", loaded.LoadHeader().Name);
+        Assert.Equal(world, loaded.LoadHeader().WorldId);
+        Assert.Empty(loaded.LoadData().Terrain);
+    }
+
+    [Fact]
+    public void TextMacrosBreakLinesAndLookUpTexts()
+    {
+        Assert.Equal("first\nno.such.key done", CTextTools.PerformTextMagic("first[NL][DBTXT]no.such.key[] done"));
+    }
+}
