@@ -1,6 +1,10 @@
+using System.Linq;
 using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using ylands;
+using ylands.gui;
 
 public class ConsoleCommandTests
 {
@@ -42,5 +46,39 @@ public class ConsoleCommandTests
         LoadCommands(true);
         Assert.Contains("Refrigerator.", Run("haiku"));
         LoadCommands(false);
+    }
+
+    [Fact]
+    public void SlashCommandTypedInChatShowsItsReplyAndIsKeptInHistory()
+    {
+        LoadCommands(false);
+        var hud = new GameObject("HUD");
+        hud.SetActive(false);
+        YGUICanvas.Instance = hud.AddComponent<YGUICanvas>();
+        var consoleObject = new GameObject("Console");
+        consoleObject.SetActive(false);
+        var console = consoleObject.AddComponent<YGUIConsole>();
+        console.m_BcgImage = consoleObject.AddComponent<Image>();
+        console.m_ConsoleHistoryText = consoleObject.AddComponent<Text>();
+        YGUIConsole.Instance = console;
+        var chat = new GameObject("Chat").AddComponent<CChat>();
+        CChat.Instance = chat;
+        try
+        {
+            chat.ProcessConsoleInput("  /cmdlist ");
+
+            Assert.StartsWith("Available commands:", chat.GetChatEntries().Last().text);
+            Assert.Contains("killme", console.ConsoleHistoryText);
+            Assert.Equal("  /cmdlist ", PlayerPrefs.GetString("CHAT_HISTORY_0", string.Empty));
+        }
+        finally
+        {
+            CChat.Instance = null;
+            YGUIConsole.Instance = null;
+            YGUICanvas.Instance = null;
+            Object.DestroyImmediate(chat.gameObject);
+            Object.DestroyImmediate(consoleObject);
+            Object.DestroyImmediate(hud);
+        }
     }
 }
