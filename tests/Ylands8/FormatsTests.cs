@@ -24,4 +24,20 @@ public class FormatsTests
     {
         Assert.Equal("first\nno.such.key done", CTextTools.PerformTextMagic("first[NL][DBTXT]no.such.key[] done"));
     }
+
+    [Fact]
+    public void SavedGameKeepsSettingsAndModuleMapThroughBytes()
+    {
+        var save = new YlandSaveData();
+        save.LoadSettings().mName = "Home";
+        save.LoadSettings().mSeed = "SEED42";
+        save.SerializeSettings();
+        byte[] bytes = save.ToBytes();
+
+        var loaded = new YlandSaveData();
+        loaded.FromBytes(bytes);
+        Assert.Equal("Home", loaded.LoadSettings().mName);
+        Assert.Equal("SEED42", loaded.LoadSettings().mSeed);
+        Assert.Equal(SerializedTypeInfo.CurrentRuntimeTypes.Length, loaded.LoadModuleMap().Length);
+    }
 }
