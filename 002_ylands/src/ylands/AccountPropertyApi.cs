@@ -59,8 +59,9 @@ namespace ylands
 
 
         #region Constants
-        private const string kWorkshopApiUrl = "https://workshop-api.example";
-        private const string kGameApiUrl = "https://game-api.example";
+        // The servers' addresses are settings, so they can be pointed at the services' stand-in.
+        private static string kWorkshopApiUrl { get { return GameConfig.GetString("workshop.url", "https://workshop-api.example").TrimEnd('/'); } }
+        private static string kGameApiUrl { get { return GameConfig.GetString(GameServerApi.HttpUtils.kServerUrlVariable, "https://game-api.example").TrimEnd('/'); } }
         private const string kClientId = "YOUR_CLIENT_ID";
         private const string kClientSecret = "YOUR_CLIENT_SECRET";
         #endregion
