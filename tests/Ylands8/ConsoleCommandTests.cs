@@ -52,6 +52,26 @@ public class ConsoleCommandTests
     public void SlashCommandTypedInChatShowsItsReplyAndIsKeptInHistory()
     {
         LoadCommands(false);
+        GameObject[] shown;
+        var chat = OpenChat(out shown);
+        var console = YGUIConsole.Instance;
+        try
+        {
+            chat.ProcessConsoleInput("  /cmdlist ");
+
+            Assert.StartsWith("Available commands:", chat.GetChatEntries().Last().text);
+            Assert.Contains("killme", console.ConsoleHistoryText);
+            Assert.Equal("  /cmdlist ", PlayerPrefs.GetString("CHAT_HISTORY_0", string.Empty));
+        }
+        finally
+        {
+            CloseChat(shown);
+        }
+    }
+
+    // The chat as the HUD shows it: the chat object, the console that prints it and the canvas it sits on.
+    internal static CChat OpenChat(out GameObject[] objects)
+    {
         var hud = new GameObject("HUD");
         hud.SetActive(false);
         YGUICanvas.Instance = hud.AddComponent<YGUICanvas>();
@@ -63,22 +83,16 @@ public class ConsoleCommandTests
         YGUIConsole.Instance = console;
         var chat = new GameObject("Chat").AddComponent<CChat>();
         CChat.Instance = chat;
-        try
-        {
-            chat.ProcessConsoleInput("  /cmdlist ");
+        objects = new[] { chat.gameObject, consoleObject, hud };
+        return chat;
+    }
 
-            Assert.StartsWith("Available commands:", chat.GetChatEntries().Last().text);
-            Assert.Contains("killme", console.ConsoleHistoryText);
-            Assert.Equal("  /cmdlist ", PlayerPrefs.GetString("CHAT_HISTORY_0", string.Empty));
-        }
-        finally
-        {
-            CChat.Instance = null;
-            YGUIConsole.Instance = null;
-            YGUICanvas.Instance = null;
-            Object.DestroyImmediate(chat.gameObject);
-            Object.DestroyImmediate(consoleObject);
-            Object.DestroyImmediate(hud);
-        }
+    internal static void CloseChat(GameObject[] objects)
+    {
+        CChat.Instance = null;
+        YGUIConsole.Instance = null;
+        YGUICanvas.Instance = null;
+        foreach (var go in objects)
+            Object.DestroyImmediate(go);
     }
 }
