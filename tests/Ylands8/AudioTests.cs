@@ -12,16 +12,24 @@ public class AudioTests
         "ObjectNormal", "ObjectQuiet", "ObjectLoud", "Ambient",
     };
 
-    [Fact]
-    public void MasterVolumeSettingDrivesTheMixer()
+    // The master mixer object as its prefab holds it: the mixer and one preset sound source per kind of sound.
+    static CMasterMixer MasterMixer()
     {
         var go = new GameObject("MasterMixer");
         go.SetActive(false);
         foreach (string preset in Presets)
             new GameObject("SoundSourcePreset" + preset).AddComponent<AudioSource>().transform.SetParent(go.transform);
+        go.transform.Find("SoundSourcePresetImpact").GetComponent<AudioSource>().volume = 0.8f;
         var mixer = go.AddComponent<CMasterMixer>();
         mixer.m_MasterMixer = new AudioMixer();
         go.SetActive(true);
+        return mixer;
+    }
+
+    [Fact]
+    public void MasterVolumeSettingDrivesTheMixer()
+    {
+        var mixer = MasterMixer();
         try
         {
             float db;
@@ -35,8 +43,35 @@ public class AudioTests
         }
         finally
         {
-            Object.DestroyImmediate(go);
+            Object.DestroyImmediate(mixer.gameObject);
             CvarAudioMasterVolume.Value = 1f;
+        }
+    }
+
+    [Fact]
+    public void SoundPlaysThroughItsMixerGroupAtItsPresetVolume()
+    {
+        var mixer = MasterMixer();
+        var audio = new GameObject("Audio");
+        new GameObject("DefaultEntSoundSource").AddComponent<AudioSource>().transform.SetParent(audio.transform);
+        var manager = new GameObject("Systems").AddComponent<CAudioManager>();
+        ((IOrderlyInitialized)manager).OIAwake();
+        try
+        {
+            var clip = AudioClip.Create("hit", 44100, 1, 44100, false);
+            AudioSource played = manager.PlaySound(clip, Vector3.zero, ESoundType.ImpactSound, 0.5f);
+
+            Assert.True(played.isPlaying);
+            Assert.Same(mixer.m_MasterMixer.FindMatchingGroups("Impacts")[0], played.outputAudioMixerGroup);
+            Assert.Equal(0.4f, played.volume, 3);
+            Assert.NotSame(played, manager.PlaySound(clip, Vector3.zero, ESoundType.ImpactSound));
+        }
+        finally
+        {
+            ((IOrderlyInitialized)manager).OIDestroy();
+            Object.DestroyImmediate(manager.gameObject);
+            Object.DestroyImmediate(audio);
+            Object.DestroyImmediate(mixer.gameObject);
         }
     }
 }
