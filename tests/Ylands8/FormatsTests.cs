@@ -20,9 +20,11 @@ public class FormatsTests
     }
 
     [Fact]
-    public void TextMacrosBreakLinesAndLookUpTexts()
+    public void TextMacrosBreakLinesLookUpTextsAndNameKeys()
     {
         Assert.Equal("first\nno.such.key done", CTextTools.PerformTextMagic("first[NL][DBTXT]no.such.key[] done"));
+        Assert.Equal("press <color=#74AA77FF>[</color><color=#339933>Space</color><color=#74AA77FF>]</color> to jump",
+            CTextTools.PerformTextMagic("press [AT]JUMP[] to jump"));
     }
 
     [Fact]
