@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Xunit;
 using ylands;
 
@@ -41,5 +42,19 @@ public class FormatsTests
         Assert.Equal("Home", loaded.LoadSettings().mName);
         Assert.Equal("SEED42", loaded.LoadSettings().mSeed);
         Assert.Equal(SerializedTypeInfo.CurrentRuntimeTypes.Length, loaded.LoadModuleMap().Length);
+    }
+
+    [Fact]
+    public void PersistentSettingIsSavedAndReadBackAtStart()
+    {
+        var start = typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic);
+        start.Invoke(null, null);
+        CvarFavoriteCharHair.Value = 7;
+        GameConfig.Save();
+        CvarFavoriteCharHair.Value = 0;
+
+        start.Invoke(null, null);
+        Assert.Equal(7, CvarFavoriteCharHair.Value);
+        Assert.Equal(ConfigVariableSource.UserConfig, CvarFavoriteCharHair.Variable.Source);
     }
 }
