@@ -1,0 +1,77 @@
+using UnityEngine;
+using UnityEngine.Audio;
+using Xunit;
+using ylands;
+
+public class AudioTests
+{
+    static readonly string[] Presets =
+    {
+        "CreaturesNormal", "CreaturesQuiet", "CreaturesLoud", "FootstepsPlayer", "FootstepsCreaturesNormal",
+        "FootstepsCreaturesQuiet", "FootstepsCreaturesLoud", "Impact", "SFX", "PlayerSFX", "PlayerVO",
+        "ObjectNormal", "ObjectQuiet", "ObjectLoud", "Ambient",
+    };
+
+    // The master mixer object as its prefab holds it: the mixer and one preset sound source per kind of sound.
+    static CMasterMixer MasterMixer()
+    {
+        var go = new GameObject("MasterMixer");
+        go.SetActive(false);
+        foreach (string preset in Presets)
+            new GameObject("SoundSourcePreset" + preset).AddComponent<AudioSource>().transform.SetParent(go.transform);
+        go.transform.Find("SoundSourcePresetImpact").GetComponent<AudioSource>().volume = 0.8f;
+        var mixer = go.AddComponent<CMasterMixer>();
+        mixer.m_MasterMixer = new AudioMixer();
+        go.SetActive(true);
+        return mixer;
+    }
+
+    [Fact]
+    public void MasterVolumeSettingDrivesTheMixer()
+    {
+        var mixer = MasterMixer();
+        try
+        {
+            float db;
+            CvarAudioMasterVolume.Value = 0.1f;
+            mixer.m_MasterMixer.GetFloat("MasterVol", out db);
+            Assert.InRange(db, -45f, -44f);
+
+            CvarAudioMasterVolume.Value = 0f;
+            mixer.m_MasterMixer.GetFloat("MasterVol", out db);
+            Assert.Equal(-80f, db);
+        }
+        finally
+        {
+            Object.DestroyImmediate(mixer.gameObject);
+            CvarAudioMasterVolume.Value = 1f;
+        }
+    }
+
+    [Fact]
+    public void SoundPlaysThroughItsMixerGroupAtItsPresetVolume()
+    {
+        var mixer = MasterMixer();
+        var audio = new GameObject("Audio");
+        new GameObject("DefaultEntSoundSource").AddComponent<AudioSource>().transform.SetParent(audio.transform);
+        var manager = new GameObject("Systems").AddComponent<CAudioManager>();
+        ((IOrderlyInitialized)manager).OIAwake();
+        try
+        {
+            var clip = AudioClip.Create("hit", 44100, 1, 44100, false);
+            AudioSource played = manager.PlaySound(clip, Vector3.zero, ESoundType.ImpactSound, 0.5f);
+
+            Assert.True(played.isPlaying);
+            Assert.Same(mixer.m_MasterMixer.FindMatchingGroups("Impacts")[0], played.outputAudioMixerGroup);
+            Assert.Equal(0.4f, played.volume, 3);
+            Assert.NotSame(played, manager.PlaySound(clip, Vector3.zero, ESoundType.ImpactSound));
+        }
+        finally
+        {
+            ((IOrderlyInitialized)manager).OIDestroy();
+            Object.DestroyImmediate(manager.gameObject);
+            Object.DestroyImmediate(audio);
+            Object.DestroyImmediate(mixer.gameObject);
+        }
+    }
+}
