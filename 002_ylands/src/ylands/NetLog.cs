@@ -98,6 +98,7 @@ namespace ylands.Network.Utils
 		[System.Diagnostics.Conditional("NETLOG")]
         public static void Log(string fmt, params object[] args)
         {
+            Write(Now() + string.Format(fmt, args));
         }
 
 		[System.Diagnostics.Conditional("NETLOG")]
@@ -113,6 +114,7 @@ namespace ylands.Network.Utils
             }
 
             msg += "\n";
+            Write(msg);
         }
         static string Now()
         {
