@@ -73,6 +73,38 @@ namespace ylands {
             s.Write(Index);
         }
 
+        protected override void DoDeserialize(BinaryDeserializer d) {
+            base.DoDeserialize(d);
+            var data = new HotbarSlotData();
+            data.Type = (HotbarSlotContentType) d.ReadByte();
+            switch (data.Type) {
+                case HotbarSlotContentType.EMPTY:
+                    break;
+                case HotbarSlotContentType.ITEM:
+                    data.Data = d.ReadYItemReference(new ObjectReadContext(ObjectSerializationFlags.None, g.World)).GetYItem(g.World);
+                    break;
+                case HotbarSlotContentType.CUBE_ANIMAL:
+                case HotbarSlotContentType.CUBE_ENTITY:
+                case HotbarSlotContentType.CUBE_VEHICLE:
+                    data.Data = g.DB.GetEntity(new AssetID(d.ReadInt()));
+                    data.Variant = d.ReadEntityVariantDescriptor();
+                    break;
+                case HotbarSlotContentType.RECIPE:
+                    data.Data = g.DB.GetRecipe(new AssetID(d.ReadInt()));
+                    data.Variant = d.ReadEntityVariantDescriptor();
+                    break;
+                case HotbarSlotContentType.CUBE_SPAWN_CHAIN_LINK:
+                    data.Data = g.DB.GetEntity(new AssetID(d.ReadInt())).ParentLink;
+                    data.Variant = d.ReadEntityVariantDescriptor();
+                    break;
+                default:
+                    CDebug.UnhandledCase(data.Type);
+                    break;
+            }
+            Content = data;
+            Index = d.ReadInt();
+        }
+
         public HotbarSlotData Content { get; private set; }
         public int Index { get; private set; }
         public Player Player { get; private set; }
