@@ -1,0 +1,43 @@
+using TerrainEngine;
+using ylands;
+using Xunit;
+
+public class SaveFileTests
+{
+    [Fact]
+    public void SavedGameLoadsBackItsWorldSettingsAndScenario()
+    {
+        // On the current grid, as CMapGenerator.CreateSettings makes a new world.
+        var settings = new YlandSettings { mName = "Gull Rock", mSeed = "42",
+            mVoxelsInChunk = new VectorI3(16, 16, 16), mChunksInBlock = new VectorI3(8, 8, 8) };
+        var world = new WorldData(settings);
+        world.GameTimeSeconds = 5400f;
+        world.GameTimeScale = 12f;
+        // A terrain edit: one changed voxel in chunk 3 of a block.
+        var edit = new WorldChunkTerrainData();
+        edit.GetOrAllocateDelta(1).Set(77, new ByteData { Type = 5, Volume = 200 });
+        world.GetBlockData(new VectorI3(1, 0, 2), true)._voxelData.Set(3, edit);
+        var scenario = new ScenarioSaveData();
+        scenario.SerializeScenarioSettings(new ScenarioSettings { Name = "Bay" });
+
+        var save = new YlandSaveData();
+        save.StoreScenario(scenario);
+        save.SerializeWorldAndSettings(world, new ObjectWriteContext(ObjectSerializationFlags.SaveLoad), false);
+
+        var loaded = new YlandSaveData();
+        loaded.FromBytes(save.ToBytes());
+        var loadedWorld = loaded.LoadWorld(ObjectSerializationFlags.SaveLoad, false);
+
+        Assert.Equal("Gull Rock", loaded.LoadSettings().mName);
+        Assert.Equal("42", loaded.LoadSettings().mSeed);
+        Assert.Equal(5400f, loadedWorld.GameTimeSeconds);
+        Assert.Equal(12f, loadedWorld.GameTimeScale);
+        WorldChunkTerrainData chunk;
+        ByteData voxel;
+        Assert.True(loadedWorld.GetBlockData(new VectorI3(1, 0, 2), false)._voxelData.TryGetValue(3, out chunk));
+        Assert.True(chunk.Delta.TryGetValue(77, out voxel));
+        Assert.Equal(5, voxel.Type);
+        Assert.Equal(200, voxel.Volume);
+        Assert.Equal("Bay", loaded.LoadScenario().LoadScenarioSettings().Name);
+    }
+}
