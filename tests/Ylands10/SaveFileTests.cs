@@ -1,11 +1,14 @@
+using System;
+using System.Linq;
 using TerrainEngine;
+using UnityEngine;
 using ylands;
 using Xunit;
 
 public class SaveFileTests
 {
     [Fact]
-    public void SavedGameLoadsBackItsWorldSettingsAndScenario()
+    public void SavedGameLoadsBackItsWorldSettingsWaterMapAndScenario()
     {
         // On the current grid, as CMapGenerator.CreateSettings makes a new world.
         var settings = new YlandSettings { mName = "Gull Rock", mSeed = "42",
@@ -23,6 +26,7 @@ public class SaveFileTests
         var save = new YlandSaveData();
         save.StoreScenario(scenario);
         save.SerializeWorldAndSettings(world, new ObjectWriteContext(ObjectSerializationFlags.SaveLoad), false);
+        save.SetWaterDepthMapData(new ArraySegment<byte>(new byte[] { 9, 8, 7 }), new Vector2(-64, 32), new Vector2(128, 256));
 
         var loaded = new YlandSaveData();
         loaded.FromBytes(save.ToBytes());
@@ -38,6 +42,9 @@ public class SaveFileTests
         Assert.True(chunk.Delta.TryGetValue(77, out voxel));
         Assert.Equal(5, voxel.Type);
         Assert.Equal(200, voxel.Volume);
+        Assert.Equal(new byte[] { 9, 8, 7 }, loaded.WaterDepthMapBytes.ToArray());
+        Assert.Equal(new Vector2(-64, 32), loaded.mWaterDepthMapWorldPos);
+        Assert.Equal(new Vector2(128, 256), loaded.mWaterDepthMapWorldSize);
         Assert.Equal("Bay", loaded.LoadScenario().LoadScenarioSettings().Name);
     }
 }
