@@ -1,5 +1,8 @@
 using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using ylands;
+using ylands.gui;
 using Xunit;
 
 public class GuiTests
@@ -16,5 +19,34 @@ public class GuiTests
         TutorialHintEntryProcessor.ResetHintReadState();
 
         Assert.Single(TutorialHintEntryProcessor.GetHintEntry("OpenCraftingPanel", AssetID.INVALID, null));
+    }
+
+    [Fact]
+    public void ClickOnTheBlockerClosesThePanelAboveIt()
+    {
+        new GameObject("PanelManager").AddComponent<YGUIPanelManager>();
+        var tooltipGo = new GameObject("Tooltip");
+        tooltipGo.SetActive(false);
+        tooltipGo.AddComponent<YGUITooltip>().m_Panel = new GameObject("TooltipPanel");
+        tooltipGo.SetActive(true);
+        var blocker = new GameObject("ClickBlocker").AddComponent<YGUIClickBlocker>();
+        var canvas = new GameObject("Canvas");
+        var panelGo = new GameObject("Panel");
+        panelGo.transform.SetParent(canvas.transform, false);
+        panelGo.SetActive(false);
+        var panel = panelGo.AddComponent<CGUIPanel>();
+        panel.m_BlockClicksBelow = true;
+        panel.m_ClickOutsideClosesThis = true;
+
+        ylands.gui.g.PanelManager.ShowPanel(panel);
+        Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+        Assert.True(blocker.gameObject.activeSelf);
+        Assert.Equal(panelGo.transform.GetSiblingIndex() - 1, blocker.transform.GetSiblingIndex());
+
+        blocker.OnPointerClick(null);
+
+        Assert.Null(ylands.gui.g.PanelManager.Current);
+        Assert.False(panel.IsOpen);
+        Assert.False(blocker.gameObject.activeSelf);
     }
 }

@@ -85,6 +85,13 @@ namespace UnityEngine
             return all.Length > 0 ? all[0] : null;
         }
         public static T[] FindObjectsOfType<T>() where T : Object { return Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o); }
-        public static Object[] FindObjectsOfType(Type type) { return EngineLoop.FindObjects(type, false).ToArray(); }
+        // The array has the element type asked for, as the engine's does, so callers may cast it.
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            var found = EngineLoop.FindObjects(type, false);
+            var typed = (Object[])Array.CreateInstance(type, found.Count);
+            found.CopyTo(typed);
+            return typed;
+        }
     }
 }
