@@ -62,6 +62,10 @@ public class ConsoleCommandTests
             Assert.StartsWith("Available commands:", chat.GetChatEntries().Last().text);
             Assert.Contains("killme", console.ConsoleHistoryText);
             Assert.Equal("  /cmdlist ", PlayerPrefs.GetString("CHAT_HISTORY_0", string.Empty));
+
+            chat.ProcessConsoleInput("/NoSuch 1 2");
+            Assert.Equal("Unrecognized command 'nosuch'. /cmdlist prints available commands", chat.GetChatEntries().Last().text);
+            Assert.Equal(CChat.ChatEntry.Type.SystemWarning, chat.GetChatEntries().Last().type);
         }
         finally
         {
