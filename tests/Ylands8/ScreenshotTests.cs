@@ -9,7 +9,7 @@ public class ScreenshotTests
     public void F12TakesAScreenshotAndNamesItInChat()
     {
         GameObject[] shown;
-        var chat = SlashCommandTests.OpenChat(out shown);
+        var chat = ChatCommandTests.OpenChat(out shown);
         var shooter = new GameObject("ScreenShot").AddComponent<CScreenShot>();
         try
         {
@@ -26,7 +26,7 @@ public class ScreenshotTests
         finally
         {
             Object.DestroyImmediate(shooter.gameObject);
-            SlashCommandTests.CloseChat(shown);
+            ChatCommandTests.CloseChat(shown);
         }
     }
 }

@@ -6,7 +6,7 @@ using Xunit;
 using ylands;
 using ylands.gui;
 
-public class SlashCommandTests
+public class ChatCommandTests
 {
     // The processor table is built once per process from the AllowDevCommands setting; each test rebuilds it.
     static void LoadCommands(bool allowDevCommands)
