@@ -6,13 +6,19 @@ using ylands;
 
 public class DefinitionsTests
 {
+    // The Resources folder that ships with the game's code.
+    internal static string ShippedResources()
+    {
+        string root = AppDomain.CurrentDomain.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(root, "002_ylands", "Resources")))
+            root = Path.GetDirectoryName(root);
+        return Path.Combine(root, "002_ylands", "Resources");
+    }
+
     [Fact]
     public void ShippedDefinitionsLoadWithTheirReferencesResolved()
     {
-        string resources = AppDomain.CurrentDomain.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(resources, "002_ylands", "Resources")))
-            resources = Path.GetDirectoryName(resources);
-        resources = Path.Combine(resources, "002_ylands", "Resources");
+        string resources = ShippedResources();
         Resources.Folders.Add(resources);
         try
         {
