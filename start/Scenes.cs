@@ -39,13 +39,17 @@ namespace Start
             preloader.MessageBox = MessageBox(canvas);
         }
 
-        // The main menu: the object named SceneManager with CStarterScene, and the pixel-perfect canvas it finds.
+        // The main menu: the object named SceneManager with CStarterScene, its backdrop islands and sounds, and the pixel-perfect canvas it finds.
         public static void BuildStarter()
         {
             var canvas = new GameObject("Canvas (pixel perfect)", typeof(Canvas), typeof(CanvasScaler)).transform;
             var starter = new GameObject("SceneManager").AddComponent<CStarterScene>();
             starter._genericMessageBox = MessageBox(canvas);
             starter.m_Camera = new GameObject("Main Camera").AddComponent<Camera>();
+            starter.m_Ylands = new[] { new GameObject("Yland 1"), new GameObject("Yland 2"), new GameObject("Yland 3"), new GameObject("Yland 4"), new GameObject("Yland 5") };
+            starter.m_Audio = new GameObject("Audio");
+            starter.m_DolphinsAudio = Ui<AudioSource>(starter.m_Audio.transform, "Dolphins");
+            starter.m_BirdsAudio = Ui<AudioSource>(starter.m_Audio.transform, "Birds");
         }
 
         // The play scene: StartUp and the scene objects that it and the world engine find by name or type.
