@@ -1,7 +1,9 @@
 using System.IO;
+using System.Reflection;
 using Base.GarleVex;
 using UnityEngine;
 using Xunit;
+using ylands;
 using ylands.mp;
 
 namespace Game.Tests.Starts
@@ -21,10 +23,22 @@ namespace Game.Tests.Starts
                 "-persistentdatapath:" + folder, "-datapath:" + folder, "-resources:" + DefinitionsTests.ShippedResources() });
             AccountClient.Instance.LoadFromFile(null, null); // signed in by the launcher, as DrmWatcher reads it
             EngineLoop.Start("Starter", typeof(Commandline).Assembly);
-            EngineLoop.Step(0.1f);
+            try
+            {
+                EngineLoop.Step(0.1f);
 
-            Assert.NotNull(GameObject.Find("ServerMonitorBridge"));
-            Assert.Equal(25310, ServerMonitorBridge.SERVER_MONITOR_PORT);
+                Assert.NotNull(GameObject.Find("ServerMonitorBridge"));
+                Assert.Equal(25310, ServerMonitorBridge.SERVER_MONITOR_PORT);
+            }
+            finally
+            {
+                // The menu's objects (its "Audio" among them), the command line and the dedicated-server mode that the
+                // game settles once per process must not reach the next tests.
+                foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
+                    if (go != null && go.transform.parent == null) Object.DestroyImmediate(go);
+                Commandline.Set(new string[0]);
+                typeof(g).GetField("_isDedicatedServer", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            }
         }
     }
 }
