@@ -15,6 +15,30 @@ public class DefinitionsTests
         return Path.Combine(root, "002_ylands", "Resources");
     }
 
+    // Loads the shipped definitions and one entity prototype (with one world prefab and the given facets) from a
+    // Resources folder of the test's own; returns that folder for RemoveDefinitions.
+    internal static string LoadWithEntity(int id, string name, string facets = "")
+    {
+        string extra = Path.Combine(Path.GetTempPath(), "Ylands9Defs" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(extra, "Definitions", "InteractiveContexts"));
+        File.WriteAllText(Path.Combine(extra, "Definitions", "InteractiveContexts", "_" + name + ".xml"),
+            "<object type=\"ylands.EntityPrototype\"><ID>" + id + "</ID><Name>" + name + "</Name>" +
+            "<WorldPrefabs><entries size=\"1\"><entry>Ylands9/" + name + "</entry></entries></WorldPrefabs>" +
+            "<Facets><entries size=\"" + (facets.Length == 0 ? 0 : 1) + "\">" + facets + "</entries></Facets></object>");
+        Resources.RegisterPrefab("Ylands9/" + name, () => new GameObject(name));
+        Resources.Folders.Add(ShippedResources());
+        Resources.Folders.Add(extra);
+        DataSource.Reload();
+        return extra;
+    }
+
+    internal static void RemoveDefinitions(string extra)
+    {
+        Resources.Folders.Remove(ShippedResources());
+        Resources.Folders.Remove(extra);
+        Directory.Delete(extra, true);
+    }
+
     [Fact]
     public void ShippedDefinitionsLoadWithTheirReferencesResolved()
     {

@@ -1,4 +1,3 @@
-using System.IO;
 using UnityEngine;
 using Xunit;
 using ylands;
@@ -9,19 +8,9 @@ public class EntityFormatTests
     [Fact]
     public void EntityComesBackFromItsBinaryRecordAsTheSameObject()
     {
-        string shipped = DefinitionsTests.ShippedResources();
-        string extra = Path.Combine(Path.GetTempPath(), "Ylands9Entity" + System.Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(Path.Combine(extra, "Definitions", "InteractiveContexts"));
-        File.WriteAllText(Path.Combine(extra, "Definitions", "InteractiveContexts", "_Crate.xml"),
-            "<object type=\"ylands.EntityPrototype\"><ID>100</ID><Name>CRATE</Name>" +
-            "<WorldPrefabs><entries size=\"1\"><entry>Ylands9/Crate</entry></entries></WorldPrefabs>" +
-            "<Facets><entries size=\"0\"></entries></Facets></object>");
-        Resources.RegisterPrefab("Ylands9/Crate", () => new GameObject("Crate"));
-        Resources.Folders.Add(shipped);
-        Resources.Folders.Add(extra);
+        string definitions = DefinitionsTests.LoadWithEntity(100, "CRATE");
         try
         {
-            DataSource.Reload();
             var crate = g.DB.GetEntity(new AssetID(100));
             var entity = Entity.Create(crate, new Vector3(1, 2, 3), Quaternion.identity, crate.WorldPrefabs[0], name: "box");
 
@@ -36,9 +25,7 @@ public class EntityFormatTests
         }
         finally
         {
-            Resources.Folders.Remove(shipped);
-            Resources.Folders.Remove(extra);
-            Directory.Delete(extra, true);
+            DefinitionsTests.RemoveDefinitions(definitions);
         }
     }
 }
