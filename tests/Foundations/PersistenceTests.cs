@@ -4,10 +4,6 @@ using TerrainEngine;
 using Xunit;
 using ylands.persistence;
 
-// The game's caches (codecs, serialized fields, type names) are plain static dictionaries that it fills
-// from one thread; test classes run one after another so two never fill them at once.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 public class PersistenceTests
 {
     [Fact]
