@@ -5,10 +5,12 @@ using ylands;
 public class EnergyTests
 {
     [Fact]
-    public void WiringTwoInvertersJoinsTheirNetworksAndSettlesTheFlow()
+    public void WiringTwoInvertersJoinsTheirNetworksAndSettlesTheFlowAndCuttingTheWireSplitsThem()
     {
         string definitions = DefinitionsTests.LoadWithEntity(101, "INVERTER",
             "<entry><object type=\"ylands.Enn_Not+Designation\"><GeneratedPower>10</GeneratedPower></object></entry>");
+        var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
+        WorldUpdateDispatcher.CurrentDispatcher = EmptyWorldUpdateDispatcher.Instance;
         try
         {
             var inverter = g.DB.GetEntity(new AssetID(101));
@@ -26,9 +28,15 @@ public class EnergyTests
             Assert.Equal(0f, target.GetPortFromInOutIndex(true, 0).Power);
             Assert.Equal(10f, target.EnergyUsed);
             Assert.Same(source.Network, target.Network);
+
+            EnergyNetwork.SeverPortConnection(target.GetPortFromInOutIndex(false, 0));
+            world._energySimulation.Simulate();
+            Assert.NotSame(source.Network, target.Network);
+            Assert.Equal(10f, target.GetPortFromInOutIndex(true, 0).Power);
         }
         finally
         {
+            WorldUpdateDispatcher.CurrentDispatcher = dispatcher;
             DefinitionsTests.RemoveDefinitions(definitions);
         }
     }
