@@ -1,6 +1,7 @@
 using UnityEngine;
 using Xunit;
 using ylands;
+using ylands.scripts;
 
 public class EnergyTests
 {
@@ -15,6 +16,7 @@ public class EnergyTests
         {
             var inverter = g.DB.GetEntity(new AssetID(101));
             var world = new WorldData(new YlandSettings());
+            g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
             var first = Entity.Create(inverter, Vector3.zero, Quaternion.identity, inverter.WorldPrefabs[0]);
             var second = Entity.Create(inverter, Vector3.one, Quaternion.identity, inverter.WorldPrefabs[0]);
             first.AddToWorld(world, null);
@@ -37,6 +39,7 @@ public class EnergyTests
         finally
         {
             WorldUpdateDispatcher.CurrentDispatcher = dispatcher;
+            g.GameState = null;
             DefinitionsTests.RemoveDefinitions(definitions);
         }
     }
