@@ -1,12 +1,16 @@
-// Stand-in for the middleware's BoltLauncher: starts it as server, client or single player, and
-// stops it.
+// Stand-in for the middleware's BoltLauncher: starts it as server (loading the server's scene once
+// started), client or single player, and stops it.
 using UdpKit;
 
 public static class BoltLauncher
 {
     public static void SetUdpPlatform(UdpPlatform platform) { BoltCore.Platform = platform; }
 
-    public static void StartServer(UdpEndPoint endpoint, BoltConfig config, string scene) { BoltCore.Start(BoltNetworkModes.Server, false, endpoint, config); }
+    public static void StartServer(UdpEndPoint endpoint, BoltConfig config, string scene)
+    {
+        BoltCore.Start(BoltNetworkModes.Server, false, endpoint, config);
+        if (BoltCore.isRunning) UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+    }
 
     public static void StartClient(UdpEndPoint endpoint, BoltConfig config) { BoltCore.Start(BoltNetworkModes.Client, false, endpoint, config); }
 
