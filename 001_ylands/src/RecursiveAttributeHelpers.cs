@@ -42,14 +42,15 @@ public static class RecursiveAttributeHelpers
 	}
 
 	/// <summary>
-	/// The attributes that aim at the given part, aimed at the part's value itself.
+	/// The attributes that aim at the given part, aimed at the part's value itself; one of a kind
+	/// (a field may name the same part twice, e.g. through Key and Both).
 	/// </summary>
 	public static T[] ForSubtarget<T>(this T[] tags, RAT subtarget) where T : RecursiveAttributeBase
 	{
 		List<T> result = null;
 		for (int i = 0; i < tags.Length; i++)
 		{
-			if ((tags[i].Target & subtarget) != 0)
+			if ((tags[i].Target & subtarget) != 0 && (result == null || !result.Exists(t => t.GetType() == tags[i].GetType())))
 			{
 				if (result == null)
 					result = new List<T>();

@@ -51,6 +51,8 @@ public class DefinitionsTests
             var bundle = DataSource.Instance.GetArtKitBundle(new AssetID(1));
             Assert.Equal("DEFAULT", bundle.Default.Name);
             Assert.Same(bundle, DataSource.Instance.ArtPresets.AttackArt);
+            // A field that names its dictionary's keys as references twice (Key and Both) still loads.
+            Assert.Same(DataSource.Instance.GetBiotope(new AssetID(1)), DataSource.Instance.GetBiomeArea(new AssetID(1)).SeaBiotope);
         }
         finally
         {
