@@ -39,7 +39,7 @@ namespace Start
             preloader.MessageBox = MessageBox(canvas);
         }
 
-        // The main menu: the object named SceneManager with CStarterScene, its backdrop islands and sounds, and the pixel-perfect canvas it finds.
+        // The main menu: the object named SceneManager with CStarterScene, its backdrop islands and sounds, the pixel-perfect canvas and the event system it finds.
         public static void BuildStarter()
         {
             var canvas = new GameObject("Canvas (pixel perfect)", typeof(Canvas), typeof(CanvasScaler)).transform;
@@ -50,12 +50,14 @@ namespace Start
             starter.m_Audio = new GameObject("Audio");
             starter.m_DolphinsAudio = Ui<AudioSource>(starter.m_Audio.transform, "Dolphins");
             starter.m_BirdsAudio = Ui<AudioSource>(starter.m_Audio.transform, "Birds");
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
         }
 
         // The play scene: StartUp and the scene objects that it and the world engine find by name or type.
         public static void BuildYlands()
         {
             new GameObject("YGUICanvas");
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             new GameObject("SilverLiningPrefab");
             new GameObject("InfiniteUnterwaterGeom");
             new GameObject("InfiniteOcean");
