@@ -20,16 +20,27 @@ public class DefinitionsTests
     internal static string LoadWithEntity(int id, string name, string facets = "")
     {
         string extra = Path.Combine(Path.GetTempPath(), "Ylands9Defs" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(Path.Combine(extra, "Definitions", "InteractiveContexts"));
-        File.WriteAllText(Path.Combine(extra, "Definitions", "InteractiveContexts", "_" + name + ".xml"),
-            "<object type=\"ylands.EntityPrototype\"><ID>" + id + "</ID><Name>" + name + "</Name>" +
-            "<WorldPrefabs><entries size=\"1\"><entry>Ylands9/" + name + "</entry></entries></WorldPrefabs>" +
-            "<Facets><entries size=\"" + (facets.Length == 0 ? 0 : 1) + "\">" + facets + "</entries></Facets></object>");
-        Resources.RegisterPrefab("Ylands9/" + name, () => new GameObject(name));
+        AddEntity(extra, id, name, facets);
         Resources.Folders.Add(ShippedResources());
         Resources.Folders.Add(extra);
         DataSource.Reload();
         return extra;
+    }
+
+    // Writes one more entity prototype into the test's Resources folder (DataSource.Reload reads it).
+    internal static void AddEntity(string extra, int id, string name, string facets = "")
+    {
+        AddDefinition(extra, "InteractiveContexts", name,
+            "<object type=\"ylands.EntityPrototype\"><ID>" + id + "</ID><Name>" + name + "</Name><Class><entries size=\"0\"></entries></Class>" +
+            "<WorldPrefabs><entries size=\"1\"><entry>Ylands9/" + name + "</entry></entries></WorldPrefabs>" +
+            "<Facets><entries size=\"" + (facets.Length == 0 ? 0 : 1) + "\">" + facets + "</entries></Facets></object>");
+        Resources.RegisterPrefab("Ylands9/" + name, () => new GameObject(name));
+    }
+
+    internal static void AddDefinition(string extra, string kind, string name, string xml)
+    {
+        Directory.CreateDirectory(Path.Combine(extra, "Definitions", kind));
+        File.WriteAllText(Path.Combine(extra, "Definitions", kind, "_" + name + ".xml"), xml);
     }
 
     internal static void RemoveDefinitions(string extra)
