@@ -27,14 +27,15 @@ public class DefinitionsTests
         return extra;
     }
 
-    // Writes one more entity prototype into the test's Resources folder (DataSource.Reload reads it).
+    // Writes one more entity prototype into the test's Resources folder (DataSource.Reload reads it). Resources keeps
+    // what it loaded by path, so each test names its entities apart from the other tests'.
     internal static void AddEntity(string extra, int id, string name, string facets = "")
     {
         AddDefinition(extra, "InteractiveContexts", name,
             "<object type=\"ylands.EntityPrototype\"><ID>" + id + "</ID><Name>" + name + "</Name><Class><entries size=\"0\"></entries></Class>" +
             "<WorldPrefabs><entries size=\"1\"><entry>Ylands9/" + name + "</entry></entries></WorldPrefabs>" +
             "<Facets><entries size=\"" + (facets.Length == 0 ? 0 : 1) + "\">" + facets + "</entries></Facets></object>");
-        Resources.RegisterPrefab("Ylands9/" + name, () => new GameObject(name));
+        Resources.RegisterPrefab("Ylands9/" + name, () => { var go = new GameObject(name); go.AddComponent<BoxCollider>(); return go; });
     }
 
     internal static void AddDefinition(string extra, string kind, string name, string xml)

@@ -8,6 +8,53 @@ using ylands;
 [Collection("Engine")]
 public class HeatTests
 {
+    // A hosted game's world with one yland of the given biome area (its heat read by the heat simulation), joined
+    // as StartUp.Start joins it: networking started as server, the server given the state and dispatching the world updates, the update loop
+    // stepping the world each frame (EngineLoop.Step), an engine with its modification interface and visibility
+    // (no blocks loaded), the simulation started.
+    internal static UpdateLoop StartWorld(int biomeArea = 2)
+    {
+        typeof(Constants).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        if (typeof(GameConfig).GetField("_variables", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
+            typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        var world = new WorldData(new YlandSettings { mYlandCenters = new[] { new YlandCenter(Vector2.zero) { Biome = new AssetID(biomeArea) } } });
+        var state = new GameState(new ScenarioSettings(), new ylands.scripts.EditScenarioScripts(), world);
+        CGameModeManager.SetMode(new HostGamePlayMode(null, null));
+        typeof(ylands.mp.CommonLogic).GetMethod("SetUdpPlatform", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        ylands.mp.CommonLogic.StartSinglePlayer();
+        g.GameState = state;
+        WorldUpdateDispatcher.CurrentDispatcher = new ServerWorldUpdateDispatcher { Connections = ylands.mp.Server.Instance.Connections };
+        ylands.mp.Server.Instance.SetGameState(state);
+        var loop = new GameObject("UpdateLoop").AddComponent<UpdateLoop>();
+        world._SetReplicationCounters(1);
+        world.Engine = WorldEngine.Create(new GameObject("WorldEngine"), world.TerrainInfo, new VoxelPalette());
+        YlandsWorldEngineExt.SetWorldVisibility(world.Engine, new WorldVisibility(world.Engine, world, true));
+        var modifications = world.Engine.RootGameObject.AddComponent<ITerrainModificationInterface>();
+        modifications.Initialize(world.Engine, null);
+        YlandsWorldEngineExt.SetModificationInterface(world.Engine, modifications);
+        world.StartSimulation();
+        return loop;
+    }
+
+    internal static void StopWorld(UpdateLoop loop)
+    {
+        Object.DestroyImmediate(loop.gameObject);
+        ylands.mp.CommonLogic.Shutdown();
+        WorldUpdateDispatcher.CurrentDispatcher = null;
+        Object.DestroyImmediate(g.World.Engine.RootGameObject);
+        CGameModeManager.SetMode(null);
+        g.GameState = null;
+    }
+
+    // The plainest climate: a global heat definition and a biome area (id 2) whose heat refers to it.
+    internal static void AddClimate(string definitions)
+    {
+        DefinitionsTests.AddDefinition(definitions, "GlobalHeatDefinitions", "CLIMATE", "<object type=\"ylands.GlobalHeatDefinition\"><ID>1</ID></object>");
+        DefinitionsTests.AddDefinition(definitions, "BiomeAreas", "TEMPERATE",
+            "<object type=\"ylands.BiomeArea\"><ID>2</ID><Name>TEMPERATE</Name><SeaBiotope>1</SeaBiotope><DefaultVoxelColors><pairs size=\"0\"></pairs></DefaultVoxelColors>" +
+            "<Heat><object type=\"ylands.BiomeHeat\"><GlobalDefinition>1</GlobalDefinition></object></Heat></object>");
+    }
+
     [Fact]
     public void MeatBesideAFireTurnsIntoItsProductOnceItHasStayedHotLongEnough()
     {
@@ -17,20 +64,11 @@ public class HeatTests
         DefinitionsTests.AddEntity(definitions, 202, "STEAK", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
         DefinitionsTests.AddDefinition(definitions, "HeatTransitions", "ROAST",
             "<object type=\"ylands.HeatInteraction\"><ID>1</ID><Source>201</Source><Product>202</Product><Time>2</Time><Temperature>100</Temperature></object>");
-        DefinitionsTests.AddDefinition(definitions, "GlobalHeatDefinitions", "CLIMATE", "<object type=\"ylands.GlobalHeatDefinition\"><ID>1</ID></object>");
-        DefinitionsTests.AddDefinition(definitions, "BiomeAreas", "TEMPERATE",
-            "<object type=\"ylands.BiomeArea\"><ID>2</ID><Name>TEMPERATE</Name><SeaBiotope>1</SeaBiotope><DefaultVoxelColors><pairs size=\"0\"></pairs></DefaultVoxelColors>" +
-            "<Heat><object type=\"ylands.BiomeHeat\"><GlobalDefinition>1</GlobalDefinition></object></Heat></object>");
+        AddClimate(definitions);
         DataSource.Reload();
-        typeof(Constants).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        var world = new WorldData(new YlandSettings { mYlandCenters = new[] { new YlandCenter(Vector2.zero) { Biome = new AssetID(2) } } });
-        world.Engine = WorldEngine.Create(new GameObject("Terrain"), TerrainInformation.Instance, new VoxelPalette());
-        g.GameState = new GameState(new ScenarioSettings(), new ylands.scripts.EditScenarioScripts(), world);
-        CGameModeManager.SetMode(new HostGamePlayMode(null, null));
-        var loop = new GameObject("UpdateLoop").AddComponent<UpdateLoop>();
+        var loop = StartWorld();
         try
         {
-            world.StartSimulation();
             var campfire = g.DB.GetEntity(new AssetID(200));
             var fire = Entity.Create(campfire, new Vector3(1, 1, 1), Quaternion.identity, campfire.WorldPrefabs[0]);
             g.SpawnStaticEntity(new SpawnJob(fire), true);
@@ -55,9 +93,7 @@ public class HeatTests
         }
         finally
         {
-            Object.DestroyImmediate(loop.gameObject);
-            CGameModeManager.SetMode(null);
-            g.GameState = null;
+            StopWorld(loop);
             DefinitionsTests.RemoveDefinitions(definitions);
         }
     }
