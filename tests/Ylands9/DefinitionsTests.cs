@@ -19,11 +19,19 @@ public class DefinitionsTests
     // Resources folder of the test's own; returns that folder for RemoveDefinitions.
     internal static string LoadWithEntity(int id, string name, string facets = "")
     {
-        string extra = Path.Combine(Path.GetTempPath(), "Ylands9Defs" + Guid.NewGuid().ToString("N"));
+        string extra = NewDefinitions();
         AddEntity(extra, id, name, facets);
+        DataSource.Reload();
+        return extra;
+    }
+
+    // A Resources folder of the test's own, read after the shipped one (DataSource.Reload loads both).
+    internal static string NewDefinitions()
+    {
+        string extra = Path.Combine(Path.GetTempPath(), "Ylands9Defs" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(extra);
         Resources.Folders.Add(ShippedResources());
         Resources.Folders.Add(extra);
-        DataSource.Reload();
         return extra;
     }
 

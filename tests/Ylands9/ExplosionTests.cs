@@ -17,7 +17,8 @@ public class ExplosionTests
     [Fact]
     public void AMineKilledByDamageBlowsUpHurtsWhatIsNearAndSetsOffTheMineBesideIt()
     {
-        string definitions = DefinitionsTests.LoadWithEntity(210, "MINE",
+        string definitions = DefinitionsTests.NewDefinitions();
+        DefinitionsTests.AddEntity(definitions, 210, "MINE",
             "<entry><object type=\"ylands.LandMineFacet\"><Radius>4</Radius><Damage>100</Damage></object></entry>");
         DefinitionsTests.AddEntity(definitions, 211, "BARREL");
         HeatTests.AddClimate(definitions);

@@ -20,8 +20,11 @@ public class HeatTests
         var world = new WorldData(new YlandSettings { mYlandCenters = new[] { new YlandCenter(Vector2.zero) { Biome = new AssetID(biomeArea) } } });
         var state = new GameState(new ScenarioSettings(), new ylands.scripts.EditScenarioScripts(), world);
         CGameModeManager.SetMode(new HostGamePlayMode(null, null));
-        typeof(ylands.mp.CommonLogic).GetMethod("SetUdpPlatform", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        ylands.mp.CommonLogic.StartSinglePlayer();
+        ylands.mp.CommonLogic.Shutdown(() =>
+        {
+            typeof(ylands.mp.CommonLogic).GetMethod("SetUdpPlatform", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            ylands.mp.CommonLogic.StartSinglePlayer();
+        });
         g.GameState = state;
         WorldUpdateDispatcher.CurrentDispatcher = new ServerWorldUpdateDispatcher { Connections = ylands.mp.Server.Instance.Connections };
         ylands.mp.Server.Instance.SetGameState(state);
@@ -58,7 +61,8 @@ public class HeatTests
     [Fact]
     public void MeatBesideAFireTurnsIntoItsProductOnceItHasStayedHotLongEnough()
     {
-        string definitions = DefinitionsTests.LoadWithEntity(200, "CAMPFIRE",
+        string definitions = DefinitionsTests.NewDefinitions();
+        DefinitionsTests.AddEntity(definitions, 200, "CAMPFIRE",
             "<entry><object type=\"ylands.HeatSourceFacet\"><Temperature>300</Temperature><EffectRadius>3</EffectRadius></object></entry>");
         DefinitionsTests.AddEntity(definitions, 201, "MEAT", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
         DefinitionsTests.AddEntity(definitions, 202, "STEAK", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");

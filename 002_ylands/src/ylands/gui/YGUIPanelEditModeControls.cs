@@ -136,7 +136,8 @@ namespace ylands.gui
 
         public void OnFreezeButtonPressed()
 		{
-
+			FreezeTimeHelper.FreezeTime (!g.GameState.World.Time.PauseGameTime);
+			RefreshButtons ();
 		}
 
 		public void OnModeChangeButtonPressed()
