@@ -5,15 +5,6 @@ using ylands;
 [Collection("Engine")]
 public class ExplosionTests
 {
-    static Entity Place(int id, Vector3 position)
-    {
-        var prototype = g.DB.GetEntity(new AssetID(id));
-        var entity = Entity.Create(prototype, position, Quaternion.identity, prototype.WorldPrefabs[0]);
-        g.SpawnStaticEntity(new SpawnJob(entity), true);
-        entity.UAssignGO();
-        return entity;
-    }
-
     [Fact]
     public void AMineKilledByDamageBlowsUpHurtsWhatIsNearAndSetsOffTheMineBesideIt()
     {
@@ -26,10 +17,10 @@ public class ExplosionTests
         var loop = HeatTests.StartWorld();
         try
         {
-            var first = Place(210, new Vector3(0, 1, 0));
-            var second = Place(210, new Vector3(2, 1, 0));
-            var barrel = Place(211, new Vector3(0, 1, 2));
-            var far = Place(211, new Vector3(20, 1, 0));
+            var first = EntityDamageTests.Place(210, new Vector3(0, 1, 0));
+            var second = EntityDamageTests.Place(210, new Vector3(2, 1, 0));
+            var barrel = EntityDamageTests.Place(211, new Vector3(0, 1, 2));
+            var far = EntityDamageTests.Place(211, new Vector3(20, 1, 0));
             barrel.MaxHP = barrel.HP = far.MaxHP = far.HP = 1000;
 
             first.UReceiveDamage(1f, null, DamageCause.HIT_BY_PROJECTILE, DamageType.Explosive);
