@@ -12,7 +12,9 @@ namespace Delaunay
         List<Vector2> m_Region;
         List<Site> m_EdgeSites;
         Rect m_RegionBounds;
-        List<Site> m_All;
+        SiteGrid m_Grid;
+
+        internal float Weight { get { return m_Weight; } }
 
         internal Site(Vector2 coord, float weight)
         {
@@ -36,18 +38,30 @@ namespace Delaunay
             return result;
         }
 
-        internal void Build(List<Site> all, Rect bounds)
+        // Clips the bounds by the sites around, ring of grid cells by ring of grid cells, until no
+        // further site can cut the cell.
+        internal void Build(SiteGrid grid, Rect bounds)
         {
-            if (all != null) m_All = all;
+            if (grid != null) m_Grid = grid;
             m_RegionBounds = bounds;
             var poly = new List<Vector2> { new Vector2(bounds.xMin, bounds.yMin), new Vector2(bounds.xMax, bounds.yMin), new Vector2(bounds.xMax, bounds.yMax), new Vector2(bounds.xMin, bounds.yMax) };
             var edgeSites = new List<Site> { null, null, null, null };
-            if (m_All != null)
-                foreach (Site other in m_All)
-                    if (other != this && other.Coord != Coord)
-                        Clip(poly, edgeSites, other);
+            if (m_Grid != null)
+                for (int ring = 0; ring <= m_Grid.MaxRing && (ring < 2 || (ring - 1) * m_Grid.CellSize < Reach(poly, m_Grid.WeightSpread)); ring++)
+                    foreach (Site other in m_Grid.Ring(Coord, ring))
+                        if (other != this && other.Coord != Coord)
+                            Clip(poly, edgeSites, other);
             m_Region = poly;
             m_EdgeSites = edgeSites;
+        }
+
+        // How far another site can be and its bisector still cut the polygon: with R the farthest
+        // vertex, a site at distance D cuts nothing once D * D - spread >= 2 * R * D.
+        float Reach(List<Vector2> poly, float spread)
+        {
+            float r = 0f;
+            foreach (Vector2 v in poly) r = Mathf.Max(r, (v - Coord).magnitude);
+            return r + Mathf.Sqrt(r * r + spread);
         }
 
         // Keeps the part of the polygon nearer (in power distance) to this site than to other;

@@ -33,9 +33,10 @@ namespace Delaunay
         {
             var order = new List<Site>(m_Sites);
             order.Sort((a, b) => a.Coord.y.CompareTo(b.Coord.y));
+            var grid = new SiteGrid(m_Sites);
             foreach (Site site in order)
             {
-                site.Build(m_Sites, m_Bounds);
+                site.Build(grid, m_Bounds);
                 if (OnVoronoiProgress != null)
                     OnVoronoiProgress(m_MaxY > m_MinY ? Mathf.Clamp01((site.Coord.y - m_MinY) / (m_MaxY - m_MinY)) : 1f);
             }

@@ -22,7 +22,7 @@ public sealed class CMapGenerator
     public bool IsDone
     {
         // A result set after an abort is not reported as done.
-        get { return Thread.VolatileRead(ref _result) != null && _abort == 0; }
+        get { return Volatile.Read(ref _result) != null && _abort == 0; }
     }
 
     public MapGenerationResult GetResult()
@@ -33,12 +33,12 @@ public sealed class CMapGenerator
             // and the cast returns null.
             _workerThread.Join();
         }
-        return (MapGenerationResult)Thread.VolatileRead(ref _result);
+        return (MapGenerationResult)Volatile.Read(ref _result);
     }
 
     public string GetProgressString()
     {
-        return (string)Thread.VolatileRead(ref _lastProgress);
+        return (string)Volatile.Read(ref _lastProgress);
     }
 
     /// <summary>
@@ -109,7 +109,7 @@ public sealed class CMapGenerator
                     {
                         Action<string> progressReport = delegate (string newProgress)
                         {
-                            // Read through VolatileRead in GetProgressString from another thread.
+                            // Read through Volatile.Read in GetProgressString from another thread.
                             rv._lastProgress = newProgress;
                         };
                         {
@@ -238,7 +238,56 @@ public sealed class CMapGenerator
         settings.mAuthorSelrovelId = Credentials.Id;
         settings.mGuid = Guid.NewGuid();
         settings.mScenarioGuid = scenarioGuid;
+        settings.mYlandCenters = CreateYlandCenters(settings, landscape);
         return settings;
+    }
+
+    /// <summary>
+    /// Metres between the centres of two neighbouring ylands of size 1.
+    /// </summary>
+    const float YlandSpacing = 2000f;
+
+    /// <summary>
+    /// Places the ylands on a square grid from the origin, spaced by their size, drawing from
+    /// Unity's random seeded by CreateSettings. With one biome every yland has the settings' biome
+    /// area and landscape; with multiple biomes the first yland has a starting biome, the next the
+    /// mandatory ones, the rest any biome area, each with one of its valid landscapes. Each yland
+    /// has a theme that allows its biome area (else the default theme) and a height multiplier
+    /// from its biome area's range.
+    /// </summary>
+    static YlandCenter[] CreateYlandCenters(YlandSettings settings, LandscapeDefinition landscape)
+    {
+        var centers = new YlandCenter[settings.mYlandCount];
+        var biomes = g.DB.BiomeAreas.Where(x => !x.Disabled).ToList();
+        var starting = biomes.Where(x => x.StartingBiomeInExplore).ToList();
+        var mandatory = biomes.Where(x => x.MandatoryInExplore).ToList();
+        int side = Mathf.CeilToInt(Mathf.Sqrt(centers.Length));
+        float spacing = YlandSpacing * settings.mSize;
+        for (int i = 0; i < centers.Length; i++)
+        {
+            var center = new YlandCenter(new Vector2(i % side, i / side) * spacing);
+            BiomeArea biome = g.DB.GetBiomeArea(settings.mBiomeAreaID);
+            center.Landscape = landscape;
+            if (settings.mMultipleBiomes)
+            {
+                if (i == 0 && starting.Count > 0)
+                    biome = starting[UnityEngine.Random.Range(0, starting.Count)];
+                else if (i > 0 && i <= mandatory.Count)
+                    biome = mandatory[i - 1];
+                else
+                    biome = biomes[UnityEngine.Random.Range(0, biomes.Count)];
+                if (biome.ValidLandscapes != null && biome.ValidLandscapes.Length > 0)
+                    center.Landscape = biome.ValidLandscapes[UnityEngine.Random.Range(0, biome.ValidLandscapes.Length)];
+                else if (biome.DefaultLandscape != null)
+                    center.Landscape = biome.DefaultLandscape;
+            }
+            center.Biome = biome.ID;
+            var themes = g.DB.YlandThemes.Where(x => x.ValidBiomes != null && x.ValidBiomes.Contains(biome)).ToList();
+            center.Theme = themes.Count > 0 ? themes[UnityEngine.Random.Range(0, themes.Count)].ID : new AssetID(YlandTheme.DefaultYlandThemeID);
+            center.IslandiseHeightMultiplier = UnityEngine.Random.Range(biome.HeightMinMultiplier, biome.HeightMaxMultiplier);
+            centers[i] = center;
+        }
+        return centers;
     }
 
     public static YlandSettings CreateExploreSettings()
