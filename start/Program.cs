@@ -19,7 +19,8 @@ namespace Start
             return 0;
         }
 
-        // Hands the arguments to the game and points the data, persistent-data and Resources folders at the settings.
+        // Hands the arguments to the game, points the data, persistent-data and Resources folders at the settings and
+        // names the project's layers (the engine reads them from its project settings; user layers begin at 8).
         public static void Setup(string[] args)
         {
             Commandline.Set(args);
@@ -28,6 +29,10 @@ namespace Start
             Resources.Folders.Clear();
             foreach (string folder in Setting("resources", "GAME_RESOURCES", Path.Combine(Application.dataPath, "Resources")).Split(Path.PathSeparator))
                 Resources.Folders.Add(folder);
+            string[] layers = { "Interactable", "pending_destruction", "Actor", "Chunk", "Buildings", "ObjectHelper", "EnergyPort",
+                "EnergyStream", "EditorCamera", "GameLogic", "Projectile", "FallingTree", "PlacingPreview" };
+            for (int i = 0; i < layers.Length; i++)
+                LayerMask.SetLayerName(8 + i, layers[i]);
             RegisterScenes();
         }
 
