@@ -39,13 +39,17 @@ namespace Start
             preloader.MessageBox = MessageBox(canvas);
         }
 
-        // The main menu: the object named SceneManager with CStarterScene, its backdrop islands and sounds, the pixel-perfect canvas and the event system it finds.
+        // The main menu: the object named SceneManager with CStarterScene and its canvas of panels (a prefab), the loading overlay,
+        // its backdrop islands, sounds and camera, and the event system it finds.
         public static void BuildStarter()
         {
-            var canvas = new GameObject("Canvas (pixel perfect)", typeof(Canvas), typeof(CanvasScaler)).transform;
-            var starter = new GameObject("SceneManager").AddComponent<CStarterScene>();
+            var starter = Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Main Menu")).GetComponent<CStarterScene>();
+            starter.name = "SceneManager";
+            Transform canvas = starter.transform.Find("Canvas (pixel perfect)");
+            Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Loading Overlay"));
             starter._genericMessageBox = MessageBox(canvas);
-            starter.m_Camera = new GameObject("Main Camera").AddComponent<Camera>();
+            starter.m_Camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            starter.m_MainCamAnimator = starter.m_Camera.gameObject.AddComponent<Animator>();
             starter.m_Ylands = new[] { new GameObject("Yland 1"), new GameObject("Yland 2"), new GameObject("Yland 3"), new GameObject("Yland 4"), new GameObject("Yland 5") };
             starter.m_Audio = new GameObject("Audio");
             starter.m_DolphinsAudio = Ui<AudioSource>(starter.m_Audio.transform, "Dolphins");

@@ -8,10 +8,10 @@ namespace ylands
     public abstract class BindingsBase
 	{
 		/// <summary>
-		/// Indexed by (int)ActionTrigger. Every loop here assumes exactly 121 actions, so this size
+		/// Indexed by (int)ActionTrigger. Every loop here covers all ActionTrigger._COUNT actions, so this size
 		/// and those bounds must change together.
 		/// </summary>
-		public readonly Keybind[] Bindings = new Keybind[121];
+		public readonly Keybind[] Bindings = new Keybind[(int)ActionTrigger._COUNT];
 		
 		public abstract bool IsValidBindingCode(ActionTrigger t, AbstractKeyCode code);
 		
@@ -49,13 +49,13 @@ namespace ylands
 		
 		public void Save()
 		{
-			for (int i = 0; i < 121; i++)
+			for (int i = 0; i < (int)ActionTrigger._COUNT; i++)
 				SaveToPreferences((ActionTrigger)i,Bindings[i]);
 		}
 		
 		public void ResetToDefault()
 		{
-			for (int i = 0; i < 121; i++)
+			for (int i = 0; i < (int)ActionTrigger._COUNT; i++)
 			{
 				string primaryKey, secondaryKey;
 				GetBindingPreferenceKey((ActionTrigger)i,out primaryKey,out secondaryKey);
@@ -71,7 +71,7 @@ namespace ylands
 		public void ReloadFromPreferences()
 		{
 			var defaults = Defaults;
-			for(int i = 0; i < 121; i++)
+			for(int i = 0; i < (int)ActionTrigger._COUNT; i++)
 			{
 				// Each stored entry overrides its default one by one. A missing primary, secondary
 				// or modifier entry keeps the default value.
@@ -97,7 +97,7 @@ namespace ylands
 		
 		public void ClearTrackedState()
 		{
-			for (int i = 0; i < 121; i++)
+			for (int i = 0; i < (int)ActionTrigger._COUNT; i++)
 			{
 				Bindings[i].Primary.Reset();
 				Bindings[i].Secondary.Reset();
@@ -169,7 +169,7 @@ namespace ylands
 			{
 				// Actions that were never set get an empty Keybind, so no slot in the array is
 				// left unfilled.
-				for (int i = 0; i < 121; i++)
+				for (int i = 0; i < (int)ActionTrigger._COUNT; i++)
 				{
 					if (_keybinds.ContainsKey((ActionTrigger)i))
 						rv[i] = _keybinds[(ActionTrigger)i];

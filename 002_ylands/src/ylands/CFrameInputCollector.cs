@@ -11,7 +11,7 @@ namespace ylands
 		public FrameInput ThisFrame { get; private set; }
 
 		private readonly List<Queue<FrameInput>> InputQueues = new List<Queue<FrameInput>>();
-		private Keybind[] _lastBindings = new Keybind[121];
+		private Keybind[] _lastBindings = new Keybind[(int)ActionTrigger._COUNT];
 
 		public void AddInputQueue(Queue<FrameInput> queue)
 		{

@@ -24,10 +24,10 @@ namespace ylands {
 
         int _refcount = 0;
         /// <summary>
-        /// Holds 121 entries, the same size as the default gamepad array; it is indexed by
+        /// Holds one entry per action, the same size as the default gamepad array; it is indexed by
         /// (int)ActionTrigger.
         /// </summary>
-        public readonly Keybind[] _bindings = new Keybind[121];
+        public readonly Keybind[] _bindings = new Keybind[(int)ActionTrigger._COUNT];
         public readonly Dictionary<int, KeyState> _key2State = new Dictionary<int, KeyState>();
 
         public FrameInput() {
@@ -126,7 +126,7 @@ namespace ylands {
             this.bAnyKey = Input.anyKey;
             this.InputString = Input.inputString;
             // Copies only _bindings.Length entries, so the controller's Bindings array must hold
-            // at least 121.
+            // at least ActionTrigger._COUNT.
             Array.Copy(polledController.Bindings, _bindings, _bindings.Length);
             this.PrimaryAxisMagnitude = polledController.primaryAxisMagnitude;
             this.SecondaryAxisValues = polledController.secondaryAxisValues;

@@ -45,7 +45,7 @@ namespace ylands {
         /// turns the same D-pad or face buttons into building or terramorph actions.
         /// </summary>
         static Keybind[] GetDefaults() {
-            var bindings = new Keybind[121];
+            var bindings = new Keybind[(int)ActionTrigger._COUNT];
 
             new BindingBuilder()
             .Set(ActionTrigger.SECONDARY_ACTION, GetGamepadKeyCode(GamepadInput.GamePad.Button.RightShoulder), KeyCode.None)

@@ -75,7 +75,7 @@ namespace ylands
         {
             // The array size must cover every ActionTrigger index that FillArray writes; adding an
             // action past this count needs the size raised with it.
-            var keys = new Keybind[121];
+            var keys = new Keybind[(int)ActionTrigger._COUNT];
             // Several keys are bound to more than one action here (Space, Mouse1, F, LeftControl
             // and others), so each action's context has to keep its handlers from firing together.
             new BindingBuilder()
