@@ -31,6 +31,12 @@ namespace ylands.GameServerApi
 		static readonly Dictionary<Type, Call> _calls = new Dictionary<Type, Call>();
 		static readonly HttpClient _client = new HttpClient();
 
+		// The preloader's login comes before the main menu registers the calls.
+		static HttpUtils()
+		{
+			RegisterCommon();
+		}
+
 		/// <summary>
 		/// Registers the calls the game makes at start-up: the login and the trial time log.
 		/// </summary>
