@@ -1,0 +1,40 @@
+using System.IO;
+using Base.GarleVex;
+using UnityEngine;
+using Xunit;
+using ylands;
+
+// Analytics as the main menu starts it (its plugins) and the console reports to it.
+[Collection("Engine")]
+public class AnalyticsTests
+{
+    [Fact]
+    public void ConsoleCommandIsReportedToTheAnalyticsLog()
+    {
+        string dataPath = Application.dataPath, persistentDataPath = Application.persistentDataPath;
+        bool wasEnabled = Analytics.IsCollectionEnabled;
+        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(folder);
+        string token = Path.Combine(folder, "token");
+        File.WriteAllLines(token, new[] { "user_id=7", "user_name=player", "access_token=t" });
+        Start.Program.Setup(new[] { "-launcherToken", token, "-persistentdatapath:" + folder, "-datapath:" + folder, "-resources:" + DefinitionsTests.ShippedResources() });
+        AccountClient.Instance.LoadFromFile(null, null); // signed in by the launcher, as behind the gate
+        try
+        {
+            EngineLoop.Start("Starter", typeof(Commandline).Assembly);
+
+            ConsoleCommandProcessor.Process("/nosuchcommand");
+
+            Assert.Contains("commandExecuted command=nosuchcommand valid=False", File.ReadAllText(Path.Combine(folder, "analytics.log")));
+        }
+        finally
+        {
+            foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
+                if (go != null && go.transform.parent == null) Object.DestroyImmediate(go);
+            Commandline.Set(new string[0]);
+            Analytics.IsCollectionEnabled = wasEnabled;
+            Application.dataPath = dataPath;
+            Application.persistentDataPath = persistentDataPath;
+        }
+    }
+}
