@@ -1,0 +1,160 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using Base.GarleVex;
+using quarero.ServerMonitor;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using ylands;
+using ylands.ServerMonitor;
+
+// The server monitor's buttons as its scene joins them: Start, Restart and Stop run the game's start
+// (Application.dataPath + "\..\Quarero.exe") as a dedicated server, and a typed command goes to a
+// connected server as JSON.
+[Collection("Engine")]
+public class ServerMonitorTests
+{
+    static readonly string[] Variables = { "HOME", "GAME_PERSISTENT_DATA_PATH" };
+
+    static int FreeUdpPort()
+    {
+        using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+    }
+
+    static int ProcessId(Server server)
+    {
+        return (int)typeof(Server).GetField("_processId", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+    }
+
+    // The started process's command line, once it has become the game's start (the fork shows the parent's at first).
+    static string CommandLine(int processId)
+    {
+        var clock = Stopwatch.StartNew();
+        string commandLine;
+        do commandLine = File.ReadAllText("/proc/" + processId + "/cmdline").Replace('\0', ' ');
+        while (!commandLine.Contains("Quarero.exe") && clock.ElapsedMilliseconds < 5000);
+        return commandLine;
+    }
+
+    // The monitor's scene with one server on free ports, under a Documents folder of the test's own.
+    static MainPage MonitorScene(string folder, int localPort, int remotePort)
+    {
+        Directory.CreateDirectory(Path.Combine(folder, "Servers"));
+        File.WriteAllText(Path.Combine(folder, "Servers", "Island.json"), "{\"Name\":\"Island\",\"LocalPort\":\"" + localPort + "\",\"RemotePort\":\"" + remotePort + "\"}");
+        MainPage.DataFolderPath = folder + Path.DirectorySeparatorChar;
+        NetworkManager.Servers.Clear();
+        SceneManager.RegisterScene(Monitor.Program.SceneName, Monitor.Program.BuildScene);
+        SceneManager.LoadSceneNow(Monitor.Program.SceneName);
+        EngineLoop.Step(0.1f);
+        return UnityEngine.Object.FindObjectOfType<MainPage>();
+    }
+
+    static void CleanUp(string dataFolderPath)
+    {
+        foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
+            if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
+        foreach (Server server in NetworkManager.Servers) server.ClearConnection();
+        NetworkManager.Servers.Clear();
+        NetworkManager.MainPage = null;
+        MainPage.DataFolderPath = dataFolderPath;
+    }
+
+    [Fact]
+    public void StartRestartAndStopRunTheDedicatedServerProcess()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        string dataFolderPath = MainPage.DataFolderPath;
+        string[] saved = Array.ConvertAll(Variables, Environment.GetEnvironmentVariable);
+        // The servers it starts run with folders of the test's own.
+        Environment.SetEnvironmentVariable("HOME", folder);
+        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", folder);
+        int localPort = FreeUdpPort(), remotePort = FreeUdpPort();
+        int first = 0, second = 0;
+        try
+        {
+            MainPage page = MonitorScene(folder, localPort, remotePort);
+            Server server = NetworkManager.Servers[0];
+
+            page.StartButton.onClick.Invoke();
+            first = ProcessId(server);
+            string commandLine = CommandLine(first);
+            Assert.Equal(Server.ServerState.STARTING, server.State);
+            Assert.Contains("Quarero.exe", commandLine);
+            Assert.Contains("-dedicatedserver -localport:" + localPort + " -remoteport:" + remotePort, commandLine);
+
+            page.RestartButton.onClick.Invoke();
+            second = ProcessId(server);
+            Assert.Equal(Server.ServerState.STARTING, server.State);
+            Assert.NotEqual(first, second);
+
+            page.StopButton.onClick.Invoke();
+            Assert.Equal(Server.ServerState.STOPPED, server.State);
+            Assert.Equal("STOPPED", page.ServerStatusText.text);
+        }
+        finally
+        {
+            foreach (int id in new[] { first, second })
+                if (id != 0)
+                    try { Process.GetProcessById(id).Kill(); } catch (Exception) { }
+            CleanUp(dataFolderPath);
+            for (int i = 0; i < Variables.Length; i++)
+                Environment.SetEnvironmentVariable(Variables[i], saved[i]);
+        }
+    }
+
+    // The dedicated server's side runs in this process behind the gate (its main menu with -dedicatedserver):
+    // its bridge connects to the monitor, runs the typed command and the reply comes back to the server's log.
+    [Fact]
+    public void TypedCommandGoesToTheServerAndItsAnswerComesBack()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(folder);
+        string dataFolderPath = MainPage.DataFolderPath;
+        string dataPath = Application.dataPath, persistentDataPath = Application.persistentDataPath;
+        string token = Path.Combine(folder, "token");
+        File.WriteAllLines(token, new[] { "user_id=1", "user_name=server", "access_token=t" });
+        int localPort = FreeUdpPort(), remotePort = FreeUdpPort();
+        Start.Program.Setup(new[] { "-dedicatedserver", "-localport:" + localPort, "-remoteport:" + remotePort, "-launcherToken", token,
+            "-persistentdatapath:" + folder, "-datapath:" + folder, "-resources:" + DefinitionsTests.ShippedResources() });
+        AccountClient.Instance.LoadFromFile(null, null);
+        try
+        {
+            EngineLoop.Start("Starter", typeof(Commandline).Assembly);
+            MainPage page = MonitorScene(folder, localPort, remotePort);
+            Server server = NetworkManager.Servers[0];
+            var clock = Stopwatch.StartNew();
+            while (!server.IsConnected && clock.ElapsedMilliseconds < 15000)
+            {
+                EngineLoop.Step(0.1f);
+                System.Threading.Thread.Sleep(10);
+            }
+            Assert.Equal("RUNNING", page.ServerStatusText.text);
+            g.GameState = new GameState();
+
+            page.CommandInputField.text = "/promote Nobody";
+            page.SendCommandButton.onClick.Invoke();
+            while (!server.ServerLogs.Contains("Player Nobody does not exist.") && clock.ElapsedMilliseconds < 30000)
+            {
+                EngineLoop.Step(0.1f);
+                System.Threading.Thread.Sleep(10);
+            }
+
+            Assert.Contains("/promote Nobody", server.ServerLogs);
+            Assert.Contains("Player Nobody does not exist.", server.ServerLogs);
+        }
+        finally
+        {
+            CleanUp(dataFolderPath);
+            g.GameState = null;
+            Commandline.Set(new string[0]);
+            typeof(g).GetField("_isDedicatedServer", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            Application.dataPath = dataPath;
+            Application.persistentDataPath = persistentDataPath;
+        }
+    }
+}
