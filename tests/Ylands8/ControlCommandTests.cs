@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UdpKit;
+using UnityEngine;
+using Xunit;
+using ylands;
+using ylands.mp;
+using ylands.scripts;
+
+[Collection("Engine")]
+public class ControlCommandTests
+{
+    // An entity prototype as the definitions hold it: one world prefab, no classes, the given facets.
+    internal static string EntityDefinition(string type, int id, string name, string facets = "")
+    {
+        return "<object type=\"ylands." + type + "\"><ID>" + id + "</ID><Name>" + name + "</Name><Class><entries size=\"0\"></entries></Class>" +
+            "<WorldPrefabs><entries size=\"1\"><entry>Ylands8/" + name + "</entry></entries></WorldPrefabs>" +
+            "<Facets><entries size=\"" + (facets.Length == 0 ? 0 : 1) + "\">" + facets + "</entries></Facets></object>";
+    }
+
+    internal static string ItemDefinition(int id, string name, int maxStack)
+    {
+        return EntityDefinition("EntityPrototype", id, name,
+            "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>" + maxStack + "</MaxStackCount></object></entry>");
+    }
+
+    // Loads the shipped definitions and the given ones (file under Definitions/ and its text) from a Resources
+    // folder of the test's own; returns that folder for DefinitionsTests.RemoveDefinitions.
+    internal static string LoadDefinitions(params string[] pathsAndTexts)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "Ylands8Defs" + Guid.NewGuid().ToString("N"));
+        for (int i = 0; i < pathsAndTexts.Length; i += 2)
+        {
+            string path = Path.Combine(folder, "Definitions", pathsAndTexts[i]);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, pathsAndTexts[i + 1]);
+            string name = Path.GetFileNameWithoutExtension(path).TrimStart('_');
+            Resources.RegisterPrefab("Ylands8/" + name, () => new GameObject(name));
+        }
+        Resources.Folders.Add(DefinitionsTests.ShippedResources());
+        Resources.Folders.Add(folder);
+        DataSource.Reload();
+        return folder;
+    }
+
+    // A stone item (102), a rope item (103), the male player (3) and a recipe (1) that makes one rope from three stones.
+    static string LoadCraftingDefinitions()
+    {
+        return LoadDefinitions(
+            "InteractiveContexts/_STONE.xml", ItemDefinition(102, "STONE", 10),
+            "InteractiveContexts/_ROPE.xml", ItemDefinition(103, "ROPE", 5),
+            "InteractiveContexts/_PLAYER.xml", EntityDefinition("PlayerPrototype", 3, "PLAYER"),
+            "Recipes/_ROPE.xml", "<object type=\"ylands.Recipe\"><ID>1</ID><ItemProduct><Item>103</Item><Count>1</Count></ItemProduct>" +
+                "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered>" +
+                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>");
+    }
+
+    // A world in play on this peer, which is the master and keeps the local player's state, with one player in it.
+    static Player StartPlay()
+    {
+        var world = new WorldData(new YlandSettings());
+        g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
+        g.LocalState = new ClientGameState(g.GameState, new Queue<WorldUpdate>(), new Queue<ArraySegment<byte>>(), new Queue<ServerToClientMessage>());
+        WorldUpdateDispatcher.ClearDispatchers();
+        WorldUpdateDispatcher.CurrentDispatcher = LocalUpdateDispatcher.Instance;
+        var player = Player.Create(Vector3.zero, Quaternion.identity, new CharacterBodyDescriptor(), "Tester", default(Suid));
+        player.AddToWorld(world, null);
+        return player;
+    }
+
+    static void EndPlay(WorldUpdateDispatcher dispatcher, string definitions)
+    {
+        WorldUpdateDispatcher.ClearDispatchers();
+        WorldUpdateDispatcher.CurrentDispatcher = dispatcher;
+        g.LocalState = null;
+        g.GameState = null;
+        DefinitionsTests.RemoveDefinitions(definitions);
+    }
+
+    // The command fired this frame, carried the game's way: the player controller numbers it in its stream and keeps
+    // it until the response comes; the network writes it as bytes that the master reads back and executes for the
+    // issuing player; then this peer takes in the master's updates, the response among them.
+    static IControlCommand SendToMaster(Player player)
+    {
+        var field = typeof(PlayerController).GetField("_currentLocalCommand", BindingFlags.Static | BindingFlags.NonPublic);
+        var command = (IControlCommand)field.GetValue(null);
+        field.SetValue(null, null);
+        command.Issuer = player;
+        command.Id = new ControlCommandId(g.LocalState.OpenCommandStream(), 0);
+        g.LocalState.EnqueueSequencedCommand(command);
+
+        var packet = new UdpPacket();
+        command.Write(packet);
+        packet.Position = 0;
+        var received = (IControlCommand)Activator.CreateInstance(command.GetType(), true);
+        received.Read(packet);
+        received.Issuer = player;
+        received.IsFirstExecution = true;
+        received.ExecuteMaster(player);
+
+        g.LocalState.ProcessPendingMessages();
+        return received;
+    }
+
+    [Fact]
+    public void CraftCommandSentToTheMasterTurnsStonesIntoRopeAndItsResponseFindsTheCommand()
+    {
+        var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
+        string definitions = LoadCraftingDefinitions();
+        try
+        {
+            var player = StartPlay();
+            player.AddItem(g.DB.GetItem(new AssetID(102)), 7, InventoryChangeCause.CRAFT, true);
+
+            CmdCraft.Fire(g.DB.GetRecipe(new AssetID(1)), 2);
+            SendToMaster(player);
+
+            Assert.Equal(1, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(102))));
+            Assert.Equal(2, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(103))));
+            // The master's response came back to this peer and found its command: the recipe heads the history.
+            Assert.Same(g.DB.GetRecipe(new AssetID(1)), player.KnowHow.GetCraftingHistory()[0]);
+        }
+        finally
+        {
+            EndPlay(dispatcher, definitions);
+        }
+    }
+
+    [Fact]
+    public void CommandThatFailsOnTheMasterIsReportedAndAnsweredWithAnInternalError()
+    {
+        var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
+        string definitions = LoadCraftingDefinitions();
+        var error = Console.Error;
+        var log = new StringWriter();
+        var results = new List<CmdCraft.RC>();
+        Action<CmdCraft.Response> onResponse = response => results.Add(response.Result);
+        try
+        {
+            var player = StartPlay();
+            WorldUpdateSubscription.Subscribe(onResponse);
+            Console.SetError(log);
+
+            // A recipe the master does not know.
+            CmdCraft.Fire(new Recipe { ID = new AssetID(99) }, 1);
+            SendToMaster(player);
+
+            Assert.Contains("error executing 'CmdCraft { recipeId: 99 }': Object reference not set", log.ToString());
+            Assert.Equal(CmdCraft.RC.INTERNAL_ERROR, Assert.Single(results));
+        }
+        finally
+        {
+            Console.SetError(error);
+            WorldUpdateSubscription.Unsubscribe(onResponse);
+            EndPlay(dispatcher, definitions);
+        }
+    }
+}
