@@ -20,10 +20,9 @@ public class ControlCommandTests
             "<Facets><entries size=\"" + (facets.Length == 0 ? 0 : 1) + "\">" + facets + "</entries></Facets></object>";
     }
 
-    internal static string ItemDefinition(int id, string name, int maxStack)
+    internal static string ItemDefinition(int id, string name, string itemFields)
     {
-        return EntityDefinition("EntityPrototype", id, name,
-            "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>" + maxStack + "</MaxStackCount></object></entry>");
+        return EntityDefinition("EntityPrototype", id, name, "<entry><object type=\"ylands.ItemPrototype\">" + itemFields + "</object></entry>");
     }
 
     // Loads the shipped definitions and the given ones (file under Definitions/ and its text) from a Resources
@@ -45,13 +44,17 @@ public class ControlCommandTests
         return folder;
     }
 
-    // A stone item (102), a rope item (103), the male player (3) and a recipe (1) that makes one rope from three stones.
-    static string LoadCraftingDefinitions()
+    // A stone item (102), a rope item (103), a hat (104), the male player (3) and a recipe (1) that makes one rope from
+    // three stones.
+    static string LoadItemDefinitions()
     {
         return LoadDefinitions(
-            "InteractiveContexts/_STONE.xml", ItemDefinition(102, "STONE", 10),
-            "InteractiveContexts/_ROPE.xml", ItemDefinition(103, "ROPE", 5),
+            "InteractiveContexts/_STONE.xml", ItemDefinition(102, "STONE", "<MaxStackCount>10</MaxStackCount>"),
+            "InteractiveContexts/_ROPE.xml", ItemDefinition(103, "ROPE", "<MaxStackCount>5</MaxStackCount>"),
             "InteractiveContexts/_PLAYER.xml", EntityDefinition("PlayerPrototype", 3, "PLAYER"),
+            "InteractiveContexts/_HAT.xml", ItemDefinition(104, "HAT", "<MaxStackCount>1</MaxStackCount><EquipSlot>HEAD</EquipSlot>" +
+                "<OnEquipPassiveSkills><entries size=\"0\"></entries></OnEquipPassiveSkills>" +
+                "<OnEquipPassiveAttributes><entries size=\"0\"></entries></OnEquipPassiveAttributes>"),
             "Recipes/_ROPE.xml", "<object type=\"ylands.Recipe\"><ID>1</ID><ItemProduct><Item>103</Item><Count>1</Count></ItemProduct>" +
                 "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered>" +
                 "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>");
@@ -108,7 +111,7 @@ public class ControlCommandTests
     public void CraftCommandSentToTheMasterTurnsStonesIntoRopeAndItsResponseFindsTheCommand()
     {
         var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
-        string definitions = LoadCraftingDefinitions();
+        string definitions = LoadItemDefinitions();
         try
         {
             var player = StartPlay();
@@ -132,7 +135,7 @@ public class ControlCommandTests
     public void CommandThatFailsOnTheMasterIsReportedAndAnsweredWithAnInternalError()
     {
         var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
-        string definitions = LoadCraftingDefinitions();
+        string definitions = LoadItemDefinitions();
         var error = Console.Error;
         var log = new StringWriter();
         var results = new List<CmdCraft.RC>();
@@ -154,6 +157,32 @@ public class ControlCommandTests
         {
             Console.SetError(error);
             WorldUpdateSubscription.Unsubscribe(onResponse);
+            EndPlay(dispatcher, definitions);
+        }
+    }
+
+    [Fact]
+    public void EquipCommandMovesTheHatFromTheInventoryToTheHeadAndTheOldHatBack()
+    {
+        var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
+        string definitions = LoadItemDefinitions();
+        try
+        {
+            var player = StartPlay();
+            var hat = g.DB.GetItem(new AssetID(104));
+            var first = player.AddItem(hat, 1, InventoryChangeCause.CRAFT, true);
+            var second = player.AddItem(hat, 1, InventoryChangeCause.CRAFT, true);
+
+            CmdEquip.Fire(first, EquipmentSlot.HEAD);
+            SendToMaster(player);
+            CmdEquip.Fire(second, EquipmentSlot.HEAD);
+            SendToMaster(player);
+
+            Assert.Same(second, player.GetEquippedItem(EquipmentSlot.HEAD));
+            Assert.Equal(new[] { first }, player.Inventory.AllItems);
+        }
+        finally
+        {
             EndPlay(dispatcher, definitions);
         }
     }
