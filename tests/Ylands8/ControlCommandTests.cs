@@ -60,26 +60,31 @@ public class ControlCommandTests
                 "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>");
     }
 
-    // A world in play on this peer, which is the master and keeps the local player's state, with one player in it.
-    static Player StartPlay()
+    // Runs the body in a world in play on this peer, which is the master and keeps the local player's state, with one
+    // player in it; the item definitions are loaded for it.
+    internal static void InPlay(Action<Player> body)
     {
-        var world = new WorldData(new YlandSettings());
-        g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
-        g.LocalState = new ClientGameState(g.GameState, new Queue<WorldUpdate>(), new Queue<ArraySegment<byte>>(), new Queue<ServerToClientMessage>());
-        WorldUpdateDispatcher.ClearDispatchers();
-        WorldUpdateDispatcher.CurrentDispatcher = LocalUpdateDispatcher.Instance;
-        var player = Player.Create(Vector3.zero, Quaternion.identity, new CharacterBodyDescriptor(), "Tester", default(Suid));
-        player.AddToWorld(world, null);
-        return player;
-    }
-
-    static void EndPlay(WorldUpdateDispatcher dispatcher, string definitions)
-    {
-        WorldUpdateDispatcher.ClearDispatchers();
-        WorldUpdateDispatcher.CurrentDispatcher = dispatcher;
-        g.LocalState = null;
-        g.GameState = null;
-        DefinitionsTests.RemoveDefinitions(definitions);
+        var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
+        string definitions = LoadItemDefinitions();
+        try
+        {
+            var world = new WorldData(new YlandSettings());
+            g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
+            g.LocalState = new ClientGameState(g.GameState, new Queue<WorldUpdate>(), new Queue<ArraySegment<byte>>(), new Queue<ServerToClientMessage>());
+            WorldUpdateDispatcher.ClearDispatchers();
+            WorldUpdateDispatcher.CurrentDispatcher = LocalUpdateDispatcher.Instance;
+            var player = Player.Create(Vector3.zero, Quaternion.identity, new CharacterBodyDescriptor(), "Tester", default(Suid));
+            player.AddToWorld(world, null);
+            body(player);
+        }
+        finally
+        {
+            WorldUpdateDispatcher.ClearDispatchers();
+            WorldUpdateDispatcher.CurrentDispatcher = dispatcher;
+            g.LocalState = null;
+            g.GameState = null;
+            DefinitionsTests.RemoveDefinitions(definitions);
+        }
     }
 
     // The command fired this frame, carried the game's way: the player controller numbers it in its stream and keeps
@@ -110,11 +115,8 @@ public class ControlCommandTests
     [Fact]
     public void CraftCommandSentToTheMasterTurnsStonesIntoRopeAndItsResponseFindsTheCommand()
     {
-        var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
-        string definitions = LoadItemDefinitions();
-        try
+        InPlay(player =>
         {
-            var player = StartPlay();
             player.AddItem(g.DB.GetItem(new AssetID(102)), 7, InventoryChangeCause.CRAFT, true);
 
             CmdCraft.Fire(g.DB.GetRecipe(new AssetID(1)), 2);
@@ -124,31 +126,26 @@ public class ControlCommandTests
             Assert.Equal(2, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(103))));
             // The master's response came back to this peer and found its command: the recipe heads the history.
             Assert.Same(g.DB.GetRecipe(new AssetID(1)), player.KnowHow.GetCraftingHistory()[0]);
-        }
-        finally
-        {
-            EndPlay(dispatcher, definitions);
-        }
+        });
     }
 
     [Fact]
     public void CommandThatFailsOnTheMasterIsReportedAndAnsweredWithAnInternalError()
     {
-        var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
-        string definitions = LoadItemDefinitions();
         var error = Console.Error;
         var log = new StringWriter();
         var results = new List<CmdCraft.RC>();
         Action<CmdCraft.Response> onResponse = response => results.Add(response.Result);
+        WorldUpdateSubscription.Subscribe(onResponse);
+        Console.SetError(log);
         try
         {
-            var player = StartPlay();
-            WorldUpdateSubscription.Subscribe(onResponse);
-            Console.SetError(log);
-
-            // A recipe the master does not know.
-            CmdCraft.Fire(new Recipe { ID = new AssetID(99) }, 1);
-            SendToMaster(player);
+            InPlay(player =>
+            {
+                // A recipe the master does not know.
+                CmdCraft.Fire(new Recipe { ID = new AssetID(99) }, 1);
+                SendToMaster(player);
+            });
 
             Assert.Contains("error executing 'CmdCraft { recipeId: 99 }': Object reference not set", log.ToString());
             Assert.Equal(CmdCraft.RC.INTERNAL_ERROR, Assert.Single(results));
@@ -157,18 +154,14 @@ public class ControlCommandTests
         {
             Console.SetError(error);
             WorldUpdateSubscription.Unsubscribe(onResponse);
-            EndPlay(dispatcher, definitions);
         }
     }
 
     [Fact]
     public void EquipCommandMovesTheHatFromTheInventoryToTheHeadAndTheOldHatBack()
     {
-        var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
-        string definitions = LoadItemDefinitions();
-        try
+        InPlay(player =>
         {
-            var player = StartPlay();
             var hat = g.DB.GetItem(new AssetID(104));
             var first = player.AddItem(hat, 1, InventoryChangeCause.CRAFT, true);
             var second = player.AddItem(hat, 1, InventoryChangeCause.CRAFT, true);
@@ -180,10 +173,6 @@ public class ControlCommandTests
 
             Assert.Same(second, player.GetEquippedItem(EquipmentSlot.HEAD));
             Assert.Equal(new[] { first }, player.Inventory.AllItems);
-        }
-        finally
-        {
-            EndPlay(dispatcher, definitions);
-        }
+        });
     }
 }
