@@ -44,7 +44,7 @@ public class ControlCommandTests
         return folder;
     }
 
-    // A stone item (102), a rope item (103), a hat (104), the male player (3) and a recipe (1) that makes one rope from
+    // A stone item (102), a rope item (103), a hat (104), a chest of four slots (105), the male player (3) and a recipe (1) that makes one rope from
     // three stones.
     static string LoadItemDefinitions()
     {
@@ -55,6 +55,8 @@ public class ControlCommandTests
             "InteractiveContexts/_HAT.xml", ItemDefinition(104, "HAT", "<MaxStackCount>1</MaxStackCount><EquipSlot>HEAD</EquipSlot>" +
                 "<OnEquipPassiveSkills><entries size=\"0\"></entries></OnEquipPassiveSkills>" +
                 "<OnEquipPassiveAttributes><entries size=\"0\"></entries></OnEquipPassiveAttributes>"),
+            "InteractiveContexts/_CHEST.xml", EntityDefinition("EntityPrototype", 105, "CHEST",
+                "<entry><object type=\"ylands.ContainerFacet\"><SlotCount>4</SlotCount><Tags><entries size=\"0\"></entries></Tags></object></entry>"),
             "Recipes/_ROPE.xml", "<object type=\"ylands.Recipe\"><ID>1</ID><ItemProduct><Item>103</Item><Count>1</Count></ItemProduct>" +
                 "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered>" +
                 "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>");
@@ -173,6 +175,30 @@ public class ControlCommandTests
 
             Assert.Same(second, player.GetEquippedItem(EquipmentSlot.HEAD));
             Assert.Equal(new[] { first }, player.Inventory.AllItems);
+        });
+    }
+
+    [Fact]
+    public void WithdrawCommandTopsUpTheInventoryStackFromTheOpenChest()
+    {
+        InPlay(player =>
+        {
+            var stone = g.DB.GetItem(new AssetID(102));
+            var chestPrototype = g.DB.GetEntity(new AssetID(105));
+            var chest = Entity.Create(chestPrototype, Vector3.one, Quaternion.identity, chestPrototype.WorldPrefabs[0]);
+            var container = chest.GetModule<ContainerModule>();
+            var stored = Item.Create(stone, 8);
+            container.Content.MergeOrAddUnchecked(stored, ItemCountChangeCause.Unspecified);
+            chest.AddToWorld(player.World, null);
+            container._OpenBy(player);
+            player.AddItem(stone, 4, InventoryChangeCause.CRAFT, true);
+
+            CmdContainerWithdraw.Fire(container, stored, 0);
+            SendToMaster(player);
+
+            Assert.Equal(10, player.Inventory[0].Count);
+            Assert.Equal(2, stored.Count);
+            Assert.Same(stored, container.Content[0]);
         });
     }
 }
