@@ -5,6 +5,7 @@ using TerrainEngine;
 using UdpKit;
 using UnityEngine;
 using ylands.mp;
+using ylands.persistence;
 
 namespace ylands {
     public class CmdCreateOrUpdateBlueprint : ControlCommandBase<CmdCreateOrUpdateBlueprint> {
@@ -75,6 +76,16 @@ namespace ylands {
                 UpdateReplicator();
                 g.Placer.Enable(g.World.GetBlueprint(Blueprint));
                 return false;
+            }
+
+            protected override void DoDeserialize(BinaryDeserializer d) {
+                Blueprint = new Yuid(d.ReadUInt());
+                Replicator = new Yuid(d.ReadUInt());
+            }
+
+            protected override void DoSerialize(BinarySerializer s) {
+                s.Write(Blueprint.Value);
+                s.Write(Replicator.Value);
             }
 
             #endregion WorldUpdate overrides

@@ -143,6 +143,18 @@ namespace ylands
         public abstract class TextInputQueryWithYuid : TextInputQuery
         {
             public Yuid UidPayload;
+
+            protected override void DoDeserialize(BinaryDeserializer d)
+            {
+                base.DoDeserialize(d);
+                UidPayload = new Yuid(d.ReadUInt());
+            }
+
+            protected override void DoSerialize(BinarySerializer s)
+            {
+                base.DoSerialize(s);
+                s.Write(UidPayload.Value);
+            }
         }
 
         public class GenericTextInputQuery : TextInputQuery

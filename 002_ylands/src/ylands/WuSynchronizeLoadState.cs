@@ -152,6 +152,18 @@ namespace ylands
 			}
 		}
 
+		protected override void DoDeserialize(BinaryDeserializer d)
+		{
+			_sequence = d.ReadInt();
+			_playerId = new Yuid(d.ReadUInt());
+		}
+
+		protected override void DoSerialize(BinarySerializer s)
+		{
+			s.Write(_sequence);
+			s.Write(_playerId.Value);
+		}
+
 		/// <summary>
 		/// Restricts delivery to the joining client only.
 		/// </summary>
