@@ -47,4 +47,35 @@ public class SaveFileTests
         Assert.Equal(new Vector2(128, 256), loaded.mWaterDepthMapWorldSize);
         Assert.Equal("Bay", loaded.LoadScenario().LoadScenarioSettings().Name);
     }
+
+    // An item lying in the world is saved in its block with the module map and comes back the same object.
+    [Fact]
+    public void SavedGameLoadsBackTheItemsLyingInTheWorld()
+    {
+        string definitions = DefinitionsTests.LoadWithEntity(120, "ROPE",
+            "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
+        var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
+        WorldUpdateDispatcher.CurrentDispatcher = EmptyWorldUpdateDispatcher.Instance;
+        try
+        {
+            var settings = new YlandSettings { mVoxelsInChunk = new VectorI3(16, 16, 16), mChunksInBlock = new VectorI3(8, 8, 8) };
+            var world = new WorldData(settings);
+            var rope = Item.Create(g.DB.GetItem(new AssetID(120)), 7);
+            rope.Object.AddToWorld(world, null);
+
+            var save = new YlandSaveData();
+            save.SerializeWorldAndSettings(world, new ObjectWriteContext(ObjectSerializationFlags.SaveLoad), false);
+            var loaded = new YlandSaveData();
+            loaded.FromBytes(save.ToBytes());
+            var loadedRope = loaded.LoadWorld(ObjectSerializationFlags.SaveLoad, false).GetItem(rope.Uid);
+
+            Assert.Equal(7, loadedRope.Count);
+            Assert.Same(rope.Prototype, loadedRope.Prototype);
+        }
+        finally
+        {
+            WorldUpdateDispatcher.CurrentDispatcher = dispatcher;
+            DefinitionsTests.RemoveDefinitions(definitions);
+        }
+    }
 }
