@@ -136,6 +136,8 @@ namespace ylands.mp
 
 		public static void StartSinglePlayer()
 		{
+			// Its start, frames and shutdown use the platform as the other starts do.
+			SetUdpPlatform();
 			BoltLauncher.StartSinglePlayer();
 		}
 
