@@ -46,7 +46,7 @@ public class ConsoleCommandTests
 
     // A hosted game in play: the master's network with its local connection, the local player Ann, a second
     // player Bob, the chat the lines are typed in and the Documents folder (the test run's own home).
-    sealed class Session : IDisposable
+    internal sealed class Session : IDisposable
     {
         public readonly CChat Chat;
         public readonly Player Ann, Bob;
@@ -54,6 +54,8 @@ public class ConsoleCommandTests
 
         public Session()
         {
+            if (typeof(GameConfig).GetField("_variables", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
+                typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             GameConfig.FindOrCreateVariable("AllowDevCommands", false, ConfigVariableFlags.ConsoleEditable).Value = true;
             ReloadCommands();
             g.GameState = new GameState();
