@@ -20,17 +20,14 @@ public class EntityDamageTests
     {
         string definitions = DefinitionsTests.NewDefinitions();
         DefinitionsTests.AddEntity(definitions, 230, "PLANK", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
-        DefinitionsTests.AddDefinition(definitions, "InteractiveContexts", "CASK",
-            "<object type=\"ylands.EntityPrototype\"><ID>231</ID><Name>CASK</Name><Class><entries size=\"0\"></entries></Class><MaxHP>10</MaxHP><Resistances><Crushing>2</Crushing></Resistances>" +
-            "<SourceElements><entries size=\"1\"><entry><Item>230</Item><Count>3</Count></entry></entries></SourceElements>" +
-            "<WorldPrefabs><entries size=\"1\"><entry>Ylands9/PLANK</entry></entries></WorldPrefabs><Facets><entries size=\"0\"></entries></Facets></object>");
+        DefinitionsTests.AddEntity(definitions, 231, "CASK", "", "<MaxHP>10</MaxHP><Resistances><Crushing>2</Crushing></Resistances>" +
+            "<SourceElements><entries size=\"1\"><entry><Item>230</Item><Count>3</Count></entry></entries></SourceElements>");
         HeatTests.AddClimate(definitions);
         DataSource.Reload();
         var loop = HeatTests.StartWorld();
         try
         {
             var cask = Place(231, new Vector3(4, 1, 4));
-            var block = cask.Block;
             DamageInstance reported = null;
             g.World.OnEntityDamaged += (entity, damage) => reported = damage;
 
@@ -43,7 +40,7 @@ public class EntityDamageTests
             cask.UReceiveDamage(20f, null, DamageCause.HIT_BY_ACTOR, DamageType.Crushing);
             Assert.True(cask.IsDead);
             Assert.Null(cask.World);
-            var loot = block._entities.Values.Single().GetModule<Item>();
+            var loot = g.World._entities.Values.Single().GetModule<Item>();
             Assert.Equal(230, (int)loot.Prototype.ID);
             Assert.Equal(3, loot.Count);
             Assert.InRange(Vector3.Distance(loot.Object.Position, new Vector3(4, 1, 4)), 0f, 1f);

@@ -10,8 +10,8 @@ public class HeatTests
 {
     // A hosted game's world with one yland of the given biome area (its heat read by the heat simulation), joined
     // as StartUp.Start joins it: networking started as server, the server given the state and dispatching the world updates, the update loop
-    // stepping the world each frame (EngineLoop.Step), an engine with its modification interface and visibility
-    // (no blocks loaded), the simulation started.
+    // stepping the world each frame (EngineLoop.Step), an engine with its modification interface, visibility and collision structure
+    // (no blocks loaded, a ground of terrain collider under the origin), the simulation started.
     internal static UpdateLoop StartWorld(int biomeArea = 2)
     {
         typeof(Constants).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
@@ -35,12 +35,21 @@ public class HeatTests
         var modifications = world.Engine.RootGameObject.AddComponent<ITerrainModificationInterface>();
         modifications.Initialize(world.Engine, null);
         YlandsWorldEngineExt.SetModificationInterface(world.Engine, modifications);
+        world.Engine.SetUserData(typeof(CCollisionStructure), new CCollisionStructure(world, null));
+        var ground = new GameObject("Chunk").AddComponent<BoxCollider>();
+        ground.size = new Vector3(64, 1, 64);
+        ground.gameObject.layer = g.Constant.LayerTerrain;
+        ground.transform.SetParent(world.Engine.RootGameObject.transform, false);
+        ground.transform.position = new Vector3(0, 0.5f, 0);
         world.StartSimulation();
         return loop;
     }
 
     internal static void StopWorld(UpdateLoop loop)
     {
+        foreach (var entity in g.World._entities.Values)
+            if (entity.GO != null)
+                Object.DestroyImmediate(entity.GO);
         Object.DestroyImmediate(loop.gameObject);
         ylands.mp.CommonLogic.Shutdown();
         WorldUpdateDispatcher.CurrentDispatcher = null;
@@ -81,7 +90,6 @@ public class HeatTests
             meat._SetGlobalPosition(new Vector3(2, 1, 1));
             g.SpawnStaticEntity(new SpawnJob(meat), true);
             meat.UAssignGO();
-            var block = meat.Block;
 
             for (int i = 0; i < 10; i++)
                 EngineLoop.Step(0.1f);
@@ -90,7 +98,7 @@ public class HeatTests
             for (int i = 0; i < 20; i++)
                 EngineLoop.Step(0.1f);
             Assert.Null(meat.World);
-            var steak = block._entities.Values.Single(e => e != fire).GetModule<Item>();
+            var steak = g.World._entities.Values.Single(e => e != fire).GetModule<Item>();
             Assert.Equal(202, (int)steak.Prototype.ID);
             Assert.Equal(3, steak.Count);
             Assert.Equal(new Vector3(2, 1, 1), steak.Object.Position);

@@ -24,7 +24,8 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
-            string key = systemTypeInstance.FullName + ":" + path;
+            // Kept per set of folders: what a path names depends on the folders searched.
+            string key = systemTypeInstance.FullName + ":" + path + ":" + string.Join("|", Folders);
             Object cached;
             if (s_Loaded.TryGetValue(key, out cached) && cached) return cached;
             Object asset = LoadUncached(path.Replace('\\', '/').TrimStart('/'), systemTypeInstance);
