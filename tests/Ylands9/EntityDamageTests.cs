@@ -22,9 +22,7 @@ public class EntityDamageTests
         DefinitionsTests.AddEntity(definitions, 230, "PLANK", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
         DefinitionsTests.AddEntity(definitions, 231, "CASK", "", "<MaxHP>10</MaxHP><Resistances><Crushing>2</Crushing></Resistances>" +
             "<SourceElements><entries size=\"1\"><entry><Item>230</Item><Count>3</Count></entry></entries></SourceElements>");
-        HeatTests.AddClimate(definitions);
-        DataSource.Reload();
-        var loop = HeatTests.StartWorld();
+        var loop = HeatTests.StartWorld(definitions);
         try
         {
             var cask = Place(231, new Vector3(4, 1, 4));
@@ -47,8 +45,7 @@ public class EntityDamageTests
         }
         finally
         {
-            HeatTests.StopWorld(loop);
-            DefinitionsTests.RemoveDefinitions(definitions);
+            HeatTests.StopWorld(loop, definitions);
         }
     }
 }

@@ -12,9 +12,7 @@ public class ExplosionTests
         DefinitionsTests.AddEntity(definitions, 210, "MINE",
             "<entry><object type=\"ylands.LandMineFacet\"><Radius>4</Radius><Damage>100</Damage></object></entry>");
         DefinitionsTests.AddEntity(definitions, 211, "BARREL");
-        HeatTests.AddClimate(definitions);
-        DataSource.Reload();
-        var loop = HeatTests.StartWorld();
+        var loop = HeatTests.StartWorld(definitions);
         try
         {
             var first = EntityDamageTests.Place(210, new Vector3(0, 1, 0));
@@ -37,8 +35,7 @@ public class ExplosionTests
         }
         finally
         {
-            HeatTests.StopWorld(loop);
-            DefinitionsTests.RemoveDefinitions(definitions);
+            HeatTests.StopWorld(loop, definitions);
         }
     }
 }

@@ -8,16 +8,18 @@ using ylands;
 [Collection("Engine")]
 public class HeatTests
 {
-    // A hosted game's world with one yland of the given biome area (its heat read by the heat simulation), joined
+    // A hosted game's world, its definitions loaded with the plainest climate, with one yland of that biome area (its heat read by the heat simulation), joined
     // as StartUp.Start joins it: networking started as server, the server given the state and dispatching the world updates, the update loop
     // stepping the world each frame (EngineLoop.Step), an engine with its modification interface, visibility and collision structure
     // (no blocks loaded, a ground of terrain collider under the origin), the simulation started.
-    internal static UpdateLoop StartWorld(int biomeArea = 2)
+    internal static UpdateLoop StartWorld(string definitions)
     {
+        AddClimate(definitions);
+        DataSource.Reload();
         typeof(Constants).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         if (typeof(GameConfig).GetField("_variables", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
             typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        var world = new WorldData(new YlandSettings { mYlandCenters = new[] { new YlandCenter(Vector2.zero) { Biome = new AssetID(biomeArea) } } });
+        var world = new WorldData(new YlandSettings { mYlandCenters = new[] { new YlandCenter(Vector2.zero) { Biome = new AssetID(2) } } });
         var state = new GameState(new ScenarioSettings(), new ylands.scripts.EditScenarioScripts(), world);
         CGameModeManager.SetMode(new HostGamePlayMode(null, null));
         ylands.mp.CommonLogic.Shutdown(() =>
@@ -45,7 +47,7 @@ public class HeatTests
         return loop;
     }
 
-    internal static void StopWorld(UpdateLoop loop)
+    internal static void StopWorld(UpdateLoop loop, string definitions)
     {
         foreach (var entity in g.World._entities.Values)
             if (entity.GO != null)
@@ -56,10 +58,11 @@ public class HeatTests
         Object.DestroyImmediate(g.World.Engine.RootGameObject);
         CGameModeManager.SetMode(null);
         g.GameState = null;
+        DefinitionsTests.RemoveDefinitions(definitions);
     }
 
     // The plainest climate: a global heat definition and a biome area (id 2) whose heat refers to it.
-    internal static void AddClimate(string definitions)
+    static void AddClimate(string definitions)
     {
         DefinitionsTests.AddDefinition(definitions, "GlobalHeatDefinitions", "CLIMATE", "<object type=\"ylands.GlobalHeatDefinition\"><ID>1</ID></object>");
         DefinitionsTests.AddDefinition(definitions, "BiomeAreas", "TEMPERATE",
@@ -77,9 +80,7 @@ public class HeatTests
         DefinitionsTests.AddEntity(definitions, 202, "STEAK", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
         DefinitionsTests.AddDefinition(definitions, "HeatTransitions", "ROAST",
             "<object type=\"ylands.HeatInteraction\"><ID>1</ID><Source>201</Source><Product>202</Product><Time>2</Time><Temperature>100</Temperature></object>");
-        AddClimate(definitions);
-        DataSource.Reload();
-        var loop = StartWorld();
+        var loop = StartWorld(definitions);
         try
         {
             var campfire = g.DB.GetEntity(new AssetID(200));
@@ -105,8 +106,7 @@ public class HeatTests
         }
         finally
         {
-            StopWorld(loop);
-            DefinitionsTests.RemoveDefinitions(definitions);
+            StopWorld(loop, definitions);
         }
     }
 }

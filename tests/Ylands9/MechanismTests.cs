@@ -29,9 +29,7 @@ public class MechanismTests
             go.AddComponent<Animator>();
             return go;
         });
-        HeatTests.AddClimate(definitions);
-        DataSource.Reload();
-        var loop = HeatTests.StartWorld();
+        var loop = HeatTests.StartWorld(definitions);
         try
         {
             var gate = EntityDamageTests.Place(240, new Vector3(1, 1, 1));
@@ -59,8 +57,7 @@ public class MechanismTests
         }
         finally
         {
-            HeatTests.StopWorld(loop);
-            DefinitionsTests.RemoveDefinitions(definitions);
+            HeatTests.StopWorld(loop, definitions);
         }
     }
 
@@ -79,9 +76,7 @@ public class MechanismTests
             go.AddComponent<CLegHoldTrapAspect>();
             return go;
         });
-        HeatTests.AddClimate(definitions);
-        DataSource.Reload();
-        var loop = HeatTests.StartWorld();
+        var loop = HeatTests.StartWorld(definitions);
         try
         {
             var snare = EntityDamageTests.Place(243, new Vector3(1, 1, 1));
@@ -100,8 +95,7 @@ public class MechanismTests
         }
         finally
         {
-            HeatTests.StopWorld(loop);
-            DefinitionsTests.RemoveDefinitions(definitions);
+            HeatTests.StopWorld(loop, definitions);
         }
     }
 }

@@ -20,16 +20,14 @@ public class TimeFreezeTests
             go.AddComponent<Animator>();
             return go;
         });
-        HeatTests.AddClimate(definitions);
-        DataSource.Reload();
         if (VegetationAnimationController.Instance == null)
             typeof(VegetationAnimationController).GetMethod("RuntimeInitialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        var loop = HeatTests.StartWorld();
+        var loop = HeatTests.StartWorld(definitions);
         var panel = new GameObject("EditModeControls").AddComponent<YGUIPanelEditModeControls>();
         panel.m_SpriteTimeFreeze = panel.gameObject.AddComponent<Image>();
-        panel.m_TimeFreezeButtonText = new GameObject("Freeze").AddComponent<Text>();
-        panel.m_ChangeModeButtonText = new GameObject("Mode").AddComponent<Text>();
-        panel.m_PlayButtonText = new GameObject("Play").AddComponent<Text>();
+        panel.m_TimeFreezeButtonText = panel.gameObject.AddComponent<Text>();
+        panel.m_ChangeModeButtonText = panel.gameObject.AddComponent<Text>();
+        panel.m_PlayButtonText = panel.gameObject.AddComponent<Text>();
         try
         {
             EngineLoop.Step(0.1f);
@@ -57,8 +55,7 @@ public class TimeFreezeTests
         finally
         {
             Object.DestroyImmediate(panel.gameObject);
-            HeatTests.StopWorld(loop);
-            DefinitionsTests.RemoveDefinitions(definitions);
+            HeatTests.StopWorld(loop, definitions);
         }
     }
 }
