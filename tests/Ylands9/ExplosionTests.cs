@@ -38,4 +38,40 @@ public class ExplosionTests
             HeatTests.StopWorld(loop, definitions);
         }
     }
+
+    [Fact]
+    public void AThrownGrenadeFliesItsArcAndGoesOffWhenItsFuseEnds()
+    {
+        string definitions = DefinitionsTests.NewDefinitions();
+        DefinitionsTests.AddEntity(definitions, 212, "GRENADE",
+            "<entry><object type=\"ylands.TimedExplosiveFacet\"><Radius>3</Radius><Damage>100</Damage><SecondsToExplode>0.6</SecondsToExplode></object></entry>");
+        DefinitionsTests.AddEntity(definitions, 213, "CRATE2");
+        DefinitionsTests.AddEntity(definitions, 3, "THROWER", type: "PlayerPrototype");
+        var loop = HeatTests.StartWorld(definitions);
+        try
+        {
+            var thrower = Player.Create(Vector3.zero, Quaternion.identity, new CharacterBodyDescriptor(), "Thrower", default(Suid));
+            thrower.AddToWorld(g.World, null);
+            var grenade = EntityDamageTests.Place(212, new Vector3(0, 2, 0));
+            var crate = EntityDamageTests.Place(213, new Vector3(2.6f, 1, 0));
+            crate.MaxHP = crate.HP = 1000;
+
+            // Thrown up and forward at 5 m/s; the fuse ends about 2.5 m further, beside the crate.
+            WuThrowGrenade.Fire(grenade, thrower, new Ray(new Vector3(0, 2, 0), new Vector3(1, 1, 0)), 5f);
+            for (int i = 0; i < 3; i++)
+                EngineLoop.Step(0.1f);
+            Assert.InRange(grenade.GO.transform.position.x, 0.5f, 1.5f);
+            Assert.InRange(grenade.GO.transform.position.y, 2.5f, 3.5f);
+            Assert.Equal(1000, crate.HP);
+
+            for (int i = 0; i < 10; i++)
+                EngineLoop.Step(0.1f);
+            Assert.Null(grenade.World);
+            Assert.True(crate.HP < 1000);
+        }
+        finally
+        {
+            HeatTests.StopWorld(loop, definitions);
+        }
+    }
 }
