@@ -57,10 +57,13 @@ namespace Start
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
         }
 
-        // The play scene: StartUp and the scene objects that it and the world engine find by name or type.
+        // The play scene: StartUp and the scene objects that it and the world engine find by name or type (the loading
+        // screen under the game's canvas, the loading overlay).
         public static void BuildYlands()
         {
-            new GameObject("YGUICanvas");
+            var canvas = new GameObject("YGUICanvas", typeof(Canvas)).transform;
+            Ui<YGUILoadingScreen>(canvas, "Loading Screen");
+            Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Loading Overlay"));
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             new GameObject("SilverLiningPrefab");
             new GameObject("InfiniteUnterwaterGeom");
