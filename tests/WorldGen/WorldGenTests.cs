@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using TerrainEngine;
+using UnityEngine;
+using Xunit;
+using ylands;
+
+// World generation as the yland creator and the play scene run it: a new yland's settings, its
+// height map from the shipped terrain noises, the biome analysis and the generation steps that
+// WorldEngineStarter registers.
+[Collection("Engine")]
+public class WorldGenTests
+{
+    static YlandSettings NewYlandSettings(int biomeArea = 1)
+    {
+        return CMapGenerator.CreateSettings("new", 0.75f, 3f, "seed", 0, 0, 1, biomeArea, 1,
+            new DateTime(2020, 1, 1, 8, 0, 0), 1, false, Guid.NewGuid());
+    }
+
+    static void WithShippedDefinitions(Action run, string extra = null)
+    {
+        string resources = DefinitionsTests.ShippedResources();
+        Resources.Folders.Add(resources);
+        if (extra != null)
+            Resources.Folders.Add(extra);
+        try
+        {
+            DataSource.Reload();
+            run();
+        }
+        finally
+        {
+            Resources.Folders.Remove(resources);
+            if (extra != null)
+            {
+                Resources.Folders.Remove(extra);
+                Directory.Delete(extra, true);
+            }
+        }
+    }
+
+    [Fact]
+    public void ShippedTerrainNoisesRaiseLandAroundTheYlandCentre()
+    {
+        WithShippedDefinitions(() =>
+        {
+            var settings = NewYlandSettings();
+            var heights = new YlandHeightMapGenerator(settings, new YlandNoiseBuildContext(settings));
+
+            Assert.Single(settings.mYlandCenters);
+            Assert.Equal("LandHeightMap", settings.mYlandCenters[0].LandHeightMapPrefabPath);
+            // Any folder in the path is dropped: both name Definitions/TerrainNoises/ShapeMap.
+            Assert.True(TerrainNoiseFactory.LoadByPath("Prefabs/Terrain/ShapeMap").GeneratesSameNoise(TerrainNoiseFactory.LoadByPath(settings.mShapeMapResourcePath)));
+            Vector2 centre = settings.mYlandCenters[0].Position / 0.75f;
+            Assert.True(heights.GetRealHeight(centre.x, centre.y) > 0f);
+            Assert.True(heights.GetRealHeight(centre.x + 3000f, centre.y) < 0f);
+        });
+    }
+
+    [Fact]
+    public void MapGeneratorMakesThePreviewAndBiotopesOfANewYland()
+    {
+        WithShippedDefinitions(() =>
+        {
+            var settings = NewYlandSettings();
+
+            CMapGenerator generator = CMapGenerator.GenerateMapInBackground(settings);
+            MapGenerationResult result = generator.GetResult();
+            CMapGenerator.StoreResultToSettings(result, settings);
+
+            Assert.True(generator.IsDone);
+            Assert.InRange(result.area, 1.0, result.areaWithWater - 1.0);
+            Assert.Equal(result.imageWidth, settings.mTexture2D.width);
+            Assert.Equal(result.imageWidth * result.imageHeight, result.mapTextureColors.Length);
+            Assert.NotEmpty(settings.mBiotopePiecesLand);
+            Assert.NotEmpty(settings.mBiotopePiecesSea);
+            Assert.All(settings.mBiotopePiecesLand, site => Assert.Equal(1, (int)site.biotopeID));
+        });
+    }
+
+    // A biome area whose higher-priority rule gives pieces reaching above height 5 the HIGH biome
+    // (biotope 2); the unconditional rule gives the rest the default biome (biotope 1).
+    static string HighGroundBiomeArea()
+    {
+        string extra = Path.Combine(Path.GetTempPath(), "WorldGenDefs" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(extra, "Definitions", "Biotopes"));
+        Directory.CreateDirectory(Path.Combine(extra, "Definitions", "Biomes"));
+        Directory.CreateDirectory(Path.Combine(extra, "Definitions", "BiomeAreas"));
+        File.WriteAllText(Path.Combine(extra, "Definitions", "Biotopes", "_High.xml"),
+            "<object type=\"ylands.Biotope\"><ID>2</ID><Name>HIGH</Name><TopLayer>3</TopLayer><BottomLayer>1</BottomLayer><VoxelColors><pairs size=\"0\"></pairs></VoxelColors></object>");
+        File.WriteAllText(Path.Combine(extra, "Definitions", "Biomes", "_High.xml"),
+            "<object type=\"ylands.Biome\"><ID>2</ID><Name>HIGH</Name><DefaultBiotop>2</DefaultBiotop></object>");
+        string shipped = File.ReadAllText(Path.Combine(DefinitionsTests.ShippedResources(), "Definitions", "BiomeAreas", "_Default.xml"));
+        string rule = "<entry><object type=\"ylands.BiomeRule\"><Priority>1</Priority><Conditions><entries size=\"1\"><entry><object type=\"ylands.BiomeCondition\">" +
+            "<Type>HeightMax</Type><Operator>GreaterThan</Operator><Value>5</Value></object></entry></entries></Conditions>" +
+            "<Biomes><entries size=\"1\"><entry><object type=\"ylands.BiomePercentagePair\"><Biome>2</Biome></object></entry></entries></Biomes></object></entry>";
+        string area = shipped.Replace("<ID>1</ID><Name>DEFAULT</Name>", "<ID>2</ID><Name>HIGHLANDS</Name>")
+            .Replace("<Rules><entries size=\"1\">", "<Rules><entries size=\"2\">" + rule);
+        File.WriteAllText(Path.Combine(extra, "Definitions", "BiomeAreas", "_Highlands.xml"), area);
+        return extra;
+    }
+
+    [Fact]
+    public void BiomeRulesCascadeByPriority()
+    {
+        WithShippedDefinitions(() =>
+        {
+            var settings = NewYlandSettings(biomeArea: 2);
+            var heights = new YlandHeightMapGenerator(settings, new YlandNoiseBuildContext(settings));
+            var biomes = new BiomeGenerator();
+
+            biomes.AnalyzeBiomes(settings, heights);
+
+            var land = biomes.m_biotopeSitesLand;
+            var high = land.Where(site => (int)site.biotopeID == 2).ToList();
+            var low = land.Where(site => (int)site.biotopeID == 1).ToList();
+            Assert.NotEmpty(high);
+            Assert.NotEmpty(low);
+            Assert.Equal(land.Count, high.Count + low.Count);
+            Func<BiomePieceData, float> height = site => heights.GetRealHeight(site.center.x, site.center.y);
+            Assert.True(high.Average(height) > low.Average(height));
+            Assert.True(low.Min(height) < 5f);
+        }, HighGroundBiomeArea());
+    }
+
+    sealed class Blocks : IAreaOfInterest
+    {
+        readonly LongSet _blocks = new LongSet();
+        public Blocks(VectorI3[] blocks) { foreach (var block in blocks) _blocks.Add(BlockCoordinatePacker.Pack(block)); }
+        public LongSet GetBlocks() { return _blocks; }
+        public void AssignBlockPriorities(List<VectorI3> blocks, List<float> outPriorities) { foreach (var block in blocks) outPriorities.Add(1f); }
+    }
+
+    static int[] Column(TerrainBlock block, int x, int z)
+    {
+        return Enumerable.Range(0, TerrainInformation.kVoxelsPerBlock).Select(y => (int)block.GetByte(x, y, z)).ToArray();
+    }
+
+    // The world engine as WorldEngineStarter builds it for a new yland (with the water reflection
+    // tile the play scene gives it) generates the blocks an area of interest asks for.
+    [Fact]
+    public void GenerationStepsFillBlocksWithGroundOreAndSea()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(folder);
+        Start.Program.Setup(new[] { "-persistentdatapath:" + folder, "-datapath:" + folder, "-resources:" + DefinitionsTests.ShippedResources() });
+        UnityEngine.SceneManagement.SceneManager.RegisterScene("WorldGenTests", () =>
+        {
+            var reflection = new GameObject("WaterReflection (Advanced)");
+            new GameObject("Tile", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(reflection.transform, false);
+        });
+        EngineLoop.Start("WorldGenTests", typeof(Commandline).Assembly);
+        try
+        {
+            DataSource.Reload();
+            var settings = NewYlandSettings();
+            CMapGenerator.StoreResultToSettings(CMapGenerator.GenerateMapInBackground(settings).GetResult(), settings);
+            Type starterType = typeof(StartUp).Assembly.GetType("ylands.WorldEngineStarter");
+            object starter = Activator.CreateInstance(starterType, new WorldData(settings), false);
+            var engine = (WorldEngine)starterType.GetProperty("Engine").GetValue(starter);
+            VectorI3 land = new VectorI3(0, 0, 0), underLand = new VectorI3(0, -1, 0), sea = new VectorI3(3, -1, 0);
+            var blocks = new[] { land, underLand, sea };
+            engine.GetYlandsLoadStrategy().AddAreaOfInterest(new Blocks(blocks));
+            BudgetedFrameUpdate.Startup();
+            starterType.GetMethod("Start").Invoke(starter, null);
+            var clock = Stopwatch.StartNew();
+            while (clock.ElapsedMilliseconds < 20000 && !blocks.All(b => engine.GetBlockFromCoordinates(b) != null))
+            {
+                BudgetedFrameUpdate.ProcessUpdates();
+                System.Threading.Thread.Sleep(1);
+            }
+
+            // Stone up to the height map's ground, air above it, ore veins near the surface; below the
+            // land block the ground is solid.
+            int[] landColumn = Column(engine.GetBlockFromCoordinates(land), 64, 64);
+            Assert.Equal(1, landColumn[0]);
+            Assert.Equal(0, landColumn[landColumn.Length - 1]);
+            Assert.Equal(landColumn.Length, landColumn.TakeWhile(v => v != 0).Count() + landColumn.SkipWhile(v => v != 0).Count(v => v == 0));
+            TerrainBlock ground = engine.GetBlockFromCoordinates(land);
+            Assert.Contains(Enumerable.Range(0, 128 * 128).SelectMany(i => Column(ground, i / 128, i % 128)), v => v == 3);
+            Assert.All(Column(engine.GetBlockFromCoordinates(underLand), 64, 64), v => Assert.NotEqual(0, v));
+            // Out at sea the ocean's water lies on the sea floor up to the sea level (the block's top).
+            int[] seaColumn = Column(engine.GetBlockFromCoordinates(sea), 64, 64);
+            Assert.Equal(1, seaColumn[0]);
+            Assert.Equal(2, seaColumn[seaColumn.Length - 1]);
+        }
+        finally
+        {
+            BudgetedFrameUpdate.Teardown();
+            TaskExecutor.Shutdown();
+            foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
+                if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
+            Commandline.Set(new string[0]);
+        }
+    }
+}
