@@ -64,7 +64,7 @@ namespace Start
             new GameObject("Level_Dynamic");
             new GameObject("Directional light").AddComponent<Light>();
             var reflection = new GameObject("WaterReflection (Advanced)");
-            new GameObject("Tile").transform.SetParent(reflection.transform, false);
+            new GameObject("Tile", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(reflection.transform, false);
             new GameObject("WaterManager").AddComponent<WaterManager>().enabled = false;
             new GameObject("StartUp").AddComponent<StartUp>();
         }

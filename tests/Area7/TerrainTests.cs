@@ -6,7 +6,9 @@ using Xunit;
 
 // The world engine as WorldEngineStarter runs it: a loading strategy picks blocks, loaders run the
 // registered generator on TaskExecutor's threads, BudgetedFrameUpdate integrates them frame by
-// frame and links each block to its neighbours.
+// frame and links each block to its neighbours. One world engine runs at a time: the frame budget
+// and the task threads are shared.
+[Collection("Engine")]
 public class TerrainTests
 {
     const byte Ground = 1;
