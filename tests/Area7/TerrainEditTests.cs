@@ -15,30 +15,7 @@ public class TerrainEditTests
     const byte Water = FluidGenerator.kWaterByte;
     const int GroundTop = 9;
 
-    sealed class FixedBlocks : IWorldLoadingStrategy
-    {
-        public static readonly VectorI3[] Blocks = { new VectorI3(0, 0, 0), new VectorI3(1, 0, 0), new VectorI3(0, 0, 1), new VectorI3(1, 0, 1) };
-
-        public bool SelectBlocksToLoad(LongMap<BlockLoadLevel> outLoad, LongSet outPreserve)
-        {
-            foreach (var block in Blocks)
-                outLoad.Set(BlockCoordinatePacker.Pack(block), BlockLoadLevel.Build);
-            return true;
-        }
-
-        public void AssignBlockPriorities(List<VectorI3> blocks, List<float> outPriorities)
-        {
-            foreach (var block in blocks)
-                outPriorities.Add(block.x);
-        }
-
-        public int SelectHighestPriorityBlock(List<VectorI3> blocks) { return 0; }
-    }
-
-    sealed class NoPostProcessing : TerrainChunkMeshPostProcessor
-    {
-        public void PostProcessMesh(TaskThread thread, TerrainChunk chunk, TempMeshData data) { }
-    }
+    static readonly VectorI3[] Blocks = { new VectorI3(0, 0, 0), new VectorI3(1, 0, 0), new VectorI3(0, 0, 1), new VectorI3(1, 0, 1) };
 
     // Ground up to y 9 in four blocks, with the processors joined as WorldEngineStarter joins them.
     static WorldEngine World()
@@ -48,10 +25,10 @@ public class TerrainEditTests
             VTypeToVoxelType = new[] { VoxelTypes.TRANSLUCENT, VoxelTypes.OPAQUE, VoxelTypes.FLUID },
             VTypeToSubmeshClass = new[] { 0, 1, 0 },
             SubmeshClassToMaterial = new Material[2],
-            PostProcessor = new NoPostProcessing(),
+            PostProcessor = new TerrainTests.NoPostProcessing(),
         };
         var engine = WorldEngine.Create(new GameObject("Terrain"), TerrainInformation.Instance, palette);
-        engine.LoadingStrategy = new FixedBlocks();
+        engine.LoadingStrategy = new TerrainTests.FixedBlocks(Blocks, BlockLoadLevel.Build);
         g.GameState = new GameState();
         g.World.Engine = engine;
         WorldUpdateDispatcher.CurrentDispatcher = EmptyWorldUpdateDispatcher.Instance; // single player, as StartUp sets it
@@ -90,7 +67,7 @@ public class TerrainEditTests
         BudgetedFrameUpdate.Startup();
         TaskExecutor.Start();
         WorldEngine.Run(engine);
-        Frames(() => System.Array.TrueForAll(FixedBlocks.Blocks, engine.IsBlockBuilt));
+        Frames(() => System.Array.TrueForAll(Blocks, engine.IsBlockBuilt));
         return engine;
     }
 

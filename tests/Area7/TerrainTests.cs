@@ -15,15 +15,16 @@ public class TerrainTests
     const byte Stone = 2;
     const int GroundTop = 9;
 
-    sealed class FixedBlocks : IWorldLoadingStrategy
+    internal sealed class FixedBlocks : IWorldLoadingStrategy
     {
         readonly VectorI3[] _blocks;
-        public FixedBlocks(VectorI3[] blocks) { _blocks = blocks; }
+        readonly BlockLoadLevel _level;
+        public FixedBlocks(VectorI3[] blocks, BlockLoadLevel level = BlockLoadLevel.Load) { _blocks = blocks; _level = level; }
 
         public bool SelectBlocksToLoad(LongMap<BlockLoadLevel> outLoad, LongSet outPreserve)
         {
             foreach (var block in _blocks)
-                outLoad.Set(BlockCoordinatePacker.Pack(block), BlockLoadLevel.Load);
+                outLoad.Set(BlockCoordinatePacker.Pack(block), _level);
             return true;
         }
 
@@ -36,7 +37,7 @@ public class TerrainTests
         public int SelectHighestPriorityBlock(List<VectorI3> blocks) { return 0; }
     }
 
-    sealed class NoPostProcessing : TerrainChunkMeshPostProcessor
+    internal sealed class NoPostProcessing : TerrainChunkMeshPostProcessor
     {
         public void PostProcessMesh(TaskThread thread, TerrainChunk chunk, TempMeshData data) { }
     }
