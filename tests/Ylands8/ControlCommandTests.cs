@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UdpKit;
 using UnityEngine;
@@ -92,7 +93,7 @@ public class ControlCommandTests
     // The command fired this frame, carried the game's way: the player controller numbers it in its stream and keeps
     // it until the response comes; the network writes it as bytes that the master reads back and executes for the
     // issuing player; then this peer takes in the master's updates, the response among them.
-    static IControlCommand SendToMaster(Player player)
+    static IControlCommand SendToMaster(Player player, bool takeUpdates = true)
     {
         var field = typeof(PlayerController).GetField("_currentLocalCommand", BindingFlags.Static | BindingFlags.NonPublic);
         var command = (IControlCommand)field.GetValue(null);
@@ -106,11 +107,13 @@ public class ControlCommandTests
         packet.Position = 0;
         var received = (IControlCommand)Activator.CreateInstance(command.GetType(), true);
         received.Read(packet);
+        Assert.Equal(command.Id.Packed, received.Id.Packed);
         received.Issuer = player;
         received.IsFirstExecution = true;
         received.ExecuteMaster(player);
 
-        g.LocalState.ProcessPendingMessages();
+        if (takeUpdates)
+            g.LocalState.ProcessPendingMessages();
         return received;
     }
 
@@ -199,6 +202,37 @@ public class ControlCommandTests
             Assert.Equal(10, player.Inventory[0].Count);
             Assert.Equal(2, stored.Count);
             Assert.Same(stored, container.Content[0]);
+        });
+    }
+
+    // The question that the master's last update asks this peer's player (the update is the game's own, not public).
+    static string QuestionAsked()
+    {
+        var asked = g.LocalState._localWorldUpdates.Last(update => update.GetType().Name == "WuAskPlayerQuestion");
+        return (string)asked.GetType().GetField("Question").GetValue(asked);
+    }
+
+    [Fact]
+    public void AnswerToAScriptsQuestionReachesTheMasterAndRunsTheMatchingOptionsActions()
+    {
+        InPlay(player =>
+        {
+            var sure = new EditQuestionPlayerAction { Questioner = new ScriptTriggerObjectEntity(), Responder = new ScriptTriggerObjectEntity(), Question = "Sure?" };
+            var ready = new EditQuestionPlayerAction
+            {
+                Questioner = new ScriptTriggerObjectEntity(),
+                Responder = new ScriptTriggerObjectEntity(),
+                Question = "Ready?",
+                Options = new[] { new EditAskPlayerOption { Option = "yes", Action = new EditScriptAction[] { sure } } },
+            };
+            ready.Execute(player);
+            Assert.Equal("Ready?", QuestionAsked());
+
+            // What the question panel sends when the player types the answer.
+            typeof(EditQuestionPlayerAction).Assembly.GetType("ylands.CmdAnswerQuestion").GetMethod("Fire").Invoke(null, new object[] { "Yes" });
+            SendToMaster(player, false);
+
+            Assert.Equal("Sure?", QuestionAsked());
         });
     }
 }

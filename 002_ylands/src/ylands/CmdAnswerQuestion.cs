@@ -34,11 +34,13 @@ namespace ylands
 
         public override void Read(UdpKit.UdpPacket packet)
         {
+            base.Read(packet);
             Answer = packet.ReadString();
         }
 
         public override void Write(UdpKit.UdpPacket packet)
         {
+            base.Write(packet);
             packet.WriteString(Answer);
         }
 
