@@ -235,4 +235,27 @@ public class ControlCommandTests
             Assert.Equal("Sure?", QuestionAsked());
         });
     }
+
+    [Fact]
+    public void ClaimFromTheCatalogGivesAStackOnlyToAPlayerWithTheCatalogue()
+    {
+        InPlay(player =>
+        {
+            var stone = g.DB.GetItem(new AssetID(102));
+            var catalogStone = g.DB.CatalogItems.Single(item => item.Prototype == stone);
+            // What the catalogue panel sends when the player takes five stones.
+            var claim = typeof(CatalogAccess).Assembly.GetType("ylands.CmdClaimCatalogItem").GetMethod("Fire");
+
+            claim.Invoke(null, new object[] { catalogStone, 5 });
+            SendToMaster(player);
+            Assert.Equal(0, player.Inventory.CountStacks(stone));
+
+            // The catalogue as the editor's free mode grants it.
+            player.ModBaseAttribute(PlayerAttribute.CATALOGUE, 100f);
+            claim.Invoke(null, new object[] { catalogStone, 5 });
+            SendToMaster(player);
+            Assert.Equal(5, player.Inventory.CountStacks(stone));
+            Assert.NotSame(catalogStone, player.Inventory[0]);
+        });
+    }
 }
