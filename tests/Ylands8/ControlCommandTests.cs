@@ -13,9 +13,10 @@ using ylands.scripts;
 [Collection("Engine")]
 public class ControlCommandTests
 {
-    // An entity prototype as the definitions hold it: one world prefab, no classes, the given facets.
+    // An entity prototype as the definitions hold it: one world prefab (registered here), no classes, the given facets.
     internal static string EntityDefinition(string type, int id, string name, string facets = "")
     {
+        Resources.RegisterPrefab("Ylands8/" + name, () => new GameObject(name));
         return "<object type=\"ylands." + type + "\"><ID>" + id + "</ID><Name>" + name + "</Name><Class><entries size=\"0\"></entries></Class>" +
             "<WorldPrefabs><entries size=\"1\"><entry>Ylands8/" + name + "</entry></entries></WorldPrefabs>" +
             "<Facets><entries size=\"" + (facets.Length == 0 ? 0 : 1) + "\">" + facets + "</entries></Facets></object>";
@@ -27,7 +28,8 @@ public class ControlCommandTests
     }
 
     // Loads the shipped definitions and the given ones (file under Definitions/ and its text) from a Resources
-    // folder of the test's own; returns that folder for DefinitionsTests.RemoveDefinitions.
+    // folder of the test's own; returns that folder for DefinitionsTests.RemoveDefinitions. The engine keeps what it
+    // loaded by path, so the files are named after this area, apart from other tests' definitions.
     internal static string LoadDefinitions(params string[] pathsAndTexts)
     {
         string folder = Path.Combine(Path.GetTempPath(), "Ylands8Defs" + Guid.NewGuid().ToString("N"));
@@ -36,8 +38,6 @@ public class ControlCommandTests
             string path = Path.Combine(folder, "Definitions", pathsAndTexts[i]);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, pathsAndTexts[i + 1]);
-            string name = Path.GetFileNameWithoutExtension(path).TrimStart('_');
-            Resources.RegisterPrefab("Ylands8/" + name, () => new GameObject(name));
         }
         Resources.Folders.Add(DefinitionsTests.ShippedResources());
         Resources.Folders.Add(folder);
@@ -50,15 +50,15 @@ public class ControlCommandTests
     static string LoadItemDefinitions()
     {
         return LoadDefinitions(
-            "InteractiveContexts/_STONE.xml", ItemDefinition(102, "STONE", "<MaxStackCount>10</MaxStackCount>"),
-            "InteractiveContexts/_ROPE.xml", ItemDefinition(103, "ROPE", "<MaxStackCount>5</MaxStackCount>"),
-            "InteractiveContexts/_PLAYER.xml", EntityDefinition("PlayerPrototype", 3, "PLAYER"),
-            "InteractiveContexts/_HAT.xml", ItemDefinition(104, "HAT", "<MaxStackCount>1</MaxStackCount><EquipSlot>HEAD</EquipSlot>" +
+            "InteractiveContexts/_Ylands8Stone.xml", ItemDefinition(102, "STONE", "<MaxStackCount>10</MaxStackCount>"),
+            "InteractiveContexts/_Ylands8Rope.xml", ItemDefinition(103, "ROPE", "<MaxStackCount>5</MaxStackCount>"),
+            "InteractiveContexts/_Ylands8Player.xml", EntityDefinition("PlayerPrototype", 3, "PLAYER"),
+            "InteractiveContexts/_Ylands8Hat.xml", ItemDefinition(104, "HAT", "<MaxStackCount>1</MaxStackCount><EquipSlot>HEAD</EquipSlot>" +
                 "<OnEquipPassiveSkills><entries size=\"0\"></entries></OnEquipPassiveSkills>" +
                 "<OnEquipPassiveAttributes><entries size=\"0\"></entries></OnEquipPassiveAttributes>"),
-            "InteractiveContexts/_CHEST.xml", EntityDefinition("EntityPrototype", 105, "CHEST",
+            "InteractiveContexts/_Ylands8Chest.xml", EntityDefinition("EntityPrototype", 105, "CHEST",
                 "<entry><object type=\"ylands.ContainerFacet\"><SlotCount>4</SlotCount><Tags><entries size=\"0\"></entries></Tags></object></entry>"),
-            "Recipes/_ROPE.xml", "<object type=\"ylands.Recipe\"><ID>1</ID><ItemProduct><Item>103</Item><Count>1</Count></ItemProduct>" +
+            "Recipes/_Ylands8Rope.xml", "<object type=\"ylands.Recipe\"><ID>1</ID><ItemProduct><Item>103</Item><Count>1</Count></ItemProduct>" +
                 "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered>" +
                 "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>");
     }

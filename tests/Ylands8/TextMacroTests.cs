@@ -6,6 +6,15 @@ using ylands;
 [Collection("Engine")]
 public class TextMacroTests
 {
+    // The engine keeps the texts file it loaded by path: another test's texts must not stand in for these, nor these
+    // for theirs.
+    static void ForgetLoadedTexts()
+    {
+        var loaded = Resources.Load("Translations/Base_en");
+        if (loaded != null)
+            Object.DestroyImmediate(loaded);
+    }
+
     [Fact]
     public void SignTextTurnsItsMacrosIntoTheBoundKeyALineBreakAndATranslatedText()
     {
@@ -14,6 +23,7 @@ public class TextMacroTests
         File.WriteAllText(Path.Combine(root, "Translations", "Base_en.csv"), "\"sign.welcome\";\"Welcome aboard\";\"\"\n");
         string userFolder = LanguageManager.LocalizationPath;
         LanguageManager.LocalizationPath = Path.Combine(root, "NoUserTexts");
+        ForgetLoadedTexts();
         Resources.Folders.Add(root);
         try
         {
@@ -27,6 +37,7 @@ public class TextMacroTests
         finally
         {
             Resources.Folders.Remove(root);
+            ForgetLoadedTexts();
             LanguageManager.LocalizationPath = userFolder;
             Directory.Delete(root, true);
         }
