@@ -68,6 +68,9 @@ public class ControlCommandTests
     internal static void InPlay(Action<Player> body)
     {
         var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
+        // The start's layers, and the layers and masks that the game sets up once from them before the first scene.
+        Start.Program.Setup(new[] { "-resources:" + DefinitionsTests.ShippedResources() });
+        typeof(Constants).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         string definitions = LoadItemDefinitions();
         try
         {
@@ -87,6 +90,7 @@ public class ControlCommandTests
             g.LocalState = null;
             g.GameState = null;
             DefinitionsTests.RemoveDefinitions(definitions);
+            Commandline.Set(new string[0]);
         }
     }
 
@@ -256,6 +260,37 @@ public class ControlCommandTests
             SendToMaster(player);
             Assert.Equal(5, player.Inventory.CountStacks(stone));
             Assert.NotSame(catalogStone, player.Inventory[0]);
+        });
+    }
+
+    [Fact]
+    public void DropCommandLeavesPartOfTheStackInTheWorldBesideThePlayer()
+    {
+        InPlay(player =>
+        {
+            var stone = g.DB.GetItem(new AssetID(102));
+            var stack = player.AddItem(stone, 7, InventoryChangeCause.CRAFT, true);
+            // The ground under the player, its top half a unit down.
+            var ground = new GameObject("Ground") { layer = Constants.Instance.LayerTerrain };
+            ground.transform.position = new Vector3(0f, -1f, 0f);
+            ground.AddComponent<BoxCollider>().size = new Vector3(20f, 1f, 20f);
+
+            CmdDrop.Fire(stack, 3);
+            try
+            {
+                SendToMaster(player);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(ground);
+            }
+
+            Assert.Equal(4, stack.Count);
+            var dropped = player.World._newEntities.Select(added => added._1.GetModule<Item>()).Single(item => item != null && item != stack);
+            Assert.Equal(3, dropped.Count);
+            Assert.Null(dropped.Object.Storage);
+            Assert.Equal(-0.5f, dropped.Object.Position.y, 3);
+            Assert.InRange(new Vector2(dropped.Object.Position.x, dropped.Object.Position.z).magnitude, 1f, 2f);
         });
     }
 }
