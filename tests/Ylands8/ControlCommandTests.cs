@@ -72,10 +72,13 @@ public class ControlCommandTests
         Start.Program.Setup(new[] { "-resources:" + DefinitionsTests.ShippedResources() });
         typeof(Constants).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         string definitions = LoadItemDefinitions();
+        float unpausedReal = YTime.UnpausedReal, real = YTime.Real, realDt = YTime.RealDt, gameDt = YTime.GameDt;
         try
         {
             var world = new WorldData(new YlandSettings());
             g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
+            // A second into play, as the world's simulation sets the frame's clocks.
+            YTime.Update(1f, 0f, 1f, 0f, 0f, 0f);
             g.LocalState = new ClientGameState(g.GameState, new Queue<WorldUpdate>(), new Queue<ArraySegment<byte>>(), new Queue<ServerToClientMessage>());
             WorldUpdateDispatcher.ClearDispatchers();
             WorldUpdateDispatcher.CurrentDispatcher = LocalUpdateDispatcher.Instance;
@@ -91,6 +94,7 @@ public class ControlCommandTests
             g.GameState = null;
             DefinitionsTests.RemoveDefinitions(definitions);
             Commandline.Set(new string[0]);
+            YTime.Update(unpausedReal, 0f, real, realDt, 0f, gameDt);
         }
     }
 
@@ -182,6 +186,22 @@ public class ControlCommandTests
 
             Assert.Same(second, player.GetEquippedItem(EquipmentSlot.HEAD));
             Assert.Equal(new[] { first }, player.Inventory.AllItems);
+        });
+    }
+
+    [Fact]
+    public void HotbarSetCommandMovesTheRopeToTheChosenSlotAndActivatesIt()
+    {
+        InPlay(player =>
+        {
+            var rope = player.AddItem(g.DB.GetItem(new AssetID(103)), 1, InventoryChangeCause.CRAFT, true);
+            player._hotbarSlots[0] = new HotbarSlotData(rope);
+
+            CmdHotbarSet.Fire(new HotbarSlotData(rope), 3, true, true);
+            SendToMaster(player);
+
+            Assert.Equal(new[] { 3 }, player.FindHotbarIndicesOf(rope));
+            Assert.Equal(3, player.GetActiveHotbarSlotIndex());
         });
     }
 
