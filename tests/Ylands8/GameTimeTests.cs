@@ -14,18 +14,17 @@ public class GameTimeTests
         g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
         CGameModeManager.SetMode(new HostGamePlayMode(null, null));
         var root = new GameObject("StartUp");
+        GameObject clockObject = null;
+        Resources.Folders.Add(DefinitionsTests.ShippedResources());
         try
         {
             // One real second is one game hour; the clock starts at half past ten at night.
             world.GameTimeScale = 3600f;
             world.GameTimeSeconds = 22.5f * 3600f;
-            var clock = root.AddComponent<CGameTimeManager>();
-            clock.m_DayPeriods = new[]
-            {
-                new CGameTimeManager.CDayPeriod { m_IntName = "Morning" }, new CGameTimeManager.CDayPeriod { m_IntName = "Day" },
-                new CGameTimeManager.CDayPeriod { m_IntName = "Evening" }, new CGameTimeManager.CDayPeriod { m_IntName = "Night" },
-            };
+            // As StartUp adds them: the update loop, then the game time manager's prefab among the game systems.
             root.AddComponent<UpdateLoop>();
+            clockObject = (GameObject)Object.Instantiate(Resources.Load("Prefabs/Essentials/GameTimeManager"));
+            var clock = CSingleton<CGameTimeManager>.Instance;
             world.StartSimulation();
             EngineLoop.Step(0f);
             var passed = new List<float>();
@@ -42,6 +41,9 @@ public class GameTimeTests
         finally
         {
             Object.DestroyImmediate(root);
+            if (clockObject != null)
+                Object.DestroyImmediate(clockObject);
+            Resources.Folders.Remove(DefinitionsTests.ShippedResources());
             CGameModeManager.SetMode(null);
             g.GameState = null;
         }
