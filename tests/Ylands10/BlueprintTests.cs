@@ -10,7 +10,7 @@ using Xunit;
 public class BlueprintTests
 {
     // The server writes a client's queued updates as one batch; the client applies the batch to its own world.
-    static void SendToClient(Queue<WorldUpdate> queue, WorldData clientWorld)
+    internal static void SendToClient(Queue<WorldUpdate> queue, WorldData clientWorld)
     {
         var batch = new BinarySerializer();
         while (queue.Count > 0) queue.Dequeue().Write(batch);
