@@ -1,0 +1,100 @@
+using System.Linq;
+using System.Reflection;
+using TerrainEngine;
+using UnityEngine;
+using Xunit;
+using ylands;
+
+[Collection("Engine")]
+public class HeatTests
+{
+    // A hosted game's world with one yland of the given biome area (its heat read by the heat simulation), joined
+    // as StartUp.Start joins it: networking started as server, the server given the state and dispatching the world updates, the update loop
+    // stepping the world each frame (EngineLoop.Step), an engine with its modification interface and visibility
+    // (no blocks loaded), the simulation started.
+    internal static UpdateLoop StartWorld(int biomeArea = 2)
+    {
+        typeof(Constants).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        if (typeof(GameConfig).GetField("_variables", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
+            typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        var world = new WorldData(new YlandSettings { mYlandCenters = new[] { new YlandCenter(Vector2.zero) { Biome = new AssetID(biomeArea) } } });
+        var state = new GameState(new ScenarioSettings(), new ylands.scripts.EditScenarioScripts(), world);
+        CGameModeManager.SetMode(new HostGamePlayMode(null, null));
+        typeof(ylands.mp.CommonLogic).GetMethod("SetUdpPlatform", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        ylands.mp.CommonLogic.StartSinglePlayer();
+        g.GameState = state;
+        WorldUpdateDispatcher.CurrentDispatcher = new ServerWorldUpdateDispatcher { Connections = ylands.mp.Server.Instance.Connections };
+        ylands.mp.Server.Instance.SetGameState(state);
+        var loop = new GameObject("UpdateLoop").AddComponent<UpdateLoop>();
+        world._SetReplicationCounters(1);
+        world.Engine = WorldEngine.Create(new GameObject("WorldEngine"), world.TerrainInfo, new VoxelPalette());
+        YlandsWorldEngineExt.SetWorldVisibility(world.Engine, new WorldVisibility(world.Engine, world, true));
+        var modifications = world.Engine.RootGameObject.AddComponent<ITerrainModificationInterface>();
+        modifications.Initialize(world.Engine, null);
+        YlandsWorldEngineExt.SetModificationInterface(world.Engine, modifications);
+        world.StartSimulation();
+        return loop;
+    }
+
+    internal static void StopWorld(UpdateLoop loop)
+    {
+        Object.DestroyImmediate(loop.gameObject);
+        ylands.mp.CommonLogic.Shutdown();
+        WorldUpdateDispatcher.CurrentDispatcher = null;
+        Object.DestroyImmediate(g.World.Engine.RootGameObject);
+        CGameModeManager.SetMode(null);
+        g.GameState = null;
+    }
+
+    // The plainest climate: a global heat definition and a biome area (id 2) whose heat refers to it.
+    internal static void AddClimate(string definitions)
+    {
+        DefinitionsTests.AddDefinition(definitions, "GlobalHeatDefinitions", "CLIMATE", "<object type=\"ylands.GlobalHeatDefinition\"><ID>1</ID></object>");
+        DefinitionsTests.AddDefinition(definitions, "BiomeAreas", "TEMPERATE",
+            "<object type=\"ylands.BiomeArea\"><ID>2</ID><Name>TEMPERATE</Name><SeaBiotope>1</SeaBiotope><DefaultVoxelColors><pairs size=\"0\"></pairs></DefaultVoxelColors>" +
+            "<Heat><object type=\"ylands.BiomeHeat\"><GlobalDefinition>1</GlobalDefinition></object></Heat></object>");
+    }
+
+    [Fact]
+    public void MeatBesideAFireTurnsIntoItsProductOnceItHasStayedHotLongEnough()
+    {
+        string definitions = DefinitionsTests.LoadWithEntity(200, "CAMPFIRE",
+            "<entry><object type=\"ylands.HeatSourceFacet\"><Temperature>300</Temperature><EffectRadius>3</EffectRadius></object></entry>");
+        DefinitionsTests.AddEntity(definitions, 201, "MEAT", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
+        DefinitionsTests.AddEntity(definitions, 202, "STEAK", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
+        DefinitionsTests.AddDefinition(definitions, "HeatTransitions", "ROAST",
+            "<object type=\"ylands.HeatInteraction\"><ID>1</ID><Source>201</Source><Product>202</Product><Time>2</Time><Temperature>100</Temperature></object>");
+        AddClimate(definitions);
+        DataSource.Reload();
+        var loop = StartWorld();
+        try
+        {
+            var campfire = g.DB.GetEntity(new AssetID(200));
+            var fire = Entity.Create(campfire, new Vector3(1, 1, 1), Quaternion.identity, campfire.WorldPrefabs[0]);
+            g.SpawnStaticEntity(new SpawnJob(fire), true);
+            fire.UAssignGO();
+            var meat = Item.Create(g.DB.GetItem(new AssetID(201)), 3).Object;
+            meat._SetGlobalPosition(new Vector3(2, 1, 1));
+            g.SpawnStaticEntity(new SpawnJob(meat), true);
+            meat.UAssignGO();
+            var block = meat.Block;
+
+            for (int i = 0; i < 10; i++)
+                EngineLoop.Step(0.1f);
+            Assert.NotNull(meat.World);
+
+            for (int i = 0; i < 20; i++)
+                EngineLoop.Step(0.1f);
+            Assert.Null(meat.World);
+            var steak = block._entities.Values.Single(e => e != fire).GetModule<Item>();
+            Assert.Equal(202, (int)steak.Prototype.ID);
+            Assert.Equal(3, steak.Count);
+            Assert.Equal(new Vector3(2, 1, 1), steak.Object.Position);
+        }
+        finally
+        {
+            StopWorld(loop);
+            DefinitionsTests.RemoveDefinitions(definitions);
+        }
+    }
+}
