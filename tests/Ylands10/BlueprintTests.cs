@@ -9,6 +9,18 @@ using Xunit;
 [Collection("Engine")]
 public class BlueprintTests
 {
+    // The master serves one client: what it dispatches lands in the connection's queue, as the play scene's
+    // server dispatcher fills it.
+    internal static ServerToClientConnection ServeOneClient(Player player = null)
+    {
+        var queue = new Queue<WorldUpdate>();
+        var connection = new ServerToClientConnection(null, default(ServerToClientConnectionId), "p", null, queue, DateTime.UtcNow, null, null)
+            { Player = player, ReceiveWorldUpdates = true };
+        WorldUpdateDispatcher.ClearDispatchers();
+        WorldUpdateDispatcher.PushCurrent(new ServerWorldUpdateDispatcher { Connections = new List<ServerToClientConnection> { connection } });
+        return connection;
+    }
+
     // The server writes a client's queued updates as one batch; the client applies the batch to its own world.
     internal static void SendToClient(Queue<WorldUpdate> queue, WorldData clientWorld)
     {
@@ -35,11 +47,7 @@ public class BlueprintTests
     [Fact]
     public void BlueprintAddedOnTheMasterReachesTheClientsWorldAndLeavesIt()
     {
-        var queue = new Queue<WorldUpdate>();
-        var connection = new ServerToClientConnection(null, default(ServerToClientConnectionId), "p", null, queue, DateTime.UtcNow, null, null)
-            { ReceiveWorldUpdates = true };
-        WorldUpdateDispatcher.ClearDispatchers();
-        WorldUpdateDispatcher.PushCurrent(new ServerWorldUpdateDispatcher { Connections = new List<ServerToClientConnection> { connection } });
+        var queue = ServeOneClient().WorldUpdates;
         try
         {
             var masterWorld = new WorldData(new YlandSettings());

@@ -49,12 +49,9 @@ public class ChargeItemTests
             (110, "LAMP", new[] { Item, Rechargeable(100) }),
             (111, "SMALLBATTERY", new[] { Item, Rechargeable(50), FullCharger }),
             (112, "BIGBATTERY", new[] { Item, Rechargeable(80), FullCharger }));
-        var queue = new Queue<WorldUpdate>();
         var player = new Player();
-        var connection = new ServerToClientConnection(null, default(ServerToClientConnectionId), "p", null, queue, DateTime.UtcNow, null, null)
-            { Player = player, ReceiveWorldUpdates = true };
-        WorldUpdateDispatcher.ClearDispatchers();
-        WorldUpdateDispatcher.PushCurrent(new ServerWorldUpdateDispatcher { Connections = new List<ServerToClientConnection> { connection } });
+        var connection = BlueprintTests.ServeOneClient(player);
+        var queue = connection.WorldUpdates;
         try
         {
             var world = new WorldData(new YlandSettings());

@@ -59,7 +59,7 @@ public class DevCommandTests
     [Fact]
     public void TpksFindsTheLocalPlayersKnowhowTheSameAfterTheSave()
     {
-        string definitions = DefinitionsTests.LoadWithEntity(103, "FLINT",
+        string definitions = DefinitionsTests.LoadWithEntity(121, "FLINT",
             "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
         var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
         WorldUpdateDispatcher.CurrentDispatcher = EmptyWorldUpdateDispatcher.Instance;
@@ -70,7 +70,7 @@ public class DevCommandTests
             g.GameState = new GameState();
             g.LocalState = new ClientGameState(g.GameState, new Queue<WorldUpdate>(), null, null);
             var player = new Player();
-            var flint = g.DB.GetItem(new AssetID(103));
+            var flint = g.DB.GetItem(new AssetID(121));
             flint.EntityPrototype.Class = TagSet.Get(); // of no class
             player._inventory.Slots[0] = Item.Create(flint, 1);
             typeof(Player).GetProperty("KnowHow").SetValue(player, new PlayerKnowhow(player)); // as Player.Create gives it

@@ -52,7 +52,7 @@ public class SaveFileTests
     [Fact]
     public void SavedGameLoadsBackTheItemsLyingInTheWorld()
     {
-        string definitions = DefinitionsTests.LoadWithEntity(120, "ROPE",
+        string definitions = DefinitionsTests.LoadWithEntity(120, "COIL",
             "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
         var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
         WorldUpdateDispatcher.CurrentDispatcher = EmptyWorldUpdateDispatcher.Instance;
@@ -60,17 +60,17 @@ public class SaveFileTests
         {
             var settings = new YlandSettings { mVoxelsInChunk = new VectorI3(16, 16, 16), mChunksInBlock = new VectorI3(8, 8, 8) };
             var world = new WorldData(settings);
-            var rope = Item.Create(g.DB.GetItem(new AssetID(120)), 7);
-            rope.Object.AddToWorld(world, null);
+            var coil = Item.Create(g.DB.GetItem(new AssetID(120)), 7);
+            coil.Object.AddToWorld(world, null);
 
             var save = new YlandSaveData();
             save.SerializeWorldAndSettings(world, new ObjectWriteContext(ObjectSerializationFlags.SaveLoad), false);
             var loaded = new YlandSaveData();
             loaded.FromBytes(save.ToBytes());
-            var loadedRope = loaded.LoadWorld(ObjectSerializationFlags.SaveLoad, false).GetItem(rope.Uid);
+            var loadedCoil = loaded.LoadWorld(ObjectSerializationFlags.SaveLoad, false).GetItem(coil.Uid);
 
-            Assert.Equal(7, loadedRope.Count);
-            Assert.Same(rope.Prototype, loadedRope.Prototype);
+            Assert.Equal(7, loadedCoil.Count);
+            Assert.Same(coil.Prototype, loadedCoil.Prototype);
         }
         finally
         {

@@ -34,11 +34,7 @@ public class SpawnChainTests
         Resources.Folders.Add(DefinitionsTests.ShippedResources());
         Resources.Folders.Add(extra);
         DataSource.Reload();
-        var queue = new Queue<WorldUpdate>();
-        var connection = new ServerToClientConnection(null, default(ServerToClientConnectionId), "p", null, queue, DateTime.UtcNow, null, null)
-            { ReceiveWorldUpdates = true };
-        WorldUpdateDispatcher.ClearDispatchers();
-        WorldUpdateDispatcher.PushCurrent(new ServerWorldUpdateDispatcher { Connections = new List<ServerToClientConnection> { connection } });
+        var queue = BlueprintTests.ServeOneClient().WorldUpdates;
         try
         {
             var world = new WorldData(new YlandSettings());
