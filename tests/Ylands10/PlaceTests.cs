@@ -1,0 +1,48 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UdpKit;
+using UnityEngine;
+using ylands.mp;
+using ylands;
+using Xunit;
+
+[Collection("Engine")]
+public class PlaceTests
+{
+    // A player puts one stone of a stack on the ground: the command carries the spot, the turn and the mode to the
+    // master, which places the stone there, the rest of the stack staying in hand.
+    [Fact]
+    public void PlaceCommandPutsOneOfTheStackOnTheAnchorWhereThePlayerPointed()
+    {
+        ControlCommandTests.InPlay(player =>
+        {
+            var stack = player.AddItem(g.DB.GetItem(new AssetID(102)), 3, InventoryChangeCause.CRAFT, true);
+
+            CmdPlace.Fire(PlacingMode.Grid, stack, 1, new Vector3(10, 0, 1), Quaternion.Euler(0, 90, 0), null);
+            // The network writes the command as bytes that the master reads back and executes for the player.
+            var current = typeof(PlayerController).GetField("_currentLocalCommand", BindingFlags.Static | BindingFlags.NonPublic);
+            var packet = new UdpPacket();
+            ((IControlCommand)current.GetValue(null)).Write(packet);
+            current.SetValue(null, null);
+            packet.Position = 0;
+            var received = new CmdPlace();
+            received.Read(packet);
+            received.ExecuteMaster(player);
+
+            Assert.Equal(2, stack.Count);
+            var placed = player.World._entities.Values.Single(e => e.Storage == null && e.GetModule<Item>() != null);
+            Assert.Equal(stack.Prototype, placed.GetModule<Item>().Prototype);
+            Assert.Equal(1, placed.GetModule<Item>().Count);
+            Assert.Equal(new Vector3(10, 0, 1), placed.Position, new Vector3Comparer());
+            Assert.Equal(90f, placed.Orientation.eulerAngles.y, 3);
+            Assert.NotEqual((EntityFlags)0, placed.Flags & EntityFlags.InGrid);
+        });
+    }
+
+    class Vector3Comparer : System.Collections.Generic.IEqualityComparer<Vector3>
+    {
+        public bool Equals(Vector3 a, Vector3 b) { return Vector3.Distance(a, b) < 1e-4f; }
+        public int GetHashCode(Vector3 v) { return 0; }
+    }
+}
