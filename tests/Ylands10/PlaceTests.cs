@@ -4,6 +4,7 @@ using System.Reflection;
 using UdpKit;
 using UnityEngine;
 using ylands.mp;
+using ylands.persistence;
 using ylands;
 using Xunit;
 
@@ -11,24 +12,36 @@ using Xunit;
 public class PlaceTests
 {
     // A player puts one stone of a stack on the ground: the command carries the spot, the turn and the mode to the
-    // master, which places the stone there, the rest of the stack staying in hand.
+    // master, which places the stone there, the rest of the stack staying in hand, and answers naming it.
     [Fact]
     public void PlaceCommandPutsOneOfTheStackOnTheAnchorWhereThePlayerPointed()
     {
         ControlCommandTests.InPlay(player =>
         {
+            g.LocalState.ChangeLocalPlayer(player);
             var stack = player.AddItem(g.DB.GetItem(new AssetID(102)), 3, InventoryChangeCause.CRAFT, true);
 
             CmdPlace.Fire(PlacingMode.Grid, stack, 1, new Vector3(10, 0, 1), Quaternion.Euler(0, 90, 0), null);
-            // The network writes the command as bytes that the master reads back and executes for the player.
+            // The player's controller numbers the command and keeps it until the answer comes; the network writes it
+            // as bytes that the master reads back and executes for the player.
             var current = typeof(PlayerController).GetField("_currentLocalCommand", BindingFlags.Static | BindingFlags.NonPublic);
-            var packet = new UdpPacket();
-            ((IControlCommand)current.GetValue(null)).Write(packet);
+            var command = (IControlCommand)current.GetValue(null);
             current.SetValue(null, null);
+            command.Id = new ControlCommandId(g.LocalState.OpenCommandStream(), 0);
+            g.LocalState.EnqueueSequencedCommand(command);
+            var connection = BlueprintTests.ServeOneClient(player);
+            var packet = new UdpPacket();
+            command.Write(packet);
             packet.Position = 0;
             var received = new CmdPlace();
             received.Read(packet);
+            received.IssuingConnection = connection;
             received.ExecuteMaster(player);
+            // The player's client takes in the master's answer.
+            var batch = new BinarySerializer();
+            foreach (var wu in connection.WorldUpdates) wu.Write(batch);
+            int position = 0;
+            ClientGameState.ProcessRemoteWorldUpdateBatch(g.LocalState, new ArraySegment<byte>(batch.Bytes), ref position);
 
             Assert.Equal(2, stack.Count);
             var placed = player.World._entities.Values.Single(e => e.Storage == null && e.GetModule<Item>() != null);
@@ -37,6 +50,8 @@ public class PlaceTests
             Assert.Equal(new Vector3(10, 0, 1), placed.Position, new Vector3Comparer());
             Assert.Equal(90f, placed.Orientation.eulerAngles.y, 3);
             Assert.NotEqual((EntityFlags)0, placed.Flags & EntityFlags.InGrid);
+            // The answer names the placed stone, which the player can take back.
+            Assert.Equal(placed.Uid, player._takeback.EntityUid);
         });
     }
 

@@ -5,6 +5,7 @@ using ylands.mp;
 using ylands.persistence;
 using Xunit;
 
+[Collection("Engine")]
 public class WorldUpdateBusTests
 {
     [Fact]
@@ -40,5 +41,25 @@ public class WorldUpdateBusTests
         var again = new BinarySerializer();
         received.Write(again);
         Assert.Equal(sent.Bytes, again.Bytes);
+    }
+
+    // A stack leaving a player's inventory: the client learns how many items left and why, which its item-change
+    // panel shows (or hides, for moves inside the inventory).
+    [Fact]
+    public void InventoryRemovalReachesTheClientWithItsCountAndCause()
+    {
+        ControlCommandTests.InPlay(player =>
+        {
+            var stones = player.AddItem(g.DB.GetItem(new AssetID(102)), 6, InventoryChangeCause.CRAFT, true);
+            var queue = BlueprintTests.ServeOneClient(player).WorldUpdates;
+
+            WuInventoryRemove.Fire(player, player.Inventory.IndexOf(stones), InventoryChangeCause.CONTAINER_INTERACTION);
+
+            var sent = new BinarySerializer();
+            Assert.Single(queue, wu => wu is WuInventoryRemove).Write(sent);
+            var received = Assert.IsType<WuInventoryRemove>(Message.Read(new BinaryDeserializer(sent.Bytes, 0)));
+            Assert.Equal(6, received.ItemCountBeforeRemoval);
+            Assert.Equal(InventoryChangeCause.CONTAINER_INTERACTION, received.Cause);
+        });
     }
 }

@@ -44,11 +44,15 @@ namespace ylands {
         protected override void DoDeserialize(BinaryDeserializer d) {
             base.DoDeserialize(d);
             InventoryIndex = d.ReadInt();
+            ItemCountBeforeRemoval = d.ReadInt();
+            Cause = (InventoryChangeCause) d.ReadInt();
         }
 
         protected override void DoSerialize(BinarySerializer s) {
             base.DoSerialize(s);
             s.Write(InventoryIndex);
+            s.Write(ItemCountBeforeRemoval);
+            s.Write((int) Cause);
         }
 
         public Player Player { get; private set; }

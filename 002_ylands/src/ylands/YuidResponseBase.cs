@@ -11,6 +11,16 @@ namespace ylands {
             response.Uid = guid;
             WorldUpdate.Dispatch(response);
         }
+
+        protected override void DoSerialize(ylands.persistence.BinarySerializer s) {
+            base.DoSerialize(s);
+            s.Write(Uid);
+        }
+
+        protected override void DoDeserialize(ylands.persistence.BinaryDeserializer s) {
+            base.DoDeserialize(s);
+            Uid = new Yuid(s.ReadUInt());
+        }
     }
 
 
