@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -48,5 +50,40 @@ public class GuiTests
         Assert.Null(ylands.gui.g.PanelManager.Current);
         Assert.False(panel.IsOpen);
         Assert.False(blocker.gameObject.activeSelf);
+    }
+}
+
+// The catalog model that the editor's and the crafting catalog grids browse.
+[Collection("Engine")]
+public class GuiCatalogTests
+{
+    // An item of the definitions is listed under items; marked favourite it stays so when the catalog is rebuilt and
+    // the favourites filter finds it.
+    [Fact]
+    public void CatalogListsItemsAndKeepsFavouritesAcrossRebuild()
+    {
+        string definitions = DefinitionsTests.LoadWithEntity(131, "GUICATROPE",
+            "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
+        ICatalogEntry rope = null;
+        try
+        {
+            CatalogEntryLibrary.ReInit();
+            var items = new List<ICatalogEntry>();
+            CatalogEntryLibrary.CollectMatching(items, new CatalogEntryFilter { Flags = CatalogFilterFlags.WithItems });
+            rope = items.OfType<CatalogEntityVariantEntry>().Single(e => e._entity.ID == new AssetID(131));
+            Assert.True(rope.ToggleFavorite());
+
+            CatalogEntryLibrary.ReInit();
+            var favourites = new List<ICatalogEntry>();
+            CatalogEntryLibrary.CollectMatching(favourites, new CatalogEntryFilter { Flags = CatalogFilterFlags.WithItems, OnlyFavorite = true });
+            rope = Assert.Single(favourites);
+            Assert.Equal(new AssetID(131), ((CatalogEntityVariantEntry)rope)._entity.ID);
+        }
+        finally
+        {
+            if (rope != null) rope.IsFavorite = false;
+            DefinitionsTests.RemoveDefinitions(definitions);
+            CatalogEntryLibrary.ReInit();
+        }
     }
 }

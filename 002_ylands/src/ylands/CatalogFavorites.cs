@@ -80,7 +80,7 @@ namespace ylands
 
             Data data = null;
 
-            string filePath = YSaveManager.RootSaveFolder + "\\" + FileName;
+            string filePath = Path.Combine(YSaveManager.RootSaveFolder, FileName);
 
             try
             {
@@ -107,7 +107,7 @@ namespace ylands
 
         public static void Save()
         {
-            string filePath = YSaveManager.RootSaveFolder + "\\" + FileName;
+            string filePath = Path.Combine(YSaveManager.RootSaveFolder, FileName);
 
             try
             {
