@@ -802,6 +802,9 @@ public static class BoltCore
 
     static void SendTo(UdpEndPoint endpoint, UdpPacket packet)
     {
+        // A single-player host has no socket and no peers.
+        if (s_Socket == null)
+            return;
         s_Socket.SendTo(packet.ByteBuffer, packet.Size, endpoint);
         BoltConnection connection = FindConnection(endpoint);
         if (connection != null)
