@@ -44,6 +44,22 @@ public class ConsoleCommandTests
         Assert.Equal("Player Nobody does not exist.", context.Responses[0].Text);
     }
 
+    // Runs the body with the definitions that ship with the game loaded.
+    internal static void WithShippedDefinitions(Action body)
+    {
+        string resources = DefinitionsTests.ShippedResources();
+        Resources.Folders.Add(resources);
+        try
+        {
+            DataSource.Reload();
+            body();
+        }
+        finally
+        {
+            Resources.Folders.Remove(resources);
+        }
+    }
+
     // A hosted game in play: the master's network with its local connection, the local player Ann, a second
     // player Bob, the chat the lines are typed in and the Documents folder (the test run's own home).
     internal sealed class Session : IDisposable

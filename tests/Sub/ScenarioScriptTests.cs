@@ -1,5 +1,4 @@
 using System.Linq;
-using UnityEngine;
 using ylands;
 using ylands.scripts;
 using Xunit;
@@ -12,35 +11,34 @@ public class ScenarioScriptTests
     [Fact]
     public void TimeTriggerIsValidatedAndSavedWithTheScenario()
     {
-        string resources = DefinitionsTests.ShippedResources();
-        Resources.Folders.Add(resources);
+        g.GameState = new GameState();
         try
         {
-            DataSource.Reload();
-            g.GameState = new GameState();
-            var scripts = new EditScenarioScripts();
-            var trigger = new EditTimeTrigger { Prototype = g.DB.GetGameLogic(new AssetID(4)), Time = new EditTime { duration = 7 } };
-            trigger.Actions = new EditScriptAction[] { new EditSendEntityEventAction() };
-            scripts.AddGameLogicObjectToWorld(trigger);
+            ConsoleCommandTests.WithShippedDefinitions(() =>
+            {
+                var scripts = new EditScenarioScripts();
+                var trigger = new EditTimeTrigger { Prototype = g.DB.GetGameLogic(new AssetID(4)), Time = new EditTime { duration = 7 } };
+                trigger.Actions = new EditScriptAction[] { new EditSendEntityEventAction() };
+                scripts.AddGameLogicObjectToWorld(trigger);
 
-            Assert.Single(scripts.GetGameLogicErrors());
-            Assert.True(scripts.HasErrors());
+                Assert.Single(scripts.GetGameLogicErrors());
+                Assert.True(scripts.HasErrors());
 
-            var scenario = new ScenarioSaveData();
-            scenario.SerializeScenarioSettings(new ScenarioSettings { Name = "Bay" });
-            scenario.SerializeScenarioScripts(scripts);
-            var loaded = new ScenarioSaveData();
-            loaded.FromBytes(scenario.ToBytes());
+                var scenario = new ScenarioSaveData();
+                scenario.SerializeScenarioSettings(new ScenarioSettings { Name = "Bay" });
+                scenario.SerializeScenarioScripts(scripts);
+                var loaded = new ScenarioSaveData();
+                loaded.FromBytes(scenario.ToBytes());
 
-            var loadedTrigger = (EditTimeTrigger)loaded.LoadScenarioScripts().GetEditGameLogicObjects(typeof(EditTimeTrigger)).Single();
-            Assert.Equal(7f, loadedTrigger.Time.duration);
-            Assert.IsType<EditSendEntityEventAction>(loadedTrigger.Actions.Single());
-            Assert.Equal(trigger.Uid, loadedTrigger.Uid);
+                var loadedTrigger = (EditTimeTrigger)loaded.LoadScenarioScripts().GetEditGameLogicObjects(typeof(EditTimeTrigger)).Single();
+                Assert.Equal(7f, loadedTrigger.Time.duration);
+                Assert.IsType<EditSendEntityEventAction>(loadedTrigger.Actions.Single());
+                Assert.Equal(trigger.Uid, loadedTrigger.Uid);
+            });
         }
         finally
         {
             g.GameState = null;
-            Resources.Folders.Remove(resources);
         }
     }
 }

@@ -1,5 +1,3 @@
-using System.Reflection;
-using UnityEngine;
 using ylands;
 using Xunit;
 
@@ -11,31 +9,30 @@ public class StatusEffectTests
     [Fact]
     public void AppliedEffectModsAttributeAndReplacesTheRunningOne()
     {
-        string resources = DefinitionsTests.ShippedResources();
-        Resources.Folders.Add(resources);
         var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
         WorldUpdateDispatcher.CurrentDispatcher = EmptyWorldUpdateDispatcher.Instance;
         try
         {
-            DataSource.Reload();
-            using (var session = new ConsoleCommandTests.Session())
+            ConsoleCommandTests.WithShippedDefinitions(() =>
             {
-                Player ann = session.Ann;
-                float walking = ann.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING);
+                using (var session = new ConsoleCommandTests.Session())
+                {
+                    Player ann = session.Ann;
+                    float walking = ann.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING);
 
-                session.Type("/asf speed");
-                Assert.Equal(walking + 20f, ann.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING));
-                Assert.Single(ann.StatusEffects);
+                    session.Type("/asf speed");
+                    Assert.Equal(walking + 20f, ann.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING));
+                    Assert.Single(ann.StatusEffects);
 
-                session.Type("/asf speed");
-                Assert.Equal(walking + 20f, ann.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING));
-                Assert.Single(ann.StatusEffects);
-            }
+                    session.Type("/asf speed");
+                    Assert.Equal(walking + 20f, ann.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING));
+                    Assert.Single(ann.StatusEffects);
+                }
+            });
         }
         finally
         {
             WorldUpdateDispatcher.CurrentDispatcher = dispatcher;
-            Resources.Folders.Remove(resources);
         }
     }
 }
