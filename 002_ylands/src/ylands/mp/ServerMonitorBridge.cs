@@ -403,6 +403,9 @@ namespace ylands.mp
             manager.InitSaves();//if we haven't loaded the saves, lets do it now.
             ServerMonitorMessage message = new ServerMonitorMessage();
             ServerMonitorMessage.Command command = message.AddCommand("gameslist");
+            // The monitor reads both lists, so both go even when empty.
+            command.Parameters["scenarios"] = new List<string>();
+            command.Parameters["savedgames"] = new List<string>();
             foreach (ScenarioSettings s in manager.AllScenarioSettings)
             {
                 command.AddParameter("scenarios", s.Name + "." + s.Guid);
