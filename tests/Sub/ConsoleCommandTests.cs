@@ -117,7 +117,8 @@ public class ConsoleCommandTests
             ChatCommandTests.CloseChat(_shown);
             g.LocalState = null;
             g.GameState = null;
-            Directory.Delete(YSaveManager.RootSaveFolder, true);
+            if (Directory.Exists(YSaveManager.RootSaveFolder))
+                Directory.Delete(YSaveManager.RootSaveFolder, true);
             GameConfig.FindOrCreateVariable("AllowDevCommands", false, ConfigVariableFlags.ConsoleEditable).Value = false;
             ReloadCommands();
         }
@@ -208,6 +209,36 @@ public class ConsoleCommandTests
 
             Assert.Equal("Ok", session.Type("/tsblock 1 0 2"));
             Assert.Equal("block (9, 9, 9) is not active", session.Type("/tsblock 9 9 9"));
+        }
+    }
+
+    // An entity in the world is damaged by its uid and given back its full health with the others.
+    [Fact]
+    public void DamageAndHealthResetActOnWorldEntities()
+    {
+        string definitions = ControlCommandTests.LoadDefinitions("InteractiveContexts/_PLANK.xml",
+            ControlCommandTests.ItemDefinition(110, "PLANK", "<MaxStackCount>10</MaxStackCount>").Replace("</Name>", "</Name><MaxHP>50</MaxHP>"));
+        var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
+        WorldUpdateDispatcher.CurrentDispatcher = EmptyWorldUpdateDispatcher.Instance;
+        try
+        {
+            using (var session = new Session())
+            {
+                Entity plank = Item.Create(g.DB.GetItem(new AssetID(110)), 1).Object;
+                plank.AddToWorld(g.World, null);
+                float full = plank.HP;
+
+                session.Type("/dd " + plank.Uid.Value + " 30");
+                Assert.Equal(full - 30f, plank.HP);
+
+                session.Type("/hptodefault");
+                Assert.Equal(full, plank.HP);
+            }
+        }
+        finally
+        {
+            WorldUpdateDispatcher.CurrentDispatcher = dispatcher;
+            DefinitionsTests.RemoveDefinitions(definitions);
         }
     }
 
