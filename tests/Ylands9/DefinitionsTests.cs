@@ -37,10 +37,10 @@ public class DefinitionsTests
 
     // Writes one more entity prototype into the test's Resources folder (DataSource.Reload reads it). Resources keeps
     // what it loaded by path, so each test names its entities apart from the other tests'.
-    internal static void AddEntity(string extra, int id, string name, string facets = "", string fields = "", string type = "EntityPrototype")
+    internal static void AddEntity(string extra, int id, string name, string facets = "", string fields = "")
     {
         AddDefinition(extra, "InteractiveContexts", name,
-            "<object type=\"ylands." + type + "\"><ID>" + id + "</ID><Name>" + name + "</Name><Class><entries size=\"0\"></entries></Class>" + fields +
+            "<object type=\"ylands.EntityPrototype\"><ID>" + id + "</ID><Name>" + name + "</Name><Class><entries size=\"0\"></entries></Class>" + fields +
             "<WorldPrefabs><entries size=\"1\"><entry>Ylands9/" + name + "</entry></entries></WorldPrefabs>" +
             "<Facets><entries size=\"" + (facets.Split(new[] { "<entry>" }, StringSplitOptions.None).Length - 1) + "\">" + facets + "</entries></Facets></object>");
         Resources.RegisterPrefab("Ylands9/" + name, () => { var go = new GameObject(name); go.AddComponent<BoxCollider>(); return go; });

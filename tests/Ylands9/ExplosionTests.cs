@@ -46,7 +46,6 @@ public class ExplosionTests
         DefinitionsTests.AddEntity(definitions, 212, "GRENADE",
             "<entry><object type=\"ylands.TimedExplosiveFacet\"><Radius>3</Radius><Damage>100</Damage><SecondsToExplode>0.6</SecondsToExplode></object></entry>");
         DefinitionsTests.AddEntity(definitions, 213, "CRATE2");
-        DefinitionsTests.AddEntity(definitions, 3, "THROWER", type: "PlayerPrototype");
         var loop = HeatTests.StartWorld(definitions);
         try
         {

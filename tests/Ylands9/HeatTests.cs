@@ -8,18 +8,17 @@ using ylands;
 [Collection("Engine")]
 public class HeatTests
 {
-    // A hosted game's world, its definitions loaded with the plainest climate, with one yland of that biome area (its heat read by the heat simulation), joined
+    // A hosted game's world, its definitions loaded, with one yland of the shipped biome area (its heat read by the heat simulation), joined
     // as StartUp.Start joins it: networking started as server, the server given the state and dispatching the world updates, the update loop
     // stepping the world each frame (EngineLoop.Step), an engine with its modification interface, visibility and collision structure
     // (no blocks loaded, a ground of terrain collider under the origin), the simulation started.
     internal static UpdateLoop StartWorld(string definitions)
     {
-        AddClimate(definitions);
         DataSource.Reload();
         typeof(Constants).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         if (typeof(GameConfig).GetField("_variables", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
             typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        var world = new WorldData(new YlandSettings { mYlandCenters = new[] { new YlandCenter(Vector2.zero) { Biome = new AssetID(2) } } });
+        var world = new WorldData(new YlandSettings { mYlandCenters = new[] { new YlandCenter(Vector2.zero) { Biome = new AssetID(1) } } });
         var state = new GameState(new ScenarioSettings(), new ylands.scripts.EditScenarioScripts(), world);
         CGameModeManager.SetMode(new HostGamePlayMode(null, null));
         ylands.mp.CommonLogic.Shutdown(() =>
@@ -59,15 +58,6 @@ public class HeatTests
         CGameModeManager.SetMode(null);
         g.GameState = null;
         DefinitionsTests.RemoveDefinitions(definitions);
-    }
-
-    // The plainest climate: a global heat definition and a biome area (id 2) whose heat refers to it.
-    static void AddClimate(string definitions)
-    {
-        DefinitionsTests.AddDefinition(definitions, "GlobalHeatDefinitions", "CLIMATE", "<object type=\"ylands.GlobalHeatDefinition\"><ID>1</ID></object>");
-        DefinitionsTests.AddDefinition(definitions, "BiomeAreas", "TEMPERATE",
-            "<object type=\"ylands.BiomeArea\"><ID>2</ID><Name>TEMPERATE</Name><SeaBiotope>1</SeaBiotope><DefaultVoxelColors><pairs size=\"0\"></pairs></DefaultVoxelColors>" +
-            "<Heat><object type=\"ylands.BiomeHeat\"><GlobalDefinition>1</GlobalDefinition></object></Heat></object>");
     }
 
     [Fact]

@@ -7,36 +7,50 @@ using ylands;
 [Collection("Engine")]
 public class ItemCommandTests
 {
-    // The fired command carried to the master and its answer back, as the play tests of commands carry it.
-    static void SendToMaster(Player player)
+    // The command the local player fired this frame, executed by the master for that player.
+    static void ExecuteOnMaster(Player player)
     {
-        typeof(ControlCommandTests).GetMethod("SendToMaster", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { player });
+        var field = typeof(ylands.mp.PlayerController).GetField("_currentLocalCommand", BindingFlags.Static | BindingFlags.NonPublic);
+        var command = (IControlCommand)field.GetValue(null);
+        field.SetValue(null, null);
+        command.Issuer = player;
+        command.ExecuteMaster(player);
+    }
+
+    // Runs the body with a player (the shipped one) in the hosted test world, with the given definitions loaded.
+    internal static void InPlay(string definitions, System.Action<Player> body)
+    {
+        var loop = HeatTests.StartWorld(definitions);
+        try
+        {
+            var player = Player.Create(Vector3.zero, Quaternion.identity, new CharacterBodyDescriptor(), "Tester", default(Suid));
+            player.AddToWorld(g.World, null);
+            body(player);
+        }
+        finally
+        {
+            HeatTests.StopWorld(loop, definitions);
+        }
     }
 
     [Fact]
     public void BreakingChairsDownOnTheMasterGivesTheirPartsAndStopsWhenTheyRunOut()
     {
-        // A chair item (232) made of three stones (the stone, 102, and the player come with the play set-up).
+        // A chair item (232) made of three pieces of gravel (237).
         string definitions = DefinitionsTests.NewDefinitions();
+        DefinitionsTests.AddEntity(definitions, 237, "GRAVEL", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
         DefinitionsTests.AddEntity(definitions, 232, "CHAIR", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>5</MaxStackCount></object></entry>",
-            "<SourceElements><entries size=\"1\"><entry><Item>102</Item><Count>3</Count></entry></entries></SourceElements>");
-        try
+            "<SourceElements><entries size=\"1\"><entry><Item>237</Item><Count>3</Count></entry></entries></SourceElements>");
+        InPlay(definitions, player =>
         {
-            ControlCommandTests.InPlay(player =>
-            {
-                var chairs = player.AddItem(g.DB.GetItem(new AssetID(232)), 2, InventoryChangeCause.CRAFT, true);
+            var chairs = player.AddItem(g.DB.GetItem(new AssetID(232)), 2, InventoryChangeCause.CRAFT, true);
 
-                CmdBreakdownItem.Fire(chairs, 3);
-                SendToMaster(player);
+            CmdBreakdownItem.Fire(chairs, 3);
+            ExecuteOnMaster(player);
 
-                Assert.Equal(0, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(232))));
-                Assert.Equal(6, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(102))));
-            });
-        }
-        finally
-        {
-            DefinitionsTests.RemoveDefinitions(definitions);
-        }
+            Assert.Equal(0, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(232))));
+            Assert.Equal(6, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(237))));
+        });
     }
 
     [Fact]
@@ -49,24 +63,17 @@ public class ItemCommandTests
         DefinitionsTests.AddEntity(definitions, 234, "BATTERY",
             "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>1</MaxStackCount></object></entry><entry><object type=\"ylands.RechargeableFacet\"><MaxCharge>80</MaxCharge></object></entry>" +
             "<entry><object type=\"ylands.RechargerFacet\"><IsCharged>true</IsCharged></object></entry>");
-        try
+        InPlay(definitions, player =>
         {
-            ControlCommandTests.InPlay(player =>
-            {
-                var drill = player.AddItem(g.DB.GetItem(new AssetID(233)), 1, InventoryChangeCause.CRAFT, true);
-                player.AddItem(g.DB.GetItem(new AssetID(234)), 1, InventoryChangeCause.CRAFT, true);
-                var charge = drill.Entity.GetModule<RechargeableModule>();
-                charge.SetCharge(10);
+            var drill = player.AddItem(g.DB.GetItem(new AssetID(233)), 1, InventoryChangeCause.CRAFT, true);
+            player.AddItem(g.DB.GetItem(new AssetID(234)), 1, InventoryChangeCause.CRAFT, true);
+            var charge = drill.Entity.GetModule<RechargeableModule>();
+            charge.SetCharge(10);
 
-                CmdChargeItem.Fire(drill);
-                SendToMaster(player);
+            CmdChargeItem.Fire(drill);
+            ExecuteOnMaster(player);
 
-                Assert.Equal(90f, charge.CurrentCharge);
-            });
-        }
-        finally
-        {
-            DefinitionsTests.RemoveDefinitions(definitions);
-        }
+            Assert.Equal(90f, charge.CurrentCharge);
+        });
     }
 }
