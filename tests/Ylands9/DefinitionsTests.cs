@@ -17,10 +17,10 @@ public class DefinitionsTests
 
     // Loads the shipped definitions and one entity prototype (with one world prefab and the given facets) from a
     // Resources folder of the test's own; returns that folder for RemoveDefinitions.
-    internal static string LoadWithEntity(int id, string name, string facets = "")
+    internal static string LoadWithEntity(int id, string name, string facets = "", string fields = "")
     {
         string extra = NewDefinitions();
-        AddEntity(extra, id, name, facets);
+        AddEntity(extra, id, name, facets, fields);
         DataSource.Reload();
         return extra;
     }
