@@ -43,4 +43,36 @@ public class SavingTests
             Object.DestroyImmediate(host);
         }
     }
+
+    [Fact]
+    public void ASavedGameTellsWhoPlayedItAndWhenWithoutLoadingTheWorld()
+    {
+        string definitions = DefinitionsTests.NewDefinitions();
+        DataSource.Reload();
+        var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
+        WorldUpdateDispatcher.CurrentDispatcher = EmptyWorldUpdateDispatcher.Instance;
+        try
+        {
+            var world = new WorldData(new YlandSettings { mName = "Cove" });
+            world.GameTimeSeconds = 7200f;
+            var player = Player.Create(Vector3.zero, Quaternion.identity, new CharacterBodyDescriptor(), "Ann", default(Suid));
+            player.SelrovelID = "account-1";
+            player.AddToWorld(world, null);
+            var save = new YlandSaveData();
+            save.SerializeWorldAndSettings(world, new ObjectWriteContext(ObjectSerializationFlags.SaveLoad), false);
+
+            var listed = new YlandSaveData();
+            listed.FromBytes(save.ToBytes());
+            var info = listed.LoadMinimalWorldInfo();
+
+            Assert.Equal(7200f, info.GameTimeSeconds);
+            Assert.Equal("Ann", listed.FindAvatarInfo("account-1").Name);
+            Assert.Null(listed.FindAvatarInfo("account-2"));
+        }
+        finally
+        {
+            WorldUpdateDispatcher.CurrentDispatcher = dispatcher;
+            DefinitionsTests.RemoveDefinitions(definitions);
+        }
+    }
 }
