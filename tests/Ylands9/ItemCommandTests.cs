@@ -76,4 +76,28 @@ public class ItemCommandTests
             Assert.Equal(90f, charge.CurrentCharge);
         });
     }
+
+    [Fact]
+    public void AFirearmIsReloadedFromTheAmmoItTakesAndOnlyAsFarAsItsMagazineHolds()
+    {
+        // A pistol (238) of six rounds and its 9 mm cartridges (239).
+        string definitions = DefinitionsTests.NewDefinitions();
+        DefinitionsTests.AddEntity(definitions, 238, "PISTOL", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>1</MaxStackCount></object></entry>" +
+            "<entry><object type=\"ylands.FirearmFacet\"><MagazineSize>6</MagazineSize><AmmoType>Ammo9mm</AmmoType><ItemAnimation></ItemAnimation></object></entry>");
+        DefinitionsTests.AddEntity(definitions, 239, "CARTRIDGE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>50</MaxStackCount></object></entry>" +
+            "<entry><object type=\"ylands.AmmoFacet\"><TypeOfAmmo>Ammo9mm</TypeOfAmmo></object></entry>");
+        InPlay(definitions, player =>
+        {
+            var pistol = player.AddItem(g.DB.GetItem(new AssetID(238)), 1, InventoryChangeCause.CRAFT, true);
+            var cartridges = player.AddItem(g.DB.GetItem(new AssetID(239)), 10, InventoryChangeCause.CRAFT, true);
+            // Held as a loaded player holds its active hotbar item, with no character to show it.
+            player._activeItem = pistol;
+
+            WuReloadGun.Fire(player);
+
+            Assert.Equal(6, pistol.Entity.GetModule<FireArmModule>().LoadedBulletsCount);
+            Assert.Equal(4, cartridges.Count);
+            Assert.False(player.IsReadyToShoot);
+        });
+    }
 }
