@@ -4,6 +4,7 @@ using UnityEngine;
 using Xunit;
 using ylands;
 
+[Collection("Engine")]
 public class DefinitionsTests
 {
     // The Resources folder that ships with the game's code.

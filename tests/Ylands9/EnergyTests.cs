@@ -3,6 +3,7 @@ using Xunit;
 using ylands;
 using ylands.scripts;
 
+[Collection("Engine")]
 public class EnergyTests
 {
     [Fact]

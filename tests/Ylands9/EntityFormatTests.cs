@@ -6,6 +6,7 @@ using ylands;
 using ylands.mp;
 using ylands.persistence;
 
+[Collection("Engine")]
 public class EntityFormatTests
 {
     [Fact]

@@ -2,6 +2,7 @@ using UnityEngine;
 using Xunit;
 using ylands;
 
+[Collection("Engine")]
 public class KeyBindingsTests
 {
     [Fact]

@@ -3,6 +3,7 @@ using UnityEngine;
 using Xunit;
 using ylands;
 
+[Collection("Engine")]
 public class SavingTests
 {
     [Fact]
