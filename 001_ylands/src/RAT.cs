@@ -3,7 +3,8 @@ using System;
 /// <summary>
 /// Which part of a member's value a recursive attribute applies to: the value itself (ToContext), the elements of
 /// a collection (also named after what the elements are: PREFAB, Entity, Prototype, BiomeArea), or the keys or
-/// values of a dictionary (Both for keys and values).
+/// values of a dictionary (Both for keys and values); Value names the values a member holds, an array's elements
+/// as well as a dictionary's values.
 /// </summary>
 [Flags]
 public enum RAT
@@ -15,8 +16,8 @@ public enum RAT
 	Key = DictionaryKey,
 	Keys = DictionaryKey,
 	DictionaryValue = 4,
-	Value = DictionaryValue,
-	Values = DictionaryValue,
+	Value = Element | DictionaryValue,
+	Values = Value,
 	Both = DictionaryKey | DictionaryValue,
 	PREFAB = Element,
 	Entity = Element,
