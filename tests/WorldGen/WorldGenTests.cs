@@ -139,10 +139,10 @@ public class WorldGenTests
         return Enumerable.Range(0, TerrainInformation.kVoxelsPerBlock).Select(y => (int)block.GetByte(x, y, z)).ToArray();
     }
 
-    // The world engine as WorldEngineStarter builds it for a new yland (with the water reflection
-    // tile the play scene gives it) generates the blocks an area of interest asks for.
-    [Fact]
-    public void GenerationStepsFillBlocksWithGroundOreAndSea()
+    // The world engine as WorldEngineStarter builds it for a new yland of the given scenario (with
+    // the water reflection tile the play scene gives it) generates the blocks an area of interest
+    // asks for.
+    static void WithGeneratedBlocks(Guid scenario, Func<YlandSettings, VectorI3[]> blocksOf, Action<YlandSettings, WorldEngine> check)
     {
         string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         Directory.CreateDirectory(folder);
@@ -156,25 +156,41 @@ public class WorldGenTests
         try
         {
             DataSource.Reload();
-            var settings = NewYlandSettings();
+            var settings = CMapGenerator.CreateSettings("new", 0.75f, 3f, "seed", 0, 0, 1, 1, 1, new DateTime(2020, 1, 1, 8, 0, 0), 1, false, scenario);
             CMapGenerator.StoreResultToSettings(CMapGenerator.GenerateMapInBackground(settings).GetResult(), settings);
             Type starterType = typeof(StartUp).Assembly.GetType("ylands.WorldEngineStarter");
             object starter = Activator.CreateInstance(starterType, new WorldData(settings), false);
             var engine = (WorldEngine)starterType.GetProperty("Engine").GetValue(starter);
-            VectorI3 land = new VectorI3(0, 0, 0), underLand = new VectorI3(0, -1, 0), sea = new VectorI3(3, -1, 0);
-            var blocks = new[] { land, underLand, sea };
+            VectorI3[] blocks = blocksOf(settings);
             engine.GetYlandsLoadStrategy().AddAreaOfInterest(new Blocks(blocks));
             BudgetedFrameUpdate.Startup();
             starterType.GetMethod("Start").Invoke(starter, null);
             var clock = Stopwatch.StartNew();
-            while (clock.ElapsedMilliseconds < 20000 && !blocks.All(b => engine.GetBlockFromCoordinates(b) != null))
+            while (clock.ElapsedMilliseconds < 30000 && !blocks.All(b => engine.GetBlockFromCoordinates(b) != null))
             {
                 BudgetedFrameUpdate.ProcessUpdates();
                 System.Threading.Thread.Sleep(1);
             }
+            check(settings, engine);
+        }
+        finally
+        {
+            BudgetedFrameUpdate.Teardown();
+            TaskExecutor.Shutdown();
+            foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
+                if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
+            Commandline.Set(new string[0]);
+        }
+    }
 
-            // Stone up to the height map's ground, air above it, ore veins near the surface; below the
-            // land block the ground is solid.
+    [Fact]
+    public void GenerationStepsFillBlocksWithGroundOreAndSea()
+    {
+        VectorI3 land = new VectorI3(0, 0, 0), underLand = new VectorI3(0, -1, 0), sea = new VectorI3(3, -1, 0);
+        WithGeneratedBlocks(Guid.NewGuid(), settings => new[] { land, underLand, sea }, (settings, engine) =>
+        {
+            // Stone up to the height map's ground, air above it, ore veins near the surface; below
+            // the land block the ground is solid.
             int[] landColumn = Column(engine.GetBlockFromCoordinates(land), 64, 64);
             Assert.Equal(1, landColumn[0]);
             Assert.Equal(0, landColumn[landColumn.Length - 1]);
@@ -186,14 +202,46 @@ public class WorldGenTests
             int[] seaColumn = Column(engine.GetBlockFromCoordinates(sea), 64, 64);
             Assert.Equal(1, seaColumn[0]);
             Assert.Equal(2, seaColumn[seaColumn.Length - 1]);
-        }
-        finally
+        });
+    }
+
+    // A creative yland gets the biome area's caves from the map generator, and the cave step
+    // empties the ground inside the first cave passage.
+    [Fact]
+    public void CavesOfACreativeYlandAreCarvedOutOfTheGround()
+    {
+        ICaveShape passage = null;
+        var blocks = new HashSet<VectorI3>();
+        WithGeneratedBlocks(ylands.persistence.YSaveManager.CreativeGuid, settings =>
         {
-            BudgetedFrameUpdate.Teardown();
-            TaskExecutor.Shutdown();
-            foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
-                if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
-            Commandline.Set(new string[0]);
-        }
+            passage = settings.mCaves.GetCaveShape(1);
+            passage.GetContainingBlocks(new Vector3(settings.BlockSizeX, settings.BlockSizeY, settings.BlockSizeZ), blocks);
+            return blocks.ToArray();
+        }, (settings, engine) =>
+        {
+            var position = new Vector3[1];
+            var distance = new float[1];
+            int underground = 0;
+            HeightMapGenerator heights = engine.GetHeightMapGenerator();
+            foreach (VectorI3 coordinates in blocks)
+            {
+                TerrainBlock block = engine.GetBlockFromCoordinates(coordinates);
+                for (int x = 0; x < 128; x += 2)
+                    for (int y = 0; y < 128; y += 2)
+                        for (int z = 0; z < 128; z += 2)
+                        {
+                            position[0] = (coordinates * 128 + new VectorI3(x, y, z)) * 0.75f;
+                            passage.DistanceToSurface(position, distance, 0);
+                            // Distance 0 is the cave's free space; below the height map's ground too.
+                            if (distance[0] == 0f)
+                            {
+                                Assert.Equal(0f, block.GetFloat(x, y, z));
+                                if (heights.GetHeight(coordinates.x * 128 + x, coordinates.z * 128 + z) > coordinates.y * 128 + y + 1)
+                                    underground++;
+                            }
+                        }
+            }
+            Assert.True(underground > 0);
+        });
     }
 }
