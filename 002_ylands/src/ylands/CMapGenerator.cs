@@ -132,7 +132,7 @@ public sealed class CMapGenerator
     public static Texture2D CreateMapTexture(MapGenerationResult result)
     {
         // Texture size must match the length of mapTextureColors for SetPixels32.
-        Texture2D texTexture = new Texture2D(result.imageWidth, result.imageHeight, TextureFormat.ARGB32, false);
+        Texture2D texTexture = new Texture2D(result.imageWidth, result.imageHeight, TextureFormat.RGBA32, false);
         texTexture.SetPixels32(result.mapTextureColors);
         texTexture.Apply();
         return texTexture;

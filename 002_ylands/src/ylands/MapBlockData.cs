@@ -49,12 +49,12 @@ namespace ylands
 		}
 
 		/// <summary>
-		/// Takes the colour of the surface at world voxel (x, y, z) when it is not below the
-		/// column's known surface. Returns whether the colour changed.
+		/// Takes the colour of the surface at the block's voxel column (x, z), world height y, when
+		/// it is not below the column's known surface. Returns whether the colour changed.
 		/// </summary>
 		public bool SetTerrainOrSeaColor(int x, int y, int z, Color color)
 		{
-			int index = (z - Terrain.WorldVoxel.z) * GetBlockVoxelSizeX() + (x - Terrain.WorldVoxel.x);
+			int index = z * GetBlockVoxelSizeX() + x;
 			Color32 newColor = color;
 			lock (_colors)
 			{

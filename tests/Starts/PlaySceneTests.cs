@@ -1,0 +1,76 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Base.GarleVex;
+using UnityEngine;
+using Xunit;
+using ylands;
+using CGUIPanelYlandCreator = ylands.gui.CGUIPanelYlandCreator;
+using CStarterScene = ylands.gui.CStarterScene;
+using ylands.mp;
+using ylands.persistence;
+
+namespace Game.Tests.Starts
+{
+    [Collection("Engine")]
+    public class PlaySceneTests
+    {
+        // Behind the gate: a newly generated yland of the built-in creative scenario, hosted for play as the new-game
+        // wizard hosts it (CStarterScene.HostYlandForPlay), comes up ready with the world engine generating blocks.
+        [Fact]
+        public void HostedNewWorldBecomesReady()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            string token = Path.Combine(folder, "token");
+            File.WriteAllLines(token, new[] { "user_id=1", "user_name=host", "access_token=t" });
+            Start.Program.Setup(new[] { "-launcherToken", token, "-persistentdatapath:" + folder, "-datapath:" + folder,
+                "-resources:" + DefinitionsTests.ShippedResources() });
+            AccountClient.Instance.LoadFromFile(null, null);
+            try
+            {
+                EngineLoop.Start("Starter", typeof(Commandline).Assembly);
+                EngineLoop.Step(0.1f);
+                ScenarioSettings scenario = g.Saves.AllScenarioSettings.First(x => x.Guid == YSaveManager.CreativeGuid);
+                CGUIPanelYlandCreator.EnsureInitStoredValues();
+                CGUIPanelYlandCreator.m_StoredBiomeAreaID.Value = 1; // the shipped biome area, chosen in the creator
+                YlandSettings settings = CGUIPanelYlandCreator.CreateSettingsFromStoredValues(scenario);
+                CMapGenerator generator = CMapGenerator.GenerateMapInBackground(settings);
+                while (!generator.IsDone)
+                    System.Threading.Thread.Sleep(10);
+                CMapGenerator.StoreResultToSettings(generator.GetResult(), settings);
+                YlandSaveData playSave = CStarterScene.CreatePlaySave(scenario, ref settings);
+                var avatar = new ScenarioAvatarDescriptor { RoleId = scenario.PlayerRoles[0].Uid };
+                PlayerSetupUtility.GenerateRandomAvatarData(out avatar.Character, out avatar.Name);
+                StartUp.Starter = new HostGamePlayMode(playSave, avatar);
+                CommonLogic.StartServer();
+                // The world engine generates the blocks around the player on its worker threads.
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (!g.IsGameReady && clock.Elapsed.TotalSeconds < 120)
+                {
+                    EngineLoop.Step(0.1f);
+                    System.Threading.Thread.Sleep(5);
+                }
+
+                Assert.True(g.IsGameReady);
+                Assert.True(g.World.Engine.GetLoadedBlockCount() > 0);
+            }
+            finally
+            {
+                // The session ends as the scene exit ends it (CScene.ExitProcessCoro), less its panels, and the menu's phase
+                // comes back.
+                g.SetCurrentPhase(GameLifecyclePhase.CleaningUp);
+                CommonLogic.Shutdown();
+                TaskExecutor.Shutdown();
+                CGameModeManager.SetMode(null);
+                PersistentBiomeData.ClearCachedData();
+                PersistentCaveBiomeData.ClearCachedData();
+                g.ClearGlobalsOnEndPlay();
+                g._currentPhase = GameLifecyclePhase.None;
+                foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
+                    if (go != null && go.transform.parent == null) Object.DestroyImmediate(go);
+                Commandline.Set(new string[0]);
+            }
+        }
+    }
+}
