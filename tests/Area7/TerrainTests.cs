@@ -6,22 +6,25 @@ using Xunit;
 
 // The world engine as WorldEngineStarter runs it: a loading strategy picks blocks, loaders run the
 // registered generator on TaskExecutor's threads, BudgetedFrameUpdate integrates them frame by
-// frame and links each block to its neighbours.
+// frame and links each block to its neighbours. One world engine runs at a time: the frame budget
+// and the task threads are shared.
+[Collection("Engine")]
 public class TerrainTests
 {
     const byte Ground = 1;
     const byte Stone = 2;
     const int GroundTop = 9;
 
-    sealed class FixedBlocks : IWorldLoadingStrategy
+    internal sealed class FixedBlocks : IWorldLoadingStrategy
     {
         readonly VectorI3[] _blocks;
-        public FixedBlocks(VectorI3[] blocks) { _blocks = blocks; }
+        readonly BlockLoadLevel _level;
+        public FixedBlocks(VectorI3[] blocks, BlockLoadLevel level = BlockLoadLevel.Load) { _blocks = blocks; _level = level; }
 
         public bool SelectBlocksToLoad(LongMap<BlockLoadLevel> outLoad, LongSet outPreserve)
         {
             foreach (var block in _blocks)
-                outLoad.Set(BlockCoordinatePacker.Pack(block), BlockLoadLevel.Load);
+                outLoad.Set(BlockCoordinatePacker.Pack(block), _level);
             return true;
         }
 
@@ -34,7 +37,7 @@ public class TerrainTests
         public int SelectHighestPriorityBlock(List<VectorI3> blocks) { return 0; }
     }
 
-    sealed class NoPostProcessing : TerrainChunkMeshPostProcessor
+    internal sealed class NoPostProcessing : TerrainChunkMeshPostProcessor
     {
         public void PostProcessMesh(TaskThread thread, TerrainChunk chunk, TempMeshData data) { }
     }
