@@ -12,6 +12,7 @@ public class AnalyticsTests
     public void ConsoleCommandIsReportedToTheAnalyticsLog()
     {
         string dataPath = Application.dataPath, persistentDataPath = Application.persistentDataPath;
+        string[] resources = Resources.Folders.ToArray();
         bool wasEnabled = Analytics.IsCollectionEnabled;
         string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         Directory.CreateDirectory(folder);
@@ -35,6 +36,8 @@ public class AnalyticsTests
             Analytics.IsCollectionEnabled = wasEnabled;
             Application.dataPath = dataPath;
             Application.persistentDataPath = persistentDataPath;
+            Resources.Folders.Clear();
+            Resources.Folders.AddRange(resources);
         }
     }
 }

@@ -11,6 +11,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using ylands;
 using ylands.ServerMonitor;
+using ServerMonitorBridge = ylands.mp.ServerMonitorBridge;
 
 // The server monitor's buttons as its scene joins them: Start, Restart and Stop run the game's start
 // (Application.dataPath + "\..\Quarero.exe") as a dedicated server, and a typed command goes to a
@@ -116,6 +117,7 @@ public class ServerMonitorTests
         Directory.CreateDirectory(folder);
         string dataFolderPath = MainPage.DataFolderPath;
         string dataPath = Application.dataPath, persistentDataPath = Application.persistentDataPath;
+        string[] resources = Resources.Folders.ToArray();
         string token = Path.Combine(folder, "token");
         File.WriteAllLines(token, new[] { "user_id=1", "user_name=server", "access_token=t" });
         int localPort = FreeUdpPort(), remotePort = FreeUdpPort();
@@ -150,11 +152,15 @@ public class ServerMonitorTests
         finally
         {
             CleanUp(dataFolderPath);
+            UnityEngine.Networking.NetworkTransport.RemoveHost(ServerMonitorBridge.HostId);
+            ServerMonitorBridge.ServerName = null;
             g.GameState = null;
             Commandline.Set(new string[0]);
             typeof(g).GetField("_isDedicatedServer", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             Application.dataPath = dataPath;
             Application.persistentDataPath = persistentDataPath;
+            Resources.Folders.Clear();
+            Resources.Folders.AddRange(resources);
         }
     }
 }

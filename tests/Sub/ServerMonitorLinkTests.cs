@@ -54,7 +54,7 @@ public class ServerMonitorLinkTests
                 bridge = new GameObject("ServerMonitorBridge").AddComponent<ServerMonitorBridge>();
                 bridge.StartDedicatedServer();
                 Assert.True(RunFramesUntil(() => server.ScenarioSavesDictionary.Count > 0));
-                var listed = server.ScenarioSavesDictionary.Single();
+                var listed = server.ScenarioSavesDictionary.Single(x => x.Key.Name == "Reef"); // beside the built-in scenarios
                 Assert.Equal("Reef", listed.Key.Name);
                 Assert.Equal("Gull Rock", listed.Value.Single().Name);
                 Assert.Equal("Link", ServerMonitorBridge.ServerName);
