@@ -8,20 +8,25 @@ using ylands;
 [Collection("Engine")]
 public class HeatTests
 {
-    // A hosted game's world with one yland of the given biome area (its heat read by the heat simulation), joined
+    // A hosted game's world, its definitions loaded with the plainest climate, with one yland of that biome area (its heat read by the heat simulation), joined
     // as StartUp.Start joins it: networking started as server, the server given the state and dispatching the world updates, the update loop
-    // stepping the world each frame (EngineLoop.Step), an engine with its modification interface and visibility
-    // (no blocks loaded), the simulation started.
-    internal static UpdateLoop StartWorld(int biomeArea = 2)
+    // stepping the world each frame (EngineLoop.Step), an engine with its modification interface, visibility and collision structure
+    // (no blocks loaded, a ground of terrain collider under the origin), the simulation started.
+    internal static UpdateLoop StartWorld(string definitions)
     {
+        AddClimate(definitions);
+        DataSource.Reload();
         typeof(Constants).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         if (typeof(GameConfig).GetField("_variables", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
             typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        var world = new WorldData(new YlandSettings { mYlandCenters = new[] { new YlandCenter(Vector2.zero) { Biome = new AssetID(biomeArea) } } });
+        var world = new WorldData(new YlandSettings { mYlandCenters = new[] { new YlandCenter(Vector2.zero) { Biome = new AssetID(2) } } });
         var state = new GameState(new ScenarioSettings(), new ylands.scripts.EditScenarioScripts(), world);
         CGameModeManager.SetMode(new HostGamePlayMode(null, null));
-        typeof(ylands.mp.CommonLogic).GetMethod("SetUdpPlatform", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        ylands.mp.CommonLogic.StartSinglePlayer();
+        ylands.mp.CommonLogic.Shutdown(() =>
+        {
+            typeof(ylands.mp.CommonLogic).GetMethod("SetUdpPlatform", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            ylands.mp.CommonLogic.StartSinglePlayer();
+        });
         g.GameState = state;
         WorldUpdateDispatcher.CurrentDispatcher = new ServerWorldUpdateDispatcher { Connections = ylands.mp.Server.Instance.Connections };
         ylands.mp.Server.Instance.SetGameState(state);
@@ -32,22 +37,32 @@ public class HeatTests
         var modifications = world.Engine.RootGameObject.AddComponent<ITerrainModificationInterface>();
         modifications.Initialize(world.Engine, null);
         YlandsWorldEngineExt.SetModificationInterface(world.Engine, modifications);
+        world.Engine.SetUserData(typeof(CCollisionStructure), new CCollisionStructure(world, null));
+        var ground = new GameObject("Chunk").AddComponent<BoxCollider>();
+        ground.size = new Vector3(64, 1, 64);
+        ground.gameObject.layer = g.Constant.LayerTerrain;
+        ground.transform.SetParent(world.Engine.RootGameObject.transform, false);
+        ground.transform.position = new Vector3(0, 0.5f, 0);
         world.StartSimulation();
         return loop;
     }
 
-    internal static void StopWorld(UpdateLoop loop)
+    internal static void StopWorld(UpdateLoop loop, string definitions)
     {
+        foreach (var entity in g.World._entities.Values)
+            if (entity.GO != null)
+                Object.DestroyImmediate(entity.GO);
         Object.DestroyImmediate(loop.gameObject);
         ylands.mp.CommonLogic.Shutdown();
         WorldUpdateDispatcher.CurrentDispatcher = null;
         Object.DestroyImmediate(g.World.Engine.RootGameObject);
         CGameModeManager.SetMode(null);
         g.GameState = null;
+        DefinitionsTests.RemoveDefinitions(definitions);
     }
 
     // The plainest climate: a global heat definition and a biome area (id 2) whose heat refers to it.
-    internal static void AddClimate(string definitions)
+    static void AddClimate(string definitions)
     {
         DefinitionsTests.AddDefinition(definitions, "GlobalHeatDefinitions", "CLIMATE", "<object type=\"ylands.GlobalHeatDefinition\"><ID>1</ID></object>");
         DefinitionsTests.AddDefinition(definitions, "BiomeAreas", "TEMPERATE",
@@ -58,15 +73,14 @@ public class HeatTests
     [Fact]
     public void MeatBesideAFireTurnsIntoItsProductOnceItHasStayedHotLongEnough()
     {
-        string definitions = DefinitionsTests.LoadWithEntity(200, "CAMPFIRE",
+        string definitions = DefinitionsTests.NewDefinitions();
+        DefinitionsTests.AddEntity(definitions, 200, "CAMPFIRE",
             "<entry><object type=\"ylands.HeatSourceFacet\"><Temperature>300</Temperature><EffectRadius>3</EffectRadius></object></entry>");
         DefinitionsTests.AddEntity(definitions, 201, "MEAT", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
         DefinitionsTests.AddEntity(definitions, 202, "STEAK", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
         DefinitionsTests.AddDefinition(definitions, "HeatTransitions", "ROAST",
             "<object type=\"ylands.HeatInteraction\"><ID>1</ID><Source>201</Source><Product>202</Product><Time>2</Time><Temperature>100</Temperature></object>");
-        AddClimate(definitions);
-        DataSource.Reload();
-        var loop = StartWorld();
+        var loop = StartWorld(definitions);
         try
         {
             var campfire = g.DB.GetEntity(new AssetID(200));
@@ -77,7 +91,6 @@ public class HeatTests
             meat._SetGlobalPosition(new Vector3(2, 1, 1));
             g.SpawnStaticEntity(new SpawnJob(meat), true);
             meat.UAssignGO();
-            var block = meat.Block;
 
             for (int i = 0; i < 10; i++)
                 EngineLoop.Step(0.1f);
@@ -86,15 +99,14 @@ public class HeatTests
             for (int i = 0; i < 20; i++)
                 EngineLoop.Step(0.1f);
             Assert.Null(meat.World);
-            var steak = block._entities.Values.Single(e => e != fire).GetModule<Item>();
+            var steak = g.World._entities.Values.Single(e => e != fire).GetModule<Item>();
             Assert.Equal(202, (int)steak.Prototype.ID);
             Assert.Equal(3, steak.Count);
             Assert.Equal(new Vector3(2, 1, 1), steak.Object.Position);
         }
         finally
         {
-            StopWorld(loop);
-            DefinitionsTests.RemoveDefinitions(definitions);
+            StopWorld(loop, definitions);
         }
     }
 }
