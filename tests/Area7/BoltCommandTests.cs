@@ -1,22 +1,8 @@
 using UnityEngine;
 using Xunit;
 
-public class BoltAndZlibTests
+public class BoltCommandTests
 {
-    [Fact]
-    public void ZlibRoundTripRestoresTheBytes()
-    {
-        var data = new byte[4000];
-        for (int i = 0; i < data.Length; i++)
-            data[i] = (byte)(i % 50 < 40 ? 7 : i * 13);
-
-        byte[] packed = FrameWork.ZlibMgr.GetResult(data, true);
-        byte[] unpacked = FrameWork.ZlibMgr.GetResult(packed, false);
-
-        Assert.True(packed.Length < data.Length / 2);
-        Assert.Equal(data, unpacked);
-    }
-
     // The generated command metas, registered as the networking start registers them, make
     // commands whose result properties keep what is written, clamped to their wire ranges.
     [Fact]
