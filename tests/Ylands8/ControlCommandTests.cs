@@ -14,17 +14,17 @@ using ylands.scripts;
 public class ControlCommandTests
 {
     // An entity prototype as the definitions hold it: one world prefab (registered here), no classes, the given facets.
-    internal static string EntityDefinition(string type, int id, string name, string facets = "")
+    internal static string EntityDefinition(string type, int id, string name, string facets = "", string fields = "")
     {
         Resources.RegisterPrefab("Ylands8/" + name, () => new GameObject(name));
-        return "<object type=\"ylands." + type + "\"><ID>" + id + "</ID><Name>" + name + "</Name><Class><entries size=\"0\"></entries></Class>" +
+        return "<object type=\"ylands." + type + "\"><ID>" + id + "</ID><Name>" + name + "</Name>" + fields + "<Class><entries size=\"0\"></entries></Class>" +
             "<WorldPrefabs><entries size=\"1\"><entry>Ylands8/" + name + "</entry></entries></WorldPrefabs>" +
-            "<Facets><entries size=\"" + (facets.Length == 0 ? 0 : 1) + "\">" + facets + "</entries></Facets></object>";
+            "<Facets><entries size=\"" + (facets.Split(new[] { "<entry>" }, StringSplitOptions.None).Length - 1) + "\">" + facets + "</entries></Facets></object>";
     }
 
-    internal static string ItemDefinition(int id, string name, string itemFields)
+    internal static string ItemDefinition(int id, string name, string itemFields, string facets = "", string fields = "")
     {
-        return EntityDefinition("EntityPrototype", id, name, "<entry><object type=\"ylands.ItemPrototype\">" + itemFields + "</object></entry>");
+        return EntityDefinition("EntityPrototype", id, name, "<entry><object type=\"ylands.ItemPrototype\">" + itemFields + "</object></entry>" + facets, fields);
     }
 
     // Loads the shipped definitions and the given ones (file under Definitions/ and its text) from a Resources
@@ -45,8 +45,8 @@ public class ControlCommandTests
         return folder;
     }
 
-    // A stone item (102), a rope item (103), a hat (104), a chest of four slots (105), the male player (3) and a recipe (1) that makes one rope from
-    // three stones.
+    // A stone item (102), a rope item (103), a hat (104), a chest of four slots (105), an axe (106), a repair kit that
+    // mends 25 (107), the male player (3) and a recipe (1) that makes one rope from three stones.
     static string LoadItemDefinitions()
     {
         return LoadDefinitions(
@@ -58,6 +58,9 @@ public class ControlCommandTests
                 "<OnEquipPassiveAttributes><entries size=\"0\"></entries></OnEquipPassiveAttributes>"),
             "InteractiveContexts/_Ylands8Chest.xml", EntityDefinition("EntityPrototype", 105, "CHEST",
                 "<entry><object type=\"ylands.ContainerFacet\"><SlotCount>4</SlotCount><Tags><entries size=\"0\"></entries></Tags></object></entry>"),
+            "InteractiveContexts/_Ylands8Axe.xml", ItemDefinition(106, "AXE", "<MaxStackCount>1</MaxStackCount>", "", "<MaxHP>100</MaxHP>"),
+            "InteractiveContexts/_Ylands8RepairKit.xml", ItemDefinition(107, "REPAIR KIT", "<MaxStackCount>5</MaxStackCount>",
+                "<entry><object type=\"ylands.ItemRepairKitFacet\"><AmountRepaired>25</AmountRepaired></object></entry>"),
             "Recipes/_Ylands8Rope.xml", "<object type=\"ylands.Recipe\"><ID>1</ID><ItemProduct><Item>103</Item><Count>1</Count></ItemProduct>" +
                 "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered>" +
                 "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>");
@@ -311,6 +314,23 @@ public class ControlCommandTests
             Assert.Null(dropped.Object.Storage);
             Assert.Equal(-0.5f, dropped.Object.Position.y, 3);
             Assert.InRange(new Vector2(dropped.Object.Position.x, dropped.Object.Position.z).magnitude, 1f, 2f);
+        });
+    }
+
+    [Fact]
+    public void RepairCommandUsesOneKitToMendTheAxe()
+    {
+        InPlay(player =>
+        {
+            var axe = player.AddItem(g.DB.GetItem(new AssetID(106)), 1, InventoryChangeCause.CRAFT, true);
+            var kits = player.AddItem(g.DB.GetItem(new AssetID(107)), 3, InventoryChangeCause.CRAFT, true);
+            axe.Entity.HP = 60;
+
+            CmdRepairItem.Fire(axe);
+            SendToMaster(player);
+
+            Assert.Equal(85, axe.Entity.HP);
+            Assert.Equal(2, kits.Count);
         });
     }
 }
