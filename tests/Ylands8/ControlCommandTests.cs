@@ -46,7 +46,7 @@ public class ControlCommandTests
     }
 
     // A stone item (102), a rope item (103), a hat (104), a chest of four slots (105), an axe (106), a repair kit that
-    // mends 25 (107), the male player (3) and a recipe (1) that makes one rope from three stones.
+    // mends 25 (107), the male player (3), a bench (108) and recipes that make one rope from three stones (1 in hand, 2 on the bench).
     static string LoadItemDefinitions()
     {
         return LoadDefinitions(
@@ -61,6 +61,13 @@ public class ControlCommandTests
             "InteractiveContexts/_Ylands8Axe.xml", ItemDefinition(106, "AXE", "<MaxStackCount>1</MaxStackCount>", "", "<MaxHP>100</MaxHP>"),
             "InteractiveContexts/_Ylands8RepairKit.xml", ItemDefinition(107, "REPAIR KIT", "<MaxStackCount>5</MaxStackCount>",
                 "<entry><object type=\"ylands.ItemRepairKitFacet\"><AmountRepaired>25</AmountRepaired></object></entry>"),
+            "Workstations/_Ylands8Bench.xml", "<object type=\"ylands.Workstation\"><ID>301</ID><Name>BENCH</Name></object>",
+            "InteractiveContexts/_Ylands8Bench.xml", EntityDefinition("EntityPrototype", 108, "BENCH",
+                "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>301</WorkstationDefinition><CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>"),
+            "Recipes/_Ylands8BenchRope.xml", "<object type=\"ylands.Recipe\"><ID>2</ID><ItemProduct><Item>103</Item><Count>1</Count></ItemProduct>" +
+                "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered><Duration>60</Duration>" +
+                "<Workstations><entries size=\"1\"><entry><Workstation>301</Workstation><Upgrades><entries size=\"0\"></entries></Upgrades></entry></entries></Workstations>" +
+                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>",
             "Recipes/_Ylands8Rope.xml", "<object type=\"ylands.Recipe\"><ID>1</ID><ItemProduct><Item>103</Item><Count>1</Count></ItemProduct>" +
                 "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered>" +
                 "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>");
@@ -232,6 +239,12 @@ public class ControlCommandTests
         });
     }
 
+    // Fires one of the game's commands that are not public.
+    static void FireInternal(string command, params object[] arguments)
+    {
+        typeof(IControlCommand).Assembly.GetType("ylands." + command).GetMethod("Fire").Invoke(null, arguments);
+    }
+
     // The question that the master's last update asks this peer's player (the update is the game's own, not public).
     static string QuestionAsked()
     {
@@ -256,7 +269,7 @@ public class ControlCommandTests
             Assert.Equal("Ready?", QuestionAsked());
 
             // What the question panel sends when the player types the answer.
-            typeof(EditQuestionPlayerAction).Assembly.GetType("ylands.CmdAnswerQuestion").GetMethod("Fire").Invoke(null, new object[] { "Yes" });
+            FireInternal("CmdAnswerQuestion", "Yes");
             SendToMaster(player, false);
 
             Assert.Equal("Sure?", QuestionAsked());
@@ -271,15 +284,13 @@ public class ControlCommandTests
             var stone = g.DB.GetItem(new AssetID(102));
             var catalogStone = g.DB.CatalogItems.Single(item => item.Prototype == stone);
             // What the catalogue panel sends when the player takes five stones.
-            var claim = typeof(CatalogAccess).Assembly.GetType("ylands.CmdClaimCatalogItem").GetMethod("Fire");
-
-            claim.Invoke(null, new object[] { catalogStone, 5 });
+            FireInternal("CmdClaimCatalogItem", catalogStone, 5);
             SendToMaster(player);
             Assert.Equal(0, player.Inventory.CountStacks(stone));
 
             // The catalogue as the editor's free mode grants it.
             player.ModBaseAttribute(PlayerAttribute.CATALOGUE, 100f);
-            claim.Invoke(null, new object[] { catalogStone, 5 });
+            FireInternal("CmdClaimCatalogItem", catalogStone, 5);
             SendToMaster(player);
             Assert.Equal(5, player.Inventory.CountStacks(stone));
             Assert.NotSame(catalogStone, player.Inventory[0]);
@@ -331,6 +342,34 @@ public class ControlCommandTests
 
             Assert.Equal(85, axe.Entity.HP);
             Assert.Equal(2, kits.Count);
+        });
+    }
+
+    [Fact]
+    public void JobStartedOnABenchTakesTheStonesAndItsRopeIsClaimedFromTheStashOnceTheTimeHasPassed()
+    {
+        InPlay(player =>
+        {
+            var stone = g.DB.GetItem(new AssetID(102));
+            var benchPrototype = g.DB.GetEntity(new AssetID(108));
+            var bench = Entity.Create(benchPrototype, Vector3.one, Quaternion.identity, benchPrototype.WorldPrefabs[0]);
+            bench.AddToWorld(player.World, null);
+            var workstation = bench.GetModule<WorkstationModule>();
+            player.AddItem(stone, 3, InventoryChangeCause.CRAFT, true);
+
+            CmdWorkstationStartJob.Fire(workstation, g.DB.GetRecipe(new AssetID(2)));
+            SendToMaster(player);
+            Assert.Equal(0, player.Inventory.CountStacks(stone));
+
+            // A minute of the world's real time.
+            player.World.RealTimeSeconds += 61f;
+            player.World._workstationSimulation.Simulate();
+            var rope = Assert.Single(workstation.Stash);
+            FireInternal("CmdWorkstationClaimStashItem", workstation, rope);
+            SendToMaster(player);
+
+            Assert.Empty(workstation.Stash);
+            Assert.Equal(1, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(103))));
         });
     }
 }
