@@ -221,8 +221,7 @@ public class ControlCommandTests
         InPlay(player =>
         {
             var stone = g.DB.GetItem(new AssetID(102));
-            var chestPrototype = g.DB.GetEntity(new AssetID(105));
-            var chest = Entity.Create(chestPrototype, Vector3.one, Quaternion.identity, chestPrototype.WorldPrefabs[0]);
+            var chest = CreateEntity(105);
             var container = chest.GetModule<ContainerModule>();
             var stored = Item.Create(stone, 8);
             container.Content.MergeOrAddUnchecked(stored, ItemCountChangeCause.Unspecified);
@@ -237,6 +236,13 @@ public class ControlCommandTests
             Assert.Equal(2, stored.Count);
             Assert.Same(stored, container.Content[0]);
         });
+    }
+
+    // An entity of the prototype, a step away from the player.
+    static Entity CreateEntity(int id)
+    {
+        var prototype = g.DB.GetEntity(new AssetID(id));
+        return Entity.Create(prototype, Vector3.one, Quaternion.identity, prototype.WorldPrefabs[0]);
     }
 
     // Fires one of the game's commands that are not public.
@@ -351,8 +357,7 @@ public class ControlCommandTests
         InPlay(player =>
         {
             var stone = g.DB.GetItem(new AssetID(102));
-            var benchPrototype = g.DB.GetEntity(new AssetID(108));
-            var bench = Entity.Create(benchPrototype, Vector3.one, Quaternion.identity, benchPrototype.WorldPrefabs[0]);
+            var bench = CreateEntity(108);
             bench.AddToWorld(player.World, null);
             var workstation = bench.GetModule<WorkstationModule>();
             player.AddItem(stone, 3, InventoryChangeCause.CRAFT, true);
