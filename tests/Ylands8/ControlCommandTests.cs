@@ -78,8 +78,12 @@ public class ControlCommandTests
     internal static void InPlay(Action<Player> body)
     {
         var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
-        // The start's layers, and the layers and masks that the game sets up once from them before the first scene.
+        // The start's layers, and the layers and masks that the game sets up once from them before the first scene; the
+        // Resources folders stay as the caller set them.
+        var folders = Resources.Folders.ToArray();
         Start.Program.Setup(new[] { "-resources:" + DefinitionsTests.ShippedResources() });
+        Resources.Folders.Clear();
+        Resources.Folders.AddRange(folders);
         typeof(Constants).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         string definitions = LoadItemDefinitions();
         float unpausedReal = YTime.UnpausedReal, real = YTime.Real, realDt = YTime.RealDt, gameDt = YTime.GameDt;
@@ -111,7 +115,15 @@ public class ControlCommandTests
     // The command fired this frame, carried the game's way: the player controller numbers it in its stream and keeps
     // it until the response comes; the network writes it as bytes that the master reads back and executes for the
     // issuing player; then this peer takes in the master's updates, the response among them.
-    static IControlCommand SendToMaster(Player player, bool takeUpdates = true)
+    static IControlCommand SendToMaster(Player player)
+    {
+        var received = CarryToMaster(player);
+        g.LocalState.ProcessPendingMessages();
+        return received;
+    }
+
+    // The same up to the master's execution; the master's updates wait in this peer's queue.
+    static IControlCommand CarryToMaster(Player player)
     {
         var field = typeof(PlayerController).GetField("_currentLocalCommand", BindingFlags.Static | BindingFlags.NonPublic);
         var command = (IControlCommand)field.GetValue(null);
@@ -130,8 +142,6 @@ public class ControlCommandTests
         received.IsFirstExecution = true;
         received.ExecuteMaster(player);
 
-        if (takeUpdates)
-            g.LocalState.ProcessPendingMessages();
         return received;
     }
 
@@ -276,7 +286,7 @@ public class ControlCommandTests
 
             // What the question panel sends when the player types the answer.
             FireInternal("CmdAnswerQuestion", "Yes");
-            SendToMaster(player, false);
+            CarryToMaster(player);
 
             Assert.Equal("Sure?", QuestionAsked());
         });
