@@ -14,17 +14,17 @@ using ylands.scripts;
 public class ControlCommandTests
 {
     // An entity prototype as the definitions hold it: one world prefab (registered here), no classes, the given facets.
-    internal static string EntityDefinition(string type, int id, string name, string facets = "")
+    internal static string EntityDefinition(string type, int id, string name, string facets = "", string fields = "")
     {
         Resources.RegisterPrefab("Ylands8/" + name, () => new GameObject(name));
-        return "<object type=\"ylands." + type + "\"><ID>" + id + "</ID><Name>" + name + "</Name><Class><entries size=\"0\"></entries></Class>" +
+        return "<object type=\"ylands." + type + "\"><ID>" + id + "</ID><Name>" + name + "</Name>" + fields + "<Class><entries size=\"0\"></entries></Class>" +
             "<WorldPrefabs><entries size=\"1\"><entry>Ylands8/" + name + "</entry></entries></WorldPrefabs>" +
-            "<Facets><entries size=\"" + (facets.Length == 0 ? 0 : 1) + "\">" + facets + "</entries></Facets></object>";
+            "<Facets><entries size=\"" + (facets.Split(new[] { "<entry>" }, StringSplitOptions.None).Length - 1) + "\">" + facets + "</entries></Facets></object>";
     }
 
-    internal static string ItemDefinition(int id, string name, string itemFields)
+    internal static string ItemDefinition(int id, string name, string itemFields, string facets = "", string fields = "")
     {
-        return EntityDefinition("EntityPrototype", id, name, "<entry><object type=\"ylands.ItemPrototype\">" + itemFields + "</object></entry>");
+        return EntityDefinition("EntityPrototype", id, name, "<entry><object type=\"ylands.ItemPrototype\">" + itemFields + "</object></entry>" + facets, fields);
     }
 
     // Loads the shipped definitions and the given ones (file under Definitions/ and its text) from a Resources
@@ -45,8 +45,8 @@ public class ControlCommandTests
         return folder;
     }
 
-    // A stone item (102), a rope item (103), a hat (104), a chest of four slots (105), the male player (3) and a recipe (1) that makes one rope from
-    // three stones.
+    // A stone item (102), a rope item (103), a hat (104), a chest of four slots (105), an axe (106), a repair kit that
+    // mends 25 (107), the male player (3), a bench (108) and recipes that make one rope from three stones (1 in hand, 2 on the bench).
     static string LoadItemDefinitions()
     {
         return LoadDefinitions(
@@ -58,6 +58,16 @@ public class ControlCommandTests
                 "<OnEquipPassiveAttributes><entries size=\"0\"></entries></OnEquipPassiveAttributes>"),
             "InteractiveContexts/_Ylands8Chest.xml", EntityDefinition("EntityPrototype", 105, "CHEST",
                 "<entry><object type=\"ylands.ContainerFacet\"><SlotCount>4</SlotCount><Tags><entries size=\"0\"></entries></Tags></object></entry>"),
+            "InteractiveContexts/_Ylands8Axe.xml", ItemDefinition(106, "AXE", "<MaxStackCount>1</MaxStackCount>", "", "<MaxHP>100</MaxHP>"),
+            "InteractiveContexts/_Ylands8RepairKit.xml", ItemDefinition(107, "REPAIR KIT", "<MaxStackCount>5</MaxStackCount>",
+                "<entry><object type=\"ylands.ItemRepairKitFacet\"><AmountRepaired>25</AmountRepaired></object></entry>"),
+            "Workstations/_Ylands8Bench.xml", "<object type=\"ylands.Workstation\"><ID>301</ID><Name>BENCH</Name></object>",
+            "InteractiveContexts/_Ylands8Bench.xml", EntityDefinition("EntityPrototype", 108, "BENCH",
+                "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>301</WorkstationDefinition><CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>"),
+            "Recipes/_Ylands8BenchRope.xml", "<object type=\"ylands.Recipe\"><ID>2</ID><ItemProduct><Item>103</Item><Count>1</Count></ItemProduct>" +
+                "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered><Duration>60</Duration>" +
+                "<Workstations><entries size=\"1\"><entry><Workstation>301</Workstation><Upgrades><entries size=\"0\"></entries></Upgrades></entry></entries></Workstations>" +
+                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>",
             "Recipes/_Ylands8Rope.xml", "<object type=\"ylands.Recipe\"><ID>1</ID><ItemProduct><Item>103</Item><Count>1</Count></ItemProduct>" +
                 "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered>" +
                 "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>");
@@ -68,8 +78,12 @@ public class ControlCommandTests
     internal static void InPlay(Action<Player> body)
     {
         var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
-        // The start's layers, and the layers and masks that the game sets up once from them before the first scene.
+        // The start's layers, and the layers and masks that the game sets up once from them before the first scene; the
+        // Resources folders stay as the caller set them.
+        var folders = Resources.Folders.ToArray();
         Start.Program.Setup(new[] { "-resources:" + DefinitionsTests.ShippedResources() });
+        Resources.Folders.Clear();
+        Resources.Folders.AddRange(folders);
         typeof(Constants).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         string definitions = LoadItemDefinitions();
         float unpausedReal = YTime.UnpausedReal, real = YTime.Real, realDt = YTime.RealDt, gameDt = YTime.GameDt;
@@ -101,7 +115,15 @@ public class ControlCommandTests
     // The command fired this frame, carried the game's way: the player controller numbers it in its stream and keeps
     // it until the response comes; the network writes it as bytes that the master reads back and executes for the
     // issuing player; then this peer takes in the master's updates, the response among them.
-    static IControlCommand SendToMaster(Player player, bool takeUpdates = true)
+    static IControlCommand SendToMaster(Player player)
+    {
+        var received = CarryToMaster(player);
+        g.LocalState.ProcessPendingMessages();
+        return received;
+    }
+
+    // The same up to the master's execution; the master's updates wait in this peer's queue.
+    static IControlCommand CarryToMaster(Player player)
     {
         var field = typeof(PlayerController).GetField("_currentLocalCommand", BindingFlags.Static | BindingFlags.NonPublic);
         var command = (IControlCommand)field.GetValue(null);
@@ -120,8 +142,6 @@ public class ControlCommandTests
         received.IsFirstExecution = true;
         received.ExecuteMaster(player);
 
-        if (takeUpdates)
-            g.LocalState.ProcessPendingMessages();
         return received;
     }
 
@@ -211,8 +231,7 @@ public class ControlCommandTests
         InPlay(player =>
         {
             var stone = g.DB.GetItem(new AssetID(102));
-            var chestPrototype = g.DB.GetEntity(new AssetID(105));
-            var chest = Entity.Create(chestPrototype, Vector3.one, Quaternion.identity, chestPrototype.WorldPrefabs[0]);
+            var chest = CreateEntity(105);
             var container = chest.GetModule<ContainerModule>();
             var stored = Item.Create(stone, 8);
             container.Content.MergeOrAddUnchecked(stored, ItemCountChangeCause.Unspecified);
@@ -227,6 +246,19 @@ public class ControlCommandTests
             Assert.Equal(2, stored.Count);
             Assert.Same(stored, container.Content[0]);
         });
+    }
+
+    // An entity of the prototype, a step away from the player.
+    static Entity CreateEntity(int id)
+    {
+        var prototype = g.DB.GetEntity(new AssetID(id));
+        return Entity.Create(prototype, Vector3.one, Quaternion.identity, prototype.WorldPrefabs[0]);
+    }
+
+    // Fires one of the game's commands that are not public.
+    static void FireInternal(string command, params object[] arguments)
+    {
+        typeof(IControlCommand).Assembly.GetType("ylands." + command).GetMethod("Fire").Invoke(null, arguments);
     }
 
     // The question that the master's last update asks this peer's player (the update is the game's own, not public).
@@ -253,8 +285,8 @@ public class ControlCommandTests
             Assert.Equal("Ready?", QuestionAsked());
 
             // What the question panel sends when the player types the answer.
-            typeof(EditQuestionPlayerAction).Assembly.GetType("ylands.CmdAnswerQuestion").GetMethod("Fire").Invoke(null, new object[] { "Yes" });
-            SendToMaster(player, false);
+            FireInternal("CmdAnswerQuestion", "Yes");
+            CarryToMaster(player);
 
             Assert.Equal("Sure?", QuestionAsked());
         });
@@ -268,15 +300,13 @@ public class ControlCommandTests
             var stone = g.DB.GetItem(new AssetID(102));
             var catalogStone = g.DB.CatalogItems.Single(item => item.Prototype == stone);
             // What the catalogue panel sends when the player takes five stones.
-            var claim = typeof(CatalogAccess).Assembly.GetType("ylands.CmdClaimCatalogItem").GetMethod("Fire");
-
-            claim.Invoke(null, new object[] { catalogStone, 5 });
+            FireInternal("CmdClaimCatalogItem", catalogStone, 5);
             SendToMaster(player);
             Assert.Equal(0, player.Inventory.CountStacks(stone));
 
             // The catalogue as the editor's free mode grants it.
             player.ModBaseAttribute(PlayerAttribute.CATALOGUE, 100f);
-            claim.Invoke(null, new object[] { catalogStone, 5 });
+            FireInternal("CmdClaimCatalogItem", catalogStone, 5);
             SendToMaster(player);
             Assert.Equal(5, player.Inventory.CountStacks(stone));
             Assert.NotSame(catalogStone, player.Inventory[0]);
@@ -311,6 +341,50 @@ public class ControlCommandTests
             Assert.Null(dropped.Object.Storage);
             Assert.Equal(-0.5f, dropped.Object.Position.y, 3);
             Assert.InRange(new Vector2(dropped.Object.Position.x, dropped.Object.Position.z).magnitude, 1f, 2f);
+        });
+    }
+
+    [Fact]
+    public void RepairCommandUsesOneKitToMendTheAxe()
+    {
+        InPlay(player =>
+        {
+            var axe = player.AddItem(g.DB.GetItem(new AssetID(106)), 1, InventoryChangeCause.CRAFT, true);
+            var kits = player.AddItem(g.DB.GetItem(new AssetID(107)), 3, InventoryChangeCause.CRAFT, true);
+            axe.Entity.HP = 60;
+
+            CmdRepairItem.Fire(axe);
+            SendToMaster(player);
+
+            Assert.Equal(85, axe.Entity.HP);
+            Assert.Equal(2, kits.Count);
+        });
+    }
+
+    [Fact]
+    public void JobStartedOnABenchTakesTheStonesAndItsRopeIsClaimedFromTheStashOnceTheTimeHasPassed()
+    {
+        InPlay(player =>
+        {
+            var stone = g.DB.GetItem(new AssetID(102));
+            var bench = CreateEntity(108);
+            bench.AddToWorld(player.World, null);
+            var workstation = bench.GetModule<WorkstationModule>();
+            player.AddItem(stone, 3, InventoryChangeCause.CRAFT, true);
+
+            CmdWorkstationStartJob.Fire(workstation, g.DB.GetRecipe(new AssetID(2)));
+            SendToMaster(player);
+            Assert.Equal(0, player.Inventory.CountStacks(stone));
+
+            // A minute of the world's real time.
+            player.World.RealTimeSeconds += 61f;
+            player.World._workstationSimulation.Simulate();
+            var rope = Assert.Single(workstation.Stash);
+            FireInternal("CmdWorkstationClaimStashItem", workstation, rope);
+            SendToMaster(player);
+
+            Assert.Empty(workstation.Stash);
+            Assert.Equal(1, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(103))));
         });
     }
 }
