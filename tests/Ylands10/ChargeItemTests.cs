@@ -12,7 +12,7 @@ using Xunit;
 [Collection("Engine")]
 public class ChargeItemTests
 {
-    const string Item = "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>1</MaxStackCount></object></entry>";
+    internal const string Item = "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>1</MaxStackCount></object></entry>";
 
     static string Rechargeable(int maxCharge)
     {
@@ -22,7 +22,7 @@ public class ChargeItemTests
     const string FullCharger = "<entry><object type=\"ylands.RechargerFacet\"><IsCharged>true</IsCharged></object></entry>";
 
     // Loads the shipped definitions and these entity prototypes (id, name, facets) from a folder of the test's own.
-    static string Define(params (int id, string name, string[] facets)[] entities)
+    internal static string Define(params (int id, string name, string[] facets)[] entities)
     {
         string extra = Path.Combine(Path.GetTempPath(), "Ylands10Defs" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(extra, "Definitions", "InteractiveContexts"));
