@@ -87,3 +87,52 @@ public class GuiCatalogTests
         }
     }
 }
+
+// Feedback from the game's menu goes by mail through the SMTP server its setting names.
+[Collection("Engine")]
+public class GuiFeedbackTests
+{
+    // Sent from the feedback panel, the mail opens an SMTP conversation with the server of the setting, here a tiny
+    // listener on this machine, never the address the code once named.
+    [Fact]
+    public void FeedbackMailGoesToTheSmtpServerOfTheSetting()
+    {
+        if (typeof(GameConfig).GetField("_variables", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
+            typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        var smtp = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 587);
+        smtp.Start();
+        string server = CvarFeedbackSmtpServer.Value;
+        CvarFeedbackSmtpServer.Value = "127.0.0.1";
+        Resources.Folders.Add(DefinitionsTests.ShippedResources());
+        GameObject[] chat;
+        ChatCommandTests.OpenChat(out chat);
+        var manager = new GameObject("PanelManager").AddComponent<YGUIPanelManager>();
+        var panel = new GameObject("Feedback").AddComponent<CGUIPanelFeedback>();
+        panel.m_Email = new GameObject("Email").AddComponent<UnityEngine.UI.InputField>();
+        panel.m_Desc = new GameObject("Description").AddComponent<UnityEngine.UI.InputField>();
+        try
+        {
+            panel.m_Desc.text = "The raft sinks.";
+            panel.OnSendPressed();
+
+            var accepted = smtp.AcceptTcpClientAsync();
+            Assert.True(accepted.Wait(5000));
+            using (var client = accepted.Result)
+            using (var stream = client.GetStream())
+            {
+                var greeting = System.Text.Encoding.ASCII.GetBytes("220 localhost ESMTP\r\n");
+                stream.Write(greeting, 0, greeting.Length);
+                Assert.StartsWith("EHLO", new System.IO.StreamReader(stream).ReadLine());
+            }
+        }
+        finally
+        {
+            smtp.Stop();
+            CvarFeedbackSmtpServer.Value = server;
+            Resources.Folders.Remove(DefinitionsTests.ShippedResources());
+            ChatCommandTests.CloseChat(chat);
+            foreach (var o in new Component[] { manager, panel, panel.m_Email, panel.m_Desc })
+                Object.DestroyImmediate(o.gameObject);
+        }
+    }
+}
