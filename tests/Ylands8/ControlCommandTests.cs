@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UdpKit;
 using UnityEngine;
@@ -12,9 +13,10 @@ using ylands.scripts;
 [Collection("Engine")]
 public class ControlCommandTests
 {
-    // An entity prototype as the definitions hold it: one world prefab, no classes, the given facets.
+    // An entity prototype as the definitions hold it: one world prefab (registered here), no classes, the given facets.
     internal static string EntityDefinition(string type, int id, string name, string facets = "")
     {
+        Resources.RegisterPrefab("Ylands8/" + name, () => new GameObject(name));
         return "<object type=\"ylands." + type + "\"><ID>" + id + "</ID><Name>" + name + "</Name><Class><entries size=\"0\"></entries></Class>" +
             "<WorldPrefabs><entries size=\"1\"><entry>Ylands8/" + name + "</entry></entries></WorldPrefabs>" +
             "<Facets><entries size=\"" + (facets.Length == 0 ? 0 : 1) + "\">" + facets + "</entries></Facets></object>";
@@ -26,7 +28,8 @@ public class ControlCommandTests
     }
 
     // Loads the shipped definitions and the given ones (file under Definitions/ and its text) from a Resources
-    // folder of the test's own; returns that folder for DefinitionsTests.RemoveDefinitions.
+    // folder of the test's own; returns that folder for DefinitionsTests.RemoveDefinitions. The engine keeps what it
+    // loaded by path, so the files are named after this area, apart from other tests' definitions.
     internal static string LoadDefinitions(params string[] pathsAndTexts)
     {
         string folder = Path.Combine(Path.GetTempPath(), "Ylands8Defs" + Guid.NewGuid().ToString("N"));
@@ -35,8 +38,6 @@ public class ControlCommandTests
             string path = Path.Combine(folder, "Definitions", pathsAndTexts[i]);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, pathsAndTexts[i + 1]);
-            string name = Path.GetFileNameWithoutExtension(path).TrimStart('_');
-            Resources.RegisterPrefab("Ylands8/" + name, () => new GameObject(name));
         }
         Resources.Folders.Add(DefinitionsTests.ShippedResources());
         Resources.Folders.Add(folder);
@@ -49,15 +50,15 @@ public class ControlCommandTests
     static string LoadItemDefinitions()
     {
         return LoadDefinitions(
-            "InteractiveContexts/_STONE.xml", ItemDefinition(102, "STONE", "<MaxStackCount>10</MaxStackCount>"),
-            "InteractiveContexts/_ROPE.xml", ItemDefinition(103, "ROPE", "<MaxStackCount>5</MaxStackCount>"),
-            "InteractiveContexts/_PLAYER.xml", EntityDefinition("PlayerPrototype", 3, "PLAYER"),
-            "InteractiveContexts/_HAT.xml", ItemDefinition(104, "HAT", "<MaxStackCount>1</MaxStackCount><EquipSlot>HEAD</EquipSlot>" +
+            "InteractiveContexts/_Ylands8Stone.xml", ItemDefinition(102, "STONE", "<MaxStackCount>10</MaxStackCount>"),
+            "InteractiveContexts/_Ylands8Rope.xml", ItemDefinition(103, "ROPE", "<MaxStackCount>5</MaxStackCount>"),
+            "InteractiveContexts/_Ylands8Player.xml", EntityDefinition("PlayerPrototype", 3, "PLAYER"),
+            "InteractiveContexts/_Ylands8Hat.xml", ItemDefinition(104, "HAT", "<MaxStackCount>1</MaxStackCount><EquipSlot>HEAD</EquipSlot>" +
                 "<OnEquipPassiveSkills><entries size=\"0\"></entries></OnEquipPassiveSkills>" +
                 "<OnEquipPassiveAttributes><entries size=\"0\"></entries></OnEquipPassiveAttributes>"),
-            "InteractiveContexts/_CHEST.xml", EntityDefinition("EntityPrototype", 105, "CHEST",
+            "InteractiveContexts/_Ylands8Chest.xml", EntityDefinition("EntityPrototype", 105, "CHEST",
                 "<entry><object type=\"ylands.ContainerFacet\"><SlotCount>4</SlotCount><Tags><entries size=\"0\"></entries></Tags></object></entry>"),
-            "Recipes/_ROPE.xml", "<object type=\"ylands.Recipe\"><ID>1</ID><ItemProduct><Item>103</Item><Count>1</Count></ItemProduct>" +
+            "Recipes/_Ylands8Rope.xml", "<object type=\"ylands.Recipe\"><ID>1</ID><ItemProduct><Item>103</Item><Count>1</Count></ItemProduct>" +
                 "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered>" +
                 "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>");
     }
@@ -67,11 +68,17 @@ public class ControlCommandTests
     internal static void InPlay(Action<Player> body)
     {
         var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
+        // The start's layers, and the layers and masks that the game sets up once from them before the first scene.
+        Start.Program.Setup(new[] { "-resources:" + DefinitionsTests.ShippedResources() });
+        typeof(Constants).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         string definitions = LoadItemDefinitions();
+        float unpausedReal = YTime.UnpausedReal, real = YTime.Real, realDt = YTime.RealDt, gameDt = YTime.GameDt;
         try
         {
             var world = new WorldData(new YlandSettings());
             g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
+            // A second into play, as the world's simulation sets the frame's clocks.
+            YTime.Update(1f, 0f, 1f, 0f, 0f, 0f);
             g.LocalState = new ClientGameState(g.GameState, new Queue<WorldUpdate>(), new Queue<ArraySegment<byte>>(), new Queue<ServerToClientMessage>());
             WorldUpdateDispatcher.ClearDispatchers();
             WorldUpdateDispatcher.CurrentDispatcher = LocalUpdateDispatcher.Instance;
@@ -86,13 +93,15 @@ public class ControlCommandTests
             g.LocalState = null;
             g.GameState = null;
             DefinitionsTests.RemoveDefinitions(definitions);
+            Commandline.Set(new string[0]);
+            YTime.Update(unpausedReal, 0f, real, realDt, 0f, gameDt);
         }
     }
 
     // The command fired this frame, carried the game's way: the player controller numbers it in its stream and keeps
     // it until the response comes; the network writes it as bytes that the master reads back and executes for the
     // issuing player; then this peer takes in the master's updates, the response among them.
-    static IControlCommand SendToMaster(Player player)
+    static IControlCommand SendToMaster(Player player, bool takeUpdates = true)
     {
         var field = typeof(PlayerController).GetField("_currentLocalCommand", BindingFlags.Static | BindingFlags.NonPublic);
         var command = (IControlCommand)field.GetValue(null);
@@ -106,11 +115,13 @@ public class ControlCommandTests
         packet.Position = 0;
         var received = (IControlCommand)Activator.CreateInstance(command.GetType(), true);
         received.Read(packet);
+        Assert.Equal(command.Id.Packed, received.Id.Packed);
         received.Issuer = player;
         received.IsFirstExecution = true;
         received.ExecuteMaster(player);
 
-        g.LocalState.ProcessPendingMessages();
+        if (takeUpdates)
+            g.LocalState.ProcessPendingMessages();
         return received;
     }
 
@@ -179,6 +190,22 @@ public class ControlCommandTests
     }
 
     [Fact]
+    public void HotbarSetCommandMovesTheRopeToTheChosenSlotAndActivatesIt()
+    {
+        InPlay(player =>
+        {
+            var rope = player.AddItem(g.DB.GetItem(new AssetID(103)), 1, InventoryChangeCause.CRAFT, true);
+            player._hotbarSlots[0] = new HotbarSlotData(rope);
+
+            CmdHotbarSet.Fire(new HotbarSlotData(rope), 3, true, true);
+            SendToMaster(player);
+
+            Assert.Equal(new[] { 3 }, player.FindHotbarIndicesOf(rope));
+            Assert.Equal(3, player.GetActiveHotbarSlotIndex());
+        });
+    }
+
+    [Fact]
     public void WithdrawCommandTopsUpTheInventoryStackFromTheOpenChest()
     {
         InPlay(player =>
@@ -199,6 +226,91 @@ public class ControlCommandTests
             Assert.Equal(10, player.Inventory[0].Count);
             Assert.Equal(2, stored.Count);
             Assert.Same(stored, container.Content[0]);
+        });
+    }
+
+    // The question that the master's last update asks this peer's player (the update is the game's own, not public).
+    static string QuestionAsked()
+    {
+        var asked = g.LocalState._localWorldUpdates.Last(update => update.GetType().Name == "WuAskPlayerQuestion");
+        return (string)asked.GetType().GetField("Question").GetValue(asked);
+    }
+
+    [Fact]
+    public void AnswerToAScriptsQuestionReachesTheMasterAndRunsTheMatchingOptionsActions()
+    {
+        InPlay(player =>
+        {
+            var sure = new EditQuestionPlayerAction { Questioner = new ScriptTriggerObjectEntity(), Responder = new ScriptTriggerObjectEntity(), Question = "Sure?" };
+            var ready = new EditQuestionPlayerAction
+            {
+                Questioner = new ScriptTriggerObjectEntity(),
+                Responder = new ScriptTriggerObjectEntity(),
+                Question = "Ready?",
+                Options = new[] { new EditAskPlayerOption { Option = "yes", Action = new EditScriptAction[] { sure } } },
+            };
+            ready.Execute(player);
+            Assert.Equal("Ready?", QuestionAsked());
+
+            // What the question panel sends when the player types the answer.
+            typeof(EditQuestionPlayerAction).Assembly.GetType("ylands.CmdAnswerQuestion").GetMethod("Fire").Invoke(null, new object[] { "Yes" });
+            SendToMaster(player, false);
+
+            Assert.Equal("Sure?", QuestionAsked());
+        });
+    }
+
+    [Fact]
+    public void ClaimFromTheCatalogGivesAStackOnlyToAPlayerWithTheCatalogue()
+    {
+        InPlay(player =>
+        {
+            var stone = g.DB.GetItem(new AssetID(102));
+            var catalogStone = g.DB.CatalogItems.Single(item => item.Prototype == stone);
+            // What the catalogue panel sends when the player takes five stones.
+            var claim = typeof(CatalogAccess).Assembly.GetType("ylands.CmdClaimCatalogItem").GetMethod("Fire");
+
+            claim.Invoke(null, new object[] { catalogStone, 5 });
+            SendToMaster(player);
+            Assert.Equal(0, player.Inventory.CountStacks(stone));
+
+            // The catalogue as the editor's free mode grants it.
+            player.ModBaseAttribute(PlayerAttribute.CATALOGUE, 100f);
+            claim.Invoke(null, new object[] { catalogStone, 5 });
+            SendToMaster(player);
+            Assert.Equal(5, player.Inventory.CountStacks(stone));
+            Assert.NotSame(catalogStone, player.Inventory[0]);
+        });
+    }
+
+    [Fact]
+    public void DropCommandLeavesPartOfTheStackInTheWorldBesideThePlayer()
+    {
+        InPlay(player =>
+        {
+            var stone = g.DB.GetItem(new AssetID(102));
+            var stack = player.AddItem(stone, 7, InventoryChangeCause.CRAFT, true);
+            // The ground under the player, its top half a unit down.
+            var ground = new GameObject("Ground") { layer = Constants.Instance.LayerTerrain };
+            ground.transform.position = new Vector3(0f, -1f, 0f);
+            ground.AddComponent<BoxCollider>().size = new Vector3(20f, 1f, 20f);
+
+            CmdDrop.Fire(stack, 3);
+            try
+            {
+                SendToMaster(player);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(ground);
+            }
+
+            Assert.Equal(4, stack.Count);
+            var dropped = player.World._newEntities.Select(added => added._1.GetModule<Item>()).Single(item => item != null && item != stack);
+            Assert.Equal(3, dropped.Count);
+            Assert.Null(dropped.Object.Storage);
+            Assert.Equal(-0.5f, dropped.Object.Position.y, 3);
+            Assert.InRange(new Vector2(dropped.Object.Position.x, dropped.Object.Position.z).magnitude, 1f, 2f);
         });
     }
 }
