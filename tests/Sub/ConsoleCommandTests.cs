@@ -37,11 +37,18 @@ public class ConsoleCommandTests
     public void MasterPromotesOnlyPlayersInTheGame()
     {
         g.GameState = new GameState();
-        var context = new ConsoleCommand.ExecutionContext { Input = "Nobody" };
+        try
+        {
+            var context = new ConsoleCommand.ExecutionContext { Input = "Nobody" };
 
-        ConsoleCommandProcessor.GetCommandProcessor("promote").Process(context);
+            ConsoleCommandProcessor.GetCommandProcessor("promote").Process(context);
 
-        Assert.Equal("Player Nobody does not exist.", context.Responses[0].Text);
+            Assert.Equal("Player Nobody does not exist.", context.Responses[0].Text);
+        }
+        finally
+        {
+            g.GameState = null;
+        }
     }
 
     // Runs the body with the definitions that ship with the game loaded.
