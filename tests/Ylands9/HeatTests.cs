@@ -15,17 +15,18 @@ public class HeatTests
     internal static UpdateLoop StartWorld(string definitions)
     {
         DataSource.Reload();
+        // The start's layers (its Resources folders kept), and the layers and masks the game sets up once from them.
+        Start.Program.Setup(new[] { "-resources:" + string.Join(System.IO.Path.PathSeparator.ToString(), Resources.Folders) });
         typeof(Constants).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         if (typeof(GameConfig).GetField("_variables", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
             typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         var world = new WorldData(new YlandSettings { mYlandCenters = new[] { new YlandCenter(Vector2.zero) { Biome = new AssetID(1) } } });
         var state = new GameState(new ScenarioSettings(), new ylands.scripts.EditScenarioScripts(), world);
         CGameModeManager.SetMode(new HostGamePlayMode(null, null));
-        ylands.mp.CommonLogic.Shutdown(() =>
-        {
-            typeof(ylands.mp.CommonLogic).GetMethod("SetUdpPlatform", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-            ylands.mp.CommonLogic.StartSinglePlayer();
-        });
+        if (BoltNetwork.isRunning)
+            BoltLauncher.Shutdown();
+        typeof(ylands.mp.CommonLogic).GetMethod("SetUdpPlatform", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        ylands.mp.CommonLogic.StartSinglePlayer();
         g.GameState = state;
         WorldUpdateDispatcher.CurrentDispatcher = new ServerWorldUpdateDispatcher { Connections = ylands.mp.Server.Instance.Connections };
         ylands.mp.Server.Instance.SetGameState(state);
@@ -52,12 +53,15 @@ public class HeatTests
             if (entity.GO != null)
                 Object.DestroyImmediate(entity.GO);
         Object.DestroyImmediate(loop.gameObject);
-        ylands.mp.CommonLogic.Shutdown();
+        // The middleware stopped directly: the stand-in finishes a shutdown within the call, which would leave
+        // CommonLogic's pending-shutdown flag set for the next session.
+        BoltLauncher.Shutdown();
         WorldUpdateDispatcher.CurrentDispatcher = null;
         Object.DestroyImmediate(g.World.Engine.RootGameObject);
         CGameModeManager.SetMode(null);
         g.GameState = null;
         DefinitionsTests.RemoveDefinitions(definitions);
+        Commandline.Set(new string[0]);
     }
 
     [Fact]
