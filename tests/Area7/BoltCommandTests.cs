@@ -1,6 +1,7 @@
 using UnityEngine;
 using Xunit;
 
+[Collection("Engine")]
 public class BoltCommandTests
 {
     // The generated command metas, registered as the networking start registers them, make

@@ -7,6 +7,7 @@ using ylands;
 
 // A new game's map image as the main menu stores it in the save (CStarterScene.CreatePlaySave):
 // the map texture's pixels written as PNG, the image's top row being the texture's last.
+[Collection("Engine")]
 public class ImageCodecTests
 {
     [Fact]

@@ -93,7 +93,7 @@ namespace UnityEngine
         }
 
         // One frame of the given length: scene loads, FixedUpdate, Start, Update, Invoke, coroutines,
-        // LateUpdate, end of frame, then the destroys of the frame.
+        // LateUpdate, the cameras' render callbacks, end of frame, then the destroys of the frame.
         public static void Step(float deltaTime)
         {
             s_LastFrameClock = RealTime;
@@ -116,6 +116,7 @@ namespace UnityEngine
             RunCoroutines(IsReadyInUpdate);
             RunTimedDestroys();
             Broadcast("LateUpdate");
+            RenderCameras();
             RunCoroutines(c => c.m_Wait is WaitForEndOfFrame);
             FlushDestroyQueue();
             DropDestroyed();
@@ -351,6 +352,15 @@ namespace UnityEngine
                 object result = Send(b, "Start");
                 if (result is IEnumerator && b.m_GameObject.activeInHierarchy) StartCoroutine((MonoBehaviour)b, (IEnumerator)result, "Start");
             }
+        }
+
+        // Each enabled camera renders (nothing is drawn): the scripts on its object get OnPreCull, OnPreRender and OnPostRender.
+        static void RenderCameras()
+        {
+            foreach (Camera camera in Camera.allCameras)
+                foreach (MonoBehaviour b in camera.GetComponents<MonoBehaviour>())
+                    foreach (string message in new[] { "OnPreCull", "OnPreRender", "OnPostRender" })
+                        if (b.m_Started && IsRunning(b)) Send(b, message);
         }
 
         static void Broadcast(string message)
