@@ -27,6 +27,7 @@ namespace Game.Tests.Starts
             Start.Program.Setup(new[] { "-launcherToken", token, "-persistentdatapath:" + folder, "-datapath:" + folder,
                 "-resources:" + DefinitionsTests.ShippedResources() });
             AccountClient.Instance.LoadFromFile(null, null);
+            BoltLauncher.Shutdown(); // a server that an earlier test left running
             try
             {
                 EngineLoop.Start("Starter", typeof(Commandline).Assembly);

@@ -58,7 +58,17 @@ namespace UnityEngine
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
         public static void Destroy(Object obj, float t) { if (IsAlive(obj)) EngineLoop.QueueDestroy(obj, t); }
         public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { if (IsAlive(obj)) EngineLoop.DestroyNow(obj); }
+        // A loaded prefab (an asset) is only destroyed when the caller allows it, as the engine does.
+        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
+        {
+            GameObject go = obj as GameObject ?? (obj is Component ? ((Component)obj).m_GameObject : null);
+            if (go != null && go.m_IsAsset && !allowDestroyingAssets)
+            {
+                Debug.LogError("Destroying assets is not permitted to avoid data loss.");
+                return;
+            }
+            if (IsAlive(obj)) EngineLoop.DestroyNow(obj);
+        }
         public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
 
         public static void DontDestroyOnLoad(Object target)
