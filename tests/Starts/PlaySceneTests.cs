@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -5,10 +6,10 @@ using Base.GarleVex;
 using UnityEngine;
 using Xunit;
 using ylands;
-using CGUIPanelYlandCreator = ylands.gui.CGUIPanelYlandCreator;
-using CStarterScene = ylands.gui.CStarterScene;
 using ylands.mp;
 using ylands.persistence;
+using CGUIPanelYlandCreator = ylands.gui.CGUIPanelYlandCreator;
+using CStarterScene = ylands.gui.CStarterScene;
 
 namespace Game.Tests.Starts
 {
@@ -20,21 +21,9 @@ namespace Game.Tests.Starts
         [Fact]
         public void HostedNewWorldBecomesReady()
         {
-            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(folder);
-            string token = Path.Combine(folder, "token");
-            File.WriteAllLines(token, new[] { "user_id=1", "user_name=host", "access_token=t" });
-            Start.Program.Setup(new[] { "-launcherToken", token, "-persistentdatapath:" + folder, "-datapath:" + folder,
-                "-resources:" + DefinitionsTests.ShippedResources() });
-            AccountClient.Instance.LoadFromFile(null, null);
-            BoltLauncher.Shutdown(); // a server that an earlier test left running
-            try
+            PlayFromMainMenu(new string[0], () =>
             {
-                EngineLoop.Start("Starter", typeof(Commandline).Assembly);
-                EngineLoop.Step(0.1f);
                 ScenarioSettings scenario = g.Saves.AllScenarioSettings.First(x => x.Guid == YSaveManager.CreativeGuid);
-                CGUIPanelYlandCreator.EnsureInitStoredValues();
-                CGUIPanelYlandCreator.m_StoredBiomeAreaID.Value = 1; // the shipped biome area, chosen in the creator
                 YlandSettings settings = CGUIPanelYlandCreator.CreateSettingsFromStoredValues(scenario);
                 CMapGenerator generator = CMapGenerator.GenerateMapInBackground(settings);
                 while (!generator.IsDone)
@@ -45,21 +34,45 @@ namespace Game.Tests.Starts
                 PlayerSetupUtility.GenerateRandomAvatarData(out avatar.Character, out avatar.Name);
                 StartUp.Starter = new HostGamePlayMode(playSave, avatar);
                 CommonLogic.StartServer();
-                // The world engine generates the blocks around the player on its worker threads.
+            }, () =>
+            {
+                Assert.True(g.IsGameReady);
+                Assert.True(g.World.Engine.GetLoadedBlockCount() > 0);
+                Assert.NotNull(g.Player);
+            });
+        }
+
+        // Begins behind the gate in the main menu with the given command line, where the new-yland creator's choice is the
+        // shipped biome area; host hands a game to the play scene, whose frames then run until the game is ready (the world
+        // engine generates the blocks on its worker threads) and check looks at it. The session then ends as the scene
+        // exit ends it (CScene.ExitProcessCoro), less its panels.
+        internal static void PlayFromMainMenu(string[] args, Action host, Action check)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            string token = Path.Combine(folder, "token");
+            File.WriteAllLines(token, new[] { "user_id=1", "user_name=host", "access_token=t" });
+            Start.Program.Setup(args.Concat(new[] { "-launcherToken", token, "-persistentdatapath:" + folder, "-datapath:" + folder,
+                "-resources:" + DefinitionsTests.ShippedResources() }).ToArray());
+            AccountClient.Instance.LoadFromFile(null, null);
+            BoltLauncher.Shutdown(); // a server that an earlier test left running
+            try
+            {
+                EngineLoop.Start("Starter", typeof(Commandline).Assembly);
+                EngineLoop.Step(0.1f);
+                CGUIPanelYlandCreator.EnsureInitStoredValues();
+                CGUIPanelYlandCreator.m_StoredBiomeAreaID.Value = 1;
+                host();
                 var clock = System.Diagnostics.Stopwatch.StartNew();
                 while (!g.IsGameReady && clock.Elapsed.TotalSeconds < 120)
                 {
                     EngineLoop.Step(0.1f);
                     System.Threading.Thread.Sleep(5);
                 }
-
-                Assert.True(g.IsGameReady);
-                Assert.True(g.World.Engine.GetLoadedBlockCount() > 0);
+                check();
             }
             finally
             {
-                // The session ends as the scene exit ends it (CScene.ExitProcessCoro), less its panels, and the menu's phase
-                // comes back.
                 g.SetCurrentPhase(GameLifecyclePhase.CleaningUp);
                 CommonLogic.Shutdown();
                 TaskExecutor.Shutdown();
@@ -69,8 +82,9 @@ namespace Game.Tests.Starts
                 g.ClearGlobalsOnEndPlay();
                 g._currentPhase = GameLifecyclePhase.None;
                 foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
-                    if (go != null && go.transform.parent == null) Object.DestroyImmediate(go);
+                    if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
                 Commandline.Set(new string[0]);
+                typeof(g).GetField("_isDedicatedServer", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             }
         }
     }

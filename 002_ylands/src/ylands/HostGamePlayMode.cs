@@ -43,9 +43,9 @@ namespace ylands
 			// Check if we should show character selection under the loading screen
 			string selrovelId = Credentials.Id;
 			Player player = outState.value.World._players.Values.FirstOrDefault( x => x.SelrovelID == selrovelId );
-			// Selection is only shown to a new player without a preselected avatar; the loop waits
-			// until the callback sets one.
-			if (player == null && _avatar == null)
+			// Selection is only shown to a new player without a preselected avatar, where there is a
+			// UI (a dedicated server has no local player); the loop waits until the callback sets one.
+			if (player == null && _avatar == null && g.WithUi)
 			{
 				// After the change in YGUILoadingScreen I needed to wait one frame before opening the YGUICharacterSelection here. Not sure why, but if I tried to show it
 				// immediately, it got closed immediately. No idea why...
