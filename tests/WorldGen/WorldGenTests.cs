@@ -205,17 +205,17 @@ public class WorldGenTests
         });
     }
 
-    // A creative yland gets the biome area's caves from the map generator, and the cave step
-    // empties the ground inside the first cave passage.
-    [Fact]
-    public void CavesOfACreativeYlandAreCarvedOutOfTheGround()
+    // Generates the blocks of the first shape in the yland's cave or vein data and checks each
+    // voxel sampled in the shape's free space (distance 0); some of them lie under the height
+    // map's ground.
+    static void CheckFirstShapeInterior(Guid scenario, Func<YlandSettings, CaveData> shapesOf, Action<TerrainBlock, int, int, int> check)
     {
-        ICaveShape passage = null;
+        ICaveShape shape = null;
         var blocks = new HashSet<VectorI3>();
-        WithGeneratedBlocks(ylands.persistence.YSaveManager.CreativeGuid, settings =>
+        WithGeneratedBlocks(scenario, settings =>
         {
-            passage = settings.mCaves.GetCaveShape(1);
-            passage.GetContainingBlocks(new Vector3(settings.BlockSizeX, settings.BlockSizeY, settings.BlockSizeZ), blocks);
+            shape = shapesOf(settings).GetCaveShape(1);
+            shape.GetContainingBlocks(new Vector3(settings.BlockSizeX, settings.BlockSizeY, settings.BlockSizeZ), blocks);
             return blocks.ToArray();
         }, (settings, engine) =>
         {
@@ -226,16 +226,15 @@ public class WorldGenTests
             foreach (VectorI3 coordinates in blocks)
             {
                 TerrainBlock block = engine.GetBlockFromCoordinates(coordinates);
-                for (int x = 0; x < 128; x += 2)
-                    for (int y = 0; y < 128; y += 2)
-                        for (int z = 0; z < 128; z += 2)
+                for (int x = 0; x < 128; x++)
+                    for (int y = 0; y < 128; y++)
+                        for (int z = 0; z < 128; z++)
                         {
                             position[0] = (coordinates * 128 + new VectorI3(x, y, z)) * 0.75f;
-                            passage.DistanceToSurface(position, distance, 0);
-                            // Distance 0 is the cave's free space; below the height map's ground too.
+                            shape.DistanceToSurface(position, distance, 0);
                             if (distance[0] == 0f)
                             {
-                                Assert.Equal(0f, block.GetFloat(x, y, z));
+                                check(block, x, y, z);
                                 if (heights.GetHeight(coordinates.x * 128 + x, coordinates.z * 128 + z) > coordinates.y * 128 + y + 1)
                                     underground++;
                             }
@@ -243,5 +242,23 @@ public class WorldGenTests
             }
             Assert.True(underground > 0);
         });
+    }
+
+    // A creative yland gets the biome area's caves from the map generator, and the cave step
+    // empties the ground inside them.
+    [Fact]
+    public void CavesOfACreativeYlandAreCarvedOutOfTheGround()
+    {
+        CheckFirstShapeInterior(ylands.persistence.YSaveManager.CreativeGuid, settings => settings.mCaves,
+            (block, x, y, z) => Assert.Equal(0f, block.GetFloat(x, y, z)));
+    }
+
+    // The map generator lays out the biome area's veins, and the vein step fills them with the
+    // vein's voxel.
+    [Fact]
+    public void VeinsAreFilledWithTheirVoxel()
+    {
+        CheckFirstShapeInterior(Guid.NewGuid(), settings => settings.mVeins,
+            (block, x, y, z) => Assert.Equal(3, (int)block.GetByte(x, y, z)));
     }
 }
