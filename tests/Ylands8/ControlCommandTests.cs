@@ -46,13 +46,18 @@ public class ControlCommandTests
     }
 
     // A stone item (102), a rope item (103), a hat (104), a chest of four slots (105), an axe (106), a repair kit that
-    // mends 25 (107), the male player (3), a bench (108) and recipes that make one rope from three stones (1 in hand, 2 on the bench).
+    // mends 25 (107), a bench (108), a shirt (109), a red dye (110) and recipes that make one rope from three stones (1
+    // in hand, 2 on the bench); the player's prototype is shipped.
     static string LoadItemDefinitions()
     {
+        string shirt = ItemDefinition(109, "SHIRT", "<MaxStackCount>1</MaxStackCount><EquipSlot>INVALID</EquipSlot>");
+        // The shirt's model can be coloured.
+        Resources.RegisterPrefab("Ylands8/SHIRT", () => new GameObject("SHIRT", typeof(ColorableObjectScript)));
         return LoadDefinitions(
+            "InteractiveContexts/_Ylands8Shirt.xml", shirt,
+            "InteractiveContexts/_Ylands8Dye.xml", ItemDefinition(110, "RED DYE", "<MaxStackCount>5</MaxStackCount><DyeColor><hasValue>true</hasValue>Red</DyeColor>"),
             "InteractiveContexts/_Ylands8Stone.xml", ItemDefinition(102, "STONE", "<MaxStackCount>10</MaxStackCount>"),
             "InteractiveContexts/_Ylands8Rope.xml", ItemDefinition(103, "ROPE", "<MaxStackCount>5</MaxStackCount>"),
-            "InteractiveContexts/_Ylands8Player.xml", EntityDefinition("PlayerPrototype", 3, "PLAYER"),
             "InteractiveContexts/_Ylands8Hat.xml", ItemDefinition(104, "HAT", "<MaxStackCount>1</MaxStackCount><EquipSlot>HEAD</EquipSlot>" +
                 "<OnEquipPassiveSkills><entries size=\"0\"></entries></OnEquipPassiveSkills>" +
                 "<OnEquipPassiveAttributes><entries size=\"0\"></entries></OnEquipPassiveAttributes>"),
@@ -385,6 +390,22 @@ public class ControlCommandTests
 
             Assert.Empty(workstation.Stash);
             Assert.Equal(1, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(103))));
+        });
+    }
+
+    [Fact]
+    public void DyeCommandColoursTheShirtAndUsesUpOneDye()
+    {
+        InPlay(player =>
+        {
+            var shirt = player.AddItem(g.DB.GetItem(new AssetID(109)), 1, InventoryChangeCause.CRAFT, true);
+            var dyes = player.AddItem(g.DB.GetItem(new AssetID(110)), 2, InventoryChangeCause.CRAFT, true);
+
+            CmdDyeObject.Fire(shirt, dyes);
+            SendToMaster(player);
+
+            Assert.Equal(ETextureColors.Red, shirt.CustomColor);
+            Assert.Equal(1, dyes.Count);
         });
     }
 }
