@@ -78,18 +78,24 @@ public class ControlCommandTests
                 "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>");
     }
 
+    // The start's layers, and the layers and masks that the game sets up once from them before the first scene; the
+    // command line and the Resources folders stay as the caller set them.
+    internal static void SetUpLayers()
+    {
+        var folders = Resources.Folders.ToArray();
+        Start.Program.Setup(new[] { "-resources:" + DefinitionsTests.ShippedResources() });
+        Commandline.Set(new string[0]);
+        Resources.Folders.Clear();
+        Resources.Folders.AddRange(folders);
+        typeof(Constants).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+    }
+
     // Runs the body in a world in play on this peer, which is the master and keeps the local player's state, with one
     // player in it; the item definitions are loaded for it.
     internal static void InPlay(Action<Player> body)
     {
         var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
-        // The start's layers, and the layers and masks that the game sets up once from them before the first scene; the
-        // Resources folders stay as the caller set them.
-        var folders = Resources.Folders.ToArray();
-        Start.Program.Setup(new[] { "-resources:" + DefinitionsTests.ShippedResources() });
-        Resources.Folders.Clear();
-        Resources.Folders.AddRange(folders);
-        typeof(Constants).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        SetUpLayers();
         string definitions = LoadItemDefinitions();
         float unpausedReal = YTime.UnpausedReal, real = YTime.Real, realDt = YTime.RealDt, gameDt = YTime.GameDt;
         try
@@ -112,7 +118,6 @@ public class ControlCommandTests
             g.LocalState = null;
             g.GameState = null;
             DefinitionsTests.RemoveDefinitions(definitions);
-            Commandline.Set(new string[0]);
             YTime.Update(unpausedReal, 0f, real, realDt, 0f, gameDt);
         }
     }
