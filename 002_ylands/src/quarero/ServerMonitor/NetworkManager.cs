@@ -196,13 +196,14 @@ namespace quarero.ServerMonitor
 					case "gameslist":
 						var scenariosList = new List<string>();
 						var savesList = new List<string>();
-						// A server with no scenarios or no saved games sends no list for them.
-						if (commandParameters.Keys.Contains("scenarios"))
-							foreach (var scenario in commandParameters["scenarios"])
-								scenariosList.Add(scenario.ToString());
-						if (commandParameters.Keys.Contains("savedgames"))
-							foreach (var save in commandParameters["savedgames"])
-								savesList.Add(save.ToString());
+						foreach (var scenario in commandParameters["scenarios"])
+						{
+							scenariosList.Add(scenario.ToString());
+						}
+						foreach (var save in commandParameters["savedgames"])
+						{
+							savesList.Add(save.ToString());
+						}
 
 						ParseScenariosAndSaves(server, scenariosList, savesList);
 						break;
