@@ -1,6 +1,7 @@
 using Xunit;
 using ylands;
 using ylands.mp;
+using ylands.persistence;
 
 namespace Game.Tests.Starts
 {
@@ -21,6 +22,25 @@ namespace Game.Tests.Starts
                     Assert.Null(g.LocalState);
                     Assert.NotNull(g.World.Engine);
                 });
+        }
+
+        // A new scenario made from the editor's empty world base (ScenarioBases/EMPTYWORLDBASE.yland) opens in the scenario
+        // editor, as the empty scene hands it on, and comes up ready on a world of no generated terrain.
+        [Fact]
+        public void ScenarioEditorOnNewEmptyWorldBecomesReady()
+        {
+            PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+            {
+                ScenarioSettings scenario = YSaveManager.Instance.AddEmptyWorldScenario();
+                StartUp.Starter = new GameScenarioEditMode(g.Saves.GetScenarioSaveData(scenario));
+                CommonLogic.StartServer();
+            }, () =>
+            {
+                Assert.True(g.IsGameReady);
+                Assert.True(g.IsScenarioEditorMode);
+                Assert.Equal(ScenarioSettings.EmptyWorldBaseGuid, g.GameState.Scenario.Guid);
+                Assert.True(g.GameState.Settings.NoGeneratedTerrain);
+            });
         }
     }
 }
