@@ -42,5 +42,23 @@ namespace Game.Tests.Starts
                 Assert.True(g.GameState.Settings.NoGeneratedTerrain);
             });
         }
+
+        // The scenario editor's test play (DebugScenarioGamePlayMode) of a new empty-world scenario, as the editor hands it
+        // to the empty scene, plays a temporary game of it that comes up ready with the player of the chosen role.
+        [Fact]
+        public void EditorTestPlayOfNewScenarioBecomesReady()
+        {
+            PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+            {
+                ScenarioSettings scenario = YSaveManager.Instance.AddEmptyWorldScenario();
+                StartUp.Starter = new DebugScenarioGamePlayMode(scenario, scenario.PlayerRoles[0].Uid, false, UnityEngine.Vector3.zero, UnityEngine.Vector3.zero);
+                CommonLogic.StartServer();
+            }, () =>
+            {
+                Assert.True(g.IsGameReady);
+                Assert.IsType<DebugScenarioGamePlayMode>(g.Mode);
+                Assert.Equal(g.GameState.Scenario.PlayerRoles[0].Uid, g.Player.ScenarioRoleID);
+            });
+        }
     }
 }

@@ -56,6 +56,10 @@ namespace Game.Tests.Starts
                 "-resources:" + DefinitionsTests.ShippedResources() }).ToArray());
             AccountClient.Instance.LoadFromFile(null, null);
             BoltLauncher.Shutdown(); // a server that an earlier test left running
+            // The saves go under the user's Documents, which Mono takes from HOME when the process starts: the files
+            // that the session writes there are removed after it.
+            string saves = YSaveManager.RootSaveFolder;
+            var kept = Directory.Exists(saves) ? Directory.GetFiles(saves, "*", SearchOption.AllDirectories) : new string[0];
             try
             {
                 EngineLoop.Start("Starter", typeof(Commandline).Assembly);
@@ -84,6 +88,9 @@ namespace Game.Tests.Starts
                 foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
                     if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
                 Commandline.Set(new string[0]);
+                if (Directory.Exists(saves))
+                    foreach (string file in Directory.GetFiles(saves, "*", SearchOption.AllDirectories).Except(kept))
+                        File.Delete(file);
                 typeof(g).GetField("_isDedicatedServer", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             }
         }
