@@ -236,6 +236,24 @@ public class ControlCommandTests
     }
 
     [Fact]
+    public void InventorySwapCommandSplitsTheStackIntoTheEmptySlot()
+    {
+        InPlay(player =>
+        {
+            var stone = g.DB.GetItem(new AssetID(102));
+            player.AddItem(stone, 7, InventoryChangeCause.CRAFT, true);
+
+            // What the inventory panel sends when the player drags three of the stones to the next slot.
+            FireInternal("CmdInventorySwap", 0, 1, 3);
+            SendToMaster(player);
+
+            Assert.Equal(4, player.Inventory[0].Count);
+            Assert.Equal(3, player.Inventory[1].Count);
+            Assert.Same(stone, player.Inventory[1].Prototype);
+        });
+    }
+
+    [Fact]
     public void WithdrawCommandTopsUpTheInventoryStackFromTheOpenChest()
     {
         InPlay(player =>
