@@ -21,25 +21,28 @@ namespace Game.Tests.Starts
         [Fact]
         public void HostedNewWorldBecomesReady()
         {
-            PlayFromMainMenu(new string[0], () =>
-            {
-                ScenarioSettings scenario = g.Saves.AllScenarioSettings.First(x => x.Guid == YSaveManager.CreativeGuid);
-                YlandSettings settings = CGUIPanelYlandCreator.CreateSettingsFromStoredValues(scenario);
-                CMapGenerator generator = CMapGenerator.GenerateMapInBackground(settings);
-                while (!generator.IsDone)
-                    System.Threading.Thread.Sleep(10);
-                CMapGenerator.StoreResultToSettings(generator.GetResult(), settings);
-                YlandSaveData playSave = CStarterScene.CreatePlaySave(scenario, ref settings);
-                var avatar = new ScenarioAvatarDescriptor { RoleId = scenario.PlayerRoles[0].Uid };
-                PlayerSetupUtility.GenerateRandomAvatarData(out avatar.Character, out avatar.Name);
-                StartUp.Starter = new HostGamePlayMode(playSave, avatar);
-                CommonLogic.StartServer();
-            }, () =>
+            PlayFromMainMenu(new string[0], HostNewYland, () =>
             {
                 Assert.True(g.IsGameReady);
                 Assert.True(g.World.Engine.GetLoadedBlockCount() > 0);
                 Assert.NotNull(g.Player);
             });
+        }
+
+        // A newly generated yland of the built-in creative scenario, hosted for play as the new-game wizard hosts it.
+        internal static void HostNewYland()
+        {
+            ScenarioSettings scenario = g.Saves.AllScenarioSettings.First(x => x.Guid == YSaveManager.CreativeGuid);
+            YlandSettings settings = CGUIPanelYlandCreator.CreateSettingsFromStoredValues(scenario);
+            CMapGenerator generator = CMapGenerator.GenerateMapInBackground(settings);
+            while (!generator.IsDone)
+                System.Threading.Thread.Sleep(10);
+            CMapGenerator.StoreResultToSettings(generator.GetResult(), settings);
+            YlandSaveData playSave = CStarterScene.CreatePlaySave(scenario, ref settings);
+            var avatar = new ScenarioAvatarDescriptor { RoleId = scenario.PlayerRoles[0].Uid };
+            PlayerSetupUtility.GenerateRandomAvatarData(out avatar.Character, out avatar.Name);
+            StartUp.Starter = new HostGamePlayMode(playSave, avatar);
+            CommonLogic.StartServer();
         }
 
         // Begins behind the gate in the main menu with the given command line, where the new-yland creator's choice is the
