@@ -53,5 +53,34 @@ namespace Game.Tests.World
                 }
             });
         }
+
+        // The character's once-a-second update in the play scene drains its survival states and runs its status
+        // effects: the shipped speed effect (20 s) raises the walking speed, then expires and the speed comes back.
+        [Fact]
+        public void CharacterTicksDrainStatesAndExpireStatusEffects()
+        {
+            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+            {
+                // The simulation starts once the loading screen has been shown for two seconds of real time.
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (!g.World.bSimulating && clock.Elapsed.TotalSeconds < 30)
+                {
+                    EngineLoop.Step(0.1f);
+                    System.Threading.Thread.Sleep(10);
+                }
+                Player player = g.Player;
+                float walking = player.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING);
+                float hunger = player.GetStateValue((int)UnitState.HUNGER).Current;
+                g.DB.StatusEffects.First(x => x.Name == "SPEED").TryApplyTo(player, player);
+                Assert.Equal(walking + 20f, player.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING));
+
+                for (int frame = 0; frame < 50; frame++)
+                    EngineLoop.Step(0.5f);
+
+                Assert.Empty(player.StatusEffects);
+                Assert.Equal(walking, player.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING));
+                Assert.True(player.GetStateValue((int)UnitState.HUNGER).Current < hunger);
+            });
+        }
     }
 }
