@@ -1,0 +1,86 @@
+using System.Linq;
+using System.Reflection;
+using TerrainEngine;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using ylands;
+using CGUIMap = ylands.gui.CGUIMap;
+using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
+
+namespace Game.Tests.World
+{
+    // Jobs that need a running world engine, each in a newly generated yland hosted for play.
+    [Collection("Engine")]
+    public class WorldJobsTests
+    {
+        // The world engine's meshing colours the terrain with the voxels' biome colours and writes each column's top
+        // colour into its block's map data; a map takes the blocks around its owner into its texture, uncovering
+        // the player's surroundings.
+        [Fact]
+        public void TerrainColoursReachTheExploredMapAroundThePlayer()
+        {
+            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+            {
+                TerrainBlock block = g.Player.ResidentTerrainBlock;
+                Color32[] columns = block.Voxels.GetCustomData<MapBlockData>().GetColors();
+                Assert.Contains(columns, c => c.a == 255 && c.r > 0);
+
+                // The map panel lays out its tiles and starts its updater on its first frame.
+                var panel = new GameObject("Map panel");
+                new GameObject("Map parent").transform.parent = panel.transform;
+                CGUIMap gui = panel.AddComponent<CGUIMap>();
+                gui.m_TiledBackground = new GameObject("Background").AddComponent<RawImage>();
+                gui.m_MapButtons = new GameObject[0];
+                EngineLoop.Step(0.1f);
+                try
+                {
+                    // The map item's module, carried by the player (its owner's world is the map's world).
+                    var map = new YMap();
+                    int propertyOffset = 0;
+                    map.OnAttach(g.Player, ref propertyOffset);
+                    map.UpdateMapColors(block);
+                    map.UpdateMapAlphas(block, g.Player);
+
+                    Color32[] texture = map.GetTextureColors(block.Coordinates);
+                    Assert.Contains(texture, c => c.a == 255 && c.r > 0);
+                    Assert.Contains(texture, c => c.a == 0);
+                }
+                finally
+                {
+                    // The scene's exit stops the updater (CScene: m_MapPanel.Finish()).
+                    typeof(CGUIMap).GetMethod("Finish", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(gui, null);
+                }
+            });
+        }
+
+        // The character's once-a-second update in the play scene drains its survival states and runs its status
+        // effects: the shipped speed effect (20 s) raises the walking speed, then expires and the speed comes back.
+        [Fact]
+        public void CharacterTicksDrainStatesAndExpireStatusEffects()
+        {
+            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+            {
+                // The simulation starts once the loading screen has been shown for two seconds of real time.
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (!g.World.bSimulating && clock.Elapsed.TotalSeconds < 30)
+                {
+                    EngineLoop.Step(0.1f);
+                    System.Threading.Thread.Sleep(10);
+                }
+                Player player = g.Player;
+                float walking = player.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING);
+                float hunger = player.GetStateValue((int)UnitState.HUNGER).Current;
+                g.DB.StatusEffects.First(x => x.Name == "SPEED").TryApplyTo(player, player);
+                Assert.Equal(walking + 20f, player.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING));
+
+                for (int frame = 0; frame < 50; frame++)
+                    EngineLoop.Step(0.5f);
+
+                Assert.Empty(player.StatusEffects);
+                Assert.Equal(walking, player.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING));
+                Assert.True(player.GetStateValue((int)UnitState.HUNGER).Current < hunger);
+            });
+        }
+    }
+}
