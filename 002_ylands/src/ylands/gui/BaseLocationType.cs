@@ -6,8 +6,8 @@ namespace ylands.gui
     public enum BaseLocationType
     {
         /// <summary>
-        /// The temperate area of rolling hills, the creator's first choice.
+        /// The creator's first choice: the biome area that ships as the default (id 1).
         /// </summary>
-        Hills = 3
+        Hills = 1
     }
 }
