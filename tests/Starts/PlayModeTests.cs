@@ -60,5 +60,24 @@ namespace Game.Tests.Starts
                 Assert.Equal(g.GameState.Scenario.PlayerRoles[0].Uid, g.Player.ScenarioRoleID);
             });
         }
+        // A game hosted from the empty world base, opened in the game editor (GameEditGameMode) as the saved-games list
+        // opens it, comes up ready in editor mode on that save's world.
+        [Fact]
+        public void GameEditorOnSavedGameBecomesReady()
+        {
+            PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+            {
+                ScenarioSettings scenario = YSaveManager.Instance.AddEmptyWorldScenario();
+                YlandSettings settings = YSaveManager.Instance.GetScenarioSaveData(scenario).LoadScenarioWorld().ExactYland.LoadSettings();
+                YlandSaveData save = ylands.gui.CStarterScene.CreatePlaySave(scenario, ref settings);
+                StartUp.Starter = new GameEditGameMode(save);
+                CommonLogic.StartServer();
+            }, () =>
+            {
+                Assert.True(g.IsGameReady);
+                Assert.True(g.IsGameEditorMode);
+                Assert.IsType<GameEditGameMode>(g.Mode);
+            });
+        }
     }
 }
