@@ -57,12 +57,11 @@ namespace Start
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
         }
 
-        // The play scene: StartUp and the scene objects that it and the world engine find by name or type (the loading
-        // screen under the game's canvas, the loading overlay).
+        // The play scene: StartUp and the scene objects that it and the world engine find by name or type (the game's
+        // canvas of HUD and panels with its loading screen, a prefab; the loading overlay).
         public static void BuildYlands()
         {
-            var canvas = new GameObject("YGUICanvas", typeof(Canvas)).transform;
-            Ui<YGUILoadingScreen>(canvas, "Loading Screen");
+            Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Game Canvas")).name = "YGUICanvas";
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Loading Overlay"));
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             new GameObject("SilverLiningPrefab");
