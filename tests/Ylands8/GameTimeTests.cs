@@ -10,12 +10,13 @@ public class GameTimeTests
     [Fact]
     public void FramesOfTheSimulatedWorldMoveTheClockIntoTheNextDayPeriodAndFireTheHoursCallback()
     {
-        var world = new WorldData(new YlandSettings { mYlandCenters = new YlandCenter[0] });
+        var world = new WorldData(new YlandSettings { mGlobalAIDefinitionID = new AssetID(1), mYlandCenters = new YlandCenter[0] });
         g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
         CGameModeManager.SetMode(new HostGamePlayMode(null, null));
         var root = new GameObject("StartUp");
         GameObject clockObject = null;
         Resources.Folders.Add(DefinitionsTests.ShippedResources());
+        DataSource.Reload();
         try
         {
             // One real second is one game hour; the clock starts at half past ten at night.

@@ -20,7 +20,7 @@ public class HeatTests
         typeof(Constants).GetMethod("Initialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         if (typeof(GameConfig).GetField("_variables", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
             typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        var world = new WorldData(new YlandSettings { mYlandCenters = new[] { new YlandCenter(Vector2.zero) { Biome = new AssetID(1) } } });
+        var world = new WorldData(new YlandSettings { mGlobalAIDefinitionID = new AssetID(1), mYlandCenters = new[] { new YlandCenter(Vector2.zero) { Biome = new AssetID(1) } } });
         var state = new GameState(new ScenarioSettings(), new ylands.scripts.EditScenarioScripts(), world);
         CGameModeManager.SetMode(new HostGamePlayMode(null, null));
         if (BoltNetwork.isRunning)
@@ -31,6 +31,8 @@ public class HeatTests
         WorldUpdateDispatcher.CurrentDispatcher = new ServerWorldUpdateDispatcher { Connections = ylands.mp.Server.Instance.Connections };
         ylands.mp.Server.Instance.SetGameState(state);
         var loop = new GameObject("UpdateLoop").AddComponent<UpdateLoop>();
+        // The game's clock among the game systems (the animal manager's AI director keeps its hours).
+        ((GameObject)Object.Instantiate(Resources.Load("Prefabs/Essentials/GameTimeManager"))).transform.SetParent(loop.transform, false);
         world._SetReplicationCounters(1);
         world.Engine = WorldEngine.Create(new GameObject("WorldEngine"), world.TerrainInfo, new VoxelPalette());
         YlandsWorldEngineExt.SetWorldVisibility(world.Engine, new WorldVisibility(world.Engine, world, true));

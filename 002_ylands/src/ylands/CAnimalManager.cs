@@ -27,7 +27,7 @@ public sealed class CAnimalManager
 
 	public void StartSimulation ()
 	{
-
+		_aiDirector = new AIDirector(this);
 		// StopSimulation must run to detach this handler, or the world keeps calling into this
 		// manager.
 		World.OnSimulateSound += OnSoundPlay;
