@@ -58,14 +58,14 @@ namespace Start
         }
 
         // The play scene: StartUp and the scene objects that it and the world engine find by name or type (the loading
-        // screen under the game's canvas, the loading overlay).
+        // screen under the game's canvas, the loading overlay, the sky).
         public static void BuildYlands()
         {
             var canvas = new GameObject("YGUICanvas", typeof(Canvas)).transform;
             Ui<YGUILoadingScreen>(canvas, "Loading Screen");
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Loading Overlay"));
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-            new GameObject("SilverLiningPrefab");
+            Object.Instantiate(Resources.Load<GameObject>("Prefabs/Sky/SilverLiningPrefab")).name = "SilverLiningPrefab";
             new GameObject("InfiniteUnterwaterGeom");
             new GameObject("InfiniteOcean");
             new GameObject("Level_Dynamic");

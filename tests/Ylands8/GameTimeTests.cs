@@ -49,4 +49,41 @@ public class GameTimeTests
             g.GameState = null;
         }
     }
+
+    [Fact]
+    public void TheSkyGivesTheClockTheSunriseAndSunsetOfTheYlandsDayAndPlaceSoNoonFallsInTheDay()
+    {
+        var world = new WorldData(new YlandSettings { mYlandCenters = new YlandCenter[0], mLatitude = 50, mYlandDateTime = new System.DateTime(2015, 6, 28, 8, 0, 0) });
+        g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
+        CGameModeManager.SetMode(new HostGamePlayMode(null, null));
+        var root = new GameObject("StartUp");
+        GameObject clockObject = null, sky = null;
+        Resources.Folders.Add(DefinitionsTests.ShippedResources());
+        try
+        {
+            world.GameTimeSeconds = 12f * 3600f;
+            // As the play scene holds the sky and StartUp adds the update loop and the game time manager's prefab.
+            root.AddComponent<UpdateLoop>();
+            clockObject = (GameObject)Object.Instantiate(Resources.Load("Prefabs/Essentials/GameTimeManager"));
+            sky = (GameObject)Object.Instantiate(Resources.Load("Prefabs/Sky/SilverLiningPrefab"));
+            EngineLoop.Step(0f);
+
+            var clock = CSingleton<CGameTimeManager>.Instance;
+            // A midsummer day at 50 degrees north on the zero meridian: the sun rises near 4 and sets near 20.
+            Assert.InRange(clock.SunriseHour, 3.5f, 4.5f);
+            Assert.InRange(clock.SunsetHour, 19.5f, 20.5f);
+            Assert.Equal("Day", clock.currentDayPeriod.m_IntName);
+        }
+        finally
+        {
+            Object.DestroyImmediate(root);
+            if (clockObject != null)
+                Object.DestroyImmediate(clockObject);
+            if (sky != null)
+                Object.DestroyImmediate(sky);
+            Resources.Folders.Remove(DefinitionsTests.ShippedResources());
+            CGameModeManager.SetMode(null);
+            g.GameState = null;
+        }
+    }
 }

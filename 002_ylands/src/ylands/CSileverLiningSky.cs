@@ -84,6 +84,18 @@ public class CSileverLiningSky : MonoBehaviour
             m_SL.latitude = settings.mLatitude;
             m_SL.longitude = settings.mLongitude;
             m_SL.timeZone = settings.mTimeZoneAdjustment;
+
+            // The clock's day periods follow the sun of the yland's day and place.
+            var time = new SilverLiningTime();
+            time.SetDate(settings.mYlandDateTime.Year, settings.mYlandDateTime.Month, settings.mYlandDateTime.Day);
+            time.SetTime(12, 0, 0, settings.mTimeZoneAdjustment, false);
+            var location = new SilverLiningLocation();
+            location.SetLatitude(settings.mLatitude);
+            location.SetLongitude(settings.mLongitude);
+            float sunrise, sunset;
+            bool permaDaylight;
+            m_SL.CountSunsetAndSunrise(time, location, out sunrise, out sunset, out permaDaylight);
+            CSingleton<CGameTimeManager>.Instance.SetSunriseAndSunset(sunrise, sunset);
         }
     }
 
