@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using TerrainEngine;
@@ -5,6 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using ylands;
+using ylands.persistence;
 using CGUIMap = ylands.gui.CGUIMap;
 using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
 
@@ -82,5 +84,49 @@ namespace Game.Tests.World
                 Assert.True(player.GetStateValue((int)UnitState.HUNGER).Current < hunger);
             });
         }
+
+        // QA keeps copies of each game under the save folder (the test run's home): one when the hosted game starts,
+        // one on each quick save and one when the scene exit ends the game.
+        [Fact]
+        public void QaCopiesOfTheGameAtStartQuickSaveAndEnd()
+        {
+            string qaFolder = Path.Combine(YSaveManager.RootSaveFolder, "QaSessionSaves");
+            string game = null;
+            // Only the process's first game makes the folder; an earlier test may have cleared the save folder since.
+            Directory.CreateDirectory(qaFolder);
+            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+            {
+                try
+                {
+                    string started = Directory.GetFiles(qaFolder, "g*_beg_" + g.GameState.Settings.mName)
+                        .OrderBy(File.GetLastWriteTimeUtc).Last();
+                    game = Path.GetFileName(started).Split('_')[0];
+                    Assert.True(new FileInfo(started).Length > 0);
+
+                    // The save confirmation panel's save (GameSaver is internal to the game).
+                    Object saver = Object.FindObjectOfType(typeof(g).Assembly.GetType("ylands.GameSaver"));
+                    saver.GetType().GetMethod("Save").Invoke(saver, new object[] { true, SaveGameCause.Manual, true });
+                    var clock = System.Diagnostics.Stopwatch.StartNew();
+                    while ((bool)saver.GetType().GetProperty("IsSaving").GetValue(saver) && clock.Elapsed.TotalSeconds < 30)
+                    {
+                        EngineLoop.Step(0.1f);
+                        System.Threading.Thread.Sleep(10);
+                    }
+                    CGameModeManager.Instance.OnEnd();
+
+                    Assert.True(File.Exists(Path.Combine(qaFolder, game + "_qs1_" + g.GameState.Settings.mName)));
+                    Assert.True(File.Exists(Path.Combine(qaFolder, game + "_end_" + g.GameState.Settings.mName)));
+                }
+                finally
+                {
+                    SaveDataLocation save = YSaveManager.Instance.GetLocationOnDisk(g.GameState.Settings);
+                    if (save != null)
+                        File.Delete(save.SavePath);
+                }
+            });
+            foreach (string copy in Directory.GetFiles(qaFolder, game + "_*"))
+                File.Delete(copy);
+        }
     }
 }
+
