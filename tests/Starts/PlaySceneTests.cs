@@ -32,6 +32,12 @@ namespace Game.Tests.Starts
         // A newly generated yland of the built-in creative scenario, hosted for play as the new-game wizard hosts it.
         internal static void HostNewYland()
         {
+            HostNewYland((save, avatar) => new HostGamePlayMode(save, avatar));
+        }
+
+        // The same, in the mode that mode makes of the new yland's save and the player's avatar (e.g. the world editor).
+        internal static void HostNewYland(Func<YlandSaveData, ScenarioAvatarDescriptor, IGameMode> mode)
+        {
             ScenarioSettings scenario = g.Saves.AllScenarioSettings.First(x => x.Guid == YSaveManager.CreativeGuid);
             YlandSettings settings = CGUIPanelYlandCreator.CreateSettingsFromStoredValues(scenario);
             CMapGenerator generator = CMapGenerator.GenerateMapInBackground(settings);
@@ -41,7 +47,7 @@ namespace Game.Tests.Starts
             YlandSaveData playSave = CStarterScene.CreatePlaySave(scenario, ref settings);
             var avatar = new ScenarioAvatarDescriptor { RoleId = scenario.PlayerRoles[0].Uid };
             PlayerSetupUtility.GenerateRandomAvatarData(out avatar.Character, out avatar.Name);
-            StartUp.Starter = new HostGamePlayMode(playSave, avatar);
+            StartUp.Starter = mode(playSave, avatar);
             CommonLogic.StartServer();
         }
 

@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 using ylands;
 using ylands.persistence;
+using ylands.scripts;
 using CGUIMap = ylands.gui.CGUIMap;
 using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
 
@@ -126,6 +127,31 @@ namespace Game.Tests.World
             });
             foreach (string copy in Directory.GetFiles(qaFolder, game + "_*"))
                 File.Delete(copy);
+        }
+
+        // In the world editor, the context menu's "set stored position" moves the selection to the position kept in the
+        // clipboard as one history step, which undo takes back and redo does again.
+        [Fact]
+        public void EditorUndoAndRedoAMoveInTheWorldEditor()
+        {
+            PlaySceneTests.PlayFromMainMenu(new string[0], () => PlaySceneTests.HostNewYland((save, avatar) => new GameEditGameMode(save)), () =>
+            {
+                IEditorObject moved = g.Player;
+                Vector3 start = moved.EPosition, target = start + new Vector3(3, 0, 4);
+                typeof(GenesysEditor).GetMethod("SetSelection", BindingFlags.Instance | BindingFlags.NonPublic, null,
+                    new[] { typeof(IEditorObject), typeof(bool) }, null).Invoke(g.Editor, new object[] { moved, true });
+                g.Editor.StorePosInClipboard(target);
+
+                ContextMenuEntryProcessor.Entries.Single(e => e.GetType().Name == "CMSetStoredPosition").Process();
+                Assert.Equal(target, moved.EPosition);
+
+                g.Editor.Undo();
+                Assert.Equal(start, moved.EPosition);
+                Assert.True(g.Editor.CanRedo());
+
+                g.Editor.Redo();
+                Assert.Equal(target, moved.EPosition);
+            });
         }
     }
 }
