@@ -1,6 +1,7 @@
 using Xunit;
 using ylands;
 using ylands.mp;
+using ylands.persistence;
 
 namespace Game.Tests.Starts
 {
@@ -21,6 +22,62 @@ namespace Game.Tests.Starts
                     Assert.Null(g.LocalState);
                     Assert.NotNull(g.World.Engine);
                 });
+        }
+
+        // A new scenario made from the editor's empty world base (ScenarioBases/EMPTYWORLDBASE.yland) opens in the scenario
+        // editor, as the empty scene hands it on, and comes up ready on a world of no generated terrain.
+        [Fact]
+        public void ScenarioEditorOnNewEmptyWorldBecomesReady()
+        {
+            PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+            {
+                ScenarioSettings scenario = YSaveManager.Instance.AddEmptyWorldScenario();
+                StartUp.Starter = new GameScenarioEditMode(g.Saves.GetScenarioSaveData(scenario));
+                CommonLogic.StartServer();
+            }, () =>
+            {
+                Assert.True(g.IsGameReady);
+                Assert.True(g.IsScenarioEditorMode);
+                Assert.Equal(ScenarioSettings.EmptyWorldBaseGuid, g.GameState.Scenario.Guid);
+                Assert.True(g.GameState.Settings.NoGeneratedTerrain);
+            });
+        }
+
+        // The scenario editor's test play (DebugScenarioGamePlayMode) of a new empty-world scenario, as the editor hands it
+        // to the empty scene, plays a temporary game of it that comes up ready with the player of the chosen role.
+        [Fact]
+        public void EditorTestPlayOfNewScenarioBecomesReady()
+        {
+            PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+            {
+                ScenarioSettings scenario = YSaveManager.Instance.AddEmptyWorldScenario();
+                StartUp.Starter = new DebugScenarioGamePlayMode(scenario, scenario.PlayerRoles[0].Uid, false, UnityEngine.Vector3.zero, UnityEngine.Vector3.zero);
+                CommonLogic.StartServer();
+            }, () =>
+            {
+                Assert.True(g.IsGameReady);
+                Assert.IsType<DebugScenarioGamePlayMode>(g.Mode);
+                Assert.Equal(g.GameState.Scenario.PlayerRoles[0].Uid, g.Player.ScenarioRoleID);
+            });
+        }
+        // A game hosted from the empty world base, opened in the game editor (GameEditGameMode) as the saved-games list
+        // opens it, comes up ready in editor mode on that save's world.
+        [Fact]
+        public void GameEditorOnSavedGameBecomesReady()
+        {
+            PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+            {
+                ScenarioSettings scenario = YSaveManager.Instance.AddEmptyWorldScenario();
+                YlandSettings settings = YSaveManager.Instance.GetScenarioSaveData(scenario).LoadScenarioWorld().ExactYland.LoadSettings();
+                YlandSaveData save = ylands.gui.CStarterScene.CreatePlaySave(scenario, ref settings);
+                StartUp.Starter = new GameEditGameMode(save);
+                CommonLogic.StartServer();
+            }, () =>
+            {
+                Assert.True(g.IsGameReady);
+                Assert.True(g.IsGameEditorMode);
+                Assert.IsType<GameEditGameMode>(g.Mode);
+            });
         }
     }
 }
