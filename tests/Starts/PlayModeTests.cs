@@ -79,5 +79,34 @@ namespace Game.Tests.Starts
                 Assert.IsType<GameEditGameMode>(g.Mode);
             });
         }
+
+        // The quick start into the most recent game (DevLoadLastSave, a play scene object): a saved game, recorded as
+        // last played (CvarLastPlayedGame) as hosting it records it, is hosted again and comes up ready on that save.
+        [Fact]
+        public void DevLoadLastSaveHostsLastPlayedSave()
+        {
+            string last = CvarLastPlayedGame.Value;
+            System.Guid guid = System.Guid.Empty;
+            try
+            {
+                PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+                {
+                    ScenarioSettings scenario = YSaveManager.Instance.AddEmptyWorldScenario();
+                    YlandSettings settings = YSaveManager.Instance.GetScenarioSaveData(scenario).LoadScenarioWorld().ExactYland.LoadSettings();
+                    guid = ylands.gui.CStarterScene.CreatePlaySave(scenario, ref settings).LoadSettings().mGuid;
+                    CvarLastPlayedGame.Set(ylands.RecentPlayType.Play, guid);
+                    // DevLoadLastSave is internal to the game: added by its name, as a scene holds it.
+                    new UnityEngine.GameObject("DevLoadLastSave").AddComponent(typeof(g).Assembly.GetType("ylands.DevLoadLastSave"));
+                }, () =>
+                {
+                    Assert.True(g.IsGameReady);
+                    Assert.Equal(guid, Assert.IsType<HostGamePlayMode>(g.Mode).GetSaveData().LoadSettings().mGuid);
+                });
+            }
+            finally
+            {
+                CvarLastPlayedGame.Variable.ValueAsObject = last;
+            }
+        }
     }
 }
