@@ -142,7 +142,7 @@ public class WorldGenTests
     // The world engine as WorldEngineStarter builds it for a new yland of the given scenario (with
     // the water reflection tile the play scene gives it) generates the blocks an area of interest
     // asks for.
-    static void WithGeneratedBlocks(Guid scenario, Func<YlandSettings, VectorI3[]> blocksOf, Action<YlandSettings, WorldEngine> check)
+    internal static void WithGeneratedBlocks(Guid scenario, Func<YlandSettings, VectorI3[]> blocksOf, Action<YlandSettings, WorldEngine> check)
     {
         string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         Directory.CreateDirectory(folder);
