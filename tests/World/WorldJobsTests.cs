@@ -1,3 +1,5 @@
+using Guid = System.Guid;
+using Environment = System.Environment;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -91,42 +93,55 @@ namespace Game.Tests.World
         [Fact]
         public void QaCopiesOfTheGameAtStartQuickSaveAndEnd()
         {
-            string qaFolder = Path.Combine(YSaveManager.RootSaveFolder, "QaSessionSaves");
-            string game = null;
-            // Only the process's first game makes the folder; an earlier test may have cleared the save folder since.
+            // The copies go to a folder of the test's own (other test runs share the home's QaSessionSaves).
+            FieldInfo root = typeof(QaUtility).GetField("_rootQaSaveDir", BindingFlags.Static | BindingFlags.NonPublic);
+            string home = null;
+            string qaFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(qaFolder);
-            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+            try
             {
-                try
+                PlaySceneTests.PlayFromMainMenu(new string[0], () =>
                 {
-                    string started = Directory.GetFiles(qaFolder, "g*_beg_" + g.GameState.Settings.mName)
-                        .OrderBy(File.GetLastWriteTimeUtc).Last();
-                    game = Path.GetFileName(started).Split('_')[0];
-                    Assert.True(new FileInfo(started).Length > 0);
-
-                    // The save confirmation panel's save (GameSaver is internal to the game).
-                    Object saver = Object.FindObjectOfType(typeof(g).Assembly.GetType("ylands.GameSaver"));
-                    saver.GetType().GetMethod("Save").Invoke(saver, new object[] { true, SaveGameCause.Manual, true });
-                    var clock = System.Diagnostics.Stopwatch.StartNew();
-                    while ((bool)saver.GetType().GetProperty("IsSaving").GetValue(saver) && clock.Elapsed.TotalSeconds < 30)
+                    home = (string)root.GetValue(null);
+                    root.SetValue(null, qaFolder + Path.DirectorySeparatorChar);
+                    PlaySceneTests.HostNewYland();
+                }, () =>
+                {
+                    try
                     {
-                        EngineLoop.Step(0.1f);
-                        System.Threading.Thread.Sleep(10);
-                    }
-                    CGameModeManager.Instance.OnEnd();
+                        string started = Directory.GetFiles(qaFolder, "g*_beg_" + g.GameState.Settings.mName)
+                            .OrderBy(File.GetLastWriteTimeUtc).Last();
+                        string game = Path.GetFileName(started).Split('_')[0];
+                        Assert.True(new FileInfo(started).Length > 0);
 
-                    Assert.True(File.Exists(Path.Combine(qaFolder, game + "_qs1_" + g.GameState.Settings.mName)));
-                    Assert.True(File.Exists(Path.Combine(qaFolder, game + "_end_" + g.GameState.Settings.mName)));
-                }
-                finally
-                {
-                    SaveDataLocation save = YSaveManager.Instance.GetLocationOnDisk(g.GameState.Settings);
-                    if (save != null)
-                        File.Delete(save.SavePath);
-                }
-            });
-            foreach (string copy in Directory.GetFiles(qaFolder, game + "_*"))
-                File.Delete(copy);
+                        // The save confirmation panel's save (GameSaver is internal to the game).
+                        Object saver = Object.FindObjectOfType(typeof(g).Assembly.GetType("ylands.GameSaver"));
+                        saver.GetType().GetMethod("Save").Invoke(saver, new object[] { true, SaveGameCause.Manual, true });
+                        var clock = System.Diagnostics.Stopwatch.StartNew();
+                        while ((bool)saver.GetType().GetProperty("IsSaving").GetValue(saver) && clock.Elapsed.TotalSeconds < 30)
+                        {
+                            EngineLoop.Step(0.1f);
+                            System.Threading.Thread.Sleep(10);
+                        }
+                        CGameModeManager.Instance.OnEnd();
+
+                        Assert.True(File.Exists(Path.Combine(qaFolder, game + "_qs1_" + g.GameState.Settings.mName)));
+                        Assert.True(File.Exists(Path.Combine(qaFolder, game + "_end_" + g.GameState.Settings.mName)));
+                    }
+                    finally
+                    {
+                        SaveDataLocation save = YSaveManager.Instance.GetLocationOnDisk(g.GameState.Settings);
+                        if (save != null)
+                            File.Delete(save.SavePath);
+                    }
+                });
+            }
+            finally
+            {
+                if (home != null)
+                    root.SetValue(null, home);
+                Directory.Delete(qaFolder, true);
+            }
         }
 
         // In the world editor, the context menu's "set stored position" moves the selection to the position kept in the
@@ -151,6 +166,41 @@ namespace Game.Tests.World
 
                 g.Editor.Redo();
                 Assert.Equal(target, moved.EPosition);
+            });
+        }
+
+        // In the world editor, /bpsave writes the selection as a blueprint under Documents/Ylands/Composites (the test
+        // run's home), in the form /bpload reads back.
+        [Fact]
+        public void BlueprintOfTheSelectionIsSavedAsAComposite()
+        {
+            string name = "WorldTest" + Guid.NewGuid().ToString("N");
+            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Ylands", "Composites", name + ".bytes");
+            var commands = typeof(ConsoleCommandProcessor).GetField("_command2Processor", BindingFlags.Static | BindingFlags.NonPublic);
+            PlaySceneTests.PlayFromMainMenu(new string[0], () => PlaySceneTests.HostNewYland((save, avatar) => new GameEditGameMode(save)), () =>
+            {
+                var allowDev = GameConfig.FindOrCreateVariable("AllowDevCommands", false, ConfigVariableFlags.ConsoleEditable);
+                allowDev.Value = true;
+                commands.SetValue(null, null);
+                ConsoleCommandProcessor.LoadProcessors();
+                try
+                {
+                    typeof(GenesysEditor).GetMethod("SetSelection", BindingFlags.Instance | BindingFlags.NonPublic, null,
+                        new[] { typeof(IEditorObject), typeof(bool) }, null).Invoke(g.Editor, new object[] { g.Player, true });
+
+                    ConsoleCommandProcessor.GetCommandProcessor("bpsave").Process(new ConsoleCommand.ExecutionContext { Input = name });
+
+                    var blueprint = new Blueprint();
+                    blueprint.FromBytes(File.ReadAllBytes(file));
+                    Assert.Equal(name, blueprint.LoadHeader().Name);
+                }
+                finally
+                {
+                    File.Delete(file);
+                    allowDev.Value = false;
+                    commands.SetValue(null, null);
+                    ConsoleCommandProcessor.LoadProcessors();
+                }
             });
         }
     }
