@@ -58,13 +58,13 @@ namespace Start
         }
 
         // The play scene: StartUp and the scene objects that it and the world engine find by name or type (the game's
-        // canvas of HUD and panels with its loading screen, a prefab; the loading overlay).
+        // canvas of HUD and panels with its loading screen, a prefab; the loading overlay; the sky).
         public static void BuildYlands()
         {
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Game Canvas")).name = "YGUICanvas";
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Loading Overlay"));
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-            new GameObject("SilverLiningPrefab");
+            Object.Instantiate(Resources.Load<GameObject>("Prefabs/Sky/SilverLiningPrefab")).name = "SilverLiningPrefab";
             new GameObject("InfiniteUnterwaterGeom");
             new GameObject("InfiniteOcean");
             new GameObject("Level_Dynamic");
