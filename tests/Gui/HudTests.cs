@@ -1,0 +1,32 @@
+using UnityEngine;
+using Xunit;
+using ylands;
+using Game.Tests.Starts;
+
+namespace Game.Tests.Gui
+{
+    [Collection("Engine")]
+    public class HudTests
+    {
+        // In a hosted game the game's canvas is up with the third-person camera active and its reticle shown; the pause key
+        // opens the pause menu on the panel stack, which hides the reticle.
+        [Fact]
+        public void PauseKeyOpensPauseMenuOverTheHud()
+        {
+            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+            {
+                Assert.Equal(CCameraManager.ECameraType.Zelda, g.CameraMgr.activeCameraType);
+                EngineLoop.Step(0.1f);
+                Assert.True(ylands.gui.g.YCanvasGUI.m_TargetReticle.activeSelf);
+
+                Input.SetKey(KeyCode.Escape, true);
+                EngineLoop.Step(0.02f);
+                Input.SetKey(KeyCode.Escape, false);
+                EngineLoop.Step(0.02f);
+                EngineLoop.Step(0.02f);
+                Assert.Same(ylands.gui.g.Menu.m_PanelMenuTop, ylands.gui.g.PanelManager.Current);
+                Assert.False(ylands.gui.g.YCanvasGUI.m_TargetReticle.activeSelf);
+            });
+        }
+    }
+}
