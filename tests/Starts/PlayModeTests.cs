@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 using ylands;
 using ylands.mp;
@@ -107,6 +108,39 @@ namespace Game.Tests.Starts
             {
                 CvarLastPlayedGame.Variable.ValueAsObject = last;
             }
+        }
+            // A save made from the running play scene (GameSaver.Save, as the autosave starts it) writes the hosted
+        // game to its file: read back from disk, the save holds the host's avatar, which the new save did not.
+        [Fact]
+        public void SaveFromRunningGameWritesItsFile()
+        {
+            System.Guid guid = System.Guid.Empty;
+            PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+            {
+                ScenarioSettings scenario = YSaveManager.Instance.AddEmptyWorldScenario();
+                YlandSettings settings = YSaveManager.Instance.GetScenarioSaveData(scenario).LoadScenarioWorld().ExactYland.LoadSettings();
+                YlandSaveData save = ylands.gui.CStarterScene.CreatePlaySave(scenario, ref settings);
+                guid = save.LoadSettings().mGuid;
+                Assert.Null(save.FindAvatarInfo(Credentials.Id));
+                StartUp.Starter = new HostGamePlayMode(save, new ScenarioAvatarDescriptor { RoleId = scenario.PlayerRoles[0].Uid });
+                CommonLogic.StartServer();
+            }, () =>
+            {
+                // GameSaver is internal to the game: reached as the scene holds it.
+                System.Type type = typeof(g).Assembly.GetType("ylands.GameSaver");
+                UnityEngine.Object saver = UnityEngine.Object.FindObjectOfType(type);
+                Assert.NotNull(type.GetMethod("Save").Invoke(saver, new object[] { true, SaveGameCause.PeriodicAutosave, false }));
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while ((bool)type.GetProperty("IsSaving").GetValue(saver) && clock.Elapsed.TotalSeconds < 60)
+                {
+                    UnityEngine.EngineLoop.Step(0.1f);
+                    System.Threading.Thread.Sleep(5);
+                }
+                YlandSaveData written = System.IO.Directory.GetFiles(YSaveManager.RootSaveFolder, "*" + YSaveManager.PlaysSufix, System.IO.SearchOption.AllDirectories)
+                    .Select(file => { var data = new YlandSaveData(); data.FromBytes(System.IO.File.ReadAllBytes(file)); return data; })
+                    .Single(data => data.LoadSettings().mGuid == guid);
+                Assert.NotNull(written.FindAvatarInfo(Credentials.Id));
+            });
         }
     }
 }
