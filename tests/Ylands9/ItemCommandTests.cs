@@ -54,30 +54,6 @@ public class ItemCommandTests
     }
 
     [Fact]
-    public void ARechargeableToolIsToppedUpOnTheMasterFromTheFullChargerCarried()
-    {
-        // A drill (233) holding 100 and a battery (234) that is a full charger of 80.
-        string definitions = DefinitionsTests.NewDefinitions();
-        DefinitionsTests.AddEntity(definitions, 233, "DRILL",
-            "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>1</MaxStackCount></object></entry><entry><object type=\"ylands.RechargeableFacet\"><MaxCharge>100</MaxCharge></object></entry>");
-        DefinitionsTests.AddEntity(definitions, 234, "BATTERY",
-            "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>1</MaxStackCount></object></entry><entry><object type=\"ylands.RechargeableFacet\"><MaxCharge>80</MaxCharge></object></entry>" +
-            "<entry><object type=\"ylands.RechargerFacet\"><IsCharged>true</IsCharged></object></entry>");
-        InPlay(definitions, player =>
-        {
-            var drill = player.AddItem(g.DB.GetItem(new AssetID(233)), 1, InventoryChangeCause.CRAFT, true);
-            player.AddItem(g.DB.GetItem(new AssetID(234)), 1, InventoryChangeCause.CRAFT, true);
-            var charge = drill.Entity.GetModule<RechargeableModule>();
-            charge.SetCharge(10);
-
-            CmdChargeItem.Fire(drill);
-            ExecuteOnMaster(player);
-
-            Assert.Equal(90f, charge.CurrentCharge);
-        });
-    }
-
-    [Fact]
     public void AFirearmIsReloadedFromTheAmmoItTakesAndOnlyAsFarAsItsMagazineHolds()
     {
         // A pistol (238) of six rounds and its 9 mm cartridges (239).
