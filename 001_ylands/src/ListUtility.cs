@@ -93,9 +93,6 @@ public static class ListUtility
 	}
 
 	/// <summary>
-	/// Exchanges the items at the two indices.
-	/// </summary>
-	/// <summary>
 	/// Folds the items of each key separately: every key starts from seed and takes its items in order.
 	/// The keys come in the order of their first item.
 	/// </summary>
@@ -113,6 +110,9 @@ public static class ListUtility
 		return result;
 	}
 
+	/// <summary>
+	/// Exchanges the items at the two indices.
+	/// </summary>
 	public static void Swap<T>(this List<T> list, int first, int second)
 	{
 		T item = list[first];
