@@ -115,18 +115,7 @@ public static class CTools
 	/// </summary>
 	public static Transform FindTransform(Transform root, string name, bool recursive)
 	{
-		foreach (Transform child in root)
-		{
-			if (child.name == name)
-				return child;
-			if (recursive)
-			{
-				var found = FindTransform(child, name, true);
-				if (found != null)
-					return found;
-			}
-		}
-		return null;
+		return recursive ? root.FindChildRecursive(name) : root.FindChild(name);
 	}
 
 	public static void PlayIfStopped(ParticleSystem particles)
