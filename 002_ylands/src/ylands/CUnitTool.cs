@@ -1,6 +1,5 @@
 using TerrainEngine;
 using UnityEngine;
-using TerrainEngine;
 
 namespace ylands
 {
