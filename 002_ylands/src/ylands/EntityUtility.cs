@@ -196,7 +196,7 @@ namespace ylands
 			// For example, extents 1, 2, 4 give 8 and a scale of 2.
 			if (entity == null || !entity.Script)
 				return particleScale;
-			Bounds visualBounds = GameObjectUtil.GetVisualBounds(entity.Script.gameObject);
+			Bounds visualBounds = entity.Script.gameObject.GetVisualBounds();
 			float volume = visualBounds.extents.x * visualBounds.extents.y * visualBounds.extents.z;
 			return Mathf.Pow(volume, 0.333333f);
 		}
