@@ -965,7 +965,7 @@ namespace ylands
             float decrement = 0;
             if (loss.Type == ChargeLossType.FULL)
             {
-                // ALL drains the full max charge; otherwise the loss value is divided by ten, so
+                // FULL drains the full max charge; otherwise the loss value is divided by ten, so
                 // 25 removes 2.5 charge.
                 decrement = (int)recharge.Facet.MaxCharge;
             }
