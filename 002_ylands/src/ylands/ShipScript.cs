@@ -87,11 +87,11 @@ namespace ylands
                 for (var i = 0; i < numberOfSpeedCategories; i++)
                 {
                     anim = Boat.Prototype.GetAnimatorParams((ShipMovementType) i);
-                    if (!StringUtil.IsNullOrWhitespaces(anim))
+                    if (!anim.IsNullOrWhitespaces())
                         animator.SetBool(anim, false);
                 }
                 anim = Boat.Prototype.GetAnimatorParams((ShipMovementType) Motion.SpeedCategoryIndex);
-                if (!StringUtil.IsNullOrWhitespaces(anim))
+                if (!anim.IsNullOrWhitespaces())
                     animator.SetBool(anim, true);
             }
         }

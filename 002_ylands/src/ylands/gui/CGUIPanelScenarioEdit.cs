@@ -263,7 +263,7 @@ namespace ylands.gui
         {
             // A blank name is refused and the field goes back to the current name, so a scenario
             // never stores an empty or whitespace-only name.
-            if (StringUtil.IsNullOrWhitespaces(m_NameInputField.text))
+            if (m_NameInputField.text.IsNullOrWhitespaces())
                 m_NameInputField.text = EditedScenario.Name;
             else
                 EditedScenario.Name = m_NameInputField.text;
@@ -327,7 +327,7 @@ namespace ylands.gui
         {
             // Leaving with a blank field stores the localized "unnamed" title through the normal
             // rename path.
-            if (StringUtil.IsNullOrWhitespaces(m_NameInputField.text))
+            if (m_NameInputField.text.IsNullOrWhitespaces())
             {
                 m_NameInputField.text =
                     LanguageManager.Instance.GetTextValue("general.scenario.unnamedScenario");

@@ -807,7 +807,7 @@ namespace ylands.gui
 
 		public void OnCreateYland()
 		{
-			if (StringUtil.IsNullOrWhitespaces(m_InputName.text))
+			if (m_InputName.text.IsNullOrWhitespaces())
 			{
 				m_WarningText.enabled = true;
 				m_WarningText.CrossFadeAlpha(1.0f, 0.0f, true);
@@ -878,7 +878,7 @@ namespace ylands.gui
 			{
 				// Resolved lazily from the current thread culture's short date pattern and cached
 				// for the panel's lifetime.
-				if (StringUtil.IsNullOrWhitespaces(m_DateFormat))
+				if (m_DateFormat.IsNullOrWhitespaces())
 					m_DateFormat = Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern;
 
 				return m_DateFormat;
