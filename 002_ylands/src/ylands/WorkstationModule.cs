@@ -184,7 +184,7 @@ namespace ylands
 			if( self == null )
 				return false;
 
-			Recipe.WorkstationPrerequisite requirements = System.Array.Find( recipe.Workstations, x => x.Workstation == self.Model );
+			Recipe.WorkstationPrerequisite requirements = recipe.Workstations.Find( x => x.Workstation == self.Model, null );
 			if( requirements == null )
 				return false;
 
@@ -413,7 +413,7 @@ namespace ylands
 					Bounds bounds;
 					if( ItemUtils.GetTransformRelativeRenderBounds( go, out bounds, out center ) )
 					{
-						ItemUtils.SnapToSurface( go.GetComponent<Renderer>().bounds, center, hitInfo.normal, ref curpos, out rot );
+						go.GetComponent<Renderer>().bounds.SnapToSurface( center, hitInfo.normal, ref curpos, out rot );
 					}
 
 					item.Object._storage = null;
