@@ -3,6 +3,7 @@
 // Application.dataPath + "\..\Quarero.exe" is the game's start copied beside it (run with MONO_IOMAP=all).
 // Its server list is read from Documents/Quarero/ServerMonitor/Servers ($HOME under Mono).
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Monitor
 {
@@ -12,13 +13,10 @@ namespace Monitor
 
         public static int Main(string[] args)
         {
-            RegisterScene();
+            SceneManager.RegisterScene(SceneName, BuildScene);
             EngineLoop.Start(SceneName);
             EngineLoop.Run();
             return 0;
         }
-
-        // Scene.cs registers the builder of the monitor's scene.
-        static partial void RegisterScene();
     }
 }

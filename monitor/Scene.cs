@@ -2,7 +2,6 @@
 // page opens (inactive until shown), with the buttons, fields, dropdowns, texts and canvases their fields name.
 using quarero.ServerMonitor;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using ylands.ServerMonitor;
 
@@ -10,11 +9,6 @@ namespace Monitor
 {
     public static partial class Program
     {
-        static partial void RegisterScene()
-        {
-            SceneManager.RegisterScene(SceneName, BuildScene);
-        }
-
         public static void BuildScene()
         {
             var canvas = new GameObject("Canvas", typeof(Canvas)).transform;
