@@ -37,6 +37,14 @@ namespace Start
             preloader.m_BlackOverlayCG.gameObject.SetActive(false);
             preloader.m_BackgroundImage = Ui<RawImage>(canvas, "Background");
             preloader.MessageBox = MessageBox(canvas);
+            BuildMixerAndMusic();
+        }
+
+        // The objects of scene 0 that outlive every scene: the master mixer (a prefab) and the music player.
+        public static void BuildMixerAndMusic()
+        {
+            Object.Instantiate(Resources.Load<GameObject>("Prefabs/Audio/MasterMixer")).name = "MasterMixer";
+            new GameObject("Music", typeof(AudioSource)).AddComponent<CMusicManager>();
         }
 
         // The main menu: the object named SceneManager with CStarterScene and its canvas of panels (a prefab), the loading overlay,
@@ -58,7 +66,8 @@ namespace Start
         }
 
         // The play scene: StartUp and the scene objects that it and the world engine find by name or type (the game's
-        // canvas of HUD and panels with its loading screen, a prefab; the loading overlay; the sky).
+        // canvas of HUD and panels with its loading screen, a prefab; the loading overlay; the sky; the sound sources that
+        // the sounds and ambient loops are copied from).
         public static void BuildYlands()
         {
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Game Canvas")).name = "YGUICanvas";
@@ -69,6 +78,9 @@ namespace Start
             new GameObject("InfiniteOcean");
             new GameObject("Level_Dynamic");
             new GameObject("Directional light").AddComponent<Light>();
+            var audio = new GameObject("Audio");
+            new GameObject("DefaultEntSoundSource", typeof(AudioSource)).transform.SetParent(audio.transform, false);
+            new GameObject("DefaultEnviroAmbSoundSource", typeof(AudioSource)).transform.SetParent(audio.transform, false);
             var reflection = new GameObject("WaterReflection (Advanced)");
             new GameObject("Tile", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(reflection.transform, false);
             new GameObject("WaterManager").AddComponent<WaterManager>().enabled = false;

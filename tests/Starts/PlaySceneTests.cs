@@ -51,8 +51,8 @@ namespace Game.Tests.Starts
             CommonLogic.StartServer();
         }
 
-        // Begins behind the gate in the main menu with the given command line, where the new-yland creator's choice is the
-        // shipped biome area; host hands a game to the play scene, whose frames then run until the game is ready (the world
+        // Begins behind the gate (with the mixer and music player that scene 0 leaves) in the main menu with the given
+        // command line, where the new-yland creator's choice is the shipped biome area; host hands a game to the play scene, whose frames then run until the game is ready (the world
         // engine generates the blocks on its worker threads) and check looks at it. The session then ends as the scene
         // exit ends it (CScene.ExitProcessCoro), less its panels.
         internal static void PlayFromMainMenu(string[] args, Action host, Action check)
@@ -72,6 +72,7 @@ namespace Game.Tests.Starts
             try
             {
                 EngineLoop.Start("Starter", typeof(Commandline).Assembly);
+                Start.Program.BuildMixerAndMusic();
                 EngineLoop.Step(0.1f);
                 CGUIPanelYlandCreator.EnsureInitStoredValues();
                 CGUIPanelYlandCreator.m_StoredBiomeAreaID.Value = 1;

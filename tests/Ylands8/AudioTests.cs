@@ -1,8 +1,10 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Audio;
 using Xunit;
 using ylands;
 
+[Collection("Engine")]
 public class AudioTests
 {
     static readonly string[] Presets =
@@ -73,5 +75,26 @@ public class AudioTests
             Object.DestroyImmediate(audio);
             Object.DestroyImmediate(mixer.gameObject);
         }
+    }
+
+    // In the running play scene the environment audio samples the biotopes around the player and plays the ambient loop of
+    // the one found (the shipped biotope's) through the mixer's ambient group.
+    [Fact]
+    public void AmbientLoopOfTheBiotopesAroundThePlayerPlays()
+    {
+        Game.Tests.Starts.PlaySceneTests.PlayFromMainMenu(new string[0], Game.Tests.Starts.PlaySceneTests.HostNewYland, () =>
+        {
+            AudioSource playing = null;
+            for (int frame = 0; frame < 300 && playing == null; frame++)
+            {
+                EngineLoop.Step(0.1f);
+                playing = Object.FindObjectsOfType<CAmbientSoundSource>().SelectMany(s => s.m_AudioSources).FirstOrDefault(s => s.isPlaying);
+            }
+
+            Assert.NotNull(playing);
+            Assert.Equal("Loop", playing.clip.name);
+            Assert.Same(CMasterMixer.Instance.GroupAmbient, playing.outputAudioMixerGroup);
+            Assert.Equal("AmbAudio_DEFAULT", playing.transform.parent.name);
+        });
     }
 }
