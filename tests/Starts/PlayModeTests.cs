@@ -109,38 +109,61 @@ namespace Game.Tests.Starts
                 CvarLastPlayedGame.Variable.ValueAsObject = last;
             }
         }
-            // A save made from the running play scene (GameSaver.Save, as the autosave starts it) writes the hosted
-        // game to its file: read back from disk, the save holds the host's avatar, which the new save did not.
+
+        // The quicksave key (F10 as the keyboard bindings map it) in the running play scene saves the hosted game again
+        // (GameSaver, reached through the frame's input): the file that the save at start wrote is written anew, with the
+        // time of this save.
         [Fact]
-        public void SaveFromRunningGameWritesItsFile()
+        public void QuicksaveKeyWritesTheRunningGameToItsFile()
         {
             System.Guid guid = System.Guid.Empty;
-            PlaySceneTests.PlayFromMainMenu(new string[0], () =>
-            {
-                ScenarioSettings scenario = YSaveManager.Instance.AddEmptyWorldScenario();
-                YlandSettings settings = YSaveManager.Instance.GetScenarioSaveData(scenario).LoadScenarioWorld().ExactYland.LoadSettings();
-                YlandSaveData save = ylands.gui.CStarterScene.CreatePlaySave(scenario, ref settings);
-                guid = save.LoadSettings().mGuid;
-                Assert.Null(save.FindAvatarInfo(Credentials.Id));
-                StartUp.Starter = new HostGamePlayMode(save, new ScenarioAvatarDescriptor { RoleId = scenario.PlayerRoles[0].Uid });
-                CommonLogic.StartServer();
-            }, () =>
+            PlaySceneTests.PlayFromMainMenu(new string[0], () => guid = HostEmptyWorldGame(), () =>
             {
                 // GameSaver is internal to the game: reached as the scene holds it.
-                System.Type type = typeof(g).Assembly.GetType("ylands.GameSaver");
-                UnityEngine.Object saver = UnityEngine.Object.FindObjectOfType(type);
-                Assert.NotNull(type.GetMethod("Save").Invoke(saver, new object[] { true, SaveGameCause.PeriodicAutosave, false }));
-                var clock = System.Diagnostics.Stopwatch.StartNew();
-                while ((bool)type.GetProperty("IsSaving").GetValue(saver) && clock.Elapsed.TotalSeconds < 60)
-                {
+                UnityEngine.Object saver = UnityEngine.Object.FindObjectOfType(typeof(g).Assembly.GetType("ylands.GameSaver"));
+                WaitForSave(saver); // the save at start
+                System.DateTime before = ReadSave(guid).LoadSettings().mModifiedDateTime;
+
+                for (int frame = 0; frame < 5; frame++) // the player's input runs a few frames
                     UnityEngine.EngineLoop.Step(0.1f);
-                    System.Threading.Thread.Sleep(5);
-                }
-                YlandSaveData written = System.IO.Directory.GetFiles(YSaveManager.RootSaveFolder, "*" + YSaveManager.PlaysSufix, System.IO.SearchOption.AllDirectories)
-                    .Select(file => { var data = new YlandSaveData(); data.FromBytes(System.IO.File.ReadAllBytes(file)); return data; })
-                    .Single(data => data.LoadSettings().mGuid == guid);
-                Assert.NotNull(written.FindAvatarInfo(Credentials.Id));
+                UnityEngine.Input.SetKey(UnityEngine.KeyCode.F10, true);
+                UnityEngine.EngineLoop.Step(0.1f);
+                UnityEngine.Input.SetKey(UnityEngine.KeyCode.F10, false);
+                UnityEngine.EngineLoop.Step(0.1f);
+                WaitForSave(saver);
+
+                Assert.True(ReadSave(guid).LoadSettings().mModifiedDateTime > before);
             });
+        }
+
+        // Hosts a new game of the editor's empty world base for play, as the saved-games list hosts it; gives the save's id.
+        internal static System.Guid HostEmptyWorldGame()
+        {
+            ScenarioSettings scenario = YSaveManager.Instance.AddEmptyWorldScenario();
+            YlandSettings settings = YSaveManager.Instance.GetScenarioSaveData(scenario).LoadScenarioWorld().ExactYland.LoadSettings();
+            YlandSaveData save = ylands.gui.CStarterScene.CreatePlaySave(scenario, ref settings);
+            StartUp.Starter = new HostGamePlayMode(save, new ScenarioAvatarDescriptor { RoleId = scenario.PlayerRoles[0].Uid });
+            CommonLogic.StartServer();
+            return save.LoadSettings().mGuid;
+        }
+
+        // Runs frames while the game saver's save is under way.
+        static void WaitForSave(UnityEngine.Object saver)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while ((bool)saver.GetType().GetProperty("IsSaving").GetValue(saver) && clock.Elapsed.TotalSeconds < 60)
+            {
+                UnityEngine.EngineLoop.Step(0.1f);
+                System.Threading.Thread.Sleep(5);
+            }
+        }
+
+        // The hosted game's save as its file on disk holds it.
+        static YlandSaveData ReadSave(System.Guid guid)
+        {
+            return System.IO.Directory.GetFiles(YSaveManager.RootSaveFolder, "*" + YSaveManager.PlaysSufix, System.IO.SearchOption.AllDirectories)
+                .Select(file => { var data = new YlandSaveData(); data.FromBytes(System.IO.File.ReadAllBytes(file)); return data; })
+                .Single(data => data.LoadSettings().mGuid == guid);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -74,6 +75,38 @@ public class SavingTests
         {
             WorldUpdateDispatcher.CurrentDispatcher = dispatcher;
             DefinitionsTests.RemoveDefinitions(definitions);
+        }
+    }
+
+    // In the running play scene the game autosaves each period (the setting, 180 s by default; 3 s here), counted from
+    // the capture of the last save: the save at start, then autosaves no sooner than a period apart.
+    [Fact]
+    public void AutosaveComesEachPeriodAfterTheLastSave()
+    {
+        float period = CvarAutoSavePeriodSeconds.Value;
+        var autosaves = new List<float>();
+        System.Action<SaveGameCause> onSave = cause => { if (cause == SaveGameCause.PeriodicAutosave) autosaves.Add(Time.realtimeSinceStartup); };
+        CvarAutoSavePeriodSeconds.Value = 3f;
+        try
+        {
+            Game.Tests.Starts.PlaySceneTests.PlayFromMainMenu(new string[0], () => Game.Tests.Starts.PlayModeTests.HostEmptyWorldGame(), () =>
+            {
+                LocalCallbacks.OnSaveStart += onSave;
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (autosaves.Count < 2 && clock.Elapsed.TotalSeconds < 30)
+                {
+                    EngineLoop.Step(0.1f);
+                    System.Threading.Thread.Sleep(5);
+                }
+
+                Assert.Equal(2, autosaves.Count);
+                Assert.InRange(autosaves[1] - autosaves[0], 3f, 10f);
+            });
+        }
+        finally
+        {
+            LocalCallbacks.OnSaveStart -= onSave;
+            CvarAutoSavePeriodSeconds.Value = period;
         }
     }
 }
