@@ -51,11 +51,30 @@ namespace Game.Tests.Starts
             CommonLogic.StartServer();
         }
 
-        // Begins behind the gate (with the mixer and music player that scene 0 leaves) in the main menu with the given
-        // command line, where the new-yland creator's choice is the shipped biome area; host hands a game to the play scene, whose frames then run until the game is ready (the world
-        // engine generates the blocks on its worker threads) and check looks at it. The session then ends as the scene
-        // exit ends it (CScene.ExitProcessCoro), less its panels.
+        // In the main menu (InMainMenu), where the new-yland creator's choice is the shipped biome area, host hands a game
+        // to the play scene, whose frames then run until the game is ready (the world engine generates the blocks on its
+        // worker threads) and check looks at it. The session then ends as the scene exit ends it (CScene.ExitProcessCoro),
+        // less its panels.
         internal static void PlayFromMainMenu(string[] args, Action host, Action check)
+        {
+            InMainMenu(args, () =>
+            {
+                CGUIPanelYlandCreator.EnsureInitStoredValues();
+                CGUIPanelYlandCreator.m_StoredBiomeAreaID.Value = 1;
+                host();
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (!g.IsGameReady && clock.Elapsed.TotalSeconds < 120)
+                {
+                    EngineLoop.Step(0.1f);
+                    System.Threading.Thread.Sleep(5);
+                }
+                check();
+            });
+        }
+
+        // Begins behind the gate (with the mixer and music player that scene 0 leaves) in the main menu with the given
+        // command line and runs test there; then ends the session and removes what it left.
+        internal static void InMainMenu(string[] args, Action test)
         {
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(folder);
@@ -74,16 +93,7 @@ namespace Game.Tests.Starts
                 EngineLoop.Start("Starter", typeof(Commandline).Assembly);
                 Start.Program.BuildMixerAndMusic();
                 EngineLoop.Step(0.1f);
-                CGUIPanelYlandCreator.EnsureInitStoredValues();
-                CGUIPanelYlandCreator.m_StoredBiomeAreaID.Value = 1;
-                host();
-                var clock = System.Diagnostics.Stopwatch.StartNew();
-                while (!g.IsGameReady && clock.Elapsed.TotalSeconds < 120)
-                {
-                    EngineLoop.Step(0.1f);
-                    System.Threading.Thread.Sleep(5);
-                }
-                check();
+                test();
             }
             finally
             {

@@ -86,11 +86,11 @@ public class SavingTests
         float period = CvarAutoSavePeriodSeconds.Value;
         var autosaves = new List<float>();
         System.Action<SaveGameCause> onSave = cause => { if (cause == SaveGameCause.PeriodicAutosave) autosaves.Add(Time.realtimeSinceStartup); };
-        CvarAutoSavePeriodSeconds.Value = 3f;
         try
         {
             Game.Tests.Starts.PlaySceneTests.PlayFromMainMenu(new string[0], () => Game.Tests.Starts.PlayModeTests.HostEmptyWorldGame(), () =>
             {
+                CvarAutoSavePeriodSeconds.Value = 3f; // the settings are read as the game starts
                 LocalCallbacks.OnSaveStart += onSave;
                 var clock = System.Diagnostics.Stopwatch.StartNew();
                 while (autosaves.Count < 2 && clock.Elapsed.TotalSeconds < 30)
