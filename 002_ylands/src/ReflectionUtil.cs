@@ -114,21 +114,29 @@ public static class ReflectionUtil
 		{
 			if (name != null && method.Name != name)
 				continue;
-			if (method.ReturnType != returnType)
-				continue;
-			var parameters = method.GetParameters();
-			if (parameters.Length != parameterTypes.Length)
-				continue;
-			bool match = true;
-			for (int i = 0; i < parameters.Length && match; i++)
-				match = parameters[i].ParameterType == parameterTypes[i];
-			if (!match)
+			if (!method.HasSignature(returnType, parameterTypes))
 				continue;
 			var attributes = method.GetCustomAttributes(attributeType, false);
 			if (attributes.Length > 0)
 				result.Add(Tuple.Create(method, (Attribute)attributes[0]));
 		}
 		return result;
+	}
+
+	/// <summary>
+	/// True when the method returns returnType and takes exactly parameterTypes, in order (by-ref-ness included).
+	/// </summary>
+	public static bool HasSignature(this MethodInfo method, Type returnType, Type[] parameterTypes)
+	{
+		if (method.ReturnType != returnType)
+			return false;
+		var parameters = method.GetParameters();
+		if (parameters.Length != parameterTypes.Length)
+			return false;
+		for (int i = 0; i < parameters.Length; i++)
+			if (parameters[i].ParameterType != parameterTypes[i])
+				return false;
+		return true;
 	}
 
 	/// <summary>

@@ -15,18 +15,7 @@ namespace ylands
         /// </summary>
         public static bool SignatureMatches(this MethodInfo method, MethodInfo expected)
         {
-            if (method.ReturnType != expected.ReturnType)
-                return false;
-            var a = method.GetParameters();
-            var b = expected.GetParameters();
-            if (a.Length != b.Length)
-                return false;
-            for (int i = 0; i < a.Length; i++)
-            {
-                if (a[i].ParameterType != b[i].ParameterType)
-                    return false;
-            }
-            return true;
+            return method.HasSignature(expected.ReturnType, Array.ConvertAll(expected.GetParameters(), p => p.ParameterType));
         }
 
         /// <summary>
