@@ -77,7 +77,7 @@ namespace ylands.gui {
 			}
 
 			object origElement = origArray.GetValue(fieldInfo.ArrayID);
-			object elementClone = origElement is IDeepCopyable ? ((IDeepCopyable)origElement).DeepClone() : origElement;
+			object elementClone = origElement.MakeDeepCopy();
 
 			// The deep copy fills the skipped slot, so it sits before the original, which has
 			// moved one place down.
