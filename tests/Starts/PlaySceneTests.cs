@@ -104,6 +104,7 @@ namespace Game.Tests.Starts
                 PersistentBiomeData.ClearCachedData();
                 PersistentCaveBiomeData.ClearCachedData();
                 g.ClearGlobalsOnEndPlay();
+                WorldUpdateSubscription.ClearAllSubscribers(); // as the next session's start clears them (the chat's among them)
                 g._currentPhase = GameLifecyclePhase.None;
                 foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
                     if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
