@@ -92,7 +92,7 @@ namespace UnityEngine
             Step(Math.Min(dt, Time.maximumDeltaTime));
         }
 
-        // One frame of the given length: scene loads, FixedUpdate, Start, Update, Invoke, coroutines,
+        // One frame of the given length: scene loads, FixedUpdate and trigger events, Start, Update, Invoke, coroutines,
         // LateUpdate, the cameras' render callbacks, end of frame, then the destroys of the frame.
         public static void Step(float deltaTime)
         {
@@ -107,6 +107,7 @@ namespace UnityEngine
                 Time.inFixedTimeStep = true;
                 RunStarts();
                 Broadcast("FixedUpdate");
+                PhysicsTriggers.Step();
                 Time.inFixedTimeStep = false;
             }
 
