@@ -58,7 +58,8 @@ namespace Start
         }
 
         // The play scene: StartUp and the scene objects that it and the world engine find by name or type (the game's
-        // canvas of HUD and panels with its loading screen, a prefab; the loading overlay; the sky).
+        // canvas of HUD and panels with its loading screen, a prefab; the loading overlay; the sky; the terraforming gizmos' display,
+        // which the default input sink tells when it loses the input).
         public static void BuildYlands()
         {
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Game Canvas")).name = "YGUICanvas";
@@ -72,6 +73,7 @@ namespace Start
             var reflection = new GameObject("WaterReflection (Advanced)");
             new GameObject("Tile", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(reflection.transform, false);
             new GameObject("WaterManager").AddComponent<WaterManager>().enabled = false;
+            new GameObject("UiTerraformingGizmosDisplay").AddComponent<UiTerraformingGizmosDisplay>();
             new GameObject("StartUp").AddComponent<StartUp>();
         }
 

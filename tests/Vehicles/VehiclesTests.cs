@@ -22,6 +22,7 @@ public class VehiclesTests
             {
                 new KeyValuePair<string, Action>("ladder", ClimbLadder),
                 new KeyValuePair<string, Action>("sit", SitAndStandUp),
+                new KeyValuePair<string, Action>("machine", OperateCannon),
             };
             // VEHICLES_LOG names a file that takes the session's log.
             string logFile = Environment.GetEnvironmentVariable("VEHICLES_LOG");
@@ -100,6 +101,27 @@ public class VehiclesTests
         Assert.Null(g.Player.TemporaryState);
         Assert.False(g.Player.Script.ModelSpecification.SittingOnGroundCollider.activeSelf);
     }
+
+    // The player takes the controls of a cannon, turns it with the view and lets go of it.
+    static void OperateCannon()
+    {
+        var cannon = Place(8802, new Vector3(2, 0, 0));
+        var machine = cannon.GetModule<Machine>();
+        CmdUseEntity.Fire(cannon, machine.SelectAction(g.Player));
+        Steps(3);
+        Assert.Same(machine, g.Player.UsedMachine);
+        Assert.Equal(MotionType.OPERATING_MACHINE, g.Player.Motion.Type);
+        g.CameraMgr.activeCameraTr.eulerAngles = new Vector3(0, 40, 0);
+        Steps(3);
+        Assert.Equal(40, machine.YAngle, 1);
+        Assert.Equal(40, cannon.GO.transform.Find("Carriage").eulerAngles.y, 1);
+        CmdReleaseMachineControls.Fire(machine);
+        Steps(3);
+        Assert.Null(g.Player.UsedMachine);
+    }
+
+    [Fact]
+    public void ThePlayerTurnsACannonItOperates() { Check("machine"); }
 
     [Fact]
     public void ThePlayerClimbsALadderToItsFarEnd() { Check("ladder"); }
