@@ -58,8 +58,7 @@ namespace Start
         }
 
         // The play scene: StartUp and the scene objects that it and the world engine find by name or type (the game's
-        // canvas of HUD and panels with its loading screen, a prefab; the loading overlay; the sky; the terraforming gizmos' display,
-        // which the default input sink tells when it loses the input).
+        // canvas of HUD and panels with its loading screen, a prefab; the loading overlay; the sky).
         public static void BuildYlands()
         {
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Game Canvas")).name = "YGUICanvas";
