@@ -84,6 +84,7 @@ namespace Start
             var reflection = new GameObject("WaterReflection (Advanced)");
             new GameObject("Tile", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(reflection.transform, false);
             new GameObject("WaterManager").AddComponent<WaterManager>().enabled = false;
+            new GameObject("UiTerraformingGizmosDisplay").AddComponent<UiTerraformingGizmosDisplay>();
             new GameObject("StartUp").AddComponent<StartUp>();
         }
 
