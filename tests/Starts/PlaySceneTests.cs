@@ -97,7 +97,7 @@ namespace Game.Tests.Starts
             }
             finally
             {
-                g.SetCurrentPhase(GameLifecyclePhase.CleaningUp);
+                if (g.GameState != null) g.SetCurrentPhase(GameLifecyclePhase.CleaningUp); // a session was played
                 CommonLogic.Shutdown();
                 TaskExecutor.Shutdown();
                 CGameModeManager.SetMode(null);
