@@ -104,6 +104,7 @@ namespace Game.Tests.Starts
                 PersistentBiomeData.ClearCachedData();
                 PersistentCaveBiomeData.ClearCachedData();
                 g.ClearGlobalsOnEndPlay();
+                WorldUpdateSubscription.ClearAllSubscribers(); // the play scene's panels subscribed; StartUp clears them at the next start
                 g._currentPhase = GameLifecyclePhase.None;
                 foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
                     if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
