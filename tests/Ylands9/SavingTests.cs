@@ -84,6 +84,7 @@ public class SavingTests
     public void AutosaveComesEachPeriodAfterTheLastSave()
     {
         float period = CvarAutoSavePeriodSeconds.Value;
+        bool enabled = CvarbAutoSaveEnabled.Value;
         var autosaves = new List<float>();
         System.Action<SaveGameCause> onSave = cause => { if (cause == SaveGameCause.PeriodicAutosave) autosaves.Add(Time.realtimeSinceStartup); };
         try
@@ -91,6 +92,7 @@ public class SavingTests
             Game.Tests.Starts.PlaySceneTests.PlayFromMainMenu(new string[0], () => Game.Tests.Starts.PlayModeTests.HostEmptyWorldGame(), () =>
             {
                 CvarAutoSavePeriodSeconds.Value = 3f; // the settings are read as the game starts
+                CvarbAutoSaveEnabled.Value = true;
                 LocalCallbacks.OnSaveStart += onSave;
                 var clock = System.Diagnostics.Stopwatch.StartNew();
                 while (autosaves.Count < 2 && clock.Elapsed.TotalSeconds < 30)
@@ -107,6 +109,7 @@ public class SavingTests
         {
             LocalCallbacks.OnSaveStart -= onSave;
             CvarAutoSavePeriodSeconds.Value = period;
+            CvarbAutoSaveEnabled.Value = enabled;
         }
     }
 }
