@@ -15,7 +15,7 @@ public class CombatTests
 {
     // The jobs share one start: the first test to run plays the game and checks every job in it, in this order;
     // each test then reports its own job's outcome.
-    static readonly Action<Player>[] Jobs = { Melee, Ranged, DeathAndRespawn };
+    static readonly Action<Player>[] Jobs = { Melee, Ranged, CannonShot, DeathAndRespawn };
     static Dictionary<Action<Player>, Exception> s_Outcomes;
 
     static void Check(Action<Player> job)
@@ -113,6 +113,48 @@ public class CombatTests
     public void HoldingAndReleasingTheButtonWithABowShootsAnArrowThatHitsTheTarget()
     {
         Check(Ranged);
+    }
+
+    // A click on a key, held for a frame and let go.
+    static void Click(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Frames(1);
+        Input.SetKey(key, false);
+        Frames(1);
+    }
+
+    // The player takes the controls of the cannon in front (the right button), loads it with a ball from the
+    // inventory (a click while it is empty) and fires it (a click: the match lights the fuse, which burns down and the
+    // shot leaves the barrel); the ball flies where the barrel points, into the target, and its blast wears the target.
+    static void CannonShot(Player player)
+    {
+        CmdHotbarActivate.Fire_EmptyHand();
+        var cannon = EntityDamageTests.Place(1504, player.Position + player.Transform.forward * 2f);
+        var balls = player.AddItem(g.DB.GetItem(new AssetID(1505)), 2, InventoryChangeCause.CRAFT, true);
+        for (int i = 0; i < 10 && g.Focusables.Focus.Entity != cannon; i++)
+            Frames(1);
+        Click(KeyCode.Mouse1);
+        var machine = cannon.GetModule<Cannon>();
+        Assert.Same(player, machine.ControllingPlayer);
+
+        Click(KeyCode.Mouse0);
+        Frames(12);
+        Assert.Equal(1, machine.LoadedAmmoCount);
+        Assert.Equal(1, balls.Count);
+
+        Transform barrel = cannon.GO.GetComponent<CannonData>().BarrelEnd;
+        var target = EntityDamageTests.Place(1501, barrel.position + barrel.forward * 10f - Vector3.up * 0.5f);
+        Click(KeyCode.Mouse0);
+        Frames(30);
+        Assert.Equal(0, machine.LoadedAmmoCount);
+        Assert.InRange(target.HP, 1, 99);
+    }
+
+    [Fact]
+    public void TheCannonThePlayerLoadsAndFiresHitsTheTargetItPointsAt()
+    {
+        Check(CannonShot);
     }
 
     // /killme kills the player where it stands; the death panel's respawn sends the death reaction, and the master
