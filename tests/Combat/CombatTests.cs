@@ -15,7 +15,7 @@ public class CombatTests
 {
     // The jobs share one start: the first test to run plays the game and checks every job in it, in this order;
     // each test then reports its own job's outcome.
-    static readonly Action<Player>[] Jobs = { Melee, Ranged, CannonShot, DeathAndRespawn };
+    static readonly Action<Player>[] Jobs = { Melee, Ranged, CannonShot, CatapultShot, DeathAndRespawn };
     static Dictionary<Action<Player>, Exception> s_Outcomes;
 
     static void Check(Action<Player> job)
@@ -41,7 +41,14 @@ public class CombatTests
                     {
                         try { each(g.Player); }
                         catch (Exception e) { s_Outcomes[each] = e; }
-                        finally { Input.SetKey(KeyCode.Mouse0, false); }
+                        finally
+                        {
+                            Input.SetKey(KeyCode.Mouse0, false);
+                            foreach (Entity placed in s_Placed.Where(e => e.World != null))
+                                placed.Destroy();
+                            s_Placed.Clear();
+                            Frames(3);
+                        }
                     }
                 }
                 finally
@@ -55,6 +62,16 @@ public class CombatTests
             ExceptionDispatchInfo.Capture(failure).Throw();
     }
 
+    // The entities a job placed, taken away after it.
+    static readonly List<Entity> s_Placed = new List<Entity>();
+
+    static Entity Place(int id, Vector3 position)
+    {
+        Entity entity = EntityDamageTests.Place(id, position);
+        s_Placed.Add(entity);
+        return entity;
+    }
+
     static void Frames(int count)
     {
         for (int i = 0; i < count; i++)
@@ -65,7 +82,7 @@ public class CombatTests
     // point of its animation comes, or after 1.5 s, and takes the hand's 10 off the target's HP.
     static void Melee(Player player)
     {
-        var target = EntityDamageTests.Place(1501, player.Position + player.Transform.forward * 1.5f);
+        var target = Place(1501, player.Position + player.Transform.forward * 1.5f);
         for (int i = 0; i < 10 && g.Focusables.Focus.Entity != target; i++)
             Frames(1);
         Assert.Same(target, g.Focusables.Focus.Entity);
@@ -94,7 +111,7 @@ public class CombatTests
         Frames(3);
         Assert.IsType<BowModule>(player.ActiveRangedWeapon);
         Transform camera = g.Camera.transform;
-        var target = EntityDamageTests.Place(1501, camera.position + camera.forward * (Vector3.Distance(camera.position, player.Position) + 8f));
+        var target = Place(1501, camera.position + camera.forward * (Vector3.Distance(camera.position, player.Position) + 8f));
 
         Input.SetKey(KeyCode.Mouse0, true);
         Frames(12);
@@ -121,7 +138,7 @@ public class CombatTests
         Input.SetKey(key, true);
         Frames(1);
         Input.SetKey(key, false);
-        Frames(1);
+        Frames(3);
     }
 
     // The player takes the controls of the cannon in front (the right button), loads it with a ball from the
@@ -130,7 +147,7 @@ public class CombatTests
     static void CannonShot(Player player)
     {
         CmdHotbarActivate.Fire_EmptyHand();
-        var cannon = EntityDamageTests.Place(1504, player.Position + player.Transform.forward * 2f);
+        var cannon = Place(1504, player.Position + player.Transform.forward * 2f);
         var balls = player.AddItem(g.DB.GetItem(new AssetID(1505)), 2, InventoryChangeCause.CRAFT, true);
         for (int i = 0; i < 10 && g.Focusables.Focus.Entity != cannon; i++)
             Frames(1);
@@ -144,17 +161,62 @@ public class CombatTests
         Assert.Equal(1, balls.Count);
 
         Transform barrel = cannon.GO.GetComponent<CannonData>().BarrelEnd;
-        var target = EntityDamageTests.Place(1501, barrel.position + barrel.forward * 10f - Vector3.up * 0.5f);
+        var target = Place(1501, barrel.position + barrel.forward * 10f - Vector3.up * 0.5f);
         Click(KeyCode.Mouse0);
         Frames(30);
         Assert.Equal(0, machine.LoadedAmmoCount);
         Assert.InRange(target.HP, 1, 99);
+
+        Click(KeyCode.Mouse1);
+        Assert.Null(machine.ControllingPlayer);
     }
 
     [Fact]
     public void TheCannonThePlayerLoadsAndFiresHitsTheTargetItPointsAt()
     {
         Check(CannonShot);
+    }
+
+    // The player lays a load in the zone before the catapult, takes the controls (the right button), draws the spoon
+    // (holding the button) and lets it swing (letting go): the load leaves the bucket as a projectile that flies up and
+    // forward, lands well away and is gone from the world.
+    static void CatapultShot(Player player)
+    {
+        var catapult = Place(1506, player.Position + player.Transform.forward * 3f);
+        for (int i = 0; i < 10 && g.Focusables.Focus.Entity != catapult; i++)
+            Frames(1);
+        var load = Place(1501, catapult.GO.transform.Find("PlacingZone").position + Vector3.up * 0.5f);
+        Click(KeyCode.Mouse1);
+        var machine = catapult.GetModule<Catapult>();
+        Assert.Same(player, machine.ControllingPlayer);
+
+        Input.SetKey(KeyCode.Mouse0, true);
+        Frames(15);
+        Assert.Equal(new[] { load }, machine.GetEntitiesInBucket());
+        Input.SetKey(KeyCode.Mouse0, false);
+        Vector3 bucket = load.GO.transform.position, highest = bucket, last = bucket;
+        for (int i = 0; i < 30; i++)
+        {
+            Frames(1);
+            foreach (ProjectileHandler flying in UnityEngine.Object.FindObjectsOfType<ProjectileHandler>())
+            {
+                last = flying.transform.position;
+                if (last.y > highest.y)
+                    highest = last;
+            }
+        }
+
+        Assert.Null(load.World);
+        Assert.True(highest.y > bucket.y + 2f);
+        Assert.True(Vector3.Distance(last, catapult.Position) > 10f);
+        Click(KeyCode.Mouse1);
+        Assert.Null(machine.ControllingPlayer);
+    }
+
+    [Fact]
+    public void TheCatapultThePlayerDrawsAndReleasesThrowsItsLoad()
+    {
+        Check(CatapultShot);
     }
 
     // /killme kills the player where it stands; the death panel's respawn sends the death reaction, and the master
