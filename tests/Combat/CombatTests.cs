@@ -9,14 +9,17 @@ using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
 
 // The combat jobs in a newly generated yland hosted for play, driven as the player drives them: the primary button
 // (the mouse's left key) through the player controller's commands to the master, console commands typed in chat and
-// the death panel's respawn. The shipped target (1501), bow (1502) and arrows (1503) are the definitions they use.
+// the death panel's respawn. They use the shipped target (1501), bow (1502), arrows (1503), cannon (1504) with its balls
+// (1505), catapult (1506) and spike trap (1507).
 [Collection("Engine")]
 public class CombatTests
 {
     // The jobs share one start: the first test to run plays the game and checks every job in it, in this order;
     // each test then reports its own job's outcome.
-    static readonly Action<Player>[] Jobs = { Melee, Ranged, CannonShot, CatapultShot, DeathAndRespawn };
+    static readonly Action<Player>[] Jobs = { Melee, Ranged, CannonShot, CatapultShot, SpikeTrap, DeathAndRespawn };
     static Dictionary<Action<Player>, Exception> s_Outcomes;
+    // Where the player came into the game.
+    static Vector3 s_Spawn;
 
     static void Check(Action<Player> job)
     {
@@ -32,6 +35,7 @@ public class CombatTests
                     EngineLoop.Step(0.1f);
                     System.Threading.Thread.Sleep(10);
                 }
+                s_Spawn = g.Player.Position;
                 // A tutorial hint on the first hurt opens the codex panel, which the play scene's canvas does not have.
                 bool hints = CvarShowTutHints.Value;
                 CvarShowTutHints.Value = false;
@@ -39,8 +43,15 @@ public class CombatTests
                 {
                     foreach (var each in Jobs)
                     {
-                        try { each(g.Player); }
-                        catch (Exception e) { s_Outcomes[each] = e; }
+                        try
+                        {
+                            each(g.Player);
+                            s_Outcomes[each] = null;
+                        }
+                        catch (Exception e)
+                        {
+                            s_Outcomes[each] = e;
+                        }
                         finally
                         {
                             Input.SetKey(KeyCode.Mouse0, false);
@@ -58,7 +69,8 @@ public class CombatTests
             });
         }
         Exception failure;
-        if (s_Outcomes.TryGetValue(job, out failure))
+        Assert.True(s_Outcomes.TryGetValue(job, out failure), "the game did not come to this job");
+        if (failure != null)
             ExceptionDispatchInfo.Capture(failure).Throw();
     }
 
@@ -219,12 +231,42 @@ public class CombatTests
         Check(CatapultShot);
     }
 
+    // A spike trap's trigger hurts a unit that comes at its points, not one that moves along them: the player dropping
+    // onto upright spikes takes their 20 piercing from the trap.
+    static void SpikeTrap(Player player)
+    {
+        // On the ground a step ahead (the character's capsule reaches a metre below its position).
+        Vector3 ahead = new Vector3(player.Transform.forward.x, 0f, player.Transform.forward.z).normalized;
+        var trap = Place(1507, player.Position + ahead * 3f - Vector3.up);
+        var hurts = new List<DamageInstance>();
+        Action<Entity, DamageInstance> onDamaged = (entity, damage) => { if (entity == player) hurts.Add(damage); };
+        g.World.OnEntityDamaged += onDamaged;
+        try
+        {
+            player.Relocate(trap.Position + Vector3.up * 6f);
+            Frames(40);
+        }
+        finally
+        {
+            g.World.OnEntityDamaged -= onDamaged;
+        }
+
+        var hurt = Assert.Single(hurts, damage => damage.Source == trap);
+        Assert.Equal(DamageType.Piercing, hurt.Type);
+        Assert.Equal(20f, hurt.Damage);
+    }
+
+    [Fact]
+    public void DroppingOntoTheSpikesOfATrapHurtsThePlayer()
+    {
+        Check(SpikeTrap);
+    }
+
     // /killme kills the player where it stands; the death panel's respawn sends the death reaction, and the master
     // brings the player back alive, whole, at its spawn point.
     static void DeathAndRespawn(Player player)
     {
-        Vector3 spawn = player.Position;
-        player.Relocate(spawn + new Vector3(6f, 0f, 6f));
+        player.Relocate(s_Spawn + new Vector3(6f, 0f, 6f));
         Frames(2);
 
         ConsoleCommandProcessor.Process("/killme");
@@ -239,7 +281,7 @@ public class CombatTests
         Assert.Equal(player.MaxHP, player.HP);
         Assert.Equal(1, player.RespawnCount);
         Assert.Same(player, g.Player);
-        Assert.True(Vector3.Distance(player.Position, spawn) < 1f);
+        Assert.True(Vector3.Distance(player.Position, s_Spawn) < 1f);
     }
 
     [Fact]
