@@ -23,6 +23,7 @@ public class VehiclesTests
                 new KeyValuePair<string, Action>("ladder", ClimbLadder),
                 new KeyValuePair<string, Action>("sit", SitAndStandUp),
                 new KeyValuePair<string, Action>("machine", OperateCannon),
+                new KeyValuePair<string, Action>("horse", RideHorse),
             };
             // VEHICLES_LOG names a file that takes the session's log.
             string logFile = Environment.GetEnvironmentVariable("VEHICLES_LOG");
@@ -119,6 +120,33 @@ public class VehiclesTests
         Steps(3);
         Assert.Null(g.Player.UsedMachine);
     }
+
+    // The player mounts a horse it has tamed and rides it forward.
+    static void RideHorse()
+    {
+        var horse = (Animal)Place(8803, new Vector3(-2, 0, 0));
+        var mount = horse.GetModule<MountModule>();
+        WuHorseSetDomesticationLevel.Fire(horse, g.Player, 60);
+        YAction action;
+        Assert.True(horse.SelectAction(g.Player, out action));
+        CmdUseEntity.Fire(horse, action);
+        Steps(3);
+        Assert.Same(mount, g.Player.GetMount());
+        // The end of the mounting animation, which the engine tells the player's animation at the clip's event.
+        g.Player.Script.Animations.MountEnd();
+        Assert.Equal(MotionType.MOUNTED, g.Player.Motion.Type);
+        for (int i = 0; i < 100 && mount.Motion.Type != MountMotionType.GROUNDED; i++)
+            EngineLoop.Step(0.05f);
+        Vector3 start = horse.Position;
+        Input.SetKey(KeyCode.W, true);
+        try { Steps(20); }
+        finally { Input.SetKey(KeyCode.W, false); }
+        Assert.True(new Vector2(horse.Position.x - start.x, horse.Position.z - start.z).magnitude > 0.5f);
+        Assert.True(Vector3.Distance(horse.Position, g.Player.Position) < 2f);
+    }
+
+    [Fact]
+    public void ThePlayerRidesAHorseItTamed() { Check("horse"); }
 
     [Fact]
     public void ThePlayerTurnsACannonItOperates() { Check("machine"); }

@@ -1,5 +1,5 @@
 // Stand-in for the engine (UnityEngine.CharacterController): an upright capsule that Move carries through the scene,
-// stopping at the colliders in its way and reporting where it touched them.
+// stopping at the colliders in its way (going on up a walkable slope) and reporting where it touched them.
 namespace UnityEngine
 {
     public class CharacterController : Collider
@@ -53,14 +53,14 @@ namespace UnityEngine
         {
             Vector3 start = transform.position;
             CollisionFlags flags = CollisionFlags.None;
-            flags |= MovePart(new Vector3(motion.x, 0f, motion.z));
+            flags |= MovePart(new Vector3(motion.x, 0f, motion.z), true);
             flags |= MovePart(new Vector3(0f, motion.y, 0f));
             collisionFlags = flags;
             velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
             return flags;
         }
 
-        CollisionFlags MovePart(Vector3 motion)
+        CollisionFlags MovePart(Vector3 motion, bool slide = false)
         {
             float distance = motion.magnitude;
             if (distance < 1e-6f)
@@ -102,6 +102,12 @@ namespace UnityEngine
             if (!blocked)
                 return CollisionFlags.None;
             gameObject.SendMessage("OnControllerColliderHit", new ControllerColliderHit(this, nearest.collider, nearest.point, nearest.normal, dir, distance), SendMessageOptions.DontRequireReceiver);
+            // A walkable slope (up to slopeLimit) carries the rest of a sideways move along its surface.
+            if (slide && Vector3.Angle(nearest.normal, Vector3.up) <= slopeLimit)
+            {
+                Vector3 rest = dir * (distance - travel);
+                return MovePart(rest - nearest.normal * Vector3.Dot(rest, nearest.normal)) | CollisionFlags.Below;
+            }
             if (nearest.point.y < a.y)
                 return CollisionFlags.Below;
             if (nearest.point.y > b.y)

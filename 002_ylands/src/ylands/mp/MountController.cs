@@ -26,6 +26,13 @@ namespace ylands.mp {
             // Zeroes the controller's horizontal centre offset and keeps only its height.
             cc.center = new Vector3(0f, cc.center.y, 0f);
             _animator = gameObject.GetComponentInChildren<Animator>();
+            // The mount's unit is handed over now, or once it arrives on a client.
+            Yuid id = ((SpawnPayloadToken)entity.attachToken).EntityId;
+            Unit unit = g.World.GetEntity( id ) as Unit;
+            if( unit != null )
+                OnUnitAssigned( unit );
+            else
+                ClientAwaitEntityArrival.AddUnitCallback( id, OnUnitAssigned );
         }
 
         private void
