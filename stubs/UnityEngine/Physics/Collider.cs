@@ -34,9 +34,10 @@ namespace UnityEngine
 
         internal bool IsQueryable => enabled && gameObject != null && gameObject.activeInHierarchy;
 
+        // The collider's box first, as the engine's broad phase does: most colliders are far away.
         internal bool OverlapsSphere(Vector3 center, float radius)
         {
-            return (ClosestPoint(center) - center).sqrMagnitude <= radius * radius;
+            return bounds.SqrDistance(center) <= radius * radius && (ClosestPoint(center) - center).sqrMagnitude <= radius * radius;
         }
 
         // The largest of the transform's scale factors, for shapes that only take a uniform scale.
