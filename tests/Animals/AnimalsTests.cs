@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Game.Tests.Starts;
+using UnityEngine;
+using Xunit;
+using ylands;
+
+// The animals jobs checked in one hosted game of a newly generated yland (PlaySceneTests.PlayFromMainMenu): the first
+// test that asks starts it and runs every job's check in it, each check on its own patch of ground apart from the
+// others' and removing what it placed; each test then reports its own job's outcome.
+[Collection("Engine")]
+public class AnimalsTests
+{
+    static readonly Dictionary<string, Action> s_Jobs = new Dictionary<string, Action>
+    {
+        { "animals", AnimalsJob },
+        { "traps", TrapsJob },
+    };
+    static Dictionary<string, Exception> s_Outcomes;
+
+    static void Run(string job)
+    {
+        if (s_Outcomes == null)
+        {
+            var outcomes = new Dictionary<string, Exception>();
+            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+            {
+                foreach (var check in s_Jobs)
+                {
+                    try { check.Value(); outcomes[check.Key] = null; }
+                    catch (Exception e) { outcomes[check.Key] = e; }
+                }
+            });
+            s_Outcomes = outcomes;
+        }
+        Exception failure;
+        Assert.True(s_Outcomes.TryGetValue(job, out failure), "the play scene did not get ready");
+        if (failure != null)
+            throw new Exception(job + " failed in the play scene", failure);
+    }
+
+    static void Steps(int count)
+    {
+        for (int i = 0; i < count; i++)
+            EngineLoop.Step(0.1f);
+    }
+
+    // The point of the ground under x, z of the point, where the player aims to place something.
+    static Vector3 Surface(Vector3 point)
+    {
+        RaycastHit hit;
+        Assert.True(Physics.Raycast(point + Vector3.up * 50f, Vector3.down, out hit, 100f, g.Constant.LayerTerrainMask));
+        return hit.point;
+    }
+
+    // An animal placed as the player places one (CmdPlaceAnimal, carried to the master).
+    static Animal PlaceAnimal(int id, Vector3 position)
+    {
+        var before = g.World._animalSimulation._activeAnimals.ToList();
+        CmdPlaceAnimal.Fire((AnimalPrototype)g.DB.GetEntity(new AssetID(id)), default(EntityVariantDescriptor), position, Quaternion.identity);
+        Steps(2);
+        return g.World._animalSimulation._activeAnimals.Except(before).Single();
+    }
+
+    static void Remove(params Entity[] entities)
+    {
+        foreach (var entity in entities)
+            if (entity.World != null)
+                entity.Destroy();
+        Steps(1);
+    }
+
+    // The animal's clip event that the engine sends at the eating clip's bite (the clips are art, not here).
+    static void Bite(Animal animal)
+    {
+        animal.GO.SendMessage("OnSpecialEvent", CAnimalAnimation.EventKey.OBJECT_EATEN);
+    }
+
+    // A deer placed beside the player flees from it; one grown hungry far from the player walks to food near it and
+    // eats it, and, fed, goes back to idling.
+    static void AnimalsJob()
+    {
+        Vector3 player = g.Player.Position;
+        var deer = PlaceAnimal(800, Surface(player + new Vector3(3, 0, 0)));
+        try
+        {
+            Steps(10);
+            Assert.Equal(YFSM.States.Flee, deer.AIState);
+            Assert.True(Vector3.Distance(deer.Position, player) > 4f);
+        }
+        finally
+        {
+            Remove(deer);
+        }
+
+        Vector3 spot = Surface(player + new Vector3(0, 0, 25));
+        var hungry = PlaceAnimal(800, spot);
+        var berries = EntityDamageTests.Place(801, Surface(spot + new Vector3(1, 0, 0)));
+        try
+        {
+            hungry.ModifyHunger(60);
+            for (int i = 0; i < 100 && hungry.AIState != YFSM.States.Eating; i++)
+                Steps(1);
+            Assert.Equal(YFSM.States.Eating, hungry.AIState);
+            Steps(10);
+            Assert.True(hungry.Script.Animation.m_Animator.GetBool(CAnimalAnimation.AnimationKey.EATING));
+            Bite(hungry);
+            Steps(10);
+            Assert.Null(berries.World);
+            Assert.True(hungry.Hunger < 50f);
+            Assert.Equal(YFSM.States.Idle, hungry.AIState);
+        }
+        finally
+        {
+            Remove(hungry, berries);
+        }
+    }
+
+    // Bait laid on an armed leg-hold trap lures an idle deer to eat it; the bite springs the trap, which holds the deer.
+    static void TrapsJob()
+    {
+        Vector3 spot = Surface(g.Player.Position + new Vector3(-14, 0, 14));
+        var trap = EntityDamageTests.Place(803, spot);
+        var bait = EntityDamageTests.Place(802, spot + new Vector3(0, 0.1f, 0));
+        var deer = PlaceAnimal(800, Surface(spot + new Vector3(3, 0, 0)));
+        try
+        {
+            trap.HandleEvent("activate_trap", null);
+            for (int i = 0; i < 150 && deer.AIState != YFSM.States.Eating; i++)
+                Steps(1);
+            Assert.Equal(YFSM.States.Eating, deer.AIState);
+            Steps(20);
+            Bite(deer);
+            Steps(2);
+            Assert.Null(bait.World);
+            Assert.False(trap.GetModule<LegHoldTrapModule>().IsActive);
+            Assert.True(deer.IsTrapped());
+            Assert.Equal(deer.Uid.Value, trap.GetModule<LegHoldTrapModule>().TrappedUnit);
+        }
+        finally
+        {
+            Remove(deer, bait, trap);
+        }
+    }
+
+    [Fact]
+    public void AnAnimalInThePlaySceneFleesFromThePlayerAndEatsFoodWhenHungry() { Run("animals"); }
+
+    [Fact]
+    public void BaitOnAnArmedLegHoldTrapLuresAnAnimalThatTheTrapThenHolds() { Run("traps"); }
+}
