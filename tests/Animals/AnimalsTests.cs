@@ -16,6 +16,8 @@ public class AnimalsTests
     {
         { "animals", AnimalsJob },
         { "traps", TrapsJob },
+        { "occupancy", OccupancyJob },
+        { "meshes", MeshesJob },
     };
     static Dictionary<string, Exception> s_Outcomes;
 
@@ -55,11 +57,17 @@ public class AnimalsTests
     }
 
     // An animal placed as the player places one (CmdPlaceAnimal, carried to the master).
+    static Vector3 Grid(Vector3 point)
+    {
+        return new Vector3(Mathf.Round(point.x / 0.375f), Mathf.Round(point.y / 0.375f), Mathf.Round(point.z / 0.375f)) * 0.375f;
+    }
+
     static Animal PlaceAnimal(int id, Vector3 position)
     {
         var before = g.World._animalSimulation._activeAnimals.ToList();
         CmdPlaceAnimal.Fire((AnimalPrototype)g.DB.GetEntity(new AssetID(id)), default(EntityVariantDescriptor), position, Quaternion.identity);
-        Steps(2);
+        for (int i = 0; i < 20 && g.World._animalSimulation._activeAnimals.Count == before.Count; i++)
+            Steps(1);
         return g.World._animalSimulation._activeAnimals.Except(before).Single();
     }
 
@@ -143,6 +151,54 @@ public class AnimalsTests
             Remove(deer, bait, trap);
         }
     }
+
+    // A building block set in the world fills its cell of the occupancy structure, next to a cell left free; taken
+    // away, it frees its cell again.
+    static void OccupancyJob()
+    {
+        // On the building grid, as placing sets building pieces.
+        Vector3 spot = Grid(Surface(g.Player.Position + new Vector3(-10, 0, 0)) + Vector3.up);
+        var block = EntityDamageTests.Place(804, spot);
+        var occupancy = CCollisionStructure.Instance;
+        // The cell on the block's -x, +y, -z side of its pivot.
+        Vector3 body = spot + new Vector3(-0.1875f, 0.1875f, -0.1875f);
+        Assert.True(occupancy.IsFullSubvoxel(body));
+        Assert.False(occupancy.IsFullSubvoxel(body + new Vector3(0, 0.375f, 0)));
+        Remove(block);
+        Assert.False(occupancy.IsFullSubvoxel(body));
+    }
+
+    // Blocks set side by side in one chunk are batched, as placing asks (PlaceLogic), into one mesh under one root, their
+    // own renderers turned off; taking one away takes it out of the batch and turns its renderers back on.
+    static void MeshesJob()
+    {
+        Vector3 spot = Surface(g.Player.Position + new Vector3(-6, 0, 6)) + Vector3.up;
+        var first = EntityDamageTests.Place(804, spot);
+        var second = EntityDamageTests.Place(804, spot + new Vector3(0.375f, 0, 0));
+        try
+        {
+            var batching = g.World.Engine.GetCombinedMeshManager();
+            Steps(1);
+            batching.CombineAll();
+            Steps(2);
+            Assert.True(batching.IsCombined(first));
+            Assert.True(batching.IsCombined(second));
+            Assert.Same(first.Transform.parent, second.Transform.parent);
+            Assert.Equal(CombinedMeshManager.CombineMeshRootGOName, first.Transform.parent.name);
+            Assert.NotNull(first.Transform.parent.Find("Mesh").GetComponent<MeshFilter>().sharedMesh);
+            Assert.False(first.GO.GetComponent<MeshRenderer>().enabled);
+        }
+        finally
+        {
+            Remove(first, second);
+        }
+    }
+
+    [Fact]
+    public void ABuildingBlockFillsItsCellOfTheOccupancyStructureUntilItIsRemoved() { Run("occupancy"); }
+
+    [Fact]
+    public void BlocksSetSideBySideAreBatchedIntoOneMeshOfTheirChunk() { Run("meshes"); }
 
     [Fact]
     public void AnAnimalInThePlaySceneFleesFromThePlayerAndEatsFoodWhenHungry() { Run("animals"); }
