@@ -1,4 +1,4 @@
-// Stand-in for the engine (UnityEngine.EventSystems.EventSystem): keeps the selected object and sends select/deselect.
+// Stand-in for the engine (UnityEngine.EventSystems.EventSystem): keeps the selected object and sends select/deselect; knows the object under the pointer.
 namespace UnityEngine.EventSystems
 {
     public class EventSystem : UIBehaviour
@@ -24,9 +24,11 @@ namespace UnityEngine.EventSystems
                 current = null;
         }
 
-        // No pointer device is attached: the pointer is over no object.
-        public bool IsPointerOverGameObject() { return false; }
-        public bool IsPointerOverGameObject(int pointerId) { return false; }
+        // No pointer device is attached: the object under the pointer (what the input module's raycast of the canvases
+        // would find) is set by whoever drives the input, as Input.SetKey sets the keys; none by default.
+        public GameObject pointerOverObject { get; set; }
+        public bool IsPointerOverGameObject() { return pointerOverObject != null && pointerOverObject.activeInHierarchy; }
+        public bool IsPointerOverGameObject(int pointerId) { return IsPointerOverGameObject(); }
 
         public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
 

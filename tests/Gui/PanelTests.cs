@@ -1,0 +1,113 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using ylands;
+using ylands.gui;
+using Game.Tests.Starts;
+using g = ylands.g;
+
+namespace Game.Tests.Gui
+{
+    // The play scene's panels, each opened as the game opens it in a hosted new yland.
+    [Collection("Engine")]
+    public class GuiPanelTests
+    {
+        internal static void Press(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            EngineLoop.Step(0.02f);
+            Input.SetKey(key, false);
+            EngineLoop.Step(0.02f);
+        }
+
+        // The play starts once the loading screen has been shown for two seconds of real time and has faded: the hotbar comes up.
+        internal static void WaitForPlay()
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!ylands.gui.g.YHotbar.IsVisible && clock.Elapsed.TotalSeconds < 30)
+            {
+                EngineLoop.Step(0.1f);
+                System.Threading.Thread.Sleep(10);
+            }
+            Steps(2);
+        }
+
+        static void Steps(int count)
+        {
+            for (int i = 0; i < count; i++)
+                EngineLoop.Step(0.05f);
+        }
+
+        // A hosted new yland whose definitions hold one more item (a rope of id 141), as the player's catalog offers it.
+        static void HostWithRope(string definitions)
+        {
+            DefinitionsTests.AddEntity(definitions, 141, "GUIROPE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
+            Resources.Folders.Add(definitions);
+            DataSource.Reload();
+            PlaySceneTests.HostNewYland();
+        }
+
+        // Dragging a slot's content onto another's with the pointer, in the order the engine's event system sends it.
+        static void Drag(YGUISlotContent from, MonoBehaviour to)
+        {
+            var data = new PointerEventData(EventSystem.current);
+            EventSystem.current.pointerOverObject = to.gameObject;
+            from.OnBeginDrag(data);
+            from.OnDrag(data);
+            ((IDropHandler)to).OnDrop(data);
+            from.OnEndDrag(data);
+            EventSystem.current.pointerOverObject = null;
+            Steps(4);
+        }
+
+        // The inventory key opens the character panel on its inventory grid, which shows a claimed stack; dragged to
+        // another inventory slot the stack moves there (CmdInventorySwap), dragged onto a hotbar slot it goes on the
+        // hotbar (CmdHotbarSet).
+        [Fact]
+        public void CharPanelDragMovesItemsBetweenInventorySlotsAndToTheHotbar()
+        {
+            string definitions = DefinitionsTests.NewDefinitions();
+            try
+            {
+                PlaySceneTests.PlayFromMainMenu(new string[0], () => HostWithRope(definitions), () =>
+                {
+                    WaitForPlay();
+                    Press(KeyCode.I);
+                    YGUICharPanel panel = ylands.gui.g.CharPanel;
+                    Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+                    Assert.Equal(YGUICharPanel.EMode.INVENTORY, panel.CurrentMode);
+
+                    // The catalog grid lists the rope; the player picks up three.
+                    panel.OnSetModeCatalog();
+                    Steps(4);
+                    ItemPrototype rope = g.DB.GetItem(new AssetID(141));
+                    Assert.Contains(panel.CatalogGrid.Slots, s => ((YGUISlotContentCatalog)s.Content).Entry is CatalogEntityVariantEntry e && e._entity.ID == rope.ID);
+                    Item picked = Item.Create(rope, 3);
+                    picked.Object.AddToWorld(g.Player.World, g.Player);
+                    picked.Object._storage = null;
+                    g.Player.AddItem(picked, InventoryChangeCause.LOOT_AUTOMATIC, true);
+                    panel.OnSetModeInventory();
+                    Steps(4);
+                    Item stack = g.Player.Inventory.Slots[0];
+                    Assert.Equal(rope, stack.Prototype);
+                    var slots = panel.InventoryGrid.Slots;
+                    Assert.Same(stack, ((YGUISlotContentInventory)slots[0].Content).Content);
+
+                    Drag(slots[0].Content, slots[4].Content);
+                    Assert.Null(g.Player.Inventory.Slots[0]);
+                    Assert.Same(stack, g.Player.Inventory.Slots[4]);
+                    Assert.Same(stack, ((YGUISlotContentInventory)slots[4].Content).Content);
+
+                    var hotbarSlot = (YGUISlotContentHotbarPM)ylands.gui.g.YHotbar.HotbarGrid.Slots[3].Content;
+                    Drag(slots[4].Content, hotbarSlot);
+                    Assert.Same(stack, g.Player.GetHotbarSlot(hotbarSlot.IndexInHotbar).Item);
+                });
+            }
+            finally
+            {
+                DefinitionsTests.RemoveDefinitions(definitions);
+            }
+        }
+    }
+}
