@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -9,10 +12,48 @@ using g = ylands.g;
 
 namespace Game.Tests.Gui
 {
-    // The play scene's panels, each opened as the game opens it in a hosted new yland.
+    // The play scene's panels, each opened as the game opens it in a hosted new yland whose definitions hold one more
+    // item (a rope of id 141). The jobs share one start: the first test to run plays the game and checks every job in it,
+    // in this order; each test then reports its own job's outcome.
     [Collection("Engine")]
     public class GuiPanelTests
     {
+        static readonly Action[] Jobs = { CharPanelDrag, Codex, DeathScreen };
+        static Dictionary<Action, Exception> s_Outcomes;
+
+        static void Check(Action job)
+        {
+            if (s_Outcomes == null)
+            {
+                s_Outcomes = new Dictionary<Action, Exception>();
+                string definitions = DefinitionsTests.NewDefinitions();
+                try
+                {
+                    PlaySceneTests.PlayFromMainMenu(new string[0], () => HostWithRope(definitions), () =>
+                    {
+                        WaitForPlay();
+                        TutorialHintEntryProcessor.ResetHintReadState();
+                        foreach (var each in Jobs)
+                        {
+                            try { each(); }
+                            catch (Exception e) { s_Outcomes[each] = e; }
+                            // Each job begins with no panel open.
+                            while (ylands.gui.g.PanelManager.Current != null)
+                                ylands.gui.g.PanelManager.GoBackInPanelSuccession();
+                            Steps(2);
+                        }
+                    });
+                }
+                finally
+                {
+                    DefinitionsTests.RemoveDefinitions(definitions);
+                }
+            }
+            Exception failure;
+            if (s_Outcomes.TryGetValue(job, out failure))
+                ExceptionDispatchInfo.Capture(failure).Throw();
+        }
+
         internal static void Press(KeyCode key)
         {
             Input.SetKey(key, true);
@@ -39,7 +80,7 @@ namespace Game.Tests.Gui
                 EngineLoop.Step(0.05f);
         }
 
-        // A hosted new yland whose definitions hold one more item (a rope of id 141), as the player's catalog offers it.
+        // A hosted new yland whose definitions hold one more item (a rope of id 141).
         static void HostWithRope(string definitions)
         {
             DefinitionsTests.AddEntity(definitions, 141, "GUIROPE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
@@ -61,53 +102,101 @@ namespace Game.Tests.Gui
             Steps(4);
         }
 
-        // The inventory key opens the character panel on its inventory grid, which shows a claimed stack; dragged to
+        // The inventory key opens the character panel on its inventory grid, which shows a picked-up stack; dragged to
         // another inventory slot the stack moves there (CmdInventorySwap), dragged onto a hotbar slot it goes on the
-        // hotbar (CmdHotbarSet).
+        // hotbar (CmdHotbarSet); its details drop one of it (CmdDrop).
+        static void CharPanelDrag()
+        {
+            Press(KeyCode.I);
+            YGUICharPanel panel = ylands.gui.g.CharPanel;
+            Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+            Assert.Equal(YGUICharPanel.EMode.INVENTORY, panel.CurrentMode);
+
+            // The catalog grid lists the rope; the player picks up three.
+            panel.OnSetModeCatalog();
+            Steps(4);
+            ItemPrototype rope = g.DB.GetItem(new AssetID(141));
+            Assert.Contains(panel.CatalogGrid.Slots, s => ((YGUISlotContentCatalog)s.Content).Entry is CatalogEntityVariantEntry e && e._entity.ID == rope.ID);
+            Item picked = Item.Create(rope, 3);
+            picked.Object.AddToWorld(g.Player.World, g.Player);
+            picked.Object._storage = null;
+            g.Player.AddItem(picked, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            panel.OnSetModeInventory();
+            Steps(4);
+            Item stack = g.Player.Inventory.Slots[0];
+            Assert.Equal(rope, stack.Prototype);
+            var slots = panel.InventoryGrid.Slots;
+            Assert.Same(stack, ((YGUISlotContentInventory)slots[0].Content).Content);
+
+            Drag(slots[0].Content, slots[4].Content);
+            Assert.Null(g.Player.Inventory.Slots[0]);
+            Assert.Same(stack, g.Player.Inventory.Slots[4]);
+            Assert.Same(stack, ((YGUISlotContentInventory)slots[4].Content).Content);
+
+            var hotbarSlot = (YGUISlotContentHotbarPM)ylands.gui.g.YHotbar.HotbarGrid.Slots[3].Content;
+            Drag(slots[4].Content, hotbarSlot);
+            Assert.Same(stack, g.Player.GetHotbarSlot(hotbarSlot.IndexInHotbar).Item);
+
+            // A click on the stack opens its details, whose drop (one, with stack confirmation off) leaves two.
+            slots[4].Content.OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
+            Steps(2);
+            YGUIItemPreviewPanel details = ylands.gui.g.YCanvasGUI.m_ItemPreviewPanel;
+            Assert.Same(details, ylands.gui.g.PanelManager.Current);
+            Assert.True(details.m_DropButton.interactable);
+            details.OnDrop();
+            Steps(4);
+            Assert.Equal(2, stack.Count);
+        }
+
         [Fact]
         public void CharPanelDragMovesItemsBetweenInventorySlotsAndToTheHotbar()
         {
-            string definitions = DefinitionsTests.NewDefinitions();
-            try
-            {
-                PlaySceneTests.PlayFromMainMenu(new string[0], () => HostWithRope(definitions), () =>
-                {
-                    WaitForPlay();
-                    Press(KeyCode.I);
-                    YGUICharPanel panel = ylands.gui.g.CharPanel;
-                    Assert.Same(panel, ylands.gui.g.PanelManager.Current);
-                    Assert.Equal(YGUICharPanel.EMode.INVENTORY, panel.CurrentMode);
+            Check(CharPanelDrag);
+        }
+        // Opening the character panel the first time shows its tutorial hint: the codex notice names the hint's topic,
+        // and the codex key then opens the codex on that topic's page; the hint counts as read.
+        static void Codex()
+        {
+            TutorialHintEntryProcessor.ResetHintReadState();
+            Press(KeyCode.I);
+            Steps(2);
+            Assert.Empty(TutorialHintEntryProcessor.GetHintEntry("OpenCharPanel", AssetID.INVALID, null));
+            Press(KeyCode.I);
+            Assert.Null(ylands.gui.g.PanelManager.Current);
 
-                    // The catalog grid lists the rope; the player picks up three.
-                    panel.OnSetModeCatalog();
-                    Steps(4);
-                    ItemPrototype rope = g.DB.GetItem(new AssetID(141));
-                    Assert.Contains(panel.CatalogGrid.Slots, s => ((YGUISlotContentCatalog)s.Content).Entry is CatalogEntityVariantEntry e && e._entity.ID == rope.ID);
-                    Item picked = Item.Create(rope, 3);
-                    picked.Object.AddToWorld(g.Player.World, g.Player);
-                    picked.Object._storage = null;
-                    g.Player.AddItem(picked, InventoryChangeCause.LOOT_AUTOMATIC, true);
-                    panel.OnSetModeInventory();
-                    Steps(4);
-                    Item stack = g.Player.Inventory.Slots[0];
-                    Assert.Equal(rope, stack.Prototype);
-                    var slots = panel.InventoryGrid.Slots;
-                    Assert.Same(stack, ((YGUISlotContentInventory)slots[0].Content).Content);
+            Press(KeyCode.F1);
+            YGUIPanelCodex codex = ylands.gui.g.YCanvasGUI.CodexPanel;
+            Assert.Same(codex, ylands.gui.g.PanelManager.Current);
+            Assert.Equal(new[] { "charpanel" }, codex.m_TextOverlays.Where(page => page.activeSelf).Select(page => page.name));
+            Assert.False(codex.m_FrontPageObjects.activeSelf);
+        }
 
-                    Drag(slots[0].Content, slots[4].Content);
-                    Assert.Null(g.Player.Inventory.Slots[0]);
-                    Assert.Same(stack, g.Player.Inventory.Slots[4]);
-                    Assert.Same(stack, ((YGUISlotContentInventory)slots[4].Content).Content);
+        [Fact]
+        public void FirstCharPanelOpeningPointsTheCodexAtItsTopic()
+        {
+            Check(Codex);
+        }
 
-                    var hotbarSlot = (YGUISlotContentHotbarPM)ylands.gui.g.YHotbar.HotbarGrid.Slots[3].Content;
-                    Drag(slots[4].Content, hotbarSlot);
-                    Assert.Same(stack, g.Player.GetHotbarSlot(hotbarSlot.IndexInHotbar).Item);
-                });
-            }
-            finally
-            {
-                DefinitionsTests.RemoveDefinitions(definitions);
-            }
+        // The player's death opens the death screen with its cause; its respawn brings the player back and closes it.
+        static void DeathScreen()
+        {
+            ConsoleCommandProcessor.Process("/killme");
+            Steps(4);
+            YGUIActorDeadPanel dead = ylands.gui.g.YCanvasGUI.m_ActorDeadPanel;
+            Assert.Same(dead, ylands.gui.g.PanelManager.Current);
+            Assert.True(dead.m_ButtonRespawn.interactable);
+            Assert.NotEmpty(dead.m_DeadCauseText.text);
+
+            dead.OnRespawnPressed();
+            Steps(10);
+            Assert.False(g.Player.IsDead);
+            Assert.Null(ylands.gui.g.PanelManager.Current);
+        }
+
+        [Fact]
+        public void DeathOpensTheDeathScreenWhoseRespawnBringsThePlayerBack()
+        {
+            Check(DeathScreen);
         }
     }
 }
