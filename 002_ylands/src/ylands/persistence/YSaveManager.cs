@@ -924,6 +924,7 @@ namespace ylands.persistence
 
             settings.Guid = Guid.NewGuid();
             settings.mIcon = scenarioSettings.mIcon;
+            clonedSave.SerializeScenarioSettings(settings);
 
             Save(clonedSave);
 
