@@ -53,6 +53,8 @@ public static class BoltCore
     public static bool isSinglePlayer { get; private set; }
     public static int Frame { get; private set; }
     internal static BoltConnection Server { get; private set; }
+    /// <summary>The server's scene, which a client loads once connected.</summary>
+    internal static string Scene;
     internal static bool CanReceiveEntities = true;
     internal static bool LanBroadcast;
 
@@ -577,6 +579,7 @@ public static class BoltCore
         s_Connections.Add(connection);
         UdpPacket packet = Begin(MsgAccept);
         Factory.WriteToken(packet, token);
+        packet.WriteString(Scene ?? string.Empty);
         SendTo(endpoint, packet);
         ForEachGlobalListener(l => l.Connected(connection));
     }
@@ -861,8 +864,12 @@ public static class BoltCore
                 if (!isClient || Server != null || from != s_ConnectingTo)
                     return;
                 s_Connecting = false;
+                Factory.ReadToken(packet);
+                string scene = packet.ReadString();
                 Server = new BoltConnection(from) { m_LastReceived = Now };
                 ForEachGlobalListener(l => l.Connected(Server));
+                if (scene != string.Empty)
+                    UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
                 break;
             }
             case MsgRefuse:

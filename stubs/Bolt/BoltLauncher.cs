@@ -1,5 +1,5 @@
 // Stand-in for the middleware's BoltLauncher: starts it as server (loading the server's scene once
-// started), client or single player, and stops it.
+// started; its clients load it once connected), client or single player, and stops it.
 using UdpKit;
 
 public static class BoltLauncher
@@ -9,7 +9,9 @@ public static class BoltLauncher
     public static void StartServer(UdpEndPoint endpoint, BoltConfig config, string scene)
     {
         BoltCore.Start(BoltNetworkModes.Server, false, endpoint, config);
-        if (BoltCore.isRunning) UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+        if (!BoltCore.isRunning) return;
+        BoltCore.Scene = scene;
+        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
     }
 
     public static void StartClient(UdpEndPoint endpoint, BoltConfig config) { BoltCore.Start(BoltNetworkModes.Client, false, endpoint, config); }

@@ -1,0 +1,56 @@
+using System;
+using System.Linq;
+using Game.Tests.Starts;
+using UnityEngine;
+using Xunit;
+using ylands;
+using ylands.mp;
+
+namespace Game.Tests.Multiplayer
+{
+    [Collection("Engine")]
+    public class MultiplayerJoinTests
+    {
+        internal const int HostPort = 26760, LanPort = 26761, ClientPort = 26762;
+
+        // Hosts a new yland in this process on the test's ports, open on the LAN as the game overview panel opens it
+        // (settings and GameVisibility), then starts the peer and runs the check on the ready game.
+        internal static void HostForPeer(Action<MultiplayerPeer> check)
+        {
+            BoltConfig config = BoltRuntimeSettings.instance.config;
+            ushort lanPort = config.lanBroadcastPort;
+            config.lanBroadcastPort = LanPort;
+            try
+            {
+                PlaySceneTests.PlayFromMainMenu(new[] { "-i_NetHostPort:" + HostPort }, PlaySceneTests.HostNewYland, () =>
+                {
+                    Assert.True(g.IsGameReady);
+                    g.GameState.Settings.mMaxConcurrentPlayers = 4;
+                    g.GameState.Settings.mNetworkVisibility = NetworkGameVisibility.LAN;
+                    object visibility = typeof(g).Assembly.GetType("ylands.mp.GameVisibility").GetProperty("Instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+                    visibility.GetType().GetProperty("CurrentVisibility").SetValue(visibility, NetworkGameVisibility.LAN);
+                    using (var peer = new MultiplayerPeer(LanPort, ClientPort))
+                    {
+                        try { check(peer); }
+                        catch (Exception) { Console.WriteLine(peer.Output); throw; }
+                    }
+                });
+            }
+            finally
+            {
+                config.lanBroadcastPort = lanPort;
+            }
+        }
+
+        [Fact]
+        public void PeerJoinsHostedGameAndWalks()
+        {
+            HostForPeer(peer =>
+            {
+                Assert.True(peer.WaitFor("menu", 60), peer.Output);
+                Assert.True(peer.WaitFor("found", 60), peer.Output);
+                Assert.True(peer.WaitFor("ready", 120), peer.Output);
+            });
+        }
+    }
+}

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Base.GarleVex;
+using UnityEngine;
+using ylands;
+using CStarterScene = ylands.gui.CStarterScene;
+using ylands.mp;
+
+namespace Game.Tests.Multiplayer
+{
+    // The other game instance of a multiplayer test, in a process of its own. The gate stays in force there too, so the
+    // process begins behind it in the main menu as PlaySceneTests.PlayFromMainMenu does (the game's own start,
+    // Quarero.exe, ends at the gate); Mono's C# shell runs it from this assembly. There it looks for the hosted game on
+    // the LAN as the online games list does, joins the first it sees as the list's Play joins it and, once its player
+    // is in the world, walks forward. It writes what happens as "[peer] ..." lines on its output.
+    public sealed class MultiplayerPeer : IDisposable
+    {
+        readonly Process _process;
+        readonly List<string> _lines = new List<string>();
+
+        // Starts the peer with a Documents folder of its own; lanPort is where the host answers session queries.
+        public MultiplayerPeer(int lanPort, int clientPort)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string call = string.Format("Game.Tests.Multiplayer.MultiplayerPeer.Join(\"{0}\", \"{1}\", {2}, {3});", folder, DefinitionsTests.ShippedResources(), lanPort, clientPort);
+            var start = new ProcessStartInfo("csharp", "-r:\"" + Path.Combine(bin, "Game.Tests.dll") + "\" -e '" + call + "'")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = bin,
+            };
+            start.EnvironmentVariables["HOME"] = folder;
+            start.EnvironmentVariables["MONO_PATH"] = bin;
+            _process = Process.Start(start);
+            _process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (_lines) _lines.Add(e.Data); };
+            _process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (_lines) _lines.Add(e.Data); };
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+        }
+
+        public string Output { get { lock (_lines) return string.Join("\n", _lines); } }
+
+        // Runs the host's frames until the peer has written the line (or the time is out); true if it has.
+        public bool WaitFor(string line, double seconds, Action frame = null)
+        {
+            var clock = Stopwatch.StartNew();
+            while (clock.Elapsed.TotalSeconds < seconds && !_process.HasExited)
+            {
+                lock (_lines)
+                    if (_lines.Any(l => l.StartsWith("[peer] " + line))) return true;
+                EngineLoop.Step(0.05f);
+                if (frame != null) frame();
+                System.Threading.Thread.Sleep(5);
+            }
+            lock (_lines) return _lines.Any(l => l.StartsWith("[peer] " + line));
+        }
+
+        public void Dispose()
+        {
+            try { if (!_process.HasExited) _process.Kill(); } catch (Exception) { }
+            _process.WaitForExit(5000);
+            _process.Dispose();
+        }
+
+        static void Say(string line) { Console.WriteLine("[peer] " + line); }
+
+        // Runs in the peer's process.
+        public static void Join(string folder, string resources, int lanPort, int clientPort)
+        {
+            try
+            {
+                string token = Path.Combine(folder, "token");
+                File.WriteAllLines(token, new[] { "user_id=2", "user_name=guest", "access_token=t" });
+                Start.Program.Setup(new[] { "-launcherToken", token, "-persistentdatapath:" + folder, "-datapath:" + folder,
+                    "-resources:" + resources, "-i_NetClientPort:" + clientPort });
+                AccountClient.Instance.LoadFromFile(null, null);
+                BoltRuntimeSettings.instance.config.lanBroadcastPort = (ushort)lanPort;
+                EngineLoop.Start("Starter", typeof(Commandline).Assembly);
+                EngineLoop.Step(0.1f);
+                Say("menu");
+
+                // The online games list browses as it opens (SessionBrowser is the game's own, not public).
+                Type browser = typeof(g).Assembly.GetType("ylands.mp.SessionBrowser");
+                SessionInfo found = null;
+                Action<List<SessionInfo>> onList = list => { if (found == null) found = list.FirstOrDefault(); };
+                browser.GetMethod("StartBrowsing").Invoke(null, new object[] { onList, null, NetworkGameVisibility.LAN });
+                var clock = Stopwatch.StartNew();
+                bool joined = false, ready = false;
+                while (clock.Elapsed.TotalSeconds < 180)
+                {
+                    EngineLoop.Step(0.05f);
+                    System.Threading.Thread.Sleep(5);
+                    if (found != null && !joined)
+                    {
+                        joined = true;
+                        Say("found " + found.Descriptor.YlandName);
+                        UnityEngine.Object.FindObjectOfType<CStarterScene>().JoinOnlineSession(found, "");
+                    }
+                    var canvas = ylands.gui.YGUICanvas.Instance;
+                    if (canvas != null && canvas._characterCreator != null && ylands.gui.g.PanelManager.Current == canvas._characterCreator)
+                    {
+                        Say("character");
+                        canvas._characterCreator.OnCreationDone();
+                    }
+                    if (!ready && g.IsGameReady && g.Player != null)
+                    {
+                        ready = true;
+                        Say("ready " + g.Player.Name);
+                        Input.SetKey(KeyCode.W, true);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Say("failed " + e);
+            }
+            Environment.Exit(0);
+        }
+    }
+}
