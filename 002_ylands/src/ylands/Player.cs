@@ -2819,6 +2819,13 @@ namespace ylands
             return DeserializerContainer<Player>.Value;
         }
 
+        // A player travels in the world a host replicates to its clients, written as a unit.
+        [BinaryDeserializerSinceVersion(26)]
+        private static void              DeserializePlayer(Entity a, BinaryDeserializer bu, ObjectReadContext context)
+        {
+            DeserializeUnit(a, bu, context);
+        }
+
         public CPlayerScript     Script                     { get { return (CPlayerScript) _script; } }
 
         public void CopyVisualToFPSBody(bool enableMirror)
