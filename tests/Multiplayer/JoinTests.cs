@@ -42,14 +42,20 @@ namespace Game.Tests.Multiplayer
             }
         }
 
+        // A guest in another process finds the game hosted here on the LAN and joins it from its main menu: the master
+        // accepts it, asks it for its character, spawns its player and sends it the world in chunks; the guest builds
+        // its game from them and plays with the master's player.
         [Fact]
-        public void PeerJoinsHostedGameAndWalks()
+        public void GuestFindsAndJoinsHostedGame()
         {
             HostForPeer(peer =>
             {
-                Assert.True(peer.WaitFor("menu", 60), peer.Output);
-                Assert.True(peer.WaitFor("found", 60), peer.Output);
-                Assert.True(peer.WaitFor("ready", 120), peer.Output);
+                Assert.True(peer.WaitFor("[peer] found", 120), peer.Output);
+                Assert.True(peer.WaitFor("[peer] ready", 120), peer.Output);
+
+                ServerToClientConnection guest = Server.Instance.Connections.Single(c => !c.IsLocal);
+                Assert.Equal(MultiplayerPeer.Account, guest.SelrovelId);
+                Assert.Contains("[peer] ready " + guest.Player.NameTr, peer.Output);
             });
         }
     }

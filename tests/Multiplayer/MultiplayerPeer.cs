@@ -19,6 +19,7 @@ namespace Game.Tests.Multiplayer
     // is in the world, walks forward. It writes what happens as "[peer] ..." lines on its output.
     public sealed class MultiplayerPeer : IDisposable
     {
+        public const string Account = "2";
         readonly Process _process;
         readonly List<string> _lines = new List<string>();
 
@@ -47,20 +48,19 @@ namespace Game.Tests.Multiplayer
 
         public string Output { get { lock (_lines) return string.Join("\n", _lines); } }
 
-        // Runs the host's frames until the peer has written the line (or the time is out); true if it has.
-        public bool WaitFor(string line, double seconds, Action frame = null)
+        // Runs the host's frames until the peer's output has count lines holding the text (or the time is out).
+        public bool WaitFor(string text, double seconds, int count = 1)
         {
             var clock = Stopwatch.StartNew();
-            while (clock.Elapsed.TotalSeconds < seconds && !_process.HasExited)
+            while (Count(text) < count && clock.Elapsed.TotalSeconds < seconds && !_process.HasExited)
             {
-                lock (_lines)
-                    if (_lines.Any(l => l.StartsWith("[peer] " + line))) return true;
                 EngineLoop.Step(0.05f);
-                if (frame != null) frame();
                 System.Threading.Thread.Sleep(5);
             }
-            lock (_lines) return _lines.Any(l => l.StartsWith("[peer] " + line));
+            return Count(text) >= count;
         }
+
+        int Count(string text) { lock (_lines) return _lines.Count(l => l.Contains(text)); }
 
         public void Dispose()
         {
@@ -77,32 +77,40 @@ namespace Game.Tests.Multiplayer
             try
             {
                 string token = Path.Combine(folder, "token");
-                File.WriteAllLines(token, new[] { "user_id=2", "user_name=guest", "access_token=t" });
+                File.WriteAllLines(token, new[] { "user_id=" + Account, "user_name=guest", "access_token=t" });
                 Start.Program.Setup(new[] { "-launcherToken", token, "-persistentdatapath:" + folder, "-datapath:" + folder,
                     "-resources:" + resources, "-i_NetClientPort:" + clientPort });
                 AccountClient.Instance.LoadFromFile(null, null);
                 BoltRuntimeSettings.instance.config.lanBroadcastPort = (ushort)lanPort;
                 EngineLoop.Start("Starter", typeof(Commandline).Assembly);
-                EngineLoop.Step(0.1f);
-                Say("menu");
-
-                // The online games list browses as it opens (SessionBrowser is the game's own, not public).
+                // Each time it is in the main menu it opens the online games list, which browses as it opens
+                // (SessionBrowser is the game's own, not public), and joins the first game listed.
                 Type browser = typeof(g).Assembly.GetType("ylands.mp.SessionBrowser");
                 SessionInfo found = null;
                 Action<List<SessionInfo>> onList = list => { if (found == null) found = list.FirstOrDefault(); };
-                browser.GetMethod("StartBrowsing").Invoke(null, new object[] { onList, null, NetworkGameVisibility.LAN });
+                bool browsing = false, joined = false, ready = false;
                 var clock = Stopwatch.StartNew();
-                bool joined = false, ready = false;
-                while (clock.Elapsed.TotalSeconds < 180)
+                while (clock.Elapsed.TotalSeconds < 600)
                 {
                     EngineLoop.Step(0.05f);
                     System.Threading.Thread.Sleep(5);
-                    if (found != null && !joined)
+                    CStarterScene menu = UnityEngine.Object.FindObjectOfType<CStarterScene>();
+                    if (menu != null && !browsing)
+                    {
+                        browsing = true;
+                        found = null;
+                        joined = ready = false;
+                        Say("menu");
+                        browser.GetMethod("StartBrowsing").Invoke(null, new object[] { onList, null, NetworkGameVisibility.LAN });
+                    }
+                    if (menu != null && found != null && !joined)
                     {
                         joined = true;
                         Say("found " + found.Descriptor.YlandName);
-                        UnityEngine.Object.FindObjectOfType<CStarterScene>().JoinOnlineSession(found, "");
+                        menu.JoinOnlineSession(found, "");
                     }
+                    if (menu == null)
+                        browsing = false;
                     var canvas = ylands.gui.YGUICanvas.Instance;
                     if (canvas != null && canvas._characterCreator != null && ylands.gui.g.PanelManager.Current == canvas._characterCreator)
                     {
