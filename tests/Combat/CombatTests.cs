@@ -10,13 +10,13 @@ using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
 // The combat jobs in a newly generated yland hosted for play, driven as the player drives them: the primary button
 // (the mouse's left key) through the player controller's commands to the master, console commands typed in chat and
 // the death panel's respawn. They use the shipped target (1501), bow (1502), arrows (1503), cannon (1504) with its balls
-// (1505), catapult (1506) and spike trap (1507).
+// (1505), catapult (1506), spike trap (1507) and grenade (1508) with its throw action (1509).
 [Collection("Engine")]
 public class CombatTests
 {
     // The jobs share one start: the first test to run plays the game and checks every job in it, in this order;
     // each test then reports its own job's outcome.
-    static readonly Action<Player>[] Jobs = { Melee, Ranged, CannonShot, CatapultShot, SpikeTrap, DeathAndRespawn };
+    static readonly Action<Player>[] Jobs = { Melee, Ranged, CannonShot, CatapultShot, SpikeTrap, ThrowGrenade, DeathAndRespawn };
     static Dictionary<Action<Player>, Exception> s_Outcomes;
     // Where the player came into the game.
     static Vector3 s_Spawn;
@@ -260,6 +260,41 @@ public class CombatTests
     public void DroppingOntoTheSpikesOfATrapHurtsThePlayer()
     {
         Check(SpikeTrap);
+    }
+
+    // With a grenade in the active hotbar slot, holding the button starts its throw action and letting go ends it: the
+    // master takes one grenade from the stack and throws it from the hand, up and away along the player's aim (its
+    // blast is ExplosionTests').
+    static void ThrowGrenade(Player player)
+    {
+        var grenades = player.AddItem(g.DB.GetItem(new AssetID(1508)), 2, InventoryChangeCause.CRAFT, true);
+        CmdHotbarSet.Fire(new HotbarSlotData(grenades), 1, true, true);
+        Frames(3);
+        Vector3 hand = player.Position + Vector3.up;
+
+        Input.SetKey(KeyCode.Mouse0, true);
+        Frames(10);
+        Assert.True(player.IsActing);
+        Input.SetKey(KeyCode.Mouse0, false);
+        Frames(3);
+        Assert.Equal(1, grenades.Count);
+        Entity thrown = g.World._entities.Values.First(e => e.GO != null && e.GO.GetComponent<GrenadeHandler>() != null);
+        Assert.Equal(grenades.Prototype.ID, thrown.Prototype.ID);
+        float highest = float.MinValue;
+        for (int i = 0; i < 6; i++)
+        {
+            Frames(1);
+            highest = Mathf.Max(highest, thrown.GO.transform.position.y);
+        }
+
+        Assert.True(highest > hand.y);
+        Assert.True(Vector3.Dot(thrown.GO.transform.position - hand, player.AimDirection) > 3f);
+    }
+
+    [Fact]
+    public void AGrenadeHeldAndLetGoIsThrownFromTheHand()
+    {
+        Check(ThrowGrenade);
     }
 
     // /killme kills the player where it stands; the death panel's respawn sends the death reaction, and the master
