@@ -346,7 +346,7 @@ public sealed class ITerrainModificationInterface : MonoBehaviour {
 					break;
 				case VoxelModificationType.SET_TYPE_IF_TYPE:
 					if (saveNewOldType == types[i]) {
-						saveNewOldType = (byte)volumes[i];
+						newType = (byte)volumes[i];
 					}
 					break;
 				case VoxelModificationType.NETWORK:

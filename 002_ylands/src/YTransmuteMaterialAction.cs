@@ -37,7 +37,7 @@ public class YTransmuteMaterialAction : YAction
 		byte id = (byte)voxel.ID.m_Id;
 		byte id2 = (byte)voxel2.ID.m_Id;
 		// The using block closes the batch, so all five columns go out as one modification.
-		using (DirectTerrainModificationSource directTerrainModificationSource = DirectTerrainModificationSource.New(block, VoxelModificationType.SET_TYPE, default(VoxelModificationPayload)))
+		using (DirectTerrainModificationSource directTerrainModificationSource = DirectTerrainModificationSource.New(block, VoxelModificationType.SET_TYPE_IF_TYPE, default(VoxelModificationPayload)))
 		{
 			// A plus-shaped set of five 3-voxel columns around the voxel one unit ahead of the
 			// player, 15 voxels in all.

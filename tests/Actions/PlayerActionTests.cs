@@ -15,7 +15,8 @@ using ylands;
 [Collection("Engine")]
 public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
 {
-    const int Dig = 701, Spawn = 703, Ignite = 704, FillHole = 705, AddTerrain = 706, TextInput = 710, LootAll = 712, Eat = 713, EmitEvt = 715;
+    const int Dig = 701, Spawn = 703, Ignite = 704, FillHole = 705, AddTerrain = 706, Harvest = 707, Hole = 708, TextInput = 710,
+        LootAll = 712, Eat = 713, Transmute = 714, EmitEvt = 715;
 
     static readonly Dictionary<string, Action> Checks = new Dictionary<string, Action>();
 
@@ -40,6 +41,8 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
                 Frames(() => g.Player.Motion.Type == MotionType.WALK);
                 foreach (var check in Checks)
                 {
+                    // Each on the ground, with no action of the one before running.
+                    Frames(() => g.Player.Motion.Type == MotionType.WALK && Idle());
                     try { check.Value(); Results[check.Key] = null; }
                     catch (Exception e) { Results[check.Key] = e; }
                 }
@@ -81,6 +84,9 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         DefinitionsTests.AddEntity(definitions, 7301, "ACT_APPLE", stackable, Uses(Eat));
         DefinitionsTests.AddEntity(definitions, 7302, "ACT_CHEST", "<entry><object type=\"ylands.LootFacet\"><Loot><Item>7300</Item><Count>3</Count></Loot></object></entry>", Uses(LootAll));
         DefinitionsTests.AddEntity(definitions, 7303, "ACT_LEVER", "", Uses(EmitEvt));
+        // (The product list's entry is written "<entry >" so that the helper counts only the facet's entries.)
+        DefinitionsTests.AddEntity(definitions, 7304, "ACT_SICKLE", Tool(Harvest,
+            "<object type=\"ylands.ItemCountPair[]\"><entries size=\"1\"><entry ><Item>7300</Item><Count>2</Count></entry></entries></object>"), NoUses);
         DefinitionsTests.AddEntity(definitions, 7305, "ACT_SIGN", "", Uses(TextInput));
         DefinitionsTests.AddEntity(definitions, 7306, "ACT_STONE", "", NoUses);
         DefinitionsTests.AddEntity(definitions, 7307, "ACT_SEEDS", Tool(Spawn,
@@ -89,13 +95,17 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         DefinitionsTests.AddEntity(definitions, 7309, "ACT_SHOVEL", Tool(Dig), NoUses);
         DefinitionsTests.AddEntity(definitions, 7311, "ACT_FILLER", Tool(FillHole), NoUses);
         DefinitionsTests.AddEntity(definitions, 7312, "ACT_DIRT", Tool(AddTerrain, "<object type=\"YAddTerrainActionPayload\"><VoxelToAdd>1</VoxelToAdd></object>"), NoUses);
+        DefinitionsTests.AddEntity(definitions, 7313, "ACT_AUGER", Tool(Hole, "<object type=\"YHoleActionPayload\"><Speed>1</Speed></object>"), NoUses);
+        DefinitionsTests.AddEntity(definitions, 7316, "ACT_SEEDER", Tool(Transmute), NoUses);
+        DefinitionsTests.AddDefinition(definitions, "Voxels", "ACT_DIRT", "<object type=\"ylands.Voxel\"><ID>9</ID><Name>Dirt</Name><Material>Terrain</Material></object>");
+        DefinitionsTests.AddDefinition(definitions, "Voxels", "ACT_GRASS", "<object type=\"ylands.Voxel\"><ID>10</ID><Name>Grass</Name><Material>Terrain</Material></object>");
     }
 
-    // Frames of the hosted game until done or 60 s.
+    // Frames of the hosted game until done or 30 s.
     static void Frames(Func<bool> done)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!done() && clock.Elapsed.TotalSeconds < 60)
+        while (!done() && clock.Elapsed.TotalSeconds < 30)
         {
             EngineLoop.Step(0.05f);
             System.Threading.Thread.Sleep(1);
@@ -116,12 +126,13 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         return entity;
     }
 
-    // One item of the prototype in the player's hands, and the terraforming previewer in the item's mode (as the
-    // previewer matches it when the active item changes).
+    // One item of the prototype in the player's hands: put into the active hotbar slot (as the player drags it there),
+    // and the terraforming previewer in the item's mode (as the previewer matches it when the active item changes).
     static Item Hold(int id)
     {
         var item = g.Player.AddItem(g.DB.GetItem(new AssetID(id)), 1, InventoryChangeCause.CRAFT, true);
-        g.Player._activeItem = item;
+        CmdHotbarSet.Fire(new HotbarSlotData(item), g.Player.GetActiveHotbarSlotIndex(), true, true);
+        Frames(() => g.Player.ActiveItem == item);
         g.Player.Script.Digging.MatchTerraformingModeWithActiveItem(false);
         return item;
     }
@@ -154,28 +165,6 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
 
     static PlayerActionTests()
     {
-        Checks["Dig"] = () =>
-        {
-            float[] fill = Terraform(7309, 0f);
-            Assert.True(fill[1] < fill[0]);
-        };
-        Checks["AddTerrain"] = () =>
-        {
-            float[] fill = Terraform(7312, 90f);
-            Assert.True(fill[1] > fill[0]);
-        };
-        Checks["FillHole"] = () =>
-        {
-            Hold(7311);
-            Transform tr = g.Player.Transform;
-            Vector3 ahead = tr.position + tr.forward * 2f;
-            TerrainBlock block = g.World.Engine.GetBlockFromWorldPosition(ahead);
-            VectorI3 v = block.GetVoxelFromWorldPosition(ahead);
-            UseHeld();
-            Frames(() => Math.Abs(block.GetFloat(v.x, v.y + 2, v.z, true) - 0.5f) < 0.01f);
-            for (int y = -1; y <= 2; y++)
-                Assert.InRange(block.GetFloat(v.x, v.y + y, v.z, true), 0.49f, 0.51f);
-        };
         Checks["Eat"] = () =>
         {
             var apple = Put(7301, new Vector3(1, 0, 0));
@@ -206,6 +195,16 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
             UseEntity(sign, TextInput);
             Assert.Equal(before + 1, queries.Count);
         };
+        Checks["Harvest"] = () =>
+        {
+            var sickle = Hold(7304);
+            var heard = new List<string>();
+            sickle.Entity.AddEventHandler(new EntityEventHandler((name, data, user) => { heard.Add(name); return false; }, null));
+            int before = Count(7300);
+            UseHeld();
+            Assert.True(Count(7300) >= before + 2);
+            Assert.True(heard.Contains("harvested"), "active " + ReferenceEquals(g.Player.ActiveItem, sickle) + " " + g.Player.ActiveItem + " target " + g.DB.GetAction(new AssetID(Harvest)).AllowedTargets);
+        };
         Checks["Spawn"] = () =>
         {
             Hold(7307);
@@ -218,17 +217,69 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
             UseHeld();
             Assert.Contains(g.World._entities.Values, e => e.Prototype.ID == new AssetID(7308) && e.GetModule<Item>() != null && e.Position != g.Player.Position);
         };
+        Checks["AddTerrain"] = () =>
+        {
+            float[] fill = Terraform(7312, 90f);
+            Assert.True(fill[1] > fill[0]);
+        };
+        Checks["FillHole"] = () =>
+        {
+            Hold(7311);
+            Transform tr = g.Player.Transform;
+            Vector3 ahead = tr.position + tr.forward * 2f;
+            TerrainBlock block = g.World.Engine.GetBlockFromWorldPosition(ahead);
+            VectorI3 v = block.GetVoxelFromWorldPosition(ahead);
+            UseHeld();
+            Frames(() => Math.Abs(block.GetFloat(v.x, v.y + 2, v.z, true) - 0.5f) < 0.01f);
+            for (int y = -1; y <= 2; y++)
+                Assert.InRange(block.GetFloat(v.x, v.y + y, v.z, true), 0.49f, 0.51f);
+        };
+        Checks["Hole"] = () =>
+        {
+            float[] fill = Terraform(7313, 180f, 2);
+            Assert.True(fill[1] < fill[0], "hole " + fill[0] + " -> " + fill[1]);
+        };
+        Checks["Dig"] = () =>
+        {
+            float[] fill = Terraform(7309, 0f);
+            Assert.True(fill[1] < fill[0], "dig " + fill[0] + " -> " + fill[1]);
+        };
+        Checks["Transmute"] = () =>
+        {
+            Hold(7316);
+            Aim(0f);
+            Transform tr = g.Player.Transform;
+            Vector3 ahead = tr.position + tr.forward;
+            TerrainBlock block = g.World.Engine.GetBlockFromWorldPosition(ahead);
+            VectorI3 v = block.GetVoxelFromWorldPosition(ahead);
+            // Dirt in the ground of the column ahead (the voxel ahead, the one above and the one below it).
+            using (var dirt = DirectTerrainModificationSource.New(block, VoxelModificationType.SET_TYPE, default(VoxelModificationPayload)))
+                for (int y = -1; y <= 1; y++)
+                    dirt.Add(v.x, v.y + y, v.z, 9, 0f);
+            Func<byte, int> column = type => Enumerable.Range(-1, 3).Count(y => block.GetByte(v.x, v.y + y, v.z, true) == type);
+            Frames(() => column(9) > 0);
+            int dirty = column(9);
+            Assert.True(dirty > 0);
+            UseHeld();
+            Frames(() => column(10) == dirty);
+            Assert.Equal(dirty, column(10));
+            Assert.Equal(0, column(9));
+        };
     }
 
-    // The player looks down at the ground in the given direction, and the terraforming previewer aims at it (as the
-    // terraforming gizmo's display does each frame for the local player).
+    // The player looks down at the ground in the given direction with the camera (whose angles the player's input
+    // carries as the aim), and the terraforming gizmo's display aims the previewer there in the frame.
     static CActorDigging Aim(float yaw)
     {
-        g.Player.AimPitch_X = 50f;
-        g.Player.AimYaw_Y = yaw;
         CActorDigging digging = g.Player.Script.Digging;
-        digging.RaycastTerrain();
-        Assert.True(digging.DiggPosValid);
+        for (float pitch = 50f; pitch <= 90f; pitch += 10f)
+        {
+            g.CameraMgr.activeCameraTr.rotation = Quaternion.Euler(pitch, yaw, 0f);
+            EngineLoop.Step(0.05f);
+            if (digging.DiggPosValid && Mathf.Abs(Mathf.DeltaAngle(g.Player.AimYaw_Y, yaw)) < 1f)
+                break;
+        }
+        Assert.True(digging.DiggPosValid, "aim " + g.Player.AimPitch_X + " " + g.Player.AimYaw_Y + " from " + g.Player.Position);
         return digging;
     }
 
@@ -265,5 +316,8 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
     [Fact] public void DiggingTakesGroundAway() { Verify("Dig"); }
     [Fact] public void AddingTerrainPutsGroundOnTheAimedSpot() { Verify("AddTerrain"); }
     [Fact] public void FillingAHoleSetsTheColumnAhead() { Verify("FillHole"); }
+    [Fact] public void HoleToolTakesAColumnOfGroundAway() { Verify("Hole"); }
+    [Fact] public void TransmutingTurnsDirtAheadIntoGrass() { Verify("Transmute"); }
+    [Fact] public void HarvestingGivesTheProductsAndTellsTheTool() { Verify("Harvest"); }
     [Fact] public void IgnitingPlacesTheHeldItemOnTheGroundAhead() { Verify("Ignite"); }
 }
