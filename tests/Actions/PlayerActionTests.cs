@@ -29,25 +29,31 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         public Play()
         {
             string definitions = null;
-            PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+            try
             {
-                definitions = DefinitionsTests.NewDefinitions();
-                AddDefinitions(definitions);
-                DataSource.Reload();
-                PlaySceneTests.HostNewYland();
-            }, () =>
-            {
-                // The player comes down onto the ground first.
-                Frames(() => g.Player.Motion.Type == MotionType.WALK);
-                foreach (var check in Checks)
+                PlaySceneTests.PlayFromMainMenu(new string[0], () =>
                 {
-                    // Each on the ground, with no action of the one before running.
-                    Frames(() => g.Player.Motion.Type == MotionType.WALK && Idle());
-                    try { check.Value(); Results[check.Key] = null; }
-                    catch (Exception e) { Results[check.Key] = e; }
-                }
-            });
-            DefinitionsTests.RemoveDefinitions(definitions);
+                    definitions = DefinitionsTests.NewDefinitions();
+                    AddDefinitions(definitions);
+                    DataSource.Reload();
+                    PlaySceneTests.HostNewYland();
+                }, () =>
+                {
+                    // The player comes down onto the ground first.
+                    Frames(() => g.Player.Motion.Type == MotionType.WALK);
+                    foreach (var check in Checks)
+                    {
+                        // Each on the ground, with no action of the one before running.
+                        Frames(() => g.Player.Motion.Type == MotionType.WALK && Idle());
+                        try { check.Value(); Results[check.Key] = null; }
+                        catch (Exception e) { Results[check.Key] = e; }
+                    }
+                });
+            }
+            finally
+            {
+                if (definitions != null) DefinitionsTests.RemoveDefinitions(definitions);
+            }
         }
     }
 
