@@ -23,6 +23,7 @@ public class VehiclesTests
                 new KeyValuePair<string, Action>("ladder", ClimbLadder),
                 new KeyValuePair<string, Action>("sit", SitAndStandUp),
                 new KeyValuePair<string, Action>("machine", OperateCannon),
+                new KeyValuePair<string, Action>("boat", SteerRaft),
                 new KeyValuePair<string, Action>("horse", RideHorse),
             };
             // VEHICLES_LOG names a file that takes the session's log.
@@ -120,6 +121,41 @@ public class VehiclesTests
         Steps(3);
         Assert.Null(g.Player.UsedMachine);
     }
+
+    // A raft set half under the water beside the player floats up; the player takes its controls and, pressing
+    // forward, pushes it ahead.
+    static void SteerRaft()
+    {
+        Vector3 ashore = g.Player.Position;
+        var prototype = (BoatPrototype)g.DB.GetEntity(new AssetID(8804));
+        Vector3 at = new Vector3(g.Player.Position.x, g.Constant.WaterLevel - 0.5f, g.Player.Position.z + 4);
+        var raft = (Boat)Vehicle.Create(prototype, at, Quaternion.identity, default(EntityVariantDescriptor));
+        g.SpawnStaticEntity(new SpawnJob(raft) { DoNotElevateInitPosition = true }, true);
+        if (raft.GO == null)
+            raft.UAssignGO();
+        var body = raft.GO.GetComponent<Rigidbody>();
+        Steps(3);
+        Assert.True(body.velocity.y > 0f);
+
+        YAction action;
+        Assert.True(raft.SelectAction(g.Player, out action));
+        CmdUseEntity.Fire(raft, action);
+        Steps(3);
+        Assert.Same(raft, g.Player.UsedVehicle);
+        Assert.Equal(MotionType.CONTROLLING_VEHICLE, g.Player.Motion.Type);
+        body.velocity = Vector3.zero;
+        Input.SetKey(KeyCode.W, true);
+        try { Steps(5); }
+        finally { Input.SetKey(KeyCode.W, false); }
+        Assert.True(Vector3.Dot(body.velocity, raft.Transform.forward) > 0.5f);
+        CmdStopControllingVehicle.Fire(g.Player);
+        Steps(3);
+        Assert.Null(g.Player.UsedVehicle);
+        g.Player.RelocateAndOrientate(ashore, g.Player.EulerAngles, true);
+    }
+
+    [Fact]
+    public void ThePlayerSteersARaftFloatingOnTheWater() { Check("boat"); }
 
     // The player mounts a horse it has tamed and rides it forward.
     static void RideHorse()
