@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Game.Tests.Starts;
 using UnityEngine;
 using Xunit;
@@ -26,14 +25,7 @@ public class VehiclesTests
                 new KeyValuePair<string, Action>("boat", SteerRaft),
                 new KeyValuePair<string, Action>("horse", RideHorse),
             };
-            // VEHICLES_LOG names a file that takes the session's log.
-            string logFile = Environment.GetEnvironmentVariable("VEHICLES_LOG");
-            var log = logFile != null ? new System.IO.StreamWriter(logFile) { AutoFlush = true } : null;
-            TextWriter oldOut = Console.Out, oldErr = Console.Error;
-            if (log != null) { Console.SetOut(log); Console.SetError(log); }
-            try
-            {
-                PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
             {
                 foreach (var pair in jobs)
                 {
@@ -41,20 +33,11 @@ public class VehiclesTests
                     catch (Exception e) { outcomes[pair.Key] = e; }
                 }
             });
-            }
-            finally
-            {
-                Console.SetOut(oldOut);
-                Console.SetError(oldErr);
-                log?.Dispose();
-            }
             s_Outcomes = outcomes;
         }
         if (s_Outcomes[job] != null)
             throw new Exception(job + " failed", s_Outcomes[job]);
     }
-
-    static void Diag(string s) { Console.Error.WriteLine("DIAG " + s); }
 
     static void Steps(int count)
     {
