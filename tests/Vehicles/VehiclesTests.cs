@@ -96,6 +96,7 @@ public class VehiclesTests
         Steps(3);
         Assert.Same(machine, g.Player.UsedMachine);
         Assert.Equal(MotionType.OPERATING_MACHINE, g.Player.Motion.Type);
+        // The operator's view turned to 40 degrees, as the mouse leaves the rotation camera; the cannon follows it.
         g.CameraMgr.activeCameraTr.eulerAngles = new Vector3(0, 40, 0);
         Steps(3);
         Assert.Equal(40, machine.YAngle, 1);
