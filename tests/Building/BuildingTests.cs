@@ -7,6 +7,8 @@ using UnityEngine;
 using Xunit;
 using ylands;
 using ylands.scripts;
+using ylands.mp;
+using UdpKit;
 using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
 
 namespace Game.Tests.Building
@@ -70,6 +72,63 @@ namespace Game.Tests.Building
                     File.Delete(file);
                 }
             }));
+        }
+
+        // The command the player's wire tool fires, carried to the master as bytes and executed there for the player.
+        static CmdEnergyConnectPorts.RC ExecuteOnMaster(IControlCommand received, Player player, ServerToClientConnection connection)
+        {
+            var current = typeof(PlayerController).GetField("_currentLocalCommand", BindingFlags.Static | BindingFlags.NonPublic);
+            var packet = new UdpPacket();
+            ((IControlCommand)current.GetValue(null)).Write(packet);
+            current.SetValue(null, null);
+            packet.Position = 0;
+            received.Read(packet);
+            received.IssuingConnection = connection;
+            received.ExecuteMaster(player);
+            var sent = connection.WorldUpdates;
+            var connect = sent.OfType<CmdEnergyConnectPorts.Response>().LastOrDefault();
+            var sever = sent.OfType<CmdEnergySeverConnection.Response>().LastOrDefault();
+            sent.Clear();
+            return connect != null ? connect.Result : (CmdEnergyConnectPorts.RC)(int)sever.Result;
+        }
+
+        // A player wires an inverter's output to another's input: the master joins their networks and answers OK; a
+        // second wire to the taken input is refused as already connected; cutting the wire splits the networks again.
+        [Fact]
+        public void WireCommandsJoinAndSplitTheNetworksOnTheMaster()
+        {
+            string definitions = DefinitionsTests.NewDefinitions();
+            var loop = HeatTests.StartWorld(definitions);
+            var player = new Player();
+            var connection = BlueprintTests.ServeOneClient(player);
+            try
+            {
+                var inverter = g.DB.GetEntity(new AssetID(21));
+                var nodes = new[] { Vector3.zero, new Vector3(2, 0, 0), new Vector3(4, 0, 0) }.Select(at =>
+                {
+                    var e = Entity.Create(inverter, at, Quaternion.identity, inverter.WorldPrefabs[0]);
+                    g.SpawnStaticEntity(new SpawnJob(e), true);
+                    e.UAssignGO();
+                    return e.GetModule<Enn_Not>();
+                }).ToArray();
+
+                CmdEnergyConnectPorts.Fire(nodes[0].GetPortFromInOutIndex(true, 0), nodes[1].GetPortFromInOutIndex(false, 0));
+                Assert.Equal(CmdEnergyConnectPorts.RC.OK, ExecuteOnMaster(new CmdEnergyConnectPorts(), player, connection));
+                Assert.Same(nodes[0].Network, nodes[1].Network);
+
+                CmdEnergyConnectPorts.Fire(nodes[2].GetPortFromInOutIndex(true, 0), nodes[1].GetPortFromInOutIndex(false, 0));
+                Assert.Equal(CmdEnergyConnectPorts.RC.ALREADY_CONNECTED, ExecuteOnMaster(new CmdEnergyConnectPorts(), player, connection));
+                Assert.NotSame(nodes[2].Network, nodes[1].Network);
+
+                CmdEnergySeverConnection.Fire(nodes[1].GetPortFromInOutIndex(false, 0));
+                Assert.Equal(0, (int)ExecuteOnMaster(new CmdEnergySeverConnection(), player, connection));
+                Assert.NotSame(nodes[0].Network, nodes[1].Network);
+            }
+            finally
+            {
+                WorldUpdateDispatcher.ClearDispatchers();
+                HeatTests.StopWorld(loop, definitions);
+            }
         }
     }
 }

@@ -56,6 +56,7 @@ namespace ylands
                 else
                 {
                     WuEnergySeverConnection.Fire(port);
+                    rc = RC.OK;
                 }
             }
             catch (System.Exception e)
