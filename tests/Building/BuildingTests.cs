@@ -98,6 +98,9 @@ namespace Game.Tests.Building
         public void WireCommandsJoinAndSplitTheNetworksOnTheMaster()
         {
             string definitions = DefinitionsTests.NewDefinitions();
+            // The settings the definitions read, as the game's start sets them up once.
+            if (typeof(GameConfig).GetField("_variables", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
+                typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             var loop = HeatTests.StartWorld(definitions);
             var player = new Player();
             var connection = BlueprintTests.ServeOneClient(player);
@@ -129,6 +132,67 @@ namespace Game.Tests.Building
                 WorldUpdateDispatcher.ClearDispatchers();
                 HeatTests.StopWorld(loop, definitions);
             }
+        }
+
+        // The play scene's frames until the simulation runs (it starts once the loading screen has been shown two seconds).
+        static void UntilSimulating()
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!g.World.bSimulating && clock.Elapsed.TotalSeconds < 30)
+            {
+                EngineLoop.Step(0.1f);
+                System.Threading.Thread.Sleep(10);
+            }
+        }
+
+        // The ground's volume in the voxels around one.
+        static float GroundAround(TerrainEngine.TerrainBlock block, VectorI3 voxel)
+        {
+            float sum = 0f;
+            for (int x = -1; x <= 1; x++)
+                for (int y = -2; y <= 0; y++)
+                    for (int z = -1; z <= 1; z++)
+                        sum += block.GetFloat(voxel.x + x, voxel.y + y, voxel.z + z, true);
+            return sum;
+        }
+
+        // A player holding the shipped terraformer set to remove a sphere aims at the ground beside them: the stroke the
+        // terraformer action makes of the aimed spot (YUltraTerraformAction.ChangeWorldState) goes through the world engine's
+        // modification interface and the ground there is dug away.
+        [Fact]
+        public void TerraformerStrokeRemovesTheGroundWhereThePlayerAims()
+        {
+            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+            {
+                UntilSimulating();
+                Player player = g.Player;
+                var item = player.AddItem(g.DB.GetItem(new AssetID(22)), 1, InventoryChangeCause.LOOT_MANUAL, true);
+                var terraformer = item.GetUltraTerraformer();
+                terraformer.MorphMode = UltraTerraformingContext.Mode.RemoveVolume;
+                terraformer.MorphShape = UltraTerraformingContext.Shape.Sphere;
+                terraformer.MorphSize = 2f;
+                player.SetActiveItem(item);
+
+                var instigator = new PlayerTerraformerInstigator(player);
+                TerraformingInfo info = null;
+                RaycastHit hit = default(RaycastHit);
+                var ray = new Ray(player.Position + new Vector3(5, 30, 0), Vector3.down);
+                Assert.True(CActorDigging.RaycastTerrain(g.World.Engine, ray, 60f, ref info, new UltraTerraformingContext(instigator), ref hit));
+                Assert.True(info.isValid);
+                float before = GroundAround(info.block, info.voxel);
+
+                var generator = typeof(g).Assembly.GetType("ylands.YUltraTerraformAction+BatchGenerator");
+                var stroke = generator.GetMethod("Acquire").Invoke(null, new object[] { info, instigator });
+                g.World.Engine.GetModificationInterface().EnqueueModificationGenerator((ITerrainModificationSource)stroke);
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (GroundAround(info.block, info.voxel) >= before && clock.Elapsed.TotalSeconds < 20)
+                {
+                    EngineLoop.Step(0.1f);
+                    System.Threading.Thread.Sleep(10);
+                }
+
+                Assert.True(GroundAround(info.block, info.voxel) < before, before + " -> " + GroundAround(info.block, info.voxel));
+            });
         }
     }
 }
