@@ -18,6 +18,7 @@ public class AnimalsTests
         { "traps", TrapsJob },
         { "occupancy", OccupancyJob },
         { "meshes", MeshesJob },
+        { "beds", BedsJob },
     };
     static Dictionary<string, Exception> s_Outcomes;
 
@@ -193,6 +194,34 @@ public class AnimalsTests
             Remove(first, second);
         }
     }
+
+    // The player lies down in a bed beside it, held by the bed, and stands up out of it (last: it moves the player).
+    static void BedsJob()
+    {
+        var bed = EntityDamageTests.Place(805, Surface(g.Player.Position + new Vector3(2, 0, 0)));
+        var bedModule = bed.GetModule<BedModule>();
+        try
+        {
+            CmdUseEntity.Fire(bed, bedModule.SelectAction(g.Player));
+            Steps(3);
+            Assert.Same(bedModule, g.Player.Anchor);
+            Assert.Equal(g.Player.Uid, bedModule.Resident);
+            Assert.Equal(MotionType.ANIMATION_LOCKED, g.Player.Motion.Type);
+            Assert.True(g.Player.Script.ModelSpecification.LyingOnBedCollider.activeSelf);
+            CmdStandUp.Fire();
+            Steps(40);
+            Assert.Null(g.Player.Anchor);
+            Assert.Equal(Yuid.Empty, bedModule.Resident);
+            Assert.False(g.Player.Script.ModelSpecification.LyingOnBedCollider.activeSelf);
+        }
+        finally
+        {
+            Remove(bed);
+        }
+    }
+
+    [Fact]
+    public void ThePlayerLiesInABedAndStandsUpOutOfIt() { Run("beds"); }
 
     [Fact]
     public void ABuildingBlockFillsItsCellOfTheOccupancyStructureUntilItIsRemoved() { Run("occupancy"); }
