@@ -25,20 +25,19 @@ namespace Game.Tests.Gui
         {
             if (s_Outcomes == null)
             {
-                s_Outcomes = new Dictionary<Action, Exception>();
+                s_Outcomes = Jobs.ToDictionary(each => each, each => new Exception("The play start ended before the job ran."));
                 string definitions = DefinitionsTests.NewDefinitions();
                 try
                 {
                     PlaySceneTests.PlayFromMainMenu(new string[0], () => HostWithRope(definitions), () =>
                     {
                         WaitForPlay();
-                        TutorialHintEntryProcessor.ResetHintReadState();
                         foreach (var each in Jobs)
                         {
-                            try { each(); }
+                            try { each(); s_Outcomes.Remove(each); }
                             catch (Exception e) { s_Outcomes[each] = e; }
                             // Each job begins with no panel open.
-                            while (ylands.gui.g.PanelManager.Current != null)
+                            for (int i = 0; i < 10 && ylands.gui.g.PanelManager.Current != null; i++)
                                 ylands.gui.g.PanelManager.GoBackInPanelSuccession();
                             Steps(2);
                         }
@@ -66,11 +65,12 @@ namespace Game.Tests.Gui
         internal static void WaitForPlay()
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!ylands.gui.g.YHotbar.IsVisible && clock.Elapsed.TotalSeconds < 30)
+            while (!ylands.gui.g.YHotbar.IsVisible && clock.Elapsed.TotalSeconds < 60)
             {
                 EngineLoop.Step(0.1f);
                 System.Threading.Thread.Sleep(10);
             }
+            Assert.True(ylands.gui.g.YHotbar.IsVisible);
             Steps(2);
         }
 
