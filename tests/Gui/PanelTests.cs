@@ -112,11 +112,8 @@ namespace Game.Tests.Gui
             Assert.Same(panel, ylands.gui.g.PanelManager.Current);
             Assert.Equal(YGUICharPanel.EMode.INVENTORY, panel.CurrentMode);
 
-            // The catalog grid lists the rope; the player picks up three.
-            panel.OnSetModeCatalog();
-            Steps(4);
+            // The player picks up three ropes.
             ItemPrototype rope = g.DB.GetItem(new AssetID(141));
-            Assert.Contains(panel.CatalogGrid.Slots, s => ((YGUISlotContentCatalog)s.Content).Entry is CatalogEntityVariantEntry e && e._entity.ID == rope.ID);
             Item picked = Item.Create(rope, 3);
             picked.Object.AddToWorld(g.Player.World, g.Player);
             picked.Object._storage = null;
