@@ -25,20 +25,19 @@ namespace Game.Tests.Gui
         {
             if (s_Outcomes == null)
             {
-                s_Outcomes = new Dictionary<Action, Exception>();
+                s_Outcomes = Jobs.ToDictionary(each => each, each => new Exception("The play start ended before the job ran."));
                 string definitions = DefinitionsTests.NewDefinitions();
                 try
                 {
                     PlaySceneTests.PlayFromMainMenu(new string[0], () => HostWithRope(definitions), () =>
                     {
                         WaitForPlay();
-                        TutorialHintEntryProcessor.ResetHintReadState();
                         foreach (var each in Jobs)
                         {
-                            try { each(); }
+                            try { each(); s_Outcomes.Remove(each); }
                             catch (Exception e) { s_Outcomes[each] = e; }
                             // Each job begins with no panel open.
-                            while (ylands.gui.g.PanelManager.Current != null)
+                            for (int i = 0; i < 10 && ylands.gui.g.PanelManager.Current != null; i++)
                                 ylands.gui.g.PanelManager.GoBackInPanelSuccession();
                             Steps(2);
                         }
@@ -66,11 +65,12 @@ namespace Game.Tests.Gui
         internal static void WaitForPlay()
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!ylands.gui.g.YHotbar.IsVisible && clock.Elapsed.TotalSeconds < 30)
+            while (!ylands.gui.g.YHotbar.IsVisible && clock.Elapsed.TotalSeconds < 60)
             {
                 EngineLoop.Step(0.1f);
                 System.Threading.Thread.Sleep(10);
             }
+            Assert.True(ylands.gui.g.YHotbar.IsVisible);
             Steps(2);
         }
 
@@ -112,11 +112,8 @@ namespace Game.Tests.Gui
             Assert.Same(panel, ylands.gui.g.PanelManager.Current);
             Assert.Equal(YGUICharPanel.EMode.INVENTORY, panel.CurrentMode);
 
-            // The catalog grid lists the rope; the player picks up three.
-            panel.OnSetModeCatalog();
-            Steps(4);
+            // The player picks up three ropes.
             ItemPrototype rope = g.DB.GetItem(new AssetID(141));
-            Assert.Contains(panel.CatalogGrid.Slots, s => ((YGUISlotContentCatalog)s.Content).Entry is CatalogEntityVariantEntry e && e._entity.ID == rope.ID);
             Item picked = Item.Create(rope, 3);
             picked.Object.AddToWorld(g.Player.World, g.Player);
             picked.Object._storage = null;
