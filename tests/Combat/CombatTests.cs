@@ -1,0 +1,292 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.ExceptionServices;
+using UnityEngine;
+using Xunit;
+using ylands;
+using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
+
+// The combat jobs in a newly generated yland hosted for play, driven as the player drives them: the primary button
+// (the mouse's left key) through the player controller's commands to the master, console commands typed in chat and
+// the death panel's respawn. They use the shipped target (1501), bow (1502), arrows (1503), cannon (1504) with its balls
+// (1505), catapult (1506) and spike trap (1507).
+[Collection("Engine")]
+public class CombatTests
+{
+    // The jobs share one start: the first test to run plays the game and checks every job in it, in this order;
+    // each test then reports its own job's outcome.
+    static readonly Action<Player>[] Jobs = { Melee, Ranged, CannonShot, CatapultShot, SpikeTrap, DeathAndRespawn };
+    static Dictionary<Action<Player>, Exception> s_Outcomes;
+    // Where the player came into the game.
+    static Vector3 s_Spawn;
+
+    static void Check(Action<Player> job)
+    {
+        if (s_Outcomes == null)
+        {
+            s_Outcomes = new Dictionary<Action<Player>, Exception>();
+            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+            {
+                // The simulation starts once the loading screen has been shown for two seconds of real time.
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (!g.World.bSimulating && clock.Elapsed.TotalSeconds < 30)
+                {
+                    EngineLoop.Step(0.1f);
+                    System.Threading.Thread.Sleep(10);
+                }
+                s_Spawn = g.Player.Position;
+                // A tutorial hint on the first hurt opens the codex panel, which the play scene's canvas does not have.
+                bool hints = CvarShowTutHints.Value;
+                CvarShowTutHints.Value = false;
+                try
+                {
+                    foreach (var each in Jobs)
+                    {
+                        try
+                        {
+                            each(g.Player);
+                            s_Outcomes[each] = null;
+                        }
+                        catch (Exception e)
+                        {
+                            s_Outcomes[each] = e;
+                        }
+                        finally
+                        {
+                            Input.SetKey(KeyCode.Mouse0, false);
+                            foreach (Entity placed in s_Placed.Where(e => e.World != null))
+                                placed.Destroy();
+                            s_Placed.Clear();
+                            Frames(3);
+                        }
+                    }
+                }
+                finally
+                {
+                    CvarShowTutHints.Value = hints;
+                }
+            });
+        }
+        Exception failure;
+        Assert.True(s_Outcomes.TryGetValue(job, out failure), "the game did not come to this job");
+        if (failure != null)
+            ExceptionDispatchInfo.Capture(failure).Throw();
+    }
+
+    // The entities a job placed, taken away after it.
+    static readonly List<Entity> s_Placed = new List<Entity>();
+
+    static Entity Place(int id, Vector3 position)
+    {
+        Entity entity = EntityDamageTests.Place(id, position);
+        s_Placed.Add(entity);
+        return entity;
+    }
+
+    static void Frames(int count)
+    {
+        for (int i = 0; i < count; i++)
+            EngineLoop.Step(0.1f);
+    }
+
+    // Bare-handed, a click on the target the player faces sends the melee command; the swing lands when the attack
+    // point of its animation comes, or after 1.5 s, and takes the hand's 10 off the target's HP.
+    static void Melee(Player player)
+    {
+        var target = Place(1501, player.Position + player.Transform.forward * 1.5f);
+        for (int i = 0; i < 10 && g.Focusables.Focus.Entity != target; i++)
+            Frames(1);
+        Assert.Same(target, g.Focusables.Focus.Entity);
+
+        Input.SetKey(KeyCode.Mouse0, true);
+        Frames(1);
+        Input.SetKey(KeyCode.Mouse0, false);
+        Frames(20);
+
+        Assert.Equal(90, target.HP);
+    }
+
+    [Fact]
+    public void AClickOnTheTargetInFrontSwingsAndTheHitLowersItsHP()
+    {
+        Check(Melee);
+    }
+
+    // With the bow in the active hotbar slot, holding the button draws it and letting go shoots an arrow where the
+    // camera aims: the arrow flies, sticks in the target and takes the bow's 30 off; one arrow is used.
+    static void Ranged(Player player)
+    {
+        var bow = player.AddItem(g.DB.GetItem(new AssetID(1502)), 1, InventoryChangeCause.CRAFT, true);
+        var arrows = player.AddItem(g.DB.GetItem(new AssetID(1503)), 5, InventoryChangeCause.CRAFT, true);
+        CmdHotbarSet.Fire(new HotbarSlotData(bow), 0, true, true);
+        Frames(3);
+        Assert.IsType<BowModule>(player.ActiveRangedWeapon);
+        Transform camera = g.Camera.transform;
+        var target = Place(1501, camera.position + camera.forward * (Vector3.Distance(camera.position, player.Position) + 8f));
+
+        Input.SetKey(KeyCode.Mouse0, true);
+        Frames(12);
+        Assert.True(player.PreparingRanged);
+        Input.SetKey(KeyCode.Mouse0, false);
+        Frames(2);
+        var arrow = UnityEngine.Object.FindObjectsOfType<ProjectileHandler>().Single();
+        Frames(3);
+
+        Assert.Equal(70, target.HP);
+        Assert.Equal(4, arrows.Count);
+        Assert.True(Vector3.Distance(arrow.transform.position, target.Position) < 1f);
+    }
+
+    [Fact]
+    public void HoldingAndReleasingTheButtonWithABowShootsAnArrowThatHitsTheTarget()
+    {
+        Check(Ranged);
+    }
+
+    // A click on a key, held for a frame and let go.
+    static void Click(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Frames(1);
+        Input.SetKey(key, false);
+        Frames(3);
+    }
+
+    // The player takes the controls of the cannon in front (the right button), loads it with a ball from the
+    // inventory (a click while it is empty) and fires it (a click: the match lights the fuse, which burns down and the
+    // shot leaves the barrel); the ball flies where the barrel points, into the target, and its blast wears the target.
+    static void CannonShot(Player player)
+    {
+        CmdHotbarActivate.Fire_EmptyHand();
+        var cannon = Place(1504, player.Position + player.Transform.forward * 2f);
+        var balls = player.AddItem(g.DB.GetItem(new AssetID(1505)), 2, InventoryChangeCause.CRAFT, true);
+        for (int i = 0; i < 10 && g.Focusables.Focus.Entity != cannon; i++)
+            Frames(1);
+        Click(KeyCode.Mouse1);
+        var machine = cannon.GetModule<Cannon>();
+        Assert.Same(player, machine.ControllingPlayer);
+
+        Click(KeyCode.Mouse0);
+        Frames(12);
+        Assert.Equal(1, machine.LoadedAmmoCount);
+        Assert.Equal(1, balls.Count);
+
+        Transform barrel = cannon.GO.GetComponent<CannonData>().BarrelEnd;
+        var target = Place(1501, barrel.position + barrel.forward * 10f - Vector3.up * 0.5f);
+        Click(KeyCode.Mouse0);
+        Frames(30);
+        Assert.Equal(0, machine.LoadedAmmoCount);
+        Assert.InRange(target.HP, 1, 99);
+
+        Click(KeyCode.Mouse1);
+        Assert.Null(machine.ControllingPlayer);
+    }
+
+    [Fact]
+    public void TheCannonThePlayerLoadsAndFiresHitsTheTargetItPointsAt()
+    {
+        Check(CannonShot);
+    }
+
+    // The player lays a load in the zone before the catapult, takes the controls (the right button), draws the spoon
+    // (holding the button) and lets it swing (letting go): the load leaves the bucket as a projectile that flies up and
+    // forward, lands well away and is gone from the world.
+    static void CatapultShot(Player player)
+    {
+        var catapult = Place(1506, player.Position + player.Transform.forward * 3f);
+        for (int i = 0; i < 10 && g.Focusables.Focus.Entity != catapult; i++)
+            Frames(1);
+        var load = Place(1501, catapult.GO.transform.Find("PlacingZone").position + Vector3.up * 0.5f);
+        Click(KeyCode.Mouse1);
+        var machine = catapult.GetModule<Catapult>();
+        Assert.Same(player, machine.ControllingPlayer);
+
+        Input.SetKey(KeyCode.Mouse0, true);
+        Frames(15);
+        Assert.Equal(new[] { load }, machine.GetEntitiesInBucket());
+        Input.SetKey(KeyCode.Mouse0, false);
+        Vector3 bucket = load.GO.transform.position, highest = bucket, last = bucket;
+        for (int i = 0; i < 30; i++)
+        {
+            Frames(1);
+            foreach (ProjectileHandler flying in UnityEngine.Object.FindObjectsOfType<ProjectileHandler>())
+            {
+                last = flying.transform.position;
+                if (last.y > highest.y)
+                    highest = last;
+            }
+        }
+
+        Assert.Null(load.World);
+        Assert.True(highest.y > bucket.y + 2f);
+        Assert.True(Vector3.Distance(last, catapult.Position) > 10f);
+        Click(KeyCode.Mouse1);
+        Assert.Null(machine.ControllingPlayer);
+    }
+
+    [Fact]
+    public void TheCatapultThePlayerDrawsAndReleasesThrowsItsLoad()
+    {
+        Check(CatapultShot);
+    }
+
+    // A spike trap's trigger hurts a unit that comes at its points, not one that moves along them: the player dropping
+    // onto upright spikes takes their 20 piercing from the trap.
+    static void SpikeTrap(Player player)
+    {
+        // On the ground a step ahead (the character's capsule reaches a metre below its position).
+        Vector3 ahead = new Vector3(player.Transform.forward.x, 0f, player.Transform.forward.z).normalized;
+        var trap = Place(1507, player.Position + ahead * 3f - Vector3.up);
+        var hurts = new List<DamageInstance>();
+        Action<Entity, DamageInstance> onDamaged = (entity, damage) => { if (entity == player) hurts.Add(damage); };
+        g.World.OnEntityDamaged += onDamaged;
+        try
+        {
+            player.Relocate(trap.Position + Vector3.up * 6f);
+            Frames(40);
+        }
+        finally
+        {
+            g.World.OnEntityDamaged -= onDamaged;
+        }
+
+        var hurt = Assert.Single(hurts, damage => damage.Source == trap);
+        Assert.Equal(DamageType.Piercing, hurt.Type);
+        Assert.Equal(20f, hurt.Damage);
+    }
+
+    [Fact]
+    public void DroppingOntoTheSpikesOfATrapHurtsThePlayer()
+    {
+        Check(SpikeTrap);
+    }
+
+    // /killme kills the player where it stands; the death panel's respawn sends the death reaction, and the master
+    // brings the player back alive, whole, at its spawn point.
+    static void DeathAndRespawn(Player player)
+    {
+        player.Relocate(s_Spawn + new Vector3(6f, 0f, 6f));
+        Frames(2);
+
+        ConsoleCommandProcessor.Process("/killme");
+        Frames(2);
+        Assert.True(player.AwaitingRespawn());
+        Assert.Equal(0, player.HP);
+
+        typeof(g).Assembly.GetType("ylands.CmdDeathReaction").GetMethod("Fire_Respawn").Invoke(null, null);
+        Frames(10);
+
+        Assert.False(player.IsDead);
+        Assert.Equal(player.MaxHP, player.HP);
+        Assert.Equal(1, player.RespawnCount);
+        Assert.Same(player, g.Player);
+        Assert.True(Vector3.Distance(player.Position, s_Spawn) < 1f);
+    }
+
+    [Fact]
+    public void KillmeKillsThePlayerAndTheRespawnBringsItBackAtItsSpawnPoint()
+    {
+        Check(DeathAndRespawn);
+    }
+}
