@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Game.Tests.Starts;
-using UnityEngine;
 using Xunit;
 using ylands;
 using ylands.mp;
@@ -44,7 +43,7 @@ namespace Game.Tests.Multiplayer
 
         // A guest in another process finds the game hosted here on the LAN and joins it from its main menu: the master
         // accepts it, asks it for its character, spawns its player and sends it the world in chunks; the guest builds
-        // its game from them and plays with the master's player.
+        // its game from them and is in it with that player.
         [Fact]
         public void GuestFindsAndJoinsHostedGame()
         {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Base.GarleVex;
 using UnityEngine;
 using ylands;
@@ -15,18 +14,19 @@ namespace Game.Tests.Multiplayer
     // The other game instance of a multiplayer test, in a process of its own. The gate stays in force there too, so the
     // process begins behind it in the main menu as PlaySceneTests.PlayFromMainMenu does (the game's own start,
     // Quarero.exe, ends at the gate); Mono's C# shell runs it from this assembly. There it looks for the hosted game on
-    // the LAN as the online games list does, joins the first it sees as the list's Play joins it and, once its player
-    // is in the world, walks forward. It writes what happens as "[peer] ..." lines on its output.
+    // the LAN as the online games list does, joins the first it sees as the list's Play joins it, makes its character
+    // when asked and plays. It writes what happens as "[peer] ..." lines on its output.
     public sealed class MultiplayerPeer : IDisposable
     {
         public const string Account = "2";
+        readonly string _folder;
         readonly Process _process;
         readonly List<string> _lines = new List<string>();
 
         // Starts the peer with a Documents folder of its own; lanPort is where the host answers session queries.
         public MultiplayerPeer(int lanPort, int clientPort)
         {
-            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string folder = _folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(folder);
             string bin = AppDomain.CurrentDomain.BaseDirectory;
             string call = string.Format("Game.Tests.Multiplayer.MultiplayerPeer.Join(\"{0}\", \"{1}\", {2}, {3});", folder, DefinitionsTests.ShippedResources(), lanPort, clientPort);
@@ -67,6 +67,7 @@ namespace Game.Tests.Multiplayer
             try { if (!_process.HasExited) _process.Kill(); } catch (Exception) { }
             _process.WaitForExit(5000);
             _process.Dispose();
+            try { Directory.Delete(_folder, true); } catch (Exception) { }
         }
 
         static void Say(string line) { Console.WriteLine("[peer] " + line); }
@@ -121,7 +122,6 @@ namespace Game.Tests.Multiplayer
                     {
                         ready = true;
                         Say("ready " + g.Player.Name);
-                        Input.SetKey(KeyCode.W, true);
                     }
                 }
             }
