@@ -10,25 +10,31 @@ namespace Game.Tests.Multiplayer
     [Collection("Engine")]
     public class MultiplayerJoinTests
     {
-        internal const int HostPort = 26760, LanPort = 26761, ClientPort = 26762;
+        // A port no socket of this machine holds now (runs of this test at the same time on one machine must not share ports).
+        static int FreeUdpPort()
+        {
+            using (var probe = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 0)))
+                return ((System.Net.IPEndPoint)probe.Client.LocalEndPoint).Port;
+        }
 
-        // Hosts a new yland in this process on the test's ports, open on the LAN as the game overview panel opens it
+        // Hosts a new yland in this process on free ports, open on the LAN as the game overview panel opens it
         // (settings and GameVisibility), then starts the peer and runs the check on the ready game.
         internal static void HostForPeer(Action<MultiplayerPeer> check)
         {
+            int hostPort = FreeUdpPort(), lanPort = FreeUdpPort(), clientPort = FreeUdpPort();
             BoltConfig config = BoltRuntimeSettings.instance.config;
-            ushort lanPort = config.lanBroadcastPort;
-            config.lanBroadcastPort = LanPort;
+            ushort lanPortBefore = config.lanBroadcastPort;
+            config.lanBroadcastPort = (ushort)lanPort;
             try
             {
-                PlaySceneTests.PlayFromMainMenu(new[] { "-i_NetHostPort:" + HostPort }, PlaySceneTests.HostNewYland, () =>
+                PlaySceneTests.PlayFromMainMenu(new[] { "-i_NetHostPort:" + hostPort }, PlaySceneTests.HostNewYland, () =>
                 {
                     Assert.True(g.IsGameReady);
                     g.GameState.Settings.mMaxConcurrentPlayers = 4;
                     g.GameState.Settings.mNetworkVisibility = NetworkGameVisibility.LAN;
                     object visibility = typeof(g).Assembly.GetType("ylands.mp.GameVisibility").GetProperty("Instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
                     visibility.GetType().GetProperty("CurrentVisibility").SetValue(visibility, NetworkGameVisibility.LAN);
-                    using (var peer = new MultiplayerPeer(LanPort, ClientPort))
+                    using (var peer = new MultiplayerPeer(lanPort, clientPort))
                     {
                         try { check(peer); }
                         catch (Exception) { Console.WriteLine(peer.Output); throw; }
@@ -37,7 +43,7 @@ namespace Game.Tests.Multiplayer
             }
             finally
             {
-                config.lanBroadcastPort = lanPort;
+                config.lanBroadcastPort = lanPortBefore;
             }
         }
 
