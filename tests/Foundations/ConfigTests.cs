@@ -5,24 +5,40 @@ using UnityEngine;
 using Xunit;
 using ylands;
 
+[Collection("Engine")]
 public class ConfigTests
 {
     [Fact]
     public void CommandLineBeatsStoredValueWhichBeatsDefault()
     {
+        string persistentDataPath = Application.persistentDataPath;
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "config-test-" + Guid.NewGuid().ToString("N"));
         PlayerPrefs.SetString("configkeys", "cvf_gameplay.autosave.periodSeconds cvb_gameplay.autosave.enable");
         PlayerPrefs.SetFloat("cvf_gameplay.autosave.periodSeconds", 60f);
         PlayerPrefs.SetInt("cvb_gameplay.autosave.enable", 1);
         Commandline.Set(new[] { "-b_gameplay.autosave.enable:false", "-i_test.width", "640" });
 
-        typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        MethodInfo load = typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic);
+        try
+        {
+            load.Invoke(null, null);
 
-        Assert.Equal(60f, CvarAutoSavePeriodSeconds.Value);
-        Assert.Equal(ConfigVariableSource.UserConfig, CvarAutoSavePeriodSeconds.Variable.Source);
-        Assert.False(CvarbAutoSaveEnabled.Value);
-        Assert.Equal(ConfigVariableSource.CommandLine, CvarbAutoSaveEnabled.Variable.Source);
-        Assert.Equal(640, GameConfig.GetInt("test.width"));
-        Assert.Equal("en", GameConfig.GetString("language", "en"));
+            Assert.Equal(60f, CvarAutoSavePeriodSeconds.Value);
+            Assert.Equal(ConfigVariableSource.UserConfig, CvarAutoSavePeriodSeconds.Variable.Source);
+            Assert.False(CvarbAutoSaveEnabled.Value);
+            Assert.Equal(ConfigVariableSource.CommandLine, CvarbAutoSaveEnabled.Variable.Source);
+            Assert.Equal(640, GameConfig.GetInt("test.width"));
+            Assert.Equal("en", GameConfig.GetString("language", "en"));
+        }
+        finally
+        {
+            // Later tests get the defaults back.
+            PlayerPrefs.DeleteKey("configkeys");
+            PlayerPrefs.DeleteKey("cvf_gameplay.autosave.periodSeconds");
+            PlayerPrefs.DeleteKey("cvb_gameplay.autosave.enable");
+            Commandline.Set(new string[0]);
+            load.Invoke(null, null);
+            Application.persistentDataPath = persistentDataPath;
+        }
     }
 }

@@ -80,6 +80,7 @@ namespace Game.Tests.Starts
             Directory.CreateDirectory(folder);
             string token = Path.Combine(folder, "token");
             File.WriteAllLines(token, new[] { "user_id=1", "user_name=host", "access_token=t" });
+            string dataPath = Application.dataPath, persistentDataPath = Application.persistentDataPath;
             Start.Program.Setup(args.Concat(new[] { "-launcherToken", token, "-persistentdatapath:" + folder, "-datapath:" + folder,
                 "-resources:" + DefinitionsTests.ShippedResources() }).ToArray());
             AccountClient.Instance.LoadFromFile(null, null);
@@ -109,6 +110,8 @@ namespace Game.Tests.Starts
                 foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
                     if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
                 Commandline.Set(new string[0]);
+                Application.dataPath = dataPath; // later tests find the programs beside the build again
+                Application.persistentDataPath = persistentDataPath;
                 if (Directory.Exists(saves))
                     foreach (string file in Directory.GetFiles(saves, "*", SearchOption.AllDirectories).Except(kept))
                         File.Delete(file);
