@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using ylands;
@@ -7,9 +8,12 @@ using ylands;
 [Collection("Engine")]
 public class DefinitionsTests
 {
-    // The Resources folder that ships with the game's code.
+    // The Resources folder that ships with the game's code. The program loads its settings (GameConfig's start-up
+    // hook) before anything reads these, and some definitions read settings: a test that comes first does the same.
     internal static string ShippedResources()
     {
+        if (typeof(GameConfig).GetField("_variables", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null)
+            typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         string root = AppDomain.CurrentDomain.BaseDirectory;
         while (!Directory.Exists(Path.Combine(root, "002_ylands", "Resources")))
             root = Path.GetDirectoryName(root);
