@@ -1,5 +1,5 @@
 // Stand-in for the engine (UnityEngine.Input): no input device is attached, so nothing is pressed and the
-// mouse stays still; SetKey lets a test hold a key down.
+// mouse stays still; SetKey lets a test hold a key down and SetAxis move an axis (the mouse's motion).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,6 +8,7 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
         static readonly Dictionary<KeyCode, int> s_ChangedFrame = new Dictionary<KeyCode, int>();
+        static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
 
         // Holds or releases a key from the next frame on (for tests; no device feeds it).
         public static void SetKey(KeyCode key, bool down)
@@ -27,7 +28,14 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-        public static float GetAxis(string axisName) { return 0f; }
+        // Sets an axis (e.g. "Mouse X") until set again (for tests; no device feeds it).
+        public static void SetAxis(string axisName, float value) { s_Axes[axisName] = value; }
+
+        public static float GetAxis(string axisName)
+        {
+            float value;
+            return s_Axes.TryGetValue(axisName, out value) ? value : 0f;
+        }
         public static string[] GetJoystickNames() { return new string[0]; }
 
         public static bool anyKey { get { return s_Held.Count > 0; } }

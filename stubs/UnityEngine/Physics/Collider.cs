@@ -3,6 +3,9 @@ namespace UnityEngine
 {
     public abstract class Collider : Component
     {
+        // Each collider made joins the ones the queries look through (Physics.Candidates).
+        protected Collider() { Physics.Register(this); }
+
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
@@ -35,7 +38,7 @@ namespace UnityEngine
         internal bool IsQueryable => enabled && gameObject != null && gameObject.activeInHierarchy;
 
         // The collider's box first, as the engine's broad phase does: most colliders are far away.
-        internal bool OverlapsSphere(Vector3 center, float radius)
+        internal virtual bool OverlapsSphere(Vector3 center, float radius)
         {
             return bounds.SqrDistance(center) <= radius * radius && (ClosestPoint(center) - center).sqrMagnitude <= radius * radius;
         }

@@ -1,35 +1,143 @@
 // Stand-in for the engine (UnityEngine.MeshCollider): its mesh's triangles, in its transform's space, for physics queries.
+// The triangles are taken into world space once, with the box around each, and kept while the transform, its parents
+// and the mesh's data stay as they were (most mesh colliders are terrain that never moves).
+using System;
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class MeshCollider : Collider
     {
         Mesh m_Mesh;
+        [NonSerialized] WorldShape m_World;
 
         public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
         public bool convex { get; set; }
 
-        public override Bounds bounds => m_Mesh != null ? PhysicsMath.WorldBounds(transform, m_Mesh.bounds.center, m_Mesh.bounds.size) : new Bounds(transform.position, Vector3.zero);
+        public override Bounds bounds => m_Mesh != null ? World.Bounds : new Bounds(transform.position, Vector3.zero);
+
+        // The mesh in world space, made again when the transform chain or the mesh's data have changed.
+        class WorldShape
+        {
+            public Mesh Mesh;
+            public Vector3[] LocalVertices;
+            public int[][] SubMeshes;
+            public Bounds MeshBounds;
+            public readonly List<Transform> Chain = new List<Transform>();
+            public readonly List<Vector3> Positions = new List<Vector3>();
+            public readonly List<Quaternion> Rotations = new List<Quaternion>();
+            public readonly List<Vector3> Scales = new List<Vector3>();
+
+            public Bounds Bounds;
+            public Vector3[] Vertices;
+            public int[] Triangles;
+            public Vector3[] Min, Max;
+
+            public bool Fits(Mesh mesh, Transform t)
+            {
+                if (mesh != Mesh || mesh.m_Vertices != LocalVertices || mesh.m_SubMeshes.Count != SubMeshes.Length || !Same(mesh.bounds, MeshBounds))
+                    return false;
+                for (int i = 0; i < SubMeshes.Length; i++)
+                    if (mesh.m_SubMeshes[i] != SubMeshes[i])
+                        return false;
+                int n = 0;
+                for (; t != null; t = t.m_Parent, n++)
+                    if (n == Chain.Count || Chain[n] != t || !Same(t.localPosition, Positions[n]) || !Same(t.localRotation, Rotations[n]) || !Same(t.localScale, Scales[n]))
+                        return false;
+                return n == Chain.Count;
+            }
+
+            public static WorldShape Make(Mesh mesh, Transform transform)
+            {
+                var w = new WorldShape { Mesh = mesh, LocalVertices = mesh.m_Vertices, SubMeshes = mesh.m_SubMeshes.ToArray(), MeshBounds = mesh.bounds };
+                for (Transform t = transform; t != null; t = t.m_Parent)
+                {
+                    w.Chain.Add(t);
+                    w.Positions.Add(t.localPosition);
+                    w.Rotations.Add(t.localRotation);
+                    w.Scales.Add(t.localScale);
+                }
+                w.Bounds = PhysicsMath.WorldBounds(transform, mesh.bounds.center, mesh.bounds.size);
+                Matrix4x4 m = transform.localToWorldMatrix;
+                w.Vertices = new Vector3[w.LocalVertices.Length];
+                for (int i = 0; i < w.Vertices.Length; i++)
+                    w.Vertices[i] = m.MultiplyPoint3x4(w.LocalVertices[i]);
+                w.Triangles = mesh.triangles;
+                int count = w.Triangles.Length / 3;
+                w.Min = new Vector3[count];
+                w.Max = new Vector3[count];
+                for (int i = 0; i < count; i++)
+                {
+                    Vector3 a = w.Vertices[w.Triangles[i * 3]], b = w.Vertices[w.Triangles[i * 3 + 1]], c = w.Vertices[w.Triangles[i * 3 + 2]];
+                    w.Min[i] = Vector3.Min(a, Vector3.Min(b, c));
+                    w.Max[i] = Vector3.Max(a, Vector3.Max(b, c));
+                }
+                return w;
+            }
+
+            static bool Same(Vector3 a, Vector3 b) { return a.x == b.x && a.y == b.y && a.z == b.z; }
+            static bool Same(Quaternion a, Quaternion b) { return a.x == b.x && a.y == b.y && a.z == b.z && a.w == b.w; }
+            static bool Same(Bounds a, Bounds b) { return Same(a.center, b.center) && Same(a.extents, b.extents); }
+
+            // The squared distance from p to the box of triangle i.
+            public float BoxSqrDistance(int i, Vector3 p)
+            {
+                Vector3 q = Vector3.Max(Min[i], Vector3.Min(Max[i], p));
+                return (q - p).sqrMagnitude;
+            }
+
+            public Vector3 ClosestPoint(int i, Vector3 p)
+            {
+                return PhysicsMath.ClosestPointOnTriangle(p, Vertices[Triangles[i * 3]], Vertices[Triangles[i * 3 + 1]], Vertices[Triangles[i * 3 + 2]]);
+            }
+        }
+
+        WorldShape World
+        {
+            get
+            {
+                if (m_World == null || !m_World.Fits(m_Mesh, transform))
+                    m_World = WorldShape.Make(m_Mesh, transform);
+                return m_World;
+            }
+        }
 
         public override Vector3 ClosestPoint(Vector3 position)
         {
             if (m_Mesh == null)
                 return transform.position;
-            Vector3[] v = m_Mesh.m_Vertices;
-            int[] tris = m_Mesh.triangles;
+            WorldShape w = World;
             Vector3 best = transform.position;
             float bestSqr = float.MaxValue;
-            Vector3 local = transform.InverseTransformPoint(position);
-            for (int i = 0; i + 2 < tris.Length; i += 3)
+            for (int i = 0; i < w.Min.Length; i++)
             {
-                Vector3 q = PhysicsMath.ClosestPointOnTriangle(local, v[tris[i]], v[tris[i + 1]], v[tris[i + 2]]);
-                float sqr = (transform.TransformPoint(q) - position).sqrMagnitude;
+                // A triangle whose box is further than the nearest point found so far holds no nearer point.
+                if (w.BoxSqrDistance(i, position) >= bestSqr)
+                    continue;
+                Vector3 q = w.ClosestPoint(i, position);
+                float sqr = (q - position).sqrMagnitude;
                 if (sqr < bestSqr)
                 {
                     bestSqr = sqr;
-                    best = transform.TransformPoint(q);
+                    best = q;
                 }
             }
             return best;
+        }
+
+        // Any triangle within the radius will do.
+        internal override bool OverlapsSphere(Vector3 center, float radius)
+        {
+            if (m_Mesh == null)
+                return (transform.position - center).sqrMagnitude <= radius * radius;
+            float r2 = radius * radius;
+            if (bounds.SqrDistance(center) > r2)
+                return false;
+            WorldShape w = World;
+            for (int i = 0; i < w.Min.Length; i++)
+                if (w.BoxSqrDistance(i, center) <= r2 && (w.ClosestPoint(i, center) - center).sqrMagnitude <= r2)
+                    return true;
+            return false;
         }
 
         internal override bool RaycastShape(Ray ray, float maxDistance, out RaycastHit hit)
@@ -41,14 +149,15 @@ namespace UnityEngine
             float boxIn, boxOut;
             if (!PhysicsMath.RayBounds(ray, bounds, out boxIn, out boxOut) || boxIn > maxDistance)
                 return false;
-            Vector3[] v = m_Mesh.m_Vertices;
-            int[] tris = m_Mesh.triangles;
+            WorldShape w = World;
+            Vector3[] v = w.Vertices;
+            int[] tris = w.Triangles;
             Vector2[] uv = m_Mesh.m_UV;
             bool found = false;
             float best = maxDistance;
             for (int i = 0; i + 2 < tris.Length; i += 3)
             {
-                Vector3 a = transform.TransformPoint(v[tris[i]]), b = transform.TransformPoint(v[tris[i + 1]]), c = transform.TransformPoint(v[tris[i + 2]]);
+                Vector3 a = v[tris[i]], b = v[tris[i + 1]], c = v[tris[i + 2]];
                 float t, bu, bv;
                 // Only front faces are hit, as the engine does.
                 Vector3 normal = Vector3.Cross(b - a, c - a);

@@ -26,21 +26,52 @@ namespace UnityEngine
 
         public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return s_IgnoredLayers[layer1, layer2]; }
 
+        // Every collider made, in the order made; destroyed ones leave it when a query comes across them.
+        static readonly List<Collider> s_Colliders = new List<Collider>();
+
+        internal static void Register(Collider c)
+        {
+            lock (s_Colliders)
+                s_Colliders.Add(c);
+        }
+
         // The colliders a query may see (a wheel is no solid shape).
         internal static List<Collider> Candidates(int layerMask, QueryTriggerInteraction triggers)
         {
+            return Candidates(layerMask, triggers, null);
+        }
+
+        // The same, less those whose box near rules out (it is asked before the collider's place in the hierarchy).
+        internal static List<Collider> Candidates(int layerMask, QueryTriggerInteraction triggers, Func<Bounds, bool> near)
+        {
             bool hitTriggers = triggers == QueryTriggerInteraction.Collide || (triggers == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
             var result = new List<Collider>();
-            foreach (var c in Object.FindObjectsOfType<Collider>())
-                if (c.IsQueryable && !(c is WheelCollider) && (layerMask & (1 << c.gameObject.layer)) != 0 && (hitTriggers || !c.isTrigger))
-                    result.Add(c);
+            lock (s_Colliders)
+            {
+                bool destroyed = false;
+                foreach (var c in s_Colliders)
+                {
+                    GameObject go = c.m_GameObject;
+                    if (c.m_Destroyed || (go != null && go.m_Destroyed))
+                    {
+                        destroyed = true;
+                        continue;
+                    }
+                    if (go == null || go.m_IsAsset || !c.enabled || c is WheelCollider || (layerMask & (1 << go.layer)) == 0 || (!hitTriggers && c.isTrigger))
+                        continue;
+                    if ((near == null || near(c.bounds)) && go.activeInHierarchy)
+                        result.Add(c);
+                }
+                if (destroyed)
+                    s_Colliders.RemoveAll(c => c.m_Destroyed || (c.m_GameObject != null && c.m_GameObject.m_Destroyed));
+            }
             return result;
         }
 
         static List<RaycastHit> RaycastHits(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction triggers)
         {
             var hits = new List<RaycastHit>();
-            foreach (var c in Candidates(layerMask, triggers))
+            foreach (var c in Candidates(layerMask, triggers, b => { float tIn, tOut; return PhysicsMath.RayBounds(ray, b, out tIn, out tOut) && tIn <= maxDistance; }))
             {
                 RaycastHit hit;
                 if (c.RaycastShape(ray, maxDistance, out hit))
@@ -148,7 +179,7 @@ namespace UnityEngine
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return Candidates(layerMask, queryTriggerInteraction).FindAll(c => c.OverlapsSphere(position, radius)).ToArray();
+            return Candidates(layerMask, queryTriggerInteraction, b => b.SqrDistance(position) <= radius * radius).FindAll(c => c.OverlapsSphere(position, radius)).ToArray();
         }
 
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -158,7 +189,7 @@ namespace UnityEngine
 
         public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return Candidates(layerMask, queryTriggerInteraction).Exists(c => c.OverlapsSphere(position, radius));
+            return Candidates(layerMask, queryTriggerInteraction, b => b.SqrDistance(position) <= radius * radius).Exists(c => c.OverlapsSphere(position, radius));
         }
 
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)

@@ -12,7 +12,7 @@ namespace UnityEngine
         Vector4[] m_Tangents = new Vector4[0];
         internal Vector2[] m_UV = new Vector2[0];
         Color[] m_Colors = new Color[0];
-        readonly List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
+        internal readonly List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
         readonly List<MeshTopology> m_Topologies = new List<MeshTopology> { MeshTopology.Triangles };
 
         // Instantiate gives a mesh with its own data.

@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.ExceptionServices;
+using UnityEngine;
+using Xunit;
+using ylands;
+using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
+
+namespace Game.Tests.Building
+{
+    // Placing from the hotbar and the replicator's copy, paste and cut in a newly generated yland hosted for play, driven
+    // as the player drives them: the hotbar slot, the mouse's left key and motion, the mode key (F). They use the shipped
+    // building block (20) and replicator (9101).
+    [Collection("Engine")]
+    public class PlacingTests
+    {
+        // The jobs share one start: the first test to run plays the game and checks every job in it, in this order;
+        // each test then reports its own job's outcome.
+        static readonly Action<Player>[] Jobs = { PlaceFromHotbar, CopyAndPaste, Cut };
+        static Dictionary<Action<Player>, ExceptionDispatchInfo> s_Failures;
+
+        static void Check(Action<Player> job)
+        {
+            if (s_Failures == null)
+            {
+                s_Failures = new Dictionary<Action<Player>, ExceptionDispatchInfo>();
+                PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+                {
+                    // The hotbar and its modes come when the loading screen has gone (after two seconds of real time).
+                    var clock = System.Diagnostics.Stopwatch.StartNew();
+                    while (!(g.World.bSimulating && ylands.gui.g.YCanvasGUI.m_HotbarPanel.IsVisible) && clock.Elapsed.TotalSeconds < 60)
+                    {
+                        EngineLoop.Step(0.1f);
+                        System.Threading.Thread.Sleep(10);
+                    }
+                    // The player looks down at the ground a few steps ahead, as the mouse look turns the camera (once it
+                    // has come down from the loading screen's view of the sky, in a second).
+                    Frames(15);
+                    g.CameraMgr.activeCamera.Rotate(new Vector3(0, -30, 0));
+                    foreach (var each in Jobs)
+                        s_Failures[each] = Run(each);
+                });
+            }
+            ExceptionDispatchInfo failure;
+            Assert.True(s_Failures.TryGetValue(job, out failure), "the game did not come to this job");
+            failure?.Throw();
+        }
+
+        // A job's failure, if any; then the keys and mouse are let go, the modes ended and the blocks taken away.
+        static ExceptionDispatchInfo Run(Action<Player> job)
+        {
+            try
+            {
+                job(g.Player);
+                return null;
+            }
+            catch (Exception e)
+            {
+                return ExceptionDispatchInfo.Capture(e);
+            }
+            finally
+            {
+                Input.SetKey(KeyCode.Mouse0, false);
+                Input.SetAxis("Mouse X", 0f);
+                Input.SetAxis("Mouse Y", 0f);
+                g.Placer.Disable();
+                g.CopyPaster.Disable();
+                foreach (Entity block in Blocks())
+                    block.Destroy();
+                Frames(5);
+            }
+        }
+
+        static void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+                EngineLoop.Step(0.1f);
+        }
+
+        static void Until(Func<bool> done, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
+        {
+            for (int i = 0; i < 30 && !done(); i++)
+                EngineLoop.Step(0.1f);
+            Assert.True(done(), "line " + line + ", placing: " + g.Placer.LastError);
+        }
+
+        // The player settles the aim of the placing preview. Its first verdict on a spot comes before the physics step has
+        // told it what it touches (whether it stands on the ground), and it keeps its verdict while the aim rests there, so
+        // the mouse moves on a little; then the camera comes to rest and the preview with it.
+        static void Aim()
+        {
+            Until(() => g.Placer.IsActive);
+            Frames(2);
+            g.CameraMgr.activeCamera.Rotate(new Vector3(0, -1, 0));
+            Vector3 last = new Vector3(float.NaN, 0, 0);
+            Until(() =>
+            {
+                bool resting = g.Placer.PreviewPosition == last;
+                last = g.Placer.PreviewPosition;
+                return resting && g.Placer.ReadyToPlace;
+            });
+        }
+
+        // A click of the mouse's left key, then a pause so that the next click is no double click.
+        static void Click()
+        {
+            Input.SetKey(KeyCode.Mouse0, true);
+            Frames(1);
+            Input.SetKey(KeyCode.Mouse0, false);
+            Frames(4);
+        }
+
+        // The building blocks that stand in the world.
+        static List<Entity> Blocks()
+        {
+            return g.World._entities.Values.Where(e => e.Storage == null && e.Prototype.ID == new AssetID(20)).ToList();
+        }
+
+        // A building block put into the active hotbar slot turns the placing preview on; a click places one of the stack
+        // where the preview stands, and the block stands there in the world with its collider.
+        static void PlaceFromHotbar(Player player)
+        {
+            var stack = player.AddItem(g.DB.GetItem(new AssetID(20)), 5, InventoryChangeCause.CRAFT, true);
+            CmdHotbarSet.Fire(new HotbarSlotData(stack), 0, true, true);
+            Aim();
+            Vector3 at = g.Placer.PreviewPosition;
+
+            Click();
+
+            Assert.Equal(4, stack.Count);
+            var placed = Blocks().Single();
+            Assert.True(Vector3.Distance(at, placed.Position) < 0.01f, at + " " + placed.Position);
+            Assert.True(Physics.CheckSphere(placed.Position, 0.1f, g.Constant.LayerBuildingsMask), "collider");
+        }
+
+        [Fact]
+        public void ClickInPlacingModePutsTheBlockWhereThePreviewStands()
+        {
+            Check(PlaceFromHotbar);
+        }
+
+        // Two blocks on the ground ahead and to the right of where the player looks.
+        static List<Entity> TwoBlocksAheadOf(Vector3 corner)
+        {
+            Vector3 forward = g.Camera.transform.forward;
+            Vector3 ahead = Mathf.Abs(forward.x) > Mathf.Abs(forward.z) ? new Vector3(Mathf.Sign(forward.x), 0, 0) : new Vector3(0, 0, Mathf.Sign(forward.z));
+            Vector3 right = new Vector3(ahead.z, 0, -ahead.x);
+            return new[] { 1.5f, 3.5f }.Select(side =>
+            {
+                Vector3 spot = corner + ahead * 2.5f + right * side;
+                RaycastHit ground;
+                Assert.True(Physics.Raycast(spot + Vector3.up * 20, Vector3.down, out ground, 40, g.Constant.LayerTerrainMask), "ground");
+                return EntityDamageTests.Place(20, ground.point + Vector3.up * 0.75f);
+            }).ToList();
+        }
+
+        // With a replicator in the active hotbar slot, the player clicks the ground where they look, drags the mouse up
+        // and right and clicks (the volume's base), moves it up and clicks (its height): the replicator takes the blocks
+        // in the volume, after modeChanges presses of the mode key.
+        static Item SelectWithReplicator(Player player, List<Entity> blocks, int modeChanges)
+        {
+            var replicator = player.AddItem(g.DB.GetItem(new AssetID(9101)), 1, InventoryChangeCause.CRAFT, true);
+            CmdHotbarSet.Fire(new HotbarSlotData(replicator), 1, true, true);
+            Until(() => g.CopyPaster.IsActive);
+            for (int i = 0; i < modeChanges; i++)
+            {
+                Input.SetKey(KeyCode.F, true);
+                Frames(1);
+                Input.SetKey(KeyCode.F, false);
+                Frames(1);
+            }
+
+            Click();
+            Input.SetAxis("Mouse X", 25f);
+            Input.SetAxis("Mouse Y", 25f);
+            Frames(5);
+            Input.SetAxis("Mouse X", 0f);
+            Input.SetAxis("Mouse Y", 0f);
+            Click();
+            Input.SetAxis("Mouse Y", 20f);
+            Frames(5);
+            Input.SetAxis("Mouse Y", 0f);
+            Click();
+            return replicator;
+        }
+
+        static Vector3 WhereThePlayerLooks()
+        {
+            RaycastHit hit;
+            Assert.True(Physics.Raycast(g.CameraMgr.GetLastValidCenterCameraRay(), out hit, 50, g.Constant.LayerTerrainMask), "look");
+            return hit.point;
+        }
+
+        // Copying two blocks makes the replicator's blueprint of them and turns its placing preview on; the player turns
+        // round and a click pastes the blueprint there as two new blocks, the first two staying where they were.
+        static void CopyAndPaste(Player player)
+        {
+            var blocks = TwoBlocksAheadOf(WhereThePlayerLooks());
+
+            var replicator = SelectWithReplicator(player, blocks, 0).GetReplicator();
+
+            Assert.Equal(2, replicator.ActiveBlueprint.StructurePieces.Count);
+            Assert.Same(replicator.ActiveBlueprint, g.Placer.GetBlueprint());
+            g.CameraMgr.activeCamera.Rotate(new Vector3(180, 0, 0));
+            try
+            {
+                Aim();
+                Vector3 at = g.Placer.PreviewPosition;
+                Click();
+                var copies = Blocks().Except(blocks).ToList();
+                Assert.Equal(2, copies.Count);
+                Assert.All(blocks, b => Assert.NotNull(b.World));
+                Assert.All(copies, c => Assert.True(Vector3.Distance(c.Position, at) < 6f, at + " " + c.Position));
+            }
+            finally
+            {
+                g.CameraMgr.activeCamera.Rotate(new Vector3(-180, 0, 0));
+            }
+        }
+
+        [Fact]
+        public void ReplicatorCopyMakesABlueprintThatPastesAsNewBlocks()
+        {
+            Check(CopyAndPaste);
+        }
+
+        // In cut mode (one press of the mode key) the selected blocks leave the world and the replicator keeps their
+        // blueprint.
+        static void Cut(Player player)
+        {
+            var blocks = TwoBlocksAheadOf(WhereThePlayerLooks());
+
+            var replicator = SelectWithReplicator(player, blocks, 1).GetReplicator();
+
+            Assert.Empty(Blocks());
+            Assert.Equal(2, replicator.ActiveBlueprint.StructurePieces.Count);
+        }
+
+        [Fact]
+        public void ReplicatorCutTakesTheBlocksOutOfTheWorldIntoItsBlueprint()
+        {
+            Check(Cut);
+        }
+    }
+}
