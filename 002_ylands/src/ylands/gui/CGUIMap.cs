@@ -140,7 +140,7 @@ namespace ylands.gui
 
         internal void Finish()
         {
-            if (m_MapUpdater != null) { m_MapUpdater.Stop(); }
+            if (m_MapUpdater != null) { m_MapUpdater.Stop(); m_MapUpdater.Join(); }
         }
 
         protected override bool FirstTimeInit()
