@@ -35,8 +35,6 @@ namespace UnityEngine
             return Vector3.Max(b.min, Vector3.Min(b.max, position));
         }
 
-        internal bool IsQueryable => enabled && gameObject != null && gameObject.activeInHierarchy;
-
         // The collider's box first, as the engine's broad phase does: most colliders are far away.
         internal virtual bool OverlapsSphere(Vector3 center, float radius)
         {
