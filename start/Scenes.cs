@@ -86,6 +86,7 @@ namespace Start
             new GameObject("WaterManager").AddComponent<WaterManager>().enabled = false;
             new GameObject("UiTerraformingGizmosDisplay").AddComponent<UiTerraformingGizmosDisplay>();
             new GameObject("StartUp").AddComponent<StartUp>();
+            new GameObject("CameraParameters").AddComponent<CCameraParameters>(); // the scene's camera options (the editors' free camera)
         }
 
         // The empty scene between two play sessions: its guide post starts the server.

@@ -30,18 +30,21 @@ namespace Game.Tests.Starts
         [Fact]
         public void ScenarioEditorOnNewEmptyWorldBecomesReady()
         {
-            PlaySceneTests.PlayFromMainMenu(new string[0], () =>
-            {
-                ScenarioSettings scenario = YSaveManager.Instance.AddEmptyWorldScenario();
-                StartUp.Starter = new GameScenarioEditMode(g.Saves.GetScenarioSaveData(scenario));
-                CommonLogic.StartServer();
-            }, () =>
+            PlaySceneTests.PlayFromMainMenu(new string[0], EditNewEmptyWorldScenario, () =>
             {
                 Assert.True(g.IsGameReady);
                 Assert.True(g.IsScenarioEditorMode);
                 Assert.Equal(ScenarioSettings.EmptyWorldBaseGuid, g.GameState.Scenario.Guid);
                 Assert.True(g.GameState.Settings.NoGeneratedTerrain);
             });
+        }
+
+        // Opens a new scenario of the editor's empty world base in the scenario editor, as the empty scene hands it on.
+        internal static void EditNewEmptyWorldScenario()
+        {
+            ScenarioSettings scenario = YSaveManager.Instance.AddEmptyWorldScenario();
+            StartUp.Starter = new GameScenarioEditMode(g.Saves.GetScenarioSaveData(scenario));
+            CommonLogic.StartServer();
         }
 
         // The scenario editor's test play (DebugScenarioGamePlayMode) of a new empty-world scenario, as the editor hands it

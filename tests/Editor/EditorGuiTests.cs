@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using ylands;
+using ylands.gui;
+using ylands.persistence;
+using ylands.mp;
+using ylands.scripts;
+using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
+using g = ylands.g;
+
+namespace Game.Tests.Editor
+{
+    // The editor's GUI (YGUIEditor on the game's canvas) in the running scenario editor, driven as the user drives it:
+    // its buttons are clicked, its lists and panels read and filled.
+    [Collection("Engine")]
+    public class EditorGuiTests
+    {
+        // A new scenario of the empty world base open in the scenario editor, with the editor's GUI up.
+        static void InScenarioEditor(Action check)
+        {
+            PlaySceneTests.PlayFromMainMenu(new string[0], Game.Tests.Starts.PlayModeTests.EditNewEmptyWorldScenario, () =>
+            {
+                Assert.True(g.IsGameReady);
+                Step(5);
+                Assert.NotNull(YGUIEditor.Instance);
+                check();
+            });
+        }
+
+        static void Step(int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                EngineLoop.Step(0.1f);
+                System.Threading.Thread.Sleep(5);
+            }
+        }
+
+        // Runs frames until done says so (or a minute has gone).
+        static void StepUntil(Func<bool> done)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!done() && clock.Elapsed.TotalSeconds < 60)
+                Step(1);
+        }
+
+        // Clicks the button of the editor's GUI at that path under the canvas.
+        static void Click(string path)
+        {
+            Transform button = YGUICanvas.Instance.transform.Find(path);
+            Assert.NotNull(button);
+            button.GetComponent<Button>().onClick.Invoke();
+        }
+
+        // The menu bar's File > Save of a new scenario asks for its name in the scenario settings panel first; once the
+        // panel is closed the scenario is saved under that name to the user's scenarios.
+        [Fact]
+        public void MenuBarSaveStoresTheNamedScenario()
+        {
+            string name = "EditorGuiTest" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            InScenarioEditor(() =>
+            {
+                Click("Editor/MenuBar/File");
+                Assert.True(YGUICanvas.Instance.transform.Find("Editor/MenuBar/FilePanel").gameObject.activeSelf);
+                Click("Editor/MenuBar/FilePanel/Save");
+                Step(2);
+                CGUIPanelScenarioEdit settings = YGUIEditor.Instance.ScenarioEditPanel;
+                Assert.True(settings.IsOpen);
+                settings.m_NameInputField.text = name;
+                settings.OnScenarioNameChanged();
+                settings.OnBackPressed();
+                StepUntil(() => g.Saves.AllScenarioSettings.Any(x => x.Name == name));
+
+                ScenarioSettings saved = g.Saves.AllScenarioSettings.Single(x => x.Name == name);
+                Assert.NotEqual(ScenarioSettings.EmptyWorldBaseGuid, saved.Guid);
+                Assert.Equal(saved.Guid, g.GameState.Scenario.Guid);
+            });
+        }
+
+        static GameLogicPrototype SpawnPoint => g.DB.GameLogics.Single(x => x.ClassName == "EditSpawnPoint");
+
+        // The list of the scene's game logic objects shows each placed object by name; a click on its line selects the
+        // object in the editor.
+        [Fact]
+        public void SceneListListsPlacedGameLogicAndSelectsIt()
+        {
+            InScenarioEditor(() =>
+            {
+                var spawn = g.EditScripts.CreateEditGameLogicObject(SpawnPoint, g.Player.Position, Vector3.zero);
+                Step(1);
+                YGUIEditorLvlEntsListEntry line = YGUIEditor.Instance.m_LvlEntListPanel.m_ListContentTr.GetComponentsInChildren<YGUIEditorLvlEntsListEntry>()
+                    .Single(x => x.Entry == spawn);
+                Assert.Equal(spawn.name, line.GetComponent<Text>().text);
+
+                line.OnEntryClicked();
+                Assert.Equal(new IEditorObject[] { spawn }, g.Editor.CurrentSelection().ToArray());
+            });
+        }
+    }
+}
