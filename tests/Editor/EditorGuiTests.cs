@@ -73,12 +73,20 @@ namespace Game.Tests.Editor
                 settings.m_NameInputField.text = name;
                 settings.OnScenarioNameChanged();
                 settings.OnBackPressed();
-                StepUntil(() => g.Saves.AllScenarioSettings.Any(x => x.Name == name));
+                StepUntil(() => SavedScenario(name) != null);
 
-                ScenarioSettings saved = g.Saves.AllScenarioSettings.Single(x => x.Name == name);
+                ScenarioSettings saved = SavedScenario(name);
                 Assert.NotEqual(ScenarioSettings.EmptyWorldBaseGuid, saved.Guid);
                 Assert.Equal(saved.Guid, g.GameState.Scenario.Guid);
             });
+        }
+
+        // The scenario of that name as its file under the user's saves holds it (null while there is none).
+        static ScenarioSettings SavedScenario(string name)
+        {
+            return Directory.GetFiles(YSaveManager.RootSaveFolder, "*" + YSaveManager.ScenarioSufix, SearchOption.AllDirectories)
+                .Select(file => { var data = new ScenarioSaveData(); data.FromBytes(File.ReadAllBytes(file)); return data.LoadScenarioSettings(); })
+                .FirstOrDefault(x => x.Name == name);
         }
 
         static GameLogicPrototype SpawnPoint => g.DB.GameLogics.Single(x => x.ClassName == "EditSpawnPoint");
@@ -98,6 +106,29 @@ namespace Game.Tests.Editor
 
                 line.OnEntryClicked();
                 Assert.Equal(new IEditorObject[] { spawn }, g.Editor.CurrentSelection().ToArray());
+            });
+        }
+
+        // In the object catalog, filtered to game logic (its first filter button), a click on the spawn point's line
+        // starts placing it; the click into the world then places a spawn point there.
+        [Fact]
+        public void CatalogEntryPicksTheObjectThatAClickPlaces()
+        {
+            InScenarioEditor(() =>
+            {
+                YGUIEditorCatalogPanel catalog = YGUIEditor.Instance.CatalogPanel;
+                catalog.OnFilterButtonPressed(0);
+                YGUIEditorCatalogListEntry line = catalog.m_ListContentTr.GetComponentsInChildren<YGUIEditorCatalogListEntry>()
+                    .Single(x => x.Entry.Prototype == SpawnPoint);
+                line.OnEntryClicked();
+                Step(5);
+                Assert.Equal(SpawnPoint, catalog.SelectedEntry.Prototype);
+
+                Input.SetKey(KeyCode.Mouse0, true);
+                Step(1);
+                Input.SetKey(KeyCode.Mouse0, false);
+                Step(2);
+                Assert.Single(g.EditScripts.GameLogicObjects, x => x.Prototype == SpawnPoint);
             });
         }
     }
