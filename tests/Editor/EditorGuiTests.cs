@@ -131,5 +131,39 @@ namespace Game.Tests.Editor
                 Assert.Single(g.EditScripts.GameLogicObjects, x => x.Prototype == SpawnPoint);
             });
         }
+
+        // A double click on a game logic object's line in the scene list opens its property panel (YGUIGameLogicObjPanel);
+        // the position and the name edited there are the object's once the panel is closed, its mark standing there.
+        [Fact]
+        public void PropertyPanelEditsTheGameLogicObject()
+        {
+            InScenarioEditor(() =>
+            {
+                var spawn = g.EditScripts.CreateEditGameLogicObject(SpawnPoint, g.Player.Position, Vector3.zero);
+                Step(1);
+                YGUIEditorLvlEntsListEntry line = YGUIEditor.Instance.m_LvlEntListPanel.m_ListContentTr.GetComponentsInChildren<YGUIEditorLvlEntsListEntry>()
+                    .Single(x => x.Entry == spawn);
+                line.OnEntryClicked();
+                line.OnEntryClicked();
+                YGUIGameLogicObjPanel panel = Assert.IsType<YGUIGameLogicObjPanel>(ylands.gui.g.PanelManager.Current);
+                Assert.Equal(spawn.name, panel.m_NameInputField.text);
+
+                YGUIGLPanelElementVector3 position = panel.m_ElementContentTr.GetComponentsInChildren<YGUIGLPanelElementVector3>()
+                    .Single(x => x.FieldInfo.Info.Name == "Position");
+                position.m_InputField.text = "12";
+                position.m_InputField2.text = "30";
+                position.m_InputField3.text = "-7";
+                position.OnElementValueChanged();
+                panel.m_NameInputField.text = "Harbour start";
+                panel.OnNameChanged();
+                Assert.NotEqual("Harbour start", spawn.name); // the object takes the edits on closing
+                panel.OnClosePressed();
+
+                Assert.Equal("Harbour start", spawn.name);
+                Assert.Equal(new Vector3(12, 30, -7), spawn.Position);
+                Assert.Equal(new Vector3(12, 30, -7), spawn.GO.transform.position);
+                Assert.Null(ylands.gui.g.PanelManager.Current);
+            });
+        }
     }
 }
