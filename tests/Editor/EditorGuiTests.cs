@@ -89,6 +89,12 @@ namespace Game.Tests.Editor
                 .FirstOrDefault(x => x.Name == name);
         }
 
+        // The scene list's line of that game logic object.
+        static YGUIEditorLvlEntsListEntry SceneListLine(EditGameLogicObject eglo)
+        {
+            return YGUIEditor.Instance.m_LvlEntListPanel.m_ListContentTr.GetComponentsInChildren<YGUIEditorLvlEntsListEntry>().Single(x => x.Entry == eglo);
+        }
+
         static GameLogicPrototype SpawnPoint => g.DB.GameLogics.Single(x => x.ClassName == "EditSpawnPoint");
 
         // The list of the scene's game logic objects shows each placed object by name; a click on its line selects the
@@ -100,8 +106,7 @@ namespace Game.Tests.Editor
             {
                 var spawn = g.EditScripts.CreateEditGameLogicObject(SpawnPoint, g.Player.Position, Vector3.zero);
                 Step(1);
-                YGUIEditorLvlEntsListEntry line = YGUIEditor.Instance.m_LvlEntListPanel.m_ListContentTr.GetComponentsInChildren<YGUIEditorLvlEntsListEntry>()
-                    .Single(x => x.Entry == spawn);
+                YGUIEditorLvlEntsListEntry line = SceneListLine(spawn);
                 Assert.Equal(spawn.name, line.GetComponent<Text>().text);
 
                 line.OnEntryClicked();
@@ -141,8 +146,7 @@ namespace Game.Tests.Editor
             {
                 var spawn = g.EditScripts.CreateEditGameLogicObject(SpawnPoint, g.Player.Position, Vector3.zero);
                 Step(1);
-                YGUIEditorLvlEntsListEntry line = YGUIEditor.Instance.m_LvlEntListPanel.m_ListContentTr.GetComponentsInChildren<YGUIEditorLvlEntsListEntry>()
-                    .Single(x => x.Entry == spawn);
+                YGUIEditorLvlEntsListEntry line = SceneListLine(spawn);
                 line.OnEntryClicked();
                 line.OnEntryClicked();
                 YGUIGameLogicObjPanel panel = Assert.IsType<YGUIGameLogicObjPanel>(ylands.gui.g.PanelManager.Current);
@@ -162,6 +166,32 @@ namespace Game.Tests.Editor
                 Assert.Equal("Harbour start", spawn.name);
                 Assert.Equal(new Vector3(12, 30, -7), spawn.Position);
                 Assert.Equal(new Vector3(12, 30, -7), spawn.GO.transform.position);
+                Assert.Null(ylands.gui.g.PanelManager.Current);
+            });
+        }
+
+        // A right click into the world with a game logic object selected opens the editor's context menu; its Delete
+        // entry removes the object from the scenario and from the scene list.
+        [Fact]
+        public void ContextMenuDeleteRemovesTheSelectedObject()
+        {
+            InScenarioEditor(() =>
+            {
+                var spawn = g.EditScripts.CreateEditGameLogicObject(SpawnPoint, g.Player.Position, Vector3.zero);
+                Step(1);
+                SceneListLine(spawn).OnEntryClicked();
+                Step(5);
+                YGUICanvas.Instance.ShowContextMenu(); // as the right click's tap calls it
+                Assert.IsType<YGUIContextMenu>(ylands.gui.g.PanelManager.Current);
+
+                string delete = LanguageManager.Instance.GetTextValue("editor.contextMenu.delete").ToUpper(); // as the entry shows its name
+                YGUIContextMenuEntry entry = YGUICanvas.Instance.m_ContextMenu.m_EntriesParent.GetComponentsInChildren<YGUIContextMenuEntry>()
+                    .Single(x => x.m_DisplayName.text == delete);
+                entry.OnClick();
+                Step(1);
+
+                Assert.DoesNotContain(spawn, g.EditScripts.GameLogicObjects);
+                Assert.Empty(YGUIEditor.Instance.m_LvlEntListPanel.m_ListContentTr.GetComponentsInChildren<YGUIEditorLvlEntsListEntry>());
                 Assert.Null(ylands.gui.g.PanelManager.Current);
             });
         }
