@@ -89,6 +89,22 @@ namespace Game.Tests.Editor
                 .FirstOrDefault(x => x.Name == name);
         }
 
+        // The editor's play button starts a test play of the edited scenario (DebugScenarioGamePlayMode), which comes up
+        // ready with a player of the scenario's role (the empty world's scenario has a spawn point to start at).
+        [Fact]
+        public void PlayButtonStartsTestPlayOfTheScenario()
+        {
+            InScenarioEditor(() =>
+            {
+                g.EditScripts.CreateEditGameLogicObject(SpawnPoint, g.Player.Position, Vector3.zero);
+                Click("Editor/PlayButton");
+                StepUntil(() => g.Mode is DebugScenarioGamePlayMode && g.IsGameReady);
+
+                Assert.IsType<DebugScenarioGamePlayMode>(g.Mode);
+                Assert.Equal(g.GameState.Scenario.PlayerRoles[0].Uid, g.Player.ScenarioRoleID);
+            });
+        }
+
         // The scene list's line of that game logic object.
         static YGUIEditorLvlEntsListEntry SceneListLine(EditGameLogicObject eglo)
         {
