@@ -211,5 +211,25 @@ namespace Game.Tests.Editor
                 Assert.Null(ylands.gui.g.PanelManager.Current);
             });
         }
+
+        // The tool bar's terraform button starts the terraformer and shows its panel; the panel's buttons set the tool's
+        // operation and brush.
+        [Fact]
+        public void TerraformerPanelSetsTheTerraformingTool()
+        {
+            InScenarioEditor(() =>
+            {
+                Click("Editor/ToolBar/Terraform");
+                Assert.True(YGUIEditor.Instance.m_TerraformerEditorGUI.gameObject.activeSelf);
+
+                Click("Editor/TerraformerEditor/Smooth");
+                Click("Editor/TerraformerEditor/Square");
+                Assert.Equal(UltraTerraformingContext.Mode.Smooth, g.Editor.Terraformer.MorphMode);
+                Assert.Equal(UltraTerraformingContext.Shape.Square, g.Editor.Terraformer.MorphShape);
+                Assert.True(YGUICanvas.Instance.transform.Find("Editor/TerraformerEditor/Smooth").GetComponent<YGUIEditorButton>().IsToggled);
+                // smoothing takes only the flat brushes: the ball's button is off
+                Assert.False(YGUICanvas.Instance.transform.Find("Editor/TerraformerEditor/Sphere").GetComponent<YGUIEditorButton>().IsInteractable);
+            });
+        }
     }
 }
