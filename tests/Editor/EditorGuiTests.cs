@@ -231,5 +231,28 @@ namespace Game.Tests.Editor
                 Assert.False(YGUICanvas.Instance.transform.Find("Editor/TerraformerEditor/Sphere").GetComponent<YGUIEditorButton>().IsInteractable);
             });
         }
+
+        // File > Open shows the file dialog; on its games page a saved game's line, clicked and opened, is edited in the
+        // game editor.
+        [Fact]
+        public void FileDialogOpensTheChosenGameInTheEditor()
+        {
+            InScenarioEditor(() =>
+            {
+                YlandSettings settings = g.Saves.GetScenarioSaveData(g.GameState.Scenario).LoadScenarioWorld().ExactYland.LoadSettings();
+                Guid game = CStarterScene.CreatePlaySave(g.GameState.Scenario, ref settings).LoadSettings().mGuid;
+                Click("Editor/MenuBar/File");
+                Click("Editor/MenuBar/FilePanel/Open");
+                var dialog = Assert.IsType<YGUIPanelSelectFile>(ylands.gui.g.PanelManager.Current);
+                dialog.OnClickedShowGames();
+                Step(1); // the scenarios' lines go at the frame's end
+                dialog.m_ListContentTr.GetComponentsInChildren<YGUIEditorSelectFileEntry>().Single(x => x.YsEntry.mGuid == game).OnEntryClicked();
+                dialog.OnClickedOpen();
+                StepUntil(() => g.Mode is GameEditGameMode && g.IsGameReady);
+
+                Assert.IsType<GameEditGameMode>(g.Mode);
+                Assert.Equal(game, g.GameState.Settings.mGuid);
+            });
+        }
     }
 }
