@@ -254,5 +254,35 @@ namespace Game.Tests.Editor
                 Assert.Equal(game, g.GameState.Settings.mGuid);
             });
         }
+
+        // The Yland menu's Remove, confirmed, takes the generated yland off the edited scenario: the editor opens the
+        // scenario again on the empty world, and its saved file holds that.
+        [Fact]
+        public void YlandMenuRemovesTheScenariosYland()
+        {
+            PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+            {
+                ScenarioSettings scenario = YSaveManager.Instance.AddEmptyWorldScenario();
+                scenario.UpdateEmptyGuidIfNecessary();
+                ScenarioSaveData save = g.Saves.GetScenarioSaveData(scenario);
+                CGUIPanelScenarioEdit.AssignNewYland(PlaySceneTests.GenerateYland(scenario), save); // as the menu's Generate assigns it
+                StartUp.Starter = new GameScenarioEditMode(save);
+                CommonLogic.StartServer();
+            }, () =>
+            {
+                Step(5);
+                Assert.False(g.GameState.Settings.NoGeneratedTerrain);
+                Guid scenario = g.GameState.Scenario.Guid;
+                Click("Editor/MenuBar/Yland");
+                Click("Editor/MenuBar/YlandPanel/Remove");
+                Assert.IsType<CGUIPanelGeneralConfirmation>(ylands.gui.g.PanelManager.Current);
+                YGUICanvas.Instance.ConfirmationPanel.OnOK();
+                StepUntil(() => g.IsGameReady && g.GameState.Settings.NoGeneratedTerrain);
+
+                Assert.True(g.IsScenarioEditorMode);
+                Assert.Equal(scenario, g.GameState.Scenario.Guid);
+                Assert.True(g.GameState.Settings.NoGeneratedTerrain);
+            });
+        }
     }
 }

@@ -39,16 +39,23 @@ namespace Game.Tests.Starts
         internal static void HostNewYland(Func<YlandSaveData, ScenarioAvatarDescriptor, IGameMode> mode)
         {
             ScenarioSettings scenario = g.Saves.AllScenarioSettings.First(x => x.Guid == YSaveManager.CreativeGuid);
-            YlandSettings settings = CGUIPanelYlandCreator.CreateSettingsFromStoredValues(scenario);
-            CMapGenerator generator = CMapGenerator.GenerateMapInBackground(settings);
-            while (!generator.IsDone)
-                System.Threading.Thread.Sleep(10);
-            CMapGenerator.StoreResultToSettings(generator.GetResult(), settings);
+            YlandSettings settings = GenerateYland(scenario);
             YlandSaveData playSave = CStarterScene.CreatePlaySave(scenario, ref settings);
             var avatar = new ScenarioAvatarDescriptor { RoleId = scenario.PlayerRoles[0].Uid };
             PlayerSetupUtility.GenerateRandomAvatarData(out avatar.Character, out avatar.Name);
             StartUp.Starter = mode(playSave, avatar);
             CommonLogic.StartServer();
+        }
+
+        // A new yland for that scenario as the yland creator generates it from its stored choices.
+        internal static YlandSettings GenerateYland(ScenarioSettings scenario)
+        {
+            YlandSettings settings = CGUIPanelYlandCreator.CreateSettingsFromStoredValues(scenario);
+            CMapGenerator generator = CMapGenerator.GenerateMapInBackground(settings);
+            while (!generator.IsDone)
+                System.Threading.Thread.Sleep(10);
+            CMapGenerator.StoreResultToSettings(generator.GetResult(), settings);
+            return settings;
         }
 
         // In the main menu (InMainMenu), where the new-yland creator's choice is the shipped biome area, host hands a game
