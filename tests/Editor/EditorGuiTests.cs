@@ -197,7 +197,10 @@ namespace Game.Tests.Editor
                 Step(1);
                 SceneListLine(spawn).OnEntryClicked();
                 Step(5);
-                YGUICanvas.Instance.ShowContextMenu(); // as the right click's tap calls it
+                Input.SetKey(KeyCode.Mouse1, true); // the right click's tap
+                Step(1);
+                Input.SetKey(KeyCode.Mouse1, false);
+                Step(3);
                 Assert.IsType<YGUIContextMenu>(ylands.gui.g.PanelManager.Current);
 
                 string delete = LanguageManager.Instance.GetTextValue("editor.contextMenu.delete").ToUpper(); // as the entry shows its name
