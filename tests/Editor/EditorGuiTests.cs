@@ -25,7 +25,7 @@ namespace Game.Tests.Editor
             PlaySceneTests.PlayFromMainMenu(new string[0], Game.Tests.Starts.PlayModeTests.EditNewEmptyWorldScenario, () =>
             {
                 Assert.True(g.IsGameReady);
-                Step(5);
+                StepUntil(() => g.World.bSimulating); // the world runs once the loading screen has had its time
                 Assert.NotNull(YGUIEditor.Instance);
                 check();
             });
@@ -285,6 +285,35 @@ namespace Game.Tests.Editor
                 Assert.True(g.IsScenarioEditorMode);
                 Assert.Equal(scenario, g.GameState.Scenario.Guid);
                 Assert.True(g.GameState.Settings.NoGeneratedTerrain);
+            });
+        }
+
+        // The tool bar's character button puts the editor into the character form: the editor's bars go and the play-mode
+        // controls come; their time button freezes the world's time and their mode button brings the editor back.
+        [Fact]
+        public void PlayModeControlsToggleTimeAndEditorForm()
+        {
+            InScenarioEditor(() =>
+            {
+                Click("Editor/ToolBar/CharMode");
+                Step(3);
+                YGUIPanelEditModeControls controls = YGUICanvas.Instance.EditModeControlsPanel;
+                Assert.True(CGameModeManager.Instance.HasPlayerControlMovement());
+                Assert.True(controls.IsActive);
+                Assert.False(YGUIEditor.Instance.m_ToolBar.gameObject.activeSelf);
+
+                bool paused = g.GameState.World.Time.PauseGameTime;
+                controls.OnFreezeButtonPressed();
+                Assert.NotEqual(paused, g.GameState.World.Time.PauseGameTime);
+                controls.OnFreezeButtonPressed();
+                Assert.Equal(paused, g.GameState.World.Time.PauseGameTime);
+
+                Step(3); // the mode switch waits out its short block
+                controls.OnModeChangeButtonPressed();
+                Step(3);
+                Assert.False(CGameModeManager.Instance.HasPlayerControlMovement());
+                Assert.False(controls.IsActive);
+                Assert.True(YGUIEditor.Instance.m_ToolBar.gameObject.activeSelf);
             });
         }
     }
