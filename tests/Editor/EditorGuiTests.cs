@@ -316,5 +316,24 @@ namespace Game.Tests.Editor
                 Assert.True(YGUIEditor.Instance.m_ToolBar.gameObject.activeSelf);
             });
         }
+
+        // The menu bar's View shows the editor's layers as toggles; switching off the game logic toggle hides the placed
+        // game logic objects' marks.
+        [Fact]
+        public void ViewMenuHidesTheGameLogicLayer()
+        {
+            InScenarioEditor(() =>
+            {
+                var spawn = g.EditScripts.CreateEditGameLogicObject(SpawnPoint, g.Player.Position, Vector3.zero);
+                Click("Editor/MenuBar/View");
+                var item = YGUICanvas.Instance.transform.Find("Editor/MenuBar/ViewPanel/GameLogics").GetComponent<YGUIEditorViewToggleItem>();
+                Assert.True(item.m_Toggle.isOn);
+                item.m_Toggle.isOn = false;
+                item.OnToggleClicked();
+
+                Assert.False(g.Editor.View.ShowGameLogics);
+                Assert.False(spawn.GO.activeSelf);
+            });
+        }
     }
 }
