@@ -335,5 +335,34 @@ namespace Game.Tests.Editor
                 Assert.False(spawn.GO.activeSelf);
             });
         }
+
+        // A time trigger's panel shows its nested properties (the initial delay's duration within its time) beside its
+        // plain ones (the repeat count); both edits are the trigger's once the panel is closed.
+        [Fact]
+        public void PropertyPanelEditsNestedProperties()
+        {
+            InScenarioEditor(() =>
+            {
+                var trigger = (EditTimeTrigger)g.EditScripts.CreateEditGameLogicObject(g.DB.GameLogics.Single(x => x.ClassName == "EditTimeTrigger"), g.Player.Position, Vector3.zero);
+                YGUIGameLogicObjPanelsManager.ShowPanel(trigger); // as the object's double click opens it
+                var panel = Assert.IsType<YGUIGameLogicObjPanel>(ylands.gui.g.PanelManager.Current);
+                var elements = panel.m_ElementContentTr.GetComponentsInChildren<YGUIGLPanelElement>().Where(x => x.FieldInfo != null).ToList();
+                var delay = (YGUIGLPanelElementFloat)elements.Single(x => x.FieldInfo.FullIdentifier.EndsWith(".Time.duration"));
+                var delayKind = (YGUIGLPanelElementEnum)elements.Single(x => x.FieldInfo.FullIdentifier.EndsWith(".Time.kind"));
+                var repeats = (YGUIGLPanelElementInt)elements.Single(x => x.FieldInfo.FullIdentifier.EndsWith(".RepeatCount"));
+                delay.m_InputField.text = "12.5";
+                delay.OnElementValueChanged();
+                delayKind.m_DropDown.value = 1 - delayKind.m_DropDown.value; // the other of the two kinds
+                delayKind.OnElementValueChanged();
+                repeats.m_InputField.text = "3";
+                repeats.OnElementValueChanged();
+                Assert.Equal(5f, trigger.Time.duration); // the object takes the edits on closing
+                panel.OnClosePressed();
+
+                Assert.Equal(12.5f, trigger.Time.duration);
+                Assert.Equal(EditTime.Kind.GameHours, trigger.Time.kind);
+                Assert.Equal(3, trigger.RepeatCount);
+            });
+        }
     }
 }
