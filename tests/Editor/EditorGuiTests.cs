@@ -1,0 +1,368 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using ylands;
+using ylands.gui;
+using ylands.persistence;
+using ylands.mp;
+using ylands.scripts;
+using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
+using g = ylands.g;
+
+namespace Game.Tests.Editor
+{
+    // The editor's GUI (YGUIEditor on the game's canvas) in the running scenario editor, driven as the user drives it:
+    // its buttons are clicked, its lists and panels read and filled.
+    [Collection("Engine")]
+    public class EditorGuiTests
+    {
+        // A new scenario of the empty world base open in the scenario editor, with the editor's GUI up.
+        static void InScenarioEditor(Action check)
+        {
+            PlaySceneTests.PlayFromMainMenu(new string[0], Game.Tests.Starts.PlayModeTests.EditNewEmptyWorldScenario, () =>
+            {
+                Assert.True(g.IsGameReady);
+                StepUntil(() => g.World.bSimulating); // the world runs once the loading screen has had its time
+                Assert.NotNull(YGUIEditor.Instance);
+                check();
+            });
+        }
+
+        static void Step(int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                EngineLoop.Step(0.1f);
+                System.Threading.Thread.Sleep(5);
+            }
+        }
+
+        // Runs frames until done says so (or a minute has gone).
+        static void StepUntil(Func<bool> done)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!done() && clock.Elapsed.TotalSeconds < 60)
+                Step(1);
+        }
+
+        // Clicks the button of the editor's GUI at that path under the canvas.
+        static void Click(string path)
+        {
+            Transform button = YGUICanvas.Instance.transform.Find(path);
+            Assert.NotNull(button);
+            button.GetComponent<Button>().onClick.Invoke();
+        }
+
+        // The menu bar's File > Save of a new scenario asks for its name in the scenario settings panel first; once the
+        // panel is closed the scenario is saved under that name to the user's scenarios.
+        [Fact]
+        public void MenuBarSaveStoresTheNamedScenario()
+        {
+            string name = "EditorGuiTest" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            InScenarioEditor(() =>
+            {
+                Click("Editor/MenuBar/File");
+                Assert.True(YGUICanvas.Instance.transform.Find("Editor/MenuBar/FilePanel").gameObject.activeSelf);
+                Click("Editor/MenuBar/FilePanel/Save");
+                Step(2);
+                CGUIPanelScenarioEdit settings = YGUIEditor.Instance.ScenarioEditPanel;
+                Assert.True(settings.IsOpen);
+                settings.m_NameInputField.text = name;
+                settings.OnScenarioNameChanged();
+                settings.OnBackPressed();
+                StepUntil(() => SavedScenario(name) != null);
+
+                ScenarioSettings saved = SavedScenario(name);
+                Assert.NotEqual(ScenarioSettings.EmptyWorldBaseGuid, saved.Guid);
+                Assert.Equal(saved.Guid, g.GameState.Scenario.Guid);
+            });
+        }
+
+        // The scenario of that name as its file under the user's saves holds it (null while there is none).
+        static ScenarioSettings SavedScenario(string name)
+        {
+            return Directory.GetFiles(YSaveManager.RootSaveFolder, "*" + YSaveManager.ScenarioSufix, SearchOption.AllDirectories)
+                .Select(file => { var data = new ScenarioSaveData(); data.FromBytes(File.ReadAllBytes(file)); return data.LoadScenarioSettings(); })
+                .FirstOrDefault(x => x.Name == name);
+        }
+
+        // The editor's play button starts a test play of the edited scenario (DebugScenarioGamePlayMode), which comes up
+        // ready with a player of the scenario's role (the empty world's scenario has a spawn point to start at).
+        [Fact]
+        public void PlayButtonStartsTestPlayOfTheScenario()
+        {
+            InScenarioEditor(() =>
+            {
+                g.EditScripts.CreateEditGameLogicObject(SpawnPoint, g.Player.Position, Vector3.zero);
+                Click("Editor/PlayButton");
+                StepUntil(() => g.Mode is DebugScenarioGamePlayMode && g.IsGameReady);
+
+                Assert.IsType<DebugScenarioGamePlayMode>(g.Mode);
+                Assert.Equal(g.GameState.Scenario.PlayerRoles[0].Uid, g.Player.ScenarioRoleID);
+            });
+        }
+
+        // The scene list's line of that game logic object.
+        static YGUIEditorLvlEntsListEntry SceneListLine(EditGameLogicObject eglo)
+        {
+            return YGUIEditor.Instance.m_LvlEntListPanel.m_ListContentTr.GetComponentsInChildren<YGUIEditorLvlEntsListEntry>().Single(x => x.Entry == eglo);
+        }
+
+        static GameLogicPrototype SpawnPoint => g.DB.GameLogics.Single(x => x.ClassName == "EditSpawnPoint");
+
+        // The list of the scene's game logic objects shows each placed object by name; a click on its line selects the
+        // object in the editor.
+        [Fact]
+        public void SceneListListsPlacedGameLogicAndSelectsIt()
+        {
+            InScenarioEditor(() =>
+            {
+                var spawn = g.EditScripts.CreateEditGameLogicObject(SpawnPoint, g.Player.Position, Vector3.zero);
+                Step(1);
+                YGUIEditorLvlEntsListEntry line = SceneListLine(spawn);
+                Assert.Equal(spawn.name, line.GetComponent<Text>().text);
+
+                line.OnEntryClicked();
+                Assert.Equal(new IEditorObject[] { spawn }, g.Editor.CurrentSelection().ToArray());
+            });
+        }
+
+        // In the object catalog, filtered to game logic (its first filter button), a click on the spawn point's line
+        // starts placing it; the click into the world then places a spawn point there.
+        [Fact]
+        public void CatalogEntryPicksTheObjectThatAClickPlaces()
+        {
+            InScenarioEditor(() =>
+            {
+                YGUIEditorCatalogPanel catalog = YGUIEditor.Instance.CatalogPanel;
+                catalog.OnFilterButtonPressed(0);
+                YGUIEditorCatalogListEntry line = catalog.m_ListContentTr.GetComponentsInChildren<YGUIEditorCatalogListEntry>()
+                    .Single(x => x.Entry.Prototype == SpawnPoint);
+                line.OnEntryClicked();
+                Step(5);
+                Assert.Equal(SpawnPoint, catalog.SelectedEntry.Prototype);
+
+                Input.SetKey(KeyCode.Mouse0, true);
+                Step(1);
+                Input.SetKey(KeyCode.Mouse0, false);
+                Step(2);
+                Assert.Single(g.EditScripts.GameLogicObjects, x => x.Prototype == SpawnPoint);
+            });
+        }
+
+        // A double click on a game logic object's line in the scene list opens its property panel (YGUIGameLogicObjPanel);
+        // the position and the name edited there are the object's once the panel is closed, its mark standing there.
+        [Fact]
+        public void PropertyPanelEditsTheGameLogicObject()
+        {
+            InScenarioEditor(() =>
+            {
+                var spawn = g.EditScripts.CreateEditGameLogicObject(SpawnPoint, g.Player.Position, Vector3.zero);
+                Step(1);
+                YGUIEditorLvlEntsListEntry line = SceneListLine(spawn);
+                line.OnEntryClicked();
+                line.OnEntryClicked();
+                YGUIGameLogicObjPanel panel = Assert.IsType<YGUIGameLogicObjPanel>(ylands.gui.g.PanelManager.Current);
+                Assert.Equal(spawn.name, panel.m_NameInputField.text);
+
+                YGUIGLPanelElementVector3 position = panel.m_ElementContentTr.GetComponentsInChildren<YGUIGLPanelElementVector3>()
+                    .Single(x => x.FieldInfo.Info.Name == "Position");
+                position.m_InputField.text = "12";
+                position.m_InputField2.text = "30";
+                position.m_InputField3.text = "-7";
+                position.OnElementValueChanged();
+                panel.m_NameInputField.text = "Harbour start";
+                panel.OnNameChanged();
+                Assert.NotEqual("Harbour start", spawn.name); // the object takes the edits on closing
+                panel.OnClosePressed();
+
+                Assert.Equal("Harbour start", spawn.name);
+                Assert.Equal(new Vector3(12, 30, -7), spawn.Position);
+                Assert.Equal(new Vector3(12, 30, -7), spawn.GO.transform.position);
+                Assert.Null(ylands.gui.g.PanelManager.Current);
+            });
+        }
+
+        // A right click into the world with a game logic object selected opens the editor's context menu; its Delete
+        // entry removes the object from the scenario and from the scene list.
+        [Fact]
+        public void ContextMenuDeleteRemovesTheSelectedObject()
+        {
+            InScenarioEditor(() =>
+            {
+                var spawn = g.EditScripts.CreateEditGameLogicObject(SpawnPoint, g.Player.Position, Vector3.zero);
+                Step(1);
+                SceneListLine(spawn).OnEntryClicked();
+                Step(5);
+                Input.SetKey(KeyCode.Mouse1, true); // the right click's tap
+                Step(1);
+                Input.SetKey(KeyCode.Mouse1, false);
+                Step(3);
+                Assert.IsType<YGUIContextMenu>(ylands.gui.g.PanelManager.Current);
+
+                string delete = LanguageManager.Instance.GetTextValue("editor.contextMenu.delete").ToUpper(); // as the entry shows its name
+                YGUIContextMenuEntry entry = YGUICanvas.Instance.m_ContextMenu.m_EntriesParent.GetComponentsInChildren<YGUIContextMenuEntry>()
+                    .Single(x => x.m_DisplayName.text == delete);
+                entry.OnClick();
+                Step(1);
+
+                Assert.DoesNotContain(spawn, g.EditScripts.GameLogicObjects);
+                Assert.Empty(YGUIEditor.Instance.m_LvlEntListPanel.m_ListContentTr.GetComponentsInChildren<YGUIEditorLvlEntsListEntry>());
+                Assert.Null(ylands.gui.g.PanelManager.Current);
+            });
+        }
+
+        // The tool bar's terraform button starts the terraformer and shows its panel; the panel's buttons set the tool's
+        // operation and brush.
+        [Fact]
+        public void TerraformerPanelSetsTheTerraformingTool()
+        {
+            InScenarioEditor(() =>
+            {
+                Click("Editor/ToolBar/Terraform");
+                Assert.True(YGUIEditor.Instance.m_TerraformerEditorGUI.gameObject.activeSelf);
+
+                Click("Editor/TerraformerEditor/Smooth");
+                Click("Editor/TerraformerEditor/Square");
+                Assert.Equal(UltraTerraformingContext.Mode.Smooth, g.Editor.Terraformer.MorphMode);
+                Assert.Equal(UltraTerraformingContext.Shape.Square, g.Editor.Terraformer.MorphShape);
+                Assert.True(YGUICanvas.Instance.transform.Find("Editor/TerraformerEditor/Smooth").GetComponent<YGUIEditorButton>().IsToggled);
+                // smoothing takes only the flat brushes: the ball's button is off
+                Assert.False(YGUICanvas.Instance.transform.Find("Editor/TerraformerEditor/Sphere").GetComponent<YGUIEditorButton>().IsInteractable);
+            });
+        }
+
+        // File > Open shows the file dialog; on its games page a saved game's line, clicked and opened, is edited in the
+        // game editor.
+        [Fact]
+        public void FileDialogOpensTheChosenGameInTheEditor()
+        {
+            InScenarioEditor(() =>
+            {
+                YlandSettings settings = g.Saves.GetScenarioSaveData(g.GameState.Scenario).LoadScenarioWorld().ExactYland.LoadSettings();
+                Guid game = CStarterScene.CreatePlaySave(g.GameState.Scenario, ref settings).LoadSettings().mGuid;
+                Click("Editor/MenuBar/File");
+                Click("Editor/MenuBar/FilePanel/Open");
+                var dialog = Assert.IsType<YGUIPanelSelectFile>(ylands.gui.g.PanelManager.Current);
+                dialog.OnClickedShowGames();
+                Step(1); // the scenarios' lines go at the frame's end
+                dialog.m_ListContentTr.GetComponentsInChildren<YGUIEditorSelectFileEntry>().Single(x => x.YsEntry.mGuid == game).OnEntryClicked();
+                dialog.OnClickedOpen();
+                StepUntil(() => g.Mode is GameEditGameMode && g.IsGameReady);
+
+                Assert.IsType<GameEditGameMode>(g.Mode);
+                Assert.Equal(game, g.GameState.Settings.mGuid);
+            });
+        }
+
+        // The Yland menu's Remove, confirmed, takes the generated yland off the edited scenario: the editor opens the
+        // scenario again on the empty world, and its saved file holds that.
+        [Fact]
+        public void YlandMenuRemovesTheScenariosYland()
+        {
+            PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+            {
+                ScenarioSettings scenario = YSaveManager.Instance.AddEmptyWorldScenario();
+                scenario.UpdateEmptyGuidIfNecessary();
+                ScenarioSaveData save = g.Saves.GetScenarioSaveData(scenario);
+                CGUIPanelScenarioEdit.AssignNewYland(PlaySceneTests.GenerateYland(scenario), save); // as the menu's Generate assigns it
+                StartUp.Starter = new GameScenarioEditMode(save);
+                CommonLogic.StartServer();
+            }, () =>
+            {
+                Step(5);
+                Assert.False(g.GameState.Settings.NoGeneratedTerrain);
+                Guid scenario = g.GameState.Scenario.Guid;
+                Click("Editor/MenuBar/Yland");
+                Click("Editor/MenuBar/YlandPanel/Remove");
+                Assert.IsType<CGUIPanelGeneralConfirmation>(ylands.gui.g.PanelManager.Current);
+                YGUICanvas.Instance.ConfirmationPanel.OnOK();
+                StepUntil(() => g.IsGameReady && g.GameState.Settings.NoGeneratedTerrain);
+
+                Assert.True(g.IsScenarioEditorMode);
+                Assert.Equal(scenario, g.GameState.Scenario.Guid);
+                Assert.True(g.GameState.Settings.NoGeneratedTerrain);
+            });
+        }
+
+        // The tool bar's character button puts the editor into the character form: the editor's bars go and the play-mode
+        // controls come; their time button freezes the world's time and their mode button brings the editor back.
+        [Fact]
+        public void PlayModeControlsToggleTimeAndEditorForm()
+        {
+            InScenarioEditor(() =>
+            {
+                Click("Editor/ToolBar/CharMode");
+                Step(3);
+                YGUIPanelEditModeControls controls = YGUICanvas.Instance.EditModeControlsPanel;
+                Assert.True(CGameModeManager.Instance.HasPlayerControlMovement());
+                Assert.True(controls.IsActive);
+                Assert.False(YGUIEditor.Instance.m_ToolBar.gameObject.activeSelf);
+
+                bool paused = g.GameState.World.Time.PauseGameTime;
+                controls.OnFreezeButtonPressed();
+                Assert.NotEqual(paused, g.GameState.World.Time.PauseGameTime);
+                controls.OnFreezeButtonPressed();
+                Assert.Equal(paused, g.GameState.World.Time.PauseGameTime);
+
+                Step(3); // the mode switch waits out its short block
+                controls.OnModeChangeButtonPressed();
+                Step(3);
+                Assert.False(CGameModeManager.Instance.HasPlayerControlMovement());
+                Assert.False(controls.IsActive);
+                Assert.True(YGUIEditor.Instance.m_ToolBar.gameObject.activeSelf);
+            });
+        }
+
+        // The menu bar's View shows the editor's layers as toggles; switching off the game logic toggle hides the placed
+        // game logic objects' marks.
+        [Fact]
+        public void ViewMenuHidesTheGameLogicLayer()
+        {
+            InScenarioEditor(() =>
+            {
+                var spawn = g.EditScripts.CreateEditGameLogicObject(SpawnPoint, g.Player.Position, Vector3.zero);
+                Click("Editor/MenuBar/View");
+                var item = YGUICanvas.Instance.transform.Find("Editor/MenuBar/ViewPanel/GameLogics").GetComponent<YGUIEditorViewToggleItem>();
+                Assert.True(item.m_Toggle.isOn);
+                item.m_Toggle.isOn = false;
+                item.OnToggleClicked();
+
+                Assert.False(g.Editor.View.ShowGameLogics);
+                Assert.False(spawn.GO.activeSelf);
+            });
+        }
+
+        // A time trigger's panel shows its nested properties (the initial delay's duration within its time) beside its
+        // plain ones (the repeat count); both edits are the trigger's once the panel is closed.
+        [Fact]
+        public void PropertyPanelEditsNestedProperties()
+        {
+            InScenarioEditor(() =>
+            {
+                var trigger = (EditTimeTrigger)g.EditScripts.CreateEditGameLogicObject(g.DB.GameLogics.Single(x => x.ClassName == "EditTimeTrigger"), g.Player.Position, Vector3.zero);
+                YGUIGameLogicObjPanelsManager.ShowPanel(trigger); // as the object's double click opens it
+                var panel = Assert.IsType<YGUIGameLogicObjPanel>(ylands.gui.g.PanelManager.Current);
+                var elements = panel.m_ElementContentTr.GetComponentsInChildren<YGUIGLPanelElement>().Where(x => x.FieldInfo != null).ToList();
+                var delay = (YGUIGLPanelElementFloat)elements.Single(x => x.FieldInfo.FullIdentifier.EndsWith(".Time.duration"));
+                var delayKind = (YGUIGLPanelElementEnum)elements.Single(x => x.FieldInfo.FullIdentifier.EndsWith(".Time.kind"));
+                var repeats = (YGUIGLPanelElementInt)elements.Single(x => x.FieldInfo.FullIdentifier.EndsWith(".RepeatCount"));
+                delay.m_InputField.text = "12.5";
+                delay.OnElementValueChanged();
+                delayKind.m_DropDown.value = 1 - delayKind.m_DropDown.value; // the other of the two kinds
+                delayKind.OnElementValueChanged();
+                repeats.m_InputField.text = "3";
+                repeats.OnElementValueChanged();
+                Assert.Equal(5f, trigger.Time.duration); // the object takes the edits on closing
+                panel.OnClosePressed();
+
+                Assert.Equal(12.5f, trigger.Time.duration);
+                Assert.Equal(EditTime.Kind.GameHours, trigger.Time.kind);
+                Assert.Equal(3, trigger.RepeatCount);
+            });
+        }
+    }
+}
