@@ -317,6 +317,19 @@ namespace Game.Tests.Editor
             });
         }
 
+        // The tool bar's mode buttons pick the selection widget the editor moves the selection with.
+        [Fact]
+        public void ToolBarModeButtonsPickTheSelectionWidget()
+        {
+            InScenarioEditor(() =>
+            {
+                Click("Editor/ToolBar/Modes/Rotate");
+                Assert.Equal(SelectionPivotWidget.Rotation, g.Editor.SelectionWidget);
+                Click("Editor/ToolBar/Modes/Select");
+                Assert.Equal(SelectionPivotWidget.None, g.Editor.SelectionWidget);
+            });
+        }
+
         // The menu bar's View shows the editor's layers as toggles; switching off the game logic toggle hides the placed
         // game logic objects' marks.
         [Fact]

@@ -384,11 +384,19 @@ namespace UnityEngine
         // SendMessage: calls the method of that name (with the value when it takes one); true when found.
         internal static bool SendMessage(MonoBehaviour mb, string methodName, object value)
         {
-            MethodInfo m = FindMessage(mb.GetType(), methodName, 1) ?? FindMessage(mb.GetType(), methodName, 0);
+            MethodInfo m = FindMessage(mb.GetType(), methodName, 1);
+            // A value the one-parameter form can't take goes to the parameterless form of that name.
+            if (m != null && value != null && !Accepts(m.GetParameters()[0].ParameterType, value)) m = null;
+            m = m ?? FindMessage(mb.GetType(), methodName, 0);
             if (m == null) return false;
             object[] args = m.GetParameters().Length == 0 ? null : new[] { value };
             Call(() => m.Invoke(mb, args));
             return true;
+        }
+
+        static bool Accepts(Type parameter, object value)
+        {
+            return parameter.IsInstanceOfType(value) || (parameter.IsPrimitive && parameter != typeof(bool) && value.GetType().IsPrimitive && !(value is bool));
         }
 
         static void Call(Action action)
