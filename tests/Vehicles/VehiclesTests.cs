@@ -107,7 +107,7 @@ public class VehiclesTests
     }
 
     // A raft set half under the water beside the player floats up; the player takes its controls and, pressing
-    // forward, pushes it ahead.
+    // forward, pushes it ahead and the raft moves that way.
     static void SteerRaft()
     {
         Vector3 ashore = g.Player.Position;
@@ -128,10 +128,12 @@ public class VehiclesTests
         Assert.Same(raft, g.Player.UsedVehicle);
         Assert.Equal(MotionType.CONTROLLING_VEHICLE, g.Player.Motion.Type);
         body.velocity = Vector3.zero;
+        Vector3 start = raft.Position;
         Input.SetKey(KeyCode.W, true);
         try { Steps(5); }
         finally { Input.SetKey(KeyCode.W, false); }
         Assert.True(Vector3.Dot(body.velocity, raft.Transform.forward) > 0.5f);
+        Assert.True(Vector3.Dot(raft.Position - start, raft.Transform.forward) > 0.1f);
         CmdStopControllingVehicle.Fire(g.Player);
         Steps(3);
         Assert.Null(g.Player.UsedVehicle);

@@ -16,7 +16,10 @@ public class TimeFreezeTests
         Resources.RegisterPrefab("Ylands9/PENDULUM", () =>
         {
             var go = new GameObject("PENDULUM");
-            go.AddComponent<Rigidbody>().velocity = new Vector3(0, 0, 3);
+            // Swinging on its own (no gravity), so the velocity it is thawed with stays as it was.
+            var rb = go.AddComponent<Rigidbody>();
+            rb.useGravity = false;
+            rb.velocity = new Vector3(0, 0, 3);
             go.AddComponent<Animator>();
             return go;
         });

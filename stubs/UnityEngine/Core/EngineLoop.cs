@@ -107,6 +107,7 @@ namespace UnityEngine
                 Time.inFixedTimeStep = true;
                 RunStarts();
                 Broadcast("FixedUpdate");
+                Rigidbody.Simulate(Time.fixedDeltaTime);
                 PhysicsTriggers.Step();
                 Time.inFixedTimeStep = false;
             }

@@ -1,4 +1,5 @@
-// Stand-in for the engine (UnityEngine.Rigidbody): keeps its body values; forces change its velocity, nothing is simulated.
+// Stand-in for the engine (UnityEngine.Rigidbody): keeps its body values; forces change its velocity, and each physics
+// step (Simulate) moves the body by it: gravity, drag, then velocity and spin into position and rotation (no contacts).
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -63,5 +64,25 @@ namespace UnityEngine
         }
 
         public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
+
+        // One physics step of every active body that is not kinematic.
+        internal static void Simulate(float dt)
+        {
+            foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
+            {
+                if (body.isKinematic)
+                    continue;
+                if (body.useGravity)
+                    body.velocity += Physics.gravity * dt;
+                body.velocity *= 1f / (1f + body.drag * dt);
+                body.transform.position += body.velocity * dt;
+                if (body.freezeRotation)
+                    continue;
+                Vector3 spin = body.angularVelocity * (1f / (1f + body.angularDrag * dt));
+                body.angularVelocity = spin.magnitude > body.maxAngularVelocity ? spin.normalized * body.maxAngularVelocity : spin;
+                if (body.angularVelocity != Vector3.zero)
+                    body.transform.rotation = Quaternion.AngleAxis(body.angularVelocity.magnitude * dt * Mathf.Rad2Deg, body.angularVelocity.normalized) * body.transform.rotation;
+            }
+        }
     }
 }
