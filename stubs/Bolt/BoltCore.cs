@@ -655,9 +655,10 @@ public static class BoltCore
     {
         if (evnt.TargetEntity != null)
         {
-            // Entity events reach the listeners of the entity in this process.
+            // Entity events reach the listeners of the entity in this process when its targets take in the owner (which
+            // raised it) and, if they name it, this process's control of the entity.
             BoltEntity entity = evnt.TargetEntity.UnityObject;
-            if (entity != null)
+            if (entity != null && ReachesOwner(evnt.TargetEntity, (EntityTargets)evnt.Targets))
                 foreach (EntityEventListenerBase listener in EntityListeners(entity))
                     Dispatch(evnt, listener);
             return;
@@ -698,6 +699,19 @@ public static class BoltCore
         }
         if (local)
             ForEachGlobalListener(l => Dispatch(evnt, l));
+    }
+
+    static bool ReachesOwner(Bolt.Entity e, EntityTargets targets)
+    {
+        switch (targets)
+        {
+            case EntityTargets.EveryoneExceptOwner:
+            case EntityTargets.EveryoneExceptOwnerAndController:
+            case EntityTargets.EveryoneElse: return false;
+            case EntityTargets.EveryoneExceptController: return !e.HasControl;
+            case EntityTargets.OnlyController: return e.HasControl;
+            default: return true;
+        }
     }
 
     static IFactory FactoryOf(NetworkObj obj) { return Factory.GetFactory(obj.Meta.TypeId); }

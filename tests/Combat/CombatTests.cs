@@ -10,13 +10,14 @@ using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
 // The combat jobs in a newly generated yland hosted for play, driven as the player drives them: the primary button
 // (the mouse's left key) through the player controller's commands to the master, console commands typed in chat and
 // the death panel's respawn. They use the shipped target (1501), bow (1502), arrows (1503), cannon (1504) with its balls
-// (1505), catapult (1506), spike trap (1507) and grenade (1508) with its throw action (1509).
+// (1505), catapult (1506), spike trap (1507) and grenade (1508) with its throw action (1509), and the revolver (9500)
+// with its cartridges (9501).
 [Collection("Engine")]
 public class CombatTests
 {
     // The jobs share one start: the first test to run plays the game and checks every job in it, in this order;
     // each test then reports its own job's outcome.
-    static readonly Action<Player>[] Jobs = { Melee, Ranged, CannonShot, CatapultShot, SpikeTrap, ThrowGrenade, DeathAndRespawn };
+    static readonly Action<Player>[] Jobs = { Melee, Ranged, Firearm, CannonShot, CatapultShot, SpikeTrap, ThrowGrenade, DeathAndRespawn };
     static Dictionary<Action<Player>, Exception> s_Outcomes;
     // Where the player came into the game.
     static Vector3 s_Spawn;
@@ -142,6 +143,38 @@ public class CombatTests
     public void HoldingAndReleasingTheButtonWithABowShootsAnArrowThatHitsTheTarget()
     {
         Check(Ranged);
+    }
+
+    // With the revolver in the active hotbar slot and cartridges in the inventory, a click while it is empty loads it
+    // (six cartridges go into the magazine, and the trigger is held until the reload's animation state ends); the next
+    // click fires a bullet where the camera aims, which hits the target and takes the revolver's 40 off; one round is used.
+    static void Firearm(Player player)
+    {
+        var revolver = player.AddItem(g.DB.GetItem(new AssetID(9500)), 1, InventoryChangeCause.CRAFT, true);
+        var cartridges = player.AddItem(g.DB.GetItem(new AssetID(9501)), 10, InventoryChangeCause.CRAFT, true);
+        CmdHotbarSet.Fire(new HotbarSlotData(revolver), 2, true, true);
+        Frames(3);
+        var firearm = Assert.IsType<FireArmModule>(player.ActiveRangedWeapon);
+        Transform camera = g.Camera.transform;
+        var target = Place(1501, camera.position + camera.forward * (Vector3.Distance(camera.position, player.Position) + 8f));
+
+        Click(KeyCode.Mouse0);
+        Assert.Equal(6, firearm.LoadedBulletsCount);
+        Assert.Equal(4, cartridges.Count);
+        Assert.Equal(100, target.HP);
+        // The end of the reload's animation state, which the engine tells the state's behaviour.
+        new LockShooting { Player = player }.OnStateExit(null, default(AnimatorStateInfo), 0);
+        Click(KeyCode.Mouse0);
+        Frames(3);
+
+        Assert.Equal(5, firearm.LoadedBulletsCount);
+        Assert.Equal(60, target.HP);
+    }
+
+    [Fact]
+    public void AClickWithAFirearmLoadsItAndTheNextShootsABulletThatHitsTheTarget()
+    {
+        Check(Firearm);
     }
 
     // A click on a key, held for a frame and let go.
