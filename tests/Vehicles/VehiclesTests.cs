@@ -90,7 +90,7 @@ public class VehiclesTests
     // The player takes the controls of a cannon, turns it with the view and lets go of it.
     static void OperateCannon()
     {
-        var cannon = Place(8802, new Vector3(2, 0, 0));
+        var cannon = Place(1504, new Vector3(2, 0, 0));
         var machine = cannon.GetModule<Machine>();
         CmdUseEntity.Fire(cannon, machine.SelectAction(g.Player));
         Steps(3);
@@ -100,7 +100,7 @@ public class VehiclesTests
         g.CameraMgr.activeCameraTr.eulerAngles = new Vector3(0, 40, 0);
         Steps(3);
         Assert.Equal(40, machine.YAngle, 1);
-        Assert.Equal(40, cannon.GO.transform.Find("Carriage").eulerAngles.y, 1);
+        Assert.Equal(40, cannon.GO.transform.Find("RotY").eulerAngles.y, 1);
         CmdReleaseMachineControls.Fire(machine);
         Steps(3);
         Assert.Null(g.Player.UsedMachine);
