@@ -90,7 +90,7 @@ public class VehiclesTests
     // The player takes the controls of a cannon, turns it with the view and lets go of it.
     static void OperateCannon()
     {
-        var cannon = Place(8802, new Vector3(2, 0, 0));
+        var cannon = Place(1504, new Vector3(2, 0, 0));
         var machine = cannon.GetModule<Machine>();
         CmdUseEntity.Fire(cannon, machine.SelectAction(g.Player));
         Steps(3);
@@ -100,14 +100,14 @@ public class VehiclesTests
         g.CameraMgr.activeCameraTr.eulerAngles = new Vector3(0, 40, 0);
         Steps(3);
         Assert.Equal(40, machine.YAngle, 1);
-        Assert.Equal(40, cannon.GO.transform.Find("Carriage").eulerAngles.y, 1);
+        Assert.Equal(40, cannon.GO.transform.Find("RotY").eulerAngles.y, 1);
         CmdReleaseMachineControls.Fire(machine);
         Steps(3);
         Assert.Null(g.Player.UsedMachine);
     }
 
     // A raft set half under the water beside the player floats up; the player takes its controls and, pressing
-    // forward, pushes it ahead.
+    // forward, pushes it ahead and the raft moves that way.
     static void SteerRaft()
     {
         Vector3 ashore = g.Player.Position;
@@ -128,10 +128,12 @@ public class VehiclesTests
         Assert.Same(raft, g.Player.UsedVehicle);
         Assert.Equal(MotionType.CONTROLLING_VEHICLE, g.Player.Motion.Type);
         body.velocity = Vector3.zero;
+        Vector3 start = raft.Position;
         Input.SetKey(KeyCode.W, true);
         try { Steps(5); }
         finally { Input.SetKey(KeyCode.W, false); }
         Assert.True(Vector3.Dot(body.velocity, raft.Transform.forward) > 0.5f);
+        Assert.True(Vector3.Dot(raft.Position - start, raft.Transform.forward) > 0.1f);
         CmdStopControllingVehicle.Fire(g.Player);
         Steps(3);
         Assert.Null(g.Player.UsedVehicle);
