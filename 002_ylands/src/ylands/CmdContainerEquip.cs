@@ -83,8 +83,8 @@ namespace ylands
 
                 var prevEquipped = player.GetEquippedItem(slot); // Either null or reference an item in his inventory
 
-                WuEquipmentChange.Fire(player, slot, item);
                 WuContainerSlotChange.Fire(cm, containerIdx, prevEquipped);
+                WuEquipmentChange.Fire(player, slot, item);
                 rc = RC.OK;
             }
 

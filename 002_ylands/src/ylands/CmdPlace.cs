@@ -53,6 +53,7 @@ namespace ylands
                 Debug.LogError("trying to place non-in world item instance via wrong call");
                 return;
             }
+            g.Player._takeback.StorePlacedItem(item);
             EnqueueLocal(cmdPlace);
         }
 
@@ -259,6 +260,8 @@ namespace ylands
                 Entity entity = Place(Mode, PayloadType, Payload1, Payload2, Count, Position, Orientation,
                     Anchor);
                 ruid = entity.Uid;
+                // The master keeps what the player may take back (CmdTakeback checks it there).
+                if (entity.GetModule<Item>() != null) { player._takeback.StorePlacedItem(entity.GetModule<Item>()); player._takeback.EntityUid = ruid; }
             }
             catch (Exception e)
             {
