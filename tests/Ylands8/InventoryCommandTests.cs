@@ -103,39 +103,76 @@ public class InventoryCommandTests
         });
     }
 
+    // Runs the body in ControlCommandTests.InPlay with these definitions (path under Definitions/, text) beside its own.
+    static void InPlayWith(Action<Player> body, params string[] pathsAndTexts)
+    {
+        string extra = Path.Combine(Path.GetTempPath(), "Ylands8More" + Guid.NewGuid().ToString("N"));
+        for (int i = 0; i < pathsAndTexts.Length; i += 2)
+            DefinitionsTests.AddDefinition(extra, Path.GetDirectoryName(pathsAndTexts[i]), Path.GetFileName(pathsAndTexts[i]), pathsAndTexts[i + 1]);
+        Resources.Folders.Add(extra);
+        try
+        {
+            ControlCommandTests.InPlay(body);
+        }
+        finally
+        {
+            Resources.Folders.Remove(extra);
+            Directory.Delete(extra, true);
+        }
+    }
+
     // The item preview's destroy and extract buttons: part of a stack is thrown away; a hat made of two ropes (recipe
     // 9700, its ropes extractable) is taken apart into them.
     [Fact]
     public void DestroyRemovesPartOfTheStackAndExtractTurnsTheHatBackIntoItsRopes()
     {
-        string recipes = Path.Combine(Path.GetTempPath(), "Ylands8Extract" + Guid.NewGuid().ToString("N"));
-        DefinitionsTests.AddDefinition(recipes, "Recipes", "Ylands8Hat",
-            "<object type=\"ylands.Recipe\"><ID>9700</ID><ItemProduct><Item>104</Item><Count>1</Count></ItemProduct>" +
+        InPlayWith(player =>
+        {
+            var stones = player.AddItem(Proto(102), 7, InventoryChangeCause.CRAFT, true);
+            var hat = player.AddItem(Proto(104), 1, InventoryChangeCause.CRAFT, true);
+
+            CmdDestroyItem.Fire(stones, 3);
+            Send(player);
+            HarvestCommandBase<CmdExtractItemIngredients>.Fire(hat, 1);
+            Send(player);
+
+            Assert.Equal(4, stones.Count);
+            Assert.Equal(0, player.Inventory.CountStacks(Proto(104)));
+            Assert.Equal(2, player.Inventory.CountStacks(Proto(103)));
+        }, "Recipes/Ylands8Hat", "<object type=\"ylands.Recipe\"><ID>9700</ID><ItemProduct><Item>104</Item><Count>1</Count></ItemProduct>" +
             "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered><Ingredients><entries size=\"1\"><entry>" +
             "<Type>ITEM_PROTOTYPE</Type><Item>103</Item><Count>2</Count><Extractable>true</Extractable></entry></entries></Ingredients></object>");
-        Resources.Folders.Add(recipes);
-        try
-        {
-            ControlCommandTests.InPlay(player =>
-            {
-                var stones = player.AddItem(Proto(102), 7, InventoryChangeCause.CRAFT, true);
-                var hat = player.AddItem(Proto(104), 1, InventoryChangeCause.CRAFT, true);
+    }
 
-                CmdDestroyItem.Fire(stones, 3);
-                Send(player);
-                HarvestCommandBase<CmdExtractItemIngredients>.Fire(hat, 1);
-                Send(player);
-
-                Assert.Equal(4, stones.Count);
-                Assert.Equal(0, player.Inventory.CountStacks(Proto(104)));
-                Assert.Equal(2, player.Inventory.CountStacks(Proto(103)));
-            });
-        }
-        finally
+    // The workstation panel's upgrade slot: the axe is fitted to a forge (9701, which takes one axe as its upgrade) out of
+    // the inventory, then taken off back into it.
+    [Fact]
+    public void UpgradeModFitsTheAxeToTheForgeAndTakesItBackOff()
+    {
+        InPlayWith(player =>
         {
-            Resources.Folders.Remove(recipes);
-            Directory.Delete(recipes, true);
-        }
+            var prototype = g.DB.GetEntity(new AssetID(9701));
+            var forge = Entity.Create(prototype, Vector3.one, Quaternion.identity, prototype.WorldPrefabs[0]);
+            forge.AddToWorld(player.World, null);
+            var workstation = forge.GetModule<WorkstationModule>();
+            var axe = player.AddItem(Proto(106), 1, InventoryChangeCause.CRAFT, true);
+            var type = typeof(IControlCommand).Assembly.GetType("ylands.CmdWorkstationUpgradeMod");
+
+            type.GetMethod("FireAdd").Invoke(null, new object[] { workstation, axe });
+            Send(player);
+            Assert.Same(axe, Assert.Single(workstation.Upgrades).Item);
+            Assert.Equal(0, player.Inventory.Count);
+
+            type.GetMethod("FireRemove").Invoke(null, new object[] { workstation, axe });
+            Send(player);
+            Assert.Empty(workstation.Upgrades);
+            Assert.Same(axe, player.Inventory[0]);
+        }, "Workstations/Ylands8Forge", "<object type=\"ylands.Workstation\"><ID>9701</ID><Name>FORGE</Name><Upgrades><entries size=\"1\"><entry>" +
+            "<UpgradeItem>106</UpgradeItem><PrerequisiteUpgrades><entries size=\"0\"></entries></PrerequisiteUpgrades>" +
+            "<TransitionOffset><entries size=\"0\"></entries></TransitionOffset><RotationEulerAngles><entries size=\"0\"></entries></RotationEulerAngles>" +
+            "<MaxUpgradeCount>1</MaxUpgradeCount></entry></entries></Upgrades><Mutexes><entries size=\"0\"></entries></Mutexes></object>",
+            "InteractiveContexts/Ylands8Forge", ControlCommandTests.EntityDefinition("EntityPrototype", 9701, "FORGE",
+                "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>9701</WorkstationDefinition><CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>"));
     }
 
     // A stone placed from the hand is taken back (the placing key's take-back) within its window: it leaves the world
