@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.ExceptionServices;
+using Game.Tests.Starts;
+using UnityEngine;
+using Xunit;
+using ylands;
+
+// The player's commands that need the player's character (its animations and coroutines), run in one hosted game:
+// each check runs on the ground, one after the other, and each [Fact] reports its own.
+[Collection("Engine")]
+public class PlayerCommandSceneTests : IClassFixture<PlayerCommandSceneTests.Play>
+{
+    static readonly Dictionary<string, Action> Checks = new Dictionary<string, Action>
+    {
+        { "open", OpenChest }, { "loot", PickUp }, { "vehicle", PlaceRaft }, { "dismount", Dismount }, { "callpet", CallPet },
+    };
+
+    public class Play
+    {
+        public readonly Dictionary<string, Exception> Results = new Dictionary<string, Exception>();
+
+        public Play()
+        {
+            string definitions = null;
+            try
+            {
+                PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+                {
+                    // A chest used as the game's containers are (9702), and pebbles (9703).
+                    definitions = DefinitionsTests.NewDefinitions();
+                    DefinitionsTests.AddEntity(definitions, 9702, "YL8_CHEST",
+                        "<entry><object type=\"ylands.ContainerFacet\"><SlotCount>4</SlotCount><Tags><entries size=\"0\"></entries></Tags></object></entry>",
+                        "<Interactions><entries size=\"0\"></entries></Interactions>");
+                    DefinitionsTests.AddEntity(definitions, 9703, "YL8_PEBBLE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
+                    DataSource.Reload();
+                    PlaySceneTests.HostNewYland();
+                }, () =>
+                {
+                    foreach (var check in Checks)
+                    {
+                        try { Frames(() => g.Player.Motion.Type == MotionType.WALK); check.Value(); Results[check.Key] = null; }
+                        catch (Exception e) { Results[check.Key] = e; }
+                    }
+                });
+            }
+            finally
+            {
+                if (definitions != null) DefinitionsTests.RemoveDefinitions(definitions);
+            }
+        }
+    }
+
+    readonly Play _play;
+
+    public PlayerCommandSceneTests(Play play)
+    {
+        _play = play;
+    }
+
+    void Verify(string name)
+    {
+        if (_play.Results[name] != null) ExceptionDispatchInfo.Capture(_play.Results[name]).Throw();
+    }
+
+    // Frames of the hosted game until done or 30 s.
+    static void Frames(Func<bool> done)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && clock.Elapsed.TotalSeconds < 30)
+        {
+            EngineLoop.Step(0.05f);
+            System.Threading.Thread.Sleep(1);
+        }
+    }
+
+    static Entity Put(Entity entity)
+    {
+        g.SpawnStaticEntity(new SpawnJob(entity) { DoNotElevateInitPosition = true }, true);
+        if (entity.GO == null)
+            entity.UAssignGO();
+        return entity;
+    }
+
+    static Entity Put(int id, Vector3 offset)
+    {
+        var prototype = g.DB.GetEntity(new AssetID(id));
+        return Put(Entity.Create(prototype, g.Player.Position + offset, Quaternion.identity, prototype.WorldPrefabs[0]));
+    }
+
+    // The player uses the chest: its use is the shipped container-open action (ActContainerOpen), which the master
+    // runs, opening the chest to the player; the player then closes it.
+    static void OpenChest()
+    {
+        var container = Put(9702, new Vector3(1, 0, 0)).GetModule<ContainerModule>();
+        var open = container.SelectAction(g.Player);
+        Assert.IsType<ActContainerOpen>(open);
+        CmdUseEntity.Fire(container.Entity, open);
+        Frames(() => container.IsOpen);
+        Assert.Same(g.Player, container.CurrentUser);
+        CmdContainerClose.Fire(container);
+        Frames(() => !container.IsOpen);
+        Assert.False(container.IsOpen);
+    }
+
+    // The player picks up pebbles lying beside it (the pick-up key on the focused item): they fly into its inventory.
+    static void PickUp()
+    {
+        var pebbles = Item.Create(g.DB.GetItem(new AssetID(9703)), 3);
+        pebbles.Object._SetGlobalPosition(g.Player.Position + new Vector3(0, 0, 1));
+        Put(pebbles.Object);
+        CmdLootEntity.Fire(pebbles.Object);
+        Frames(() => !g.Player.IsLooting && pebbles.Object.Storage == g.Player);
+        Assert.Same(g.Player, pebbles.Object.Storage);
+        Assert.Equal(3, g.Player.Inventory.CountStacks(pebbles.Prototype));
+    }
+
+    // A vehicle placed from the catalog (the vehicle placer's command): the raft stands where the preview was.
+    static void PlaceRaft()
+    {
+        var raft = (VehiclePrototype)g.DB.GetEntity(new AssetID(8804));
+        Vector3 at = g.Player.Position + new Vector3(0, 0, 6);
+        CmdPlaceVehicle.Fire(raft, default(EntityVariantDescriptor), at, Quaternion.Euler(0, 90, 0));
+        Func<Entity> placed = () => g.World._entities.Values.FirstOrDefault(e => e.Prototype == raft);
+        Frames(() => placed() != null);
+        Assert.Equal(at, placed().Position);
+        Assert.NotNull(placed().GO);
+        Assert.Equal(90f, placed().Orientation.eulerAngles.y, 1);
+        g.DestroyEntity(placed(), true);
+    }
+
+    static Animal TamedHorse(Vector3 offset)
+    {
+        var horse = (Animal)Put(8803, offset);
+        WuHorseSetDomesticationLevel.Fire(horse, g.Player, 60);
+        return horse;
+    }
+
+    // The player rides a tamed horse and gets off it (the dismount key): the rider steps down at the horse's side as the
+    // dismount animation ends.
+    static void Dismount()
+    {
+        var horse = TamedHorse(new Vector3(-2, 0, 0));
+        var mount = horse.GetModule<MountModule>();
+        YAction action;
+        Assert.True(horse.SelectAction(g.Player, out action));
+        CmdUseEntity.Fire(horse, action);
+        Frames(() => g.Player.GetMount() == mount);
+        g.Player.Script.Animations.MountEnd();
+        Frames(() => mount.Motion.Type == MountMotionType.GROUNDED);
+
+        CmdDismount.Fire();
+        Frames(() => g.Player.TemporaryState is GracefulDismountPlayerState);
+        g.Player.GO.SendMessage("OnAnimEvent", "DismountEnd");
+        Frames(() => g.Player.TemporaryState == null);
+        Assert.Null(g.Player.GetMount());
+        Assert.Null(g.Player.Anchor);
+        Assert.False(horse.IsMounted());
+        Assert.True(Vector3.Distance(horse.Position, g.Player.Position) < 2f);
+        g.DestroyEntity(horse, true);
+    }
+
+    // The player calls its pets: at the end of the calling animation its tamed horse, grazing far away, is brought
+    // near and follows the player.
+    static void CallPet()
+    {
+        var horse = TamedHorse(new Vector3(40, 0, 0));
+        CmdCallPet.Fire();
+        Frames(() => g.Player.OnAnimationEvent.GetInvocationList().Length > 1);
+        g.Player.GO.SendMessage("OnAnimEvent", "OnCallHorseEnd");
+        Assert.True(horse.ShouldFollowPlayer);
+        Assert.Same(g.Player, horse.PlayerToFollow);
+        Assert.True(Vector3.Distance(horse.Position, g.Player.Position) < 20f);
+        g.DestroyEntity(horse, true);
+    }
+
+    [Fact] public void UsingAChestRunsTheOpenActionAndOpensItToThePlayer() { Verify("open"); }
+    [Fact] public void LootingPebblesBesideThePlayerPutsThemIntoTheInventory() { Verify("loot"); }
+    [Fact] public void PlacingAVehicleSetsTheRaftWhereThePreviewWas() { Verify("vehicle"); }
+    [Fact] public void DismountingStepsDownBesideTheHorse() { Verify("dismount"); }
+    [Fact] public void CallingPetsBringsTheTamedHorseToFollowThePlayer() { Verify("callpet"); }
+}
