@@ -58,7 +58,8 @@ namespace Game.Tests.Starts
             return settings;
         }
 
-        // In the main menu (InMainMenu), where the new-yland creator's choice is the shipped biome area, host hands a game
+        // In the main menu (InMainMenu), where the new-yland creator's choice is the shipped biome area with the creator's
+        // first seed (the new-game wizard and the dedicated server's test leave a random one), host hands a game
         // to the play scene, whose frames then run until the game is ready (the world engine generates the blocks on its
         // worker threads) and check looks at it. The session then ends as the scene exit ends it (CScene.ExitProcessCoro),
         // less its panels.
@@ -68,6 +69,7 @@ namespace Game.Tests.Starts
             {
                 CGUIPanelYlandCreator.EnsureInitStoredValues();
                 CGUIPanelYlandCreator.m_StoredBiomeAreaID.Value = 1;
+                CGUIPanelYlandCreator.m_StoredSeed.Value = string.Empty;
                 host();
                 var clock = System.Diagnostics.Stopwatch.StartNew();
                 while (!g.IsGameReady && clock.Elapsed.TotalSeconds < 120)
