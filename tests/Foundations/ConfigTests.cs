@@ -41,4 +41,41 @@ public class ConfigTests
             Application.persistentDataPath = persistentDataPath;
         }
     }
+
+    // ydev.ini beside the data folder is read after the stored values and before the command line.
+    [Fact]
+    public void IniBeatsStoredValueAndLosesToCommandLine()
+    {
+        string dataPath = Application.dataPath, persistentDataPath = Application.persistentDataPath;
+        string folder = Path.Combine(Path.GetTempPath(), "config-ini-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        Application.dataPath = Path.Combine(folder, "Data");
+        Application.persistentDataPath = folder;
+        File.WriteAllLines(Path.Combine(folder, "ydev.ini"), new[] { "f_gameplay.autosave.periodSeconds=90", "b_gameplay.autosave.enable=true", "i_test.height = 480" });
+        PlayerPrefs.SetString("configkeys", "cvf_gameplay.autosave.periodSeconds");
+        PlayerPrefs.SetFloat("cvf_gameplay.autosave.periodSeconds", 60f);
+        Commandline.Set(new[] { "-b_gameplay.autosave.enable:false" });
+
+        MethodInfo load = typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic);
+        try
+        {
+            load.Invoke(null, null);
+
+            Assert.Equal(90f, CvarAutoSavePeriodSeconds.Value);
+            Assert.Equal(ConfigVariableSource.Ini, CvarAutoSavePeriodSeconds.Variable.Source);
+            Assert.False(CvarbAutoSaveEnabled.Value);
+            Assert.Equal(ConfigVariableSource.CommandLine, CvarbAutoSaveEnabled.Variable.Source);
+            Assert.Equal(480, GameConfig.GetInt("test.height"));
+        }
+        finally
+        {
+            PlayerPrefs.DeleteKey("configkeys");
+            PlayerPrefs.DeleteKey("cvf_gameplay.autosave.periodSeconds");
+            Commandline.Set(new string[0]);
+            Application.dataPath = dataPath;
+            load.Invoke(null, null);
+            Application.persistentDataPath = persistentDataPath;
+            Directory.Delete(folder, true);
+        }
+    }
 }
