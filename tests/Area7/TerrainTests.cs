@@ -14,6 +14,7 @@ public class TerrainTests
     const byte Ground = 1;
     const byte Stone = 2;
     const int GroundTop = 9;
+    const byte Water = 3;
 
     internal sealed class FixedBlocks : IWorldLoadingStrategy
     {
@@ -46,7 +47,8 @@ public class TerrainTests
     static WorldEngine s_engine;
 
     // Blocks x 0..1, y 0..1, z 0..1; below y 10 of the lower blocks lies ground (stone in the x 1
-    // blocks), with a stone pillar at voxel (20, 10..29, 20) of block 0.
+    // blocks), with a stone pillar at voxel (20, 10..29, 20) of block 0 and, on the ground of block
+    // (0, 0, 1), an L-shaped channel of water at y 10: x 10..30 at z 20, then z 20..40 at x 30.
     static WorldEngine LoadedWorld()
     {
         lock (s_worldLock)
@@ -55,8 +57,8 @@ public class TerrainTests
                 return s_engine;
             var palette = new VoxelPalette
             {
-                VTypeToVoxelType = new[] { VoxelTypes.TRANSLUCENT, VoxelTypes.OPAQUE, VoxelTypes.OPAQUE },
-                VTypeToSubmeshClass = new[] { 0, 1, 1 },
+                VTypeToVoxelType = new[] { VoxelTypes.TRANSLUCENT, VoxelTypes.OPAQUE, VoxelTypes.OPAQUE, VoxelTypes.FLUID },
+                VTypeToSubmeshClass = new[] { 0, 1, 1, 0 },
                 SubmeshClassToMaterial = new Material[2],
                 PostProcessor = new NoPostProcessing(),
             };
@@ -82,6 +84,12 @@ public class TerrainTests
                     if (voxels.Coordinates.x == 0 && voxels.Coordinates.z == 0)
                         for (int y = GroundTop + 1; y < 30; y++)
                             voxels.SetByteAndFloat(20, y, 20, Stone, 1f);
+                    if (voxels.Coordinates.x == 0 && voxels.Coordinates.z == 1)
+                        for (int i = 10; i <= 30; i++)
+                        {
+                            voxels.SetByteAndFloat(i, GroundTop + 1, 20, Water, 1f);
+                            voxels.SetByteAndFloat(30, GroundTop + 1, i + 10, Water, 1f);
+                        }
                 },
             };
 
@@ -132,23 +140,41 @@ public class TerrainTests
         Assert.False(TerrainRaycaster.Raycast(engine, new Ray(from, Vector3.up), 50f, ref hit, 0.5f, false));
     }
 
+    // Runs the search to its end (or 10 s) and returns the path it found.
+    static List<VectorI3> FoundPath(PathFinder finder)
+    {
+        Assert.NotNull(finder);
+        var clock = Stopwatch.StartNew();
+        while (finder.Find(10) == PathFinderState.Searching && clock.ElapsedMilliseconds < 10000) { }
+        var path = new List<VectorI3>();
+        finder.GetPath(path);
+        PathFinder.Release(finder);
+        Assert.Equal(PathFinderState.Succeeded, finder.State);
+        return path;
+    }
+
     [Fact]
     public void FlyingPathGoesAroundThePillar()
     {
         var engine = LoadedWorld();
         var block = engine.GetBlockFromCoordinates(new VectorI3(0, 0, 0));
         var finder = PathFinder.Acquire(block, new VectorI3(15, 15, 20), new VectorI3(25, 15, 20), PathTemplateFlying.Instance, 1, 5000);
-        Assert.NotNull(finder);
-
-        var clock = Stopwatch.StartNew();
-        while (finder.Find(10) == PathFinderState.Searching && clock.ElapsedMilliseconds < 10000) { }
-        var path = new List<VectorI3>();
-        finder.GetPath(path);
-        PathFinder.Release(finder);
-
-        Assert.Equal(PathFinderState.Succeeded, finder.State);
+        var path = FoundPath(finder);
         Assert.Contains(new VectorI3(25, 15, 20), path);
         Assert.DoesNotContain(new VectorI3(20, 15, 20), path);
+    }
+
+    // A swimmer's path (PathFinderUtility's fluid type, as animals ask for it) keeps to the water.
+    [Fact]
+    public void FluidPathFollowsTheWaterChannel()
+    {
+        var engine = LoadedWorld();
+        var block = engine.GetBlockFromCoordinates(new VectorI3(0, 0, 1));
+        var finder = PathFinderUtility.AcquireType(block, block.WorldVoxel + new VectorI3(10, GroundTop + 1, 20),
+            block.WorldVoxel + new VectorI3(30, GroundTop + 1, 40), PathTypes.FLUID_PATH, 1);
+        var path = FoundPath(finder);
+        Assert.Equal(new VectorI3(30, GroundTop + 1, 40), path[path.Count - 1]);
+        Assert.All(path, p => Assert.True(block.HasFluid(p.x, p.y, p.z, 0.5f), "dry voxel " + p));
     }
 
     [Fact]
