@@ -11,6 +11,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using ylands;
 using ylands.ServerMonitor;
+using ylands.persistence;
 using ServerMonitorBridge = ylands.mp.ServerMonitorBridge;
 
 // The server monitor's buttons as its scene joins them: Start, Restart and Stop run the game's start
@@ -162,5 +163,155 @@ public class ServerMonitorTests
             Resources.Folders.Clear();
             Resources.Folders.AddRange(resources);
         }
+    }
+
+    // ---- The monitor's panels: EditServer, HostGame, AdminTools ----
+
+    static bool Frames(Func<bool> done)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!done() && clock.ElapsedMilliseconds < 30000)
+        {
+            EngineLoop.Step(0.5f);
+            System.Threading.Thread.Sleep(10);
+        }
+        return done();
+    }
+
+    // The monitor's scene with its server connected to a dedicated server's bridge (in this process, as in
+    // ServerMonitorLinkTests), whose library holds the scenario Reef and the game Gull Rock played from it.
+    static void WithBridge(Action<MainPage, Server> check)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        string dataFolderPath = MainPage.DataFolderPath;
+        FieldInfo dedicated = typeof(g).GetField("_isDedicatedServer", BindingFlags.NonPublic | BindingFlags.Static);
+        int localPort = FreeUdpPort(), remotePort = FreeUdpPort();
+        Commandline.Set(new[] { "-localport:" + localPort, "-remoteport:" + remotePort });
+        if (typeof(GameConfig).GetField("_variables", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
+            typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        try
+        {
+            dedicated.SetValue(null, true);
+            YSaveManager.Instance.InitSaves(true);
+            var scenario = new ScenarioSaveData();
+            scenario.SerializeScenarioSettings(new ScenarioSettings { Guid = Guid.NewGuid(), Name = "Reef" });
+            YSaveManager.Instance.RegisterNewScenarioData(scenario);
+            var game = new YlandSaveData();
+            game.SerializeWorldAndSettings(new WorldData(new YlandSettings { mName = "Gull Rock", mScenarioGuid = scenario.LoadScenarioSettings().Guid }),
+                new ObjectWriteContext(ObjectSerializationFlags.SaveLoad), false);
+            YSaveManager.Instance.RegisterNewSaveData(game);
+            MainPage page = MonitorScene(folder, localPort, remotePort);
+            Server server = NetworkManager.Servers[0];
+            new GameObject("ServerMonitorBridge").AddComponent<ServerMonitorBridge>().StartDedicatedServer();
+            Assert.True(Frames(() => server.ScenarioSavesDictionary.Count > 0));
+
+            check(page, server);
+        }
+        finally
+        {
+            dedicated.SetValue(null, false);
+            YSaveManager.Instance.InitSaves(true);
+            ServerMonitorBridge.ServerName = null;
+            Commandline.Set(new string[0]);
+            UnityEngine.Networking.NetworkTransport.RemoveHost(ServerMonitorBridge.HostId);
+            CleanUp(dataFolderPath);
+        }
+    }
+
+    // Edit: the new name and local port are saved in the server's JSON under its new name, the old file goes.
+    [Fact]
+    public void EditServerSavesNameAndPortsInItsJson()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        string dataFolderPath = MainPage.DataFolderPath;
+        int localPort = FreeUdpPort(), remotePort = FreeUdpPort(), newPort = FreeUdpPort();
+        int oldHost = -1;
+        try
+        {
+            MainPage page = MonitorScene(folder, localPort, remotePort);
+            oldHost = NetworkManager.Servers[0].HostId;
+
+            page.EditServerButton.onClick.Invoke();
+            Assert.Equal("EDIT SERVER Island", page.EditServer.EditServerLabel.text);
+            page.EditServer.NameTextField.text = "Reef";
+            page.EditServer.LocalPortTextField.text = newPort.ToString();
+            page.EditServer.OKButton.onClick.Invoke();
+
+            Assert.False(File.Exists(Path.Combine(folder, "Servers", "Island.json")));
+            Assert.Equal("{\"Name\":\"Reef\",\"LocalPort\":" + newPort + ",\"RemotePort\":" + remotePort + "}",
+                File.ReadAllText(Path.Combine(folder, "Servers", "Reef.json")));
+            Assert.True(page.gameObject.activeSelf);
+            Assert.False(page.EditServer.gameObject.activeSelf);
+        }
+        finally
+        {
+            UnityEngine.Networking.NetworkTransport.RemoveHost(oldHost);
+            CleanUp(dataFolderPath);
+        }
+    }
+
+    // Host game: the panel lists the server's games; OK sends "start" as JSON and the dedicated server
+    // launches the chosen save with the player limit and password.
+    [Fact]
+    public void HostGameStartsTheChosenSaveOnTheServer()
+    {
+        TypedConfigVariable<int> hostPort = null;
+        try
+        {
+            WithBridge((page, server) =>
+            {
+                hostPort = GameConfig.FindOrCreateVariable("NetHostPort", 0, ConfigVariableFlags.ConsoleEditable);
+                hostPort.Value = FreeUdpPort();
+                page.HostGameButton.onClick.Invoke();
+                HostGame host = page.HostGame;
+                host.ScenariosDropdown.value = host.ScenariosDropdown.options.FindIndex(o => o.text.StartsWith("Reef ("));
+                Assert.Equal(new[] { "NEW GAME", "Gull Rock" }, host.SavesDropdown.options.ConvertAll(o => o.text));
+                host.SavesDropdown.value = 1;
+                host.MaxPlayersInputField.text = "4";
+                host.ServerPasswordInputField.text = "pw";
+
+                host.OKButton.onClick.Invoke();
+
+                Assert.Contains("Launching game...", server.ServerLogs);
+                Assert.True(Frames(() => StartUp.Starter is DedicatedServerMode));
+                YlandSettings save = YSaveManager.Instance.AllSaveGames.Find(s => s.mName == "Gull Rock");
+                Assert.Equal(4, save.mMaxConcurrentPlayers);
+                Assert.Equal("pw", save.mMpPassword);
+                Assert.True(BoltNetwork.isServer);
+            });
+        }
+        finally
+        {
+            // The launch's play scene, queued by the middleware's start, is not loaded.
+            ((System.Collections.IList)typeof(SceneManager).GetField("s_Pending", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+            StartUp.Starter = null;
+            BoltLauncher.Shutdown();
+            if (hostPort != null)
+                hostPort.Value = 0;
+        }
+    }
+
+    // Admin tools: a player the server reports is listed; Promote sends the command as JSON, the server
+    // runs it and its answer comes back to the server's log.
+    [Fact]
+    public void AdminToolsPromoteRunsOnTheServer()
+    {
+        WithBridge((page, server) =>
+        {
+            using (var session = new ConsoleCommandTests.Session())
+            {
+                ServerMonitorBridge.OnPlayerConnected(null, session.Bob);
+                Assert.True(Frames(() => server.Players.Count == 1));
+                page.AdminToolsButton.onClick.Invoke();
+                AdminTools admin = page.AdminTools;
+                Assert.Equal("Bob (id-Bob)", admin.PlayersDropdown.captionText.text);
+
+                admin.PromoteButton.onClick.Invoke();
+
+                Assert.True(Frames(() => server.ServerLogs.Contains("Player Bob has been promoted to admin.")));
+                Assert.False(admin.PromoteButton.interactable);
+                Assert.True(admin.DemoteButton.interactable);
+            }
+        });
     }
 }
