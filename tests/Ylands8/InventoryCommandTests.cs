@@ -175,6 +175,28 @@ public class InventoryCommandTests
                 "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>9701</WorkstationDefinition><CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>"));
     }
 
+    // The player builds a bench in place (the craft-in-place placer's command) from a recipe it knows (9703, a bench
+    // of three stones): the stones are used up and the bench stands where the preview was.
+    [Fact]
+    public void PlaceCraftUsesTheStonesAndPutsTheBenchWhereThePreviewWas()
+    {
+        InPlayWith(player =>
+        {
+            var recipe = g.DB.GetRecipe(new AssetID(9703));
+            WuLearnRecipe.Fire(player, recipe);
+            player.AddItem(Proto(102), 4, InventoryChangeCause.CRAFT, true);
+
+            Fire("CmdPlaceCraft", PlacingMode.Grid, recipe, default(EntityVariantDescriptor), new Vector3(2, 0, 1), Quaternion.identity, null);
+            Send(player);
+
+            Assert.Equal(1, player.Inventory.CountStacks(Proto(102)));
+            var bench = Assert.Single(player.World._entities.Values, e => e.Prototype.ID == new AssetID(108));
+            Assert.Equal(new Vector3(2, 0, 1), bench.Position);
+        }, "Recipes/Ylands8Bench", "<object type=\"ylands.Recipe\"><ID>9703</ID><EntityProduct>108</EntityProduct>" +
+            "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered><Ingredients><entries size=\"1\"><entry>" +
+            "<Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>");
+    }
+
     // A stone placed from the hand is taken back (the placing key's take-back) within its window: it leaves the world
     // and returns to the inventory.
     [Fact]
