@@ -14,7 +14,9 @@ public class PlayerCommandSceneTests : IClassFixture<PlayerCommandSceneTests.Pla
 {
     static readonly Dictionary<string, Action> Checks = new Dictionary<string, Action>
     {
-        { "open", OpenChest }, { "loot", PickUp }, { "vehicle", PlaceRaft }, { "dismount", Dismount }, { "callpet", CallPet },
+        { "open", OpenChest }, { "loot", PickUp }, { "vehicle", PlaceRaft }, { "callpet", CallPet }, { "icon", ScenarioIcon },
+        // Last: after getting off the horse the rider stays in free fall here, and each check waits for a walking player.
+        { "dismount", Dismount },
     };
 
     public class Play
@@ -175,9 +177,49 @@ public class PlayerCommandSceneTests : IClassFixture<PlayerCommandSceneTests.Pla
         g.DestroyEntity(horse, true);
     }
 
+    // Shift+F12 pressed and let go, and the frames of the capture.
+    static void ShiftF12()
+    {
+        Input.SetKey(KeyCode.LeftShift, true);
+        Input.SetKey(KeyCode.F12, true);
+        EngineLoop.Step(0.05f);
+        Input.SetKey(KeyCode.F12, false);
+        Input.SetKey(KeyCode.LeftShift, false);
+        for (int i = 0; i < 5; i++)
+            EngineLoop.Step(0.05f);
+    }
+
+    // Shift+F12 makes the view the scenario's icon (16:9, 640x360, kept with its save data) in a debug session only.
+    static void ScenarioIcon()
+    {
+        ScenarioSettings scenario = g.GameState.Scenario;
+        ScenarioSaveData saveData = g.Saves.GetScenarioSaveData(scenario);
+        Texture2D icon = scenario.mIcon;
+        ArraySegment<byte> bytes = saveData.IconPngBytes;
+        try
+        {
+            ShiftF12();
+            Assert.Same(icon, scenario.mIcon);
+
+            g.GameState.Settings.mDebugSession = true;
+            ShiftF12();
+            Frames(() => scenario.mIcon != icon);
+            Assert.Equal(640, scenario.mIcon.width);
+            Assert.Equal(360, scenario.mIcon.height);
+            Assert.NotEqual(0, saveData.IconPngBytes.Count);
+        }
+        finally
+        {
+            g.GameState.Settings.mDebugSession = false;
+            scenario.mIcon = icon;
+            saveData.IconPngBytes = bytes;
+        }
+    }
+
     [Fact] public void UsingAChestRunsTheOpenActionAndOpensItToThePlayer() { Verify("open"); }
     [Fact] public void LootingPebblesBesideThePlayerPutsThemIntoTheInventory() { Verify("loot"); }
     [Fact] public void PlacingAVehicleSetsTheRaftWhereThePreviewWas() { Verify("vehicle"); }
     [Fact] public void DismountingStepsDownBesideTheHorse() { Verify("dismount"); }
     [Fact] public void CallingPetsBringsTheTamedHorseToFollowThePlayer() { Verify("callpet"); }
+    [Fact] public void ShiftF12MakesTheViewTheScenarioIconInADebugSession() { Verify("icon"); }
 }
