@@ -140,19 +140,14 @@ namespace Game.Tests.Building
             Check(PlaceFromHotbar);
         }
 
-        // Two blocks on the ground ahead and to the right of where the player looks.
+        // Two blocks ahead and to the right of where the player looks, at the height of that spot (where the volume's base
+        // is taken), whatever the ground does there.
         static List<Entity> TwoBlocksAheadOf(Vector3 corner)
         {
             Vector3 forward = g.Camera.transform.forward;
             Vector3 ahead = Mathf.Abs(forward.x) > Mathf.Abs(forward.z) ? new Vector3(Mathf.Sign(forward.x), 0, 0) : new Vector3(0, 0, Mathf.Sign(forward.z));
             Vector3 right = new Vector3(ahead.z, 0, -ahead.x);
-            return new[] { 1.5f, 3.5f }.Select(side =>
-            {
-                Vector3 spot = corner + ahead * 2.5f + right * side;
-                RaycastHit ground;
-                Assert.True(Physics.Raycast(spot + Vector3.up * 20, Vector3.down, out ground, 40, g.Constant.LayerTerrainMask), "ground");
-                return EntityDamageTests.Place(20, ground.point + Vector3.up * 0.75f);
-            }).ToList();
+            return new[] { 1.5f, 3.5f }.Select(side => EntityDamageTests.Place(20, corner + ahead * 2.5f + right * side + Vector3.up * 0.75f)).ToList();
         }
 
         // With a replicator in the active hotbar slot, the player clicks the ground where they look, drags the mouse up
