@@ -1,0 +1,117 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using ylands;
+using ylands.mp;
+using Xunit;
+
+// Console commands typed in the chat of a hosted game (ConsoleCommandTests.Session), grouped by what they act on.
+[Collection("Engine")]
+public class ConsoleCommandGroupsTests
+{
+    // The session with the shipped definitions and a plank of 50 HP (9601), and Cid, a player made and added to the world
+    // as the game does (the session's own players are not entities of its world).
+    static void InSession(Action<ConsoleCommandTests.Session, Player> body)
+    {
+        string definitions = ControlCommandTests.LoadDefinitions("InteractiveContexts/_SubPlank.xml", ControlCommandTests.ItemDefinition(9601,
+            "SUB PLANK", "<MaxStackCount>10</MaxStackCount>", "", "<MaxHP>50</MaxHP><SourceElements><entries size=\"0\"></entries></SourceElements>"));
+        var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
+        WorldUpdateDispatcher.CurrentDispatcher = EmptyWorldUpdateDispatcher.Instance;
+        try
+        {
+            using (var session = new ConsoleCommandTests.Session())
+            {
+                g.World._AllocateYuid(); // past the uids of Ann and Bob
+                var cid = Player.Create(Vector3.zero, Quaternion.identity, new CharacterBodyDescriptor(), "Cid", default(Suid));
+                cid.AddToWorld(g.World, null);
+                body(session, cid);
+            }
+        }
+        finally
+        {
+            WorldUpdateDispatcher.CurrentDispatcher = dispatcher;
+            DefinitionsTests.RemoveDefinitions(definitions);
+        }
+    }
+
+    [Fact]
+    public void PasswordVisibilityMpAreaAndNameChangeTheHostedGame()
+    {
+        using (var session = new ConsoleCommandTests.Session())
+        {
+            Assert.Equal("Password changed.", session.Type("/password secret"));
+            Assert.Equal("secret", g.GameState.Settings.mMpPassword);
+
+            session.Type("/sgw lan");
+            var visibility = typeof(Server).Assembly.GetType("ylands.mp.GameVisibility");
+            Assert.Equal(NetworkGameVisibility.LAN, visibility.GetProperty("CurrentVisibility").GetValue(
+                visibility.GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)));
+            Assert.Equal("public is not a visibility mode", session.Type("/sgw public"));
+
+            Assert.Equal("Yland MpArea set to 4 blocks centered at [1, 2, 3]", session.Type("/setmparea 1 2 3 4"));
+            Assert.Equal(new VectorI3(1, 2, 3), g.GameState.Settings.MpAreaOverride.Value.Center);
+            Assert.Equal("usage: /setmparea centerX centerY centerZ halfExtent", session.Type("/setmparea 1 2 3 0"));
+
+            session.Type("/rename Far Isle");
+            Assert.Equal("Far Isle", g.GameState.Settings.mName);
+        }
+    }
+
+    // The local player grants up to its own level (the host's, 100).
+    [Fact]
+    public void PrivilegeIsGrantedToAPlayerByUid()
+    {
+        InSession((session, cid) =>
+        {
+            Assert.Equal("3's privilege level = 7", session.Type("/mpp 3 7"));
+            Assert.Equal(7f, PlayerPrivilege.Get(cid));
+            session.Type("/mpp 3 500");
+            Assert.Equal(100f, PlayerPrivilege.Get(cid));
+            Assert.Equal("9 is not a player", session.Type("/mpp 9 1"));
+        });
+    }
+
+    [Fact]
+    public void CheatsChangeTheOwnCharacter()
+    {
+        InSession((session, cid) =>
+        {
+            g.LocalState.ChangeLocalPlayer(cid);
+            cid.USetStateValue((int)UnitState.HP, new StatisticValue(50f, 100f));
+            Assert.Equal("BODY HEALTH=45", session.Type("/modstate 0 -5"));
+            Assert.StartsWith("BODY HEALTH 45/100; HUNGER ", session.Type("/dumpstates"));
+
+            Assert.Equal("FLYING=1", session.Type("/mba flying 1"));
+            Assert.Equal(1f, cid.GetAttributeValue(PlayerAttribute.FLYING));
+
+            session.Type("/runner 2.5");
+            Assert.Equal(2.5f, cid.SpeedHackMod);
+        });
+    }
+
+    // An entity is killed by its uid; the instigator can't kill itself this way and only a dead player is revived.
+    [Fact]
+    public void KillAndRespawnActOnEntitiesByUid()
+    {
+        InSession((session, cid) =>
+        {
+            Entity plank = Item.Create(g.DB.GetItem(new AssetID(9601)), 1).Object;
+            plank.AddToWorld(g.World, null);
+            Assert.Equal("perish SUB PLANK!", session.Type("/kill " + plank.Uid.Value));
+            Assert.False(plank.IsAlive);
+            Assert.Equal("unknown target", session.Type("/kill -self"));
+            Assert.Equal("3 is not a dead player", session.Type("/respawn 3"));
+        });
+    }
+
+    [Fact]
+    public void WorldSelfTestsReadBackTheWorld()
+    {
+        using (var session = new ConsoleCommandTests.Session())
+        {
+            Assert.Equal("Ok", session.Type("/tsall"));
+            Assert.Equal("Ok", session.Type("/tsall mp"));
+            Assert.Equal(g.GameState.World.GetStatString().TrimEnd(), session.Type("/worldstats").TrimEnd());
+        }
+    }
+}
