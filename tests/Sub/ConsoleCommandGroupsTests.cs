@@ -9,12 +9,15 @@ using Xunit;
 [Collection("Engine")]
 public class ConsoleCommandGroupsTests
 {
-    // The session with the shipped definitions and a plank of 50 HP (9601), and Cid, a player made and added to the world
+    // The session with the shipped definitions and a plank of 50 HP (9601) and its recipe (9602), and Cid, a player made and added to the world
     // as the game does (the session's own players are not entities of its world).
     static void InSession(Action<ConsoleCommandTests.Session, Player> body)
     {
         string definitions = ControlCommandTests.LoadDefinitions("InteractiveContexts/_SubPlank.xml", ControlCommandTests.ItemDefinition(9601,
-            "SUB PLANK", "<MaxStackCount>10</MaxStackCount>", "", "<MaxHP>50</MaxHP><SourceElements><entries size=\"0\"></entries></SourceElements>"));
+            "SUB PLANK", "<MaxStackCount>10</MaxStackCount>", "", "<MaxHP>50</MaxHP><SourceElements><entries size=\"0\"></entries></SourceElements>"),
+            "Recipes/_SubPlank.xml", "<object type=\"ylands.Recipe\"><ID>9602</ID><ItemProduct><Item>9601</Item><Count>1</Count></ItemProduct>" +
+                "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered>" +
+                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>9601</Item><Count>3</Count></entry></entries></Ingredients></object>");
         var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
         WorldUpdateDispatcher.CurrentDispatcher = EmptyWorldUpdateDispatcher.Instance;
         try
@@ -86,6 +89,10 @@ public class ConsoleCommandGroupsTests
 
             session.Type("/runner 2.5");
             Assert.Equal(2.5f, cid.SpeedHackMod);
+
+            session.Type("/learn 9602");
+            Assert.True(cid.KnowHow.KnowsRecipe(g.DB.GetRecipe(new AssetID(9602))));
+            Assert.Equal("9603 is not a recipe", session.Type("/learn 9603"));
         });
     }
 
@@ -112,6 +119,32 @@ public class ConsoleCommandGroupsTests
             Assert.Equal("Ok", session.Type("/tsall"));
             Assert.Equal("Ok", session.Type("/tsall mp"));
             Assert.Equal(g.GameState.World.GetStatString().TrimEnd(), session.Type("/worldstats").TrimEnd());
+        }
+    }
+
+    [Fact]
+    public void DiagnosticTogglesSetWhatTheyName()
+    {
+        using (var session = new ConsoleCommandTests.Session())
+        {
+            try
+            {
+                Assert.Equal("saving indicator: enabled", session.Type("/saveind 1"));
+                Assert.True(YGUISavingIndicator.SaveIndicatorDisabled);
+
+                PlayerPrefs.SetString("lastGenFeebackSentForVer", "7");
+                session.Type("/resetfeedback");
+                Assert.Equal("0", PlayerPrefs.GetString("lastGenFeebackSentForVer", null));
+
+                foreach (var hint in TutorialHintEntryProcessor.GetHintEntry("OpenCharPanel", AssetID.INVALID, null))
+                    hint.MarkAsRead();
+                Assert.Equal("tutorial hints read state cleared", session.Type("/resethints"));
+                Assert.NotEmpty(TutorialHintEntryProcessor.GetHintEntry("OpenCharPanel", AssetID.INVALID, null));
+            }
+            finally
+            {
+                YGUISavingIndicator.SaveIndicatorDisabled = false;
+            }
         }
     }
 }
