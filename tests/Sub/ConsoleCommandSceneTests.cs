@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using Game.Tests.Starts;
+using UnityEngine;
+using ylands;
+using Xunit;
+
+// The console commands that act on the own character's object, typed in the chat of one hosted new yland (one start
+// for all: each [Fact] reads the outcome of its check).
+[Collection("Engine")]
+public class ConsoleCommandSceneTests
+{
+    static readonly Action[] Checks = { ItemCommands, AnimationSpeed, KillAndRespawnSelf };
+    static Dictionary<Action, Exception> s_Outcomes;
+
+    static string Type(string line)
+    {
+        CChat chat = CSingleton<CChat>.Instance;
+        chat.GetChatEntries().Clear();
+        chat.ProcessConsoleInput(line);
+        return string.Join("\n", System.Linq.Enumerable.Select(chat.GetChatEntries(), e => e.text));
+    }
+
+    static void Frames(int count)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            EngineLoop.Step(0.1f);
+            System.Threading.Thread.Sleep(5);
+        }
+    }
+
+    // The commands found as at a start with the developer commands allowed or not.
+    static void LoadCommands(bool allowDevCommands)
+    {
+        GameConfig.FindOrCreateVariable("AllowDevCommands", false, ConfigVariableFlags.ConsoleEditable).Value = allowDevCommands;
+        typeof(ConsoleCommandProcessor).GetField("_command2Processor", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        ConsoleCommandProcessor.LoadProcessors();
+    }
+
+    static void Check(Action check)
+    {
+        if (s_Outcomes == null)
+        {
+            s_Outcomes = new Dictionary<Action, Exception>();
+            try
+            {
+                PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+                {
+                    LoadCommands(true);
+                    foreach (var each in Checks)
+                    {
+                        try
+                        {
+                            each();
+                            s_Outcomes[each] = null;
+                        }
+                        catch (Exception e)
+                        {
+                            s_Outcomes[each] = e;
+                        }
+                    }
+                });
+            }
+            finally
+            {
+                LoadCommands(false);
+            }
+        }
+        Exception failure;
+        Assert.True(s_Outcomes.TryGetValue(check, out failure), "the game did not come to this check");
+        if (failure != null)
+            ExceptionDispatchInfo.Capture(failure).Throw();
+    }
+
+    // /additem puts the item into the inventory (a bow, 1502, taken into the hand from the hotbar); /itemdur sets the
+    // held item's durability and /le lists it.
+    static void ItemCommands()
+    {
+        Player player = g.Player;
+        Assert.Equal("adding 1x 'BOW'", Type("/additem bow"));
+        Assert.Equal(1, player.Inventory.CountInstances(g.DB.GetItem(new AssetID(1502))));
+        Frames(2);
+        Assert.NotNull(player.ActiveItem);
+        Assert.Equal("New durability: 7", Type("/itemdur 7"));
+        Assert.Equal(7, player.ActiveItem.Durability);
+        Assert.StartsWith("active: BOW uid=", Type("/le"));
+    }
+
+    static void AnimationSpeed()
+    {
+        Animator animator = g.Player.Script.Animations.Animator;
+        float speed = animator.speed;
+        try
+        {
+            Assert.Equal("timescale hack mod 2", Type("/playeranimspeed 2"));
+            Assert.Equal(2f, animator.speed);
+        }
+        finally
+        {
+            animator.speed = speed;
+        }
+    }
+
+    // The own character, killed, is revived by its uid.
+    static void KillAndRespawnSelf()
+    {
+        Player player = g.Player;
+        Type("/killme");
+        Frames(2);
+        Assert.False(player.IsAlive);
+        Assert.Equal("revived " + player.Name, Type("/respawn -self"));
+        Frames(2);
+        Assert.True(player.IsAlive);
+    }
+
+    [Fact]
+    public void AddItemItemDurabilityAndListEquipmentActOnTheOwnItems() { Check(ItemCommands); }
+
+    [Fact]
+    public void PlayerAnimationSpeedSetsTheCharactersAnimator() { Check(AnimationSpeed); }
+
+    [Fact]
+    public void RespawnRevivesTheKilledOwnCharacter() { Check(KillAndRespawnSelf); }
+}
