@@ -12,7 +12,7 @@ using Xunit;
 [Collection("Engine")]
 public class ConsoleCommandSceneTests
 {
-    static readonly Action[] Checks = { ItemCommands, AnimationSpeed, KillAndRespawnSelf };
+    static readonly Action[] Checks = { ItemCommands, AnimationSpeed, KillAndRespawnSelf, PlacingHelpers, ResetChunkTerrain };
     static Dictionary<Action, Exception> s_Outcomes;
 
     static string Type(string line)
@@ -115,6 +115,44 @@ public class ConsoleCommandSceneTests
         Frames(2);
         Assert.True(player.IsAlive);
     }
+
+    static void PlacingHelpers()
+    {
+        bool snapping = g.Placer.IntelligentSnapping, cube = g.Placer.ShowSnappingCube;
+        try
+        {
+            Assert.Equal("intelsnap disabled", Type("/intelsnap 0"));
+            Assert.False(g.Placer.IntelligentSnapping);
+            Assert.Equal("bgizmo enabled", Type("/bgizmo 1"));
+            Assert.True(g.Placer.ShowSnappingCube);
+        }
+        finally
+        {
+            g.Placer.IntelligentSnapping = snapping;
+            Type("/bgizmo " + (cube ? 1 : 0));
+        }
+    }
+
+    // The edits kept for the chunk the own character stands in go.
+    static void ResetChunkTerrain()
+    {
+        var block = g.Player.Block.TerrainBlock;
+        var voxel = block.GetVoxelFromWorldPosition(g.Player.Position);
+        int chunk = block.GetChunkIdFromVoxel(voxel.x, voxel.y, voxel.z);
+        var edits = block.GetWorldBlockData()._voxelData;
+        lock (edits)
+            edits.Set(chunk, new WorldChunkTerrainData());
+
+        Type("/rct");
+        lock (edits)
+            Assert.False(edits.ContainsKey(chunk));
+    }
+
+    [Fact]
+    public void IntelligentSnappingAndBuildingGizmosAreSwitchedForThePlacer() { Check(PlacingHelpers); }
+
+    [Fact]
+    public void ResetChunkTerrainDropsTheEditsOfTheOwnChunk() { Check(ResetChunkTerrain); }
 
     [Fact]
     public void AddItemItemDurabilityAndListEquipmentActOnTheOwnItems() { Check(ItemCommands); }
