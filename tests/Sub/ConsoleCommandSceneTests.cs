@@ -12,7 +12,7 @@ using Xunit;
 [Collection("Engine")]
 public class ConsoleCommandSceneTests
 {
-    static readonly Action[] Checks = { ItemCommands, AnimationSpeed, KillAndRespawnSelf, PlacingHelpers, ResetChunkTerrain };
+    static readonly Action[] Checks = { ItemCommands, AnimationSpeed, KillAndRespawnSelf, PlacingHelpers, ResetChunkTerrain, MarkAndRecall };
     static Dictionary<Action, Exception> s_Outcomes;
 
     static string Type(string line)
@@ -147,6 +147,22 @@ public class ConsoleCommandSceneTests
         lock (edits)
             Assert.False(edits.ContainsKey(chunk));
     }
+
+    // /mr with no input marks where the own character stands; with any input it brings it back there.
+    static void MarkAndRecall()
+    {
+        Player player = g.Player;
+        Vector3 mark = player.Position;
+        Assert.Equal("no mark stored", Type("/mr back"));
+        Type("/mr");
+        player.DoMaybeLongMove(mark + new Vector3(4f, 0f, 0f), () => { });
+
+        Type("/mr back");
+        Assert.True(Vector3.Distance(mark + Vector3.up * 0.2f, player.Position) < 0.01f);
+    }
+
+    [Fact]
+    public void MarkAndRecallBringsTheOwnCharacterBackToItsMark() { Check(MarkAndRecall); }
 
     [Fact]
     public void IntelligentSnappingAndBuildingGizmosAreSwitchedForThePlacer() { Check(PlacingHelpers); }
