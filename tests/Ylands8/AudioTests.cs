@@ -15,7 +15,7 @@ public class AudioTests
     };
 
     // The master mixer object as its prefab holds it: the mixer and one preset sound source per kind of sound.
-    static CMasterMixer MasterMixer()
+    internal static CMasterMixer MasterMixer()
     {
         var go = new GameObject("MasterMixer");
         go.SetActive(false);

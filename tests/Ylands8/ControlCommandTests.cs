@@ -125,7 +125,7 @@ public class ControlCommandTests
     // The command fired this frame, carried the game's way: the player controller numbers it in its stream and keeps
     // it until the response comes; the network writes it as bytes that the master reads back and executes for the
     // issuing player; then this peer takes in the master's updates, the response among them.
-    static IControlCommand SendToMaster(Player player)
+    internal static IControlCommand SendToMaster(Player player)
     {
         var received = CarryToMaster(player);
         g.LocalState.ProcessPendingMessages();

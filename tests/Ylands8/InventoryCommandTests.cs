@@ -14,7 +14,7 @@ public class InventoryCommandTests
 {
     static void Send(Player player)
     {
-        typeof(ControlCommandTests).GetMethod("SendToMaster", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { player });
+        ControlCommandTests.SendToMaster(player);
     }
 
     // Fires one of the game's commands that are not public.

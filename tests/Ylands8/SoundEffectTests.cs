@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using ylands;
@@ -12,7 +11,7 @@ public class SoundEffectTests
     [Fact]
     public void EquippingPlaysTheMixersEquipSoundThroughItsGuiGroup()
     {
-        var mixer = (CMasterMixer)typeof(AudioTests).GetMethod("MasterMixer", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        var mixer = AudioTests.MasterMixer();
         mixer.m_GUIEquipChanged = AudioClip.Create("equip", 44100, 1, 44100, false);
         CSFXManager sfx = null;
         try
@@ -25,7 +24,7 @@ public class SoundEffectTests
                 var hat = player.AddItem(g.DB.GetItem(new AssetID(104)), 1, InventoryChangeCause.CRAFT, true);
 
                 CmdEquip.Fire(hat, EquipmentSlot.HEAD);
-                typeof(ControlCommandTests).GetMethod("SendToMaster", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { player });
+                ControlCommandTests.SendToMaster(player);
 
                 var played = Object.FindObjectsOfType<AudioSource>().Single(source => source.clip == mixer.m_GUIEquipChanged);
                 Assert.True(played.isPlaying);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using ylands;
@@ -35,7 +34,7 @@ public class SpeechTests
             try
             {
                 chat.ProcessConsoleInput("Hello there");
-                typeof(ControlCommandTests).GetMethod("SendToMaster", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { player });
+                ControlCommandTests.SendToMaster(player);
 
                 Func<WorldUpdate, bool> speech = update => update.GetType().Name == "WuSpeechBroadcast";
                 Assert.DoesNotContain(far.WorldUpdates, update => speech(update));
