@@ -30,6 +30,7 @@ public static class BoltCore
     static readonly Dictionary<string, GameObject> s_PrefabsByName = new Dictionary<string, GameObject>();
     static readonly byte[] s_Receive = new byte[65536];
     static readonly List<Action> s_Later = new List<Action>();
+    static readonly List<Action> s_ShutdownDone = new List<Action>();
 
     static BoltNetworkModes s_Mode;
     static BoltConfig s_Config;
@@ -43,6 +44,8 @@ public static class BoltCore
     static UdpEndPoint s_ConnectingTo;
     static IProtocolToken s_ConnectToken;
     static bool s_Connecting;
+    static bool s_StartDonePending;
+    static bool s_ShuttingDown;
     static uint s_ConnectStarted;
     static uint s_NextKeepAlive;
 
@@ -60,11 +63,12 @@ public static class BoltCore
 
     // ---- start and stop ----
 
-    internal static void Start(BoltNetworkModes mode, bool singlePlayer, UdpEndPoint endpoint, BoltConfig config)
+    internal static void Start(BoltNetworkModes mode, bool singlePlayer, UdpEndPoint endpoint, BoltConfig config, string scene)
     {
         if (isRunning)
-            Shutdown();
+            ShutdownImmediate();
         s_Mode = mode;
+        Scene = scene;
         isSinglePlayer = singlePlayer;
         s_Config = config;
         s_SessionId = Guid.NewGuid();
@@ -98,15 +102,30 @@ public static class BoltCore
             }
         }
         ForEachGlobalListener(l => l.BoltStartBegin());
-        ForEachGlobalListener(l => l.BoltStartDone());
+        // A socket's start is done on the next network frame (the server then loads its scene); a single player has none.
+        s_StartDonePending = true;
+        if (singlePlayer)
+            StartDone();
     }
 
+    static void StartDone()
+    {
+        s_StartDonePending = false;
+        ForEachGlobalListener(l => l.BoltStartDone());
+        if (isServer && Scene != null)
+            UnityEngine.SceneManagement.SceneManager.LoadScene(Scene);
+    }
+
+    /// <summary>
+    /// Begins the stop: the connections and entities go and the sockets close now; the stop is done on the next
+    /// network frame (or when the middleware's object goes), when the done callbacks given to BoltShutdownBegin run.
+    /// </summary>
     internal static void Shutdown()
     {
-        if (!isRunning)
+        if (!isRunning || s_ShuttingDown)
             return;
-        List<Action> done = new List<Action>();
-        ForEachGlobalListener(l => l.BoltShutdownBegin(cb => done.Add(cb)));
+        s_ShuttingDown = true;
+        ForEachGlobalListener(l => l.BoltShutdownBegin(cb => s_ShutdownDone.Add(cb)));
         foreach (BoltConnection connection in s_Connections.ToArray())
             Disconnect(connection, null, true);
         if (Server != null)
@@ -123,16 +142,44 @@ public static class BoltCore
         s_Proxies.Clear();
         s_Later.Clear();
         s_Connecting = false;
+        s_StartDonePending = false;
+    }
+
+    static void ShutdownDone()
+    {
+        if (!s_ShuttingDown)
+            return;
+        s_ShuttingDown = false;
         isRunning = false;
         isSinglePlayer = false;
         // The global behaviours go with the middleware's object; they hear nothing more.
         s_Listeners.RemoveAll(l => l == null || l.gameObject == s_Control);
-        UnityEngine.Object.Destroy(s_Control);
+        GameObject control = s_Control;
         s_Control = null;
+        if (control != null)
+        {
+            control.SetActive(false);
+            UnityEngine.Object.Destroy(control);
+        }
         CallGameStatic("BoltInternal.BoltNetworkInternal_User", "EnvironmentReset");
         Factory.UnregisterAll();
+        Action[] done = s_ShutdownDone.ToArray();
+        s_ShutdownDone.Clear();
         foreach (Action callback in done)
             callback();
+    }
+
+    /// <summary>Stops at once (begun or not), as when the middleware's object goes.</summary>
+    internal static void ShutdownImmediate()
+    {
+        Shutdown();
+        ShutdownDone();
+    }
+
+    internal static void ControlGone(GameObject control)
+    {
+        if (control == s_Control)
+            ShutdownImmediate();
     }
 
     static IEnumerable<Type> GlobalBehaviourTypes(BoltNetworkModes mode)
@@ -515,7 +562,14 @@ public static class BoltCore
     {
         if (!isRunning)
             return;
+        if (s_ShuttingDown)
+        {
+            ShutdownDone();
+            return;
+        }
         Frame++;
+        if (s_StartDonePending)
+            StartDone();
         Action[] later = s_Later.ToArray();
         s_Later.Clear();
         foreach (Action action in later)
@@ -1011,4 +1065,7 @@ public static class BoltCore
 internal class BoltPoll : MonoBehaviour
 {
     void Update() { BoltCore.Poll(); }
+
+    // The middleware stops at once when its object goes.
+    void OnDisable() { BoltCore.ControlGone(gameObject); }
 }

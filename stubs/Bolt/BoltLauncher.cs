@@ -6,17 +6,11 @@ public static class BoltLauncher
 {
     public static void SetUdpPlatform(UdpPlatform platform) { BoltCore.Platform = platform; }
 
-    public static void StartServer(UdpEndPoint endpoint, BoltConfig config, string scene)
-    {
-        BoltCore.Start(BoltNetworkModes.Server, false, endpoint, config);
-        if (!BoltCore.isRunning) return;
-        BoltCore.Scene = scene;
-        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
-    }
+    public static void StartServer(UdpEndPoint endpoint, BoltConfig config, string scene) { BoltCore.Start(BoltNetworkModes.Server, false, endpoint, config, scene); }
 
-    public static void StartClient(UdpEndPoint endpoint, BoltConfig config) { BoltCore.Start(BoltNetworkModes.Client, false, endpoint, config); }
+    public static void StartClient(UdpEndPoint endpoint, BoltConfig config) { BoltCore.Start(BoltNetworkModes.Client, false, endpoint, config, null); }
 
-    public static void StartSinglePlayer() { BoltCore.Start(BoltNetworkModes.Server, true, default(UdpEndPoint), BoltRuntimeSettings.instance.GetConfigCopy()); }
+    public static void StartSinglePlayer() { BoltCore.Start(BoltNetworkModes.Server, true, default(UdpEndPoint), BoltRuntimeSettings.instance.GetConfigCopy(), null); }
 
     public static void Shutdown() { BoltCore.Shutdown(); }
 }

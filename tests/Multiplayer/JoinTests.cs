@@ -11,7 +11,7 @@ namespace Game.Tests.Multiplayer
     public class MultiplayerJoinTests
     {
         // A port no socket of this machine holds now (runs of this test at the same time on one machine must not share ports).
-        static int FreeUdpPort()
+        internal static int FreeUdpPort()
         {
             using (var probe = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 0)))
                 return ((System.Net.IPEndPoint)probe.Client.LocalEndPoint).Port;

@@ -100,9 +100,6 @@ namespace Game.Tests.Starts
             {
                 if (g.GameState != null) g.SetCurrentPhase(GameLifecyclePhase.CleaningUp); // a session was played
                 CommonLogic.Shutdown();
-                // The networking stand-in finishes a shutdown inside the call, before the game marks it pending; the
-                // middleware finishes it later and clears the mark, as done here.
-                typeof(CommonLogic).GetField("_shutdownPending", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
                 TaskExecutor.Shutdown();
                 CGameModeManager.SetMode(null);
                 PersistentBiomeData.ClearCachedData();
