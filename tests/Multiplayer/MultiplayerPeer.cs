@@ -15,7 +15,8 @@ namespace Game.Tests.Multiplayer
     // process begins behind it in the main menu as PlaySceneTests.PlayFromMainMenu does (the game's own start,
     // Quarero.exe, ends at the gate); Mono's C# shell runs it from this assembly. There it looks for the hosted game on
     // the LAN as the online games list does, joins the first it sees as the list's Play joins it, makes its character
-    // when asked and plays. It writes what happens as "[peer] ..." lines on its output.
+    // when asked and plays, holding the keys the test tells it to hold. It writes what happens as "[peer] ..." lines on
+    // its output; a message its menu shows is read out and confirmed.
     public sealed class MultiplayerPeer : IDisposable
     {
         public const string Account = "2";
@@ -35,6 +36,7 @@ namespace Game.Tests.Multiplayer
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
+                RedirectStandardInput = true,
                 WorkingDirectory = bin,
             };
             start.EnvironmentVariables["HOME"] = folder;
@@ -46,18 +48,31 @@ namespace Game.Tests.Multiplayer
             _process.BeginErrorReadLine();
         }
 
+        // Tells the peer what its player does next (a line it reads on its input, e.g. "hold W").
+        public void Tell(string line)
+        {
+            _process.StandardInput.WriteLine(line);
+            _process.StandardInput.Flush();
+        }
+
         public string Output { get { lock (_lines) return string.Join("\n", _lines); } }
 
         // Runs the host's frames until the peer's output has count lines holding the text (or the time is out).
         public bool WaitFor(string text, double seconds, int count = 1)
         {
+            return RunUntil(() => Count(text) >= count, seconds);
+        }
+
+        // Runs the host's frames until done (or the time is out, or the peer has ended).
+        public bool RunUntil(Func<bool> done, double seconds)
+        {
             var clock = Stopwatch.StartNew();
-            while (Count(text) < count && clock.Elapsed.TotalSeconds < seconds && !_process.HasExited)
+            while (!done() && clock.Elapsed.TotalSeconds < seconds && !_process.HasExited)
             {
                 EngineLoop.Step(0.05f);
                 System.Threading.Thread.Sleep(5);
             }
-            return Count(text) >= count;
+            return done();
         }
 
         int Count(string text) { lock (_lines) return _lines.Count(l => l.Contains(text)); }
@@ -90,12 +105,21 @@ namespace Game.Tests.Multiplayer
                 SessionInfo found = null;
                 Action<List<SessionInfo>> onList = list => { if (found == null) found = list.FirstOrDefault(); };
                 bool browsing = false, joined = false, ready = false;
+                // What the test tells it ("hold KEY"), read on another thread.
+                var told = new Queue<string>();
+                new System.Threading.Thread(() => { string line; while ((line = Console.ReadLine()) != null) lock (told) told.Enqueue(line); }) { IsBackground = true }.Start();
                 var clock = Stopwatch.StartNew();
                 while (clock.Elapsed.TotalSeconds < 600)
                 {
                     EngineLoop.Step(0.05f);
                     System.Threading.Thread.Sleep(5);
                     CStarterScene menu = UnityEngine.Object.FindObjectOfType<CStarterScene>();
+                    // A message the menu shows (why the connection was lost or refused) is read and confirmed.
+                    if (menu != null && menu._genericMessageBox.gameObject.activeSelf)
+                    {
+                        Say("message " + menu._genericMessageBox._message.text);
+                        menu._genericMessageBox._button.onClick.Invoke();
+                    }
                     if (menu != null && !browsing)
                     {
                         browsing = true;
@@ -123,6 +147,9 @@ namespace Game.Tests.Multiplayer
                         ready = true;
                         Say("ready " + g.Player.Name);
                     }
+                    lock (told)
+                        while (told.Count > 0)
+                            Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), told.Dequeue().Substring("hold ".Length)), true);
                 }
             }
             catch (Exception e)

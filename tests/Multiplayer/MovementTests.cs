@@ -1,0 +1,30 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using ylands;
+using ylands.mp;
+
+namespace Game.Tests.Multiplayer
+{
+    [Collection("Engine")]
+    public class MultiplayerMovementTests
+    {
+        // The guest in another process holds W: its player controller makes commands of the input, predicts them there
+        // and sends them to the master, whose copy of the guest's player runs them and walks.
+        [Fact]
+        public void GuestHoldsForwardAndWalksOnTheHost()
+        {
+            MultiplayerJoinTests.HostForPeer(peer =>
+            {
+                Assert.True(peer.WaitFor("[peer] ready", 180), peer.Output);
+                Player guest = Server.Instance.Connections.Single(c => !c.IsLocal).Player;
+                Vector3 start = guest.Position;
+
+                peer.Tell("hold W");
+
+                Assert.True(peer.RunUntil(() => new Vector2(guest.Position.x - start.x, guest.Position.z - start.z).magnitude > 1f, 120),
+                    start + " -> " + guest.Position + "\n" + peer.Output);
+            });
+        }
+    }
+}
