@@ -874,7 +874,7 @@ public static class BoltCore
             return;
         UdpEndPoint from = default(UdpEndPoint);
         int size;
-        while (isRunning && (size = socket.RecvFrom(s_Receive, ref from)) > 0)
+        while (isRunning && !s_ShuttingDown && (size = socket.RecvFrom(s_Receive, ref from)) > 0)
         {
             byte[] copy = new byte[size];
             Buffer.BlockCopy(s_Receive, 0, copy, 0, size);

@@ -128,7 +128,7 @@ namespace Game.Tests.Multiplayer
                         Say("menu");
                         browser.GetMethod("StartBrowsing").Invoke(null, new object[] { onList, null, NetworkGameVisibility.LAN });
                     }
-                    if (menu != null && found != null && !joined)
+                    if (menu != null && found != null && !joined && menu.MainCanvasObject.activeSelf) // its menu is shown
                     {
                         joined = true;
                         Say("found " + found.Descriptor.YlandName);
