@@ -31,9 +31,6 @@ public static class BoltCore
     static readonly byte[] s_Receive = new byte[65536];
     static readonly List<Action> s_Later = new List<Action>();
     static readonly List<Action> s_ShutdownDone = new List<Action>();
-    static readonly object s_SocketLock = new object();
-    static UdpEndPoint[] s_KeepAliveTo = new UdpEndPoint[0];
-    static uint s_LastKeepAliveCheck;
 
     static BoltNetworkModes s_Mode;
     static BoltConfig s_Config;
@@ -95,8 +92,6 @@ public static class BoltCore
             {
                 s_Socket = (Platform ?? new DotNetPlatform()).CreateSocket();
                 s_Socket.Bind(endpoint);
-                s_KeepAliveTo = new UdpEndPoint[0];
-                KeepAlive(s_Socket);
             }
             catch (Exception e)
             {
@@ -137,15 +132,11 @@ public static class BoltCore
             Disconnect(Server, null, true);
         foreach (BoltEntity entity in s_Entities.ToArray())
             Destroy(entity);
-        lock (s_SocketLock)
-        {
-            if (s_Socket != null)
-                s_Socket.Close();
-            s_Socket = null;
-        }
+        if (s_Socket != null)
+            s_Socket.Close();
         if (s_LanSocket != null)
             s_LanSocket.Close();
-        s_LanSocket = null;
+        s_Socket = s_LanSocket = null;
         s_PendingRequests.Clear();
         s_Incoming.Clear();
         s_Proxies.Clear();
@@ -861,38 +852,6 @@ public static class BoltCore
                 SendTo(connection.RemoteEndPoint, ping);
             }
         }
-        s_KeepAliveTo = all.Select(c => c.RemoteEndPoint).ToArray();
-        s_LastKeepAliveCheck = now;
-    }
-
-    /// <summary>
-    /// As the middleware's socket thread keeps its connections alive whatever the game does, a thread says to every
-    /// connection that this end is alive each second the game spends in one long frame (a peer busy loading is not
-    /// taken for gone), until the socket closes.
-    /// </summary>
-    static void KeepAlive(UdpPlatformSocket socket)
-    {
-        new System.Threading.Thread(() =>
-        {
-            while (true)
-            {
-                System.Threading.Thread.Sleep(1000);
-                lock (s_SocketLock)
-                {
-                    if (socket != s_Socket)
-                        return;
-                    if (Now - s_LastKeepAliveCheck < 1000)
-                        continue;
-                    foreach (UdpEndPoint endpoint in s_KeepAliveTo)
-                    {
-                        UdpPacket ping = Begin(MsgKeepAlive);
-                        ping.WriteUInt(Now);
-                        try { socket.SendTo(ping.ByteBuffer, ping.Size, endpoint); }
-                        catch (Exception) { }
-                    }
-                }
-            }
-        }) { IsBackground = true, Name = "Bolt keep-alive" }.Start();
     }
 
     // ---- datagrams ----
@@ -917,8 +876,7 @@ public static class BoltCore
         // A single-player host has no socket and no peers.
         if (s_Socket == null)
             return;
-        lock (s_SocketLock)
-            s_Socket.SendTo(packet.ByteBuffer, packet.Size, endpoint);
+        s_Socket.SendTo(packet.ByteBuffer, packet.Size, endpoint);
         BoltConnection connection = FindConnection(endpoint);
         if (connection != null)
             connection.m_BytesOut += packet.Size;
@@ -930,19 +888,13 @@ public static class BoltCore
             return;
         UdpEndPoint from = default(UdpEndPoint);
         int size;
-        while (isRunning && !s_ShuttingDown && (size = RecvFrom(socket, ref from)) > 0)
+        while (isRunning && !s_ShuttingDown && (size = socket.RecvFrom(s_Receive, ref from)) > 0)
         {
             byte[] copy = new byte[size];
             Buffer.BlockCopy(s_Receive, 0, copy, 0, size);
             try { Handle(from, new UdpPacket(copy, size)); }
             catch (Exception e) { Debug.LogException(e); }
         }
-    }
-
-    static int RecvFrom(UdpPlatformSocket socket, ref UdpEndPoint from)
-    {
-        lock (s_SocketLock)
-            return socket.RecvFrom(s_Receive, ref from);
     }
 
     static BoltConnection FindConnection(UdpEndPoint endpoint)

@@ -24,7 +24,9 @@ namespace Game.Tests.Multiplayer
             int hostPort = FreeUdpPort(), lanPort = FreeUdpPort(), clientPort = FreeUdpPort();
             BoltConfig config = BoltRuntimeSettings.instance.config;
             ushort lanPortBefore = config.lanBroadcastPort;
+            int timeoutBefore = config.connectionTimeout;
             config.lanBroadcastPort = (ushort)lanPort;
+            config.connectionTimeout = MultiplayerPeer.ConnectionTimeout;
             try
             {
                 PlaySceneTests.PlayFromMainMenu(new[] { "-i_NetHostPort:" + hostPort }, PlaySceneTests.HostNewYland, () =>
@@ -44,6 +46,7 @@ namespace Game.Tests.Multiplayer
             finally
             {
                 config.lanBroadcastPort = lanPortBefore;
+                config.connectionTimeout = timeoutBefore;
             }
         }
 

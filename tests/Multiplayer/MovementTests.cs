@@ -1,4 +1,5 @@
 using System.Linq;
+using TerrainEngine;
 using UnityEngine;
 using Xunit;
 using ylands;
@@ -10,8 +11,8 @@ namespace Game.Tests.Multiplayer
     public class MultiplayerMovementTests
     {
         // The guest in another process holds W: its player controller makes commands of the input, predicts them there
-        // and sends them to the master, whose copy of the guest's player runs them and walks (a few steps: the world
-        // differs between runs and the way ahead may be blocked soon).
+        // and sends them to the master, whose copy of the guest's player runs them and walks (a few steps). The master
+        // lets no player move in a terrain block it has not built (PlayerController.IsValidPosition).
         [Fact]
         public void GuestHoldsForwardAndWalksOnTheHost()
         {
@@ -19,7 +20,8 @@ namespace Game.Tests.Multiplayer
             {
                 Assert.True(peer.WaitFor("[peer] ready", 180), peer.Output);
                 Player guest = Server.Instance.Connections.Single(c => !c.IsLocal).Player;
-                peer.RunUntil(() => false, 2); // it lands where it was spawned
+                VectorI3 block = TerrainInformation.Instance.GetBlockFromWorldPosition(guest.Position);
+                Assert.True(peer.RunUntil(() => g.World.Engine.IsBlockBuilt(block), 120), peer.Output);
                 Vector3 start = guest.Position;
 
                 peer.Tell("hold W");

@@ -20,6 +20,9 @@ namespace Game.Tests.Multiplayer
     public sealed class MultiplayerPeer : IDisposable
     {
         public const string Account = "2";
+        // Without the middleware's socket thread a long frame of one end (the guest loading the world on a busy machine)
+        // is silence to the other: the ends of a test give a connection up only after a minute of silence.
+        public const int ConnectionTimeout = 60000;
         readonly string _folder;
         readonly Process _process;
         readonly List<string> _lines = new List<string>();
@@ -98,6 +101,7 @@ namespace Game.Tests.Multiplayer
                     "-resources:" + resources, "-i_NetClientPort:" + clientPort });
                 AccountClient.Instance.LoadFromFile(null, null);
                 BoltRuntimeSettings.instance.config.lanBroadcastPort = (ushort)lanPort;
+                BoltRuntimeSettings.instance.config.connectionTimeout = ConnectionTimeout;
                 EngineLoop.Start("Starter", typeof(Commandline).Assembly);
                 // Each time it is in the main menu it opens the online games list, which browses as it opens
                 // (SessionBrowser is the game's own, not public), and joins the first game listed.
@@ -105,9 +109,15 @@ namespace Game.Tests.Multiplayer
                 SessionInfo found = null;
                 Action<List<SessionInfo>> onList = list => { if (found == null) found = list.FirstOrDefault(); };
                 bool browsing = false, joined = false, ready = false;
-                // What the test tells it ("hold KEY"), read on another thread.
+                // What the test tells it ("hold KEY"), read on another thread; the peer ends with the test's process.
                 var told = new Queue<string>();
-                new System.Threading.Thread(() => { string line; while ((line = Console.ReadLine()) != null) lock (told) told.Enqueue(line); }) { IsBackground = true }.Start();
+                new System.Threading.Thread(() =>
+                {
+                    string line;
+                    while ((line = Console.ReadLine()) != null)
+                        lock (told) told.Enqueue(line);
+                    Environment.Exit(0);
+                }) { IsBackground = true }.Start();
                 var clock = Stopwatch.StartNew();
                 while (clock.Elapsed.TotalSeconds < 600)
                 {
