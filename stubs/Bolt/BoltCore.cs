@@ -119,6 +119,7 @@ public static class BoltCore
     /// <summary>
     /// Begins the stop: the connections and entities go and the sockets close now; the stop is done on the next
     /// network frame (or when the middleware's object goes), when the done callbacks given to BoltShutdownBegin run.
+    /// A single player has no socket to close: its stop is done at once.
     /// </summary>
     internal static void Shutdown()
     {
@@ -143,6 +144,8 @@ public static class BoltCore
         s_Later.Clear();
         s_Connecting = false;
         s_StartDonePending = false;
+        if (isSinglePlayer)
+            ShutdownDone();
     }
 
     static void ShutdownDone()
