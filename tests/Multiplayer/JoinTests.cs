@@ -11,7 +11,7 @@ namespace Game.Tests.Multiplayer
     public class MultiplayerJoinTests
     {
         // A port no socket of this machine holds now (runs of this test at the same time on one machine must not share ports).
-        static int FreeUdpPort()
+        internal static int FreeUdpPort()
         {
             using (var probe = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 0)))
                 return ((System.Net.IPEndPoint)probe.Client.LocalEndPoint).Port;
@@ -24,7 +24,9 @@ namespace Game.Tests.Multiplayer
             int hostPort = FreeUdpPort(), lanPort = FreeUdpPort(), clientPort = FreeUdpPort();
             BoltConfig config = BoltRuntimeSettings.instance.config;
             ushort lanPortBefore = config.lanBroadcastPort;
+            int timeoutBefore = config.connectionTimeout;
             config.lanBroadcastPort = (ushort)lanPort;
+            config.connectionTimeout = MultiplayerPeer.ConnectionTimeout;
             try
             {
                 PlaySceneTests.PlayFromMainMenu(new[] { "-i_NetHostPort:" + hostPort }, PlaySceneTests.HostNewYland, () =>
@@ -44,6 +46,7 @@ namespace Game.Tests.Multiplayer
             finally
             {
                 config.lanBroadcastPort = lanPortBefore;
+                config.connectionTimeout = timeoutBefore;
             }
         }
 
