@@ -11,12 +11,13 @@ using ylands;
 // The player's actions (Definitions/Actions) as the player runs them in the play scene: the controller's use commands
 // (CmdUseItem for the held item's action, CmdUseEntity for the focused entity's use) go through the player's input to
 // the master, which checks, starts and ticks the action each frame until it finishes and changes the world. One hosted
-// game runs every action's check (Play); each [Fact] reports its own.
+// game runs every action's check (Play), and those of the player's glow light and of a tree cut down; each [Fact]
+// reports its own.
 [Collection("Engine")]
 public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
 {
     const int Dig = 701, Spawn = 703, Ignite = 704, FillHole = 705, AddTerrain = 706, Harvest = 707, Hole = 708, TextInput = 710,
-        LootAll = 712, Eat = 713, Transmute = 714, EmitEvt = 715;
+        LootAll = 712, Eat = 713, Transmute = 714, EmitEvt = 715, Flat = 702, Fish = 711;
 
     static readonly Dictionary<string, Action> Checks = new Dictionary<string, Action>();
 
@@ -103,6 +104,10 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         DefinitionsTests.AddEntity(definitions, 7312, "ACT_DIRT", Tool(AddTerrain, "<object type=\"YAddTerrainActionPayload\"><VoxelToAdd>1</VoxelToAdd></object>"), NoUses);
         DefinitionsTests.AddEntity(definitions, 7313, "ACT_AUGER", Tool(Hole, "<object type=\"YHoleActionPayload\"><Speed>1</Speed></object>"), NoUses);
         DefinitionsTests.AddEntity(definitions, 7316, "ACT_SEEDER", Tool(Transmute), NoUses);
+        DefinitionsTests.AddEntity(definitions, 9201, "ACT_FLATTENER", Tool(Flat), NoUses);
+        DefinitionsTests.AddEntity(definitions, 9202, "ACT_ROD", Tool(Fish), NoUses);
+        DefinitionsTests.AddEntity(definitions, 9203, "ACT_TREE", "<entry><object type=\"ylands.TreeFacet\"><TreeTops><entries size=\"1\"><entry >Ylands9/ACT_TREE</entry></entries></TreeTops>" +
+            "<SourceElements><entries size=\"1\"><entry ><Item>7300</Item><Count>2</Count></entry></entries></SourceElements></object></entry>", NoUses + "<MaxHP>10</MaxHP><SourceElements><entries size=\"0\"></entries></SourceElements>");
         DefinitionsTests.AddDefinition(definitions, "Voxels", "ACT_DIRT", "<object type=\"ylands.Voxel\"><ID>9</ID><Name>Dirt</Name><Material>Terrain</Material></object>");
         DefinitionsTests.AddDefinition(definitions, "Voxels", "ACT_GRASS", "<object type=\"ylands.Voxel\"><ID>10</ID><Name>Grass</Name><Material>Terrain</Material></object>");
     }
@@ -271,6 +276,119 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
             Assert.Equal(dirty, column(10));
             Assert.Equal(0, column(9));
         };
+        Checks["Flat"] = () =>
+        {
+            Hold(9201);
+            TerrainBlock block = g.Player.ResidentTerrainBlock;
+            VectorI3 feet = g.Player.ResidentBlockVoxel;
+            byte ground = block.GetByte(feet.x, feet.y - 1, feet.z);
+            // Level ground around the player, the surface in the voxel of the player's feet, with a step of two voxels
+            // on it ahead (yaw 270 looks down -x).
+            using (var level = DirectTerrainModificationSource.New(block, VoxelModificationType.SET_TYPE_SET_VOLUME, default(VoxelModificationPayload)))
+                for (int x = -6; x <= 6; x++)
+                    for (int z = -6; z <= 6; z++)
+                        for (int y = -1; y <= 3; y++)
+                        {
+                            bool step = x <= -1 && x >= -5 && z >= -2 && z <= 2 && y >= 1 && y <= 2;
+                            level.Add(feet.x + x, feet.y + y, feet.z + z, ground, y < 0 || step ? 2f : y == 0 ? 1f : 0f);
+                        }
+            Frames(() => block.GetFloat(feet.x - 1, feet.y + 2, feet.z) > 1.9f);
+            Frames(() => g.Player.Motion.Type == MotionType.WALK);
+            Func<VectorI3, float> above = v =>
+            {
+                float sum = 0f;
+                for (int x = -1; x <= 1; x++)
+                    for (int z = -1; z <= 1; z++)
+                        sum += block.GetFloat(v.x + x, feet.y + 1, v.z + z) + block.GetFloat(v.x + x, feet.y + 2, v.z + z);
+                return sum;
+            };
+            VectorI3 t = Aim(270f).DigTarget;
+            Assert.True(above(t) > 0f);
+            UseHeld();
+            Frames(() => above(t) == 0f);
+            Assert.Equal(0f, above(t));
+            // The aimed ground is cut to the fill of the voxel the player stands in.
+            Assert.Equal(block.GetFloat(feet.x, feet.y, feet.z), block.GetFloat(t.x, feet.y, t.z), 2);
+        };
+        Checks["Fish"] = () =>
+        {
+            Transform tr = g.Player.Transform;
+            Vector3 ashore = tr.position;
+            Hold(9202);
+            // The coast: the nearest place from which the player, facing one of eight ways, faces water (as the action checks it).
+            Vector3 coast = Vector3.zero;
+            float yaw = 0f;
+            for (int s = 0; s < 150 && coast == Vector3.zero; s++)
+                for (yaw = 0f; yaw < 360f; yaw += 45f)
+                {
+                    Vector3 dir = Quaternion.Euler(0f, yaw, 0f) * Vector3.forward;
+                    if (WaterUtil.IsFacingWater(g.World.Engine, ashore + dir * s, dir, 1.5f, 2, 10)) { coast = ashore + dir * s; break; }
+                }
+            Assert.NotEqual(Vector3.zero, coast);
+            try
+            {
+                g.Player.RelocateAndOrientate(coast, new Vector3(0f, yaw, 0f), true);
+                Aim(yaw);
+                // Casts until a fish bites (six casts of ten do).
+                for (int cast = 0; cast < 12 && !g.World._entities.Values.Any(e => e.Prototype.ID == new AssetID(3199)); cast++)
+                    UseHeld();
+                Assert.Contains(g.World._entities.Values, e => e.Prototype.ID == new AssetID(3199) && e.GetModule<Item>() != null);
+            }
+            finally
+            {
+                g.Player.RelocateAndOrientate(ashore, g.Player.EulerAngles, true);
+            }
+        };
+        Checks["Terraformer"] = () =>
+        {
+            float[] fill = Terraform(22, 135f, 1, item =>
+            {
+                YUltraTerraformer terraformer = item.GetUltraTerraformer();
+                terraformer.MorphMode = UltraTerraformingContext.Mode.RemoveVolume;
+                terraformer.MorphShape = UltraTerraformingContext.Shape.Sphere;
+                terraformer.MorphSize = 2f;
+            });
+            Assert.True(fill[1] < fill[0], "terraformer " + fill[0] + " -> " + fill[1]);
+        };
+        Checks["Glow"] = () =>
+        {
+            Light light = g.Player.Transform.FindChild("Cube light").GetComponent<Light>();
+            g.Player._ModTransientAttribute(PlayerAttribute.LIGHT_GLOW, 1f);
+            try
+            {
+                // The light modifier fades it in each frame to the strength and reach the sun's light gives it.
+                Frames(() => light.enabled && light.range >= 20f);
+                Assert.True(light.enabled);
+                Assert.True(light.intensity > 0f && light.range >= 20f, light.intensity + " " + light.range);
+            }
+            finally
+            {
+                g.Player._ModTransientAttribute(PlayerAttribute.LIGHT_GLOW, -1f);
+            }
+            Frames(() => !light.enabled);
+            Assert.False(light.enabled);
+        };
+        Checks["Tree"] = () =>
+        {
+            Entity tree = Put(9203, new Vector3(3, 0, 3));
+            // The last blow pushes the tree over with its damage (the engine's physics would tip it and bring it to rest).
+            tree.UReceiveDamage(10f, g.Player, DamageCause.HIT_BY_ACTOR, DamageType.Pure);
+            Entity trunk = g.World._entities.Values.First(e => e.Prototype.ID == new AssetID(9203));
+            Assert.Null(tree.World);
+            Assert.Equal(TreeModule.TreeState.FALLEN, trunk.GetModule<TreeModule>().State);
+            Rigidbody body = trunk.GO.GetComponent<Rigidbody>();
+            Assert.True(body.angularVelocity != Vector3.zero, "push " + body.velocity + " " + body.angularVelocity);
+            Assert.Equal(g.Constant.LayerFallingTree, trunk.GO.layer);
+            // At rest (after three seconds of its fall), the master sends the trunk's pose and the fall ends.
+            for (int i = 0; i < 60 && trunk.GO.GetComponent<CFallingTree>() != null; i++)
+                EngineLoop.Step(0.25f);
+            Assert.Null(trunk.GO.GetComponent<CFallingTree>());
+            // A fallen trunk hit again breaks into its wood.
+            int before = g.World._entities.Values.Count(e => e.Prototype.ID == new AssetID(7300));
+            trunk.UReceiveDamage(100f, g.Player, DamageCause.HIT_BY_ACTOR, DamageType.Pure);
+            Assert.Null(trunk.World);
+            Assert.True(g.World._entities.Values.Count(e => e.Prototype.ID == new AssetID(7300)) > before);
+        };
     }
 
     // The player looks down at the ground in the given direction with the camera (whose angles the player's input
@@ -296,15 +414,16 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         for (int x = -1; x <= 1; x++)
             for (int y = -dy; y <= dy; y++)
                 for (int z = -1; z <= 1; z++)
-                    sum += block.GetFloat(v.x + x, v.y + y, v.z + z, true);
+                    sum += block.GetFloat(v.x + x, v.y + y, v.z + z);
         return sum;
     }
 
     // Uses the held tool on the aimed ground and runs frames until the terrain edit is flushed; returns the ground's
     // volume around the target before and after.
-    static float[] Terraform(int tool, float yaw, int dy = 1)
+    static float[] Terraform(int tool, float yaw, int dy = 1, Action<Item> set = null)
     {
-        Hold(tool);
+        Item item = Hold(tool);
+        if (set != null) set(item);
         CActorDigging digging = Aim(yaw);
         TerrainBlock block = digging.DigBlock;
         VectorI3 target = digging.DigTarget;
@@ -326,4 +445,9 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
     [Fact] public void TransmutingTurnsDirtAheadIntoGrass() { Verify("Transmute"); }
     [Fact] public void HarvestingGivesTheProductsAndTellsTheTool() { Verify("Harvest"); }
     [Fact] public void IgnitingPlacesTheHeldItemOnTheGroundAhead() { Verify("Ignite"); }
+    [Fact] public void FlatteningCutsTheAimedGroundToThePlayersLevel() { Verify("Flat"); }
+    [Fact] public void FishingAtTheCoastCatchesAFish() { Verify("Fish"); }
+    [Fact] public void TerraformerClickRemovesTheAimedGround() { Verify("Terraformer"); }
+    [Fact] public void GlowAttributeFadesThePlayersLightInAndOut() { Verify("Glow"); }
+    [Fact] public void CutTreeFallsAndBreaksIntoItsWood() { Verify("Tree"); }
 }

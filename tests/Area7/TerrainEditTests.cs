@@ -11,14 +11,14 @@ using ylands;
 [Collection("Engine")]
 public class TerrainEditTests
 {
-    const byte Ground = 1;
+    internal const byte Ground = 1;
     const byte Water = FluidGenerator.kWaterByte;
-    const int GroundTop = 9;
+    internal const int GroundTop = 9;
 
     static readonly VectorI3[] Blocks = { new VectorI3(0, 0, 0), new VectorI3(1, 0, 0), new VectorI3(0, 0, 1), new VectorI3(1, 0, 1) };
 
     // Ground up to y 9 in four blocks, with the processors joined as WorldEngineStarter joins them.
-    static WorldEngine World()
+    internal static WorldEngine World()
     {
         var palette = new VoxelPalette
         {
@@ -72,7 +72,7 @@ public class TerrainEditTests
     }
 
     // Runs frames (the modification interface's flush among them) until done or 20 s.
-    static void Frames(System.Func<bool> done)
+    internal static void Frames(System.Func<bool> done)
     {
         var clock = Stopwatch.StartNew();
         while (!done() && clock.ElapsedMilliseconds < 20000)
@@ -83,7 +83,7 @@ public class TerrainEditTests
         }
     }
 
-    static void CleanUp(WorldEngine engine)
+    internal static void CleanUp(WorldEngine engine)
     {
         BudgetedFrameUpdate.Teardown();
         if (engine != null) Object.DestroyImmediate(engine.RootGameObject);
