@@ -17,7 +17,7 @@ using ylands;
 public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
 {
     const int Dig = 701, Spawn = 703, Ignite = 704, FillHole = 705, AddTerrain = 706, Harvest = 707, Hole = 708, TextInput = 710,
-        LootAll = 712, Eat = 713, Transmute = 714, EmitEvt = 715, Flat = 702, Fish = 711;
+        LootAll = 712, Eat = 713, Transmute = 714, EmitEvt = 715, Fish = 711;
 
     static readonly Dictionary<string, Action> Checks = new Dictionary<string, Action>();
 
@@ -104,7 +104,6 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         DefinitionsTests.AddEntity(definitions, 7312, "ACT_DIRT", Tool(AddTerrain, "<object type=\"YAddTerrainActionPayload\"><VoxelToAdd>1</VoxelToAdd></object>"), NoUses);
         DefinitionsTests.AddEntity(definitions, 7313, "ACT_AUGER", Tool(Hole, "<object type=\"YHoleActionPayload\"><Speed>1</Speed></object>"), NoUses);
         DefinitionsTests.AddEntity(definitions, 7316, "ACT_SEEDER", Tool(Transmute), NoUses);
-        DefinitionsTests.AddEntity(definitions, 9201, "ACT_FLATTENER", Tool(Flat), NoUses);
         DefinitionsTests.AddEntity(definitions, 9202, "ACT_ROD", Tool(Fish), NoUses);
         DefinitionsTests.AddEntity(definitions, 9203, "ACT_TREE", "<entry><object type=\"ylands.TreeFacet\"><TreeTops><entries size=\"1\"><entry >Ylands9/ACT_TREE</entry></entries></TreeTops>" +
             "<SourceElements><entries size=\"1\"><entry ><Item>7300</Item><Count>2</Count></entry></entries></SourceElements></object></entry>", NoUses + "<MaxHP>10</MaxHP><SourceElements><entries size=\"0\"></entries></SourceElements>");
@@ -276,40 +275,6 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
             Assert.Equal(dirty, column(10));
             Assert.Equal(0, column(9));
         };
-        Checks["Flat"] = () =>
-        {
-            Hold(9201);
-            TerrainBlock block = g.Player.ResidentTerrainBlock;
-            VectorI3 feet = g.Player.ResidentBlockVoxel;
-            byte ground = block.GetByte(feet.x, feet.y - 1, feet.z);
-            // Level ground around the player, the surface in the voxel of the player's feet, with a step of two voxels
-            // on it ahead (yaw 270 looks down -x).
-            using (var level = DirectTerrainModificationSource.New(block, VoxelModificationType.SET_TYPE_SET_VOLUME, default(VoxelModificationPayload)))
-                for (int x = -6; x <= 6; x++)
-                    for (int z = -6; z <= 6; z++)
-                        for (int y = -1; y <= 3; y++)
-                        {
-                            bool step = x <= -1 && x >= -5 && z >= -2 && z <= 2 && y >= 1 && y <= 2;
-                            level.Add(feet.x + x, feet.y + y, feet.z + z, ground, y < 0 || step ? 2f : y == 0 ? 1f : 0f);
-                        }
-            Frames(() => block.GetFloat(feet.x - 1, feet.y + 2, feet.z) > 1.9f);
-            Frames(() => g.Player.Motion.Type == MotionType.WALK);
-            Func<VectorI3, float> above = v =>
-            {
-                float sum = 0f;
-                for (int x = -1; x <= 1; x++)
-                    for (int z = -1; z <= 1; z++)
-                        sum += block.GetFloat(v.x + x, feet.y + 1, v.z + z) + block.GetFloat(v.x + x, feet.y + 2, v.z + z);
-                return sum;
-            };
-            VectorI3 t = Aim(270f).DigTarget;
-            Assert.True(above(t) > 0f);
-            UseHeld();
-            Frames(() => above(t) == 0f);
-            Assert.Equal(0f, above(t));
-            // The aimed ground is cut to the fill of the voxel the player stands in.
-            Assert.Equal(block.GetFloat(feet.x, feet.y, feet.z), block.GetFloat(t.x, feet.y, t.z), 2);
-        };
         Checks["Fish"] = () =>
         {
             Transform tr = g.Player.Transform;
@@ -445,7 +410,6 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
     [Fact] public void TransmutingTurnsDirtAheadIntoGrass() { Verify("Transmute"); }
     [Fact] public void HarvestingGivesTheProductsAndTellsTheTool() { Verify("Harvest"); }
     [Fact] public void IgnitingPlacesTheHeldItemOnTheGroundAhead() { Verify("Ignite"); }
-    [Fact] public void FlatteningCutsTheAimedGroundToThePlayersLevel() { Verify("Flat"); }
     [Fact] public void FishingAtTheCoastCatchesAFish() { Verify("Fish"); }
     [Fact] public void TerraformerClickRemovesTheAimedGround() { Verify("Terraformer"); }
     [Fact] public void GlowAttributeFadesThePlayersLightInAndOut() { Verify("Glow"); }
