@@ -17,7 +17,7 @@ using ylands;
 public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
 {
     const int Dig = 701, Spawn = 703, Ignite = 704, FillHole = 705, AddTerrain = 706, Harvest = 707, Hole = 708, TextInput = 710,
-        LootAll = 712, Eat = 713, Transmute = 714, EmitEvt = 715, Fish = 711;
+        LootAll = 712, Eat = 713, Transmute = 714, EmitEvt = 715, Flat = 702, Fish = 711;
 
     static readonly Dictionary<string, Action> Checks = new Dictionary<string, Action>();
 
@@ -104,6 +104,7 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         DefinitionsTests.AddEntity(definitions, 7312, "ACT_DIRT", Tool(AddTerrain, "<object type=\"YAddTerrainActionPayload\"><VoxelToAdd>1</VoxelToAdd></object>"), NoUses);
         DefinitionsTests.AddEntity(definitions, 7313, "ACT_AUGER", Tool(Hole, "<object type=\"YHoleActionPayload\"><Speed>1</Speed></object>"), NoUses);
         DefinitionsTests.AddEntity(definitions, 7316, "ACT_SEEDER", Tool(Transmute), NoUses);
+        DefinitionsTests.AddEntity(definitions, 9201, "ACT_FLATTENER", Tool(Flat), NoUses);
         DefinitionsTests.AddEntity(definitions, 9202, "ACT_ROD", Tool(Fish), NoUses);
         DefinitionsTests.AddEntity(definitions, 9203, "ACT_TREE", "<entry><object type=\"ylands.TreeFacet\"><TreeTops><entries size=\"1\"><entry >Ylands9/ACT_TREE</entry></entries></TreeTops>" +
             "<SourceElements><entries size=\"1\"><entry ><Item>7300</Item><Count>2</Count></entry></entries></SourceElements></object></entry>", NoUses + "<MaxHP>10</MaxHP><SourceElements><entries size=\"0\"></entries></SourceElements>");
@@ -354,6 +355,40 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
             Assert.Null(trunk.World);
             Assert.True(g.World._entities.Values.Count(e => e.Prototype.ID == new AssetID(7300)) > before);
         };
+        // Last, as it changes the player's capsule.
+        Checks["Flat"] = () =>
+        {
+            Hold(9201);
+            // The player walks on the capsule the game gives it on leaving fly mode, its centre 0.8 over the player's
+            // origin, so that the origin's voxel (which the flatten takes for the feet's) is the ground's top voxel.
+            CharacterController capsule = g.Player.CharacterController;
+            Vector3 centre = capsule.center;
+            typeof(g).Assembly.GetType("ylands.PlayerMotor").GetMethod("ExitFlyMode").Invoke(null, new object[] { g.Player, MotionType.WALK });
+            try
+            {
+                for (int i = 0; i < 20; i++)
+                    EngineLoop.Step(0.05f);
+                CActorDigging digging = Aim(270f);
+                TerrainBlock block = digging.DigBlock;
+                VectorI3 t = digging.DigTarget;
+                VectorI3 feet = g.Player.ResidentBlockVoxel;
+                // A thin layer (below the surface's level) on the aimed ground, over the level of the player's feet.
+                using (var layer = DirectTerrainModificationSource.New(block, VoxelModificationType.SET_TYPE_SET_VOLUME, default(VoxelModificationPayload)))
+                    layer.Add(t.x, feet.y + 1, t.z, block.GetByte(t.x, feet.y - 1, t.z), 0.3f);
+                Frames(() => block.GetFloat(t.x, feet.y + 1, t.z) > 0f);
+                Assert.True(block.GetFloat(t.x, feet.y + 1, t.z) > 0f);
+                UseHeld();
+                Frames(() => block.GetFloat(t.x, feet.y + 1, t.z) == 0f);
+                Assert.Equal(0f, block.GetFloat(t.x, feet.y + 1, t.z));
+                // The aimed ground is cut to the fill of the voxel the player stands in.
+                Assert.Equal(g.Player.ResidentTerrainBlock.GetFloat(feet.x, feet.y, feet.z), block.GetFloat(t.x, feet.y, t.z), 2);
+            }
+            finally
+            {
+                capsule.center = centre;
+                g.Player.RelocateAndOrientate(g.Player.Position + Vector3.up, g.Player.EulerAngles, true);
+            }
+        };
     }
 
     // The player looks down at the ground in the given direction with the camera (whose angles the player's input
@@ -410,6 +445,7 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
     [Fact] public void TransmutingTurnsDirtAheadIntoGrass() { Verify("Transmute"); }
     [Fact] public void HarvestingGivesTheProductsAndTellsTheTool() { Verify("Harvest"); }
     [Fact] public void IgnitingPlacesTheHeldItemOnTheGroundAhead() { Verify("Ignite"); }
+    [Fact] public void FlatteningCutsTheAimedGroundToThePlayersLevel() { Verify("Flat"); }
     [Fact] public void FishingAtTheCoastCatchesAFish() { Verify("Fish"); }
     [Fact] public void TerraformerClickRemovesTheAimedGround() { Verify("Terraformer"); }
     [Fact] public void GlowAttributeFadesThePlayersLightInAndOut() { Verify("Glow"); }
