@@ -118,8 +118,8 @@ public class ConsoleCommandTests
         public void Dispose()
         {
             CGameModeManager.SetMode(null);
-            // The networking stand-in stops at once (the middleware stops later, after CommonLogic.Shutdown has
-            // marked the stop as pending), so the test stops it itself.
+            // The test stops the networking directly: no frame follows to end a stop begun through CommonLogic.Shutdown
+            // (which would stay pending); the next start finishes this one.
             BoltLauncher.Shutdown();
             ChatCommandTests.CloseChat(_shown);
             g.LocalState = null;

@@ -55,8 +55,8 @@ public class HeatTests
             if (entity.GO != null)
                 Object.DestroyImmediate(entity.GO);
         Object.DestroyImmediate(loop.gameObject);
-        // The middleware stopped directly: the stand-in finishes a shutdown within the call, which would leave
-        // CommonLogic's pending-shutdown flag set for the next session.
+        // The middleware stopped directly: no frame follows to end a stop begun through CommonLogic, whose
+        // pending-shutdown flag would stay set for the next session; the next start finishes this one.
         BoltLauncher.Shutdown();
         WorldUpdateDispatcher.CurrentDispatcher = null;
         Object.DestroyImmediate(g.World.Engine.RootGameObject);
