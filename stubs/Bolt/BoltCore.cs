@@ -30,6 +30,10 @@ public static class BoltCore
     static readonly Dictionary<string, GameObject> s_PrefabsByName = new Dictionary<string, GameObject>();
     static readonly byte[] s_Receive = new byte[65536];
     static readonly List<Action> s_Later = new List<Action>();
+    static readonly List<Action> s_ShutdownDone = new List<Action>();
+    static readonly object s_SocketLock = new object();
+    static UdpEndPoint[] s_KeepAliveTo = new UdpEndPoint[0];
+    static uint s_LastKeepAliveCheck;
 
     static BoltNetworkModes s_Mode;
     static BoltConfig s_Config;
@@ -43,6 +47,8 @@ public static class BoltCore
     static UdpEndPoint s_ConnectingTo;
     static IProtocolToken s_ConnectToken;
     static bool s_Connecting;
+    static bool s_StartDonePending;
+    static bool s_ShuttingDown;
     static uint s_ConnectStarted;
     static uint s_NextKeepAlive;
 
@@ -60,11 +66,12 @@ public static class BoltCore
 
     // ---- start and stop ----
 
-    internal static void Start(BoltNetworkModes mode, bool singlePlayer, UdpEndPoint endpoint, BoltConfig config)
+    internal static void Start(BoltNetworkModes mode, bool singlePlayer, UdpEndPoint endpoint, BoltConfig config, string scene)
     {
         if (isRunning)
-            Shutdown();
+            ShutdownImmediate();
         s_Mode = mode;
+        Scene = scene;
         isSinglePlayer = singlePlayer;
         s_Config = config;
         s_SessionId = Guid.NewGuid();
@@ -88,6 +95,8 @@ public static class BoltCore
             {
                 s_Socket = (Platform ?? new DotNetPlatform()).CreateSocket();
                 s_Socket.Bind(endpoint);
+                s_KeepAliveTo = new UdpEndPoint[0];
+                KeepAlive(s_Socket);
             }
             catch (Exception e)
             {
@@ -98,41 +107,88 @@ public static class BoltCore
             }
         }
         ForEachGlobalListener(l => l.BoltStartBegin());
-        ForEachGlobalListener(l => l.BoltStartDone());
+        // A socket's start is done on the next network frame (the server then loads its scene); a single player has none.
+        s_StartDonePending = true;
+        if (singlePlayer)
+            StartDone();
     }
 
+    static void StartDone()
+    {
+        s_StartDonePending = false;
+        ForEachGlobalListener(l => l.BoltStartDone());
+        if (isServer && Scene != null)
+            UnityEngine.SceneManagement.SceneManager.LoadScene(Scene);
+    }
+
+    /// <summary>
+    /// Begins the stop: the connections and entities go and the sockets close now; the stop is done on the next
+    /// network frame (or when the middleware's object goes), when the done callbacks given to BoltShutdownBegin run.
+    /// </summary>
     internal static void Shutdown()
     {
-        if (!isRunning)
+        if (!isRunning || s_ShuttingDown)
             return;
-        List<Action> done = new List<Action>();
-        ForEachGlobalListener(l => l.BoltShutdownBegin(cb => done.Add(cb)));
+        s_ShuttingDown = true;
+        ForEachGlobalListener(l => l.BoltShutdownBegin(cb => s_ShutdownDone.Add(cb)));
         foreach (BoltConnection connection in s_Connections.ToArray())
             Disconnect(connection, null, true);
         if (Server != null)
             Disconnect(Server, null, true);
         foreach (BoltEntity entity in s_Entities.ToArray())
             Destroy(entity);
-        if (s_Socket != null)
-            s_Socket.Close();
+        lock (s_SocketLock)
+        {
+            if (s_Socket != null)
+                s_Socket.Close();
+            s_Socket = null;
+        }
         if (s_LanSocket != null)
             s_LanSocket.Close();
-        s_Socket = s_LanSocket = null;
+        s_LanSocket = null;
         s_PendingRequests.Clear();
         s_Incoming.Clear();
         s_Proxies.Clear();
         s_Later.Clear();
         s_Connecting = false;
+        s_StartDonePending = false;
+    }
+
+    static void ShutdownDone()
+    {
+        if (!s_ShuttingDown)
+            return;
+        s_ShuttingDown = false;
         isRunning = false;
         isSinglePlayer = false;
         // The global behaviours go with the middleware's object; they hear nothing more.
         s_Listeners.RemoveAll(l => l == null || l.gameObject == s_Control);
-        UnityEngine.Object.Destroy(s_Control);
+        GameObject control = s_Control;
         s_Control = null;
+        if (control != null)
+        {
+            control.SetActive(false);
+            UnityEngine.Object.Destroy(control);
+        }
         CallGameStatic("BoltInternal.BoltNetworkInternal_User", "EnvironmentReset");
         Factory.UnregisterAll();
+        Action[] done = s_ShutdownDone.ToArray();
+        s_ShutdownDone.Clear();
         foreach (Action callback in done)
             callback();
+    }
+
+    /// <summary>Stops at once (begun or not), as when the middleware's object goes.</summary>
+    internal static void ShutdownImmediate()
+    {
+        Shutdown();
+        ShutdownDone();
+    }
+
+    internal static void ControlGone(GameObject control)
+    {
+        if (control == s_Control)
+            ShutdownImmediate();
     }
 
     static IEnumerable<Type> GlobalBehaviourTypes(BoltNetworkModes mode)
@@ -515,7 +571,14 @@ public static class BoltCore
     {
         if (!isRunning)
             return;
+        if (s_ShuttingDown)
+        {
+            ShutdownDone();
+            return;
+        }
         Frame++;
+        if (s_StartDonePending)
+            StartDone();
         Action[] later = s_Later.ToArray();
         s_Later.Clear();
         foreach (Action action in later)
@@ -655,9 +718,10 @@ public static class BoltCore
     {
         if (evnt.TargetEntity != null)
         {
-            // Entity events reach the listeners of the entity in this process.
+            // Entity events reach the listeners of the entity in this process when its targets take in the owner (which
+            // raised it) and, if they name it, this process's control of the entity.
             BoltEntity entity = evnt.TargetEntity.UnityObject;
-            if (entity != null)
+            if (entity != null && ReachesOwner(evnt.TargetEntity, (EntityTargets)evnt.Targets))
                 foreach (EntityEventListenerBase listener in EntityListeners(entity))
                     Dispatch(evnt, listener);
             return;
@@ -698,6 +762,19 @@ public static class BoltCore
         }
         if (local)
             ForEachGlobalListener(l => Dispatch(evnt, l));
+    }
+
+    static bool ReachesOwner(Bolt.Entity e, EntityTargets targets)
+    {
+        switch (targets)
+        {
+            case EntityTargets.EveryoneExceptOwner:
+            case EntityTargets.EveryoneExceptOwnerAndController:
+            case EntityTargets.EveryoneElse: return false;
+            case EntityTargets.EveryoneExceptController: return !e.HasControl;
+            case EntityTargets.OnlyController: return e.HasControl;
+            default: return true;
+        }
     }
 
     static IFactory FactoryOf(NetworkObj obj) { return Factory.GetFactory(obj.Meta.TypeId); }
@@ -784,6 +861,38 @@ public static class BoltCore
                 SendTo(connection.RemoteEndPoint, ping);
             }
         }
+        s_KeepAliveTo = all.Select(c => c.RemoteEndPoint).ToArray();
+        s_LastKeepAliveCheck = now;
+    }
+
+    /// <summary>
+    /// As the middleware's socket thread keeps its connections alive whatever the game does, a thread says to every
+    /// connection that this end is alive each second the game spends in one long frame (a peer busy loading is not
+    /// taken for gone), until the socket closes.
+    /// </summary>
+    static void KeepAlive(UdpPlatformSocket socket)
+    {
+        new System.Threading.Thread(() =>
+        {
+            while (true)
+            {
+                System.Threading.Thread.Sleep(1000);
+                lock (s_SocketLock)
+                {
+                    if (socket != s_Socket)
+                        return;
+                    if (Now - s_LastKeepAliveCheck < 1000)
+                        continue;
+                    foreach (UdpEndPoint endpoint in s_KeepAliveTo)
+                    {
+                        UdpPacket ping = Begin(MsgKeepAlive);
+                        ping.WriteUInt(Now);
+                        try { socket.SendTo(ping.ByteBuffer, ping.Size, endpoint); }
+                        catch (Exception) { }
+                    }
+                }
+            }
+        }) { IsBackground = true, Name = "Bolt keep-alive" }.Start();
     }
 
     // ---- datagrams ----
@@ -808,7 +917,8 @@ public static class BoltCore
         // A single-player host has no socket and no peers.
         if (s_Socket == null)
             return;
-        s_Socket.SendTo(packet.ByteBuffer, packet.Size, endpoint);
+        lock (s_SocketLock)
+            s_Socket.SendTo(packet.ByteBuffer, packet.Size, endpoint);
         BoltConnection connection = FindConnection(endpoint);
         if (connection != null)
             connection.m_BytesOut += packet.Size;
@@ -820,13 +930,19 @@ public static class BoltCore
             return;
         UdpEndPoint from = default(UdpEndPoint);
         int size;
-        while (isRunning && (size = socket.RecvFrom(s_Receive, ref from)) > 0)
+        while (isRunning && !s_ShuttingDown && (size = RecvFrom(socket, ref from)) > 0)
         {
             byte[] copy = new byte[size];
             Buffer.BlockCopy(s_Receive, 0, copy, 0, size);
             try { Handle(from, new UdpPacket(copy, size)); }
             catch (Exception e) { Debug.LogException(e); }
         }
+    }
+
+    static int RecvFrom(UdpPlatformSocket socket, ref UdpEndPoint from)
+    {
+        lock (s_SocketLock)
+            return socket.RecvFrom(s_Receive, ref from);
     }
 
     static BoltConnection FindConnection(UdpEndPoint endpoint)
@@ -1011,4 +1127,7 @@ public static class BoltCore
 internal class BoltPoll : MonoBehaviour
 {
     void Update() { BoltCore.Poll(); }
+
+    // The middleware stops at once when its object goes.
+    void OnDisable() { BoltCore.ControlGone(gameObject); }
 }
