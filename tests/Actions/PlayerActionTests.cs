@@ -337,7 +337,7 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         Checks["Tree"] = () =>
         {
             Entity tree = Put(9203, new Vector3(3, 0, 3));
-            // The last blow pushes the tree over with its damage (the engine's physics would tip it and bring it to rest).
+            // The last blow pushes the tree over with its damage.
             tree.UReceiveDamage(10f, g.Player, DamageCause.HIT_BY_ACTOR, DamageType.Pure);
             Entity trunk = g.World._entities.Values.First(e => e.Prototype.ID == new AssetID(9203));
             Assert.Null(tree.World);
@@ -345,10 +345,11 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
             Rigidbody body = trunk.GO.GetComponent<Rigidbody>();
             Assert.True(body.angularVelocity != Vector3.zero, "push " + body.velocity + " " + body.angularVelocity);
             Assert.Equal(g.Constant.LayerFallingTree, trunk.GO.layer);
-            // At rest (after three seconds of its fall), the master sends the trunk's pose and the fall ends.
-            for (int i = 0; i < 60 && trunk.GO.GetComponent<CFallingTree>() != null; i++)
+            // It falls (the stand-in's bodies have no contacts, so it never comes to rest and the fall's end is not reached).
+            float height = trunk.GO.transform.position.y;
+            for (int i = 0; i < 4; i++)
                 EngineLoop.Step(0.25f);
-            Assert.Null(trunk.GO.GetComponent<CFallingTree>());
+            Assert.True(trunk.GO.transform.position.y < height);
             // A fallen trunk hit again breaks into its wood.
             int before = g.World._entities.Values.Count(e => e.Prototype.ID == new AssetID(7300));
             trunk.UReceiveDamage(100f, g.Player, DamageCause.HIT_BY_ACTOR, DamageType.Pure);
