@@ -345,11 +345,11 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
             Rigidbody body = trunk.GO.GetComponent<Rigidbody>();
             Assert.True(body.angularVelocity != Vector3.zero, "push " + body.velocity + " " + body.angularVelocity);
             Assert.Equal(g.Constant.LayerFallingTree, trunk.GO.layer);
-            // It falls (the stand-in's bodies have no contacts, so it never comes to rest and the fall's end is not reached).
-            float height = trunk.GO.transform.position.y;
-            for (int i = 0; i < 4; i++)
+            // Once it lies at rest (three seconds into its fall on), the master sends the trunk's pose and the fall ends.
+            for (int i = 0; i < 60 && trunk.GO.GetComponent<CFallingTree>() != null; i++)
                 EngineLoop.Step(0.25f);
-            Assert.True(trunk.GO.transform.position.y < height);
+            Assert.Null(trunk.GO.GetComponent<CFallingTree>());
+            Assert.Equal(g.Constant.LayerStaticInteractive, trunk.GO.layer);
             // A fallen trunk hit again breaks into its wood.
             int before = g.World._entities.Values.Count(e => e.Prototype.ID == new AssetID(7300));
             trunk.UReceiveDamage(100f, g.Player, DamageCause.HIT_BY_ACTOR, DamageType.Pure);
@@ -360,15 +360,24 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         Checks["Flat"] = () =>
         {
             Hold(9201);
-            // The player walks on the capsule the game gives it on leaving fly mode, its centre 0.8 over the player's
-            // origin, so that the origin's voxel (which the flatten takes for the feet's) is the ground's top voxel.
+            // The player, able to fly, taps jump twice and flies; losing the skill, it leaves fly mode and falls back
+            // onto the ground on the capsule the game gives it then, its centre 0.8 over the player's origin, so that
+            // the origin's voxel (which the flatten takes for the feet's) is the ground's top voxel.
             CharacterController capsule = g.Player.CharacterController;
             Vector3 centre = capsule.center;
-            typeof(g).Assembly.GetType("ylands.PlayerMotor").GetMethod("ExitFlyMode").Invoke(null, new object[] { g.Player, MotionType.WALK });
+            KeyCode jump = KeyboardBindings.Instance.Get(ActionTrigger.JUMP).Primary.Key.AsKeyCode();
+            g.Player._ModTransientAttribute(PlayerAttribute.FLYING, 1f);
             try
             {
-                for (int i = 0; i < 20; i++)
+                foreach (bool down in new[] { true, false, true, false })
+                {
+                    Input.SetKey(jump, down);
                     EngineLoop.Step(0.05f);
+                }
+                Frames(() => g.Player.Motion.Type == MotionType.FLY);
+                Assert.Equal(MotionType.FLY, g.Player.Motion.Type);
+                g.Player._ModTransientAttribute(PlayerAttribute.FLYING, -1f);
+                Frames(() => g.Player.Motion.Type == MotionType.WALK);
                 CActorDigging digging = Aim(270f);
                 TerrainBlock block = digging.DigBlock;
                 VectorI3 t = digging.DigTarget;
@@ -386,6 +395,7 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
             }
             finally
             {
+                if (g.Player.HasPassiveSkill(PlayerAttribute.FLYING)) g.Player._ModTransientAttribute(PlayerAttribute.FLYING, -1f);
                 capsule.center = centre;
                 g.Player.RelocateAndOrientate(g.Player.Position + Vector3.up, g.Player.EulerAngles, true);
             }

@@ -1,5 +1,6 @@
 // Stand-in for the engine (UnityEngine.Rigidbody): keeps its body values; forces change its velocity, and each physics
-// step (Simulate) moves the body by it: gravity, drag, then velocity and spin into position and rotation (no contacts).
+// step (Simulate) moves the body by it: gravity, drag, then velocity and spin into position and rotation. Contacts are
+// not simulated, only a plain landing: a body moving down stops on the first solid collider below it.
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -65,6 +66,31 @@ namespace UnityEngine
 
         public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
 
+        // Whether the body's solid colliders, moved down by drop, reach a solid collider below their centre that their
+        // layer collides with; if so the body is set down on it and stops.
+        bool Lands(float drop)
+        {
+            Collider[] own = System.Array.FindAll(GetComponentsInChildren<Collider>(), c => c.enabled && !c.isTrigger);
+            if (own.Length == 0)
+                return false;
+            Bounds box = own[0].bounds;
+            foreach (Collider c in own)
+                box.Encapsulate(c.bounds);
+            var ray = new Ray(box.center, Vector3.down);
+            float reach = box.extents.y + drop, below = float.MaxValue, tIn, tOut;
+            foreach (Collider c in Physics.Candidates(Physics.AllLayers, QueryTriggerInteraction.Ignore, b => PhysicsMath.RayBounds(ray, b, out tIn, out tOut) && tIn <= reach))
+            {
+                RaycastHit hit;
+                if (c.attachedRigidbody != this && !Physics.GetIgnoreLayerCollision(gameObject.layer, c.gameObject.layer) && c.RaycastShape(ray, reach, out hit))
+                    below = Mathf.Min(below, hit.distance);
+            }
+            if (below == float.MaxValue)
+                return false;
+            transform.position += Vector3.down * Mathf.Max(0f, below - box.extents.y);
+            Sleep();
+            return true;
+        }
+
         // One physics step of every active body that is not kinematic.
         internal static void Simulate(float dt)
         {
@@ -75,6 +101,8 @@ namespace UnityEngine
                 if (body.useGravity)
                     body.velocity += Physics.gravity * dt;
                 body.velocity *= 1f / (1f + body.drag * dt);
+                if (body.velocity.y < 0f && body.detectCollisions && body.Lands(-body.velocity.y * dt))
+                    continue;
                 body.transform.position += body.velocity * dt;
                 if (body.freezeRotation)
                     continue;
