@@ -94,6 +94,8 @@ namespace Game.Tests.Starts
                 "-resources:" + DefinitionsTests.ShippedResources() }).ToArray());
             AccountClient.Instance.LoadFromFile(null, null);
             BoltLauncher.Shutdown(); // a server that an earlier test left running
+            // The built-in scenarios are parsed again from the shipped resources: a test without them may have read the saves first.
+            typeof(YSaveManager).GetField("_builtInScenarioCache", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(YSaveManager.Instance, null);
             // The saves go under the user's Documents, which Mono takes from HOME when the process starts: the files
             // that the session writes there are removed after it.
             string saves = YSaveManager.RootSaveFolder;
