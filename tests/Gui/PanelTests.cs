@@ -18,7 +18,8 @@ namespace Game.Tests.Gui
     [Collection("Engine")]
     public class GuiPanelTests
     {
-        static readonly Action[] Jobs = { CharPanelDrag, Codex, DeathScreen };
+        static readonly Action[] Jobs = { CharPanelDrag, Codex, DeathScreen,
+            TrialNotice, HostSettings, CraftingHint };
         static Dictionary<Action, Exception> s_Outcomes;
 
         static void Check(Action job)
@@ -194,6 +195,81 @@ namespace Game.Tests.Gui
         public void DeathOpensTheDeathScreenWhoseRespawnBringsThePlayerBack()
         {
             Check(DeathScreen);
+        }
+
+        // The trial notice never comes up: the licence stand-in owns no trial, so the trial timer never runs.
+        static void TrialNotice()
+        {
+            Assert.False(DrmWatcher.Instance.IsTrial);
+            Assert.False(DrmWatcher.Instance.IsTrialTimerRunning);
+            Assert.False(ylands.gui.g.YCanvasGUI.IsTrialPanelActive());
+        }
+
+        [Fact]
+        public void TrialNoticeStaysHiddenAsTheLicenceStandInOwnsNoTrial()
+        {
+            Check(TrialNotice);
+        }
+
+        // The online settings of the pause menu's settings open the host settings on the game's own; a new passphrase
+        // and player limit are kept in the game's settings after Done.
+        static void HostSettings()
+        {
+            YlandSettings settings = g.GameState.Settings;
+            string password = settings.mMpPassword;
+            int players = settings.mMaxConcurrentPlayers;
+            try
+            {
+                Press(KeyCode.Escape);
+                ylands.gui.g.Menu.m_PanelMenuTop.OnConfigure();
+                ylands.gui.g.Menu.m_ConfigPanels.ConfigPanelTop.OnOpenOnline();
+                CGUIPanelGameOverview host = ylands.gui.g.YCanvasGUI.GameOverviewPanel;
+                Assert.Same(host, ylands.gui.g.PanelManager.Current);
+                Assert.Equal(CGUIPanelGameOverview.EVisibility.OFFLINE, host.GameVisibility);
+
+                host.Password = "gull";
+                host.TotalPlayersMax = 5;
+                host.OnDonePressed();
+
+                Assert.Equal("gull", settings.mMpPassword);
+                Assert.Equal(5, settings.mMaxConcurrentPlayers);
+                Assert.Same(ylands.gui.g.Menu.m_ConfigPanels.ConfigPanelTop, ylands.gui.g.PanelManager.Current);
+            }
+            finally
+            {
+                settings.mMpPassword = password;
+                settings.mMaxConcurrentPlayers = players;
+            }
+        }
+
+        [Fact]
+        public void HostSettingsKeepTheNewPassphraseAndPlayerLimit()
+        {
+            Check(HostSettings);
+        }
+
+        // Opening the crafting tab the first time brings up its tutorial hint: it counts as read and the codex key opens
+        // the codex on the crafting page.
+        static void CraftingHint()
+        {
+            TutorialHintEntryProcessor.ResetHintReadState();
+            TutorialHintEntryProcessor.GetHintEntry("OpenCharPanel", AssetID.INVALID, null).ForEach(hint => hint.MarkAsRead());
+            Press(KeyCode.I);
+            ylands.gui.g.CharPanel.OnSetModeCrafting();
+            Steps(2);
+            Assert.Empty(TutorialHintEntryProcessor.GetHintEntry("OpenCraftingPanel", AssetID.INVALID, null));
+            ylands.gui.g.PanelManager.GoBackInPanelSuccession();
+
+            Press(KeyCode.F1);
+            YGUIPanelCodex codex = ylands.gui.g.YCanvasGUI.CodexPanel;
+            Assert.Same(codex, ylands.gui.g.PanelManager.Current);
+            Assert.Equal(new[] { "crafting" }, codex.m_TextOverlays.Where(page => page.activeSelf).Select(page => page.name));
+        }
+
+        [Fact]
+        public void FirstCraftingTabOpeningPointsTheCodexAtCrafting()
+        {
+            Check(CraftingHint);
         }
     }
 }
