@@ -19,7 +19,7 @@ namespace Game.Tests.Gui
     public class GuiPanelTests
     {
         static readonly Action[] Jobs = { CharPanelDrag, Codex, DeathScreen,
-            TrialNotice, HostSettings, CraftingHint };
+            TrialNotice, HostSettings, CraftingHint, Crafting };
         static Dictionary<Action, Exception> s_Outcomes;
 
         static void Check(Action job)
@@ -85,6 +85,11 @@ namespace Game.Tests.Gui
         static void HostWithRope(string definitions)
         {
             DefinitionsTests.AddEntity(definitions, 141, "GUIROPE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
+            // A knot (9900) made of two ropes at hand (recipe 9901), for the crafting tab.
+            DefinitionsTests.AddEntity(definitions, 9900, "GUIKNOT", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
+            DefinitionsTests.AddDefinition(definitions, "Recipes", "GUIKNOT", "<object type=\"ylands.Recipe\"><ID>9901</ID><Name>GUIKNOT</Name>" +
+                "<ItemProduct><Item>9900</Item><Count>1</Count></ItemProduct><Workstations><entries size=\"0\"></entries></Workstations>" +
+                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>141</Item><Count>2</Count></entry></entries></Ingredients></object>");
             Resources.Folders.Add(definitions);
             DataSource.Reload();
             PlaySceneTests.HostNewYland();
@@ -270,6 +275,35 @@ namespace Game.Tests.Gui
         public void FirstCraftingTabOpeningPointsTheCodexAtCrafting()
         {
             Check(CraftingHint);
+        }
+
+        // Two ropes picked up teach the knot; in the crafting tab its recipe picked from the grid and made with the craft
+        // button (one, stack confirmation off) puts a knot in the inventory for the two ropes.
+        static void Crafting()
+        {
+            ItemPrototype rope = g.DB.GetItem(new AssetID(141)), knot = g.DB.GetItem(new AssetID(9900));
+            g.Player.AddItem(rope, 2, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            int ropes = g.Player.Inventory.CountStacks(rope);
+            Press(KeyCode.I);
+            YGUICharPanel panel = ylands.gui.g.CharPanel;
+            panel.OnSetModeCrafting();
+            Steps(2);
+            var recipe = panel.m_CraftingGrid.Slots.Select(slot => (YGUISlotContentCrafting)slot.Content)
+                .Single(content => content.CraftingOpt != null && content.CraftingOpt.Recipe.ID == new AssetID(9901));
+            recipe.OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
+            Assert.Same(recipe.CraftingOpt.Recipe, panel.m_CraftingOuput.ShownRecipe.Recipe);
+
+            panel.m_CraftingOuput.CraftSelectedProduct();
+            Steps(4);
+
+            Assert.Equal(1, g.Player.Inventory.CountStacks(knot));
+            Assert.Equal(ropes - 2, g.Player.Inventory.CountStacks(rope));
+        }
+
+        [Fact]
+        public void CraftingTabMakesTheRecipePickedFromItsGrid()
+        {
+            Check(Crafting);
         }
     }
 }
