@@ -48,13 +48,14 @@ namespace Start
         }
 
         // The main menu: the object named SceneManager with CStarterScene and its canvas of panels (a prefab), the loading overlay,
-        // its backdrop islands, sounds and camera, and the event system it finds.
+        // the control hints (once: they outlive the scene), its backdrop islands, sounds and camera, and the event system it finds.
         public static void BuildStarter()
         {
             var starter = Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Main Menu")).GetComponent<CStarterScene>();
             starter.name = "SceneManager";
             Transform canvas = starter.transform.Find("Canvas (pixel perfect)");
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Loading Overlay"));
+            if (YGUIGeneralControlHint.Instance == null) Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Control Hint")); // it keeps itself across scenes
             starter._genericMessageBox = MessageBox(canvas);
             starter.m_Camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             starter.m_MainCamAnimator = starter.m_Camera.gameObject.AddComponent<Animator>();

@@ -42,6 +42,7 @@ namespace Game.Tests.Gui
                                 ylands.gui.g.PanelManager.GoBackInPanelSuccession();
                             Steps(2);
                         }
+                        TutorialHintEntryProcessor.ResetHintReadState(); // the jobs mark hints read, which the settings keep
                     });
                 }
                 finally
