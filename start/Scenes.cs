@@ -67,11 +67,12 @@ namespace Start
         }
 
         // The play scene: StartUp and the scene objects that it and the world engine find by name or type (the game's
-        // canvas of HUD and panels with its loading screen, a prefab; the loading overlay; the sky; the sound sources that
+        // canvas of HUD and panels with its loading screen, a prefab; the debug panels (once); the loading overlay; the sky; the sound sources that
         // the sounds and ambient loops are copied from).
         public static void BuildYlands()
         {
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Game Canvas")).name = "YGUICanvas";
+            if (CDebugPanelsManager.Instance == null) Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Debug Panels")); // it keeps itself across scenes
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Loading Overlay"));
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/Sky/SilverLiningPrefab")).name = "SilverLiningPrefab";

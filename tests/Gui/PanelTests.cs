@@ -19,7 +19,7 @@ namespace Game.Tests.Gui
     public class GuiPanelTests
     {
         static readonly Action[] Jobs = { CharPanelDrag, Codex, DeathScreen,
-            TrialNotice, HostSettings, CraftingHint, Crafting };
+            TrialNotice, HostSettings, CraftingHint, Crafting, DebugPanels };
         static Dictionary<Action, Exception> s_Outcomes;
 
         static void Check(Action job)
@@ -305,6 +305,44 @@ namespace Game.Tests.Gui
         public void CraftingTabMakesTheRecipePickedFromItsGrid()
         {
             Check(Crafting);
+        }
+
+        // The debug console commands (developers' commands) show the debug panels: /debugaudio 1 the audio panel with the audio
+        // settings, /debugstates 1 the states panel; 0 hides them again.
+        static void DebugPanels()
+        {
+            var allowDev = GameConfig.FindOrCreateVariable("AllowDevCommands", false, ConfigVariableFlags.ConsoleEditable);
+            var commands = typeof(ConsoleCommandProcessor).GetField("_command2Processor", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            allowDev.Value = true;
+            commands.SetValue(null, null);
+            ConsoleCommandProcessor.LoadProcessors();
+            try
+            {
+                CDebugPanelsManager panels = CDebugPanelsManager.Instance;
+                ConsoleCommandProcessor.Process("/debugaudio 1");
+                ConsoleCommandProcessor.Process("/debugstates 1");
+                Steps(2);
+                Assert.True(panels.m_PanelAudio.activeSelf);
+                Assert.StartsWith("Audio Config:", panels.m_AudioAddInfo.text);
+                Assert.True(panels.m_PanelStats.activeSelf);
+
+                ConsoleCommandProcessor.Process("/debugaudio 0");
+                ConsoleCommandProcessor.Process("/debugstates 0");
+                Assert.False(panels.m_PanelAudio.activeSelf);
+                Assert.False(panels.m_PanelStats.activeSelf);
+            }
+            finally
+            {
+                allowDev.Value = false;
+                commands.SetValue(null, null);
+                ConsoleCommandProcessor.LoadProcessors();
+            }
+        }
+
+        [Fact]
+        public void DebugCommandsShowAndHideTheDebugPanels()
+        {
+            Check(DebugPanels);
         }
     }
 }
