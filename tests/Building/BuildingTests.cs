@@ -18,7 +18,7 @@ namespace Game.Tests.Building
     public class BuildingTests
     {
         // The chat's console commands with the developer commands allowed, as the AllowDevCommands setting allows them.
-        static void WithDevCommands(System.Action body)
+        internal static void WithDevCommands(System.Action body)
         {
             var commands = typeof(ConsoleCommandProcessor).GetField("_command2Processor", BindingFlags.Static | BindingFlags.NonPublic);
             var allowDev = GameConfig.FindOrCreateVariable("AllowDevCommands", false, ConfigVariableFlags.ConsoleEditable);

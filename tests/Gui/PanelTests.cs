@@ -311,12 +311,7 @@ namespace Game.Tests.Gui
         // settings, /debugstates 1 the states panel; 0 hides them again.
         static void DebugPanels()
         {
-            var allowDev = GameConfig.FindOrCreateVariable("AllowDevCommands", false, ConfigVariableFlags.ConsoleEditable);
-            var commands = typeof(ConsoleCommandProcessor).GetField("_command2Processor", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-            allowDev.Value = true;
-            commands.SetValue(null, null);
-            ConsoleCommandProcessor.LoadProcessors();
-            try
+            Game.Tests.Building.BuildingTests.WithDevCommands(() =>
             {
                 CDebugPanelsManager panels = CDebugPanelsManager.Instance;
                 ConsoleCommandProcessor.Process("/debugaudio 1");
@@ -330,13 +325,7 @@ namespace Game.Tests.Gui
                 ConsoleCommandProcessor.Process("/debugstates 0");
                 Assert.False(panels.m_PanelAudio.activeSelf);
                 Assert.False(panels.m_PanelStats.activeSelf);
-            }
-            finally
-            {
-                allowDev.Value = false;
-                commands.SetValue(null, null);
-                ConsoleCommandProcessor.LoadProcessors();
-            }
+            });
         }
 
         [Fact]
