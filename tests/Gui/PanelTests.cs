@@ -18,7 +18,8 @@ namespace Game.Tests.Gui
     [Collection("Engine")]
     public class GuiPanelTests
     {
-        static readonly Action[] Jobs = { CharPanelDrag, Codex, DeathScreen };
+        static readonly Action[] Jobs = { CharPanelDrag, Codex, DeathScreen,
+            TrialNotice, HostSettings, CraftingHint, Crafting, DebugPanels };
         static Dictionary<Action, Exception> s_Outcomes;
 
         static void Check(Action job)
@@ -41,6 +42,7 @@ namespace Game.Tests.Gui
                                 ylands.gui.g.PanelManager.GoBackInPanelSuccession();
                             Steps(2);
                         }
+                        TutorialHintEntryProcessor.ResetHintReadState(); // the jobs mark hints read, which the settings keep
                     });
                 }
                 finally
@@ -84,6 +86,11 @@ namespace Game.Tests.Gui
         static void HostWithRope(string definitions)
         {
             DefinitionsTests.AddEntity(definitions, 141, "GUIROPE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
+            // A knot (9900) made of two ropes at hand (recipe 9901), for the crafting tab.
+            DefinitionsTests.AddEntity(definitions, 9900, "GUIKNOT", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
+            DefinitionsTests.AddDefinition(definitions, "Recipes", "GUIKNOT", "<object type=\"ylands.Recipe\"><ID>9901</ID><Name>GUIKNOT</Name>" +
+                "<ItemProduct><Item>9900</Item><Count>1</Count></ItemProduct><Workstations><entries size=\"0\"></entries></Workstations>" +
+                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>141</Item><Count>2</Count></entry></entries></Ingredients></object>");
             Resources.Folders.Add(definitions);
             DataSource.Reload();
             PlaySceneTests.HostNewYland();
@@ -194,6 +201,137 @@ namespace Game.Tests.Gui
         public void DeathOpensTheDeathScreenWhoseRespawnBringsThePlayerBack()
         {
             Check(DeathScreen);
+        }
+
+        // The trial notice never comes up: the licence stand-in owns no trial, so the trial timer never runs.
+        static void TrialNotice()
+        {
+            Assert.False(DrmWatcher.Instance.IsTrial);
+            Assert.False(DrmWatcher.Instance.IsTrialTimerRunning);
+            Assert.False(ylands.gui.g.YCanvasGUI.IsTrialPanelActive());
+        }
+
+        [Fact]
+        public void TrialNoticeStaysHiddenAsTheLicenceStandInOwnsNoTrial()
+        {
+            Check(TrialNotice);
+        }
+
+        // The online settings of the pause menu's settings open the host settings on the game's own; a new passphrase
+        // and player limit are kept in the game's settings after Done.
+        static void HostSettings()
+        {
+            YlandSettings settings = g.GameState.Settings;
+            string password = settings.mMpPassword;
+            int players = settings.mMaxConcurrentPlayers;
+            try
+            {
+                Press(KeyCode.Escape);
+                ylands.gui.g.Menu.m_PanelMenuTop.OnConfigure();
+                ylands.gui.g.Menu.m_ConfigPanels.ConfigPanelTop.OnOpenOnline();
+                CGUIPanelGameOverview host = ylands.gui.g.YCanvasGUI.GameOverviewPanel;
+                Assert.Same(host, ylands.gui.g.PanelManager.Current);
+                Assert.Equal(CGUIPanelGameOverview.EVisibility.OFFLINE, host.GameVisibility);
+
+                host.Password = "gull";
+                host.TotalPlayersMax = 5;
+                host.OnDonePressed();
+
+                Assert.Equal("gull", settings.mMpPassword);
+                Assert.Equal(5, settings.mMaxConcurrentPlayers);
+                Assert.Same(ylands.gui.g.Menu.m_ConfigPanels.ConfigPanelTop, ylands.gui.g.PanelManager.Current);
+            }
+            finally
+            {
+                settings.mMpPassword = password;
+                settings.mMaxConcurrentPlayers = players;
+            }
+        }
+
+        [Fact]
+        public void HostSettingsKeepTheNewPassphraseAndPlayerLimit()
+        {
+            Check(HostSettings);
+        }
+
+        // Opening the crafting tab the first time brings up its tutorial hint: it counts as read and the codex key opens
+        // the codex on the crafting page.
+        static void CraftingHint()
+        {
+            TutorialHintEntryProcessor.ResetHintReadState();
+            TutorialHintEntryProcessor.GetHintEntry("OpenCharPanel", AssetID.INVALID, null).ForEach(hint => hint.MarkAsRead());
+            Press(KeyCode.I);
+            ylands.gui.g.CharPanel.OnSetModeCrafting();
+            Steps(2);
+            Assert.Empty(TutorialHintEntryProcessor.GetHintEntry("OpenCraftingPanel", AssetID.INVALID, null));
+            ylands.gui.g.PanelManager.GoBackInPanelSuccession();
+
+            Press(KeyCode.F1);
+            YGUIPanelCodex codex = ylands.gui.g.YCanvasGUI.CodexPanel;
+            Assert.Same(codex, ylands.gui.g.PanelManager.Current);
+            Assert.Equal(new[] { "crafting" }, codex.m_TextOverlays.Where(page => page.activeSelf).Select(page => page.name));
+        }
+
+        [Fact]
+        public void FirstCraftingTabOpeningPointsTheCodexAtCrafting()
+        {
+            Check(CraftingHint);
+        }
+
+        // Two ropes picked up teach the knot; in the crafting tab its recipe picked from the grid and made with the craft
+        // button (one, stack confirmation off) puts a knot in the inventory for the two ropes.
+        static void Crafting()
+        {
+            ItemPrototype rope = g.DB.GetItem(new AssetID(141)), knot = g.DB.GetItem(new AssetID(9900));
+            g.Player.AddItem(rope, 2, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            int ropes = g.Player.Inventory.CountStacks(rope);
+            Press(KeyCode.I);
+            YGUICharPanel panel = ylands.gui.g.CharPanel;
+            panel.OnSetModeCrafting();
+            Steps(2);
+            var recipe = panel.m_CraftingGrid.Slots.Select(slot => (YGUISlotContentCrafting)slot.Content)
+                .Single(content => content.CraftingOpt != null && content.CraftingOpt.Recipe.ID == new AssetID(9901));
+            recipe.OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
+            Assert.Same(recipe.CraftingOpt.Recipe, panel.m_CraftingOuput.ShownRecipe.Recipe);
+
+            panel.m_CraftingOuput.CraftSelectedProduct();
+            Steps(4);
+
+            Assert.Equal(1, g.Player.Inventory.CountStacks(knot));
+            Assert.Equal(ropes - 2, g.Player.Inventory.CountStacks(rope));
+        }
+
+        [Fact]
+        public void CraftingTabMakesTheRecipePickedFromItsGrid()
+        {
+            Check(Crafting);
+        }
+
+        // The debug console commands (developers' commands) show the debug panels: /debugaudio 1 the audio panel with the audio
+        // settings, /debugstates 1 the states panel; 0 hides them again.
+        static void DebugPanels()
+        {
+            Game.Tests.Building.BuildingTests.WithDevCommands(() =>
+            {
+                CDebugPanelsManager panels = CDebugPanelsManager.Instance;
+                ConsoleCommandProcessor.Process("/debugaudio 1");
+                ConsoleCommandProcessor.Process("/debugstates 1");
+                Steps(2);
+                Assert.True(panels.m_PanelAudio.activeSelf);
+                Assert.StartsWith("Audio Config:", panels.m_AudioAddInfo.text);
+                Assert.True(panels.m_PanelStats.activeSelf);
+
+                ConsoleCommandProcessor.Process("/debugaudio 0");
+                ConsoleCommandProcessor.Process("/debugstates 0");
+                Assert.False(panels.m_PanelAudio.activeSelf);
+                Assert.False(panels.m_PanelStats.activeSelf);
+            });
+        }
+
+        [Fact]
+        public void DebugCommandsShowAndHideTheDebugPanels()
+        {
+            Check(DebugPanels);
         }
     }
 }
