@@ -1,0 +1,66 @@
+using UnityEngine;
+using Xunit;
+using ylands;
+using ylands.scripts;
+
+[Collection("Engine")]
+public class EnergyGatesTests
+{
+    // A generator of 10 feeds both inputs of an AND gate (5 each); the AND feeds an OR, the OR an XOR, the XOR an
+    // inverter. Each gate costs 1 of what passes. Cutting one AND input leaves the AND, OR and XOR dead and the
+    // inverter then gives its own power.
+    [Fact]
+    public void GatesPassPowerByTheirRuleAndTakeTheirCost()
+    {
+        string definitions = DefinitionsTests.NewDefinitions();
+        DefinitionsTests.AddEntity(definitions, 9800, "GATEGENERATOR",
+            "<entry><object type=\"ylands.Enn_YlandiumGenerator+Designation\"><GeneratedPower>10</GeneratedPower><OutputPortCount>2</OutputPortCount></object></entry>");
+        foreach (var (id, gate) in new[] { (9801, "And"), (9802, "Or"), (9803, "Xor") })
+            DefinitionsTests.AddEntity(definitions, id, "GATE" + gate.ToUpper(), "<entry><object type=\"ylands.Enn_" + gate + "+Designation\"></object></entry>");
+        DefinitionsTests.AddEntity(definitions, 9804, "GATENOT", "<entry><object type=\"ylands.Enn_Not+Designation\"><GeneratedPower>6</GeneratedPower></object></entry>");
+        DataSource.Reload();
+        var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
+        WorldUpdateDispatcher.CurrentDispatcher = EmptyWorldUpdateDispatcher.Instance;
+        try
+        {
+            var world = new WorldData(new YlandSettings());
+            g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
+            var nodes = new EnergyNetworkNode[5];
+            for (int i = 0; i < nodes.Length; i++)
+            {
+                var prototype = g.DB.GetEntity(new AssetID(9800 + i));
+                var entity = Entity.Create(prototype, new Vector3(i, 0, 0), Quaternion.identity, prototype.WorldPrefabs[0]);
+                entity.AddToWorld(world, null);
+                nodes[i] = entity.GetModule<EnergyNetworkNode>();
+            }
+            var (generator, and, or, xor, not) = (nodes[0], nodes[1], nodes[2], nodes[3], nodes[4]);
+            WuEnergyConnectPorts.Apply(generator.GetPortFromInOutIndex(true, 0), and.GetPortFromInOutIndex(false, 0));
+            WuEnergyConnectPorts.Apply(generator.GetPortFromInOutIndex(true, 1), and.GetPortFromInOutIndex(false, 1));
+            WuEnergyConnectPorts.Apply(and.GetPortFromInOutIndex(true, 0), or.GetPortFromInOutIndex(false, 0));
+            WuEnergyConnectPorts.Apply(or.GetPortFromInOutIndex(true, 0), xor.GetPortFromInOutIndex(false, 0));
+            WuEnergyConnectPorts.Apply(xor.GetPortFromInOutIndex(true, 0), not.GetPortFromInOutIndex(false, 0));
+            world._energySimulation.Simulate();
+
+            Assert.Equal(9f, and.GetPortFromInOutIndex(true, 0).Power);
+            Assert.Equal(8f, or.GetPortFromInOutIndex(true, 0).Power);
+            Assert.Equal(7f, xor.GetPortFromInOutIndex(true, 0).Power);
+            Assert.Equal(0f, not.GetPortFromInOutIndex(true, 0).Power);
+            Assert.Equal(1f, xor.EnergyUsed);
+
+            EnergyNetwork.SeverPortConnection(and.GetPortFromInOutIndex(false, 1));
+            world._energySimulation.Simulate();
+
+            Assert.Equal(0f, and.GetPortFromInOutIndex(true, 0).Power);
+            Assert.Equal(0f, or.GetPortFromInOutIndex(true, 0).Power);
+            Assert.Equal(0f, xor.GetPortFromInOutIndex(true, 0).Power);
+            Assert.Equal(1f, xor.EnergyNeeded);
+            Assert.Equal(6f, not.GetPortFromInOutIndex(true, 0).Power);
+        }
+        finally
+        {
+            WorldUpdateDispatcher.CurrentDispatcher = dispatcher;
+            g.GameState = null;
+            DefinitionsTests.RemoveDefinitions(definitions);
+        }
+    }
+}
