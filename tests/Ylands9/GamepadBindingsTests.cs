@@ -1,0 +1,40 @@
+using UnityEngine;
+using Xunit;
+using ylands;
+
+[Collection("Engine")]
+public class GamepadBindingsTests
+{
+    // With the gamepad the active controller, its A button (joystick button 0) is the jump; a rebinding to another
+    // pad button is kept in the preferences apart from the keyboard's, and a keyboard key is no pad binding.
+    [Fact]
+    public void PadButtonTriggersItsActionAndARebindingIsKept()
+    {
+        var bindings = GamepadBindings.Instance;
+        bool made = CSingleton<CControls>.Instance == null;
+        var controls = made ? new GameObject("CControls").AddComponent<CControls>() : CSingleton<CControls>.Instance;
+        try
+        {
+            controls.MakeControllerActive(ControllerType.GAMEPAD);
+            Input.SetKey(KeyCode.JoystickButton0, true);
+            EngineLoop.Step(0.1f);
+            Assert.True(CControls.IsATPressed(ActionTrigger.JUMP));
+            Assert.False(bindings.IsValidBindingCode(ActionTrigger.JUMP, new AbstractKeyCode(KeyCode.Space)));
+
+            bindings.Set(ActionTrigger.JUMP, new Keybind(KeyCode.JoystickButton3));
+            bindings.ReloadFromPreferences();
+
+            Assert.Equal(KeyCode.JoystickButton3, bindings.Get(ActionTrigger.JUMP).Primary.Key.AsKeyCode());
+            Assert.Equal(KeyCode.Space, KeyboardBindings.Instance.Get(ActionTrigger.JUMP).Primary.Key.AsKeyCode());
+        }
+        finally
+        {
+            Input.SetKey(KeyCode.JoystickButton0, false);
+            bindings.ResetToDefault();
+            controls.MakeControllerActive(ControllerType.KEYBOARD);
+            if (made)
+                Object.DestroyImmediate(controls.gameObject);
+        }
+        Assert.Equal(KeyCode.JoystickButton0, bindings.Get(ActionTrigger.JUMP).Primary.Key.AsKeyCode());
+    }
+}
