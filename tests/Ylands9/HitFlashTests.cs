@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using System.Reflection;
+using UdpKit;
+using UnityEngine;
+using Xunit;
+using ylands;
+using ylands.mp;
+
+[Collection("Engine")]
+public class HitFlashTests
+{
+    // A client learns that its player hit a barrel (the master's hit event read from the wire): its world reports the
+    // damage and the hit flash (joined as StartUp joins it) dims the barrel's highlight and brings it back.
+    [Fact]
+    public void ClientFlashesTheBarrelItsPlayerHit()
+    {
+        string definitions = DefinitionsTests.NewDefinitions();
+        DefinitionsTests.AddEntity(definitions, 9860, "FLASHBARREL", "", "<MaxHP>50</MaxHP>");
+        var material = new Material(Shader.Find("Standard"));
+        Resources.RegisterPrefab("Ylands9/FLASHBARREL", () => { var go = new GameObject("FLASHBARREL", typeof(BoxCollider)); go.AddComponent<MeshRenderer>().sharedMaterial = material; return go; });
+        var loop = HeatTests.StartWorld(definitions);
+        // The highlight's start-up hook, as the start runs it.
+        typeof(EntityHighlight).GetMethod("Initialize", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        try
+        {
+            var barrel = EntityDamageTests.Place(9860, new Vector3(3, 1, 3));
+            var player = Player.Create(Vector3.zero, Quaternion.identity, new CharacterBodyDescriptor(), "Tester", default(Suid));
+            player.AddToWorld(g.World, null);
+            g.LocalState = new ClientGameState(g.GameState, new Queue<WorldUpdate>(), new Queue<System.ArraySegment<byte>>(), new Queue<ServerToClientMessage>());
+            g.LocalState.ChangeLocalPlayer(player);
+            new FlashEntityOnHit(g.World, new GameObject("Combiner").AddComponent<CombinedMeshManager>());
+            DamageInstance reported = null;
+            g.World.OnEntityDamaged += (entity, damage) => reported = damage;
+
+            // The master's event for the hit, written to the wire and read on the client.
+            var sent = new EvtStaticEntityDamageTaken { Damage = new DamageInstance { Damage = 5f, Cause = DamageCause.HIT_BY_ACTOR, Source = player } };
+            typeof(EvtStaticEntityDamageTaken).GetField("_entityId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sent, barrel.Uid);
+            var packet = new UdpPacket();
+            sent.Write(packet);
+            byte[] bytes = packet.ToArray();
+            var received = new EvtStaticEntityDamageTaken();
+            received.Read(new UdpPacket(bytes, bytes.Length));
+            received.Execute(g.World);
+
+            Assert.Equal(5f, reported.Damage);
+            Assert.Same(player, reported.Source);
+            var renderer = barrel.Script.GetComponent<MeshRenderer>();
+            Assert.NotSame(material, renderer.sharedMaterial);
+            Assert.Equal(0.35f, renderer.sharedMaterial.GetFloat("_IBLBrightness"));
+            float least = 1f;
+            for (int i = 0; i < 10; i++)
+            {
+                EngineLoop.Step(0.05f);
+                least = Mathf.Min(least, renderer.sharedMaterial.GetFloat("_IBLBrightness"));
+            }
+            Assert.True(least < 0.1f);
+            Assert.Equal(0.35f, renderer.sharedMaterial.GetFloat("_IBLBrightness"), 3);
+        }
+        finally
+        {
+            g.LocalState = null;
+            Object.DestroyImmediate(GameObject.Find("Combiner"));
+            HeatTests.StopWorld(loop, definitions);
+        }
+    }
+}
