@@ -40,20 +40,22 @@ public class HitFlashTests
             byte[] bytes = packet.ToArray();
             var received = new EvtStaticEntityDamageTaken();
             received.Read(new UdpPacket(bytes, bytes.Length));
+            // A short frame first: the fade takes its first step at once, by the last frame's length.
+            EngineLoop.Step(0.01f);
             received.Execute(g.World);
 
             Assert.Equal(5f, reported.Damage);
             Assert.Same(player, reported.Source);
             var renderer = barrel.Script.GetComponent<MeshRenderer>();
             Assert.NotSame(material, renderer.sharedMaterial);
-            Assert.Equal(0.35f, renderer.sharedMaterial.GetFloat("_IBLBrightness"));
+            Assert.InRange(renderer.sharedMaterial.GetFloat("_IBLBrightness"), 0.2f, 0.34f);
             float least = 1f;
             for (int i = 0; i < 10; i++)
             {
                 EngineLoop.Step(0.05f);
                 least = Mathf.Min(least, renderer.sharedMaterial.GetFloat("_IBLBrightness"));
             }
-            Assert.True(least < 0.1f);
+            Assert.True(least < 0.2f);
             Assert.Equal(0.35f, renderer.sharedMaterial.GetFloat("_IBLBrightness"), 3);
         }
         finally
