@@ -1405,16 +1405,20 @@ namespace ylands
 
 			float original = damage.Damage;
 
-			damage.Damage = resultDamageSingleZone;
+			DamageType type = damage.Type;
 
 			for(int zone = 0; zone < zoneCount; zone++)
 			{
+				// Each zone takes its own share: a zone's armour and resistances change the instance.
+				damage.Damage = resultDamageSingleZone;
+				damage.Type = type;
 				HandleHitzoneHit(damage, zone);
 			}
 
 			// The instance is shared with the caller, so its damage is put back to the value it
 			// arrived with.
 			damage.Damage = original;
+			damage.Type = type;
 		}
 
 		protected override void HandleDamageTaken(DamageInstance damageInstance)
