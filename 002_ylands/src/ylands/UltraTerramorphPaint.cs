@@ -66,7 +66,7 @@ namespace ylands
 				if (TerrainUtil.GetVoxelType(parent, Block.GetByte(num2, num3, num4, false)) != VoxelTypes.FLUID)
 				{
 					// Adds no volume, so only the voxel type changes.
-					queue.Add(new VoxelPoint(Block, num2, num3, num4, (byte)info.voxelType.m_Id, 0f, VoxelModificationType.ADD_VOLUME, operationParams));
+					queue.Add(new VoxelPoint(Block, num2, num3, num4, (byte)info.voxelType.m_Id, 0f, VoxelModificationType.SET_TYPE_ADD_VOLUME, operationParams));
 				}
 				IUltraTerramorphVoxel.AddPosInNormal(ref num2, ref num3, ref num4, info.normalDirection, -1);
 			}
