@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using TerrainEngine;
+using UnityEngine;
+using Xunit;
+using ylands;
+using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
+
+// The jobs of this area that need a hosted game of a newly generated yland (PlaySceneTests.HostNewYland) share one
+// start: the first test that asks plays the game and runs every job's check in it, one after the other, each leaving
+// the player ashore where it came in; each test then reports its own job's outcome.
+[Collection("Engine")]
+public class HostedGameTests
+{
+    static Dictionary<string, Exception> s_Outcomes;
+    static Vector3 s_Ashore;
+
+    static void Check(string job)
+    {
+        if (s_Outcomes == null)
+        {
+            var outcomes = new Dictionary<string, Exception>();
+            var jobs = new List<KeyValuePair<string, Action>>
+            {
+                new KeyValuePair<string, Action>("terramorph", Terramorph),
+                new KeyValuePair<string, Action>("dismount", Dismount),
+            };
+            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+            {
+                // The simulation starts once the loading screen has been shown for two seconds of real time.
+                Until(() => g.World.bSimulating, 30);
+                s_Ashore = g.Player.Position;
+                foreach (var pair in jobs)
+                {
+                    // Each job starts with the player standing on the ground.
+                    try { Until(() => g.Player.Motion.Type == MotionType.WALK, 20); pair.Value(); outcomes[pair.Key] = null; }
+                    catch (Exception e) { outcomes[pair.Key] = e; }
+                    finally { g.Player.RelocateAndOrientate(s_Ashore, g.Player.EulerAngles, true); Frames(5); }
+                }
+            });
+            s_Outcomes = outcomes;
+        }
+        if (s_Outcomes[job] != null)
+            throw new Exception(job + " failed", s_Outcomes[job]);
+    }
+
+    static void Frames(int count)
+    {
+        for (int i = 0; i < count; i++)
+            EngineLoop.Step(0.1f);
+    }
+
+    // Frames until the condition holds or the seconds have passed.
+    static void Until(Func<bool> done, double seconds)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && clock.Elapsed.TotalSeconds < seconds)
+        {
+            EngineLoop.Step(0.1f);
+            System.Threading.Thread.Sleep(10);
+        }
+    }
+
+    // The ground in the 3 x 3 x 3 voxels around a voxel, and how many of them are ore (voxel 3).
+    static float Ground(TerrainBlock block, VectorI3 voxel, out int ore)
+    {
+        float sum = 0f;
+        ore = 0;
+        for (int x = -1; x <= 1; x++)
+            for (int y = -1; y <= 1; y++)
+                for (int z = -1; z <= 1; z++)
+                {
+                    sum += block.GetFloat(voxel.x + x, voxel.y + y, voxel.z + z, true);
+                    if (block.GetByte(voxel.x + x, voxel.y + y, voxel.z + z, true) == 3) ore++;
+                }
+        return sum;
+    }
+
+    // The player holding the shipped terraformer, set to ore, makes a stroke in each of its other modes on the ground
+    // beside it (the batch YUltraTerraformAction makes of the aimed spot, through the world engine's modification
+    // interface): painting turns the ground there to ore without adding any, adding raises ore ground, smoothing
+    // reshapes that bump, and flattening takes down a bump added beside it.
+    static void Terramorph()
+    {
+        Player player = g.Player;
+        var item = player.AddItem(g.DB.GetItem(new AssetID(22)), 1, InventoryChangeCause.LOOT_MANUAL, true);
+        var terraformer = item.GetUltraTerraformer();
+        terraformer.MorphShape = UltraTerraformingContext.Shape.Sphere;
+        terraformer.MorphSize = 2f;
+        terraformer.MorphVoxelType = new AssetID(3);
+        player.SetActiveItem(item);
+        var instigator = new PlayerTerraformerInstigator(player);
+        var batch = typeof(g).Assembly.GetType("ylands.YUltraTerraformAction+BatchGenerator").GetMethod("Acquire");
+
+        // One stroke at x beside the player; frames run until the ground there has changed as expected (or 20 s).
+        void Stroke(UltraTerraformingContext.Mode mode, int x, Func<float, float, int, int, bool> done)
+        {
+            terraformer.MorphMode = mode;
+            TerraformingInfo info = null;
+            RaycastHit hit = default(RaycastHit);
+            var ray = new Ray(player.Position + new Vector3(x, 30, 0), Vector3.down);
+            Assert.True(CActorDigging.RaycastTerrain(g.World.Engine, ray, 60f, ref info, new UltraTerraformingContext(instigator), ref hit));
+            float before = Ground(info.block, info.voxel, out int oreBefore), after = before;
+            int oreAfter = oreBefore;
+            g.World.Engine.GetModificationInterface().EnqueueModificationGenerator((ITerrainModificationSource)batch.Invoke(null, new object[] { info, instigator }));
+            Until(() => done(before, after = Ground(info.block, info.voxel, out oreAfter), oreBefore, oreAfter), 20);
+            Assert.True(done(before, after, oreBefore, oreAfter), mode + ": ground " + before + " -> " + after + ", ore " + oreBefore + " -> " + oreAfter);
+        }
+
+        Stroke(UltraTerraformingContext.Mode.Paint, 5, (before, after, oreBefore, oreAfter) => oreAfter > oreBefore && after == before);
+        Stroke(UltraTerraformingContext.Mode.AddVolume, -5, (before, after, oreBefore, oreAfter) => after > before && oreAfter > oreBefore);
+        Stroke(UltraTerraformingContext.Mode.Smooth, -5, (before, after, oreBefore, oreAfter) => after != before);
+        Stroke(UltraTerraformingContext.Mode.AddVolume, 9, (before, after, oreBefore, oreAfter) => after > before);
+        Stroke(UltraTerraformingContext.Mode.Flat, 9, (before, after, oreBefore, oreAfter) => after < before);
+    }
+
+    [Fact]
+    public void TerraformerPaintsAddsSmoothsAndFlattensTheGround() { Check("terramorph"); }
+
+    // The player riding its tamed horse presses the dismount key: the dismount state takes it off the horse and puts
+    // it down where the horse stands, the clip's end event ends the state (the player moves freely again) and the
+    // horse can be mounted again.
+    static void Dismount()
+    {
+        var prototype = g.DB.GetEntity(new AssetID(8803));
+        var horse = (Animal)Entity.Create(prototype, g.Player.Position + new Vector3(-2, 0, 0), Quaternion.identity, prototype.WorldPrefabs[0]);
+        g.SpawnStaticEntity(new SpawnJob(horse) { DoNotElevateInitPosition = true }, true);
+        if (horse.GO == null)
+            horse.UAssignGO();
+        var mount = horse.GetModule<MountModule>();
+        try
+        {
+            WuHorseSetDomesticationLevel.Fire(horse, g.Player, 60);
+            Assert.True(horse.SelectAction(g.Player, out YAction action));
+            CmdUseEntity.Fire(horse, action);
+            Frames(3);
+            g.Player.Script.Animations.MountEnd();
+            Until(() => mount.Motion.Type == MountMotionType.GROUNDED, 10);
+            Assert.Same(mount, g.Player.GetMount());
+
+            KeyCode key = KeyboardBindings.Instance.Get(ActionTrigger.DISMOUNT).Primary.Key.AsKeyCode();
+            Input.SetKey(key, true);
+            try { Frames(3); }
+            finally { Input.SetKey(key, false); }
+            Assert.IsType<GracefulDismountPlayerState>(g.Player.TemporaryState);
+            Assert.Null(g.Player.GetMount());
+            // Put down where the horse stands (its model has no dismount point).
+            Assert.True(new Vector2(g.Player.Position.x - horse.Position.x, g.Player.Position.z - horse.Position.z).magnitude < 0.5f);
+            // The end of the dismount clip, which the engine tells the player's animation at the clip's event.
+            g.Player.Script.Animations.DismountEnd();
+            Until(() => g.Player.TemporaryState == null, 10);
+
+            Assert.Null(g.Player.TemporaryState);
+            Assert.NotEqual(MotionType.ANIMATION_LOCKED, g.Player.Motion.Type);
+            Assert.True(mount.IsCurrentlyMountable());
+        }
+        finally
+        {
+            horse.Destroy();
+        }
+    }
+
+    [Fact]
+    public void ThePlayerStepsDownFromItsHorse() { Check("dismount"); }
+}
