@@ -13,6 +13,9 @@ public class GamepadBindingsTests
         var bindings = GamepadBindings.Instance;
         bool made = CSingleton<CControls>.Instance == null;
         var controls = made ? new GameObject("CControls").AddComponent<CControls>() : CSingleton<CControls>.Instance;
+        // The panels of this scene that follow the controller (a scene load clears those of the scene before).
+        var panels = CControls.OnControllerTypeChanged;
+        CControls.OnControllerTypeChanged = () => { };
         try
         {
             controls.MakeControllerActive(ControllerType.GAMEPAD);
@@ -32,6 +35,7 @@ public class GamepadBindingsTests
             Input.SetKey(KeyCode.JoystickButton0, false);
             bindings.ResetToDefault();
             controls.MakeControllerActive(ControllerType.KEYBOARD);
+            CControls.OnControllerTypeChanged = panels;
             if (made)
                 Object.DestroyImmediate(controls.gameObject);
         }
