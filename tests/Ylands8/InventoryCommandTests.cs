@@ -1,0 +1,224 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+using ylands;
+
+// The inventory panel's, the chest's, the hotbar's and the item preview's commands, each fired as its panel fires it and
+// carried to the master as ControlCommandTests carries them (ControlCommandTests.InPlay: stone 102, rope 103, hat 104,
+// chest 105 of four slots).
+[Collection("Engine")]
+public class InventoryCommandTests
+{
+    static void Send(Player player)
+    {
+        ControlCommandTests.SendToMaster(player);
+    }
+
+    // Fires one of the game's commands that are not public.
+    static void Fire(string command, params object[] arguments)
+    {
+        typeof(IControlCommand).Assembly.GetType("ylands." + command).GetMethod("Fire").Invoke(null, arguments);
+    }
+
+    static ItemPrototype Proto(int id)
+    {
+        return g.DB.GetItem(new AssetID(id));
+    }
+
+    [Fact]
+    public void ChestCommandsMoveItemsBetweenTheChestTheInventoryAndTheHeadThenTakeAllAndClose()
+    {
+        ControlCommandTests.InPlay(player =>
+        {
+            var chestPrototype = g.DB.GetEntity(new AssetID(105));
+            var chest = Entity.Create(chestPrototype, Vector3.one, Quaternion.identity, chestPrototype.WorldPrefabs[0]);
+            var container = chest.GetModule<ContainerModule>();
+            var rope = Item.Create(Proto(103), 2);
+            var hat = Item.Create(Proto(104), 1);
+            container.Content.MergeOrAddUnchecked(rope, ItemCountChangeCause.Unspecified);
+            container.Content.MergeOrAddUnchecked(hat, ItemCountChangeCause.Unspecified);
+            chest.AddToWorld(player.World, null);
+            container._OpenBy(player);
+            var stones = player.AddItem(Proto(102), 7, InventoryChangeCause.CRAFT, true);
+
+            // The whole stack dropped on the rope's slot: they change places.
+            Fire("CmdContainerDeposit", container, stones, 0);
+            Send(player);
+            Assert.Same(stones, container.Content[0]);
+            Assert.Same(rope, player.Inventory[0]);
+
+            Fire("CmdContainerSwapSlots", container, 0, 2);
+            Send(player);
+            Assert.Null(container.Content[0]);
+            Assert.Same(stones, container.Content[2]);
+
+            Fire("CmdContainerEquip", container, hat);
+            Send(player);
+            Assert.Same(hat, player.GetEquippedItem(EquipmentSlot.HEAD));
+            Assert.Null(container.Content[1]);
+
+            Fire("CmdContainerUnequipAndDeposit", container, hat, 3);
+            Send(player);
+            Assert.Null(player.GetEquippedItem(EquipmentSlot.HEAD));
+            Assert.Same(hat, container.Content[3]);
+
+            Fire("CmdContainerDestroyEntry", container, hat);
+            Send(player);
+            Assert.Null(container.Content[3]);
+            Assert.Null(hat.World);
+
+            Fire("CmdContainerTakeAll", container);
+            Send(player);
+            Assert.Equal(0, container.Content.Count);
+            Assert.Equal(7, player.Inventory.CountStacks(Proto(102)));
+
+            CmdContainerClose.Fire(container);
+            Send(player);
+            Assert.False(container.IsOpen);
+        });
+    }
+
+    [Fact]
+    public void HotbarSwapExchangesTwoSlotsAndActivateHoldsTheChosenOne()
+    {
+        ControlCommandTests.InPlay(player =>
+        {
+            var rope = player.AddItem(Proto(103), 1, InventoryChangeCause.CRAFT, true);
+            var stones = player.AddItem(Proto(102), 2, InventoryChangeCause.CRAFT, true);
+            player._hotbarSlots[0] = new HotbarSlotData(rope);
+            player._hotbarSlots[1] = new HotbarSlotData(stones);
+
+            // What the hotbar sends when the player drags one slot onto another.
+            Fire("CmdHotbarSwap", 0, 1);
+            Send(player);
+            CmdHotbarActivate.Fire_Slot(1);
+            Send(player);
+
+            Assert.Equal(new[] { 1 }, player.FindHotbarIndicesOf(rope));
+            Assert.Equal(new[] { 0 }, player.FindHotbarIndicesOf(stones));
+            Assert.Equal(1, player.GetActiveHotbarSlotIndex());
+        });
+    }
+
+    // Runs the body in ControlCommandTests.InPlay with these definitions (path under Definitions/, text) beside its own.
+    static void InPlayWith(Action<Player> body, params string[] pathsAndTexts)
+    {
+        string extra = Path.Combine(Path.GetTempPath(), "Ylands8More" + Guid.NewGuid().ToString("N"));
+        for (int i = 0; i < pathsAndTexts.Length; i += 2)
+            DefinitionsTests.AddDefinition(extra, Path.GetDirectoryName(pathsAndTexts[i]), Path.GetFileName(pathsAndTexts[i]), pathsAndTexts[i + 1]);
+        Resources.Folders.Add(extra);
+        try
+        {
+            ControlCommandTests.InPlay(body);
+        }
+        finally
+        {
+            Resources.Folders.Remove(extra);
+            Directory.Delete(extra, true);
+        }
+    }
+
+    // The item preview's destroy and extract buttons: part of a stack is thrown away; a hat made of two ropes (recipe
+    // 9700, its ropes extractable) is taken apart into them.
+    [Fact]
+    public void DestroyRemovesPartOfTheStackAndExtractTurnsTheHatBackIntoItsRopes()
+    {
+        InPlayWith(player =>
+        {
+            var stones = player.AddItem(Proto(102), 7, InventoryChangeCause.CRAFT, true);
+            var hat = player.AddItem(Proto(104), 1, InventoryChangeCause.CRAFT, true);
+
+            CmdDestroyItem.Fire(stones, 3);
+            Send(player);
+            HarvestCommandBase<CmdExtractItemIngredients>.Fire(hat, 1);
+            Send(player);
+
+            Assert.Equal(4, stones.Count);
+            Assert.Equal(0, player.Inventory.CountStacks(Proto(104)));
+            Assert.Equal(2, player.Inventory.CountStacks(Proto(103)));
+        }, "Recipes/Ylands8Hat", "<object type=\"ylands.Recipe\"><ID>9700</ID><ItemProduct><Item>104</Item><Count>1</Count></ItemProduct>" +
+            "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered><Ingredients><entries size=\"1\"><entry>" +
+            "<Type>ITEM_PROTOTYPE</Type><Item>103</Item><Count>2</Count><Extractable>true</Extractable></entry></entries></Ingredients></object>");
+    }
+
+    // The workstation panel's upgrade slot: the axe is fitted to a forge (9701, which takes one axe as its upgrade) out of
+    // the inventory, then taken off back into it.
+    [Fact]
+    public void UpgradeModFitsTheAxeToTheForgeAndTakesItBackOff()
+    {
+        InPlayWith(player =>
+        {
+            var prototype = g.DB.GetEntity(new AssetID(9701));
+            var forge = Entity.Create(prototype, Vector3.one, Quaternion.identity, prototype.WorldPrefabs[0]);
+            forge.AddToWorld(player.World, null);
+            var workstation = forge.GetModule<WorkstationModule>();
+            var axe = player.AddItem(Proto(106), 1, InventoryChangeCause.CRAFT, true);
+            var type = typeof(IControlCommand).Assembly.GetType("ylands.CmdWorkstationUpgradeMod");
+
+            type.GetMethod("FireAdd").Invoke(null, new object[] { workstation, axe });
+            Send(player);
+            Assert.Same(axe, Assert.Single(workstation.Upgrades).Item);
+            Assert.Equal(0, player.Inventory.Count);
+
+            type.GetMethod("FireRemove").Invoke(null, new object[] { workstation, axe });
+            Send(player);
+            Assert.Empty(workstation.Upgrades);
+            Assert.Same(axe, player.Inventory[0]);
+        }, "Workstations/Ylands8Forge", "<object type=\"ylands.Workstation\"><ID>9701</ID><Name>FORGE</Name><Upgrades><entries size=\"1\"><entry>" +
+            "<UpgradeItem>106</UpgradeItem><PrerequisiteUpgrades><entries size=\"0\"></entries></PrerequisiteUpgrades>" +
+            "<TransitionOffset><entries size=\"0\"></entries></TransitionOffset><RotationEulerAngles><entries size=\"0\"></entries></RotationEulerAngles>" +
+            "<MaxUpgradeCount>1</MaxUpgradeCount></entry></entries></Upgrades><Mutexes><entries size=\"0\"></entries></Mutexes></object>",
+            "InteractiveContexts/Ylands8Forge", ControlCommandTests.EntityDefinition("EntityPrototype", 9701, "FORGE",
+                "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>9701</WorkstationDefinition><CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>"));
+    }
+
+    // The player builds a bench in place (the craft-in-place placer's command) from a recipe it knows (9703, a bench
+    // of three stones): the stones are used up and the bench stands where the preview was.
+    [Fact]
+    public void PlaceCraftUsesTheStonesAndPutsTheBenchWhereThePreviewWas()
+    {
+        InPlayWith(player =>
+        {
+            var recipe = g.DB.GetRecipe(new AssetID(9703));
+            WuLearnRecipe.Fire(player, recipe);
+            player.AddItem(Proto(102), 4, InventoryChangeCause.CRAFT, true);
+
+            Fire("CmdPlaceCraft", PlacingMode.Grid, recipe, default(EntityVariantDescriptor), new Vector3(2, 0, 1), Quaternion.identity, null);
+            Send(player);
+
+            Assert.Equal(1, player.Inventory.CountStacks(Proto(102)));
+            var bench = Assert.Single(player.World._entities.Values, e => e.Prototype.ID == new AssetID(108));
+            Assert.Equal(new Vector3(2, 0, 1), bench.Position);
+        }, "Recipes/Ylands8Bench", "<object type=\"ylands.Recipe\"><ID>9703</ID><EntityProduct>108</EntityProduct>" +
+            "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered><Ingredients><entries size=\"1\"><entry>" +
+            "<Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>");
+    }
+
+    // A stone placed from the hand is taken back (the placing key's take-back) within its window: it leaves the world
+    // and returns to the inventory.
+    [Fact]
+    public void TakebackReturnsTheStoneJustPlacedToTheInventory()
+    {
+        ControlCommandTests.InPlay(player =>
+        {
+            g.LocalState.ChangeLocalPlayer(player);
+            var stones = player.AddItem(Proto(102), 3, InventoryChangeCause.CRAFT, true);
+            CmdPlace.Fire(PlacingMode.Grid, stones, 1, new Vector3(1, 0, 1), Quaternion.identity, null);
+            Send(player);
+            var placed = player.World.GetEntity(player._takeback.EntityUid);
+            Assert.Equal(2, stones.Count);
+            EngineLoop.Step(1f);
+
+            Entity found;
+            Assert.Equal(CmdTakeback.RC.OK, CmdTakeback.CanTakeback(player, out found, 0));
+            CmdTakeback.Fire();
+            Send(player);
+
+            Assert.Null(placed.World);
+            Assert.Equal(3, player.Inventory.CountStacks(Proto(102)));
+        });
+    }
+}
