@@ -48,13 +48,14 @@ namespace Start
         }
 
         // The main menu: the object named SceneManager with CStarterScene and its canvas of panels (a prefab), the loading overlay,
-        // its backdrop islands, sounds and camera, and the event system it finds.
+        // the control hints (once: they outlive the scene), its backdrop islands, sounds and camera, and the event system it finds.
         public static void BuildStarter()
         {
             var starter = Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Main Menu")).GetComponent<CStarterScene>();
             starter.name = "SceneManager";
             Transform canvas = starter.transform.Find("Canvas (pixel perfect)");
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Loading Overlay"));
+            if (YGUIGeneralControlHint.Instance == null) Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Control Hint")); // it keeps itself across scenes
             starter._genericMessageBox = MessageBox(canvas);
             starter.m_Camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             starter.m_MainCamAnimator = starter.m_Camera.gameObject.AddComponent<Animator>();
@@ -66,11 +67,12 @@ namespace Start
         }
 
         // The play scene: StartUp and the scene objects that it and the world engine find by name or type (the game's
-        // canvas of HUD and panels with its loading screen, a prefab; the loading overlay; the sky; the sound sources that
+        // canvas of HUD and panels with its loading screen, a prefab; the debug panels (once); the loading overlay; the sky; the sound sources that
         // the sounds and ambient loops are copied from).
         public static void BuildYlands()
         {
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Game Canvas")).name = "YGUICanvas";
+            if (CDebugPanelsManager.Instance == null) Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Debug Panels")); // it keeps itself across scenes
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Loading Overlay"));
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/Sky/SilverLiningPrefab")).name = "SilverLiningPrefab";
