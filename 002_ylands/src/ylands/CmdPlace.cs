@@ -261,7 +261,8 @@ namespace ylands
                     Anchor);
                 ruid = entity.Uid;
                 // The master keeps what the player may take back (CmdTakeback checks it there).
-                if (entity.GetModule<Item>() != null) { player._takeback.StorePlacedItem(entity.GetModule<Item>()); player._takeback.EntityUid = ruid; }
+                Item placed = entity.GetModule<Item>();
+                if (placed != null) { player._takeback.StorePlacedItem(placed); player._takeback.EntityUid = ruid; }
             }
             catch (Exception e)
             {
