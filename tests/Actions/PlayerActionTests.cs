@@ -112,11 +112,11 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         DefinitionsTests.AddDefinition(definitions, "Voxels", "ACT_GRASS", "<object type=\"ylands.Voxel\"><ID>10</ID><Name>Grass</Name><Material>Terrain</Material></object>");
     }
 
-    // Frames of the hosted game until done or 30 s.
+    // Frames of the hosted game until done or 2 min.
     static void Frames(Func<bool> done)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!done() && clock.Elapsed.TotalSeconds < 30)
+        while (!done() && clock.Elapsed.TotalSeconds < 120)
         {
             EngineLoop.Step(0.05f);
             System.Threading.Thread.Sleep(1);

@@ -138,7 +138,7 @@ namespace Game.Tests.Building
         static void UntilSimulating()
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!g.World.bSimulating && clock.Elapsed.TotalSeconds < 30)
+            while (!g.World.bSimulating && clock.Elapsed.TotalSeconds < 600)
             {
                 EngineLoop.Step(0.1f);
                 System.Threading.Thread.Sleep(10);

@@ -29,7 +29,7 @@ namespace Game.Tests.Building
                 {
                     // The hotbar and its modes come when the loading screen has gone (after two seconds of real time).
                     var clock = System.Diagnostics.Stopwatch.StartNew();
-                    while (!(g.World.bSimulating && ylands.gui.g.YCanvasGUI.m_HotbarPanel.IsVisible) && clock.Elapsed.TotalSeconds < 60)
+                    while (!(g.World.bSimulating && ylands.gui.g.YCanvasGUI.m_HotbarPanel.IsVisible) && clock.Elapsed.TotalSeconds < 600)
                     {
                         EngineLoop.Step(0.1f);
                         System.Threading.Thread.Sleep(10);

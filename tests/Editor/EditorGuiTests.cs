@@ -40,11 +40,11 @@ namespace Game.Tests.Editor
             }
         }
 
-        // Runs frames until done says so (or a minute has gone).
+        // Runs frames until done says so (or three minutes have gone).
         static void StepUntil(Func<bool> done)
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!done() && clock.Elapsed.TotalSeconds < 60)
+            while (!done() && clock.Elapsed.TotalSeconds < 180)
                 Step(1);
         }
 

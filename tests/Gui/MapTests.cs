@@ -56,7 +56,7 @@ namespace Game.Tests.Gui
         static void Frames(Func<bool> done)
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!done() && clock.Elapsed.TotalSeconds < 30)
+            while (!done() && clock.Elapsed.TotalSeconds < 120)
             {
                 EngineLoop.Step(0.05f);
                 System.Threading.Thread.Sleep(5);

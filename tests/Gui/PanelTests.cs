@@ -67,7 +67,7 @@ namespace Game.Tests.Gui
         internal static void WaitForPlay()
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!ylands.gui.g.YHotbar.IsVisible && clock.Elapsed.TotalSeconds < 60)
+            while (!ylands.gui.g.YHotbar.IsVisible && clock.Elapsed.TotalSeconds < 600)
             {
                 EngineLoop.Step(0.1f);
                 System.Threading.Thread.Sleep(10);

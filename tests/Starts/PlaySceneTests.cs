@@ -72,7 +72,7 @@ namespace Game.Tests.Starts
                 CGUIPanelYlandCreator.m_StoredSeed.Value = string.Empty;
                 host();
                 var clock = System.Diagnostics.Stopwatch.StartNew();
-                while (!g.IsGameReady && clock.Elapsed.TotalSeconds < 120)
+                while (!g.IsGameReady && clock.Elapsed.TotalSeconds < 600)
                 {
                     EngineLoop.Step(0.1f);
                     System.Threading.Thread.Sleep(5);

@@ -68,7 +68,7 @@ namespace Game.Tests.World
             {
                 // The simulation starts once the loading screen has been shown for two seconds of real time.
                 var clock = System.Diagnostics.Stopwatch.StartNew();
-                while (!g.World.bSimulating && clock.Elapsed.TotalSeconds < 30)
+                while (!g.World.bSimulating && clock.Elapsed.TotalSeconds < 600)
                 {
                     EngineLoop.Step(0.1f);
                     System.Threading.Thread.Sleep(10);

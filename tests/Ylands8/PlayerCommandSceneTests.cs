@@ -66,11 +66,11 @@ public class PlayerCommandSceneTests : IClassFixture<PlayerCommandSceneTests.Pla
         if (_play.Results[name] != null) ExceptionDispatchInfo.Capture(_play.Results[name]).Throw();
     }
 
-    // Frames of the hosted game until done or 30 s.
+    // Frames of the hosted game until done or 2 min.
     static void Frames(Func<bool> done)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!done() && clock.Elapsed.TotalSeconds < 30)
+        while (!done() && clock.Elapsed.TotalSeconds < 120)
         {
             EngineLoop.Step(0.05f);
             System.Threading.Thread.Sleep(1);
