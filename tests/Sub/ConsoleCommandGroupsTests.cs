@@ -111,6 +111,24 @@ public class ConsoleCommandGroupsTests
         });
     }
 
+    // The building blocks lying in the world are fixed: no more picked up nor stacked with others; other items stay as they were.
+    [Fact]
+    public void FixBuildingBlocksFixesTheBlocksInTheWorld()
+    {
+        InSession((session, cid) =>
+        {
+            Item block = Item.Create(g.DB.GetItem(new AssetID(20)), 1), plank = Item.Create(g.DB.GetItem(new AssetID(9601)), 1);
+            block.Object.AddToWorld(g.World, null);
+            plank.Object.AddToWorld(g.World, null);
+            Assert.True(block.CanPickup);
+
+            session.Type("/fixbbs");
+            Assert.False(block.CanPickup);
+            Assert.Equal(ItemFlags.RejectsInWorldStacking, block.Flags & ItemFlags.RejectsInWorldStacking);
+            Assert.True(plank.CanPickup);
+        });
+    }
+
     [Fact]
     public void WorldSelfTestsReadBackTheWorld()
     {

@@ -12,8 +12,23 @@ using Xunit;
 [Collection("Engine")]
 public class ConsoleCommandSceneTests
 {
-    static readonly Action[] Checks = { ItemCommands, AnimationSpeed, KillAndRespawnSelf, PlacingHelpers, ResetChunkTerrain, MarkAndRecall };
+    static readonly Action[] Checks = { ItemCommands, AnimationSpeed, KillAndRespawnSelf, PlacingHelpers, ResetChunkTerrain, MarkAndRecall,
+        ChargeAndDye, KillAnimals, FreeCamera, PlacingRotation, EntityRender, HintAndReadouts, TerrainDebugging };
     static Dictionary<Action, Exception> s_Outcomes;
+
+    // A lamp (9611) that holds 100, a full battery of 50 (9612), a red dye (9613) and a shirt that can be dyed (9614).
+    static string LoadDefinitions()
+    {
+        const string rechargeable = "<entry><object type=\"ylands.RechargeableFacet\"><MaxCharge>{0}</MaxCharge></object></entry>";
+        string shirt = ControlCommandTests.ItemDefinition(9614, "SUB SHIRT", "<MaxStackCount>1</MaxStackCount><EquipSlot>INVALID</EquipSlot>");
+        Resources.RegisterPrefab("Ylands8/SUB SHIRT", () => new GameObject("SUB SHIRT", typeof(ColorableObjectScript)));
+        return ControlCommandTests.LoadDefinitions(
+            "InteractiveContexts/_SubLamp.xml", ControlCommandTests.ItemDefinition(9611, "SUB LAMP", "<MaxStackCount>1</MaxStackCount>", string.Format(rechargeable, 100)),
+            "InteractiveContexts/_SubBattery.xml", ControlCommandTests.ItemDefinition(9612, "SUB BATTERY", "<MaxStackCount>1</MaxStackCount>", string.Format(rechargeable, 50) +
+                "<entry><object type=\"ylands.RechargerFacet\"><IsCharged>true</IsCharged></object></entry>"),
+            "InteractiveContexts/_SubDye.xml", ControlCommandTests.ItemDefinition(9613, "SUB DYE", "<MaxStackCount>5</MaxStackCount><DyeColor><hasValue>true</hasValue>Red</DyeColor>"),
+            "InteractiveContexts/_SubShirt.xml", shirt);
+    }
 
     static string Type(string line)
     {
@@ -45,9 +60,10 @@ public class ConsoleCommandSceneTests
         if (s_Outcomes == null)
         {
             s_Outcomes = new Dictionary<Action, Exception>();
+            string definitions = null;
             try
             {
-                PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+                PlaySceneTests.PlayFromMainMenu(new string[0], () => { definitions = LoadDefinitions(); PlaySceneTests.HostNewYland(); }, () =>
                 {
                     LoadCommands(true);
                     foreach (var each in Checks)
@@ -67,6 +83,8 @@ public class ConsoleCommandSceneTests
             finally
             {
                 LoadCommands(false);
+                if (definitions != null)
+                    DefinitionsTests.RemoveDefinitions(definitions);
             }
         }
         Exception failure;
@@ -97,6 +115,16 @@ public class ConsoleCommandSceneTests
         {
             Assert.Equal("timescale hack mod 2", Type("/playeranimspeed 2"));
             Assert.Equal(2f, animator.speed);
+
+            // /sca sets a parameter of the character's animator by its kind.
+            Type("/sca b ccBool true");
+            Type("/sca f ccFloat 1.5");
+            Type("/sca i ccInt 3");
+            Type("/sca t ccTrigger");
+            Assert.True(animator.GetBool("ccBool") && animator.GetBool("ccTrigger"));
+            Assert.Equal(1.5f, animator.GetFloat("ccFloat"));
+            Assert.Equal(3, animator.GetInteger("ccInt"));
+            Assert.Equal("usage: /sca b|f|t|i parameter_name <value if not t>", Type("/sca f ccFloat x"));
         }
         finally
         {
@@ -160,6 +188,224 @@ public class ConsoleCommandSceneTests
         Type("/mr back");
         Assert.True(Vector3.Distance(mark + Vector3.up * 0.2f, player.Position) < 0.01f);
     }
+
+    // An item and its stack taken into the active hotbar slot, as the player's controller runs it.
+    static Item TakeIntoHand(int id, int count)
+    {
+        Item stack = g.Player.AddItem(g.DB.GetItem(new AssetID(id)), count, InventoryChangeCause.CRAFT, true);
+        CmdHotbarSet.Fire(new HotbarSlotData(stack), 0, true, true);
+        Frames(2);
+        Assert.Same(stack, g.Player.ActiveItem);
+        return stack;
+    }
+
+    // /discharge empties what the inventory holds; /battery_charge charges the held lamp from the full battery;
+    // /testdye colours the first item named by the second.
+    static void ChargeAndDye()
+    {
+        Item lamp = TakeIntoHand(9611, 1);
+        var charge = lamp.Entity.GetModule<RechargeableModule>();
+        charge.SetCharge(30f);
+        Assert.Equal("ok", Type("/discharge"));
+        Assert.Equal(0f, charge.CurrentCharge);
+
+        g.Player.AddItem(g.DB.GetItem(new AssetID(9612)), 1, InventoryChangeCause.CRAFT, true);
+        Type("/battery_charge");
+        Frames(2);
+        Assert.Equal(50f, charge.CurrentCharge);
+
+        Item shirt = g.Player.AddItem(g.DB.GetItem(new AssetID(9614)), 1, InventoryChangeCause.CRAFT, true);
+        Item dyes = g.Player.AddItem(g.DB.GetItem(new AssetID(9613)), 2, InventoryChangeCause.CRAFT, true);
+        Type("/testdye shirt dye");
+        Frames(2);
+        Assert.Equal(ETextureColors.Red, shirt.CustomColor);
+        Assert.Equal(1, dyes.Count);
+    }
+
+    // A deer placed beside the own character as the player places one (CmdPlaceAnimal, run by its controller).
+    static Animal PlaceDeer()
+    {
+        var before = new List<Animal>(g.World._animalSimulation._activeAnimals);
+        CmdPlaceAnimal.Fire((AnimalPrototype)g.DB.GetEntity(new AssetID(800)), default(EntityVariantDescriptor), g.Player.Position + new Vector3(3f, 0f, 0f), Quaternion.identity);
+        for (int i = 0; i < 20 && g.World._animalSimulation._activeAnimals.Count == before.Count; i++)
+            Frames(1);
+        return System.Linq.Enumerable.Single(System.Linq.Enumerable.Except(g.World._animalSimulation._activeAnimals, before));
+    }
+
+    static void KillAnimals()
+    {
+        Animal deer = PlaceDeer();
+        Assert.Equal("killed 1 unstuck animals", Type("/killunstuckanimals"));
+        Assert.False(deer.IsAlive);
+        deer = PlaceDeer();
+        Assert.Equal("killed 1 animals", Type("/killanimals"));
+        Assert.False(deer.IsAlive);
+        Assert.True(g.Player.IsAlive);
+    }
+
+    // /freecamera switches to the free camera and back; /runcamera flies it between the views stored with /setcameraview.
+    static void FreeCamera()
+    {
+        CCameraManager cameras = g.CameraMgr;
+        var before = cameras.activeCameraType;
+        Type("/freecamera");
+        Frames(3);
+        Assert.Equal(CCameraManager.ECameraType.Free, cameras.activeCameraType);
+        try
+        {
+            CCameraFree free = cameras.FreeCam;
+            Vector3 first = free.transform.position;
+            Assert.Equal("Free camera view #1 stored", Type("/setcameraview 1"));
+            free.m_Transform.position = first + new Vector3(6f, 0f, 0f);
+            Frames(1);
+            Type("/setcameraview 2");
+            free.m_Transform.position = first + new Vector3(0f, 9f, 0f);
+            Frames(1);
+
+            Assert.Equal(string.Empty, Type("/runcamera 1 2"));
+            Frames(1);
+            Assert.True(Vector3.Distance(first, free.transform.position) < 6f, free.transform.position.ToString());
+            Frames(10);
+            Assert.True(Vector3.Distance(first + new Vector3(6f, 0f, 0f), free.transform.position) < 0.01f, free.transform.position.ToString());
+            Assert.Equal("View #3 was not stored.", Type("/runcamera 1 3"));
+        }
+        finally
+        {
+            Type("/freecamera");
+            Frames(3);
+        }
+        Assert.Equal(before, cameras.activeCameraType);
+    }
+
+    // /drot turns the placing preview of the held block to one of its 24 grid orientations (14: face 3, quarter-turn 2).
+    static void PlacingRotation()
+    {
+        TakeIntoHand(20, 1);
+        try
+        {
+            for (int i = 0; i < 30 && !g.Placer.IsActive; i++)
+                Frames(1);
+            Type("/drot 14");
+            Assert.True(Quaternion.Angle(Quaternion.Euler(0f, 180f, 90f), g.Placer.PreviewRotation) < 0.1f, g.Placer.PreviewRotation.eulerAngles.ToString());
+        }
+        finally
+        {
+            g.Placer.Disable();
+        }
+    }
+
+    // /ter hides the meshes of the entities shown and shows them again.
+    static void EntityRender()
+    {
+        var shown = new List<MeshRenderer>();
+        foreach (var entity in UnityEngine.Object.FindObjectsOfType<CEntityScript>())
+            if (entity.isActiveAndEnabled)
+                shown.AddRange(System.Linq.Enumerable.Where(entity.GetComponentsInChildren<MeshRenderer>(), r => r.enabled));
+        Assert.NotEmpty(shown);
+        Type("/ter");
+        Assert.All(shown, r => Assert.False(r.enabled));
+        Type("/ter");
+        Assert.All(shown, r => Assert.True(r.enabled));
+    }
+
+    // /tut shows a tutorial hint (marked read, as the codex shows it); /showscore, /gamepad, /randomencamount and
+    // /progress (and /tdd) set or report what they name.
+    static void HintAndReadouts()
+    {
+        try
+        {
+            Assert.NotEmpty(TutorialHintEntryProcessor.GetHintEntry("OpenCharPanel", AssetID.INVALID, null));
+            Type("/tut OpenCharPanel");
+            Assert.Empty(TutorialHintEntryProcessor.GetHintEntry("OpenCharPanel", AssetID.INVALID, null));
+        }
+        finally
+        {
+            Type("/resethints");
+        }
+
+        Type("/showscore on");
+        Assert.True(g.Player.ShowScore);
+        Type("/showscore off");
+        Assert.False(g.Player.ShowScore);
+
+        var selection = CControls.Instance.CurrentSelectionType;
+        try
+        {
+            CControls.Instance.CurrentSelectionType = ControllerTypeSelection.GAMEPAD;
+            Assert.Equal("gamepad allowed on", Type("/gamepad 1"));
+            Assert.Equal(ControllerTypeSelection.KEYBOARD, CControls.Instance.CurrentSelectionType);
+        }
+        finally
+        {
+            CControls.Instance.CurrentSelectionType = selection;
+        }
+
+        Assert.Equal("Amount of generated random encounters: " + g.World.RandomEncounterGeneratedCount, Type("/randomencamount"));
+
+        string shown = Type("/progress");
+        Assert.StartsWith("Log generated in ", shown);
+        string log = shown.Substring("Log generated in ".Length);
+        try
+        {
+            Assert.Contains("All sequentially:", System.IO.File.ReadAllText(log));
+            System.IO.File.Delete(log);
+            Type("/tdd");
+            Assert.True(System.IO.File.Exists(log));
+        }
+        finally
+        {
+            System.IO.File.Delete(log);
+        }
+    }
+
+    // /bg generates the biome data of the next block column; /rb e drops the own block's; /purge drops the blocks farther
+    // than its radius from the own block (last: the world is left without them).
+    static void TerrainDebugging()
+    {
+        var index = typeof(ConsoleCommandProcessor).Assembly.GetType("ylands.cc.CMemTestBiomeGen").GetField("index", BindingFlags.Static | BindingFlags.NonPublic);
+        int next = (int)index.GetValue(null);
+        try
+        {
+            Type("/bg");
+            Assert.True(PersistentBiomeData.Retrieve(new VectorI3(3, 0, next), false).IsGenerated);
+        }
+        finally
+        {
+            index.SetValue(null, next);
+        }
+
+        VectorI3 own = g.Player.ResidentTerrainBlock.Coordinates;
+        Assert.True(PersistentBiomeData.Retrieve(own, false).IsGenerated);
+        Type("/rb e");
+        Assert.False(PersistentBiomeData.Retrieve(own, false).IsGenerated);
+
+        VectorI3 center = g.World.TerrainInfo.GetBlockFromWorldPosition(g.Player.Position), far = center + new VectorI3(5, 5, 5);
+        g.World.GetBlockData(far, true);
+        Assert.Equal("ok", Type("/purge 2"));
+        Assert.Null(g.World.GetBlockData(far, false));
+        Assert.NotNull(g.World.GetBlockData(center, false));
+    }
+
+    [Fact]
+    public void ChargeCommandsAndTestDyeActOnTheOwnItems() { Check(ChargeAndDye); }
+
+    [Fact]
+    public void KillAnimalsKillsThePlacedAnimals() { Check(KillAnimals); }
+
+    [Fact]
+    public void FreeCameraCommandsSwitchAndFlyTheFreeCamera() { Check(FreeCamera); }
+
+    [Fact]
+    public void DebugRotationTurnsThePlacingPreview() { Check(PlacingRotation); }
+
+    [Fact]
+    public void ToggleEntityRenderHidesAndShowsTheEntities() { Check(EntityRender); }
+
+    [Fact]
+    public void HintAndReadoutCommandsShowOrSetWhatTheyName() { Check(HintAndReadouts); }
+
+    [Fact]
+    public void TerrainDebugCommandsActOnTheBlocksData() { Check(TerrainDebugging); }
 
     [Fact]
     public void MarkAndRecallBringsTheOwnCharacterBackToItsMark() { Check(MarkAndRecall); }

@@ -20,7 +20,7 @@ namespace ylands.cc
 		{
 			// The result is unused; the call exists to exercise biome generation for memory
 			// testing.
-			var biomeData = PersistentBiomeData.Retrieve(new VectorI3(3, 4, index++), true);
+			var biomeData = PersistentBiomeData.Retrieve(new VectorI3(3, 4, index++), true, GameTaskThread.Instance);
 		}
 	}
 
