@@ -13,7 +13,7 @@ using Xunit;
 public class ConsoleCommandSceneTests
 {
     static readonly Action[] Checks = { ItemCommands, AnimationSpeed, KillAndRespawnSelf, PlacingHelpers, ResetChunkTerrain, MarkAndRecall,
-        ChargeAndDye, KillAnimals, FreeCamera, PlacingRotation, EntityRender, HintAndReadouts, TerrainDebugging };
+        ChargeAndDye, KillAnimals, FreeCamera, PlacingRotation, EntityRender, HintAndReadouts, CharacterSelection, TerrainDebugging };
     static Dictionary<Action, Exception> s_Outcomes;
 
     // A lamp (9611) that holds 100, a full battery of 50 (9612), a red dye (9613) and a shirt that can be dyed (9614).
@@ -358,6 +358,24 @@ public class ConsoleCommandSceneTests
         }
     }
 
+    // /tchc shows the character creator with the roles to choose from, as a player joining a game gets it.
+    static void CharacterSelection()
+    {
+        var creator = ylands.gui.YGUICanvas.Instance._characterCreator;
+        Assert.False(creator.IsActive);
+        Type("/tchc");
+        Frames(2);
+        try
+        {
+            Assert.True(creator.IsActive);
+        }
+        finally
+        {
+            ylands.gui.g.PanelManager.GoBackInPanelSuccession();
+            Frames(2);
+        }
+    }
+
     // /bg generates the biome data of the next block column; /rb e drops the own block's; /purge drops the blocks farther
     // than its radius from the own block (last: the world is left without them).
     static void TerrainDebugging()
@@ -406,6 +424,9 @@ public class ConsoleCommandSceneTests
 
     [Fact]
     public void TerrainDebugCommandsActOnTheBlocksData() { Check(TerrainDebugging); }
+
+    [Fact]
+    public void TestCharacterSelectionShowsTheCharacterCreator() { Check(CharacterSelection); }
 
     [Fact]
     public void MarkAndRecallBringsTheOwnCharacterBackToItsMark() { Check(MarkAndRecall); }
