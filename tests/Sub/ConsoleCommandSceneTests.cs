@@ -376,8 +376,9 @@ public class ConsoleCommandSceneTests
         }
     }
 
-    // /bg generates the biome data of the next block column; /rb e drops the own block's; /purge drops the blocks farther
-    // than its radius from the own block (last: the world is left without them).
+    // /bg generates the biome data of the next block column; /rb gives the own block its generated ground back and /rb e
+    // drops its biome data; /purge drops the blocks farther than its radius from the own block (last: the world is left
+    // without them).
     static void TerrainDebugging()
     {
         var index = typeof(ConsoleCommandProcessor).Assembly.GetType("ylands.cc.CMemTestBiomeGen").GetField("index", BindingFlags.Static | BindingFlags.NonPublic);
@@ -392,7 +393,14 @@ public class ConsoleCommandSceneTests
             index.SetValue(null, next);
         }
 
-        VectorI3 own = g.Player.ResidentTerrainBlock.Coordinates;
+        var block = g.Player.ResidentTerrainBlock;
+        VectorI3 ground = block.GetVoxelFromWorldPosition(g.Player.Position) - new VectorI3(0, 3, 0), own = block.Coordinates;
+        byte type = block.Voxels.GetByte(ground.x, ground.y, ground.z);
+        Assert.NotEqual(0, type);
+        block.Voxels.SetByteAndFloat(ground.x, ground.y, ground.z, 0, 0f);
+        Type("/rb");
+        Assert.Equal(type, block.Voxels.GetByte(ground.x, ground.y, ground.z));
+
         Assert.True(PersistentBiomeData.Retrieve(own, false).IsGenerated);
         Type("/rb e");
         Assert.False(PersistentBiomeData.Retrieve(own, false).IsGenerated);
