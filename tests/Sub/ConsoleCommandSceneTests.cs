@@ -376,8 +376,8 @@ public class ConsoleCommandSceneTests
         }
     }
 
-    // /bg generates the biome data of the next block column; /rb gives the own block its generated ground back and /rb e
-    // drops its biome data; /purge drops the blocks farther than its radius from the own block (last: the world is left
+    // /bg generates the biome data of the next block column; /rb gives the own block its generated ground back, /tfrgen
+    // the ground's chunk its mesh, and /rb e drops the block's biome data; /purge drops the blocks farther than its radius from the own block (last: the world is left
     // without them).
     static void TerrainDebugging()
     {
@@ -400,6 +400,14 @@ public class ConsoleCommandSceneTests
         block.Voxels.SetByteAndFloat(ground.x, ground.y, ground.z, 0, 0f);
         Type("/rb");
         Assert.Equal(type, block.Voxels.GetByte(ground.x, ground.y, ground.z));
+
+        var chunks = block.GetUserData<TerrainEngine.TerrainProcessor.TerrainBlockData>(typeof(TerrainEngine.TerrainProcessor.TerrainBlockData)).ChunkData;
+        Mesh mesh = chunks.Entries[chunks.Find(block.GetChunkIdFromVoxel(ground.x, ground.y, ground.z))].Value.Mesh;
+        mesh.Clear();
+        Type("/tfrgen 1");
+        for (int i = 0; i < 50 && mesh.vertexCount == 0; i++)
+            Frames(1);
+        Assert.NotEqual(0, mesh.vertexCount);
 
         Assert.True(PersistentBiomeData.Retrieve(own, false).IsGenerated);
         Type("/rb e");
