@@ -19,7 +19,7 @@ namespace Game.Tests.Gui
     public class GuiPanelTests
     {
         static readonly Action[] Jobs = { CharPanelDrag, Codex, DeathScreen,
-            TrialNotice, HostSettings, CraftingHint, Crafting, DebugPanels };
+            TrialNotice, HostSettings, CraftingHint, Crafting, DebugPanels, ContainerDrag };
         static Dictionary<Action, Exception> s_Outcomes;
 
         static void Check(Action job)
@@ -92,8 +92,16 @@ namespace Game.Tests.Gui
                 "<ItemProduct><Item>9900</Item><Count>1</Count></ItemProduct><Workstations><entries size=\"0\"></entries></Workstations>" +
                 "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>141</Item><Count>2</Count></entry></entries></Ingredients></object>");
             Resources.Folders.Add(definitions);
+            AddChest(definitions);
             DataSource.Reload();
             PlaySceneTests.HostNewYland();
+        }
+
+        // A chest of four slots (9910), for the container panel.
+        static void AddChest(string definitions)
+        {
+            DefinitionsTests.AddEntity(definitions, 9910, "GUICHEST", "<entry><object type=\"ylands.ContainerFacet\"><SlotCount>4</SlotCount>" +
+                "<Tags><entries size=\"0\"></entries></Tags></object></entry>", "<Interactions><entries size=\"0\"></entries></Interactions>");
         }
 
         // Dragging a slot's content onto another's with the pointer, in the order the engine's event system sends it.
@@ -332,6 +340,39 @@ namespace Game.Tests.Gui
         public void DebugCommandsShowAndHideTheDebugPanels()
         {
             Check(DebugPanels);
+        }
+    
+        // Using a chest (its container-open action) shows the character panel with the chest's grid beside it, showing what
+        // the chest holds; a stack dragged from the inventory tab onto the chest's third slot goes there (CmdContainerDeposit)
+        // and shows in it.
+        static void ContainerDrag()
+        {
+            ItemPrototype rope = g.DB.GetItem(new AssetID(141));
+            Item stack = g.Player.AddItem(rope, 1, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            var chest = PlayerCommandSceneTests.Put(9910, new Vector3(1, 0, 0)).GetModule<ContainerModule>();
+            Item kept = Item.Create(rope, 2);
+            chest.Content.MergeOrAddUnchecked(kept, ItemCountChangeCause.Unspecified);
+            CmdUseEntity.Fire(chest.Entity, chest.SelectAction(g.Player));
+            Steps(4);
+            YGUICharPanel panel = ylands.gui.g.CharPanel;
+            Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+            Assert.Same(chest, panel.ActiveContainer);
+            Assert.Same(kept, ((YGUISlotContentContainer)panel.m_ContainerGrid.Slots[0].Content).Content);
+            panel.OnSetModeInventory();
+            Steps(4);
+
+            int from = Array.IndexOf(g.Player.Inventory.Slots, stack);
+            var target = panel.m_ContainerGrid.Slots[2].Content;
+            Drag(panel.InventoryGrid.Slots[from].Content, target);
+            Assert.Same(stack, chest.Content[2]);
+            Assert.Same(stack, ((YGUISlotContentContainer)target).Content);
+            CmdContainerClose.Fire(chest);
+        }
+
+        [Fact]
+        public void ContainerPanelTakesTheStackDraggedOntoTheChestsSlot()
+        {
+            Check(ContainerDrag);
         }
     }
 }

@@ -77,7 +77,7 @@ public class PlayerCommandSceneTests : IClassFixture<PlayerCommandSceneTests.Pla
         }
     }
 
-    static Entity Put(Entity entity)
+    internal static Entity Put(Entity entity)
     {
         g.SpawnStaticEntity(new SpawnJob(entity) { DoNotElevateInitPosition = true }, true);
         if (entity.GO == null)
@@ -85,7 +85,7 @@ public class PlayerCommandSceneTests : IClassFixture<PlayerCommandSceneTests.Pla
         return entity;
     }
 
-    static Entity Put(int id, Vector3 offset)
+    internal static Entity Put(int id, Vector3 offset)
     {
         var prototype = g.DB.GetEntity(new AssetID(id));
         return Put(Entity.Create(prototype, g.Player.Position + offset, Quaternion.identity, prototype.WorldPrefabs[0]));
