@@ -19,7 +19,7 @@ namespace Game.Tests.Gui
     public class GuiPanelTests
     {
         static readonly Action[] Jobs = { CharPanelDrag, Codex, DeathScreen,
-            TrialNotice, HostSettings, CraftingHint, Crafting, DebugPanels, ContainerDrag };
+            TrialNotice, HostSettings, CraftingHint, Crafting, DebugPanels, ContainerDrag, WorkstationUpgrade };
         static Dictionary<Action, Exception> s_Outcomes;
 
         static void Check(Action job)
@@ -92,16 +92,23 @@ namespace Game.Tests.Gui
                 "<ItemProduct><Item>9900</Item><Count>1</Count></ItemProduct><Workstations><entries size=\"0\"></entries></Workstations>" +
                 "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>141</Item><Count>2</Count></entry></entries></Ingredients></object>");
             Resources.Folders.Add(definitions);
-            AddChest(definitions);
+            AddStations(definitions);
             DataSource.Reload();
             PlaySceneTests.HostNewYland();
         }
 
-        // A chest of four slots (9910), for the container panel.
-        static void AddChest(string definitions)
+        // A chest of four slots (9910), for the container panel; a bench (9920) that takes one saw (9922) as its upgrade.
+        static void AddStations(string definitions)
         {
             DefinitionsTests.AddEntity(definitions, 9910, "GUICHEST", "<entry><object type=\"ylands.ContainerFacet\"><SlotCount>4</SlotCount>" +
                 "<Tags><entries size=\"0\"></entries></Tags></object></entry>", "<Interactions><entries size=\"0\"></entries></Interactions>");
+            DefinitionsTests.AddEntity(definitions, 9922, "GUISAW", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>1</MaxStackCount></object></entry>");
+            DefinitionsTests.AddEntity(definitions, 9920, "GUIBENCH", "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>9921</WorkstationDefinition>" +
+                "<CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>", "<Interactions><entries size=\"0\"></entries></Interactions>");
+            DefinitionsTests.AddDefinition(definitions, "Workstations", "GUIBENCH", "<object type=\"ylands.Workstation\"><ID>9921</ID><Name>GUIBENCH</Name>" +
+                "<Upgrades><entries size=\"1\"><entry><UpgradeItem>9922</UpgradeItem><PrerequisiteUpgrades><entries size=\"0\"></entries></PrerequisiteUpgrades>" +
+                "<TransitionOffset><entries size=\"0\"></entries></TransitionOffset><RotationEulerAngles><entries size=\"0\"></entries></RotationEulerAngles>" +
+                "<MaxUpgradeCount>1</MaxUpgradeCount></entry></entries></Upgrades><Mutexes><entries size=\"0\"></entries></Mutexes></object>");
         }
 
         // Dragging a slot's content onto another's with the pointer, in the order the engine's event system sends it.
@@ -341,7 +348,7 @@ namespace Game.Tests.Gui
         {
             Check(DebugPanels);
         }
-    
+
         // Using a chest (its container-open action) shows the character panel with the chest's grid beside it, showing what
         // the chest holds; a stack dragged from the inventory tab onto the chest's third slot goes there (CmdContainerDeposit)
         // and shows in it.
@@ -373,6 +380,32 @@ namespace Game.Tests.Gui
         public void ContainerPanelTakesTheStackDraggedOntoTheChestsSlot()
         {
             Check(ContainerDrag);
+        }
+
+        // Using a bench opens the character panel with the bench's upgrades beside it; the saw dragged from the inventory
+        // tab onto an upgrade slot is fitted (CmdWorkstationUpgradeMod) and shows there.
+        static void WorkstationUpgrade()
+        {
+            Item saw = g.Player.AddItem(g.DB.GetItem(new AssetID(9922)), 1, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            var bench = PlayerCommandSceneTests.Put(9920, new Vector3(-1, 0, 0)).GetModule<WorkstationModule>();
+            CmdUseEntity.Fire(bench.Entity, bench.SelectAction(g.Player));
+            Steps(4);
+            YGUICharPanel panel = ylands.gui.g.CharPanel;
+            Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+            Assert.Same(bench, panel.WorkstationArea.ActiveWorkstation);
+            panel.OnSetModeInventory();
+            Steps(4);
+
+            var slot = panel.WorkstationArea.m_ImprovGrid.Slots[0].Content;
+            Drag(panel.InventoryGrid.Slots[Array.IndexOf(g.Player.Inventory.Slots, saw)].Content, slot);
+            Assert.Same(saw, Assert.Single(bench.Upgrades).Item);
+            Assert.Same(saw, ((YGUISlotContentWrkstImprov)slot).Content);
+        }
+
+        [Fact]
+        public void WorkstationPanelFitsTheUpgradeDraggedOntoItsSlot()
+        {
+            Check(WorkstationUpgrade);
         }
     }
 }
