@@ -19,7 +19,7 @@ namespace Game.Tests.Gui
     public class GuiPanelTests
     {
         static readonly Action[] Jobs = { CharPanelDrag, Codex, DeathScreen,
-            TrialNotice, HostSettings, CraftingHint, Crafting, DebugPanels, ContainerDrag, WorkstationUpgrade };
+            TrialNotice, HostSettings, CraftingHint, Crafting, DebugPanels, ContainerDrag, WorkstationUpgrade, Dyeing };
         static Dictionary<Action, Exception> s_Outcomes;
 
         static void Check(Action job)
@@ -109,6 +109,21 @@ namespace Game.Tests.Gui
                 "<Upgrades><entries size=\"1\"><entry><UpgradeItem>9922</UpgradeItem><PrerequisiteUpgrades><entries size=\"0\"></entries></PrerequisiteUpgrades>" +
                 "<TransitionOffset><entries size=\"0\"></entries></TransitionOffset><RotationEulerAngles><entries size=\"0\"></entries></RotationEulerAngles>" +
                 "<MaxUpgradeCount>1</MaxUpgradeCount></entry></entries></Upgrades><Mutexes><entries size=\"0\"></entries></Mutexes></object>");
+            // A dyeing vat (9930), a shirt that takes colours (9932) and a red dye (9933).
+            AddStation(definitions, 9930, "GUIVAT", "ColorDying");
+            DefinitionsTests.AddEntity(definitions, 9932, "GUISHIRT", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>1</MaxStackCount></object></entry>");
+            Resources.RegisterPrefab("Ylands9/GUISHIRT", () => new GameObject("GUISHIRT", typeof(ColorableObjectScript)));
+            DefinitionsTests.AddEntity(definitions, 9933, "GUIDYE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>5</MaxStackCount>" +
+                "<DyeColor><hasValue>true</hasValue>Red</DyeColor></object></entry>");
+        }
+
+        // A workstation entity (id) of the given panel kind, used through its workstation definition (id + 1).
+        static void AddStation(string definitions, int id, string name, string gui)
+        {
+            DefinitionsTests.AddEntity(definitions, id, name, "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>" + (id + 1) +
+                "</WorkstationDefinition><CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>", "<Interactions><entries size=\"0\"></entries></Interactions>");
+            DefinitionsTests.AddDefinition(definitions, "Workstations", name, "<object type=\"ylands.Workstation\"><ID>" + (id + 1) + "</ID><Name>" + name +
+                "</Name><GuiType>" + gui + "</GuiType></object>");
         }
 
         // Dragging a slot's content onto another's with the pointer, in the order the engine's event system sends it.
@@ -406,6 +421,34 @@ namespace Game.Tests.Gui
         public void WorkstationPanelFitsTheUpgradeDraggedOntoItsSlot()
         {
             Check(WorkstationUpgrade);
+        }
+
+        // Using a dyeing vat opens the dyeing panel; the shirt and then the dye picked from its grid and the dye button
+        // colour the shirt red for one dye (CmdDyeObject).
+        static void Dyeing()
+        {
+            Item shirt = g.Player.AddItem(g.DB.GetItem(new AssetID(9932)), 1, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            Item dyes = g.Player.AddItem(g.DB.GetItem(new AssetID(9933)), 2, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            var vat = PlayerCommandSceneTests.Put(9930, new Vector3(0, 0, -1)).GetModule<WorkstationModule>();
+            CmdUseEntity.Fire(vat.Entity, vat.SelectAction(g.Player));
+            Steps(4);
+            YGUIDyeingPanel panel = ylands.gui.g.YCanvasGUI.ColorizationPanel;
+            Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+
+            foreach (Item picked in new[] { shirt, dyes })
+                panel.m_InventoryGrid.Slots.Select(slot => (YGUISlotContentInventoryDyeables)slot.Content).Single(content => content.Content == picked)
+                    .OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
+            Assert.True(panel.m_DyeButton.interactable);
+            panel.OnApplyDyeColor();
+            Steps(4);
+            Assert.Equal(ETextureColors.Red, shirt.CustomColor);
+            Assert.Equal(1, dyes.Count);
+        }
+
+        [Fact]
+        public void DyeingPanelColoursThePickedItemWithThePickedDye()
+        {
+            Check(Dyeing);
         }
     }
 }
