@@ -19,7 +19,8 @@ namespace Game.Tests.Gui
     public class GuiPanelTests
     {
         static readonly Action[] Jobs = { CharPanelDrag, Codex, DeathScreen,
-            TrialNotice, HostSettings, CraftingHint, Crafting, DebugPanels, ContainerDrag, WorkstationUpgrade, Dyeing };
+            TrialNotice, HostSettings, CraftingHint, Crafting, DebugPanels, ContainerDrag, WorkstationUpgrade, Dyeing,
+            PotionMaking };
         static Dictionary<Action, Exception> s_Outcomes;
 
         static void Check(Action job)
@@ -115,6 +116,16 @@ namespace Game.Tests.Gui
             Resources.RegisterPrefab("Ylands9/GUISHIRT", () => new GameObject("GUISHIRT", typeof(ColorableObjectScript)));
             DefinitionsTests.AddEntity(definitions, 9933, "GUIDYE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>5</MaxStackCount>" +
                 "<DyeColor><hasValue>true</hasValue>Red</DyeColor></object></entry>");
+            // An alchemy table (9940) whose potion (9942) is made of two drops of an essence (9944, a potion ingredient; recipe 9943).
+            AddStation(definitions, 9940, "GUIALCHEMY", "PotionMaking");
+            DefinitionsTests.AddDefinition(definitions, "ObjectTags", "GUIPOTIONINGREDIENT", "<object type=\"ylands.TagInfo\"><ID>9945</ID><Name>POTION INGREDIENT</Name></object>");
+            DefinitionsTests.AddEntity(definitions, 9944, "GUIESSENCE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>5</MaxStackCount></object></entry>",
+                "<Class><entries size=\"1\"><entry>POTION INGREDIENT</entry></entries></Class>");
+            DefinitionsTests.AddEntity(definitions, 9942, "GUIPOTION", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>5</MaxStackCount></object></entry>");
+            DefinitionsTests.AddDefinition(definitions, "Recipes", "GUIPOTION", "<object type=\"ylands.Recipe\"><ID>9943</ID><Name>GUIPOTION</Name>" +
+                "<ItemProduct><Item>9942</Item><Count>1</Count></ItemProduct><Workstations><entries size=\"1\"><entry><Workstation>9941</Workstation>" +
+                "<Upgrades><entries size=\"0\"></entries></Upgrades></entry></entries></Workstations>" +
+                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>9944</Item><Count>2</Count></entry></entries></Ingredients></object>");
         }
 
         // A workstation entity (id) of the given panel kind, used through its workstation definition (id + 1).
@@ -449,6 +460,34 @@ namespace Game.Tests.Gui
         public void DyeingPanelColoursThePickedItemWithThePickedDye()
         {
             Check(Dyeing);
+        }
+
+        // Using an alchemy table opens the potion panel on its inventory tab; the essence picked from its grid as the base
+        // makes the table's potion, which the create button makes (CmdCraft) for two drops of the essence.
+        static void PotionMaking()
+        {
+            ItemPrototype essence = g.DB.GetItem(new AssetID(9944)), potion = g.DB.GetItem(new AssetID(9942));
+            Item drops = g.Player.AddItem(essence, 3, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            var table = PlayerCommandSceneTests.Put(9940, new Vector3(0, 0, 2)).GetModule<WorkstationModule>();
+            CmdUseEntity.Fire(table.Entity, table.SelectAction(g.Player));
+            Steps(4);
+            YGUIPotionMakingPanel panel = ylands.gui.g.YCanvasGUI.PotMakingPanel;
+            Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+
+            panel.m_InventoryGrid.Slots.Select(slot => (YGUISlotContentInventoryPotIngredients)slot.Content).Single(content => content.Content == drops)
+                .OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
+            Assert.Same(potion, panel.m_ItemContent.ContentProto);
+            Assert.True(panel.m_CreateButton.interactable);
+            panel.OnCreatePressed();
+            Steps(4);
+            Assert.Equal(1, g.Player.Inventory.CountStacks(potion));
+            Assert.Equal(1, drops.Count);
+        }
+
+        [Fact]
+        public void PotionPanelMakesThePotionOfTheIngredientsPicked()
+        {
+            Check(PotionMaking);
         }
     }
 }
