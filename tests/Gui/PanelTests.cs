@@ -19,7 +19,8 @@ namespace Game.Tests.Gui
     public class GuiPanelTests
     {
         static readonly Action[] Jobs = { CharPanelDrag, Codex, DeathScreen,
-            TrialNotice, HostSettings, CraftingHint, Crafting, DebugPanels };
+            TrialNotice, HostSettings, CraftingHint, Crafting, DebugPanels, ContainerDrag, WorkstationUpgrade, Dyeing,
+            PotionMaking };
         static Dictionary<Action, Exception> s_Outcomes;
 
         static void Check(Action job)
@@ -92,8 +93,48 @@ namespace Game.Tests.Gui
                 "<ItemProduct><Item>9900</Item><Count>1</Count></ItemProduct><Workstations><entries size=\"0\"></entries></Workstations>" +
                 "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>141</Item><Count>2</Count></entry></entries></Ingredients></object>");
             Resources.Folders.Add(definitions);
+            AddStations(definitions);
             DataSource.Reload();
             PlaySceneTests.HostNewYland();
+        }
+
+        // A chest of four slots (9910), for the container panel; a bench (9920) that takes one saw (9922) as its upgrade.
+        static void AddStations(string definitions)
+        {
+            DefinitionsTests.AddEntity(definitions, 9910, "GUICHEST", "<entry><object type=\"ylands.ContainerFacet\"><SlotCount>4</SlotCount>" +
+                "<Tags><entries size=\"0\"></entries></Tags></object></entry>", "<Interactions><entries size=\"0\"></entries></Interactions>");
+            DefinitionsTests.AddEntity(definitions, 9922, "GUISAW", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>1</MaxStackCount></object></entry>");
+            DefinitionsTests.AddEntity(definitions, 9920, "GUIBENCH", "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>9921</WorkstationDefinition>" +
+                "<CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>", "<Interactions><entries size=\"0\"></entries></Interactions>");
+            DefinitionsTests.AddDefinition(definitions, "Workstations", "GUIBENCH", "<object type=\"ylands.Workstation\"><ID>9921</ID><Name>GUIBENCH</Name>" +
+                "<Upgrades><entries size=\"1\"><entry><UpgradeItem>9922</UpgradeItem><PrerequisiteUpgrades><entries size=\"0\"></entries></PrerequisiteUpgrades>" +
+                "<TransitionOffset><entries size=\"0\"></entries></TransitionOffset><RotationEulerAngles><entries size=\"0\"></entries></RotationEulerAngles>" +
+                "<MaxUpgradeCount>1</MaxUpgradeCount></entry></entries></Upgrades><Mutexes><entries size=\"0\"></entries></Mutexes></object>");
+            // A dyeing vat (9930), a shirt that takes colours (9932) and a red dye (9933).
+            AddStation(definitions, 9930, "GUIVAT", "ColorDying");
+            DefinitionsTests.AddEntity(definitions, 9932, "GUISHIRT", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>1</MaxStackCount></object></entry>");
+            Resources.RegisterPrefab("Ylands9/GUISHIRT", () => new GameObject("GUISHIRT", typeof(ColorableObjectScript)));
+            DefinitionsTests.AddEntity(definitions, 9933, "GUIDYE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>5</MaxStackCount>" +
+                "<DyeColor><hasValue>true</hasValue>Red</DyeColor></object></entry>");
+            // An alchemy table (9940) whose potion (9942) is made of two drops of an essence (9944, a potion ingredient; recipe 9943).
+            AddStation(definitions, 9940, "GUIALCHEMY", "PotionMaking");
+            DefinitionsTests.AddDefinition(definitions, "ObjectTags", "GUIPOTIONINGREDIENT", "<object type=\"ylands.TagInfo\"><ID>9945</ID><Name>POTION INGREDIENT</Name></object>");
+            DefinitionsTests.AddEntity(definitions, 9944, "GUIESSENCE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>5</MaxStackCount></object></entry>",
+                "<Class><entries size=\"1\"><entry>POTION INGREDIENT</entry></entries></Class>");
+            DefinitionsTests.AddEntity(definitions, 9942, "GUIPOTION", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>5</MaxStackCount></object></entry>");
+            DefinitionsTests.AddDefinition(definitions, "Recipes", "GUIPOTION", "<object type=\"ylands.Recipe\"><ID>9943</ID><Name>GUIPOTION</Name>" +
+                "<ItemProduct><Item>9942</Item><Count>1</Count></ItemProduct><Workstations><entries size=\"1\"><entry><Workstation>9941</Workstation>" +
+                "<Upgrades><entries size=\"0\"></entries></Upgrades></entry></entries></Workstations>" +
+                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>9944</Item><Count>2</Count></entry></entries></Ingredients></object>");
+        }
+
+        // A workstation entity (id) of the given panel kind, used through its workstation definition (id + 1).
+        static void AddStation(string definitions, int id, string name, string gui)
+        {
+            DefinitionsTests.AddEntity(definitions, id, name, "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>" + (id + 1) +
+                "</WorkstationDefinition><CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>", "<Interactions><entries size=\"0\"></entries></Interactions>");
+            DefinitionsTests.AddDefinition(definitions, "Workstations", name, "<object type=\"ylands.Workstation\"><ID>" + (id + 1) + "</ID><Name>" + name +
+                "</Name><GuiType>" + gui + "</GuiType></object>");
         }
 
         // Dragging a slot's content onto another's with the pointer, in the order the engine's event system sends it.
@@ -332,6 +373,121 @@ namespace Game.Tests.Gui
         public void DebugCommandsShowAndHideTheDebugPanels()
         {
             Check(DebugPanels);
+        }
+
+        // Using a chest (its container-open action) shows the character panel with the chest's grid beside it, showing what
+        // the chest holds; a stack dragged from the inventory tab onto the chest's third slot goes there (CmdContainerDeposit)
+        // and shows in it.
+        static void ContainerDrag()
+        {
+            ItemPrototype rope = g.DB.GetItem(new AssetID(141));
+            Item stack = g.Player.AddItem(rope, 1, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            var chest = PlayerCommandSceneTests.Put(9910, new Vector3(1, 0, 0)).GetModule<ContainerModule>();
+            Item kept = Item.Create(rope, 2);
+            chest.Content.MergeOrAddUnchecked(kept, ItemCountChangeCause.Unspecified);
+            CmdUseEntity.Fire(chest.Entity, chest.SelectAction(g.Player));
+            Steps(4);
+            YGUICharPanel panel = ylands.gui.g.CharPanel;
+            Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+            Assert.Same(chest, panel.ActiveContainer);
+            Assert.Same(kept, ((YGUISlotContentContainer)panel.m_ContainerGrid.Slots[0].Content).Content);
+            panel.OnSetModeInventory();
+            Steps(4);
+
+            int from = Array.IndexOf(g.Player.Inventory.Slots, stack);
+            var target = panel.m_ContainerGrid.Slots[2].Content;
+            Drag(panel.InventoryGrid.Slots[from].Content, target);
+            Assert.Same(stack, chest.Content[2]);
+            Assert.Same(stack, ((YGUISlotContentContainer)target).Content);
+            CmdContainerClose.Fire(chest);
+        }
+
+        [Fact]
+        public void ContainerPanelTakesTheStackDraggedOntoTheChestsSlot()
+        {
+            Check(ContainerDrag);
+        }
+
+        // Using a bench opens the character panel with the bench's upgrades beside it; the saw dragged from the inventory
+        // tab onto an upgrade slot is fitted (CmdWorkstationUpgradeMod) and shows there.
+        static void WorkstationUpgrade()
+        {
+            Item saw = g.Player.AddItem(g.DB.GetItem(new AssetID(9922)), 1, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            var bench = PlayerCommandSceneTests.Put(9920, new Vector3(-1, 0, 0)).GetModule<WorkstationModule>();
+            CmdUseEntity.Fire(bench.Entity, bench.SelectAction(g.Player));
+            Steps(4);
+            YGUICharPanel panel = ylands.gui.g.CharPanel;
+            Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+            Assert.Same(bench, panel.WorkstationArea.ActiveWorkstation);
+            panel.OnSetModeInventory();
+            Steps(4);
+
+            var slot = panel.WorkstationArea.m_ImprovGrid.Slots[0].Content;
+            Drag(panel.InventoryGrid.Slots[Array.IndexOf(g.Player.Inventory.Slots, saw)].Content, slot);
+            Assert.Same(saw, Assert.Single(bench.Upgrades).Item);
+            Assert.Same(saw, ((YGUISlotContentWrkstImprov)slot).Content);
+        }
+
+        [Fact]
+        public void WorkstationPanelFitsTheUpgradeDraggedOntoItsSlot()
+        {
+            Check(WorkstationUpgrade);
+        }
+
+        // Using a dyeing vat opens the dyeing panel; the shirt and then the dye picked from its grid and the dye button
+        // colour the shirt red for one dye (CmdDyeObject).
+        static void Dyeing()
+        {
+            Item shirt = g.Player.AddItem(g.DB.GetItem(new AssetID(9932)), 1, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            Item dyes = g.Player.AddItem(g.DB.GetItem(new AssetID(9933)), 2, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            var vat = PlayerCommandSceneTests.Put(9930, new Vector3(0, 0, -1)).GetModule<WorkstationModule>();
+            CmdUseEntity.Fire(vat.Entity, vat.SelectAction(g.Player));
+            Steps(4);
+            YGUIDyeingPanel panel = ylands.gui.g.YCanvasGUI.ColorizationPanel;
+            Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+
+            foreach (Item picked in new[] { shirt, dyes })
+                panel.m_InventoryGrid.Slots.Select(slot => (YGUISlotContentInventoryDyeables)slot.Content).Single(content => content.Content == picked)
+                    .OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
+            Assert.True(panel.m_DyeButton.interactable);
+            panel.OnApplyDyeColor();
+            Steps(4);
+            Assert.Equal(ETextureColors.Red, shirt.CustomColor);
+            Assert.Equal(1, dyes.Count);
+        }
+
+        [Fact]
+        public void DyeingPanelColoursThePickedItemWithThePickedDye()
+        {
+            Check(Dyeing);
+        }
+
+        // Using an alchemy table opens the potion panel on its inventory tab; the essence picked from its grid as the base
+        // makes the table's potion, which the create button makes (CmdCraft) for two drops of the essence.
+        static void PotionMaking()
+        {
+            ItemPrototype essence = g.DB.GetItem(new AssetID(9944)), potion = g.DB.GetItem(new AssetID(9942));
+            Item drops = g.Player.AddItem(essence, 3, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            var table = PlayerCommandSceneTests.Put(9940, new Vector3(0, 0, 2)).GetModule<WorkstationModule>();
+            CmdUseEntity.Fire(table.Entity, table.SelectAction(g.Player));
+            Steps(4);
+            YGUIPotionMakingPanel panel = ylands.gui.g.YCanvasGUI.PotMakingPanel;
+            Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+
+            panel.m_InventoryGrid.Slots.Select(slot => (YGUISlotContentInventoryPotIngredients)slot.Content).Single(content => content.Content == drops)
+                .OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
+            Assert.Same(potion, panel.m_ItemContent.ContentProto);
+            Assert.True(panel.m_CreateButton.interactable);
+            panel.OnCreatePressed();
+            Steps(4);
+            Assert.Equal(1, g.Player.Inventory.CountStacks(potion));
+            Assert.Equal(1, drops.Count);
+        }
+
+        [Fact]
+        public void PotionPanelMakesThePotionOfTheIngredientsPicked()
+        {
+            Check(PotionMaking);
         }
     }
 }
