@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
 using Game.Tests.Starts;
 using UnityEngine;
 using Xunit;
 using ylands;
+using ylands.persistence;
 
 [Collection("Engine")]
 public class VehiclesTests
@@ -107,7 +110,8 @@ public class VehiclesTests
     }
 
     // A raft set half under the water beside the player floats up; the player takes its controls and, pressing
-    // forward, pushes it ahead and the raft moves that way.
+    // forward, pushes it ahead and the raft moves that way. When it leaves the controls, another player beside the raft
+    // is let go of it, on this master and on a client reading the master's update.
     static void SteerRaft()
     {
         Vector3 ashore = g.Player.Position;
@@ -134,9 +138,31 @@ public class VehiclesTests
         finally { Input.SetKey(KeyCode.W, false); }
         Assert.True(Vector3.Dot(body.velocity, raft.Transform.forward) > 0.5f);
         Assert.True(Vector3.Dot(raft.Position - start, raft.Transform.forward) > 0.1f);
-        CmdStopControllingVehicle.Fire(g.Player);
-        Steps(3);
+        var rider = Player.Create(raft.Position + new Vector3(2, 1, 0), Quaternion.identity, new CharacterBodyDescriptor(), "Rider", default(Suid));
+        rider.AddToWorld(g.World, null);
+        // Its character, as the server makes one for a joining player.
+        rider.GOFactory = new ylands.mp.MockEntityGameObjectFactory(BoltNetwork.Instantiate(BoltPrefabs.Actor_Unisex, new ylands.mp.SpawnPayloadToken { EntityId = rider.Uid }).gameObject);
+        rider.UAssignGO();
+        var error = Console.Error;
+        var log = new StringWriter();
+        Console.SetError(log);
+        try
+        {
+            CmdStopControllingVehicle.Fire(g.Player);
+            Steps(3);
+        }
+        finally { Console.SetError(error); }
         Assert.Null(g.Player.UsedVehicle);
+        Assert.DoesNotContain("CmdBoatAnchorOtherPlayers", log.ToString());
+        // A client, where the rider sits anchored, reads the master's update that lets it go (no raft, no state).
+        WuBoatAnchorOtherPlayers.Apply(rider, raft, new SittingPlayerState());
+        var leave = new WuBoatAnchorOtherPlayers();
+        typeof(WuBoatAnchorOtherPlayers).GetField("PlayerId", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(leave, rider.Uid);
+        var bytes = new BinarySerializer();
+        leave.Write(bytes);
+        ((WorldUpdate)Message.Read(new BinaryDeserializer(bytes.Bytes, 0))).UpdateClientState(g.LocalState);
+        Assert.IsType<LockedPlayerState>(rider.TemporaryState);
+        rider.RemoveFromWorld();
         g.Player.RelocateAndOrientate(ashore, g.Player.EulerAngles, true);
     }
 

@@ -28,7 +28,7 @@ namespace ylands
             {
                 PlayerId = player.Uid,
                 State = state,
-                BoatId = boat.Uid
+                BoatId = boat != null ? boat.Uid : Yuid.Empty
             };
             WorldUpdate.Dispatch(wu);
             Apply(player, boat, state);
@@ -44,7 +44,7 @@ namespace ylands
                 }
                 var oldState = player.TemporaryState;
                 player.TemporaryState = null;
-                oldState.Leave(player);
+                oldState?.Leave(player);
                 player._SetParentTransformId(0);
                 player.Motion.Type = MotionType.FREE_FALL;
             }
@@ -65,7 +65,7 @@ namespace ylands
         {
             var player = g.World.GetEntity(PlayerId) as Player;
             var boat = g.World.GetEntity(BoatId) as Boat;
-            if (player != null && boat != null)
+            if (player != null && (boat != null || State == null))
                 Apply(player, boat, State);
             else
             {
