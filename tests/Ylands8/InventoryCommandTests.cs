@@ -38,8 +38,10 @@ public class InventoryCommandTests
             var container = chest.GetModule<ContainerModule>();
             var rope = Item.Create(Proto(103), 2);
             var hat = Item.Create(Proto(104), 1);
+            var cap = Item.Create(Proto(104), 1);
             container.Content.MergeOrAddUnchecked(rope, ItemCountChangeCause.Unspecified);
             container.Content.MergeOrAddUnchecked(hat, ItemCountChangeCause.Unspecified);
+            container.Content.MergeOrAddUnchecked(cap, ItemCountChangeCause.Unspecified);
             chest.AddToWorld(player.World, null);
             container._OpenBy(player);
             var stones = player.AddItem(Proto(102), 7, InventoryChangeCause.CRAFT, true);
@@ -52,7 +54,7 @@ public class InventoryCommandTests
 
             Fire("CmdContainerSwapSlots", container, 0, 2);
             Send(player);
-            Assert.Null(container.Content[0]);
+            Assert.Same(cap, container.Content[0]);
             Assert.Same(stones, container.Content[2]);
 
             Fire("CmdContainerEquip", container, hat);
@@ -60,14 +62,16 @@ public class InventoryCommandTests
             Assert.Same(hat, player.GetEquippedItem(EquipmentSlot.HEAD));
             Assert.Null(container.Content[1]);
 
-            Fire("CmdContainerUnequipAndDeposit", container, hat, 3);
+            // The hat dropped on the cap's slot: the cap is worn, stored on the player.
+            Fire("CmdContainerUnequipAndDeposit", container, hat, 0);
             Send(player);
-            Assert.Null(player.GetEquippedItem(EquipmentSlot.HEAD));
-            Assert.Same(hat, container.Content[3]);
+            Assert.Same(cap, player.GetEquippedItem(EquipmentSlot.HEAD));
+            Assert.Same(player, cap.Object.Storage);
+            Assert.Same(hat, container.Content[0]);
 
             Fire("CmdContainerDestroyEntry", container, hat);
             Send(player);
-            Assert.Null(container.Content[3]);
+            Assert.Null(container.Content[0]);
             Assert.Null(hat.World);
 
             Fire("CmdContainerTakeAll", container);

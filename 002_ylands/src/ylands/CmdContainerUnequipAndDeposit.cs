@@ -80,8 +80,8 @@ namespace ylands
 
 				// we do not need WuInventoryRemove for the item that is going to the
 				// container bacause its count is unchanged
-				WuEquipmentChange.Fire (player, slot, oldItem);
 				WuContainerSlotChange.Fire (container, ContainerSlot, item);
+				WuEquipmentChange.Fire (player, slot, oldItem);
 				rc = RC.OK;
 			} catch (System.Exception e) {
 				Debug.LogError (ComposeExecutionErrorReport (this, e));
