@@ -102,6 +102,9 @@ namespace Game.Tests.Editor
 
                 Assert.IsType<DebugScenarioGamePlayMode>(g.Mode);
                 Assert.Equal(g.GameState.Scenario.PlayerRoles[0].Uid, g.Player.ScenarioRoleID);
+                // The scenario was saved to the user's scenarios before its test play.
+                Assert.Contains(Directory.GetFiles(YSaveManager.RootSaveFolder, "*" + YSaveManager.ScenarioSufix, SearchOption.AllDirectories), file =>
+                    { var data = new ScenarioSaveData(); data.FromBytes(File.ReadAllBytes(file)); return data.LoadScenarioSettings().Guid == g.GameState.Scenario.Guid; });
             });
         }
 
