@@ -24,6 +24,8 @@ public class HostedGameTests
             {
                 new KeyValuePair<string, Action>("terramorph", Terramorph),
                 new KeyValuePair<string, Action>("dismount", Dismount),
+                new KeyValuePair<string, Action>("swim", Swim),
+                new KeyValuePair<string, Action>("longmove", LongMove),
             };
             PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
             {
@@ -162,4 +164,39 @@ public class HostedGameTests
 
     [Fact]
     public void ThePlayerStepsDownFromItsHorse() { Check("dismount"); }
+
+    // The player put into the sea off the yland's shore (the nearest spot within 100 units where the water is deep
+    // enough to swim) swims there.
+    static void Swim()
+    {
+        Vector3? sea = null;
+        for (int d = 10; d <= 100 && sea == null; d += 10)
+            foreach (var direction in new[] { Vector3.right, Vector3.left, Vector3.forward, Vector3.back })
+            {
+                Vector3 at = new Vector3(s_Ashore.x, g.Constant.WaterLevel - 1.5f, s_Ashore.z) + direction * d;
+                SwimInfo.UpdateInfo(g.World.Engine, at, out SwimInfo water);
+                if (sea == null && water.ShouldSwim(at)) sea = at;
+            }
+        Assert.NotNull(sea);
+        g.Player.RelocateAndOrientate(sea.Value, g.Player.EulerAngles, true);
+        Until(() => g.Player.Motion.Type == MotionType.SWIM, 10);
+        Assert.Equal(MotionType.SWIM, g.Player.Motion.Type);
+    }
+
+    [Fact]
+    public void ThePlayerSwimsInTheSea() { Check("swim"); }
+
+    // A move of over 100 units (here up into the sky) waits for the host's own client to load the world around the new
+    // place and to say so (ClientLoadDoneAck); then it is done.
+    static void LongMove()
+    {
+        bool moved = false;
+        g.Player.DoMaybeLongMove(s_Ashore + new Vector3(0, 101, 0), () => moved = true);
+        Assert.False(moved);
+        Until(() => moved, 60);
+        Assert.True(moved);
+    }
+
+    [Fact]
+    public void ALongMoveIsDoneOnceTheClientHasLoadedAroundThePlayer() { Check("longmove"); }
 }
