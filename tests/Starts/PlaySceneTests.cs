@@ -118,8 +118,13 @@ namespace Game.Tests.Starts
                 g.ClearGlobalsOnEndPlay();
                 WorldUpdateSubscription.ClearAllSubscribers(); // as the next session's start clears them (the chat's among them)
                 g._currentPhase = GameLifecyclePhase.None;
+                // The scenes' objects; the loaded prefabs (assets) stay, as the engine keeps them.
+                FieldInfo isAsset = typeof(GameObject).GetField("m_IsAsset", BindingFlags.NonPublic | BindingFlags.Instance);
                 foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
-                    if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
+                    if (go != null && go.transform.parent == null && !(bool)isAsset.GetValue(go)) UnityEngine.Object.DestroyImmediate(go);
+                // The engine keeps a ScriptableObject until it is destroyed: one a test made (a LockShooting holds its player) would keep the session's world.
+                foreach (ScriptableObject made in Resources.FindObjectsOfTypeAll<ScriptableObject>())
+                    UnityEngine.Object.DestroyImmediate(made);
                 Commandline.Set(new string[0]);
                 Application.dataPath = dataPath; // later tests find the programs beside the build again
                 Application.persistentDataPath = persistentDataPath;

@@ -56,6 +56,8 @@ namespace UnityEngine
                 file = FindFile(path, ".prefab");
                 if (file == null) return null;
             }
+            // A prefab that names another loads it while being built: the rest of it is still the asset's.
+            bool outer = EngineLoop.BuildingAsset;
             EngineLoop.BuildingAsset = true;
             try
             {
@@ -65,7 +67,7 @@ namespace UnityEngine
             }
             finally
             {
-                EngineLoop.BuildingAsset = false;
+                EngineLoop.BuildingAsset = outer;
             }
         }
 
