@@ -74,10 +74,11 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
     static string Tool(int action, string payload = "")
     {
         return "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount><AttackOverrideAction><Prototype>" + action +
-            "</Prototype><Payload>" + (payload == "" ? "<object></object>" : payload) + "</Payload></AttackOverrideAction></object></entry>";
+            "</Prototype><Payload>" + (payload == "" ? "<object></object>" : payload) + "</Payload></AttackOverrideAction>" + NoSourceUses + "</object></entry>";
     }
 
     const string NoUses = "<Interactions><entries size=\"0\"></entries></Interactions>";
+    const string NoSourceUses = "<InteractionsAsSource><entries size=\"0\"></entries></InteractionsAsSource>";
 
     static string Uses(int action)
     {
@@ -86,7 +87,7 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
 
     static void AddDefinitions(string definitions)
     {
-        const string stackable = "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>";
+        const string stackable = "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount>" + NoSourceUses + "</object></entry>";
         DefinitionsTests.AddEntity(definitions, 7300, "ACT_BERRY", stackable, NoUses);
         DefinitionsTests.AddEntity(definitions, 7301, "ACT_APPLE", stackable, Uses(Eat));
         DefinitionsTests.AddEntity(definitions, 7302, "ACT_CHEST", "<entry><object type=\"ylands.LootFacet\"><Loot><Item>7300</Item><Count>3</Count></Loot></object></entry>", Uses(LootAll));

@@ -85,9 +85,12 @@ namespace Game.Tests.Gui
         // A hosted new yland whose definitions hold one more item (a rope of id 141).
         static void HostWithRope(string definitions)
         {
-            DefinitionsTests.AddEntity(definitions, 141, "GUIROPE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
+            const string item = "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount>" +
+                "<InteractionsAsSource><entries size=\"0\"></entries></InteractionsAsSource></object></entry>";
+            const string noUses = "<Interactions><entries size=\"0\"></entries></Interactions>";
+            DefinitionsTests.AddEntity(definitions, 141, "GUIROPE", item, noUses);
             // A knot (9900) made of two ropes at hand (recipe 9901), for the crafting tab.
-            DefinitionsTests.AddEntity(definitions, 9900, "GUIKNOT", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
+            DefinitionsTests.AddEntity(definitions, 9900, "GUIKNOT", item, noUses);
             DefinitionsTests.AddDefinition(definitions, "Recipes", "GUIKNOT", "<object type=\"ylands.Recipe\"><ID>9901</ID><Name>GUIKNOT</Name>" +
                 "<ItemProduct><Item>9900</Item><Count>1</Count></ItemProduct><Workstations><entries size=\"0\"></entries></Workstations>" +
                 "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>141</Item><Count>2</Count></entry></entries></Ingredients></object>");
