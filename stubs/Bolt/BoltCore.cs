@@ -1040,7 +1040,7 @@ public static class BoltCore
                 {
                     Id = ReadGuid(packet),
                     HostName = packet.ReadString(),
-                    Source = UdpSessionSource.Lan,
+                    Source = UdpSessionSource.Local,
                 };
                 session.LanEndPoint = new UdpEndPoint(from.Address, packet.ReadUShort());
                 session.ConnectionsCurrent = packet.ReadInt();

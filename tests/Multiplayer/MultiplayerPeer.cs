@@ -7,16 +7,15 @@ using Base.GarleVex;
 using UnityEngine;
 using ylands;
 using CStarterScene = ylands.gui.CStarterScene;
-using ylands.mp;
 
 namespace Game.Tests.Multiplayer
 {
     // The other game instance of a multiplayer test, in a process of its own. The gate stays in force there too, so the
     // process begins behind it in the main menu as PlaySceneTests.PlayFromMainMenu does (the game's own start,
-    // Quarero.exe, ends at the gate); Mono's C# shell runs it from this assembly. There it looks for the hosted game on
-    // the LAN as the online games list does, joins the first it sees as the list's Play joins it, makes its character
-    // when asked and plays, holding the keys the test tells it to hold. It writes what happens as "[peer] ..." lines on
-    // its output; a message its menu shows is read out and confirmed.
+    // Quarero.exe, ends at the gate); Mono's C# shell runs it from this assembly. There it presses Join, waits until the
+    // online games list shows the hosted game, presses its entry, makes its character when asked and plays, holding the
+    // keys the test tells it to hold. It writes what happens as "[peer] ..." lines on its output; a message its menu
+    // shows is read out and confirmed.
     public sealed class MultiplayerPeer : IDisposable
     {
         public const string Account = "2";
@@ -103,11 +102,8 @@ namespace Game.Tests.Multiplayer
                 BoltRuntimeSettings.instance.config.lanBroadcastPort = (ushort)lanPort;
                 BoltRuntimeSettings.instance.config.connectionTimeout = ConnectionTimeout;
                 EngineLoop.Start("Starter", typeof(Commandline).Assembly);
-                // Each time it is in the main menu it opens the online games list, which browses as it opens
-                // (SessionBrowser is the game's own, not public), and joins the first game listed.
-                Type browser = typeof(g).Assembly.GetType("ylands.mp.SessionBrowser");
-                SessionInfo found = null;
-                Action<List<SessionInfo>> onList = list => { if (found == null) found = list.FirstOrDefault(); };
+                // Each time it is in the main menu it presses Join, which opens the online games list browsing as it
+                // opens, and presses the first game the list shows (its passphrase box left empty: the game is open).
                 bool browsing = false, joined = false, ready = false;
                 // What the test tells it ("hold KEY"), read on another thread; the peer ends with the test's process.
                 var told = new Queue<string>();
@@ -133,16 +129,16 @@ namespace Game.Tests.Multiplayer
                     if (menu != null && !browsing)
                     {
                         browsing = true;
-                        found = null;
                         joined = ready = false;
                         Say("menu");
-                        browser.GetMethod("StartBrowsing").Invoke(null, new object[] { onList, null, NetworkGameVisibility.LAN });
+                        menu.StartMenuPanel.OnJoinPressed();
                     }
-                    if (menu != null && found != null && !joined && menu.MainCanvasObject.activeSelf) // its menu is shown
+                    var found = menu == null ? null : menu.m_PanelOnlineGamesList.m_GamesListParentTr.GetComponentsInChildren<ylands.gui.YGUIOnlineGameButton>().FirstOrDefault();
+                    if (found != null && !joined && menu.MainCanvasObject.activeSelf) // its menu is shown
                     {
                         joined = true;
-                        Say("found " + found.Descriptor.YlandName);
-                        menu.JoinOnlineSession(found, "");
+                        Say("found " + found.m_GameName.text);
+                        found.OnPress();
                     }
                     if (menu == null)
                         browsing = false;
