@@ -146,6 +146,8 @@ namespace Game.Tests.Multiplayer
                     if (canvas != null && canvas._characterCreator != null && ylands.gui.g.PanelManager.Current == canvas._characterCreator)
                     {
                         Say("character");
+                        // A name no random one is (the host's could match it, and /kick takes the first player so named).
+                        canvas._characterCreator.SetActorName("Guest");
                         canvas._characterCreator.OnCreationDone();
                     }
                     if (!ready && g.IsGameReady && g.Player != null)
