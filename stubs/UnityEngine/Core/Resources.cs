@@ -15,6 +15,7 @@ namespace UnityEngine
 
         static readonly Dictionary<string, Func<GameObject>> s_PrefabBuilders = new Dictionary<string, Func<GameObject>>();
         static readonly Dictionary<string, Object> s_Loaded = new Dictionary<string, Object>();
+        static readonly Dictionary<string, string> s_Resolved = new Dictionary<string, string>();
 
         // Registers the code that builds the prefab loaded by that path.
         public static void RegisterPrefab(string path, Func<GameObject> build) { s_PrefabBuilders[path] = build; }
@@ -24,13 +25,28 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
-            // Kept per set of folders: what a path names depends on the folders searched.
-            string key = systemTypeInstance.FullName + ":" + path + ":" + string.Join("|", Folders);
+            // Kept per builder or file the path names in the folders searched: folders that do not hold it share the asset.
+            path = path.Replace('\\', '/').TrimStart('/');
+            string key = systemTypeInstance.FullName + ":" + path + ":" + Resolve(path, systemTypeInstance);
             Object cached;
             if (s_Loaded.TryGetValue(key, out cached) && cached) return cached;
-            Object asset = LoadUncached(path.Replace('\\', '/').TrimStart('/'), systemTypeInstance);
+            Object asset = LoadUncached(path, systemTypeInstance);
             if (!ReferenceEquals(asset, null)) s_Loaded[key] = asset;
             return asset;
+        }
+
+        // What LoadUncached reads for the path: the prefab builder, else the prefab file and the file (found ones kept per set of folders).
+        static string Resolve(string path, Type type)
+        {
+            bool wantsPrefab = type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
+            Func<GameObject> build;
+            if (wantsPrefab && s_PrefabBuilders.TryGetValue(path, out build))
+                return "builder " + System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(build);
+            string key = string.Join("|", Folders) + ":" + wantsPrefab + ":" + path, files;
+            if (s_Resolved.TryGetValue(key, out files)) return files;
+            files = (wantsPrefab ? FindFile(path, ".prefab") : null) + "|" + FindFile(path);
+            if (files != "|") s_Resolved[key] = files;
+            return files;
         }
 
         static Object LoadUncached(string path, Type type)
