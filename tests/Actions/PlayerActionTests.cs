@@ -204,7 +204,9 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
             var sign = Put(7305, new Vector3(0, 0, -1));
             var queries = (System.Collections.IDictionary)typeof(QueryUserInput).GetField("_queries", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
             int before = queries.Count;
-            UseEntity(sign, TextInput);
+            // Of no duration, the action ends in the frame it starts, having put its query.
+            CmdUseEntity.Fire(sign, g.DB.GetAction(new AssetID(TextInput)));
+            Frames(() => queries.Count > before);
             Assert.Equal(before + 1, queries.Count);
         };
         Checks["Harvest"] = () =>
