@@ -63,7 +63,7 @@ public class AnimalsTests
         return new Vector3(Mathf.Round(point.x / 0.375f), Mathf.Round(point.y / 0.375f), Mathf.Round(point.z / 0.375f)) * 0.375f;
     }
 
-    static Animal PlaceAnimal(int id, Vector3 position)
+    internal static Animal PlaceAnimal(int id, Vector3 position)
     {
         var before = g.World._animalSimulation._activeAnimals.ToList();
         CmdPlaceAnimal.Fire((AnimalPrototype)g.DB.GetEntity(new AssetID(id)), default(EntityVariantDescriptor), position, Quaternion.identity);

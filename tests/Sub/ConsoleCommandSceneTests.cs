@@ -222,22 +222,12 @@ public class ConsoleCommandSceneTests
         Assert.Equal(1, dyes.Count);
     }
 
-    // A deer placed beside the own character as the player places one (CmdPlaceAnimal, run by its controller).
-    static Animal PlaceDeer()
-    {
-        var before = new List<Animal>(g.World._animalSimulation._activeAnimals);
-        CmdPlaceAnimal.Fire((AnimalPrototype)g.DB.GetEntity(new AssetID(800)), default(EntityVariantDescriptor), g.Player.Position + new Vector3(3f, 0f, 0f), Quaternion.identity);
-        for (int i = 0; i < 20 && g.World._animalSimulation._activeAnimals.Count == before.Count; i++)
-            Frames(1);
-        return System.Linq.Enumerable.Single(System.Linq.Enumerable.Except(g.World._animalSimulation._activeAnimals, before));
-    }
-
     static void KillAnimals()
     {
-        Animal deer = PlaceDeer();
+        Animal deer = AnimalsTests.PlaceAnimal(800, g.Player.Position + new Vector3(3f, 0f, 0f));
         Assert.Equal("killed 1 unstuck animals", Type("/killunstuckanimals"));
         Assert.False(deer.IsAlive);
-        deer = PlaceDeer();
+        deer = AnimalsTests.PlaceAnimal(800, g.Player.Position + new Vector3(3f, 0f, 0f));
         Assert.Equal("killed 1 animals", Type("/killanimals"));
         Assert.False(deer.IsAlive);
         Assert.True(g.Player.IsAlive);
