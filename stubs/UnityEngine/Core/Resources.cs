@@ -38,7 +38,7 @@ namespace UnityEngine
         // What LoadUncached reads for the path: the prefab builder, else the prefab file and the file (found ones kept per set of folders).
         static string Resolve(string path, Type type)
         {
-            bool wantsPrefab = type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
+            bool wantsPrefab = WantsPrefab(type);
             Func<GameObject> build;
             if (wantsPrefab && s_PrefabBuilders.TryGetValue(path, out build))
                 return "builder " + System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(build);
@@ -49,9 +49,11 @@ namespace UnityEngine
             return files;
         }
 
+        static bool WantsPrefab(Type type) { return type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type); }
+
         static Object LoadUncached(string path, Type type)
         {
-            bool wantsPrefab = type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
+            bool wantsPrefab = WantsPrefab(type);
             if (wantsPrefab)
             {
                 GameObject prefab = LoadPrefab(path);
