@@ -110,8 +110,8 @@ public class VehiclesTests
     }
 
     // A raft set half under the water beside the player floats up; the player takes its controls and, pressing
-    // forward, pushes it ahead and the raft moves that way. When it leaves the controls, another player beside the raft
-    // is let go of it, on this master and on a client reading the master's update.
+    // forward, pushes it ahead and the raft moves that way. Another player beside the raft sits anchored to it while it
+    // is steered and is let go when the controls are left, on this master and on a client reading the master's update.
     static void SteerRaft()
     {
         Vector3 ashore = g.Player.Position;
@@ -125,12 +125,18 @@ public class VehiclesTests
         Steps(3);
         Assert.True(body.velocity.y > 0f);
 
+        var rider = Player.Create(raft.Position + new Vector3(2, 1, 0), Quaternion.identity, new CharacterBodyDescriptor(), "Rider", default(Suid));
+        rider.AddToWorld(g.World, null);
+        // Its character, as the server makes one for a joining player.
+        rider.GOFactory = new ylands.mp.MockEntityGameObjectFactory(BoltNetwork.Instantiate(BoltPrefabs.Actor_Unisex, new ylands.mp.SpawnPayloadToken { EntityId = rider.Uid }).gameObject);
+        rider.UAssignGO();
         YAction action;
         Assert.True(raft.SelectAction(g.Player, out action));
         CmdUseEntity.Fire(raft, action);
         Steps(3);
         Assert.Same(raft, g.Player.UsedVehicle);
         Assert.Equal(MotionType.CONTROLLING_VEHICLE, g.Player.Motion.Type);
+        Assert.IsType<SittingPlayerState>(rider.TemporaryState);
         body.velocity = Vector3.zero;
         Vector3 start = raft.Position;
         Input.SetKey(KeyCode.W, true);
@@ -138,11 +144,6 @@ public class VehiclesTests
         finally { Input.SetKey(KeyCode.W, false); }
         Assert.True(Vector3.Dot(body.velocity, raft.Transform.forward) > 0.5f);
         Assert.True(Vector3.Dot(raft.Position - start, raft.Transform.forward) > 0.1f);
-        var rider = Player.Create(raft.Position + new Vector3(2, 1, 0), Quaternion.identity, new CharacterBodyDescriptor(), "Rider", default(Suid));
-        rider.AddToWorld(g.World, null);
-        // Its character, as the server makes one for a joining player.
-        rider.GOFactory = new ylands.mp.MockEntityGameObjectFactory(BoltNetwork.Instantiate(BoltPrefabs.Actor_Unisex, new ylands.mp.SpawnPayloadToken { EntityId = rider.Uid }).gameObject);
-        rider.UAssignGO();
         var error = Console.Error;
         var log = new StringWriter();
         Console.SetError(log);
@@ -154,6 +155,8 @@ public class VehiclesTests
         finally { Console.SetError(error); }
         Assert.Null(g.Player.UsedVehicle);
         Assert.DoesNotContain("CmdBoatAnchorOtherPlayers", log.ToString());
+        // The rider, sitting anchored, is let go (its collider while sitting is a child of its character).
+        Assert.IsType<LockedPlayerState>(rider.TemporaryState);
         // A client, where the rider sits anchored, reads the master's update that lets it go (no raft, no state).
         WuBoatAnchorOtherPlayers.Apply(rider, raft, new SittingPlayerState());
         var leave = new WuBoatAnchorOtherPlayers();

@@ -238,7 +238,8 @@ namespace ylands {
         private void CheckPlayers(bool enter) {
             var players = Physics.OverlapSphere(Transform.position, 10, g.Constant.MaskAllStaticInteractive | g.Constant.MaskUnits);
             foreach (var player in players) {
-                var script = player.GetComponent<CEntityScript>();
+                // A sitting player's collider is a child of its character (its controller is off).
+                var script = player.GetComponentInParent<CEntityScript>();
                 var entityScript = script;
                 if (script != null && entityScript.Entity != this) {
                     var p = entityScript.Entity as Player;
