@@ -146,17 +146,21 @@ public class VehiclesTests
         Assert.True(Vector3.Dot(raft.Position - start, raft.Transform.forward) > 0.1f);
         var error = Console.Error;
         var log = new StringWriter();
+        var results = new List<CmdBoatAnchorOtherPlayers.RC>();
+        Action<CmdBoatAnchorOtherPlayers.Response> onResponse = response => results.Add(response.Result);
+        WorldUpdateSubscription.Subscribe(onResponse);
         Console.SetError(log);
         try
         {
             CmdStopControllingVehicle.Fire(g.Player);
             Steps(3);
         }
-        finally { Console.SetError(error); }
+        finally { Console.SetError(error); WorldUpdateSubscription.Unsubscribe(onResponse); }
         Assert.Null(g.Player.UsedVehicle);
         Assert.DoesNotContain("CmdBoatAnchorOtherPlayers", log.ToString());
         // The rider, sitting anchored, is let go (its collider while sitting is a child of its character).
         Assert.IsType<LockedPlayerState>(rider.TemporaryState);
+        Assert.Equal(CmdBoatAnchorOtherPlayers.RC.OK, Assert.Single(results));
         // A client, where the rider sits anchored, reads the master's update that lets it go (no raft, no state).
         WuBoatAnchorOtherPlayers.Apply(rider, raft, new SittingPlayerState());
         var leave = new WuBoatAnchorOtherPlayers();

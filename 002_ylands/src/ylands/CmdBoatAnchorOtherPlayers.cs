@@ -43,7 +43,7 @@ namespace ylands
 			CmdBoatAnchorOtherPlayers.RC result = CmdBoatAnchorOtherPlayers.RC.INTERNAL_ERROR;
 			try
 			{
-				CmdBoatAnchorOtherPlayers.Execute(PlayerId, BoatId);
+				result = CmdBoatAnchorOtherPlayers.Execute(PlayerId, BoatId);
 			}
 			catch (Exception exception)
 			{
