@@ -2823,11 +2823,13 @@ namespace ylands
             return DeserializerContainer<Player>.Value;
         }
 
-        // A player travels in the world a host replicates to its clients, written as a unit.
+        // A player travels in the world a host replicates to its clients and in a save, written as a unit: its know-how
+        // is not in it, so it starts anew as a created player's does.
         [BinaryDeserializerSinceVersion(26)]
         private static void              DeserializePlayer(Entity a, BinaryDeserializer bu, ObjectReadContext context)
         {
             DeserializeUnit(a, bu, context);
+            ((Player)a).KnowHow = new PlayerKnowhow((Player)a);
         }
 
         public CPlayerScript     Script                     { get { return (CPlayerScript) _script; } }
