@@ -13,7 +13,7 @@ using Xunit;
 public class ConsoleCommandSceneTests
 {
     static readonly Action[] Checks = { ItemCommands, AnimationSpeed, KillAndRespawnSelf, PlacingHelpers, ResetChunkTerrain, MarkAndRecall,
-        ChargeAndDye, KillAnimals, FreeCamera, PlacingRotation, EntityRender, HintAndReadouts, CharacterSelection, TerrainDebugging };
+        ChargeAndDye, KillAnimals, FreeCamera, PlacingRotation, EntityRender, HintAndReadouts, CharacterSelection, ResavePlayer, TerrainDebugging };
     static Dictionary<Action, Exception> s_Outcomes;
 
     // A lamp (9611) that holds 100, a full battery of 50 (9612), a red dye (9613) and a shirt that can be dyed (9614).
@@ -366,6 +366,23 @@ public class ConsoleCommandSceneTests
         }
     }
 
+    // /tsplayer writes the own character and reads it back: the prefab it saved is found among its prototype's world prefabs.
+    static void ResavePlayer()
+    {
+        var error = Console.Error;
+        var log = new System.IO.StringWriter();
+        Console.SetError(log);
+        try
+        {
+            Assert.Equal("Ok", Type("/tsplayer"));
+        }
+        finally
+        {
+            Console.SetError(error);
+        }
+        Assert.DoesNotContain("error deserializing", log.ToString());
+    }
+
     // /bg generates the biome data of the next block column; /rb gives the own block its generated ground back, /tfrgen
     // the ground's chunk its mesh, and /rb e drops the block's biome data; /purge drops the blocks farther than its radius from the own block (last: the world is left
     // without them).
@@ -430,6 +447,9 @@ public class ConsoleCommandSceneTests
 
     [Fact]
     public void TerrainDebugCommandsActOnTheBlocksData() { Check(TerrainDebugging); }
+
+    [Fact]
+    public void ResavePlayerWritesAndReadsTheOwnCharacterBack() { Check(ResavePlayer); }
 
     [Fact]
     public void TestCharacterSelectionShowsTheCharacterCreator() { Check(CharacterSelection); }
