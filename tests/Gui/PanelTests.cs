@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using UnityEngine;
@@ -20,7 +21,7 @@ namespace Game.Tests.Gui
     {
         static readonly Action[] Jobs = { CharPanelDrag, Codex, DeathScreen,
             TrialNotice, HostSettings, CraftingHint, Crafting, DebugPanels, ContainerDrag, WorkstationUpgrade, Dyeing,
-            PotionMaking };
+            PotionMaking, TerraformerHint };
         static Dictionary<Action, Exception> s_Outcomes;
 
         static void Check(Action job)
@@ -491,6 +492,43 @@ namespace Game.Tests.Gui
         public void PotionPanelMakesThePotionOfTheIngredientsPicked()
         {
             Check(PotionMaking);
+        }
+
+        // The terraformer in the hands shows its hint panel with the tool's operation, brush and material, with no error in
+        // its frames; the shape key's change (ChangeShapeMode) opens the brush list on the new shape.
+        static void TerraformerHint()
+        {
+            Item item = g.Player.AddItem(g.DB.GetItem(new AssetID(22)), 1, InventoryChangeCause.CRAFT, true);
+            int index = g.Player.GetActiveHotbarSlotIndex();
+            YGUITerraformer hint = ylands.gui.g.YCanvasGUI.TerraformerHint;
+            var error = Console.Error;
+            var log = new StringWriter();
+            Console.SetError(log);
+            try
+            {
+                CmdHotbarSet.Fire(new HotbarSlotData(item), index, true, true);
+                Steps(4);
+                Assert.True(hint.IsActive && hint.gameObject.activeSelf);
+                Assert.NotEmpty(hint.m_ActiveOperationPreviewText.text);
+                Assert.Equal(hint.Terraformer.MorphSize.ToString("0.0#") + "m", hint.m_SizeText.text);
+
+                item.GetUltraTerraformer().ChangeShapeMode();
+                Steps(2);
+                Assert.True(hint.m_BrushesList.IsActive);
+                Assert.Equal(hint.m_BrushesList.ActiveBrushName, hint.m_BrushesList.m_DescriptionText.text);
+            }
+            finally
+            {
+                Console.SetError(error);
+                CmdHotbarSet.Fire(default(HotbarSlotData), index, true, true);
+            }
+            Assert.False(log.ToString().Contains("ylands.gui.YGUITerraformer"), log.ToString());
+        }
+
+        [Fact]
+        public void HeldTerraformerShowsItsHintPanel()
+        {
+            Check(TerraformerHint);
         }
     }
 }
