@@ -73,6 +73,7 @@ namespace Start
         {
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Game Canvas")).name = "YGUICanvas";
             if (CDebugPanelsManager.Instance == null) Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Debug Panels")); // it keeps itself across scenes
+            if (CGUIChangeLogPanel.Instance == null) Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/ChangeLog Panel")); // so does the change log
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Loading Overlay"));
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/Sky/SilverLiningPrefab")).name = "SilverLiningPrefab";

@@ -15,6 +15,8 @@ public class ConsoleCommandSceneTests
     static readonly Action[] Checks = { ItemCommands, AnimationSpeed, KillAndRespawnSelf, PlacingHelpers, ResetChunkTerrain, MarkAndRecall,
         ChargeAndDye, KillAnimals, FreeCamera, PlacingRotation, EntityRender, HintAndReadouts, CharacterSelection, TerrainDebugging };
     static Dictionary<Action, Exception> s_Outcomes;
+    // The commands whose job runs on an object of its own that the play scene builds (checked first).
+    static readonly Action[] SceneObjectChecks = { ChangeLog };
 
     // A lamp (9611) that holds 100, a full battery of 50 (9612), a red dye (9613) and a shirt that can be dyed (9614).
     static string LoadDefinitions()
@@ -66,7 +68,7 @@ public class ConsoleCommandSceneTests
                 PlaySceneTests.PlayFromMainMenu(new string[0], () => { definitions = LoadDefinitions(); PlaySceneTests.HostNewYland(); }, () =>
                 {
                     LoadCommands(true);
-                    foreach (var each in Checks)
+                    foreach (var each in System.Linq.Enumerable.Concat(SceneObjectChecks, Checks))
                     {
                         try
                         {
@@ -91,6 +93,29 @@ public class ConsoleCommandSceneTests
         Assert.True(s_Outcomes.TryGetValue(check, out failure), "the game did not come to this check");
         if (failure != null)
             ExceptionDispatchInfo.Capture(failure).Throw();
+    }
+
+    // /changelog shows the change-log panel and marks the change log seen.
+    static void ChangeLog()
+    {
+        const string seenKey = "LAST_NEW_CHANGELOG_WRITETIME";
+        string seen = PlayerPrefs.HasKey(seenKey) ? PlayerPrefs.GetString(seenKey, null) : null;
+        GameObject content = ylands.gui.CGUIChangeLogPanel.Instance.m_Content;
+        try
+        {
+            PlayerPrefs.DeleteKey(seenKey);
+            Assert.Equal("Showing changelog", Type("/changelog"));
+            Assert.True(content.activeSelf);
+            Assert.True(PlayerPrefs.HasKey(seenKey));
+        }
+        finally
+        {
+            content.SetActive(false);
+            if (seen == null)
+                PlayerPrefs.DeleteKey(seenKey);
+            else
+                PlayerPrefs.SetString(seenKey, seen);
+        }
     }
 
     // /additem puts the item into the inventory (a bow, 1502, taken into the hand from the hotbar); /itemdur sets the
@@ -451,4 +476,7 @@ public class ConsoleCommandSceneTests
 
     [Fact]
     public void RespawnRevivesTheKilledOwnCharacter() { Check(KillAndRespawnSelf); }
+
+    [Fact]
+    public void ShowChangeLogShowsTheChangeLogPanel() { Check(ChangeLog); }
 }
