@@ -89,6 +89,7 @@ namespace Start
             new GameObject("WaterManager").AddComponent<WaterManager>().enabled = false;
             new GameObject("UiTerraformingGizmosDisplay").AddComponent<UiTerraformingGizmosDisplay>();
             new GameObject("StartUp").AddComponent<StartUp>();
+            new GameObject("TestingTerrain").AddComponent<CTestingTerrain>(); // the terrain test switches (all off) and /logmem's memory log
             new GameObject("CameraParameters").AddComponent<CCameraParameters>(); // the scene's camera options (the editors' free camera)
         }
 

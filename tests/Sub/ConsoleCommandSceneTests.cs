@@ -16,7 +16,7 @@ public class ConsoleCommandSceneTests
         ChargeAndDye, KillAnimals, FreeCamera, PlacingRotation, EntityRender, HintAndReadouts, CharacterSelection, TerrainDebugging };
     static Dictionary<Action, Exception> s_Outcomes;
     // The commands whose job runs on an object of its own that the play scene builds (checked first).
-    static readonly Action[] SceneObjectChecks = { ChangeLog };
+    static readonly Action[] SceneObjectChecks = { ChangeLog, LogMemory };
 
     // A lamp (9611) that holds 100, a full battery of 50 (9612), a red dye (9613) and a shirt that can be dyed (9614).
     static string LoadDefinitions()
@@ -115,6 +115,28 @@ public class ConsoleCommandSceneTests
                 PlayerPrefs.DeleteKey(seenKey);
             else
                 PlayerPrefs.SetString(seenKey, seen);
+        }
+    }
+
+    // /logmem writes the memory figures to a new text log and CSV in the player's folder at once, then once a period.
+    static void LogMemory()
+    {
+        string folder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/Ylands";
+        var before = new HashSet<string>(System.IO.Directory.GetFiles(folder));
+        Func<string, string> written = extension => System.Linq.Enumerable.Single(System.IO.Directory.GetFiles(folder, "*" + extension), f => !before.Contains(f));
+        try
+        {
+            Assert.Equal("Memory logging enabled 600 s", Type("/logmem 600"));
+            Frames(6);
+            Assert.Contains("Mono: ", System.IO.File.ReadAllText(written(".txt")));
+            Assert.Equal(2, System.IO.File.ReadAllLines(written(".csv")).Length);
+        }
+        finally
+        {
+            CTestingTerrain.Instance.StopAllCoroutines();
+            foreach (string file in System.IO.Directory.GetFiles(folder))
+                if (!before.Contains(file))
+                    System.IO.File.Delete(file);
         }
     }
 
@@ -479,4 +501,7 @@ public class ConsoleCommandSceneTests
 
     [Fact]
     public void ShowChangeLogShowsTheChangeLogPanel() { Check(ChangeLog); }
+
+    [Fact]
+    public void LogMemoryWritesTheMemoryLogs() { Check(LogMemory); }
 }

@@ -62,6 +62,7 @@ public class CTestingTerrain : MonoBehaviour
 	public bool OnlyOneBlock => m_Testing && m_OnlyOneBlock;
 
 	public void TurnOnGCLog(float logInterval = 10f * 60f) {
+		StartCoroutine(LogMemory(logInterval));
 	}
 
     static string ToMB(long bytes) {
