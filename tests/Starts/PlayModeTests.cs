@@ -11,18 +11,49 @@ namespace Game.Tests.Starts
     {
         // The dedicated server's test launch from the main menu (a new yland of the creative scenario in
         // DedicatedServerMode) comes up ready, with its world engine running and no local player or UI (blocks load
-        // around the players who join).
+        // around the players who join). The server monitor on its -localport hears of the loaded scenario; its Stop
+        // ("quit" to a running server) has the server leave the play scene and quit.
         [Fact]
         public void DedicatedServerOnNewWorldBecomesReady()
         {
-            PlaySceneTests.PlayFromMainMenu(new[] { "-dedicatedserver", "-localport:25320", "-remoteport:25321" },
-                ServerMonitorBridge.LaunchDedicatedServerTest, () =>
+            string dataFolderPath = quarero.ServerMonitor.MainPage.DataFolderPath;
+            quarero.ServerMonitor.MainPage.DataFolderPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName()) + "/";
+            ylands.ServerMonitor.Server monitored = null;
+            try
+            {
+                PlaySceneTests.PlayFromMainMenu(new[] { "-dedicatedserver", "-localport:25320", "-remoteport:25321" }, () =>
+                {
+                    // The monitor, a program of its own, outlives the game's scenes.
+                    UnityEngine.Object.DontDestroyOnLoad(new UnityEngine.GameObject("NetworkManager", typeof(quarero.ServerMonitor.NetworkManager)));
+                    quarero.ServerMonitor.NetworkManager.Servers.Add(monitored = new ylands.ServerMonitor.Server("Island", 25320, 25321));
+                    ServerMonitorBridge.LaunchDedicatedServerTest();
+                }, () =>
                 {
                     Assert.True(g.IsGameReady);
                     Assert.IsType<DedicatedServerMode>(g.Mode);
                     Assert.Null(g.LocalState);
                     Assert.NotNull(g.World.Engine);
+
+                    string scenario = g.GameState.Scenario.Name;
+                    for (int frame = 0; frame < 100 && monitored.CurrentGameName != scenario; frame++)
+                        UnityEngine.EngineLoop.Step(0.1f);
+                    Assert.Equal(scenario, monitored.CurrentGameName);
+
+                    monitored.StopServer();
+                    for (int frame = 0; frame < 600 && !(ApplicationQuit.Instance.PermitQuit && monitored.State == ylands.ServerMonitor.Server.ServerState.STOPPED); frame++)
+                        UnityEngine.EngineLoop.Step(0.1f);
+                    Assert.True(ApplicationQuit.Instance.PermitQuit);
+                    Assert.Equal(ylands.ServerMonitor.Server.ServerState.STOPPED, monitored.State);
                 });
+            }
+            finally
+            {
+                if (monitored != null) monitored.ClearConnection();
+                quarero.ServerMonitor.NetworkManager.Servers.Clear();
+                if (System.IO.Directory.Exists(quarero.ServerMonitor.MainPage.DataFolderPath))
+                    System.IO.Directory.Delete(quarero.ServerMonitor.MainPage.DataFolderPath, true);
+                quarero.ServerMonitor.MainPage.DataFolderPath = dataFolderPath;
+            }
         }
 
         // A new scenario made from the editor's empty world base (ScenarioBases/EMPTYWORLDBASE.yland) opens in the scenario
