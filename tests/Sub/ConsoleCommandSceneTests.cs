@@ -15,8 +15,8 @@ public class ConsoleCommandSceneTests
     static readonly Action[] Checks = { ItemCommands, AnimationSpeed, KillAndRespawnSelf, PlacingHelpers, ResetChunkTerrain, MarkAndRecall,
         ChargeAndDye, KillAnimals, FreeCamera, PlacingRotation, EntityRender, HintAndReadouts, CharacterSelection, TerrainDebugging };
     static Dictionary<Action, Exception> s_Outcomes;
-    // The commands whose job runs on an object of its own that the play scene builds (checked first).
-    static readonly Action[] SceneObjectChecks = { ChangeLog, LogMemory };
+    // The commands whose job runs on an object of its own: one the play scene builds or a prefab it loads (checked first).
+    static readonly Action[] SceneObjectChecks = { ChangeLog, LogMemory, Ragdoll };
 
     // A lamp (9611) that holds 100, a full battery of 50 (9612), a red dye (9613) and a shirt that can be dyed (9614).
     static string LoadDefinitions()
@@ -138,6 +138,22 @@ public class ConsoleCommandSceneTests
                 if (!before.Contains(file))
                     System.IO.File.Delete(file);
         }
+    }
+
+    // /ragdoll on drops the own character as its ragdoll; /ragdoll off gets it up again and the ragdoll goes.
+    static void Ragdoll()
+    {
+        Player player = g.Player;
+        Assert.Equal("Turning ragdoll on", Type("/ragdoll on"));
+        RagdollHelper ragdoll = player.RagdollController;
+        Assert.True(player.IsRagdolled && ragdoll.Ragdolled);
+        Frames(5);
+        Assert.Equal(MotionType.RAGDOLL, player.Motion.Type);
+        Assert.Equal("Turning ragdoll off", Type("/ragdoll off"));
+        for (int i = 0; i < 30 && player.IsRagdolled; i++)
+            Frames(1);
+        Assert.False(player.IsRagdolled);
+        Assert.True(ragdoll == null);
     }
 
     // /additem puts the item into the inventory (a bow, 1502, taken into the hand from the hotbar); /itemdur sets the
@@ -504,4 +520,7 @@ public class ConsoleCommandSceneTests
 
     [Fact]
     public void LogMemoryWritesTheMemoryLogs() { Check(LogMemory); }
+
+    [Fact]
+    public void RagdollDropsAndRaisesTheOwnCharacter() { Check(Ragdoll); }
 }
