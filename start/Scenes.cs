@@ -67,8 +67,8 @@ namespace Start
         }
 
         // The play scene: StartUp and the scene objects that it and the world engine find by name or type (the game's
-        // canvas of HUD and panels with its loading screen, a prefab; the debug panels (once); the loading overlay; the sky; the sound sources that
-        // the sounds and ambient loops are copied from).
+        // canvas of HUD and panels with its loading screen, a prefab; the debug panels and the change-log panel (once); the loading overlay; the sky; the sound sources that
+        // the sounds and ambient loops are copied from; the terrain test switches).
         public static void BuildYlands()
         {
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Game Canvas")).name = "YGUICanvas";
