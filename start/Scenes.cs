@@ -67,12 +67,13 @@ namespace Start
         }
 
         // The play scene: StartUp and the scene objects that it and the world engine find by name or type (the game's
-        // canvas of HUD and panels with its loading screen, a prefab; the debug panels (once); the loading overlay; the sky; the sound sources that
-        // the sounds and ambient loops are copied from).
+        // canvas of HUD and panels with its loading screen, a prefab; the debug panels and the change-log panel (once); the loading overlay; the sky; the sound sources that
+        // the sounds and ambient loops are copied from; the terrain test switches).
         public static void BuildYlands()
         {
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Game Canvas")).name = "YGUICanvas";
             if (CDebugPanelsManager.Instance == null) Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Debug Panels")); // it keeps itself across scenes
+            if (CGUIChangeLogPanel.Instance == null) Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/ChangeLog Panel")); // so does the change log
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Loading Overlay"));
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/Sky/SilverLiningPrefab")).name = "SilverLiningPrefab";
@@ -88,6 +89,7 @@ namespace Start
             new GameObject("WaterManager").AddComponent<WaterManager>().enabled = false;
             new GameObject("UiTerraformingGizmosDisplay").AddComponent<UiTerraformingGizmosDisplay>();
             new GameObject("StartUp").AddComponent<StartUp>();
+            new GameObject("TestingTerrain").AddComponent<CTestingTerrain>(); // the terrain test switches (all off) and /logmem's memory log
             new GameObject("CameraParameters").AddComponent<CCameraParameters>(); // the scene's camera options (the editors' free camera)
         }
 

@@ -15,6 +15,8 @@ public class ConsoleCommandSceneTests
     static readonly Action[] Checks = { ItemCommands, AnimationSpeed, KillAndRespawnSelf, PlacingHelpers, ResetChunkTerrain, MarkAndRecall,
         ChargeAndDye, KillAnimals, FreeCamera, PlacingRotation, EntityRender, HintAndReadouts, CharacterSelection, ResavePlayer, TerrainDebugging };
     static Dictionary<Action, Exception> s_Outcomes;
+    // The commands whose job runs on an object of its own: one the play scene builds or a prefab it loads (checked first).
+    static readonly Action[] SceneObjectChecks = { ChangeLog, LogMemory, Ragdoll };
 
     // A lamp (9611) that holds 100, a full battery of 50 (9612), a red dye (9613) and a shirt that can be dyed (9614).
     static string LoadDefinitions()
@@ -66,7 +68,7 @@ public class ConsoleCommandSceneTests
                 PlaySceneTests.PlayFromMainMenu(new string[0], () => { definitions = LoadDefinitions(); PlaySceneTests.HostNewYland(); }, () =>
                 {
                     LoadCommands(true);
-                    foreach (var each in Checks)
+                    foreach (var each in System.Linq.Enumerable.Concat(SceneObjectChecks, Checks))
                     {
                         try
                         {
@@ -91,6 +93,67 @@ public class ConsoleCommandSceneTests
         Assert.True(s_Outcomes.TryGetValue(check, out failure), "the game did not come to this check");
         if (failure != null)
             ExceptionDispatchInfo.Capture(failure).Throw();
+    }
+
+    // /changelog shows the change-log panel and marks the change log seen.
+    static void ChangeLog()
+    {
+        const string seenKey = "LAST_NEW_CHANGELOG_WRITETIME";
+        string seen = PlayerPrefs.HasKey(seenKey) ? PlayerPrefs.GetString(seenKey, null) : null;
+        GameObject content = ylands.gui.CGUIChangeLogPanel.Instance.m_Content;
+        try
+        {
+            PlayerPrefs.DeleteKey(seenKey);
+            Assert.Equal("Showing changelog", Type("/changelog"));
+            Assert.True(content.activeSelf);
+            Assert.True(PlayerPrefs.HasKey(seenKey));
+        }
+        finally
+        {
+            content.SetActive(false);
+            if (seen == null)
+                PlayerPrefs.DeleteKey(seenKey);
+            else
+                PlayerPrefs.SetString(seenKey, seen);
+        }
+    }
+
+    // /logmem writes the memory figures to a new text log and CSV in the player's folder at once, then once a period.
+    static void LogMemory()
+    {
+        string folder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/Ylands";
+        var before = new HashSet<string>(System.IO.Directory.GetFiles(folder));
+        Func<string, string> written = extension => System.Linq.Enumerable.Single(System.IO.Directory.GetFiles(folder, "*" + extension), f => !before.Contains(f));
+        try
+        {
+            Assert.Equal("Memory logging enabled 600 s", Type("/logmem 600"));
+            Frames(6);
+            Assert.Contains("Mono: ", System.IO.File.ReadAllText(written(".txt")));
+            Assert.Equal(2, System.IO.File.ReadAllLines(written(".csv")).Length);
+        }
+        finally
+        {
+            CTestingTerrain.Instance.StopAllCoroutines();
+            foreach (string file in System.IO.Directory.GetFiles(folder))
+                if (!before.Contains(file))
+                    System.IO.File.Delete(file);
+        }
+    }
+
+    // /ragdoll on drops the own character as its ragdoll; /ragdoll off gets it up again and the ragdoll goes.
+    static void Ragdoll()
+    {
+        Player player = g.Player;
+        Assert.Equal("Turning ragdoll on", Type("/ragdoll on"));
+        RagdollHelper ragdoll = player.RagdollController;
+        Assert.True(player.IsRagdolled && ragdoll.Ragdolled);
+        Frames(5);
+        Assert.Equal(MotionType.RAGDOLL, player.Motion.Type);
+        Assert.Equal("Turning ragdoll off", Type("/ragdoll off"));
+        for (int i = 0; i < 30 && player.IsRagdolled; i++)
+            Frames(1);
+        Assert.False(player.IsRagdolled);
+        Assert.True(ragdoll == null);
     }
 
     // /additem puts the item into the inventory (a bow, 1502, taken into the hand from the hotbar); /itemdur sets the
@@ -471,4 +534,13 @@ public class ConsoleCommandSceneTests
 
     [Fact]
     public void RespawnRevivesTheKilledOwnCharacter() { Check(KillAndRespawnSelf); }
+
+    [Fact]
+    public void ShowChangeLogShowsTheChangeLogPanel() { Check(ChangeLog); }
+
+    [Fact]
+    public void LogMemoryWritesTheMemoryLogs() { Check(LogMemory); }
+
+    [Fact]
+    public void RagdollDropsAndRaisesTheOwnCharacter() { Check(Ragdoll); }
 }
