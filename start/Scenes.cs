@@ -37,14 +37,13 @@ namespace Start
             preloader.m_BlackOverlayCG.gameObject.SetActive(false);
             preloader.m_BackgroundImage = Ui<RawImage>(canvas, "Background");
             preloader.MessageBox = MessageBox(canvas);
-            BuildMixerAndMusic();
+            BuildMasterMixer();
         }
 
-        // The objects of scene 0 that outlive every scene: the master mixer (a prefab) and the music player.
-        public static void BuildMixerAndMusic()
+        // The object of scene 0 that outlives every scene: the master mixer (a prefab).
+        public static void BuildMasterMixer()
         {
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/Audio/MasterMixer")).name = "MasterMixer";
-            new GameObject("Music", typeof(AudioSource)).AddComponent<CMusicManager>();
         }
 
         // The main menu: the object named SceneManager with CStarterScene and its canvas of panels (a prefab), the loading overlay,
@@ -68,7 +67,8 @@ namespace Start
 
         // The play scene: StartUp and the scene objects that it and the world engine find by name or type (the game's
         // canvas of HUD and panels with its loading screen, a prefab; the debug panels (once); the loading overlay; the sky; the sound sources that
-        // the sounds and ambient loops are copied from).
+        // the sounds and ambient loops are copied from; the music player, after StartUp, whose start of play resets the
+        // handlers that the player joins, playing through the mixer's music group).
         public static void BuildYlands()
         {
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Game Canvas")).name = "YGUICanvas";
@@ -88,6 +88,9 @@ namespace Start
             new GameObject("WaterManager").AddComponent<WaterManager>().enabled = false;
             new GameObject("UiTerraformingGizmosDisplay").AddComponent<UiTerraformingGizmosDisplay>();
             new GameObject("StartUp").AddComponent<StartUp>();
+            var music = new GameObject("Music").AddComponent<AudioSource>();
+            music.outputAudioMixerGroup = CMasterMixer.Instance.GroupMusic;
+            music.gameObject.AddComponent<CMusicManager>();
             new GameObject("CameraParameters").AddComponent<CCameraParameters>(); // the scene's camera options (the editors' free camera)
         }
 

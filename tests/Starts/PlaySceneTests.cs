@@ -81,7 +81,7 @@ namespace Game.Tests.Starts
             });
         }
 
-        // Begins behind the gate (with the mixer and music player that scene 0 leaves) in the main menu with the given
+        // Begins behind the gate (with the master mixer that scene 0 leaves) in the main menu with the given
         // command line and runs test there; then ends the session and removes what it left.
         internal static void InMainMenu(string[] args, Action test)
         {
@@ -103,7 +103,7 @@ namespace Game.Tests.Starts
             try
             {
                 EngineLoop.Start("Starter", typeof(Commandline).Assembly);
-                Start.Program.BuildMixerAndMusic();
+                Start.Program.BuildMasterMixer();
                 EngineLoop.Step(0.1f);
                 test();
             }

@@ -78,9 +78,9 @@ public class AudioTests
     }
 
     // In the running play scene the environment audio samples the biotopes around the player and plays the ambient loop of
-    // the one found (the shipped biotope's) through the mixer's ambient group.
+    // the one found (the shipped biotope's) through the mixer's ambient group; then the music starts.
     [Fact]
-    public void AmbientLoopOfTheBiotopesAroundThePlayerPlays()
+    public void AmbientLoopOfTheBiotopesAroundThePlayerPlaysThenMusic()
     {
         Game.Tests.Starts.PlaySceneTests.PlayFromMainMenu(new string[0], Game.Tests.Starts.PlaySceneTests.HostNewYland, () =>
         {
@@ -95,6 +95,18 @@ public class AudioTests
             Assert.Equal("Loop", playing.clip.name);
             Assert.Same(CMasterMixer.Instance.GroupAmbient, playing.outputAudioMixerGroup);
             Assert.Equal("AmbAudio_DEFAULT", playing.transform.parent.name);
+
+            // Music starts after its first delay with a shipped day or night track, through the mixer's music group,
+            // while the ambient loop keeps running (each pass sets the mixer's snapshot again).
+            AudioSource music = CMusicManager.Instance.GetComponent<AudioSource>();
+            CMasterMixer.Instance.ActiveSnapshot = null;
+            for (int frame = 0; frame < 60 && !music.isPlaying; frame++)
+                EngineLoop.Step(0.5f);
+
+            Assert.True(music.isPlaying);
+            Assert.StartsWith("Ysland ", music.clip.name);
+            Assert.Same(CMasterMixer.Instance.GroupMusic, music.outputAudioMixerGroup);
+            Assert.Same(CMasterMixer.Instance.SnapshotDefault, CMasterMixer.Instance.ActiveSnapshot);
         });
     }
 }
