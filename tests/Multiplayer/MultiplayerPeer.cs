@@ -102,6 +102,7 @@ namespace Game.Tests.Multiplayer
                 BoltRuntimeSettings.instance.config.lanBroadcastPort = (ushort)lanPort;
                 BoltRuntimeSettings.instance.config.connectionTimeout = ConnectionTimeout;
                 EngineLoop.Start("Starter", typeof(Commandline).Assembly);
+                Start.Program.BuildMasterMixer(); // as scene 0 leaves it
                 // Each time it is in the main menu it presses Join, which opens the online games list browsing as it
                 // opens, and presses the first game the list shows (its passphrase box left empty: the game is open).
                 bool browsing = false, joined = false, ready = false;
