@@ -67,8 +67,8 @@ namespace Start
 
         // The play scene: StartUp and the scene objects that it and the world engine find by name or type (the game's
         // canvas of HUD and panels with its loading screen, a prefab; the debug panels (once); the loading overlay; the sky; the sound sources that
-        // the sounds and ambient loops are copied from; the music player, after StartUp, whose start of play resets the
-        // handlers that the player joins, playing through the mixer's music group).
+        // the sounds and ambient loops are copied from; the music player (once), after StartUp, whose start of play resets
+        // the handlers that the player joins, playing through the mixer's music group).
         public static void BuildYlands()
         {
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Game Canvas")).name = "YGUICanvas";
@@ -88,9 +88,12 @@ namespace Start
             new GameObject("WaterManager").AddComponent<WaterManager>().enabled = false;
             new GameObject("UiTerraformingGizmosDisplay").AddComponent<UiTerraformingGizmosDisplay>();
             new GameObject("StartUp").AddComponent<StartUp>();
-            var music = new GameObject("Music").AddComponent<AudioSource>();
-            music.outputAudioMixerGroup = CMasterMixer.Instance.GroupMusic;
-            music.gameObject.AddComponent<CMusicManager>();
+            if (CMusicManager.Instance == null) // it keeps itself across scenes
+            {
+                var music = new GameObject("Music").AddComponent<AudioSource>();
+                music.outputAudioMixerGroup = CMasterMixer.Instance.GroupMusic;
+                music.gameObject.AddComponent<CMusicManager>();
+            }
             new GameObject("CameraParameters").AddComponent<CCameraParameters>(); // the scene's camera options (the editors' free camera)
         }
 
