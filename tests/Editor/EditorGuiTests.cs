@@ -97,14 +97,23 @@ namespace Game.Tests.Editor
             InScenarioEditor(() =>
             {
                 g.EditScripts.CreateEditGameLogicObject(SpawnPoint, g.Player.Position, Vector3.zero);
-                Click("Editor/PlayButton");
-                StepUntil(() => g.Mode is DebugScenarioGamePlayMode && g.IsGameReady);
+                var error = Console.Error;
+                var log = new StringWriter();
+                Console.SetError(log);
+                try
+                {
+                    Click("Editor/PlayButton");
+                    StepUntil(() => g.Mode is DebugScenarioGamePlayMode && g.IsGameReady);
+                }
+                finally { Console.SetError(error); error.Write(log); }
 
                 Assert.IsType<DebugScenarioGamePlayMode>(g.Mode);
                 Assert.Equal(g.GameState.Scenario.PlayerRoles[0].Uid, g.Player.ScenarioRoleID);
                 // The scenario was saved to the user's scenarios before its test play.
                 Assert.Contains(Directory.GetFiles(YSaveManager.RootSaveFolder, "*" + YSaveManager.ScenarioSufix, SearchOption.AllDirectories), file =>
                     { var data = new ScenarioSaveData(); data.FromBytes(File.ReadAllBytes(file)); return data.LoadScenarioSettings().Guid == g.GameState.Scenario.Guid; });
+                // No frame of the editor's scene exit asks the ended editor's input sink for the cursor, nor moves the sea without its clock.
+                Assert.DoesNotContain(log.ToString().Split('\n'), line => line.Contains("EditorInputSink.get_HasCursor") || line.Contains("WaterManager.Update"));
             });
         }
 

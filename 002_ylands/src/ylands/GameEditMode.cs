@@ -234,6 +234,7 @@ namespace ylands
 
         public void OnEnd()
         {
+            _editor.SetActive(false);
             _editor.End();
         }
 
