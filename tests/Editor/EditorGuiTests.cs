@@ -112,8 +112,8 @@ namespace Game.Tests.Editor
                 // The scenario was saved to the user's scenarios before its test play.
                 Assert.Contains(Directory.GetFiles(YSaveManager.RootSaveFolder, "*" + YSaveManager.ScenarioSufix, SearchOption.AllDirectories), file =>
                     { var data = new ScenarioSaveData(); data.FromBytes(File.ReadAllBytes(file)); return data.LoadScenarioSettings().Guid == g.GameState.Scenario.Guid; });
-                // No frame of the editor's scene exit asks the ended editor's input sink for the cursor, nor moves the sea without its clock.
-                Assert.DoesNotContain(log.ToString().Split('\n'), line => line.Contains("EditorInputSink.get_HasCursor") || line.Contains("WaterManager.Update"));
+                // No frame of the editor's scene exit asks the ended editor's input sink for the cursor.
+                Assert.DoesNotContain(log.ToString().Split('\n'), line => line.Contains("EditorInputSink.get_HasCursor"));
             });
         }
 

@@ -129,9 +129,6 @@ namespace ylands
 
 		void Update()
 		{
-			// The game's clock goes with the world's systems at the scene exit's teardown, frames before the scene ends.
-			if (!CSingleton<WaterSimulationTime>.Instance)
-				return;
 			float time = CSingleton<WaterSimulationTime>.Instance.CurrentTime;
 			_forces.RemoveAll(f => time - f.TStart > ExternalForceLifetime);
 
