@@ -38,6 +38,18 @@ namespace Start
             preloader.m_BackgroundImage = Ui<RawImage>(canvas, "Background");
             preloader.MessageBox = MessageBox(canvas);
             BuildMasterMixer();
+            BuildPreloaderMusic();
+        }
+
+        // Scene 0's music (it keeps itself until the play scene): its track plays from the start, through the mixer's music
+        // group; once it has ended in the main menu it hands over to the menu's music player.
+        public static void BuildPreloaderMusic()
+        {
+            var music = new GameObject("PreloaderMusic").AddComponent<AudioSource>();
+            music.outputAudioMixerGroup = CMasterMixer.Instance.GroupMusic;
+            music.clip = Resources.Load<AudioClip>("Music/Preloader");
+            music.gameObject.AddComponent<CPreloaderMusic>();
+            music.Play();
         }
 
         // The object of scene 0 that outlives every scene: the master mixer (a prefab).
@@ -47,7 +59,8 @@ namespace Start
         }
 
         // The main menu: the object named SceneManager with CStarterScene and its canvas of panels (a prefab), the loading overlay,
-        // the control hints (once: they outlive the scene), its backdrop islands, sounds and camera, and the event system it finds.
+        // the control hints (once: they outlive the scene), its backdrop islands, sounds and camera, the event system it finds, and its
+        // music player (a day or night track by the backdrop sky's sun, through the mixer's music group; the preloader's music starts it).
         public static void BuildStarter()
         {
             var starter = Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Main Menu")).GetComponent<CStarterScene>();
@@ -62,6 +75,12 @@ namespace Start
             starter.m_Audio = new GameObject("Audio");
             starter.m_DolphinsAudio = Ui<AudioSource>(starter.m_Audio.transform, "Dolphins");
             starter.m_BirdsAudio = Ui<AudioSource>(starter.m_Audio.transform, "Birds");
+            var music = new GameObject("MusicPlayer").AddComponent<CStarterSceneMusic>();
+            music.enabled = false; // until the preloader's music has ended
+            music.gameObject.AddComponent<AudioSource>().outputAudioMixerGroup = CMasterMixer.Instance != null ? CMasterMixer.Instance.GroupMusic : null; // the mixer that scene 0 leaves (tests begin here)
+            music.m_SunLight = starter.transform.Find("Sky/SilverLiningSunLight").GetComponent<Light>();
+            music.m_DayMusicPath = new[] { "Ysland D1m5", "Ysland D2m5", "Ysland D3m5" };
+            music.m_NightMusicPath = new[] { "Ysland N1m5" };
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
         }
 

@@ -81,7 +81,7 @@ namespace Game.Tests.Starts
             });
         }
 
-        // Begins behind the gate (with the master mixer that scene 0 leaves) in the main menu with the given
+        // Begins behind the gate (with the master mixer and the music that scene 0 leaves) in the main menu with the given
         // command line and runs test there; then ends the session and removes what it left.
         internal static void InMainMenu(string[] args, Action test)
         {
@@ -104,6 +104,7 @@ namespace Game.Tests.Starts
             {
                 EngineLoop.Start("Starter", typeof(Commandline).Assembly);
                 Start.Program.BuildMasterMixer();
+                Start.Program.BuildPreloaderMusic();
                 EngineLoop.Step(0.1f);
                 test();
             }

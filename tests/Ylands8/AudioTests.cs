@@ -77,12 +77,23 @@ public class AudioTests
         }
     }
 
-    // In the running play scene the environment audio samples the biotopes around the player and plays the ambient loop of
-    // the one found (the shipped biotope's) through the mixer's ambient group; then the music starts.
+    // In the main menu the preloader's music hands over to the menu's music player once its track has ended. In the running
+    // play scene the environment audio samples the biotopes around the player and plays the ambient loop of the one found
+    // (the shipped biotope's) through the mixer's ambient group; then the music starts.
     [Fact]
-    public void AmbientLoopOfTheBiotopesAroundThePlayerPlaysThenMusic()
+    public void MenuMusicThenAmbientLoopOfTheBiotopesAroundThePlayerThenMusic()
     {
-        Game.Tests.Starts.PlaySceneTests.PlayFromMainMenu(new string[0], Game.Tests.Starts.PlaySceneTests.HostNewYland, () =>
+        Game.Tests.Starts.PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+        {
+            AudioSource menuMusic = GameObject.Find("MusicPlayer").GetComponent<AudioSource>();
+            for (int frame = 0; frame < 50 && !menuMusic.isPlaying; frame++)
+                EngineLoop.Step(0.1f);
+
+            Assert.True(menuMusic.isPlaying);
+            Assert.StartsWith("Ysland ", menuMusic.clip.name);
+            Assert.Null(GameObject.Find("PreloaderMusic"));
+            Game.Tests.Starts.PlaySceneTests.HostNewYland();
+        }, () =>
         {
             AudioSource playing = null;
             for (int frame = 0; frame < 300 && playing == null; frame++)
