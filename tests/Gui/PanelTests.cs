@@ -138,7 +138,8 @@ namespace Game.Tests.Gui
             DefinitionsTests.AddEntity(definitions, id, name, "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>" + (id + 1) +
                 "</WorkstationDefinition><CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>", "<Interactions><entries size=\"0\"></entries></Interactions>");
             DefinitionsTests.AddDefinition(definitions, "Workstations", name, "<object type=\"ylands.Workstation\"><ID>" + (id + 1) + "</ID><Name>" + name +
-                "</Name><GuiType>" + gui + "</GuiType></object>");
+                "</Name><GuiType>" + gui + "</GuiType><RecipesToLearnIfEncounteredRecipeUsingThisWorkstation><entries size=\"0\"></entries>" +
+                "</RecipesToLearnIfEncounteredRecipeUsingThisWorkstation></object>");
         }
 
         // Dragging a slot's content onto another's with the pointer, in the order the engine's event system sends it.
