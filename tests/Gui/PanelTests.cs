@@ -120,16 +120,16 @@ namespace Game.Tests.Gui
             Resources.RegisterPrefab("Ylands9/GUISHIRT", () => new GameObject("GUISHIRT", typeof(ColorableObjectScript)));
             DefinitionsTests.AddEntity(definitions, 9933, "GUIDYE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>5</MaxStackCount>" +
                 "<DyeColor><hasValue>true</hasValue>Red</DyeColor></object></entry>");
-            // An alchemy table (9940) whose potion (9942) is made of two drops of an essence (9944, a potion ingredient; recipe 9943).
+            // An alchemy table (9940) whose potion (9942) is made of two drops of an essence (recipe 9943). The essence is the
+            // potion grid's one item of fixed id (1016), not of a tag of its own: a tag more than the shipped ones is past the
+            // tag sets' caches, sized once a process when the first data is read.
             AddStation(definitions, 9940, "GUIALCHEMY", "PotionMaking");
-            DefinitionsTests.AddDefinition(definitions, "ObjectTags", "GUIPOTIONINGREDIENT", "<object type=\"ylands.TagInfo\"><ID>9945</ID><Name>POTION INGREDIENT</Name></object>");
-            DefinitionsTests.AddEntity(definitions, 9944, "GUIESSENCE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>5</MaxStackCount></object></entry>",
-                "<Class><entries size=\"1\"><entry>POTION INGREDIENT</entry></entries></Class>");
+            DefinitionsTests.AddEntity(definitions, 1016, "GUIESSENCE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>5</MaxStackCount></object></entry>");
             DefinitionsTests.AddEntity(definitions, 9942, "GUIPOTION", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>5</MaxStackCount></object></entry>");
             DefinitionsTests.AddDefinition(definitions, "Recipes", "GUIPOTION", "<object type=\"ylands.Recipe\"><ID>9943</ID><Name>GUIPOTION</Name>" +
                 "<ItemProduct><Item>9942</Item><Count>1</Count></ItemProduct><Workstations><entries size=\"1\"><entry><Workstation>9941</Workstation>" +
                 "<Upgrades><entries size=\"0\"></entries></Upgrades></entry></entries></Workstations>" +
-                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>9944</Item><Count>2</Count></entry></entries></Ingredients></object>");
+                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>1016</Item><Count>2</Count></entry></entries></Ingredients></object>");
         }
 
         // A workstation entity (id) of the given panel kind, used through its workstation definition (id + 1).
@@ -471,7 +471,7 @@ namespace Game.Tests.Gui
         // makes the table's potion, which the create button makes (CmdCraft) for two drops of the essence.
         static void PotionMaking()
         {
-            ItemPrototype essence = g.DB.GetItem(new AssetID(9944)), potion = g.DB.GetItem(new AssetID(9942));
+            ItemPrototype essence = g.DB.GetItem(new AssetID(1016)), potion = g.DB.GetItem(new AssetID(9942));
             Item drops = g.Player.AddItem(essence, 3, InventoryChangeCause.LOOT_AUTOMATIC, true);
             var table = PlayerCommandSceneTests.Put(9940, new Vector3(0, 0, 2)).GetModule<WorkstationModule>();
             CmdUseEntity.Fire(table.Entity, table.SelectAction(g.Player));
