@@ -278,7 +278,6 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
             Frames(() => column(10) == dirty);
             Assert.Equal(dirty, column(10));
             Assert.Equal(0, column(9));
-            Land();
         };
         Checks["Fish"] = () =>
         {
@@ -319,7 +318,6 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
                 terraformer.MorphSize = 2f;
             });
             Assert.True(fill[1] < fill[0], "terraformer " + fill[0] + " -> " + fill[1]);
-            Land();
         };
         Checks["Glow"] = () =>
         {
@@ -405,14 +403,6 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
                 g.Player.RelocateAndOrientate(g.Player.Position + Vector3.up, g.Player.EulerAngles, true);
             }
         };
-    }
-
-    // An edit of the ground at the player's feet can leave the player falling where it stands, not moving; set a metre
-    // up, it comes down onto the ground again (on which each next check starts).
-    static void Land()
-    {
-        g.Player.RelocateAndOrientate(g.Player.Position + Vector3.up, g.Player.EulerAngles, true);
-        Frames(() => g.Player.Motion.Type == MotionType.WALK);
     }
 
     // The player looks down at the ground in the given direction with the camera (whose angles the player's input

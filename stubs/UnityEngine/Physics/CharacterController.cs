@@ -108,6 +108,10 @@ namespace UnityEngine
                 Vector3 rest = dir * (distance - travel);
                 return MovePart(rest - nearest.normal * Vector3.Dot(rest, nearest.normal)) | CollisionFlags.Below;
             }
+            // The up or down part's hit is above or below, as the engine's vertical pass reports it; a sideways one is told
+            // by where it touched.
+            if (motion.x == 0f && motion.z == 0f)
+                return dir.y < 0f ? CollisionFlags.Below : CollisionFlags.Above;
             if (nearest.point.y < a.y)
                 return CollisionFlags.Below;
             if (nearest.point.y > b.y)
