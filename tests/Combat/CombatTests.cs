@@ -9,15 +9,15 @@ using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
 
 // The combat jobs in a newly generated yland hosted for play, driven as the player drives them: the primary button
 // (the mouse's left key) through the player controller's commands to the master, console commands typed in chat and
-// the death panel's respawn. They use the shipped target (1501), bow (1502), arrows (1503), cannon (1504) with its balls
-// (1505), catapult (1506), spike trap (1507) and grenade (1508) with its throw action (1509), and the revolver (9500)
-// with its cartridges (9501).
+// the death panel's respawn; last, the in-game menu's exit to the main menu ends the game. They use the shipped
+// target (1501), bow (1502), arrows (1503), cannon (1504) with its balls (1505), catapult (1506), spike trap (1507)
+// and grenade (1508) with its throw action (1509), and the revolver (9500) with its cartridges (9501).
 [Collection("Engine")]
 public class CombatTests
 {
     // The jobs share one start: the first test to run plays the game and checks every job in it, in this order;
     // each test then reports its own job's outcome.
-    static readonly Action<Player>[] Jobs = { Melee, Ranged, Firearm, CannonShot, CatapultShot, SpikeTrap, ThrowGrenade, DeathAndRespawn };
+    static readonly Action<Player>[] Jobs = { Melee, Ranged, Firearm, CannonShot, CatapultShot, SpikeTrap, ThrowGrenade, DeathAndRespawn, QuitToMainMenu };
     static Dictionary<Action<Player>, Exception> s_Outcomes;
     // Where the player came into the game.
     static Vector3 s_Spawn;
@@ -356,5 +356,34 @@ public class CombatTests
     public void KillmeKillsThePlayerAndTheRespawnBringsItBackAtItsSpawnPoint()
     {
         Check(DeathAndRespawn);
+    }
+
+    // Last, as it ends the game: the main-menu key opens the in-game menu, whose exit to the main menu ends the game and
+    // loads the main menu, where the camera turns down from the sky and the menu's canvas shows again.
+    static void QuitToMainMenu(Player player)
+    {
+        Click(KeyboardBindings.Instance.Get(ActionTrigger.MAIN_MENU).Primary.Key.AsKeyCode());
+        Frames(2);
+        var menu = ylands.gui.YGUIIngameMenu.Instance.m_PanelMenuTop;
+        Assert.True(menu.IsActive);
+
+        menu.OnExitToMainMenu();
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while ((ylands.gui.CStarterScene.Instance == null || !ylands.gui.CStarterScene.Instance.MainCanvasObject.activeSelf) && clock.Elapsed.TotalSeconds < 120)
+        {
+            EngineLoop.Step(0.1f);
+            System.Threading.Thread.Sleep(10);
+        }
+
+        Assert.Null(g.GameState);
+        Assert.Equal("Starter", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.True(ylands.gui.CStarterScene.Instance.MainCanvasObject.activeSelf);
+        Assert.True(ylands.gui.CStarterScene.Instance.StartMenuPanel.IsActive);
+    }
+
+    [Fact]
+    public void TheInGameMenusExitEndsTheGameAndBringsBackTheMainMenu()
+    {
+        Check(QuitToMainMenu);
     }
 }
