@@ -5,6 +5,7 @@ using System.Runtime.ExceptionServices;
 using UnityEngine;
 using Xunit;
 using ylands;
+using ylands.persistence;
 using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
 
 // The combat jobs in a newly generated yland hosted for play, driven as the player drives them: the primary button
@@ -358,8 +359,8 @@ public class CombatTests
         Check(DeathAndRespawn);
     }
 
-    // Last, as it ends the game: the main-menu key opens the in-game menu, whose exit to the main menu ends the game and
-    // loads the main menu, where the camera turns down from the sky and the menu's canvas shows again.
+    // Last, as it ends the game: the main-menu key opens the in-game menu, whose exit to the main menu saves and ends the
+    // game and loads the main menu, where the camera turns down from the sky and the menu's canvas shows again.
     static void QuitToMainMenu(Player player)
     {
         Click(KeyboardBindings.Instance.Get(ActionTrigger.MAIN_MENU).Primary.Key.AsKeyCode());
@@ -367,6 +368,7 @@ public class CombatTests
         var menu = ylands.gui.YGUIIngameMenu.Instance.m_PanelMenuTop;
         Assert.True(menu.IsActive);
 
+        DateTime exit = DateTime.Now;
         menu.OnExitToMainMenu();
         var clock = System.Diagnostics.Stopwatch.StartNew();
         while ((ylands.gui.CStarterScene.Instance == null || !ylands.gui.CStarterScene.Instance.MainCanvasObject.activeSelf) && clock.Elapsed.TotalSeconds < 120)
@@ -379,6 +381,9 @@ public class CombatTests
         Assert.Equal("Starter", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.True(ylands.gui.CStarterScene.Instance.MainCanvasObject.activeSelf);
         Assert.True(ylands.gui.CStarterScene.Instance.StartMenuPanel.IsActive);
+        // The game was saved on the way out.
+        Assert.Contains(System.IO.Directory.GetFiles(YSaveManager.RootSaveFolder, "*" + YSaveManager.PlaysSufix, System.IO.SearchOption.AllDirectories),
+            file => System.IO.File.GetLastWriteTime(file) >= exit);
     }
 
     [Fact]
