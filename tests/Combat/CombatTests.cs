@@ -18,7 +18,7 @@ public class CombatTests
 {
     // The jobs share one start: the first test to run plays the game and checks every job in it, in this order;
     // each test then reports its own job's outcome.
-    static readonly Action<Player>[] Jobs = { Melee, Ranged, Firearm, CannonShot, CatapultShot, SpikeTrap, ThrowGrenade, DeathAndRespawn, QuitToMainMenu };
+    static readonly Action<Player>[] Jobs = { Melee, Ranged, Firearm, CannonShot, CatapultShot, SpikeTrap, ThrowGrenade, DeathAndRespawn, NewCharacter, QuitToMainMenu };
     static Dictionary<Action<Player>, Exception> s_Outcomes;
     // Where the player came into the game.
     static Vector3 s_Spawn;
@@ -357,6 +357,37 @@ public class CombatTests
     public void KillmeKillsThePlayerAndTheRespawnBringsItBackAtItsSpawnPoint()
     {
         Check(DeathAndRespawn);
+    }
+
+    // Killed again, the player takes a new character instead (the death panel's change of character): the master makes
+    // a new player of the avatar at a starting place of its role, leaves the old one's corpse and removes it, and the
+    // new one becomes the local player once the world around it is loaded.
+    static void NewCharacter(Player player)
+    {
+        ConsoleCommandProcessor.Process("/killme");
+        Frames(2);
+        Assert.True(player.AwaitingRespawn());
+        var avatar = new ScenarioAvatarDescriptor { RoleId = player.ScenarioRoleID, Character = player.BodyDescriptor, Name = player.Name };
+
+        typeof(g).Assembly.GetType("ylands.CmdDeathReaction").GetMethod("Fire_ChangeCharacter").Invoke(null, new object[] { avatar });
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while ((g.Player == null || g.Player == player) && clock.Elapsed.TotalSeconds < 60)
+        {
+            EngineLoop.Step(0.1f);
+            System.Threading.Thread.Sleep(10);
+        }
+
+        Assert.NotNull(g.Player);
+        Assert.NotSame(player, g.Player);
+        Assert.True(g.Player.IsAlive);
+        Assert.Equal(player.Name, g.Player.Name);
+        Assert.Null(player.World);
+    }
+
+    [Fact]
+    public void ADeadPlayerWhoTakesANewCharacterPlaysOnAsIt()
+    {
+        Check(NewCharacter);
     }
 
     // Last, as it ends the game: the main-menu key opens the in-game menu, whose exit to the main menu saves and ends the
