@@ -105,7 +105,7 @@ namespace Start
             new GameObject("DefaultEnviroAmbSoundSource", typeof(AudioSource)).transform.SetParent(audio.transform, false);
             var reflection = new GameObject("WaterReflection (Advanced)");
             new GameObject("Tile", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(reflection.transform, false);
-            new GameObject("WaterManager").AddComponent<WaterManager>().enabled = false;
+            new GameObject("WaterManager", typeof(WaterSimulationTime)).AddComponent<WaterManager>().enabled = false; // the sea and its clock, which it reads every frame to the scene's end
             new GameObject("UiTerraformingGizmosDisplay").AddComponent<UiTerraformingGizmosDisplay>();
             new GameObject("StartUp").AddComponent<StartUp>();
             new GameObject("TestingTerrain").AddComponent<CTestingTerrain>(); // the terrain test switches (all off) and /logmem's memory log

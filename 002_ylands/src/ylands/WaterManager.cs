@@ -129,11 +129,7 @@ namespace ylands
 
 		void Update()
 		{
-			// The game's clock goes with the game's systems when a game ends, a few frames before this scene does.
-			var clock = CSingleton<WaterSimulationTime>.Instance;
-			if (clock == null)
-				return;
-			float time = clock.CurrentTime;
+			float time = CSingleton<WaterSimulationTime>.Instance.CurrentTime;
 			_forces.RemoveAll(f => time - f.TStart > ExternalForceLifetime);
 
 			var camera = Camera.main;
