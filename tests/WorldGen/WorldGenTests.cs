@@ -202,6 +202,13 @@ public class WorldGenTests
             int[] seaColumn = Column(engine.GetBlockFromCoordinates(sea), 64, 64);
             Assert.Equal(1, seaColumn[0]);
             Assert.Equal(2, seaColumn[seaColumn.Length - 1]);
+            // The population step gives the land block's ground the entities its biotope's spawn
+            // definitions name (the shipped berries).
+            WorldBlockData landData = engine.GetBlockFromCoordinates(land).GetWorldBlockData();
+            var clock = Stopwatch.StartNew();
+            while (clock.ElapsedMilliseconds < 30000 && !landData.bGeneratedSpawnsProcessed)
+                BudgetedFrameUpdate.ProcessUpdates();
+            Assert.Contains(landData._entities.Values, e => (int)e.Prototype.ID == 801);
         });
     }
 
