@@ -48,6 +48,7 @@ namespace ylands
 			_rigidBody.isKinematic = true;
 			_rigidBody.useGravity = false;
 			_rigidBody.collisionDetectionMode = CollisionDetectionMode.ContinuousDynamic;
+			gameObject.layer = g.Constant.LayerProjectile;
 
 			_dgts = gameObject.AddMissingComponent<DontGoThroughThings>();
 			_dgts.layerMask = ~g.Constant.LayerProjectileMask;
