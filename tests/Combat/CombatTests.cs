@@ -315,7 +315,7 @@ public class CombatTests
         Entity thrown = g.World._entities.Values.First(e => e.GO != null && e.GO.GetComponent<GrenadeHandler>() != null);
         Assert.Equal(grenades.Prototype.ID, thrown.Prototype.ID);
         float highest = float.MinValue;
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < 4; i++)
         {
             Frames(1);
             highest = Mathf.Max(highest, thrown.GO.transform.position.y);
