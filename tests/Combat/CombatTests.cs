@@ -31,12 +31,7 @@ public class CombatTests
             PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
             {
                 // The simulation starts once the loading screen has been shown for two seconds of real time.
-                var clock = System.Diagnostics.Stopwatch.StartNew();
-                while (!g.World.bSimulating && clock.Elapsed.TotalSeconds < 600)
-                {
-                    EngineLoop.Step(0.1f);
-                    System.Threading.Thread.Sleep(10);
-                }
+                StepUntil(() => g.World.bSimulating, 600);
                 s_Spawn = g.Player.Position;
                 // A tutorial hint on the first hurt opens the codex panel, which the play scene's canvas does not have.
                 bool hints = CvarShowTutHints.Value;
@@ -84,6 +79,17 @@ public class CombatTests
         Entity entity = EntityDamageTests.Place(id, position);
         s_Placed.Add(entity);
         return entity;
+    }
+
+    // Steps frames in real time until done, or until the bound in seconds has passed.
+    static void StepUntil(Func<bool> done, double seconds)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && clock.Elapsed.TotalSeconds < seconds)
+        {
+            EngineLoop.Step(0.1f);
+            System.Threading.Thread.Sleep(10);
+        }
     }
 
     static void Frames(int count)
@@ -370,12 +376,7 @@ public class CombatTests
         var avatar = new ScenarioAvatarDescriptor { RoleId = player.ScenarioRoleID, Character = player.BodyDescriptor, Name = player.Name };
 
         typeof(g).Assembly.GetType("ylands.CmdDeathReaction").GetMethod("Fire_ChangeCharacter").Invoke(null, new object[] { avatar });
-        var clock = System.Diagnostics.Stopwatch.StartNew();
-        while ((g.Player == null || g.Player == player) && clock.Elapsed.TotalSeconds < 60)
-        {
-            EngineLoop.Step(0.1f);
-            System.Threading.Thread.Sleep(10);
-        }
+        StepUntil(() => g.Player != null && g.Player != player, 60);
 
         Assert.NotNull(g.Player);
         Assert.NotSame(player, g.Player);
@@ -401,12 +402,7 @@ public class CombatTests
 
         DateTime exit = DateTime.Now;
         menu.OnExitToMainMenu();
-        var clock = System.Diagnostics.Stopwatch.StartNew();
-        while ((ylands.gui.CStarterScene.Instance == null || !ylands.gui.CStarterScene.Instance.MainCanvasObject.activeSelf) && clock.Elapsed.TotalSeconds < 120)
-        {
-            EngineLoop.Step(0.1f);
-            System.Threading.Thread.Sleep(10);
-        }
+        StepUntil(() => ylands.gui.CStarterScene.Instance != null && ylands.gui.CStarterScene.Instance.MainCanvasObject.activeSelf, 120);
 
         Assert.Null(g.GameState);
         Assert.Equal("Starter", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
