@@ -77,7 +77,7 @@ namespace Start
             starter.m_BirdsAudio = Ui<AudioSource>(starter.m_Audio.transform, "Birds");
             var music = new GameObject("MusicPlayer").AddComponent<CStarterSceneMusic>();
             music.enabled = false; // until the preloader's music has ended
-            music.gameObject.AddComponent<AudioSource>().outputAudioMixerGroup = CMasterMixer.Instance != null ? CMasterMixer.Instance.GroupMusic : null; // the mixer that scene 0 leaves (tests begin here)
+            music.gameObject.AddComponent<AudioSource>().outputAudioMixerGroup = CMasterMixer.Instance.GroupMusic;
             music.m_SunLight = starter.transform.Find("Sky/SilverLiningSunLight").GetComponent<Light>();
             music.m_DayMusicPath = new[] { "Ysland D1m5", "Ysland D2m5", "Ysland D3m5" };
             music.m_NightMusicPath = new[] { "Ysland N1m5" };

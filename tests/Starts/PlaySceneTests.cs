@@ -102,8 +102,8 @@ namespace Game.Tests.Starts
             var kept = Directory.Exists(saves) ? Directory.GetFiles(saves, "*", SearchOption.AllDirectories) : new string[0];
             try
             {
-                EngineLoop.Start("Starter", typeof(Commandline).Assembly);
                 Start.Program.BuildMasterMixer();
+                EngineLoop.Start("Starter", typeof(Commandline).Assembly);
                 Start.Program.BuildPreloaderMusic();
                 EngineLoop.Step(0.1f);
                 test();
