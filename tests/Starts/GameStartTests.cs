@@ -34,7 +34,9 @@ namespace Game.Tests.Starts
             finally
             {
                 // The menu's objects (its "Audio" among them), the command line and the dedicated-server mode that the
-                // game settles once per process must not reach the next tests.
+                // game settles once per process must not reach the next tests. The loading overlay goes first, while the object
+                // that runs its fades is there, as the engine disables every object before it destroys any.
+                if (ylands.gui.UiLoadingOverlay.Instance != null) Object.DestroyImmediate(ylands.gui.UiLoadingOverlay.Instance.gameObject);
                 foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
                     if (go != null && go.transform.parent == null) Object.DestroyImmediate(go);
                 Commandline.Set(new string[0]);

@@ -119,10 +119,11 @@ namespace Game.Tests.Starts
                 g.ClearGlobalsOnEndPlay();
                 WorldUpdateSubscription.ClearAllSubscribers(); // as the next session's start clears them (the chat's among them)
                 g._currentPhase = GameLifecyclePhase.None;
-                // The scenes' objects; the loaded prefabs (assets) stay, as the engine keeps them.
+                // The scenes' objects, all disabled before any is destroyed, as the engine quits; the loaded prefabs (assets) stay, as the engine keeps them.
                 FieldInfo isAsset = typeof(GameObject).GetField("m_IsAsset", BindingFlags.NonPublic | BindingFlags.Instance);
-                foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
-                    if (go != null && go.transform.parent == null && !(bool)isAsset.GetValue(go)) UnityEngine.Object.DestroyImmediate(go);
+                GameObject[] roots = Resources.FindObjectsOfTypeAll<GameObject>().Where(go => go != null && go.transform.parent == null && !(bool)isAsset.GetValue(go)).ToArray();
+                foreach (GameObject go in roots) go.SetActive(false);
+                foreach (GameObject go in roots) UnityEngine.Object.DestroyImmediate(go);
                 // The engine keeps a ScriptableObject until it is destroyed: one a test made (a LockShooting holds its player) would keep the session's world.
                 foreach (ScriptableObject made in Resources.FindObjectsOfTypeAll<ScriptableObject>())
                     UnityEngine.Object.DestroyImmediate(made);

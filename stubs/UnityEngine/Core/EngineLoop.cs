@@ -124,7 +124,7 @@ namespace UnityEngine
             DropDestroyed();
         }
 
-        // Sends OnApplicationQuit (Application.CancelQuit stops the quit), then destroys every object.
+        // Sends OnApplicationQuit (Application.CancelQuit stops the quit), then disables every object before it destroys them, as the engine quits.
         internal static void Shutdown()
         {
             Application.s_QuitCancelled = false;
@@ -132,6 +132,9 @@ namespace UnityEngine
                 foreach (Component c in go.m_Components.ToArray())
                     if (c is MonoBehaviour) Send(c, "OnApplicationQuit");
             if (Application.s_QuitCancelled) { QuitRequested = false; return; }
+            foreach (GameObject go in s_GameObjects.ToArray())
+                foreach (Component c in go.m_Components.ToArray())
+                    if (c is Behaviour) Disable((Behaviour)c);
             foreach (GameObject go in s_GameObjects.ToArray())
                 if (go.m_Transform.m_Parent == null) DestroyNow(go);
         }
