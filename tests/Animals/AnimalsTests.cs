@@ -169,7 +169,7 @@ public class AnimalsTests
         Assert.False(occupancy.IsFullSubvoxel(body));
     }
 
-    // Blocks set side by side in one chunk are batched, as placing asks (PlaceLogic), into one mesh under one root, their
+    // Blocks set side by side in one chunk are batched, as placing asks (PlaceLogic), into one mesh with their material under one root, their
     // own renderers turned off; taking one away takes it out of the batch and turns its renderers back on.
     static void MeshesJob()
     {
@@ -187,6 +187,7 @@ public class AnimalsTests
             Assert.Same(first.Transform.parent, second.Transform.parent);
             Assert.Equal(CombinedMeshManager.CombineMeshRootGOName, first.Transform.parent.name);
             Assert.NotNull(first.Transform.parent.Find("Mesh").GetComponent<MeshFilter>().sharedMesh);
+            Assert.NotNull(first.Transform.parent.Find("Mesh").GetComponent<MeshRenderer>().sharedMaterial);
             Assert.False(first.GO.GetComponent<MeshRenderer>().enabled);
         }
         finally
