@@ -22,6 +22,7 @@ namespace Game.Tests.Starts
             Start.Program.Setup(new[] { "-dedicatedserver", "-localport:25310", "-remoteport:25311", "-launcherToken", token,
                 "-persistentdatapath:" + folder, "-datapath:" + folder, "-resources:" + DefinitionsTests.ShippedResources() });
             AccountClient.Instance.LoadFromFile(null, null); // signed in by the launcher, as DrmWatcher reads it
+            Start.Program.BuildMasterMixer(); // as scene 0 leaves it
             EngineLoop.Start("Starter", typeof(Commandline).Assembly);
             try
             {
@@ -33,7 +34,9 @@ namespace Game.Tests.Starts
             finally
             {
                 // The menu's objects (its "Audio" among them), the command line and the dedicated-server mode that the
-                // game settles once per process must not reach the next tests.
+                // game settles once per process must not reach the next tests. The loading overlay goes first, while the object
+                // that runs its fades is there, as the engine disables every object before it destroys any.
+                if (ylands.gui.UiLoadingOverlay.Instance != null) Object.DestroyImmediate(ylands.gui.UiLoadingOverlay.Instance.gameObject);
                 foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
                     if (go != null && go.transform.parent == null) Object.DestroyImmediate(go);
                 Commandline.Set(new string[0]);
