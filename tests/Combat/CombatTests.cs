@@ -337,21 +337,25 @@ public class CombatTests
         Check(ThrowGrenade);
     }
 
-    // /killme kills the player where it stands; the death panel's respawn sends the death reaction, and the master
-    // brings the player back alive, whole, at its spawn point.
+    // /killme kills the player where it lies, thrown as a ragdoll (as a fall or a blast throws it); the death panel's
+    // respawn sends the death reaction, and the master brings the player back alive, whole, up, at its spawn point.
     static void DeathAndRespawn(Player player)
     {
         player.Relocate(s_Spawn + new Vector3(6f, 0f, 6f));
         Frames(2);
+        WuEnterRagdoll.Fire(player);
+        Frames(5);
 
         ConsoleCommandProcessor.Process("/killme");
         Frames(2);
         Assert.True(player.AwaitingRespawn());
         Assert.Equal(0, player.HP);
+        Assert.True(player.IsRagdolled);
 
         typeof(g).Assembly.GetType("ylands.CmdDeathReaction").GetMethod("Fire_Respawn").Invoke(null, null);
         Frames(10);
 
+        Assert.False(player.IsRagdolled);
         Assert.False(player.IsDead);
         Assert.Equal(player.MaxHP, player.HP);
         Assert.Equal(1, player.RespawnCount);

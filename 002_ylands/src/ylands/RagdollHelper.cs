@@ -335,6 +335,8 @@ namespace ylands
 
             if (TransformToTrack) GameObject.Destroy(TransformToTrack.gameObject);
 
+            // The destroy comes at the frame's end: an Update still due this frame would move the player back here.
+            enabled = false;
             GameObject.Destroy(this.gameObject);
         }
 
