@@ -186,8 +186,8 @@ public class WorldGenTests
     [Fact]
     public void GenerationStepsFillBlocksWithGroundOreAndSea()
     {
-        VectorI3 land = new VectorI3(0, 0, 0), underLand = new VectorI3(0, -1, 0), sea = new VectorI3(3, -1, 0);
-        WithGeneratedBlocks(Guid.NewGuid(), settings => new[] { land, underLand, sea }, (settings, engine) =>
+        VectorI3 land = new VectorI3(0, 0, 0), underLand = new VectorI3(0, -1, 0), sea = new VectorI3(3, -1, 0), herd = default(VectorI3);
+        WithGeneratedBlocks(Guid.NewGuid(), settings => new[] { land, underLand, sea, herd = settings.mAnimalOccurences.Keys.First() }, (settings, engine) =>
         {
             // Stone up to the height map's ground, air above it, ore veins near the surface; below
             // the land block the ground is solid.
@@ -209,6 +209,13 @@ public class WorldGenTests
             while (clock.ElapsedMilliseconds < 30000 && !landData.bGeneratedSpawnsProcessed)
                 BudgetedFrameUpdate.ProcessUpdates();
             Assert.Contains(landData._entities.Values, e => (int)e.Prototype.ID == 801);
+            // The map generator puts the land biotope's animals (the shipped deer) on land, none at sea; the population
+            // step gives the block of the first one its animal.
+            Assert.All(settings.mAnimalOccurences.Values.SelectMany(animals => animals), animal => Assert.True(animal.position.y > 0f));
+            WorldBlockData herdData = engine.GetBlockFromCoordinates(herd).GetWorldBlockData();
+            while (clock.ElapsedMilliseconds < 30000 && !herdData.bGeneratedSpawnsProcessed)
+                BudgetedFrameUpdate.ProcessUpdates();
+            Assert.Contains(herdData._entities.Values, e => e is Animal && (int)e.Prototype.ID == 800);
         });
     }
 

@@ -77,7 +77,7 @@ public class DefinitionsTests
             Assert.Equal("DEFAULT", bundle.Default.Name);
             Assert.Same(bundle, DataSource.Instance.ArtPresets.AttackArt);
             // A field that names its dictionary's keys as references twice (Key and Both) still loads.
-            Assert.Same(DataSource.Instance.GetBiotope(new AssetID(1)), DataSource.Instance.GetBiomeArea(new AssetID(1)).SeaBiotope);
+            Assert.Same(DataSource.Instance.GetBiotope(new AssetID(3)), DataSource.Instance.GetBiomeArea(new AssetID(1)).SeaBiotope);
         }
         finally
         {
