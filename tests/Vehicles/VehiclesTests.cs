@@ -26,6 +26,7 @@ public class VehiclesTests
                 new KeyValuePair<string, Action>("sit", SitAndStandUp),
                 new KeyValuePair<string, Action>("machine", OperateCannon),
                 new KeyValuePair<string, Action>("boat", SteerRaft),
+                new KeyValuePair<string, Action>("shippart", SteerByTheWheel),
                 new KeyValuePair<string, Action>("horse", RideHorse),
             };
             PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
@@ -175,6 +176,59 @@ public class VehiclesTests
 
     [Fact]
     public void ThePlayerSteersARaftFloatingOnTheWater() { Check("boat"); }
+
+    // A steering wheel (a ship part) that the player places on a raft is stored on it as the boat's helm, and using the
+    // wheel takes the boat's controls; an anchor lever (another part) lets the anchor down, which holds the boat.
+    static void SteerByTheWheel()
+    {
+        Vector3 ashore = g.Player.Position;
+        var prototype = (BoatPrototype)g.DB.GetEntity(new AssetID(8804));
+        Vector3 at = new Vector3(g.Player.Position.x, g.Constant.WaterLevel, g.Player.Position.z - 4);
+        var raft = (Boat)Vehicle.Create(prototype, at, Quaternion.identity, default(EntityVariantDescriptor));
+        g.SpawnStaticEntity(new SpawnJob(raft) { DoNotElevateInitPosition = true }, true);
+        if (raft.GO == null)
+            raft.UAssignGO();
+        var wheel = g.DB.GetEntity(new AssetID(8805));
+        CmdPlace.Fire(PlacingMode.Free, wheel, default(EntityVariantDescriptor), 1, raft.Position + Vector3.up, Quaternion.identity, raft);
+        Steps(1);
+        Entity helm = Assert.Single(raft.ObjectsOnSurface);
+        Assert.Same(helm, raft.Helm.Entity);
+
+        YAction action;
+        Assert.True(helm.SelectAction(g.Player, out action));
+        CmdUseEntity.Fire(helm, action);
+        Steps(3);
+        Assert.Same(raft, g.Player.UsedVehicle);
+        CmdStopControllingVehicle.Fire(g.Player);
+        Steps(3);
+        Assert.Null(g.Player.UsedVehicle);
+
+        // An anchor lever placed on the boat: switched on, it lets the anchor down and the boat is not pushed ahead.
+        CmdPlace.Fire(PlacingMode.Free, g.DB.GetEntity(new AssetID(8806)), default(EntityVariantDescriptor), 1, raft.Position + Vector3.up, Quaternion.identity, raft);
+        Steps(1);
+        Entity lever = raft.ObjectsOnSurface[1];
+        Assert.True(lever.SelectAction(g.Player, out action));
+        CmdUseEntity.Fire(lever, action);
+        Steps(3);
+        Assert.True(raft.IsAnchored);
+        Assert.True(lever.SelectAction(g.Player, out action));
+        Assert.IsType<ActSwitchOff>(action);
+        Assert.True(helm.SelectAction(g.Player, out action));
+        CmdUseEntity.Fire(helm, action);
+        Steps(3);
+        var body = raft.GO.GetComponent<Rigidbody>();
+        body.velocity = Vector3.zero;
+        Input.SetKey(KeyCode.W, true);
+        try { Steps(5); }
+        finally { Input.SetKey(KeyCode.W, false); }
+        Assert.True(Vector3.Dot(body.velocity, raft.Transform.forward) < 0.1f);
+        CmdStopControllingVehicle.Fire(g.Player);
+        Steps(3);
+        g.Player.RelocateAndOrientate(ashore, g.Player.EulerAngles, true);
+    }
+
+    [Fact]
+    public void ThePlayerSteersByAShipsWheelOnARaft() { Check("shippart"); }
 
     // The player mounts a horse it has tamed and rides it forward.
     static void RideHorse()
