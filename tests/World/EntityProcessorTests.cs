@@ -59,6 +59,20 @@ namespace Game.Tests.World
                     Assert.Equal(block.GetFloat(v.x, v.y, v.z), edited.Volume / 127.5f, 2);
                     Entity dropped = Assert.Single(arrows().Except(before));
                     Assert.True(Vector3.Distance(dropped.Position, g.Player.Position) < 2f);
+
+                    // The rest of the voxel dug away empties it: a target standing on it is settled a moment later (the
+                    // flusher hands it to WuSettleStaticEntity) and comes down to the ground left below.
+                    var target = g.DB.GetEntity(new AssetID(1501));
+                    Vector3 top = block.Information.GetVoxelWorldPosition(block.Coordinates, v.x, v.y, v.z);
+                    Entity standing = Entity.Create(target, top, Quaternion.identity, target.WorldPrefabs[0]);
+                    g.SpawnStaticEntity(new SpawnJob(standing) { DoNotElevateInitPosition = true }, true);
+                    if (standing.GO == null)
+                        standing.UAssignGO();
+                    using (var dig = DirectTerrainModificationSource.New_RemoveVolume(block, g.Player))
+                        dig.Add(v.x, v.y, v.z, 1f);
+                    for (int i = 0; i < 100 && standing.Position.y > top.y - 0.1f; i++)
+                        EngineLoop.Step(0.05f);
+                    Assert.True(standing.Position.y < top.y - 0.1f);
                 });
             }
             finally

@@ -56,6 +56,32 @@ namespace Game.Tests.World
                     // The scene's exit stops the updater (CScene: m_MapPanel.Finish()).
                     typeof(CGUIMap).GetMethod("Finish", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(gui, null);
                 }
+
+                // At the low graphics preset the world's visibility culls the built blocks more than 96 m (flat) from the
+                // player: they are reported invisible, and visible again when the preset before comes back.
+                WorldVisibility visibility = g.World.Engine.GetWorldVisibility();
+                var hidden = new System.Collections.Generic.List<TerrainBlock>();
+                var shown = new System.Collections.Generic.List<TerrainBlock>();
+                System.Action<TerrainBlock> onHidden = hidden.Add, onShown = shown.Add;
+                visibility.OnBlockBecameInvisible += onHidden;
+                visibility.OnBlockBecameVisible += onShown;
+                GfxQualityConfig before = GfxQualityConfig.Current;
+                try
+                {
+                    GfxQualityConfig.SetCurrent(GfxQualityConfig.GetPreset(GfxQualityPresetLevel.Low));
+                    EngineLoop.Step(0.1f);
+                    Assert.NotEmpty(hidden);
+                    Assert.All(hidden, b => Assert.True(VectorUtil.FlatDistanceSqr(g.Player.Position, b.CenterPosition) > 96 * 96));
+                    GfxQualityConfig.SetCurrent(before);
+                    EngineLoop.Step(0.1f);
+                    Assert.All(hidden, b => Assert.Contains(b, shown));
+                }
+                finally
+                {
+                    visibility.OnBlockBecameInvisible -= onHidden;
+                    visibility.OnBlockBecameVisible -= onShown;
+                    GfxQualityConfig.SetCurrent(before);
+                }
             });
         }
 
