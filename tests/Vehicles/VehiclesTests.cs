@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Game.Tests.Starts;
 using UnityEngine;
@@ -26,7 +27,7 @@ public class VehiclesTests
                 new KeyValuePair<string, Action>("sit", SitAndStandUp),
                 new KeyValuePair<string, Action>("machine", OperateCannon),
                 new KeyValuePair<string, Action>("boat", SteerRaft),
-                new KeyValuePair<string, Action>("shippart", SteerByTheWheel),
+                new KeyValuePair<string, Action>("ship", SailShip),
                 new KeyValuePair<string, Action>("horse", RideHorse),
             };
             PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
@@ -177,58 +178,56 @@ public class VehiclesTests
     [Fact]
     public void ThePlayerSteersARaftFloatingOnTheWater() { Check("boat"); }
 
-    // A steering wheel (a ship part) that the player places on a raft is stored on it as the boat's helm, and using the
-    // wheel takes the boat's controls; an anchor lever (another part) lets the anchor down, which holds the boat.
-    static void SteerByTheWheel()
+    // A ship comes with its default parts, the wheel at its helm and the anchor lever. Without the mast it must have, the
+    // wheel's controls do not push it ahead; a mast placed on it is counted and they do, until the anchor is let down.
+    static void SailShip()
     {
         Vector3 ashore = g.Player.Position;
-        var prototype = (BoatPrototype)g.DB.GetEntity(new AssetID(8804));
-        Vector3 at = new Vector3(g.Player.Position.x, g.Constant.WaterLevel, g.Player.Position.z - 4);
-        var raft = (Boat)Vehicle.Create(prototype, at, Quaternion.identity, default(EntityVariantDescriptor));
-        g.SpawnStaticEntity(new SpawnJob(raft) { DoNotElevateInitPosition = true }, true);
-        if (raft.GO == null)
-            raft.UAssignGO();
-        var wheel = g.DB.GetEntity(new AssetID(8805));
-        CmdPlace.Fire(PlacingMode.Free, wheel, default(EntityVariantDescriptor), 1, raft.Position + Vector3.up, Quaternion.identity, raft);
+        var prototype = (BoatPrototype)g.DB.GetEntity(new AssetID(8807));
+        Vector3 at = new Vector3(g.Player.Position.x + 6, g.Constant.WaterLevel, g.Player.Position.z);
+        var ship = (Boat)Vehicle.Create(prototype, at, Quaternion.identity, default(EntityVariantDescriptor));
+        g.SpawnStaticEntity(new SpawnJob(ship) { DoNotElevateInitPosition = true }, true);
+        if (ship.GO == null)
+            ship.UAssignGO();
+        Assert.IsType<ShipScript>(ship.Script);
+        Entity helm = ship.Helm.Entity;
+        Entity lever = ship.ObjectsOnSurface.Single(e => e.Prototype == g.DB.GetEntity(new AssetID(8806)));
+        var body = ship.GO.GetComponent<Rigidbody>();
+        Func<float> steer = () =>
+        {
+            YAction use;
+            Assert.True(helm.SelectAction(g.Player, out use));
+            CmdUseEntity.Fire(helm, use);
+            Steps(3);
+            Assert.Same(ship, g.Player.UsedVehicle);
+            body.velocity = Vector3.zero;
+            Input.SetKey(KeyCode.W, true);
+            try { Steps(5); }
+            finally { Input.SetKey(KeyCode.W, false); }
+            float ahead = Vector3.Dot(body.velocity, ship.Transform.forward);
+            CmdStopControllingVehicle.Fire(g.Player);
+            Steps(3);
+            return ahead;
+        };
+        Assert.Equal(0, ship.MandatoryParts[BoatPrototype.Boat_Part.MAST]);
+        Assert.True(steer() < 0.1f);
+
+        CmdPlace.Fire(PlacingMode.Free, g.DB.GetEntity(new AssetID(8808)), default(EntityVariantDescriptor), 1, ship.Position + Vector3.up, Quaternion.identity, ship);
         Steps(1);
-        Entity helm = Assert.Single(raft.ObjectsOnSurface);
-        Assert.Same(helm, raft.Helm.Entity);
+        Assert.Equal(1, ship.MandatoryParts[BoatPrototype.Boat_Part.MAST]);
+        Assert.True(steer() > 0.5f);
 
         YAction action;
-        Assert.True(helm.SelectAction(g.Player, out action));
-        CmdUseEntity.Fire(helm, action);
-        Steps(3);
-        Assert.Same(raft, g.Player.UsedVehicle);
-        CmdStopControllingVehicle.Fire(g.Player);
-        Steps(3);
-        Assert.Null(g.Player.UsedVehicle);
-
-        // An anchor lever placed on the boat: switched on, it lets the anchor down and the boat is not pushed ahead.
-        CmdPlace.Fire(PlacingMode.Free, g.DB.GetEntity(new AssetID(8806)), default(EntityVariantDescriptor), 1, raft.Position + Vector3.up, Quaternion.identity, raft);
-        Steps(1);
-        Entity lever = raft.ObjectsOnSurface[1];
         Assert.True(lever.SelectAction(g.Player, out action));
         CmdUseEntity.Fire(lever, action);
         Steps(3);
-        Assert.True(raft.IsAnchored);
-        Assert.True(lever.SelectAction(g.Player, out action));
-        Assert.IsType<ActSwitchOff>(action);
-        Assert.True(helm.SelectAction(g.Player, out action));
-        CmdUseEntity.Fire(helm, action);
-        Steps(3);
-        var body = raft.GO.GetComponent<Rigidbody>();
-        body.velocity = Vector3.zero;
-        Input.SetKey(KeyCode.W, true);
-        try { Steps(5); }
-        finally { Input.SetKey(KeyCode.W, false); }
-        Assert.True(Vector3.Dot(body.velocity, raft.Transform.forward) < 0.1f);
-        CmdStopControllingVehicle.Fire(g.Player);
-        Steps(3);
+        Assert.True(ship.IsAnchored);
+        Assert.True(steer() < 0.1f);
         g.Player.RelocateAndOrientate(ashore, g.Player.EulerAngles, true);
     }
 
     [Fact]
-    public void ThePlayerSteersByAShipsWheelOnARaft() { Check("shippart"); }
+    public void ThePlayerSailsAShipOnceItHasItsMast() { Check("ship"); }
 
     // The player mounts a horse it has tamed and rides it forward.
     static void RideHorse()
