@@ -82,6 +82,14 @@ namespace Game.Tests.World
                     visibility.OnBlockBecameVisible -= onShown;
                     GfxQualityConfig.SetCurrent(before);
                 }
+
+                // The loading strategy keeps the blocks of the player's area of interest, which follows the player: moved
+                // three blocks away, the block it stood in is unloaded.
+                long left = BlockCoordinatePacker.Pack(g.Player.ResidentTerrainBlock.Coordinates);
+                g.Player.RelocateAndOrientate(g.Player.Position + new Vector3(3 * TerrainInformation.kBlockSize, 0, 0), g.Player.EulerAngles, true);
+                for (int i = 0; i < 600 && g.World.Engine.GetBlockInfo(left).CurrentState != WorldEngine.BlockState.Unloaded; i++)
+                    EngineLoop.Step(0.1f);
+                Assert.Equal(WorldEngine.BlockState.Unloaded, g.World.Engine.GetBlockInfo(left).CurrentState);
             });
         }
 
