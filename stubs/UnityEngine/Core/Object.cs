@@ -71,10 +71,12 @@ namespace UnityEngine
         }
         public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
 
+        // Only a root object is kept; for a child the engine only warns.
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target is Component ? ((Component)target).gameObject : null);
-            if (go != null) go.transform.root.gameObject.SetSceneRecursive(SceneManagement.SceneManager.DontDestroyOnLoadHandle);
+            if (go != null && go.transform.parent != null) Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+            else if (go != null) go.SetSceneRecursive(SceneManagement.SceneManager.DontDestroyOnLoadHandle);
         }
 
         public static Object Instantiate(Object original) { return Cloner.Clone(original, null, false, null); }
