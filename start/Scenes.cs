@@ -55,7 +55,9 @@ namespace Start
         // The object of scene 0 that outlives every scene: the master mixer (a prefab).
         public static void BuildMasterMixer()
         {
-            Object.Instantiate(Resources.Load<GameObject>("Prefabs/Audio/MasterMixer")).name = "MasterMixer";
+            var mixer = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Audio/MasterMixer"));
+            mixer.name = "MasterMixer";
+            Object.DontDestroyOnLoad(mixer);
         }
 
         // The main menu: the object named SceneManager with CStarterScene and its canvas of panels (a prefab), the loading overlay,
@@ -85,14 +87,14 @@ namespace Start
         }
 
         // The play scene: StartUp and the scene objects that it and the world engine find by name or type (the game's
-        // canvas of HUD and panels with its loading screen, a prefab; the debug panels and the change-log panel (once); the loading overlay; the sky; the sound sources that
-        // the sounds and ambient loops are copied from; the terrain test switches; the music player (once), after StartUp, whose start of play resets
-        // the handlers that the player joins, playing through the mixer's music group).
+        // canvas of HUD and panels with its loading screen, a prefab; the debug panels and the change-log panel; the loading overlay; the sky; the sound sources that
+        // the sounds and ambient loops are copied from; the terrain test switches; the music player, after StartUp, whose start of play resets
+        // the handlers that the player joins, playing through the mixer's music group). Each load builds them all anew: the last play's went with its scene.
         public static void BuildYlands()
         {
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Game Canvas")).name = "YGUICanvas";
-            if (CDebugPanelsManager.Instance == null) Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Debug Panels")); // it keeps itself across scenes
-            if (CGUIChangeLogPanel.Instance == null) Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/ChangeLog Panel")); // so does the change log
+            Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Debug Panels"));
+            Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/ChangeLog Panel"));
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Loading Overlay"));
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/Sky/SilverLiningPrefab")).name = "SilverLiningPrefab";
@@ -109,12 +111,9 @@ namespace Start
             new GameObject("UiTerraformingGizmosDisplay").AddComponent<UiTerraformingGizmosDisplay>();
             new GameObject("StartUp").AddComponent<StartUp>();
             new GameObject("TestingTerrain").AddComponent<CTestingTerrain>(); // the terrain test switches (all off) and /logmem's memory log
-            if (CMusicManager.Instance == null) // it keeps itself across scenes
-            {
-                var music = new GameObject("Music").AddComponent<AudioSource>();
-                music.outputAudioMixerGroup = CMasterMixer.Instance.GroupMusic;
-                music.gameObject.AddComponent<CMusicManager>();
-            }
+            var music = new GameObject("Music").AddComponent<AudioSource>();
+            music.outputAudioMixerGroup = CMasterMixer.Instance.GroupMusic;
+            music.gameObject.AddComponent<CMusicManager>();
             new GameObject("CameraParameters").AddComponent<CCameraParameters>(); // the scene's camera options (the editors' free camera)
         }
 

@@ -9,8 +9,10 @@ public abstract class CSingleton<T> : MonoBehaviour where T : CSingleton<T>
 	public static T Instance { get; set; }
 
 	/// <summary>
-	/// Makes instance the Instance; persistent keeps its object across scene loads. Returns false, leaving the
-	/// current Instance in place, when another instance already holds it; failOnDupes logs that as an error.
+	/// Makes instance the Instance. Returns false, leaving the current Instance in place, when another instance
+	/// already holds it; failOnDupes logs that as an error. persistent keeps nothing across scene loads: the play
+	/// scene's canvas, StartUp's systems and the music manager pass it and are built anew with each play, and what
+	/// the game keeps (CControls, ServerMonitorBridge) it passes to DontDestroyOnLoad itself.
 	/// </summary>
 	public bool SingletonInit(T instance, bool persistent = false, bool failOnDupes = false)
 	{
@@ -21,8 +23,6 @@ public abstract class CSingleton<T> : MonoBehaviour where T : CSingleton<T>
 			return false;
 		}
 		Instance = instance;
-		if (persistent)
-			DontDestroyOnLoad(instance.gameObject);
 		return true;
 	}
 
