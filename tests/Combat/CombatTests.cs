@@ -392,7 +392,9 @@ public class CombatTests
     }
 
     // Last, as it ends the game: the main-menu key opens the in-game menu, whose exit to the main menu saves and ends the
-    // game and loads the main menu, where the camera turns down from the sky and the menu's canvas shows again.
+    // game and loads the main menu, where the camera turns down from the sky and the menu's canvas shows again. The play
+    // scene's objects went with it (its canvas, StartUp's object with its update loop, the music manager), so that the
+    // next game builds its own, whose singletons and music start anew.
     static void QuitToMainMenu(Player player)
     {
         Click(KeyboardBindings.Instance.Get(ActionTrigger.MAIN_MENU).Primary.Key.AsKeyCode());
@@ -408,6 +410,10 @@ public class CombatTests
         Assert.Equal("Starter", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.True(ylands.gui.CStarterScene.Instance.MainCanvasObject.activeSelf);
         Assert.True(ylands.gui.CStarterScene.Instance.StartMenuPanel.IsActive);
+        Assert.Null(GameObject.Find("StartUp"));
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<UpdateLoop>());
+        Assert.True(ylands.gui.YGUICanvas.Instance == null);
+        Assert.True(CMusicManager.Instance == null);
         // The game was saved on the way out.
         Assert.Contains(System.IO.Directory.GetFiles(YSaveManager.RootSaveFolder, "*" + YSaveManager.PlaysSufix, System.IO.SearchOption.AllDirectories),
             file => System.IO.File.GetLastWriteTime(file) >= exit);

@@ -90,7 +90,9 @@ namespace Game.Tests.Editor
         }
 
         // The editor's play button starts a test play of the edited scenario (DebugScenarioGamePlayMode), which comes up
-        // ready with a player of the scenario's role (the empty world's scenario has a spawn point to start at).
+        // ready with a player of the scenario's role (the empty world's scenario has a spawn point to start at). It is a
+        // second play in the process: the editor's scene objects went with their scene, so the test play has its own
+        // (no singleton of theirs twice) and its music starts after its first delay.
         [Fact]
         public void PlayButtonStartsTestPlayOfTheScenario()
         {
@@ -114,6 +116,15 @@ namespace Game.Tests.Editor
                     { var data = new ScenarioSaveData(); data.FromBytes(File.ReadAllBytes(file)); return data.LoadScenarioSettings().Guid == g.GameState.Scenario.Guid; });
                 // No frame of the editor's scene exit asks the ended editor's input sink for the cursor.
                 Assert.DoesNotContain(log.ToString().Split('\n'), line => line.Contains("EditorInputSink.get_HasCursor"));
+                Assert.DoesNotContain(log.ToString().Split('\n'), line => line.Contains("Second instance of singleton"));
+                Assert.Single(UnityEngine.Object.FindObjectsOfType<StartUp>());
+                Assert.Single(UnityEngine.Object.FindObjectsOfType<UpdateLoop>());
+                Assert.Single(UnityEngine.Object.FindObjectsOfType<YGUICanvas>());
+                AudioSource music = CMusicManager.Instance.GetComponent<AudioSource>();
+                StepUntil(() => g.World.bSimulating); // the music waits for the loading screen's end
+                for (int frame = 0; frame < 60 && !music.isPlaying; frame++)
+                    EngineLoop.Step(0.5f);
+                Assert.True(music.isPlaying);
             });
         }
 
