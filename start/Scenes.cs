@@ -61,7 +61,7 @@ namespace Start
         }
 
         // The main menu: the object named SceneManager with CStarterScene and its canvas of panels (a prefab), the loading overlay,
-        // the control hints (once: they outlive the scene), its backdrop islands, sounds and camera, the event system it finds, and its
+        // the control hints, its backdrop islands, sounds and camera, the event system it finds, and its
         // music player (a day or night track by the backdrop sky's sun, through the mixer's music group; the preloader's music starts it).
         public static void BuildStarter()
         {
@@ -69,7 +69,7 @@ namespace Start
             starter.name = "SceneManager";
             Transform canvas = starter.transform.Find("Canvas (pixel perfect)");
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Loading Overlay"));
-            if (YGUIGeneralControlHint.Instance == null) Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Control Hint")); // it keeps itself across scenes
+            Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Control Hint"));
             starter._genericMessageBox = MessageBox(canvas);
             starter.m_Camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             starter.m_MainCamAnimator = starter.m_Camera.gameObject.AddComponent<Animator>();
