@@ -18,8 +18,9 @@ namespace Game.Tests.Multiplayer
         }
 
         // Hosts a new yland in this process on free ports, open on the LAN as the game overview panel opens it
-        // (settings and GameVisibility), then starts the peer and runs the check on the ready game.
-        internal static void HostForPeer(Action<MultiplayerPeer> check)
+        // (settings and GameVisibility), then starts the peer and runs the check on the ready game. A host other than
+        // PlaySceneTests.HostNewYland may be given, with its command line.
+        internal static void HostForPeer(Action<MultiplayerPeer> check, string[] args = null, Action host = null)
         {
             int hostPort = FreeUdpPort(), lanPort = FreeUdpPort(), clientPort = FreeUdpPort();
             BoltConfig config = BoltRuntimeSettings.instance.config;
@@ -29,7 +30,7 @@ namespace Game.Tests.Multiplayer
             config.connectionTimeout = MultiplayerPeer.ConnectionTimeout;
             try
             {
-                PlaySceneTests.PlayFromMainMenu(new[] { "-i_NetHostPort:" + hostPort }, PlaySceneTests.HostNewYland, () =>
+                PlaySceneTests.PlayFromMainMenu(new[] { "-i_NetHostPort:" + hostPort }.Concat(args ?? new string[0]).ToArray(), host ?? PlaySceneTests.HostNewYland, () =>
                 {
                     Assert.True(g.IsGameReady);
                     g.GameState.Settings.mMaxConcurrentPlayers = 4;

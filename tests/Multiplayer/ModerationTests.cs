@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using quarero.ServerMonitor;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using ylands;
 using ylands.mp;
@@ -50,6 +53,50 @@ namespace Game.Tests.Multiplayer
                 Assert.Equal(name + " (" + MultiplayerPeer.Account + ")", File.ReadAllLines(YSaveManager.RootSaveFolder + "/banlist.txt").Last());
                 Assert.True(peer.WaitFor("connection lost due to AdminKick", 60), peer.Output);
             });
+        }
+
+        // The server monitor (its scene kept beside the game's, as it is a program of its own) is linked to the dedicated
+        // server it tests; a guest joins, and a line typed there without a slash goes to the server as "say", which
+        // broadcasts it into the guest's chat.
+        [Fact]
+        public void MonitorsLineReachesTheGuestsChat()
+        {
+            string dataFolderPath = MainPage.DataFolderPath;
+            string folder = MainPage.DataFolderPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + "/";
+            int localPort = MultiplayerJoinTests.FreeUdpPort(), remotePort = MultiplayerJoinTests.FreeUdpPort();
+            Directory.CreateDirectory(folder + "Servers");
+            File.WriteAllText(folder + "Servers/Island.json", "{\"Name\":\"Island\",\"LocalPort\":\"" + localPort + "\",\"RemotePort\":\"" + remotePort + "\"}");
+            SceneManager.RegisterScene(Monitor.Program.SceneName, () =>
+            {
+                Monitor.Program.BuildScene();
+                MainPage built = UnityEngine.Object.FindObjectOfType<MainPage>();
+                foreach (Component kept in new Component[] { built, UnityEngine.Object.FindObjectOfType<NetworkManager>(), built.ConsoleViewTextPrefab.transform })
+                    UnityEngine.Object.DontDestroyOnLoad(kept.transform.root.gameObject);
+            });
+            try
+            {
+                SceneManager.LoadSceneNow(Monitor.Program.SceneName);
+                MainPage page = UnityEngine.Object.FindObjectOfType<MainPage>();
+                MultiplayerJoinTests.HostForPeer(peer =>
+                {
+                    Assert.True(peer.WaitFor("[peer] ready", 180), peer.Output);
+                    Assert.True(NetworkManager.Servers[0].IsConnected);
+
+                    page.CommandInputField.text = "Welcome aboard";
+                    page.SendCommandButton.onClick.Invoke();
+
+                    Assert.True(peer.WaitFor("[peer] chat Welcome aboard", 60), peer.Output);
+                }, new[] { "-dedicatedserver", "-localport:" + localPort, "-remoteport:" + remotePort }, ServerMonitorBridge.LaunchDedicatedServerTest);
+            }
+            finally
+            {
+                foreach (ylands.ServerMonitor.Server server in NetworkManager.Servers) server.ClearConnection();
+                NetworkManager.Servers.Clear();
+                NetworkManager.MainPage = null;
+                MainPage.DataFolderPath = dataFolderPath;
+                SceneManager.RegisterScene(Monitor.Program.SceneName, Monitor.Program.BuildScene);
+                Directory.Delete(folder, true);
+            }
         }
     }
 }

@@ -14,8 +14,8 @@ namespace Game.Tests.Multiplayer
     // process begins behind it in the main menu as PlaySceneTests.PlayFromMainMenu does (the game's own start,
     // Quarero.exe, ends at the gate); Mono's C# shell runs it from this assembly. There it presses Join, waits until the
     // online games list shows the hosted game, presses its entry, makes its character when asked and plays, holding the
-    // keys the test tells it to hold. It writes what happens as "[peer] ..." lines on its output; a message its menu
-    // shows is read out and confirmed.
+    // keys the test tells it to hold. It writes what happens and what reaches its chat as "[peer] ..." lines on its
+    // output; a message its menu shows is read out and confirmed.
     public sealed class MultiplayerPeer : IDisposable
     {
         public const string Account = "2";
@@ -106,6 +106,7 @@ namespace Game.Tests.Multiplayer
                 // Each time it is in the main menu it presses Join, which opens the online games list browsing as it
                 // opens, and presses the first game the list shows (its passphrase box left empty: the game is open).
                 bool browsing = false, joined = false, ready = false;
+                var chat = new HashSet<CChat.ChatEntry>();
                 // What the test tells it ("hold KEY"), read on another thread; the peer ends with the test's process.
                 var told = new Queue<string>();
                 new System.Threading.Thread(() =>
@@ -151,6 +152,11 @@ namespace Game.Tests.Multiplayer
                         canvas._characterCreator.SetActorName("Guest");
                         canvas._characterCreator.OnCreationDone();
                     }
+                    // Each line that reaches its chat.
+                    if (CSingleton<CChat>.Instance != null)
+                        foreach (CChat.ChatEntry entry in CSingleton<CChat>.Instance.GetChatEntries())
+                            if (chat.Add(entry))
+                                Say("chat " + entry.text);
                     if (!ready && g.IsGameReady && g.Player != null)
                     {
                         ready = true;
