@@ -2,6 +2,7 @@
 // empty loading scene, each with its entry object and the objects that the game's code finds by name or type.
 using Base.Assets;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using ylands;
@@ -37,27 +38,27 @@ namespace Start
             preloader.m_BlackOverlayCG.gameObject.SetActive(false);
             preloader.m_BackgroundImage = Ui<RawImage>(canvas, "Background");
             preloader.MessageBox = MessageBox(canvas);
-            BuildMasterMixer();
-            BuildPreloaderMusic();
+            BuildPreloaderMusic(BuildMasterMixer());
         }
 
         // Scene 0's music (it keeps itself until the play scene): its track plays from the start, through the mixer's music
         // group; once it has ended in the main menu it hands over to the menu's music player.
-        public static void BuildPreloaderMusic()
+        public static void BuildPreloaderMusic(AudioMixerGroup musicGroup)
         {
             var music = new GameObject("PreloaderMusic").AddComponent<AudioSource>();
-            music.outputAudioMixerGroup = CMasterMixer.Instance.GroupMusic;
+            music.outputAudioMixerGroup = musicGroup;
             music.clip = Resources.Load<AudioClip>("Music/Preloader");
             music.gameObject.AddComponent<CPreloaderMusic>();
             music.Play();
         }
 
-        // The object of scene 0 that outlives every scene: the master mixer (a prefab).
-        public static void BuildMasterMixer()
+        // The scene's master mixer (a prefab; every scene's plays through the one mixer asset). Returns the asset's music group,
+        // which its Awake takes when the scene has been built, for the scene's music.
+        public static AudioMixerGroup BuildMasterMixer()
         {
             var mixer = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Audio/MasterMixer"));
             mixer.name = "MasterMixer";
-            Object.DontDestroyOnLoad(mixer);
+            return mixer.GetComponent<CMasterMixer>().MasterMixer.FindMatchingGroups("Music")[0];
         }
 
         // The main menu: the object named SceneManager with CStarterScene and its canvas of panels (a prefab), the loading overlay,
@@ -65,6 +66,7 @@ namespace Start
         // music player (a day or night track by the backdrop sky's sun, through the mixer's music group; the preloader's music starts it).
         public static void BuildStarter()
         {
+            AudioMixerGroup musicGroup = BuildMasterMixer();
             var starter = Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Main Menu")).GetComponent<CStarterScene>();
             starter.name = "SceneManager";
             Transform canvas = starter.transform.Find("Canvas (pixel perfect)");
@@ -79,7 +81,7 @@ namespace Start
             starter.m_BirdsAudio = Ui<AudioSource>(starter.m_Audio.transform, "Birds");
             var music = new GameObject("MusicPlayer").AddComponent<CStarterSceneMusic>();
             music.enabled = false; // until the preloader's music has ended
-            music.gameObject.AddComponent<AudioSource>().outputAudioMixerGroup = CMasterMixer.Instance.GroupMusic;
+            music.gameObject.AddComponent<AudioSource>().outputAudioMixerGroup = musicGroup;
             music.m_SunLight = starter.transform.Find("Sky/SilverLiningSunLight").GetComponent<Light>();
             music.m_DayMusicPath = new[] { "Ysland D1m5", "Ysland D2m5", "Ysland D3m5" };
             music.m_NightMusicPath = new[] { "Ysland N1m5" };
@@ -92,6 +94,7 @@ namespace Start
         // the handlers that the player joins, playing through the mixer's music group). Each load builds them all anew: the last play's went with its scene.
         public static void BuildYlands()
         {
+            AudioMixerGroup musicGroup = BuildMasterMixer();
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Game Canvas")).name = "YGUICanvas";
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Debug Panels"));
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/ChangeLog Panel"));
@@ -112,7 +115,7 @@ namespace Start
             new GameObject("StartUp").AddComponent<StartUp>();
             new GameObject("TestingTerrain").AddComponent<CTestingTerrain>(); // the terrain test switches (all off) and /logmem's memory log
             var music = new GameObject("Music").AddComponent<AudioSource>();
-            music.outputAudioMixerGroup = CMasterMixer.Instance.GroupMusic;
+            music.outputAudioMixerGroup = musicGroup;
             music.gameObject.AddComponent<CMusicManager>();
             new GameObject("CameraParameters").AddComponent<CCameraParameters>(); // the scene's camera options (the editors' free camera)
         }

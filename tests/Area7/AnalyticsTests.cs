@@ -22,7 +22,6 @@ public class AnalyticsTests
         AccountClient.Instance.LoadFromFile(null, null); // signed in by the launcher, as behind the gate
         try
         {
-            Start.Program.BuildMasterMixer(); // as scene 0 leaves it
             EngineLoop.Start("Starter", typeof(Commandline).Assembly);
 
             ConsoleCommandProcessor.Process("/nosuchcommand");

@@ -127,7 +127,6 @@ public class ServerMonitorTests
         AccountClient.Instance.LoadFromFile(null, null);
         try
         {
-            Start.Program.BuildMasterMixer(); // as scene 0 leaves it
             EngineLoop.Start("Starter", typeof(Commandline).Assembly);
             MainPage page = MonitorScene(folder, localPort, remotePort);
             Server server = NetworkManager.Servers[0];

@@ -418,6 +418,10 @@ public class CombatTests
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<UpdateLoop>());
         Assert.True(ylands.gui.YGUICanvas.Instance == null);
         Assert.True(CMusicManager.Instance == null);
+        // The main menu's own mixer has set the master volume back, which the exit silenced (-80 dB) before it left the play.
+        float masterVol;
+        CMasterMixer.Instance.MasterMixer.GetFloat("MasterVol", out masterVol);
+        Assert.NotEqual(-80f, masterVol);
         // The game was saved on the way out.
         Assert.Contains(System.IO.Directory.GetFiles(YSaveManager.RootSaveFolder, "*" + YSaveManager.PlaysSufix, System.IO.SearchOption.AllDirectories),
             file => System.IO.File.GetLastWriteTime(file) >= exit);

@@ -101,7 +101,6 @@ namespace Game.Tests.Multiplayer
                 AccountClient.Instance.LoadFromFile(null, null);
                 BoltRuntimeSettings.instance.config.lanBroadcastPort = (ushort)lanPort;
                 BoltRuntimeSettings.instance.config.connectionTimeout = ConnectionTimeout;
-                Start.Program.BuildMasterMixer(); // as scene 0 leaves it
                 EngineLoop.Start("Starter", typeof(Commandline).Assembly);
                 // Each time it is in the main menu it presses Join, which opens the online games list browsing as it
                 // opens, and presses the first game the list shows (its passphrase box left empty: the game is open).

@@ -23,7 +23,6 @@ namespace Game.Tests.Starts
             Start.Program.Setup(new[] { "-dedicatedserver", "-localport:25310", "-remoteport:25311", "-launcherToken", token,
                 "-persistentdatapath:" + folder, "-datapath:" + folder, "-resources:" + DefinitionsTests.ShippedResources() });
             AccountClient.Instance.LoadFromFile(null, null); // signed in by the launcher, as DrmWatcher reads it
-            Start.Program.BuildMasterMixer(); // as scene 0 leaves it
             EngineLoop.Start("Starter", typeof(Commandline).Assembly);
             try
             {

@@ -81,7 +81,7 @@ namespace Game.Tests.Starts
             });
         }
 
-        // Begins behind the gate (with the master mixer and the music that scene 0 leaves) in the main menu with the given
+        // Begins behind the gate (with the music that scene 0 leaves) in the main menu with the given
         // command line and runs test there; then ends the session and removes what it left.
         internal static void InMainMenu(string[] args, Action test)
         {
@@ -102,9 +102,8 @@ namespace Game.Tests.Starts
             var kept = Directory.Exists(saves) ? Directory.GetFiles(saves, "*", SearchOption.AllDirectories) : new string[0];
             try
             {
-                Start.Program.BuildMasterMixer();
                 EngineLoop.Start("Starter", typeof(Commandline).Assembly);
-                Start.Program.BuildPreloaderMusic();
+                Start.Program.BuildPreloaderMusic(CMasterMixer.Instance.GroupMusic);
                 EngineLoop.Step(0.1f);
                 test();
             }
