@@ -117,6 +117,7 @@ namespace Game.Tests.Editor
                 // No frame of the editor's scene exit asks the ended editor's input sink for the cursor.
                 Assert.DoesNotContain(log.ToString().Split('\n'), line => line.Contains("EditorInputSink.get_HasCursor"));
                 Assert.DoesNotContain(log.ToString().Split('\n'), line => line.Contains("Second instance of singleton"));
+                Assert.DoesNotContain(log.ToString().Split('\n'), line => line.Contains("Coroutine couldn't be started"));
                 Assert.Single(UnityEngine.Object.FindObjectsOfType<StartUp>());
                 Assert.Single(UnityEngine.Object.FindObjectsOfType<UpdateLoop>());
                 Assert.Single(UnityEngine.Object.FindObjectsOfType<YGUICanvas>());
