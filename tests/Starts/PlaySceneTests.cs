@@ -94,6 +94,10 @@ namespace Game.Tests.Starts
                 "-resources:" + DefinitionsTests.ShippedResources() }).ToArray());
             AccountClient.Instance.LoadFromFile(null, null);
             BoltLauncher.Shutdown(); // a server that an earlier test left running
+            // The definitions are loaded anew and begin play, as the program's are: their load begins play once per process, so
+            // the definitions of a test's reload would never begin it (a ship would get no parts).
+            DataSource.m_PlayBegun = false;
+            DataSource.Reload();
             // The built-in scenarios are parsed again from the shipped resources: a test without them may have read the saves first.
             typeof(YSaveManager).GetField("_builtInScenarioCache", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(YSaveManager.Instance, null);
             // The saves go under the user's Documents, which Mono takes from HOME when the process starts: the files
