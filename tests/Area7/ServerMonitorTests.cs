@@ -44,7 +44,7 @@ public class ServerMonitorTests
     }
 
     // The monitor's scene with one server on free ports, under a Documents folder of the test's own.
-    static MainPage MonitorScene(string folder, int localPort, int remotePort)
+    internal static MainPage MonitorScene(string folder, int localPort, int remotePort)
     {
         Directory.CreateDirectory(Path.Combine(folder, "Servers"));
         File.WriteAllText(Path.Combine(folder, "Servers", "Island.json"), "{\"Name\":\"Island\",\"LocalPort\":\"" + localPort + "\",\"RemotePort\":\"" + remotePort + "\"}");

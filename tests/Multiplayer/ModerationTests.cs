@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using quarero.ServerMonitor;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using ylands;
 using ylands.mp;
@@ -62,21 +61,13 @@ namespace Game.Tests.Multiplayer
         public void MonitorsLineReachesTheGuestsChat()
         {
             string dataFolderPath = MainPage.DataFolderPath;
-            string folder = MainPage.DataFolderPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + "/";
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             int localPort = MultiplayerJoinTests.FreeUdpPort(), remotePort = MultiplayerJoinTests.FreeUdpPort();
-            Directory.CreateDirectory(folder + "Servers");
-            File.WriteAllText(folder + "Servers/Island.json", "{\"Name\":\"Island\",\"LocalPort\":\"" + localPort + "\",\"RemotePort\":\"" + remotePort + "\"}");
-            SceneManager.RegisterScene(Monitor.Program.SceneName, () =>
-            {
-                Monitor.Program.BuildScene();
-                MainPage built = UnityEngine.Object.FindObjectOfType<MainPage>();
-                foreach (Component kept in new Component[] { built, UnityEngine.Object.FindObjectOfType<NetworkManager>(), built.ConsoleViewTextPrefab.transform })
-                    UnityEngine.Object.DontDestroyOnLoad(kept.transform.root.gameObject);
-            });
             try
             {
-                SceneManager.LoadSceneNow(Monitor.Program.SceneName);
-                MainPage page = UnityEngine.Object.FindObjectOfType<MainPage>();
+                MainPage page = ServerMonitorTests.MonitorScene(folder, localPort, remotePort);
+                foreach (Component kept in new Component[] { page, UnityEngine.Object.FindObjectOfType<NetworkManager>(), page.ConsoleViewTextPrefab.transform })
+                    UnityEngine.Object.DontDestroyOnLoad(kept.transform.root.gameObject);
                 MultiplayerJoinTests.HostForPeer(peer =>
                 {
                     Assert.True(peer.WaitFor("[peer] ready", 180), peer.Output);
@@ -94,7 +85,6 @@ namespace Game.Tests.Multiplayer
                 NetworkManager.Servers.Clear();
                 NetworkManager.MainPage = null;
                 MainPage.DataFolderPath = dataFolderPath;
-                SceneManager.RegisterScene(Monitor.Program.SceneName, Monitor.Program.BuildScene);
                 Directory.Delete(folder, true);
             }
         }

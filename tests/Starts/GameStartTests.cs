@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using Base.GarleVex;
 using UnityEngine;
@@ -34,12 +33,8 @@ namespace Game.Tests.Starts
             finally
             {
                 // The menu's objects (its "Audio" among them), the command line and the dedicated-server mode that the
-                // game settles once per process must not reach the next tests. The scene's objects are all disabled before
-                // any is destroyed, as the engine quits; the loaded prefabs (assets) stay, as the engine keeps them.
-                FieldInfo isAsset = typeof(GameObject).GetField("m_IsAsset", BindingFlags.NonPublic | BindingFlags.Instance);
-                GameObject[] roots = Resources.FindObjectsOfTypeAll<GameObject>().Where(go => go != null && go.transform.parent == null && !(bool)isAsset.GetValue(go)).ToArray();
-                foreach (GameObject go in roots) go.SetActive(false);
-                foreach (GameObject go in roots) Object.DestroyImmediate(go);
+                // game settles once per process must not reach the next tests.
+                PlaySceneTests.DestroySceneObjects();
                 Commandline.Set(new string[0]);
                 typeof(g).GetField("_isDedicatedServer", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             }

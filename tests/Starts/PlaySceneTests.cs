@@ -81,6 +81,15 @@ namespace Game.Tests.Starts
             });
         }
 
+        // The scenes' objects, all disabled before any is destroyed, as the engine quits; the loaded prefabs (assets) stay, as the engine keeps them.
+        internal static void DestroySceneObjects()
+        {
+            FieldInfo isAsset = typeof(GameObject).GetField("m_IsAsset", BindingFlags.NonPublic | BindingFlags.Instance);
+            GameObject[] roots = Resources.FindObjectsOfTypeAll<GameObject>().Where(go => go != null && go.transform.parent == null && !(bool)isAsset.GetValue(go)).ToArray();
+            foreach (GameObject go in roots) go.SetActive(false);
+            foreach (GameObject go in roots) UnityEngine.Object.DestroyImmediate(go);
+        }
+
         // Begins behind the gate (with the music that scene 0 leaves) in the main menu with the given
         // command line and runs test there; then ends the session and removes what it left.
         internal static void InMainMenu(string[] args, Action test)
@@ -122,11 +131,7 @@ namespace Game.Tests.Starts
                 g.ClearGlobalsOnEndPlay();
                 WorldUpdateSubscription.ClearAllSubscribers(); // as the next session's start clears them (the chat's among them)
                 g._currentPhase = GameLifecyclePhase.None;
-                // The scenes' objects, all disabled before any is destroyed, as the engine quits; the loaded prefabs (assets) stay, as the engine keeps them.
-                FieldInfo isAsset = typeof(GameObject).GetField("m_IsAsset", BindingFlags.NonPublic | BindingFlags.Instance);
-                GameObject[] roots = Resources.FindObjectsOfTypeAll<GameObject>().Where(go => go != null && go.transform.parent == null && !(bool)isAsset.GetValue(go)).ToArray();
-                foreach (GameObject go in roots) go.SetActive(false);
-                foreach (GameObject go in roots) UnityEngine.Object.DestroyImmediate(go);
+                DestroySceneObjects();
                 // The engine keeps a ScriptableObject until it is destroyed: one a test made (a LockShooting holds its player) would keep the session's world.
                 foreach (ScriptableObject made in Resources.FindObjectsOfTypeAll<ScriptableObject>())
                     UnityEngine.Object.DestroyImmediate(made);
