@@ -59,7 +59,16 @@ public class YlandsSilverLining : MonoBehaviour
 
     void Update()
     {
-        if (continuousTimeAdvance)
+        // In play the sky shows the game's time of day.
+        var clock = ylands.CGameTimeManager.Instance;
+        if (clock != null)
+        {
+            float seconds = clock.GameDayTimeSeconds;
+            hour = (int)(seconds / 3600f);
+            minutes = (int)(seconds / 60f) % 60;
+            _seconds = seconds % 60f;
+        }
+        else if (continuousTimeAdvance)
         {
             _seconds += Time.deltaTime;
             for (; _seconds >= 60f; _seconds -= 60f)
@@ -71,12 +80,17 @@ public class YlandsSilverLining : MonoBehaviour
             }
         }
 
-        _ephemeris.Update(CurrentTime(), CurrentLocation());
+        SilverLiningTime time = CurrentTime();
+        SilverLiningLocation location = CurrentLocation();
+        _ephemeris.Update(time, location);
         float sunHeight = _ephemeris.GetSunPositionHorizon().y;
         SkyLight = Color.Lerp(nightSkyLight, daySkyLight, Mathf.Clamp01(sunHeight * 4f + 0.5f));
 
         if (_sky != null && skyMaterial != null)
+        {
+            _sky.UpdateEphemeris(time, location);
             _sky.ApplyToUnity(skyMaterial, doFog);
+        }
     }
 
     SilverLiningTime CurrentTime()

@@ -1,7 +1,7 @@
 // Stand-in for the SilverLining sky library's SilverLiningSky: the sky model's values (Perez and
 // Hosek-Wilkie coefficients, zenith and sun/moon chromaticities, light colours and scales) held at
-// a plain clear-day setting, with the ephemeris and stars, and the colour helpers that derived
-// skies call. No radiance is computed.
+// a plain clear-day setting, with the ephemeris (placed from the time and place given) and stars,
+// and the colour helpers that derived skies call. No radiance is computed.
 using System;
 using UnityEngine;
 
@@ -36,6 +36,12 @@ public class SilverLiningSky
     protected Color colorToFilter = Color.white;
     protected float maxColorFilterBlend, colorFilterBlendStartDifference;
     protected Shader starFogShader, starNoFogShader;
+
+    /// <summary>Places the sun and moon for the time and place.</summary>
+    public void UpdateEphemeris(SilverLiningTime time, SilverLiningLocation location)
+    {
+        ephemeris.Update(time, location);
+    }
 
     /// <summary>The sun's light colour while it is above the horizon, the moon's otherwise.</summary>
     protected Color GetSunOrMoonColor()

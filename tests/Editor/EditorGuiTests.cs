@@ -135,6 +135,24 @@ namespace Game.Tests.Editor
             return YGUIEditor.Instance.m_LvlEntListPanel.m_ListContentTr.GetComponentsInChildren<YGUIEditorLvlEntsListEntry>().Single(x => x.Entry == eglo);
         }
 
+        // Selects the object in the scene list, opens the context menu with a right click into the world and clicks the entry.
+        static void ContextMenuEntry(EditGameLogicObject eglo, string key)
+        {
+            SceneListLine(eglo).OnEntryClicked();
+            Step(5);
+            Input.SetKey(KeyCode.Mouse1, true); // the right click's tap
+            Step(1);
+            Input.SetKey(KeyCode.Mouse1, false);
+            Step(3);
+            Assert.IsType<YGUIContextMenu>(ylands.gui.g.PanelManager.Current);
+
+            string name = LanguageManager.Instance.GetTextValue(key).ToUpper(); // as the entry shows its name
+            YGUIContextMenuEntry entry = YGUICanvas.Instance.m_ContextMenu.m_EntriesParent.GetComponentsInChildren<YGUIContextMenuEntry>()
+                .Single(x => x.m_DisplayName.text == name);
+            entry.OnClick();
+            Step(1);
+        }
+
         static GameLogicPrototype SpawnPoint => g.DB.GameLogics.Single(x => x.ClassName == "EditSpawnPoint");
 
         // The list of the scene's game logic objects shows each placed object by name; a click on its line selects the
@@ -211,30 +229,28 @@ namespace Game.Tests.Editor
         }
 
         // A right click into the world with a game logic object selected opens the editor's context menu; its Delete
-        // entry removes the object from the scenario and from the scene list.
+        // entry removes the object from the scenario and from the scene list. Its stored rotation, set on another
+        // object, turns that object; the tool bar's undo and redo turn it back and forth.
         [Fact]
         public void ContextMenuDeleteRemovesTheSelectedObject()
         {
             InScenarioEditor(() =>
             {
+                var turned = g.EditScripts.CreateEditGameLogicObject(SpawnPoint, g.Player.Position + Vector3.right * 4, new Vector3(0, 90, 0));
                 var spawn = g.EditScripts.CreateEditGameLogicObject(SpawnPoint, g.Player.Position, Vector3.zero);
                 Step(1);
-                SceneListLine(spawn).OnEntryClicked();
-                Step(5);
-                Input.SetKey(KeyCode.Mouse1, true); // the right click's tap
-                Step(1);
-                Input.SetKey(KeyCode.Mouse1, false);
-                Step(3);
-                Assert.IsType<YGUIContextMenu>(ylands.gui.g.PanelManager.Current);
+                ContextMenuEntry(turned, "editor.contextMenu.storeRotation");
+                ContextMenuEntry(spawn, "editor.contextMenu.setStoredRotation");
+                Assert.Equal(90, spawn.GO.transform.eulerAngles.y, 1);
+                Click("Editor/ToolBar/Undo");
+                Assert.Equal(0, spawn.GO.transform.eulerAngles.y, 1);
+                Click("Editor/ToolBar/Redo");
+                Assert.Equal(90, spawn.GO.transform.eulerAngles.y, 1);
 
-                string delete = LanguageManager.Instance.GetTextValue("editor.contextMenu.delete").ToUpper(); // as the entry shows its name
-                YGUIContextMenuEntry entry = YGUICanvas.Instance.m_ContextMenu.m_EntriesParent.GetComponentsInChildren<YGUIContextMenuEntry>()
-                    .Single(x => x.m_DisplayName.text == delete);
-                entry.OnClick();
-                Step(1);
+                ContextMenuEntry(spawn, "editor.contextMenu.delete");
 
                 Assert.DoesNotContain(spawn, g.EditScripts.GameLogicObjects);
-                Assert.Empty(YGUIEditor.Instance.m_LvlEntListPanel.m_ListContentTr.GetComponentsInChildren<YGUIEditorLvlEntsListEntry>());
+                Assert.Equal(new[] { SceneListLine(turned) }, YGUIEditor.Instance.m_LvlEntListPanel.m_ListContentTr.GetComponentsInChildren<YGUIEditorLvlEntsListEntry>());
                 Assert.Null(ylands.gui.g.PanelManager.Current);
             });
         }

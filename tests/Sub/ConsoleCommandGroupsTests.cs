@@ -147,7 +147,7 @@ public class ConsoleCommandGroupsTests
         {
             try
             {
-                Assert.Equal("saving indicator: enabled", session.Type("/saveind 1"));
+                Assert.Equal("saving indicator: disabled", session.Type("/saveind 1"));
                 Assert.True(YGUISavingIndicator.SaveIndicatorDisabled);
 
                 PlayerPrefs.SetString("lastGenFeebackSentForVer", "7");

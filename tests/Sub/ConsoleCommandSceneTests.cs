@@ -483,10 +483,12 @@ public class ConsoleCommandSceneTests
         Type("/rb e");
         Assert.False(PersistentBiomeData.Retrieve(own, false).IsGenerated);
 
-        VectorI3 center = g.World.TerrainInfo.GetBlockFromWorldPosition(g.Player.Position), far = center + new VectorI3(5, 5, 5);
+        VectorI3 center = g.World.TerrainInfo.GetBlockFromWorldPosition(g.Player.Position), far = center + new VectorI3(2, 0, 0), near = center + new VectorI3(1, 1, -1);
         g.World.GetBlockData(far, true);
-        Assert.Equal("ok", Type("/purge 2"));
+        g.World.GetBlockData(near, true);
+        Assert.Equal("ok", Type("/purge 1"));
         Assert.Null(g.World.GetBlockData(far, false));
+        Assert.NotNull(g.World.GetBlockData(near, false));
         Assert.NotNull(g.World.GetBlockData(center, false));
     }
 

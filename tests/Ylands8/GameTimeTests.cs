@@ -51,14 +51,15 @@ public class GameTimeTests
     }
 
     [Fact]
-    public void TheSkyGivesTheClockTheSunriseAndSunsetOfTheYlandsDayAndPlaceSoNoonFallsInTheDay()
+    public void TheSkyGivesTheClockTheSunriseAndSunsetOfTheYlandsDayAndPlaceAndTheClockMovesTheSun()
     {
-        var world = new WorldData(new YlandSettings { mYlandCenters = new YlandCenter[0], mLatitude = 50, mYlandDateTime = new System.DateTime(2015, 6, 28, 8, 0, 0) });
+        var world = new WorldData(new YlandSettings { mGlobalAIDefinitionID = new AssetID(1), mYlandCenters = new YlandCenter[0], mLatitude = 50, mYlandDateTime = new System.DateTime(2015, 6, 28, 8, 0, 0) });
         g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
         CGameModeManager.SetMode(new HostGamePlayMode(null, null));
         var root = new GameObject("StartUp");
         GameObject clockObject = null, sky = null;
         Resources.Folders.Add(DefinitionsTests.ShippedResources());
+        DataSource.Reload();
         try
         {
             world.GameTimeSeconds = 12f * 3600f;
@@ -73,6 +74,19 @@ public class GameTimeTests
             Assert.InRange(clock.SunriseHour, 3.5f, 4.5f);
             Assert.InRange(clock.SunsetHour, 19.5f, 20.5f);
             Assert.Equal("Day", clock.currentDayPeriod.m_IntName);
+
+            // Through the day the sun light shines from where the sun stands at the game's time (one real second is one
+            // game hour): high at noon, from the west at six in the evening, from below the horizon at midnight, from the east at six.
+            Transform sun = sky.transform.Find("SilverLiningSunLight");
+            world.GameTimeScale = 3600f;
+            world.StartSimulation();
+            Assert.True(sun.forward.y < -0.8f, "noon: " + sun.forward);
+            EngineLoop.Step(6f);
+            Assert.True(sun.forward.x > 0.5f, "18:00: " + sun.forward);
+            EngineLoop.Step(6f);
+            Assert.True(sun.forward.y > 0.1f, "midnight: " + sun.forward);
+            EngineLoop.Step(6f);
+            Assert.True(sun.forward.x < -0.5f, "6:00: " + sun.forward);
         }
         finally
         {

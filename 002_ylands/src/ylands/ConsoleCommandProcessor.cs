@@ -100,7 +100,7 @@ namespace ylands
 				// exception occurred processing this command
 				if (g.WithUi)
 				{
-					CChat.WarningMessage("Error in command processing");
+					CChat.Warning("Error in command processing");
 				}
 				else
 				{

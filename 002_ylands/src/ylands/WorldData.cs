@@ -330,9 +330,8 @@ public sealed class WorldData
     }
     
     /// <summary>
-    /// Keeps a block or unit when its smallest axis distance to center is within radius, so one
-    /// close axis is enough; this is not a box or sphere test. Every block visited, kept or
-    /// dropped, is marked as having processed its generated spawns.
+    /// Keeps a block or unit when its largest axis distance to center is within radius (a box
+    /// test). Every block visited, kept or dropped, is marked as having processed its generated spawns.
     /// </summary>
     public void _PurgeWorldOutOfPerimeter(VectorI3 center, int radius)
     {
@@ -343,7 +342,7 @@ public sealed class WorldData
             distance.x = Mathf.Abs(distance.x);
             distance.y = Mathf.Abs(distance.y);
             distance.z = Mathf.Abs(distance.z);
-            int dist = Math.Min(Math.Min(distance.x, distance.y), distance.z);
+            int dist = Math.Max(Math.Max(distance.x, distance.y), distance.z);
             if (dist <= radius) {
                 newDict[kv.Key] = kv.Value;
             }
@@ -358,7 +357,7 @@ public sealed class WorldData
             distance.x = Mathf.Abs(distance.x);
             distance.y = Mathf.Abs(distance.y);
             distance.z = Mathf.Abs(distance.z);
-            int dist = Math.Min(Math.Min(distance.x, distance.y), distance.z);
+            int dist = Math.Max(Math.Max(distance.x, distance.y), distance.z);
             if (dist <= radius) {
                 newUnits[kv.Key] = kv.Value;
             }

@@ -45,10 +45,8 @@ namespace ylands.cc
 			int result;
 			if (int.TryParse(context.Input, out result) && (result == 0 || result == 1))
 			{
-				// The property disables the indicator, so 1 sets it disabled while the message
-				// reports "enabled".
 				YGUISavingIndicator.SaveIndicatorDisabled = result == 1;
-				context.SystemMessage("saving indicator: {0}", result == 1 ? "enabled" : "disabled");
+				context.SystemMessage("saving indicator: {0}", result == 1 ? "disabled" : "enabled");
 			}
 			else
 			{

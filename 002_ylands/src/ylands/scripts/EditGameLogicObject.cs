@@ -237,7 +237,15 @@ public abstract class EditGameLogicObject : NotSealedClassSeriazable<EditGameLog
 	Vector3 IEditorObject.EOrientation
 	{
 		get { return EulerAngles; }
-		set { EulerAngles = value; }
+		set
+		{
+			if (Transform != null)
+			{
+				Transform.eulerAngles = value;
+			}
+
+			EulerAngles = value;
+		}
 	}
 
 	void IEditorObject.OpenEditWindow()
