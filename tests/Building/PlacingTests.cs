@@ -85,14 +85,16 @@ namespace Game.Tests.Building
             Assert.True(done(), "line " + line + ", placing: " + g.Placer.LastError);
         }
 
-        // The player settles the aim of the placing preview. Its first verdict on a spot comes before the physics step has
-        // told it what it touches (whether it stands on the ground), and it keeps its verdict while the aim rests there, so
-        // the mouse moves on a little; then the camera comes to rest and the preview with it.
+        // The player aims the placing preview: the mouse look turns the camera to the side, a step a frame, the preview
+        // following it over the ground; then the camera comes to rest and the preview with it.
         static void Aim()
         {
             Until(() => g.Placer.IsActive);
-            Frames(2);
-            g.CameraMgr.activeCamera.Rotate(new Vector3(0, -1, 0));
+            for (int i = 0; i < 8; i++)
+            {
+                g.CameraMgr.activeCamera.Rotate(new Vector3(3, 0, 0));
+                Frames(1);
+            }
             Vector3 last = new Vector3(float.NaN, 0, 0);
             Until(() =>
             {
@@ -117,21 +119,28 @@ namespace Game.Tests.Building
             return g.World._entities.Values.Where(e => e.Storage == null && e.Prototype.ID == new AssetID(20)).ToList();
         }
 
-        // A building block put into the active hotbar slot turns the placing preview on; a click places one of the stack
-        // where the preview stands, and the block stands there in the world with its collider.
+        // Building blocks got with /additem in the chat go to the hotbar's first slot, the active one, and turn the placing
+        // preview on; a click places one of the stack where the preview stands, and the block stands there in the world
+        // with its collider. Five times in a row, the player turning to the side before each.
         static void PlaceFromHotbar(Player player)
         {
-            var stack = player.AddItem(g.DB.GetItem(new AssetID(20)), 5, InventoryChangeCause.CRAFT, true);
-            CmdHotbarSet.Fire(new HotbarSlotData(stack), 0, true, true);
-            Aim();
-            Vector3 at = g.Placer.PreviewPosition;
+            CSingleton<CChat>.Instance.ProcessConsoleInput("/additem 20 5");
+            Frames(2);
+            Item stack = player.GetHotbarSlot(0).Item;
+            Assert.Same(stack, player.ActiveItem);
+            Assert.Equal(new AssetID(20), stack.Prototype.ID);
+            for (int i = 1; i <= 5; i++)
+            {
+                Aim();
+                Vector3 at = g.Placer.PreviewPosition;
 
-            Click();
+                Click();
 
-            Assert.Equal(4, stack.Count);
-            var placed = Blocks().Single();
-            Assert.True(Vector3.Distance(at, placed.Position) < 0.01f, at + " " + placed.Position);
-            Assert.True(Physics.CheckSphere(placed.Position, 0.1f, g.Constant.LayerBuildingsMask), "collider");
+                Assert.Equal(i, Blocks().Count);
+                var placed = Blocks().OrderBy(b => Vector3.Distance(at, b.Position)).First();
+                Assert.True(Vector3.Distance(at, placed.Position) < 0.01f, i + ": " + at + " " + placed.Position);
+                Assert.True(Physics.CheckSphere(placed.Position, 0.1f, g.Constant.LayerBuildingsMask), "collider");
+            }
         }
 
         [Fact]
