@@ -29,9 +29,10 @@ public abstract class CvarBase<T, TSelf> where TSelf : CvarBase<T, TSelf>
 	}
 
 	/// <summary>
-	/// Declares the setting. A persistent setting is saved to the user config and listed in the argument help.
+	/// Declares the setting. A persistent setting (the default; debug settings pass false) is saved to the user config
+	/// and listed in the argument help.
 	/// </summary>
-	protected static void Setup(string name, T defaultValue, bool persistent = false, bool networkProtected = false, bool validOnlyInEditor = false)
+	protected static void Setup(string name, T defaultValue, bool persistent = true, bool networkProtected = false, bool validOnlyInEditor = false)
 	{
 		var flags = ConfigVariableFlags.ConsoleEditable;
 		if (persistent)

@@ -22,9 +22,9 @@ namespace ylands
 		}
 
 		/// <summary>
-		/// This build: revision 0 marks a build made outside the release pipeline.
+		/// This build: the release's version, as ScenarioSettings names it.
 		/// </summary>
-		public static readonly GameVersion Current = new GameVersion(0, 15, 0, "Production");
+		public static readonly GameVersion Current = new GameVersion(0, 15, 21275, "Production");
 
 		public static int CurrentVersionMajor { get { return Current.Major; } }
 		public static int CurrentVersionMinor { get { return Current.Minor; } }
