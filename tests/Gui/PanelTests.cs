@@ -20,7 +20,7 @@ namespace Game.Tests.Gui
     public class GuiPanelTests
     {
         static readonly Action[] Jobs = { CharPanelDrag, Codex, DeathScreen,
-            TrialNotice, HostSettings, CraftingHint, Crafting, DebugPanels, ContainerDrag, WorkstationUpgrade, Dyeing,
+            TrialNotice, HostSettings, Settings, CraftingHint, Crafting, DebugPanels, ContainerDrag, WorkstationUpgrade, Dyeing,
             PotionMaking, TerraformerHint };
         static Dictionary<Action, Exception> s_Outcomes;
 
@@ -298,6 +298,64 @@ namespace Game.Tests.Gui
         public void HostSettingsKeepTheNewPassphraseAndPlayerLimit()
         {
             Check(HostSettings);
+        }
+
+        // The pause menu's settings open the graphics, audio and controls panels: a preset confirmed there is applied to
+        // the quality settings, the music volume reaches the mixer and the controller chosen reaches the controls.
+        static void Settings()
+        {
+            GfxQualityConfig quality = GfxQualityConfig.Current;
+            float music = CvarAudioMusicVolume.Value, before, after;
+            CGUIConfigPanels panels = ylands.gui.g.Menu.m_ConfigPanels;
+            try
+            {
+                Press(KeyCode.Escape);
+                ylands.gui.g.Menu.m_PanelMenuTop.OnConfigure();
+                panels.ConfigPanelTop.OnOpenGFX();
+                CGUIPanelConfigGFX gfx = panels.ConfigPanelGFX;
+                Assert.Same(gfx, ylands.gui.g.PanelManager.Current);
+                float shadows = QualitySettings.shadowDistance;
+                gfx._dropQualityPreset.value = gfx._dropQualityPreset.FindOptionByPayload((int)GfxQualityPresetLevel.Low);
+                gfx.OnDone();
+                Steps(2);
+                Assert.Same(panels.ConfigPanelConfirmation, ylands.gui.g.PanelManager.Current);
+                panels.ConfigPanelConfirmation.OnConfirmed();
+                Assert.Equal(GfxQualityPresetLevel.Low, GfxQualityConfig.Current.PresetLevel);
+                Assert.NotEqual(shadows, QualitySettings.shadowDistance);
+
+                Press(KeyCode.Escape);
+                ylands.gui.g.Menu.m_PanelMenuTop.OnConfigure();
+                panels.ConfigPanelTop.OnOpenAudio();
+                CGUIPanelConfigAudio audio = panels.ConfigPanelAudio;
+                Assert.Same(audio, ylands.gui.g.PanelManager.Current);
+                CMasterMixer.Instance.MasterMixer.GetFloat("MusicVol", out before);
+                audio.m_MusicSlider.value = 2f;
+                audio.OnMusicSliderChange(); // what the slider's change calls
+                CMasterMixer.Instance.MasterMixer.GetFloat("MusicVol", out after);
+                Assert.True(after < before - 5f, before + " dB to " + after + " dB");
+                audio.OnDone();
+
+                panels.ConfigPanelTop.OnOpenControls();
+                CGUIPanelConfigControls controls = panels.ConfigPanelControls;
+                Assert.Same(controls, ylands.gui.g.PanelManager.Current);
+                controls.m_ControllerDrop.value = controls.m_ControllerDrop.FindOptionByPayload(ControllerTypeSelection.KEYBOARD);
+                controls.OnDone();
+                Assert.Equal(ControllerTypeSelection.KEYBOARD, CControls.Instance.CurrentSelectionType);
+                Assert.Same(panels.ConfigPanelTop, ylands.gui.g.PanelManager.Current);
+            }
+            finally
+            {
+                GfxQualityConfig.SetCurrent(quality);
+                CvarAudioMusicVolume.Value = music;
+                CControls.Instance.CurrentSelectionType = ControllerTypeSelection.AUTO;
+                GameConfig.Save(); // the preferences this process keeps are read again by later tests' starts
+            }
+        }
+
+        [Fact]
+        public void SettingsPanelsOfThePauseMenuApplyTheirChanges()
+        {
+            Check(Settings);
         }
 
         // Opening the crafting tab the first time brings up its tutorial hint: it counts as read and the codex key opens
