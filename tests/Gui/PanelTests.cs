@@ -305,7 +305,7 @@ namespace Game.Tests.Gui
         static void Settings()
         {
             GfxQualityConfig quality = GfxQualityConfig.Current;
-            float music = CvarAudioMusicVolume.Value, before, after;
+            float music = CvarAudioMusicVolume.Value;
             CGUIConfigPanels panels = ylands.gui.g.Menu.m_ConfigPanels;
             try
             {
@@ -328,11 +328,7 @@ namespace Game.Tests.Gui
                 panels.ConfigPanelTop.OnOpenAudio();
                 CGUIPanelConfigAudio audio = panels.ConfigPanelAudio;
                 Assert.Same(audio, ylands.gui.g.PanelManager.Current);
-                CMasterMixer.Instance.MasterMixer.GetFloat("MusicVol", out before);
-                audio.m_MusicSlider.value = 2f;
-                audio.OnMusicSliderChange(); // what the slider's change calls
-                CMasterMixer.Instance.MasterMixer.GetFloat("MusicVol", out after);
-                Assert.True(after < before - 5f, before + " dB to " + after + " dB");
+                GuiMainMenuTests.TurnsDown("MusicVol", () => { audio.m_MusicSlider.value = 2f; audio.OnMusicSliderChange(); }); // what the slider's change calls
                 audio.OnDone();
 
                 panels.ConfigPanelTop.OnOpenControls();
