@@ -15,11 +15,12 @@ public class KeyBindingsTests
 
             bindings.Set(ActionTrigger.QUICKSAVE, new Keybind(KeyCode.F11, KeyCode.Keypad5));
             bindings.Set(ActionTrigger.JUMP, new Keybind(KeyCode.Keypad0), false);
-            bindings.ReloadFromPreferences();
+            // The bindings of the next start, made as the game makes them (it checks the version last played).
+            var next = (KeyboardBindings)System.Activator.CreateInstance(typeof(KeyboardBindings), true);
 
-            Assert.Equal(KeyCode.F11, bindings.Get(ActionTrigger.QUICKSAVE).Primary.Key.AsKeyCode());
-            Assert.Equal(KeyCode.Keypad5, bindings.Get(ActionTrigger.QUICKSAVE).Secondary.Key.AsKeyCode());
-            Assert.Equal(KeyCode.Space, bindings.Get(ActionTrigger.JUMP).Primary.Key.AsKeyCode());
+            Assert.Equal(KeyCode.F11, next.Get(ActionTrigger.QUICKSAVE).Primary.Key.AsKeyCode());
+            Assert.Equal(KeyCode.Keypad5, next.Get(ActionTrigger.QUICKSAVE).Secondary.Key.AsKeyCode());
+            Assert.Equal(KeyCode.Space, next.Get(ActionTrigger.JUMP).Primary.Key.AsKeyCode());
         }
         finally
         {
