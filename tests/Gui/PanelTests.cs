@@ -306,6 +306,7 @@ namespace Game.Tests.Gui
         {
             GfxQualityConfig quality = GfxQualityConfig.Current;
             float music = CvarAudioMusicVolume.Value;
+            ControllerTypeSelection controller = CControls.Instance.CurrentSelectionType;
             CGUIConfigPanels panels = ylands.gui.g.Menu.m_ConfigPanels;
             try
             {
@@ -343,7 +344,7 @@ namespace Game.Tests.Gui
             {
                 GfxQualityConfig.SetCurrent(quality);
                 CvarAudioMusicVolume.Value = music;
-                CControls.Instance.CurrentSelectionType = ControllerTypeSelection.AUTO;
+                CControls.Instance.CurrentSelectionType = controller;
                 GameConfig.Save(); // the preferences this process keeps are read again by later tests' starts
             }
         }
