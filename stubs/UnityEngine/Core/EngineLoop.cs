@@ -92,13 +92,15 @@ namespace UnityEngine
             Step(Math.Min(dt, Time.maximumDeltaTime));
         }
 
-        // One frame of the given length: scene loads, FixedUpdate and trigger events, Start, Update, Invoke, coroutines,
-        // LateUpdate, the cameras' render callbacks, end of frame, then the destroys of the frame.
+        // One frame of the given length: scene loads (and the destroys their Awakes asked for, so a destroyed object never
+        // starts), FixedUpdate and trigger events, Start, Update, Invoke, coroutines, LateUpdate, the cameras' render
+        // callbacks, end of frame, then the destroys of the frame.
         public static void Step(float deltaTime)
         {
             s_LastFrameClock = RealTime;
             Time.BeginFrame(deltaTime);
             SceneManager.ProcessPendingLoads();
+            FlushDestroyQueue();
 
             s_FixedAccumulator += Time.deltaTime;
             while (s_FixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0f)
