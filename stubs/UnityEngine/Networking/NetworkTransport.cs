@@ -1,7 +1,8 @@
 // Stand-in for the engine (UnityEngine.Networking.NetworkTransport): hosts are UDP sockets on the loopback address;
 // connect, data, keep-alive and disconnect go as datagrams (a kind byte, the channel byte, the payload), so processes
 // of this machine talk for real. Loopback does not lose datagrams, so nothing is resent but an unanswered connect;
-// a connect left unanswered, or a connection not heard from, ends with a timeout.
+// a connect left unanswered, or a connection not heard from, ends with a timeout. As the engine's transport, each host
+// keeps its connections alive on a thread of its own, so a long frame of one end does not drop the link.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -35,6 +36,7 @@ namespace UnityEngine.Networking
         class Host
         {
             public UdpClient Socket;
+            public System.Threading.Timer Alive;
             public HostTopology Topology;
             public int NextConnectionId = 1;
             public readonly Dictionary<int, Connection> Connections = new Dictionary<int, Connection>();
@@ -86,7 +88,9 @@ namespace UnityEngine.Networking
             try { socket = new UdpClient(new IPEndPoint(IPAddress.Loopback, port)); }
             catch (SocketException) { return -1; }
             int id = s_NextHostId++;
-            s_Hosts.Add(id, new Host { Socket = socket, Topology = topology });
+            var host = new Host { Socket = socket, Topology = topology };
+            host.Alive = new System.Threading.Timer(_ => KeepAlive(host), null, 0, (int)(AliveEvery * 1000));
+            s_Hosts.Add(id, host);
             return id;
         }
 
@@ -95,6 +99,8 @@ namespace UnityEngine.Networking
             Host host;
             if (!s_Hosts.TryGetValue(hostId, out host))
                 return false;
+            host.Alive.Dispose();
+            lock (host) host.Connections.Clear(); // a keep-alive already due sends to none
             host.Socket.Close();
             s_Hosts.Remove(hostId);
             return true;
@@ -120,7 +126,7 @@ namespace UnityEngine.Networking
                 return 0;
             }
             var c = new Connection { Id = host.NextConnectionId++, Remote = new IPEndPoint(ip, port), StartedAt = Now, LastTry = Now };
-            host.Connections.Add(c.Id, c);
+            lock (host) host.Connections.Add(c.Id, c);
             host.Send(c, KindConnect, 0, null, 0);
             error = (byte)NetworkError.Ok;
             return c.Id;
@@ -162,7 +168,7 @@ namespace UnityEngine.Networking
                 return false;
             }
             host.Send(c, KindDisconnect, 0, null, 0);
-            host.Connections.Remove(connectionId);
+            lock (host) host.Connections.Remove(connectionId);
             error = (byte)NetworkError.Ok;
             return true;
         }
@@ -176,7 +182,7 @@ namespace UnityEngine.Networking
                 error = (byte)NetworkError.WrongHost;
                 return NetworkEventType.Nothing;
             }
-            Pump(host);
+            lock (host) Pump(host);
             if (host.Events.Count == 0)
             {
                 error = (byte)NetworkError.Ok;
@@ -199,6 +205,15 @@ namespace UnityEngine.Networking
             host.Events.Dequeue();
             error = (byte)e.Error;
             return e.Type;
+        }
+
+        // The host's own thread: each established connection not sent to for a while gets a keep-alive.
+        static void KeepAlive(Host host)
+        {
+            lock (host)
+                foreach (var c in host.Connections.Values)
+                    if (c.Established && Now - c.LastSent > AliveEvery)
+                        host.Send(c, KindAlive, 0, null, 0);
         }
 
         // Reads every waiting datagram into the host's events and retries or gives up unanswered connects.
@@ -265,8 +280,6 @@ namespace UnityEngine.Networking
                         host.Connections.Remove(c.Id);
                         host.Events.Enqueue(new TransportEvent { Type = NetworkEventType.DisconnectEvent, ConnectionId = c.Id, Error = NetworkError.Timeout });
                     }
-                    else if (Now - c.LastSent > AliveEvery)
-                        host.Send(c, KindAlive, 0, null, 0);
                     continue;
                 }
                 if (Now - c.StartedAt > ConnectTimeout)
