@@ -69,10 +69,9 @@ namespace Start
             AudioMixerGroup musicGroup = BuildMasterMixer();
             var starter = Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Main Menu")).GetComponent<CStarterScene>();
             starter.name = "SceneManager";
-            Transform canvas = starter.transform.Find("Canvas (pixel perfect)");
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Loading Overlay"));
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Control Hint"));
-            starter._genericMessageBox = MessageBox(canvas);
+            starter._genericMessageBox = MessageBox(Ui<Canvas>(starter.transform, "MessageBoxCanvas").transform); // its own canvas: shown while the menu's is hidden
             starter.m_Camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             starter.m_MainCamAnimator = starter.m_Camera.gameObject.AddComponent<Animator>();
             starter.m_Ylands = new[] { new GameObject("Yland 1"), new GameObject("Yland 2"), new GameObject("Yland 3"), new GameObject("Yland 4"), new GameObject("Yland 5") };
