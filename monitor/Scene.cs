@@ -38,15 +38,27 @@ namespace Monitor
             host.LandCountSlider = Ui<Slider>(host, "LandCountSlider");
             host.LandSizeSlider = Ui<Slider>(host, "LandSizeSlider");
             host.LandHeightSlider = Ui<Slider>(host, "LandHeightSlider");
+            // The new yland's first size, height and land count, the game's yland creator's (0.75, 3, one land).
+            host.LandSizeSlider.value = 0.75f;
+            host.LandHeightSlider.maxValue = 4;
+            host.LandHeightSlider.value = 3;
+            host.LandCountSlider.maxValue = 4;
+            host.LandCountSlider.value = 1;
             host.YlandNameInput = Field(host, "YlandNameInput");
             host.SeedInput = Field(host, "SeedInput");
             host.DateInput = Field(host, "DateInput");
             host.TimeInput = Field(host, "TimeInput");
+            // The first date and time, the game's yland creator's (1 July 2015, 8:00), written as the panel reads them.
+            host.DateInput.text = ylands.gui.CGUIPanelYlandCreator.DEFAULT_DATETIME.ToString(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern, System.Globalization.CultureInfo.InvariantCulture);
+            host.TimeInput.text = "8:00";
             host.DayDurationText = Ui<Text>(host, "DayDurationText");
             host.LandCountText = Ui<Text>(host, "LandCountText");
             host.LandSizeText = Ui<Text>(host, "LandSizeText");
             host.LandHeightText = Ui<Text>(host, "LandHeightText");
             host.LocationsDropdown = Dropdown(host, "LocationsDropdown");
+            // The five locations that the server's bridge knows, named by the biome area each one generates (only 1 ships).
+            foreach (int biomeArea in new[] { 4, 1, 3, 2, 5 })
+                host.LocationsDropdown.options.Add(new Dropdown.OptionData("Biome area " + biomeArea));
             host.RandomSitesDropdown = Dropdown(host, "RandomSitesDropdown");
             host.TerrainTypeDropdown = Dropdown(host, "TerrainTypeDropdown");
 

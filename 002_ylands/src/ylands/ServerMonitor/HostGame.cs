@@ -158,7 +158,7 @@ namespace ylands.ServerMonitor
 
 				this.SavesDropdown.RefreshShownValue();
 
-				if (this.ScenariosDropdown.captionText.text == "CREATE (03cdabcd-abcd-abcd-abcd-abcdabcdabcd)")
+				if (this.ScenariosDropdown.captionText.text == "Create (03cdabcd-abcd-abcd-abcd-abcdabcdabcd)")
 				{
 					this.CreateModeCanvas.gameObject.SetActive(true);
 				}
@@ -193,7 +193,7 @@ namespace ylands.ServerMonitor
 					startCommand.AddParameter("password", this.ServerPasswordInputField.text);
 				}
 
-				if (this.ScenariosDropdown.captionText.text == "CREATE (03cdabcd-abcd-abcd-abcd-abcdabcdabcd)" &&
+				if (this.ScenariosDropdown.captionText.text == "Create (03cdabcd-abcd-abcd-abcd-abcdabcdabcd)" &&
 				    this.SavesDropdown.captionText.text == "NEW GAME")
 				{
 					// Invalid date, time or name silently cancels the start; other parameters are
@@ -245,7 +245,7 @@ namespace ylands.ServerMonitor
 
 		void OnSavesDropdownValueChanged(int value)
 		{
-			if (this.ScenariosDropdown.captionText.text == "CREATE (03cdabcd-abcd-abcd-abcd-abcdabcdabcd)" && value == 0)
+			if (this.ScenariosDropdown.captionText.text == "Create (03cdabcd-abcd-abcd-abcd-abcdabcdabcd)" && value == 0)
 			{
 				this.CreateModeCanvas.gameObject.SetActive(true);
 			}

@@ -496,9 +496,13 @@ namespace ylands.mp
         {
             Debug.Log("Launch Dedicated Server From Scenario");
             YlandSettings ylandSetting=new YlandSettings();
-            if (scenario.Guid == YSaveManager.Instance.GetExploreScenario().Guid)
+            // A world the scenario does not define is generated, as the main menu's wizards generate it: explore's by its
+            // own settings, any other's by the yland creator's stored values with a new seed.
+            if (g.Saves.GetScenarioSaveData(scenario).LoadScenarioWorld().YlandDataType == ScenarioWorld.DataType.NONE)
             {
-                ylandSetting = CMapGenerator.CreateExploreSettings();
+                CGUIPanelYlandCreator.EnsureInitStoredValues();
+                CGUIPanelYlandCreator.m_StoredSeed.Value = CTools.GenerateRandomSeed();
+                ylandSetting = scenario.Guid == YSaveManager.Instance.GetExploreScenario().Guid ? CMapGenerator.CreateExploreSettings() : CGUIPanelYlandCreator.CreateSettingsFromStoredValues(scenario);
                 CMapGenerator gener = CMapGenerator.GenerateMapInBackground(ylandSetting);
                 while(!gener.IsDone)
                 {
