@@ -19,7 +19,7 @@ namespace Game.Tests.Multiplayer
 
         // Hosts a new yland in this process on free ports, open on the LAN as the game overview panel opens it
         // (settings and GameVisibility), then starts the peer and runs the check on the ready game. A host other than
-        // PlaySceneTests.HostNewYland may be given, with its command line.
+        // PlaySceneTests.HostNewYland may be given, with its command line: its game opens itself (a dedicated server's).
         internal static void HostForPeer(Action<MultiplayerPeer> check, string[] args = null, Action host = null)
         {
             int hostPort = FreeUdpPort(), lanPort = FreeUdpPort(), clientPort = FreeUdpPort();
@@ -33,10 +33,13 @@ namespace Game.Tests.Multiplayer
                 PlaySceneTests.PlayFromMainMenu(new[] { "-i_NetHostPort:" + hostPort }.Concat(args ?? new string[0]).ToArray(), host ?? PlaySceneTests.HostNewYland, () =>
                 {
                     Assert.True(g.IsGameReady);
-                    g.GameState.Settings.mMaxConcurrentPlayers = 4;
-                    g.GameState.Settings.mNetworkVisibility = NetworkGameVisibility.LAN;
-                    object visibility = typeof(g).Assembly.GetType("ylands.mp.GameVisibility").GetProperty("Instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
-                    visibility.GetType().GetProperty("CurrentVisibility").SetValue(visibility, NetworkGameVisibility.LAN);
+                    if (host == null)
+                    {
+                        g.GameState.Settings.mMaxConcurrentPlayers = 4;
+                        g.GameState.Settings.mNetworkVisibility = NetworkGameVisibility.LAN;
+                        object visibility = typeof(g).Assembly.GetType("ylands.mp.GameVisibility").GetProperty("Instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+                        visibility.GetType().GetProperty("CurrentVisibility").SetValue(visibility, NetworkGameVisibility.LAN);
+                    }
                     using (var peer = new MultiplayerPeer(lanPort, clientPort))
                     {
                         try { check(peer); }

@@ -43,7 +43,8 @@ namespace Game.Tests.Multiplayer
         }
 
         // /ban drops the guest as /kick does (the guest hears the admin-kick cause) and puts it into banlist.txt, which
-        // the master reads on each join request (WorldTransferTests.HostAcceptsJoinRequestsByItsRules).
+        // the master reads on each join request (WorldTransferTests.HostAcceptsJoinRequestsByItsRules): the guest's join
+        // from its menu again is refused, it reads why in its menu's message box, confirms it and its menu is shown again.
         [Fact]
         public void BannedGuestIsDroppedAndListed()
         {
@@ -51,14 +52,19 @@ namespace Game.Tests.Multiplayer
             {
                 Assert.Equal(name + " (" + MultiplayerPeer.Account + ")", File.ReadAllLines(YSaveManager.RootSaveFolder + "/banlist.txt").Last());
                 Assert.True(peer.WaitFor("connection lost due to AdminKick", 60), peer.Output);
+                string refused = "[peer] message " + "connectionError.SelrovelIdBanned".LocalizeBase();
+                Assert.True(peer.WaitFor(refused, 120), peer.Output);
+                Assert.True(peer.RunUntil(() => peer.Output.Substring(peer.Output.LastIndexOf(refused)).Contains("[peer] menu shown"), 60), peer.Output);
             });
         }
 
         // The server monitor (its scene kept beside the game's, as it is a program of its own) is linked to the dedicated
-        // server it tests; a guest joins, and a line typed there without a slash goes to the server as "say", which
-        // broadcasts it into the guest's chat.
+        // server it tests and hosts a game there with its own Host Game panel: Create, NEW GAME, the create form's name, seed
+        // and location (sent as "start"). The game opens itself on the LAN, where a guest finds it by that name and joins. A line
+        // typed in the monitor without a slash goes to the server as "say", which broadcasts it into the guest's chat; the
+        // admin tools' max players and password change the game's settings, and their Kick drops the guest, who hears why.
         [Fact]
-        public void MonitorsLineReachesTheGuestsChat()
+        public void MonitorHostsGameAndItsToolsActOnTheGuest()
         {
             string dataFolderPath = MainPage.DataFolderPath;
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -68,16 +74,44 @@ namespace Game.Tests.Multiplayer
                 MainPage page = ServerMonitorTests.MonitorScene(folder, localPort, remotePort);
                 foreach (Component kept in new Component[] { page, UnityEngine.Object.FindObjectOfType<NetworkManager>(), page.ConsoleViewTextPrefab.transform })
                     UnityEngine.Object.DontDestroyOnLoad(kept.transform.root.gameObject);
+                ylands.ServerMonitor.Server server = NetworkManager.Servers[0];
                 MultiplayerJoinTests.HostForPeer(peer =>
                 {
+                    Assert.True(peer.WaitFor("[peer] found Gull Isle", 180), peer.Output);
                     Assert.True(peer.WaitFor("[peer] ready", 180), peer.Output);
-                    Assert.True(NetworkManager.Servers[0].IsConnected);
+                    Assert.Equal("4711", g.GameState.Settings.mSeed);
+                    Assert.True(server.IsConnected);
 
                     page.CommandInputField.text = "Welcome aboard";
                     page.SendCommandButton.onClick.Invoke();
-
                     Assert.True(peer.WaitFor("[peer] chat Welcome aboard", 60), peer.Output);
-                }, new[] { "-dedicatedserver", "-localport:" + localPort, "-remoteport:" + remotePort }, ServerMonitorBridge.LaunchDedicatedServerTest);
+
+                    page.AdminToolsButton.onClick.Invoke();
+                    page.AdminTools.MaxPlayersInputField.text = "3";
+                    page.AdminTools.ServerPasswordInputField.text = "secret";
+                    page.AdminTools.OKButton.onClick.Invoke();
+                    Assert.True(peer.RunUntil(() => g.GameState.Settings.mMaxConcurrentPlayers == 3 && g.GameState.Settings.mMpPassword == "secret", 30));
+
+                    page.AdminToolsButton.onClick.Invoke();
+                    Assert.Equal("Guest (" + MultiplayerPeer.Account + ")", page.AdminTools.PlayersDropdown.captionText.text);
+                    page.AdminTools.KickButton.onClick.Invoke();
+                    Assert.True(peer.WaitFor("[peer] message " + "connectionLossCause.adminKick".LocalizeBase(), 120), peer.Output);
+                    Assert.True(server.IsConnected);
+                }, new[] { "-dedicatedserver", "-localport:" + localPort, "-remoteport:" + remotePort }, () =>
+                {
+                    var clock = System.Diagnostics.Stopwatch.StartNew();
+                    while (server.ScenarioSavesDictionary.Count == 0 && clock.Elapsed.TotalSeconds < 60)
+                        EngineLoop.Step(0.1f);
+                    page.HostGameButton.onClick.Invoke();
+                    ylands.ServerMonitor.HostGame host = page.HostGame;
+                    host.ScenariosDropdown.value = host.ScenariosDropdown.options.FindIndex(o => o.text.StartsWith("Create ("));
+                    Assert.True(host.CreateModeCanvas.gameObject.activeSelf);
+                    host.YlandNameInput.text = "Gull Isle";
+                    host.SeedInput.text = "4711";
+                    host.LocationsDropdown.value = 1; // the shipped biome area
+                    host.MaxPlayersInputField.text = "4";
+                    host.OKButton.onClick.Invoke();
+                });
             }
             finally
             {

@@ -15,7 +15,7 @@ namespace Game.Tests.Multiplayer
     // Quarero.exe, ends at the gate); Mono's C# shell runs it from this assembly. There it presses Join, waits until the
     // online games list shows the hosted game, presses its entry, makes its character when asked and plays, holding the
     // keys the test tells it to hold. It writes what happens and what reaches its chat as "[peer] ..." lines on its
-    // output; a message its menu shows is read out and confirmed.
+    // output; a message its menu shows is read out and confirmed, and each time the menu's canvas is shown again it says so.
     public sealed class MultiplayerPeer : IDisposable
     {
         public const string Account = "2";
@@ -104,7 +104,7 @@ namespace Game.Tests.Multiplayer
                 EngineLoop.Start("Starter", typeof(Commandline).Assembly);
                 // Each time it is in the main menu it presses Join, which opens the online games list browsing as it
                 // opens, and presses the first game the list shows (its passphrase box left empty: the game is open).
-                bool browsing = false, joined = false, ready = false;
+                bool browsing = false, joined = false, ready = false, shown = false;
                 var chat = new HashSet<CChat.ChatEntry>();
                 // What the test tells it ("hold KEY"), read on another thread; the peer ends with the test's process.
                 var told = new Queue<string>();
@@ -122,11 +122,13 @@ namespace Game.Tests.Multiplayer
                     System.Threading.Thread.Sleep(5);
                     CStarterScene menu = UnityEngine.Object.FindObjectOfType<CStarterScene>();
                     // A message the menu shows (why the connection was lost or refused) is read and confirmed.
-                    if (menu != null && menu._genericMessageBox.gameObject.activeSelf)
+                    if (menu != null && menu._genericMessageBox.gameObject.activeInHierarchy)
                     {
                         Say("message " + menu._genericMessageBox._message.text);
                         menu._genericMessageBox._button.onClick.Invoke();
                     }
+                    if (menu != null && menu.MainCanvasObject.activeSelf != shown && (shown = !shown))
+                        Say("menu shown");
                     if (menu != null && !browsing)
                     {
                         browsing = true;
@@ -142,7 +144,7 @@ namespace Game.Tests.Multiplayer
                         found.OnPress();
                     }
                     if (menu == null)
-                        browsing = false;
+                        browsing = shown = false;
                     var canvas = ylands.gui.YGUICanvas.Instance;
                     if (canvas != null && canvas._characterCreator != null && ylands.gui.g.PanelManager.Current == canvas._characterCreator)
                     {
