@@ -56,9 +56,11 @@ namespace Monitor
             host.LandSizeText = Ui<Text>(host, "LandSizeText");
             host.LandHeightText = Ui<Text>(host, "LandHeightText");
             host.LocationsDropdown = Dropdown(host, "LocationsDropdown");
-            // The five locations that the server's bridge knows, named by the biome area each one generates (only 1 ships).
+            // The five locations that the server's bridge knows, named by the biome area each one generates; the one whose
+            // area ships (1) is chosen first (the others' worlds can't be generated here).
             foreach (int biomeArea in new[] { 4, 1, 3, 2, 5 })
                 host.LocationsDropdown.options.Add(new Dropdown.OptionData("Biome area " + biomeArea));
+            host.LocationsDropdown.value = 1;
             host.RandomSitesDropdown = Dropdown(host, "RandomSitesDropdown");
             host.TerrainTypeDropdown = Dropdown(host, "TerrainTypeDropdown");
 

@@ -59,8 +59,8 @@ namespace Game.Tests.Multiplayer
         }
 
         // The server monitor (its scene kept beside the game's, as it is a program of its own) is linked to the dedicated
-        // server it tests and hosts a game there with its own Host Game panel: Create, NEW GAME, the create form's name, seed
-        // and location (sent as "start"). The game opens itself on the LAN, where a guest finds it by that name and joins. A line
+        // server it tests and hosts a game there with its own Host Game panel: Create, NEW GAME, the create form's name and
+        // seed (sent as "start"). The game opens itself on the LAN, where a guest finds it by that name and joins. A line
         // typed in the monitor without a slash goes to the server as "say", which broadcasts it into the guest's chat; the
         // admin tools' max players and password change the game's settings, and their Kick drops the guest, who hears why.
         [Fact]
@@ -108,7 +108,6 @@ namespace Game.Tests.Multiplayer
                     Assert.True(host.CreateModeCanvas.gameObject.activeSelf);
                     host.YlandNameInput.text = "Gull Isle";
                     host.SeedInput.text = "4711";
-                    host.LocationsDropdown.value = 1; // the shipped biome area
                     host.MaxPlayersInputField.text = "4";
                     host.OKButton.onClick.Invoke();
                 });
