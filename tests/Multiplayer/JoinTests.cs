@@ -65,6 +65,7 @@ namespace Game.Tests.Multiplayer
                 ServerToClientConnection guest = Server.Instance.Connections.Single(c => !c.IsLocal);
                 Assert.Equal(MultiplayerPeer.Account, guest.SelrovelId);
                 Assert.Contains("[peer] ready " + guest.Player.NameTr, peer.Output);
+                Assert.DoesNotContain("read missmatch", peer.Output); // the world's entities (the deer among them) read as they were written
             });
         }
     }

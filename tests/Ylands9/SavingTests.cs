@@ -46,8 +46,9 @@ public class SavingTests
         }
     }
 
+    // The shipped deer (800) in the world, as a generated yland places them, loads back where it was.
     [Fact]
-    public void ASavedGameTellsWhoPlayedItAndWhenWithoutLoadingTheWorld()
+    public void ASavedGameTellsWhoPlayedItAndWhenWithoutLoadingTheWorldAndLoadsWithItsDeer()
     {
         string definitions = DefinitionsTests.NewDefinitions();
         DataSource.Reload();
@@ -60,6 +61,7 @@ public class SavingTests
             var player = Player.Create(Vector3.zero, Quaternion.identity, new CharacterBodyDescriptor(), "Ann", default(Suid));
             player.SelrovelID = "account-1";
             player.AddToWorld(world, null);
+            Animal.Create(new AssetID(800), new Vector3(3, 1, 4), Quaternion.identity, default(EntityVariantDescriptor)).AddToWorld(world, null);
             var save = new YlandSaveData();
             save.SerializeWorldAndSettings(world, new ObjectWriteContext(ObjectSerializationFlags.SaveLoad), false);
 
@@ -70,6 +72,8 @@ public class SavingTests
             Assert.Equal(7200f, info.GameTimeSeconds);
             Assert.Equal("Ann", listed.FindAvatarInfo("account-1").Name);
             Assert.Null(listed.FindAvatarInfo("account-2"));
+            Assert.Contains(listed.LoadWorld(ObjectSerializationFlags.SaveLoad, false)._entities.Values,
+                e => e is Animal && e.Prototype.ID == new AssetID(800) && e.Position == new Vector3(3, 1, 4));
         }
         finally
         {

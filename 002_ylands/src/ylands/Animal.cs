@@ -2015,6 +2015,15 @@ namespace ylands
                 n._aggressivity = bu.ReadInt();
             }
         }
+
+        // An animal writes what a unit writes (in a save and to a joining client), so it reads it back the same way;
+        // it keeps to where it lies.
+        [BinaryDeserializerSinceVersion(26)]
+        static void DeserializeAnimal(Entity a, BinaryDeserializer bu, ObjectReadContext context)
+        {
+            DeserializeUnit(a, bu, context);
+            ((Animal)a)._spawnPosition = a.Position;
+        }
         #endregion
 
         protected override void HandleDamageTaken(DamageInstance damage)

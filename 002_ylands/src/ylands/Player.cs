@@ -2823,13 +2823,23 @@ namespace ylands
             return DeserializerContainer<Player>.Value;
         }
 
-        // A player travels in the world a host replicates to its clients and in a save, written as a unit: its know-how
-        // is not in it, so it starts anew as a created player's does.
+        // A player travels in the world a host replicates to its clients and in a save, written as a unit with its account
+        // and role (a loaded game finds its players by account): its know-how is not in it, so it starts anew as a
+        // created player's does.
         [BinaryDeserializerSinceVersion(26)]
         private static void              DeserializePlayer(Entity a, BinaryDeserializer bu, ObjectReadContext context)
         {
             DeserializeUnit(a, bu, context);
+            ((Player)a).SelrovelID = bu.ReadString();
+            ((Player)a)._scenarioRoleId = new Suid(bu.ReadUInt());
             ((Player)a).KnowHow = new PlayerKnowhow((Player)a);
+        }
+
+        protected override void          SerializeToBinaryImpl(BinarySerializer bu, ObjectWriteContext context)
+        {
+            base.SerializeToBinaryImpl(bu, context);
+            bu.Write(SelrovelID);
+            bu.Write(_scenarioRoleId.Value);
         }
 
         public CPlayerScript     Script                     { get { return (CPlayerScript) _script; } }
