@@ -329,6 +329,32 @@ public class CombatTests
 
         Assert.True(highest > hand.y);
         Assert.True(Vector3.Dot(thrown.GO.transform.position - hand, player.AimDirection) > 3f);
+
+        // When its fuse ends it blows up and takes the ground around it away.
+        Vector3 blast = thrown.GO.transform.position;
+        float ground = 0f;
+        for (int i = 0; i < 30 && thrown.World != null; i++)
+        {
+            blast = thrown.GO.transform.position;
+            ground = Ground(blast);
+            Frames(1);
+        }
+        Frames(5);
+        Assert.Null(thrown.World);
+        Assert.True(Ground(blast) < ground - 1f, "ground " + ground + " -> " + Ground(blast));
+    }
+
+    // The volume of the voxels within 5 of the point.
+    static float Ground(Vector3 point)
+    {
+        TerrainEngine.TerrainBlock block = TerrainEngine.WorldEngineExt.GetBlockFromWorldPosition(g.World.Engine, point);
+        VectorI3 v = block.GetVoxelFromWorldPosition(point);
+        float sum = 0f;
+        for (int x = -5; x <= 5; x++)
+            for (int y = -5; y <= 5; y++)
+                for (int z = -5; z <= 5; z++)
+                    sum += block.GetFloat(v.x + x, v.y + y, v.z + z);
+        return sum;
     }
 
     [Fact]

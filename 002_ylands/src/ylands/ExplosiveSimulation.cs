@@ -45,7 +45,7 @@ namespace ylands
 			{
 				if (!TerrainModifications.ContainsKey(block))
 				{
-					TerrainModifications.Add(block, DirectTerrainModificationSource.New(block, VoxelModificationType.SET_VOLUME, default(VoxelModificationPayload)));
+					TerrainModifications.Add(block, DirectTerrainModificationSource.New(block, VoxelModificationType.REMOVE_VOLUME, default(VoxelModificationPayload)));
 				}
 
 				TerrainModifications[block].Add(x, y, z, volume);
