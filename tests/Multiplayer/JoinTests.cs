@@ -59,6 +59,8 @@ namespace Game.Tests.Multiplayer
         {
             HostForPeer(peer =>
             {
+                // A deer beside the host's player, in the world the guest is sent.
+                g.SpawnStaticEntity(new SpawnJob(Animal.Create(new AssetID(800), g.Player.Position + new UnityEngine.Vector3(2, 0, 2), UnityEngine.Quaternion.identity, default(EntityVariantDescriptor))), true);
                 Assert.True(peer.WaitFor("[peer] found", 120), peer.Output);
                 Assert.True(peer.WaitFor("[peer] ready", 120), peer.Output);
 
