@@ -46,7 +46,8 @@ public class SavingTests
         }
     }
 
-    // The shipped deer (800) in the world, as a generated yland places them, loads back where it was.
+    // The shipped deer (800) in the world, as a generated yland places them, loads back where it was, and the player
+    // with its account.
     [Fact]
     public void ASavedGameTellsWhoPlayedItAndWhenWithoutLoadingTheWorldAndLoadsWithItsDeer()
     {
@@ -72,8 +73,9 @@ public class SavingTests
             Assert.Equal(7200f, info.GameTimeSeconds);
             Assert.Equal("Ann", listed.FindAvatarInfo("account-1").Name);
             Assert.Null(listed.FindAvatarInfo("account-2"));
-            Assert.Contains(listed.LoadWorld(ObjectSerializationFlags.SaveLoad, false)._entities.Values,
-                e => e is Animal && e.Prototype.ID == new AssetID(800) && e.Position == new Vector3(3, 1, 4));
+            WorldData loaded = listed.LoadWorld(ObjectSerializationFlags.SaveLoad, false);
+            Assert.Contains(loaded._entities.Values, e => e is Animal && e.Prototype.ID == new AssetID(800) && e.Position == new Vector3(3, 1, 4));
+            Assert.Equal("account-1", Assert.Single(loaded._players.Values).SelrovelID); // as a loaded game finds its player
         }
         finally
         {
