@@ -62,12 +62,15 @@ namespace Game.Tests.Multiplayer
         {
             HostForPeer(peer =>
             {
+                // A deer beside the host's player, in the world the guest is sent.
+                g.SpawnStaticEntity(new SpawnJob(Animal.Create(new AssetID(800), g.Player.Position + new UnityEngine.Vector3(2, 0, 2), UnityEngine.Quaternion.identity, default(EntityVariantDescriptor))), true);
                 Assert.True(peer.WaitFor("[peer] found", 120), peer.Output);
                 Assert.True(peer.WaitFor("[peer] ready", 120), peer.Output);
 
                 ServerToClientConnection guest = Server.Instance.Connections.Single(c => !c.IsLocal);
                 Assert.Equal(MultiplayerPeer.Account, guest.SelrovelId);
                 Assert.Contains("[peer] ready " + guest.Player.NameTr, peer.Output);
+                Assert.DoesNotContain("read missmatch", peer.Output); // the world's entities (the deer among them) read as they were written
             });
         }
     }

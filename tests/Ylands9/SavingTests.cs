@@ -46,8 +46,10 @@ public class SavingTests
         }
     }
 
+    // The shipped deer (800) in the world, as a generated yland places them, loads back where it was, and the player
+    // with its account.
     [Fact]
-    public void ASavedGameTellsWhoPlayedItAndWhenWithoutLoadingTheWorld()
+    public void ASavedGameTellsWhoPlayedItAndWhenWithoutLoadingTheWorldAndLoadsWithItsDeer()
     {
         string definitions = DefinitionsTests.NewDefinitions();
         DataSource.Reload();
@@ -60,6 +62,7 @@ public class SavingTests
             var player = Player.Create(Vector3.zero, Quaternion.identity, new CharacterBodyDescriptor(), "Ann", default(Suid));
             player.SelrovelID = "account-1";
             player.AddToWorld(world, null);
+            Animal.Create(new AssetID(800), new Vector3(3, 1, 4), Quaternion.identity, default(EntityVariantDescriptor)).AddToWorld(world, null);
             var save = new YlandSaveData();
             save.SerializeWorldAndSettings(world, new ObjectWriteContext(ObjectSerializationFlags.SaveLoad), false);
 
@@ -70,6 +73,9 @@ public class SavingTests
             Assert.Equal(7200f, info.GameTimeSeconds);
             Assert.Equal("Ann", listed.FindAvatarInfo("account-1").Name);
             Assert.Null(listed.FindAvatarInfo("account-2"));
+            WorldData loaded = listed.LoadWorld(ObjectSerializationFlags.SaveLoad, false);
+            Assert.Contains(loaded._entities.Values, e => e is Animal && e.Prototype.ID == new AssetID(800) && e.Position == new Vector3(3, 1, 4));
+            Assert.Equal("account-1", Assert.Single(loaded._players.Values).SelrovelID); // as a loaded game finds its player
         }
         finally
         {
