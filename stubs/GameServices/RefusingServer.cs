@@ -58,13 +58,17 @@ namespace GameServices
             m_Listener.Close();
         }
 
-        /// <summary>Runs the service on the given port (default 27180) until the process is stopped.</summary>
+        /// <summary>Runs the service on the given port (default 27180), and with a mail port and folder the feedback mail
+        /// receiver, until the process is stopped.</summary>
         static void Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 27180;
             using (RefusingServer server = new RefusingServer(port))
+            using (MailReceiver mail = args.Length > 2 ? new MailReceiver(int.Parse(args[1]), args[2]) : null)
             {
                 Console.WriteLine("refusing every request at " + server.Url);
+                if (mail != null)
+                    Console.WriteLine("storing each mail sent to 127.0.0.1:" + mail.Port + " in " + args[2]);
                 Thread.Sleep(Timeout.Infinite);
             }
         }

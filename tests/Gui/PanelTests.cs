@@ -21,8 +21,9 @@ namespace Game.Tests.Gui
     {
         static readonly Action[] Jobs = { CharPanelDrag, Codex, DeathScreen,
             TrialNotice, HostSettings, CraftingHint, Crafting, DebugPanels, ContainerDrag, WorkstationUpgrade, Dyeing,
-            PotionMaking, TerraformerHint };
+            PotionMaking, TerraformerHint, Speech, InstancedRendering, Question, SignText, Feedback, Landing };
         static Dictionary<Action, Exception> s_Outcomes;
+        static GameServices.MailReceiver s_Mail;
 
         static void Check(Action job)
         {
@@ -30,9 +31,12 @@ namespace Game.Tests.Gui
             {
                 s_Outcomes = Jobs.ToDictionary(each => each, each => new Exception("The play start ended before the job ran."));
                 string definitions = DefinitionsTests.NewDefinitions();
+                s_Mail = new GameServices.MailReceiver(0, Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
                 try
                 {
-                    PlaySceneTests.PlayFromMainMenu(new string[0], () => HostWithRope(definitions), () =>
+                    // The feedback mail goes to the receiver on this machine, plainly (no SSL).
+                    string[] mailSettings = { "-s_feedback.smtpServer:127.0.0.1", "-i_feedback.smtpPort:" + s_Mail.Port, "-b_feedback.smtpSsl:false" };
+                    PlaySceneTests.PlayFromMainMenu(mailSettings, () => { SetTrial(true); HostWithRope(definitions); }, () =>
                     {
                         WaitForPlay();
                         foreach (var each in Jobs)
@@ -49,6 +53,8 @@ namespace Game.Tests.Gui
                 }
                 finally
                 {
+                    SetTrial(false);
+                    s_Mail.Dispose();
                     DefinitionsTests.RemoveDefinitions(definitions);
                 }
             }
@@ -249,16 +255,55 @@ namespace Game.Tests.Gui
             Check(DeathScreen);
         }
 
-        // The trial notice never comes up: the licence stand-in owns no trial, so the trial timer never runs.
+        // The licence stand-in refuses every login, so no trial is ever granted: the session is made a trial by the test
+        // itself (before the game is ready, when the trial display looks for its panel) and its timer set running here,
+        // with no time logged to the servers before the test ends.
+        static void SetTrial(bool trial)
+        {
+            typeof(DrmWatcher).GetProperty("IsTrial").SetValue(DrmWatcher.Instance, trial);
+            if (!trial)
+                Field("_sendMoreLogTimeRequests").SetValue(DrmWatcher.Instance, false);
+        }
+
+        static System.Reflection.FieldInfo Field(string name)
+        {
+            return typeof(DrmWatcher).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        }
+
+        // The trial's timer running with 1:02:05 left (after the half hour that an extension would add) shows that time in
+        // the trial panel's countdown; when no time is left, the trial notice comes up.
         static void TrialNotice()
         {
-            Assert.False(DrmWatcher.Instance.IsTrial);
-            Assert.False(DrmWatcher.Instance.IsTrialTimerRunning);
-            Assert.False(ylands.gui.g.YCanvasGUI.IsTrialPanelActive());
+            YGUIPanelTrial panel = UnityEngine.Object.FindObjectOfType<YGUIPanelTrial>();
+            try
+            {
+                Field("_tNextLogTime").SetValue(DrmWatcher.Instance, Time.unscaledTime + 1000f);
+                Field("_sendMoreLogTimeRequests").SetValue(DrmWatcher.Instance, true);
+                for (int i = 0; i < 25; i++) // the display reads the time left once a second
+                {
+                    Field("_realTimeDeadline").SetValue(DrmWatcher.Instance, Time.unscaledTime + 1800f + 3725.5f);
+                    Steps(1);
+                }
+                Assert.EndsWith("01:02:05", panel.m_CountdownText.text);
+                Assert.False(ylands.gui.g.YCanvasGUI.IsTrialPanelActive());
+
+                // Time was logged just now, so the notice's stop of the timer logs none (the refusing servers would end the game).
+                DrmWatcher.Instance._tLastLogTimeSent = DateTime.Now;
+                Field("_realTimeDeadline").SetValue(DrmWatcher.Instance, Time.unscaledTime + 1800f);
+                Steps(30);
+                Assert.True(panel.IsActive);
+                Assert.True(panel.m_Content.activeSelf);
+                Assert.True(ylands.gui.g.YCanvasGUI.IsTrialPanelActive());
+            }
+            finally
+            {
+                SetTrial(false);
+                panel.Hide();
+            }
         }
 
         [Fact]
-        public void TrialNoticeStaysHiddenAsTheLicenceStandInOwnsNoTrial()
+        public void TrialPanelCountsDownTheTrialTimeAndComesUpWhenItEnds()
         {
             Check(TrialNotice);
         }
@@ -530,6 +575,191 @@ namespace Game.Tests.Gui
         public void HeldTerraformerShowsItsHintPanel()
         {
             Check(TerraformerHint);
+        }
+
+        // What the job's frames log (the game's log and its errors, where a caught exception is reported).
+        static string Logged(Action job)
+        {
+            TextWriter output = Console.Out, error = Console.Error;
+            var log = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(log));
+            Console.SetError(TextWriter.Synchronized(log));
+            try { job(); }
+            finally
+            {
+                Console.SetOut(output);
+                Console.SetError(error);
+            }
+            return log.ToString();
+        }
+
+        // A line typed in the chat as a user types it: Enter opens the chat's input, the text is typed and Enter (a
+        // moment later, as the chat ignores an Enter that comes at once) sends it.
+        static void Say(string line)
+        {
+            Press(KeyCode.Return);
+            YGUIConsole.Instance.m_ConsoleInputField.text = line;
+            System.Threading.Thread.Sleep(300);
+            Press(KeyCode.Return);
+            Steps(2);
+        }
+
+        // A plain chat line is said aloud: the speaker's bubble shows it over the player, with no error; the inventory
+        // key then opens the character panel again.
+        static void Speech()
+        {
+            string log = Logged(() => Say("hello there"));
+            Assert.DoesNotContain("Exception", log);
+            YGUITextBubble bubble = Assert.Single(YGUITextBubbleManager.Instance.ActiveBubbles);
+            Assert.Same(g.Player, bubble.LinkedToEnt);
+            Assert.Equal("hello there", bubble.m_Text.text);
+
+            Press(KeyCode.I);
+            Assert.Same(ylands.gui.g.CharPanel, ylands.gui.g.PanelManager.Current);
+        }
+
+        [Fact]
+        public void ChatLineShowsInTheSpeakersBubbleAndTheInventoryKeyStillWorks()
+        {
+            Check(Speech);
+        }
+
+        // The text prompt shown: its answer typed and confirmed (the prompt's confirm button, then the confirmation's OK).
+        static void Answer(string text)
+        {
+            CGUITextInput prompt = ylands.gui.g.YCanvasGUI.TextInputPanel;
+            Assert.Same(prompt, ylands.gui.g.PanelManager.Current);
+            prompt.m_InputField.text = text;
+            System.Threading.Thread.Sleep(300); // the prompt ignores a confirmation that comes with the key that opened it
+            prompt.OnSubmit();
+            Steps(2);
+            CGUIPanelGeneralConfirmation confirmation = ylands.gui.g.YCanvasGUI.ConfirmationPanel;
+            Assert.Same(confirmation, ylands.gui.g.PanelManager.Current);
+            confirmation.OnOK();
+            Steps(4);
+        }
+
+        // A scenario script asks the player a question: the prompt shows it; the answer matching its option runs the
+        // option's action, a second question, which the prompt then shows.
+        static void Question()
+        {
+            var sure = new ylands.scripts.EditQuestionPlayerAction { Questioner = new ylands.scripts.ScriptTriggerObjectEntity(), Responder = new ylands.scripts.ScriptTriggerObjectEntity(), Question = "Sure?" };
+            var ready = new ylands.scripts.EditQuestionPlayerAction
+            {
+                Questioner = new ylands.scripts.ScriptTriggerObjectEntity(),
+                Responder = new ylands.scripts.ScriptTriggerObjectEntity(),
+                Question = "Ready?",
+                Options = new[] { new ylands.scripts.EditAskPlayerOption { Option = "yes", Action = new ylands.scripts.EditScriptAction[] { sure } } },
+            };
+            ready.Execute(g.Player);
+            Steps(4);
+            CGUITextInput prompt = ylands.gui.g.YCanvasGUI.TextInputPanel;
+            Assert.EndsWith("Ready?", prompt.m_QuestionText.text);
+
+            Answer("Yes");
+            Assert.EndsWith("Sure?", prompt.m_QuestionText.text);
+            Answer("No");
+        }
+
+        [Fact]
+        public void ScriptsQuestionIsShownAndItsAnswerRunsTheOptionsAction()
+        {
+            Check(Question);
+        }
+
+        // Writing on a sign (the text input action on an entity) shows the text prompt; the text answered is the sign's.
+        static void SignText()
+        {
+            Entity sign = PlayerCommandSceneTests.Put(9910, new Vector3(0, 0, 1));
+            var write = new YTextInputAction();
+            write.ChangeWorldState(new ActionExecution(g.Player, new ActionUse { Prototype = write }, new ActionTarget(sign), 0, ActionExecutionMode.Master));
+            Steps(4);
+
+            Answer("To the harbour");
+            Assert.Equal("To the harbour", sign.GetSignPostText());
+        }
+
+        [Fact]
+        public void SignsTextIsAskedForAndSet()
+        {
+            Check(SignText);
+        }
+
+        // The pause menu's feedback opens the feedback panel; the description typed in its advanced form is sent as a mail
+        // that the mail receiver (the feedback.smtpServer and smtpPort settings) stores, and the game logs its success.
+        static void Feedback()
+        {
+            Press(KeyCode.Escape);
+            ylands.gui.g.Menu.m_PanelMenuTop.OnFeedbackPressed();
+            CGUIPanelFeedback panel = ylands.gui.g.Menu.m_PanelMenuTop.m_FeedbackPanel;
+            Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+            panel.ShowAdvancedPressed();
+            panel.m_Desc.text = "The raft sinks at dawn";
+            string folder = (string)typeof(GameServices.MailReceiver).GetField("m_Folder", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(s_Mail);
+            string[] mails = new string[0];
+            string log = Logged(() =>
+            {
+                panel.OnSendPressed();
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while ((mails = Directory.GetFiles(folder)).Length == 0 && clock.Elapsed.TotalSeconds < 20)
+                    Steps(2);
+                System.Threading.Thread.Sleep(200);
+            });
+            Assert.True(mails.Length == 1, log);
+            Assert.Contains("The raft sinks at dawn", File.ReadAllText(mails[0]));
+            Assert.Contains("Feedback mail: Success", log);
+        }
+
+        [Fact]
+        public void FeedbackPanelSendsTheTypedDescriptionToTheMailServer()
+        {
+            Check(Feedback);
+        }
+
+        // The player jumps and lands, with no error in the step sound that the landing plays.
+        static void Landing()
+        {
+            // Four metres along from the start, where the player's feet on landing are in a ground voxel, whose step sound
+            // is looked up.
+            Vector3 start = g.Player.Position;
+            g.Player.RelocateAndOrientate(start + new Vector3(4, 1, 0), g.Player.EulerAngles, true);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            Steps(2);
+            while (g.Player.Motion.Type != MotionType.WALK && clock.Elapsed.TotalSeconds < 5) Steps(1);
+            string log = Logged(() =>
+            {
+                Input.SetKey(KeyCode.Space, true);
+                Steps(2);
+                Input.SetKey(KeyCode.Space, false);
+                while (g.Player.Motion.Type == MotionType.WALK && clock.Elapsed.TotalSeconds < 10) Steps(1);
+                Assert.Equal(MotionType.FREE_FALL, g.Player.Motion.Type);
+                while (g.Player.Motion.Type != MotionType.WALK && clock.Elapsed.TotalSeconds < 20) Steps(1);
+                Assert.Equal(MotionType.WALK, g.Player.Motion.Type);
+                Steps(10);
+            });
+            Voxel overlay;
+            Assert.NotNull(CUnitTool.GetVoxel(g.World.Engine, out overlay, g.Player.Position));
+            g.Player.RelocateAndOrientate(start, g.Player.EulerAngles, true);
+            Assert.False(log.Contains("Exception"), log);
+        }
+
+        [Fact]
+        public void ThePlayerJumpsAndLandsWithNoError()
+        {
+            Check(Landing);
+        }
+
+        // /tir 2 typed in the chat switches the vegetation material to its instanced shader.
+        static void InstancedRendering()
+        {
+            string log = Logged(() => Game.Tests.Building.BuildingTests.WithDevCommands(() => Say("/tir 2")));
+            Assert.True(CChat.Instance.GetChatEntries().Last().text == "Standard_Instanced", log + string.Join("\n", CChat.Instance.GetChatEntries().Select(e => e.text)));
+        }
+
+        [Fact]
+        public void TirSwitchesTheMaterialToItsInstancedShader()
+        {
+            Check(InstancedRendering);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine (UnityEngine.Application): paths from settings, platform and quit.
+// Stand-in for the engine (UnityEngine.Application): paths from settings, platform, quit and screenshots (blank).
 using System;
 using System.IO;
 
@@ -41,7 +41,8 @@ namespace UnityEngine
 
         public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 
-        public static void CaptureScreenshot(string filename) { Debug.Log("CaptureScreenshot: " + filename + " (nothing is drawn)"); }
+        // Nothing is drawn: the file is a blank picture of the screen's size.
+        public static void CaptureScreenshot(string filename) { File.WriteAllBytes(filename, new Texture2D(Screen.width, Screen.height).EncodeToPNG()); }
         public static void CaptureScreenshot(string filename, int superSize) { CaptureScreenshot(filename); }
     }
 

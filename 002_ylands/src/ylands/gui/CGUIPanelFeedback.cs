@@ -302,10 +302,10 @@ namespace ylands.gui {
             string sender = lines[0];
             string password = lines[1];
             var smtpClient = new SmtpClient(CvarFeedbackSmtpServer.Value) {
-                Port = 587,
+                Port = CvarFeedbackSmtpPort.Value,
                 DeliveryMethod = SmtpDeliveryMethod.Network,
                 UseDefaultCredentials = false,
-                EnableSsl = true,
+                EnableSsl = CvarFeedbackSmtpSsl.Value,
                 Credentials = new NetworkCredential(sender, password),
             };
 
@@ -326,8 +326,10 @@ namespace ylands.gui {
                     mail.Attachments.Add(new Attachment(new IO.MemoryStream(logAttachment), "output_log.gz"));
                 }
 
+                smtpClient.SendCompleted += (o, e) => {
+                    if (e.Error == null) { Debug.Log("Feedback mail: Success"); } else { Debug.LogError(e.Error.Message); }
+                };
                 smtpClient.SendAsync(mail, "Send feedback");
-                Debug.Log("Feedback mail: Success");
             }
             catch (Exception ex) {
                 Debug.LogError(ex.Message);
