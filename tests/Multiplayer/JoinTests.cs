@@ -53,7 +53,7 @@ namespace Game.Tests.Multiplayer
 
         // A guest in another process finds the game hosted here on the LAN and joins it from its main menu: the master
         // accepts it, asks it for its character, spawns its player and sends it the world in chunks; the guest builds
-        // its game from them and is in it with that player.
+        // its game from them and is in it with that player, where the host's chat line comes up in a speech bubble.
         [Fact]
         public void GuestFindsAndJoinsHostedGame()
         {
@@ -65,6 +65,10 @@ namespace Game.Tests.Multiplayer
                 ServerToClientConnection guest = Server.Instance.Connections.Single(c => !c.IsLocal);
                 Assert.Equal(MultiplayerPeer.Account, guest.SelrovelId);
                 Assert.Contains("[peer] ready " + guest.Player.NameTr, peer.Output);
+
+                // A line the host says in its chat shows in the host player's bubble on the guest too.
+                CChat.Instance.ProcessConsoleInput("hello guest");
+                Assert.True(peer.WaitFor("[peer] bubble hello guest", 60), peer.Output);
             });
         }
     }

@@ -106,6 +106,7 @@ namespace Game.Tests.Multiplayer
                 // opens, and presses the first game the list shows (its passphrase box left empty: the game is open).
                 bool browsing = false, joined = false, ready = false;
                 var chat = new HashSet<CChat.ChatEntry>();
+                var bubbles = new HashSet<string>();
                 // What the test tells it ("hold KEY"), read on another thread; the peer ends with the test's process.
                 var told = new Queue<string>();
                 new System.Threading.Thread(() =>
@@ -156,6 +157,11 @@ namespace Game.Tests.Multiplayer
                         foreach (CChat.ChatEntry entry in CSingleton<CChat>.Instance.GetChatEntries())
                             if (chat.Add(entry))
                                 Say("chat " + entry.text);
+                    // Each speech bubble that comes up.
+                    if (CSingleton<ylands.gui.YGUITextBubbleManager>.Instance != null)
+                        foreach (var bubble in CSingleton<ylands.gui.YGUITextBubbleManager>.Instance.ActiveBubbles)
+                            if (bubbles.Add(bubble.m_Text.text))
+                                Say("bubble " + bubble.m_Text.text);
                     if (!ready && g.IsGameReady && g.Player != null)
                     {
                         ready = true;
