@@ -1,4 +1,4 @@
-// Stand-in for the engine (UnityEngine.UI.InputField): keeps its text; a change fires onValueChanged, ending the edit fires onEndEdit.
+// Stand-in for the engine (UnityEngine.UI.InputField): keeps its text; a change fires onValueChanged, ending the edit (or Enter while focused) fires onEndEdit.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -22,6 +22,7 @@ namespace UnityEngine.UI
         public Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
         public bool isFocused { get; private set; }
+        int m_ActivatedFrame = -1;
         public int caretPosition { get; set; }
 
         public string text
@@ -48,6 +49,15 @@ namespace UnityEngine.UI
             if (!IsActive() || !IsInteractable())
                 return;
             isFocused = true;
+            m_ActivatedFrame = Time.frameCount;
+        }
+
+        // A focused field ends its edit on Enter, as the engine's single-line field does when it takes the key; the
+        // Enter of the frame that focused it is not its own.
+        void LateUpdate()
+        {
+            if (isFocused && m_ActivatedFrame != Time.frameCount && (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)))
+                DeactivateInputField();
         }
 
         public void DeactivateInputField()

@@ -120,7 +120,6 @@ namespace ylands.gui
         public void ConsoleTextSubmited() {
             // Stored first so ActivateChatTextInput ignores requests for the rest of this frame.
             _submitFrame = Time.frameCount;
-            m_ConsoleInputField.DeactivateInputField();
             g.InputFocus.PopSink(this);
             m_Active = false;
             ShowInputText(false);
