@@ -9,7 +9,6 @@ using ylands;
 using ylands.scripts;
 using ylands.mp;
 using UdpKit;
-using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
 
 namespace Game.Tests.Building
 {
@@ -40,11 +39,13 @@ namespace Game.Tests.Building
         // In the world editor a building block saved as a composite (/bpsave) is loaded back with /bpstart, /bpload and
         // /bpend: a copy of it stands where the active camera's reticle ray meets the terrain.
         [Fact]
-        public void BlueprintLoadedFromCompositesStandsWhereTheReticlePointsAtTheTerrain()
+        public void BlueprintLoadedFromCompositesStandsWhereTheReticlePointsAtTheTerrain() { Game.Tests.World.WorldJobsTests.CheckEditor("bpload"); }
+
+        internal static void LoadAComposite()
         {
             string name = "BuildingTest" + Guid.NewGuid().ToString("N");
             string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Ylands", "Composites", name + ".bytes");
-            PlaySceneTests.PlayFromMainMenu(new string[0], () => PlaySceneTests.HostNewYland((save, avatar) => new GameEditGameMode(save)), () => WithDevCommands(() =>
+            WithDevCommands(() =>
             {
                 try
                 {
@@ -71,7 +72,7 @@ namespace Game.Tests.Building
                 {
                     File.Delete(file);
                 }
-            }));
+            });
         }
 
         // The command the player's wire tool fires, carried to the master as bytes and executed there for the player.
@@ -158,41 +159,40 @@ namespace Game.Tests.Building
 
         // A player holding the shipped terraformer set to remove a sphere aims at the ground beside them: the stroke the
         // terraformer action makes of the aimed spot (YUltraTerraformAction.ChangeWorldState) goes through the world engine's
-        // modification interface and the ground there is dug away.
+        // modification interface and the ground there is dug away (in the hosted game that HostedGameTests shares).
         [Fact]
-        public void TerraformerStrokeRemovesTheGroundWhereThePlayerAims()
+        public void TerraformerStrokeRemovesTheGroundWhereThePlayerAims() { HostedGameTests.Check("remove"); }
+
+        internal static void RemovingStroke()
         {
-            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+            UntilSimulating();
+            Player player = g.Player;
+            var item = player.AddItem(g.DB.GetItem(new AssetID(22)), 1, InventoryChangeCause.LOOT_MANUAL, true);
+            var terraformer = item.GetUltraTerraformer();
+            terraformer.MorphMode = UltraTerraformingContext.Mode.RemoveVolume;
+            terraformer.MorphShape = UltraTerraformingContext.Shape.Sphere;
+            terraformer.MorphSize = 2f;
+            player.SetActiveItem(item);
+
+            var instigator = new PlayerTerraformerInstigator(player);
+            TerraformingInfo info = null;
+            RaycastHit hit = default(RaycastHit);
+            var ray = new Ray(player.Position + new Vector3(5, 30, 0), Vector3.down);
+            Assert.True(CActorDigging.RaycastTerrain(g.World.Engine, ray, 60f, ref info, new UltraTerraformingContext(instigator), ref hit));
+            Assert.True(info.isValid);
+            float before = GroundAround(info.block, info.voxel);
+
+            var generator = typeof(g).Assembly.GetType("ylands.YUltraTerraformAction+BatchGenerator");
+            var stroke = generator.GetMethod("Acquire").Invoke(null, new object[] { info, instigator });
+            g.World.Engine.GetModificationInterface().EnqueueModificationGenerator((ITerrainModificationSource)stroke);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (GroundAround(info.block, info.voxel) >= before && clock.Elapsed.TotalSeconds < 20)
             {
-                UntilSimulating();
-                Player player = g.Player;
-                var item = player.AddItem(g.DB.GetItem(new AssetID(22)), 1, InventoryChangeCause.LOOT_MANUAL, true);
-                var terraformer = item.GetUltraTerraformer();
-                terraformer.MorphMode = UltraTerraformingContext.Mode.RemoveVolume;
-                terraformer.MorphShape = UltraTerraformingContext.Shape.Sphere;
-                terraformer.MorphSize = 2f;
-                player.SetActiveItem(item);
+                EngineLoop.Step(0.1f);
+                System.Threading.Thread.Sleep(10);
+            }
 
-                var instigator = new PlayerTerraformerInstigator(player);
-                TerraformingInfo info = null;
-                RaycastHit hit = default(RaycastHit);
-                var ray = new Ray(player.Position + new Vector3(5, 30, 0), Vector3.down);
-                Assert.True(CActorDigging.RaycastTerrain(g.World.Engine, ray, 60f, ref info, new UltraTerraformingContext(instigator), ref hit));
-                Assert.True(info.isValid);
-                float before = GroundAround(info.block, info.voxel);
-
-                var generator = typeof(g).Assembly.GetType("ylands.YUltraTerraformAction+BatchGenerator");
-                var stroke = generator.GetMethod("Acquire").Invoke(null, new object[] { info, instigator });
-                g.World.Engine.GetModificationInterface().EnqueueModificationGenerator((ITerrainModificationSource)stroke);
-                var clock = System.Diagnostics.Stopwatch.StartNew();
-                while (GroundAround(info.block, info.voxel) >= before && clock.Elapsed.TotalSeconds < 20)
-                {
-                    EngineLoop.Step(0.1f);
-                    System.Threading.Thread.Sleep(10);
-                }
-
-                Assert.True(GroundAround(info.block, info.voxel) < before, before + " -> " + GroundAround(info.block, info.voxel));
-            });
+            Assert.True(GroundAround(info.block, info.voxel) < before, before + " -> " + GroundAround(info.block, info.voxel));
         }
     }
 }

@@ -17,16 +17,16 @@ namespace Game.Tests.Starts
     public class PlaySceneTests
     {
         // Behind the gate: a newly generated yland of the built-in creative scenario, hosted for play as the new-game
-        // wizard hosts it (CStarterScene.HostYlandForPlay), comes up ready with the world engine generating blocks.
+        // wizard hosts it (CStarterScene.HostYlandForPlay), comes up ready with the world engine generating blocks (in
+        // the hosted game that HostedGameTests shares).
         [Fact]
-        public void HostedNewWorldBecomesReady()
+        public void HostedNewWorldBecomesReady() { HostedGameTests.Check("ready"); }
+
+        internal static void NewWorldIsReady()
         {
-            PlayFromMainMenu(new string[0], HostNewYland, () =>
-            {
-                Assert.True(g.IsGameReady);
-                Assert.True(g.World.Engine.GetLoadedBlockCount() > 0);
-                Assert.NotNull(g.Player);
-            });
+            Assert.True(g.IsGameReady);
+            Assert.True(g.World.Engine.GetLoadedBlockCount() > 0);
+            Assert.NotNull(g.Player);
         }
 
         // A newly generated yland of the built-in creative scenario, hosted for play as the new-game wizard hosts it.

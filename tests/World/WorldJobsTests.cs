@@ -15,7 +15,9 @@ using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
 
 namespace Game.Tests.World
 {
-    // Jobs that need a running world engine, each in a newly generated yland hosted for play.
+    // Jobs that need a running world engine in a newly generated yland: those of a hosted game in the one that
+    // HostedGameTests shares, the world editor's in one editor session of this class (BuildingTests' too), whose first
+    // test that asks opens it and runs every job in it; each test reports its own job's outcome.
     [Collection("Engine")]
     public class WorldJobsTests
     {
@@ -23,103 +25,101 @@ namespace Game.Tests.World
         // colour into its block's map data; a map takes the blocks around its owner into its texture, uncovering
         // the player's surroundings.
         [Fact]
-        public void TerrainColoursReachTheExploredMapAroundThePlayer()
+        public void TerrainColoursReachTheExploredMapAroundThePlayer() { HostedGameTests.Check("terrain"); }
+
+        internal static void TerrainColoursAndBlocksAroundThePlayer()
         {
-            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+            TerrainBlock block = g.Player.ResidentTerrainBlock;
+            Color32[] columns = block.Voxels.GetCustomData<MapBlockData>().GetColors();
+            Assert.Contains(columns, c => c.a == 255 && c.r > 0);
+
+            // The map panel lays out its tiles and starts its updater on its first frame.
+            var panel = new GameObject("Map panel");
+            new GameObject("Map parent").transform.parent = panel.transform;
+            CGUIMap gui = panel.AddComponent<CGUIMap>();
+            gui.m_TiledBackground = new GameObject("Background").AddComponent<RawImage>();
+            gui.m_MapButtons = new GameObject[0];
+            EngineLoop.Step(0.1f);
+            try
             {
-                TerrainBlock block = g.Player.ResidentTerrainBlock;
-                Color32[] columns = block.Voxels.GetCustomData<MapBlockData>().GetColors();
-                Assert.Contains(columns, c => c.a == 255 && c.r > 0);
+                // The map item's module, carried by the player (its owner's world is the map's world).
+                var map = new YMap();
+                int propertyOffset = 0;
+                map.OnAttach(g.Player, ref propertyOffset);
+                map.UpdateMapColors(block);
+                map.UpdateMapAlphas(block, g.Player);
 
-                // The map panel lays out its tiles and starts its updater on its first frame.
-                var panel = new GameObject("Map panel");
-                new GameObject("Map parent").transform.parent = panel.transform;
-                CGUIMap gui = panel.AddComponent<CGUIMap>();
-                gui.m_TiledBackground = new GameObject("Background").AddComponent<RawImage>();
-                gui.m_MapButtons = new GameObject[0];
+                Color32[] texture = map.GetTextureColors(block.Coordinates);
+                Assert.Contains(texture, c => c.a == 255 && c.r > 0);
+                Assert.Contains(texture, c => c.a == 0);
+            }
+            finally
+            {
+                // The scene's exit stops the updater (CScene: m_MapPanel.Finish()).
+                typeof(CGUIMap).GetMethod("Finish", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(gui, null);
+            }
+
+            // At the low graphics preset the world's visibility culls the built blocks more than 96 m (flat) from the
+            // player: they are reported invisible, and visible again when the preset before comes back.
+            WorldVisibility visibility = g.World.Engine.GetWorldVisibility();
+            var hidden = new System.Collections.Generic.List<TerrainBlock>();
+            var shown = new System.Collections.Generic.List<TerrainBlock>();
+            System.Action<TerrainBlock> onHidden = hidden.Add, onShown = shown.Add;
+            visibility.OnBlockBecameInvisible += onHidden;
+            visibility.OnBlockBecameVisible += onShown;
+            GfxQualityConfig before = GfxQualityConfig.Current;
+            try
+            {
+                GfxQualityConfig.SetCurrent(GfxQualityConfig.GetPreset(GfxQualityPresetLevel.Low));
                 EngineLoop.Step(0.1f);
-                try
-                {
-                    // The map item's module, carried by the player (its owner's world is the map's world).
-                    var map = new YMap();
-                    int propertyOffset = 0;
-                    map.OnAttach(g.Player, ref propertyOffset);
-                    map.UpdateMapColors(block);
-                    map.UpdateMapAlphas(block, g.Player);
+                Assert.NotEmpty(hidden);
+                Assert.All(hidden, b => Assert.True(VectorUtil.FlatDistanceSqr(g.Player.Position, b.CenterPosition) > 96 * 96));
+                GfxQualityConfig.SetCurrent(before);
+                EngineLoop.Step(0.1f);
+                Assert.All(hidden, b => Assert.Contains(b, shown));
+            }
+            finally
+            {
+                visibility.OnBlockBecameInvisible -= onHidden;
+                visibility.OnBlockBecameVisible -= onShown;
+                GfxQualityConfig.SetCurrent(before);
+            }
 
-                    Color32[] texture = map.GetTextureColors(block.Coordinates);
-                    Assert.Contains(texture, c => c.a == 255 && c.r > 0);
-                    Assert.Contains(texture, c => c.a == 0);
-                }
-                finally
-                {
-                    // The scene's exit stops the updater (CScene: m_MapPanel.Finish()).
-                    typeof(CGUIMap).GetMethod("Finish", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(gui, null);
-                }
-
-                // At the low graphics preset the world's visibility culls the built blocks more than 96 m (flat) from the
-                // player: they are reported invisible, and visible again when the preset before comes back.
-                WorldVisibility visibility = g.World.Engine.GetWorldVisibility();
-                var hidden = new System.Collections.Generic.List<TerrainBlock>();
-                var shown = new System.Collections.Generic.List<TerrainBlock>();
-                System.Action<TerrainBlock> onHidden = hidden.Add, onShown = shown.Add;
-                visibility.OnBlockBecameInvisible += onHidden;
-                visibility.OnBlockBecameVisible += onShown;
-                GfxQualityConfig before = GfxQualityConfig.Current;
-                try
-                {
-                    GfxQualityConfig.SetCurrent(GfxQualityConfig.GetPreset(GfxQualityPresetLevel.Low));
-                    EngineLoop.Step(0.1f);
-                    Assert.NotEmpty(hidden);
-                    Assert.All(hidden, b => Assert.True(VectorUtil.FlatDistanceSqr(g.Player.Position, b.CenterPosition) > 96 * 96));
-                    GfxQualityConfig.SetCurrent(before);
-                    EngineLoop.Step(0.1f);
-                    Assert.All(hidden, b => Assert.Contains(b, shown));
-                }
-                finally
-                {
-                    visibility.OnBlockBecameInvisible -= onHidden;
-                    visibility.OnBlockBecameVisible -= onShown;
-                    GfxQualityConfig.SetCurrent(before);
-                }
-
-                // The loading strategy keeps the blocks of the player's area of interest, which follows the player: moved
-                // three blocks away, the block it stood in is unloaded.
-                long left = BlockCoordinatePacker.Pack(g.Player.ResidentTerrainBlock.Coordinates);
-                g.Player.RelocateAndOrientate(g.Player.Position + new Vector3(3 * TerrainInformation.kBlockSize, 0, 0), g.Player.EulerAngles, true);
-                for (int i = 0; i < 600 && g.World.Engine.GetBlockInfo(left).CurrentState != WorldEngine.BlockState.Unloaded; i++)
-                    EngineLoop.Step(0.1f);
-                Assert.Equal(WorldEngine.BlockState.Unloaded, g.World.Engine.GetBlockInfo(left).CurrentState);
-            });
+            // The loading strategy keeps the blocks of the player's area of interest, which follows the player: moved
+            // three blocks away, the block it stood in is unloaded.
+            long left = BlockCoordinatePacker.Pack(g.Player.ResidentTerrainBlock.Coordinates);
+            g.Player.RelocateAndOrientate(g.Player.Position + new Vector3(3 * TerrainInformation.kBlockSize, 0, 0), g.Player.EulerAngles, true);
+            for (int i = 0; i < 600 && g.World.Engine.GetBlockInfo(left).CurrentState != WorldEngine.BlockState.Unloaded; i++)
+                EngineLoop.Step(0.1f);
+            Assert.Equal(WorldEngine.BlockState.Unloaded, g.World.Engine.GetBlockInfo(left).CurrentState);
         }
 
         // The character's once-a-second update in the play scene drains its survival states and runs its status
         // effects: the shipped speed effect (20 s) raises the walking speed, then expires and the speed comes back.
         [Fact]
-        public void CharacterTicksDrainStatesAndExpireStatusEffects()
+        public void CharacterTicksDrainStatesAndExpireStatusEffects() { HostedGameTests.Check("ticks"); }
+
+        internal static void CharacterTicks()
         {
-            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
+            // The simulation starts once the loading screen has been shown for two seconds of real time.
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!g.World.bSimulating && clock.Elapsed.TotalSeconds < 600)
             {
-                // The simulation starts once the loading screen has been shown for two seconds of real time.
-                var clock = System.Diagnostics.Stopwatch.StartNew();
-                while (!g.World.bSimulating && clock.Elapsed.TotalSeconds < 600)
-                {
-                    EngineLoop.Step(0.1f);
-                    System.Threading.Thread.Sleep(10);
-                }
-                Player player = g.Player;
-                float walking = player.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING);
-                float hunger = player.GetStateValue((int)UnitState.HUNGER).Current;
-                g.DB.StatusEffects.First(x => x.Name == "SPEED").TryApplyTo(player, player);
-                Assert.Equal(walking + 20f, player.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING));
+                EngineLoop.Step(0.1f);
+                System.Threading.Thread.Sleep(10);
+            }
+            Player player = g.Player;
+            float walking = player.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING);
+            float hunger = player.GetStateValue((int)UnitState.HUNGER).Current;
+            g.DB.StatusEffects.First(x => x.Name == "SPEED").TryApplyTo(player, player);
+            Assert.Equal(walking + 20f, player.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING));
 
-                for (int frame = 0; frame < 50; frame++)
-                    EngineLoop.Step(0.5f);
+            for (int frame = 0; frame < 50; frame++)
+                EngineLoop.Step(0.5f);
 
-                Assert.Empty(player.StatusEffects);
-                Assert.Equal(walking, player.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING));
-                Assert.True(player.GetStateValue((int)UnitState.HUNGER).Current < hunger);
-            });
+            Assert.Empty(player.StatusEffects);
+            Assert.Equal(walking, player.GetAttributeValue(PlayerAttribute.SPEED_FACTOR_WALKING));
+            Assert.True(player.GetStateValue((int)UnitState.HUNGER).Current < hunger);
         }
 
         // QA keeps copies of each game under the save folder (the test run's home): one when the hosted game starts,
@@ -178,45 +178,74 @@ namespace Game.Tests.World
             }
         }
 
+        static System.Collections.Generic.Dictionary<string, System.Exception> s_EditorOutcomes;
+
+        // The world editor's jobs in one session of a new yland opened in the editor, one after the other.
+        internal static void CheckEditor(string job)
+        {
+            if (s_EditorOutcomes == null)
+            {
+                var outcomes = new System.Collections.Generic.Dictionary<string, System.Exception>();
+                var jobs = new System.Collections.Generic.Dictionary<string, System.Action>
+                {
+                    { "undo", UndoAndRedoAMove },
+                    { "bpsave", SaveTheSelectionAsAComposite },
+                    { "bpload", Game.Tests.Building.BuildingTests.LoadAComposite },
+                };
+                PlaySceneTests.PlayFromMainMenu(new string[0], () => PlaySceneTests.HostNewYland((save, avatar) => new GameEditGameMode(save)), () =>
+                {
+                    foreach (var pair in jobs)
+                    {
+                        // Each job starts with nothing selected (a selection of its own would toggle off an object selected before).
+                        typeof(GenesysEditor).GetMethod("SetSelection", BindingFlags.Instance | BindingFlags.NonPublic, null,
+                            new[] { typeof(IEditorObject), typeof(bool) }, null).Invoke(g.Editor, new object[] { null, false });
+                        try { pair.Value(); outcomes[pair.Key] = null; }
+                        catch (System.Exception e) { outcomes[pair.Key] = e; }
+                    }
+                });
+                s_EditorOutcomes = outcomes;
+            }
+            System.Exception failure;
+            Assert.True(s_EditorOutcomes.TryGetValue(job, out failure), "the world editor did not get ready");
+            if (failure != null)
+                throw new System.Exception(job + " failed in the world editor", failure);
+        }
+
         // In the world editor, the context menu's "set stored position" moves the selection to the position kept in the
         // clipboard as one history step, which undo takes back and redo does again.
         [Fact]
-        public void EditorUndoAndRedoAMoveInTheWorldEditor()
+        public void EditorUndoAndRedoAMoveInTheWorldEditor() { CheckEditor("undo"); }
+
+        static void UndoAndRedoAMove()
         {
-            PlaySceneTests.PlayFromMainMenu(new string[0], () => PlaySceneTests.HostNewYland((save, avatar) => new GameEditGameMode(save)), () =>
-            {
-                IEditorObject moved = g.Player;
-                Vector3 start = moved.EPosition, target = start + new Vector3(3, 0, 4);
-                typeof(GenesysEditor).GetMethod("SetSelection", BindingFlags.Instance | BindingFlags.NonPublic, null,
-                    new[] { typeof(IEditorObject), typeof(bool) }, null).Invoke(g.Editor, new object[] { moved, true });
-                g.Editor.StorePosInClipboard(target);
+            IEditorObject moved = g.Player;
+            Vector3 start = moved.EPosition, target = start + new Vector3(3, 0, 4);
+            typeof(GenesysEditor).GetMethod("SetSelection", BindingFlags.Instance | BindingFlags.NonPublic, null,
+                new[] { typeof(IEditorObject), typeof(bool) }, null).Invoke(g.Editor, new object[] { moved, true });
+            g.Editor.StorePosInClipboard(target);
 
-                ContextMenuEntryProcessor.Entries.Single(e => e.GetType().Name == "CMSetStoredPosition").Process();
-                Assert.Equal(target, moved.EPosition);
+            ContextMenuEntryProcessor.Entries.Single(e => e.GetType().Name == "CMSetStoredPosition").Process();
+            Assert.Equal(target, moved.EPosition);
 
-                g.Editor.Undo();
-                Assert.Equal(start, moved.EPosition);
-                Assert.True(g.Editor.CanRedo());
+            g.Editor.Undo();
+            Assert.Equal(start, moved.EPosition);
+            Assert.True(g.Editor.CanRedo());
 
-                g.Editor.Redo();
-                Assert.Equal(target, moved.EPosition);
-            });
+            g.Editor.Redo();
+            Assert.Equal(target, moved.EPosition);
         }
 
         // In the world editor, /bpsave writes the selection as a blueprint under Documents/Ylands/Composites (the test
         // run's home), in the form /bpload reads back.
         [Fact]
-        public void BlueprintOfTheSelectionIsSavedAsAComposite()
+        public void BlueprintOfTheSelectionIsSavedAsAComposite() { CheckEditor("bpsave"); }
+
+        static void SaveTheSelectionAsAComposite()
         {
             string name = "WorldTest" + Guid.NewGuid().ToString("N");
             string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Ylands", "Composites", name + ".bytes");
-            var commands = typeof(ConsoleCommandProcessor).GetField("_command2Processor", BindingFlags.Static | BindingFlags.NonPublic);
-            PlaySceneTests.PlayFromMainMenu(new string[0], () => PlaySceneTests.HostNewYland((save, avatar) => new GameEditGameMode(save)), () =>
+            Game.Tests.Building.BuildingTests.WithDevCommands(() =>
             {
-                var allowDev = GameConfig.FindOrCreateVariable("AllowDevCommands", false, ConfigVariableFlags.ConsoleEditable);
-                allowDev.Value = true;
-                commands.SetValue(null, null);
-                ConsoleCommandProcessor.LoadProcessors();
                 try
                 {
                     typeof(GenesysEditor).GetMethod("SetSelection", BindingFlags.Instance | BindingFlags.NonPublic, null,
@@ -231,9 +260,6 @@ namespace Game.Tests.World
                 finally
                 {
                     File.Delete(file);
-                    allowDev.Value = false;
-                    commands.SetValue(null, null);
-                    ConsoleCommandProcessor.LoadProcessors();
                 }
             });
         }

@@ -6,25 +6,30 @@ using Xunit;
 using ylands;
 using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
 
-// The jobs of this area that need a hosted game of a newly generated yland (PlaySceneTests.HostNewYland) share one
-// start: the first test that asks plays the game and runs every job's check in it, one after the other, each leaving
-// the player ashore where it came in; each test then reports its own job's outcome.
+// The jobs that need a hosted game of a newly generated yland (PlaySceneTests.HostNewYland) share one start, those of
+// other classes too (PlaySceneTests', BuildingTests', WorldJobsTests'): the first test that asks plays the game and runs every job's
+// check in it, one after the other, each leaving the player ashore where it came in; each test then reports its own
+// job's outcome.
 [Collection("Engine")]
 public class HostedGameTests
 {
     static Dictionary<string, Exception> s_Outcomes;
     static Vector3 s_Ashore;
 
-    static void Check(string job)
+    internal static void Check(string job)
     {
         if (s_Outcomes == null)
         {
             var outcomes = new Dictionary<string, Exception>();
             var jobs = new List<KeyValuePair<string, Action>>
             {
+                new KeyValuePair<string, Action>("ready", Game.Tests.Starts.PlaySceneTests.NewWorldIsReady),
                 new KeyValuePair<string, Action>("terramorph", Terramorph),
+                new KeyValuePair<string, Action>("remove", Game.Tests.Building.BuildingTests.RemovingStroke),
+                new KeyValuePair<string, Action>("ticks", Game.Tests.World.WorldJobsTests.CharacterTicks),
                 new KeyValuePair<string, Action>("dismount", Dismount),
                 new KeyValuePair<string, Action>("swim", Swim),
+                new KeyValuePair<string, Action>("terrain", Game.Tests.World.WorldJobsTests.TerrainColoursAndBlocksAroundThePlayer),
                 new KeyValuePair<string, Action>("longmove", LongMove),
             };
             PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
