@@ -17,12 +17,14 @@ namespace UnityEngine
         static readonly List<GameObject> s_Assets = new List<GameObject>();
         static readonly List<Object> s_OtherObjects = new List<Object>();
         static readonly List<Behaviour> s_Behaviours = new List<Behaviour>();
+        static readonly List<Behaviour> s_Unstarted = new List<Behaviour>();
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
         static readonly List<KeyValuePair<Object, float>> s_TimedDestroys = new List<KeyValuePair<Object, float>>();
         static readonly List<Object> s_DestroyQueue = new List<Object>();
         static readonly List<Component> s_PendingAwake = new List<Component>();
-        static readonly Dictionary<Type, Dictionary<KeyValuePair<string, int>, MethodInfo>> s_Messages = new Dictionary<Type, Dictionary<KeyValuePair<string, int>, MethodInfo>>();
+        // Per type, the messages found so far by name: [0] the parameterless ones, [1] those with one parameter.
+        static readonly Dictionary<Type, Dictionary<string, MethodInfo>[]> s_Messages = new Dictionary<Type, Dictionary<string, MethodInfo>[]>();
         static readonly Stopwatch s_Clock = Stopwatch.StartNew();
         static int s_DeferDepth;
         static bool s_HasDestroyed;
@@ -189,6 +191,7 @@ namespace UnityEngine
         {
             if (c is Behaviour) s_Behaviours.Add((Behaviour)c);
             if (c.m_GameObject.m_IsAsset) return;
+            if (c is Behaviour) s_Unstarted.Add((Behaviour)c);
             if (s_DeferDepth > 0)
             {
                 c.m_PendingAwake = true;
@@ -348,15 +351,19 @@ namespace UnityEngine
 
         static bool IsRunning(Behaviour b) { return !b.m_Destroyed && b.m_Awoken && b.enabled && b.m_GameObject.activeInHierarchy; }
 
+        // The behaviours not started yet are kept apart (in the order they were added), so a frame does not go through all of them.
         static void RunStarts()
         {
-            foreach (Behaviour b in s_Behaviours.ToArray())
+            if (s_Unstarted.Count == 0) return;
+            bool started = false;
+            foreach (Behaviour b in s_Unstarted.ToArray())
             {
                 if (b.m_Started || !IsRunning(b)) continue;
-                b.m_Started = true;
+                b.m_Started = started = true;
                 object result = Send(b, "Start");
                 if (result is IEnumerator && b.m_GameObject.activeInHierarchy) StartCoroutine((MonoBehaviour)b, (IEnumerator)result, "Start");
             }
+            if (started || s_HasDestroyed) s_Unstarted.RemoveAll(b => b.m_Started || b.m_Destroyed);
         }
 
         // Each enabled camera renders (nothing is drawn): the scripts on its object get OnPreCull, OnPreRender and OnPostRender.
@@ -371,7 +378,7 @@ namespace UnityEngine
         static void Broadcast(string message)
         {
             foreach (Behaviour b in s_Behaviours.ToArray())
-                if (b.m_Started && IsRunning(b) && b is MonoBehaviour) Send(b, message);
+                if (b.m_Started && b is MonoBehaviour && FindMessage(b.GetType(), message, 0) != null && IsRunning(b)) Send(b, message);
         }
 
         internal static object Send(Object c, string message)
@@ -413,15 +420,15 @@ namespace UnityEngine
         // The instance method of that name and parameter count on the class or its bases, private ones included.
         internal static MethodInfo FindMessage(Type type, string name, int parameterCount)
         {
-            Dictionary<KeyValuePair<string, int>, MethodInfo> messages;
-            if (!s_Messages.TryGetValue(type, out messages)) s_Messages[type] = messages = new Dictionary<KeyValuePair<string, int>, MethodInfo>();
-            var key = new KeyValuePair<string, int>(name, parameterCount);
+            Dictionary<string, MethodInfo>[] byCount;
+            if (!s_Messages.TryGetValue(type, out byCount)) s_Messages[type] = byCount = new[] { new Dictionary<string, MethodInfo>(), new Dictionary<string, MethodInfo>() };
+            Dictionary<string, MethodInfo> messages = byCount[parameterCount];
             MethodInfo found;
-            if (messages.TryGetValue(key, out found)) return found;
+            if (messages.TryGetValue(name, out found)) return found;
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Object) && found == null; t = t.BaseType)
                 foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (m.Name == name && m.GetParameters().Length == parameterCount && !m.IsGenericMethodDefinition) { found = m; break; }
-            messages[key] = found;
+            messages[name] = found;
             return found;
         }
 
