@@ -156,9 +156,13 @@ namespace UnityEngine
 			var _this = (WWWEx)self;
 
 			var ar = _this._request.BeginGetRequestStream(EndWriteRequestStream, self);
-			// Runs the abort callback once, on completion or after _msTimeout milliseconds.
-			_this._abortGetStream = ThreadPool.RegisterWaitForSingleObject(
-				ar.AsyncWaitHandle, AbortGetStreamOnTimeout, _this, _this._msTimeout, true);
+			// Runs the abort callback once, on completion or after _msTimeout milliseconds. The callback can run on
+			// another thread before the handle is stored here (a request done at once), so both take this lock.
+			lock (_this)
+			{
+				_this._abortGetStream = ThreadPool.RegisterWaitForSingleObject(
+					ar.AsyncWaitHandle, AbortGetStreamOnTimeout, _this, _this._msTimeout, true);
+			}
 		};
 
 		private static AsyncCallback EndWriteRequestStream = (IAsyncResult result) =>
@@ -189,8 +193,11 @@ namespace UnityEngine
 			{
 				_this._request.Abort();
 			}
-			// Releases the wait registration whether or not it timed out.
-			_this._abortGetStream.Unregister(null);
+			// Releases the wait registration whether or not it timed out, once it is stored.
+			lock (_this)
+			{
+				_this._abortGetStream.Unregister(null);
+			}
 		});
 
 		private static WaitOrTimerCallback AbortGetResponseOnTimeout = new WaitOrTimerCallback(
@@ -201,15 +208,21 @@ namespace UnityEngine
 				{
 					_this._request.Abort();
 				}
-				_this._abortGetResponse.Unregister(null);
+				lock (_this)
+				{
+					_this._abortGetResponse.Unregister(null);
+				}
 			});
 
 		private static WaitCallback BeginGetResponse = (object self) =>
 		{
 			var _this = (WWWEx)self;
 			var ar = _this._request.BeginGetResponse(EndGetResponse, self);
-			_this._abortGetResponse = ThreadPool.RegisterWaitForSingleObject(
-				ar.AsyncWaitHandle, AbortGetResponseOnTimeout, _this, _this._msTimeout, true);
+			lock (_this)
+			{
+				_this._abortGetResponse = ThreadPool.RegisterWaitForSingleObject(
+					ar.AsyncWaitHandle, AbortGetResponseOnTimeout, _this, _this._msTimeout, true);
+			}
 		};
 
 		private static AsyncCallback EndGetResponse = (IAsyncResult result) =>
