@@ -48,7 +48,7 @@ namespace ylands
 			_controller = MiscExtensions.AddMissingComponent<CharacterController>(this.gameObject);
 			_sounds = MiscExtensions.AddMissingComponent<CUnitSounds>(this.gameObject);
 
-			// The handler is removed in StopControlling, not in OnModelDetached.
+			// The handler is removed in StopControlling or when the vehicle goes, not in OnModelDetached.
 			YGUICanvas.OnTrialPanelToggled += OnTrialPanelToggled;
 
 			// Carried entities are parented to this child, and their stored Position and
@@ -140,6 +140,13 @@ namespace ylands
 		public virtual void StopControlling()
 		{
 			YGUICanvas.OnTrialPanelToggled -= OnTrialPanelToggled;
+		}
+
+		// A vehicle that was never controlled lets go of the handler when it goes.
+		public new void OnDestroy()
+		{
+			YGUICanvas.OnTrialPanelToggled -= OnTrialPanelToggled;
+			base.OnDestroy();
 		}
 
 		public virtual void StartControlAnimation(Player player)
