@@ -9,15 +9,11 @@ using Xunit;
 [Collection("Engine")]
 public class ConsoleCommandGroupsTests
 {
-    // The session with the shipped definitions and a plank of 50 HP (9601) and its recipe (9602), and Cid, a player made and added to the world
+    // The session with the shipped definitions (the helmet of 50 HP, 2710, and the loom's cloth recipe, 2706), and Cid, a player made and added to the world
     // as the game does (the session's own players are not entities of its world).
     static void InSession(Action<ConsoleCommandTests.Session, Player> body)
     {
-        string definitions = ControlCommandTests.LoadDefinitions("InteractiveContexts/_SubPlank.xml", ControlCommandTests.ItemDefinition(9601,
-            "SUB PLANK", "<MaxStackCount>10</MaxStackCount>", "", "<MaxHP>50</MaxHP><SourceElements><entries size=\"0\"></entries></SourceElements>"),
-            "Recipes/_SubPlank.xml", "<object type=\"ylands.Recipe\"><ID>9602</ID><ItemProduct><Item>9601</Item><Count>1</Count></ItemProduct>" +
-                "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered>" +
-                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>9601</Item><Count>3</Count></entry></entries></Ingredients></object>");
+        string definitions = ControlCommandTests.LoadDefinitions();
         var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
         WorldUpdateDispatcher.CurrentDispatcher = EmptyWorldUpdateDispatcher.Instance;
         try
@@ -90,8 +86,8 @@ public class ConsoleCommandGroupsTests
             session.Type("/runner 2.5");
             Assert.Equal(2.5f, cid.SpeedHackMod);
 
-            session.Type("/learn 9602");
-            Assert.True(cid.KnowHow.KnowsRecipe(g.DB.GetRecipe(new AssetID(9602))));
+            session.Type("/learn 2706");
+            Assert.True(cid.KnowHow.KnowsRecipe(g.DB.GetRecipe(new AssetID(2706))));
             Assert.Equal("9603 is not a recipe", session.Type("/learn 9603"));
         });
     }
@@ -102,10 +98,10 @@ public class ConsoleCommandGroupsTests
     {
         InSession((session, cid) =>
         {
-            Entity plank = Item.Create(g.DB.GetItem(new AssetID(9601)), 1).Object;
-            plank.AddToWorld(g.World, null);
-            Assert.Equal("perish SUB PLANK!", session.Type("/kill " + plank.Uid.Value));
-            Assert.False(plank.IsAlive);
+            Entity helmet = Item.Create(g.DB.GetItem(new AssetID(2710)), 1).Object;
+            helmet.AddToWorld(g.World, null);
+            Assert.Equal("perish HELMET!", session.Type("/kill " + helmet.Uid.Value));
+            Assert.False(helmet.IsAlive);
             Assert.Equal("unknown target", session.Type("/kill -self"));
             Assert.Equal("3 is not a dead player", session.Type("/respawn 3"));
         });
@@ -117,15 +113,15 @@ public class ConsoleCommandGroupsTests
     {
         InSession((session, cid) =>
         {
-            Item block = Item.Create(g.DB.GetItem(new AssetID(20)), 1), plank = Item.Create(g.DB.GetItem(new AssetID(9601)), 1);
+            Item block = Item.Create(g.DB.GetItem(new AssetID(20)), 1), helmet = Item.Create(g.DB.GetItem(new AssetID(2710)), 1);
             block.Object.AddToWorld(g.World, null);
-            plank.Object.AddToWorld(g.World, null);
+            helmet.Object.AddToWorld(g.World, null);
             Assert.True(block.CanPickup);
 
             session.Type("/fixbbs");
             Assert.False(block.CanPickup);
             Assert.Equal(ItemFlags.RejectsInWorldStacking, block.Flags & ItemFlags.RejectsInWorldStacking);
-            Assert.True(plank.CanPickup);
+            Assert.True(helmet.CanPickup);
         });
     }
 

@@ -224,23 +224,22 @@ public class ConsoleCommandTests
     [Fact]
     public void DamageAndHealthResetActOnWorldEntities()
     {
-        string definitions = ControlCommandTests.LoadDefinitions("InteractiveContexts/_PLANK.xml",
-            ControlCommandTests.ItemDefinition(110, "PLANK", "<MaxStackCount>10</MaxStackCount>").Replace("</Name>", "</Name><MaxHP>50</MaxHP>"));
+        string definitions = ControlCommandTests.LoadDefinitions();
         var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
         WorldUpdateDispatcher.CurrentDispatcher = EmptyWorldUpdateDispatcher.Instance;
         try
         {
             using (var session = new Session())
             {
-                Entity plank = Item.Create(g.DB.GetItem(new AssetID(110)), 1).Object;
-                plank.AddToWorld(g.World, null);
-                float full = plank.HP;
+                Entity helmet = Item.Create(g.DB.GetItem(new AssetID(2710)), 1).Object;
+                helmet.AddToWorld(g.World, null);
+                float full = helmet.HP;
 
-                session.Type("/dd " + plank.Uid.Value + " 30");
-                Assert.Equal(full - 30f, plank.HP);
+                session.Type("/dd " + helmet.Uid.Value + " 30");
+                Assert.Equal(full - 30f, helmet.HP);
 
                 session.Type("/hptodefault");
-                Assert.Equal(full, plank.HP);
+                Assert.Equal(full, helmet.HP);
             }
         }
         finally

@@ -7,16 +7,12 @@ using Xunit;
 [Collection("Engine")]
 public class ArmourTests
 {
-    // A blast hits all four zones of the body with a quarter each: the helmet worn on the head takes half of its
+    // A blast hits all four zones of the body with a quarter each: the shipped helmet worn on the head takes half of its
     // zone's share and the wearer the rest; the zones after the head still reach the wearer whole.
     [Fact]
     public void HelmetTakesItsShareOfABlastOnTheHead()
     {
-        string definitions = ControlCommandTests.LoadDefinitions(
-            "InteractiveContexts/_HELMET.xml", ControlCommandTests.ItemDefinition(9840, "HELMET", "<MaxStackCount>1</MaxStackCount><EquipSlot>HEAD</EquipSlot>" +
-                "<BlocksDamage>true</BlocksDamage><DamageBlockFactor>0.5</DamageBlockFactor>" +
-                "<OnEquipPassiveSkills><entries size=\"0\"></entries></OnEquipPassiveSkills><OnEquipPassiveAttributes><entries size=\"0\"></entries></OnEquipPassiveAttributes>",
-                "", "<MaxHP>50</MaxHP>"));
+        string definitions = DefinitionsTests.NewDefinitions();
         var loop = HeatTests.StartWorld(definitions);
         // The play scene's game canvas (a player in play takes no damage while its trial panel is shown).
         var canvas = (GameObject)Object.Instantiate(Resources.Load("Prefabs/GUI/Game Canvas"));
@@ -26,7 +22,7 @@ public class ArmourTests
             player = Player.Create(new Vector3(2, 1, 2), Quaternion.identity, new CharacterBodyDescriptor(), "Tester", default(Suid));
             player.AddToWorld(g.World, null);
             player.UAssignGO();
-            var helmet = player.AddItem(g.DB.GetItem(new AssetID(9840)), 1, InventoryChangeCause.CRAFT, true);
+            var helmet = player.AddItem(g.DB.GetItem(new AssetID(2710)), 1, InventoryChangeCause.CRAFT, true);
             // The equip command as the master executes it for the player.
             CmdEquip.Fire(helmet, EquipmentSlot.HEAD);
             var current = typeof(PlayerController).GetField("_currentLocalCommand", BindingFlags.Static | BindingFlags.NonPublic);

@@ -33,6 +33,7 @@ public class ControlCommandTests
     internal static string LoadDefinitions(params string[] pathsAndTexts)
     {
         string folder = Path.Combine(Path.GetTempPath(), "Ylands8Defs" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
         for (int i = 0; i < pathsAndTexts.Length; i += 2)
         {
             string path = Path.Combine(folder, "Definitions", pathsAndTexts[i]);
@@ -45,9 +46,9 @@ public class ControlCommandTests
         return folder;
     }
 
-    // A stone item (102), a rope item (103), a hat (104), a chest of four slots (105), an axe (106), a repair kit that
-    // mends 25 (107), a bench (108), a shirt (109), a red dye (110) and recipes that make one rope from three stones (1
-    // in hand, 2 on the bench); the player's prototype is shipped.
+    // Beside the shipped fibre (2701), cloth (2702), helmet (2710) and loom (2704, whose recipe 2706 weaves three fibres
+    // into a cloth): a chest of four slots (105), an axe (106), a repair kit that mends 25 (107), a shirt (109), a red
+    // dye (110) and a recipe that makes one cloth from three fibres in hand (1); the player's prototype is shipped.
     static string LoadItemDefinitions()
     {
         string shirt = ItemDefinition(109, "SHIRT", "<MaxStackCount>1</MaxStackCount><EquipSlot>INVALID</EquipSlot>");
@@ -56,26 +57,14 @@ public class ControlCommandTests
         return LoadDefinitions(
             "InteractiveContexts/_Ylands8Shirt.xml", shirt,
             "InteractiveContexts/_Ylands8Dye.xml", ItemDefinition(110, "RED DYE", "<MaxStackCount>5</MaxStackCount><DyeColor><hasValue>true</hasValue>Red</DyeColor>"),
-            "InteractiveContexts/_Ylands8Stone.xml", ItemDefinition(102, "STONE", "<MaxStackCount>10</MaxStackCount>"),
-            "InteractiveContexts/_Ylands8Rope.xml", ItemDefinition(103, "ROPE", "<MaxStackCount>5</MaxStackCount>"),
-            "InteractiveContexts/_Ylands8Hat.xml", ItemDefinition(104, "HAT", "<MaxStackCount>1</MaxStackCount><EquipSlot>HEAD</EquipSlot>" +
-                "<OnEquipPassiveSkills><entries size=\"0\"></entries></OnEquipPassiveSkills>" +
-                "<OnEquipPassiveAttributes><entries size=\"0\"></entries></OnEquipPassiveAttributes>"),
             "InteractiveContexts/_Ylands8Chest.xml", EntityDefinition("EntityPrototype", 105, "CHEST",
                 "<entry><object type=\"ylands.ContainerFacet\"><SlotCount>4</SlotCount><Tags><entries size=\"0\"></entries></Tags></object></entry>"),
             "InteractiveContexts/_Ylands8Axe.xml", ItemDefinition(106, "AXE", "<MaxStackCount>1</MaxStackCount>", "", "<MaxHP>100</MaxHP>"),
             "InteractiveContexts/_Ylands8RepairKit.xml", ItemDefinition(107, "REPAIR KIT", "<MaxStackCount>5</MaxStackCount>",
                 "<entry><object type=\"ylands.ItemRepairKitFacet\"><AmountRepaired>25</AmountRepaired></object></entry>"),
-            "Workstations/_Ylands8Bench.xml", "<object type=\"ylands.Workstation\"><ID>301</ID><Name>BENCH</Name></object>",
-            "InteractiveContexts/_Ylands8Bench.xml", EntityDefinition("EntityPrototype", 108, "BENCH",
-                "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>301</WorkstationDefinition><CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>"),
-            "Recipes/_Ylands8BenchRope.xml", "<object type=\"ylands.Recipe\"><ID>2</ID><ItemProduct><Item>103</Item><Count>1</Count></ItemProduct>" +
-                "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered><Duration>60</Duration>" +
-                "<Workstations><entries size=\"1\"><entry><Workstation>301</Workstation><Upgrades><entries size=\"0\"></entries></Upgrades></entry></entries></Workstations>" +
-                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>",
-            "Recipes/_Ylands8Rope.xml", "<object type=\"ylands.Recipe\"><ID>1</ID><ItemProduct><Item>103</Item><Count>1</Count></ItemProduct>" +
+            "Recipes/_Ylands8Cloth.xml", "<object type=\"ylands.Recipe\"><ID>1</ID><ItemProduct><Item>2702</Item><Count>1</Count></ItemProduct>" +
                 "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered>" +
-                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>");
+                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>2701</Item><Count>3</Count></entry></entries></Ingredients></object>");
     }
 
     // The start's layers, and the layers and masks that the game sets up once from them before the first scene; the
@@ -156,17 +145,17 @@ public class ControlCommandTests
     }
 
     [Fact]
-    public void CraftCommandSentToTheMasterTurnsStonesIntoRopeAndItsResponseFindsTheCommand()
+    public void CraftCommandSentToTheMasterTurnsFibresIntoClothAndItsResponseFindsTheCommand()
     {
         InPlay(player =>
         {
-            player.AddItem(g.DB.GetItem(new AssetID(102)), 7, InventoryChangeCause.CRAFT, true);
+            player.AddItem(g.DB.GetItem(new AssetID(2701)), 7, InventoryChangeCause.CRAFT, true);
 
             CmdCraft.Fire(g.DB.GetRecipe(new AssetID(1)), 2);
             SendToMaster(player);
 
-            Assert.Equal(1, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(102))));
-            Assert.Equal(2, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(103))));
+            Assert.Equal(1, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(2701))));
+            Assert.Equal(2, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(2702))));
             // The master's response came back to this peer and found its command: the recipe heads the history.
             Assert.Same(g.DB.GetRecipe(new AssetID(1)), player.KnowHow.GetCraftingHistory()[0]);
         });
@@ -201,13 +190,13 @@ public class ControlCommandTests
     }
 
     [Fact]
-    public void EquipCommandMovesTheHatFromTheInventoryToTheHeadAndTheOldHatBack()
+    public void EquipCommandMovesTheHelmetFromTheInventoryToTheHeadAndTheOldHelmetBack()
     {
         InPlay(player =>
         {
-            var hat = g.DB.GetItem(new AssetID(104));
-            var first = player.AddItem(hat, 1, InventoryChangeCause.CRAFT, true);
-            var second = player.AddItem(hat, 1, InventoryChangeCause.CRAFT, true);
+            var helmet = g.DB.GetItem(new AssetID(2710));
+            var first = player.AddItem(helmet, 1, InventoryChangeCause.CRAFT, true);
+            var second = player.AddItem(helmet, 1, InventoryChangeCause.CRAFT, true);
 
             CmdEquip.Fire(first, EquipmentSlot.HEAD);
             SendToMaster(player);
@@ -220,17 +209,17 @@ public class ControlCommandTests
     }
 
     [Fact]
-    public void HotbarSetCommandMovesTheRopeToTheChosenSlotAndActivatesIt()
+    public void HotbarSetCommandMovesTheClothToTheChosenSlotAndActivatesIt()
     {
         InPlay(player =>
         {
-            var rope = player.AddItem(g.DB.GetItem(new AssetID(103)), 1, InventoryChangeCause.CRAFT, true);
-            player._hotbarSlots[0] = new HotbarSlotData(rope);
+            var cloth = player.AddItem(g.DB.GetItem(new AssetID(2702)), 1, InventoryChangeCause.CRAFT, true);
+            player._hotbarSlots[0] = new HotbarSlotData(cloth);
 
-            CmdHotbarSet.Fire(new HotbarSlotData(rope), 3, true, true);
+            CmdHotbarSet.Fire(new HotbarSlotData(cloth), 3, true, true);
             SendToMaster(player);
 
-            Assert.Equal(new[] { 3 }, player.FindHotbarIndicesOf(rope));
+            Assert.Equal(new[] { 3 }, player.FindHotbarIndicesOf(cloth));
             Assert.Equal(3, player.GetActiveHotbarSlotIndex());
         });
     }
@@ -240,16 +229,16 @@ public class ControlCommandTests
     {
         InPlay(player =>
         {
-            var stone = g.DB.GetItem(new AssetID(102));
-            player.AddItem(stone, 7, InventoryChangeCause.CRAFT, true);
+            var fibre = g.DB.GetItem(new AssetID(2701));
+            player.AddItem(fibre, 7, InventoryChangeCause.CRAFT, true);
 
-            // What the inventory panel sends when the player drags three of the stones to the next slot.
+            // What the inventory panel sends when the player drags three of the fibres to the next slot.
             FireInternal("CmdInventorySwap", 0, 1, 3);
             SendToMaster(player);
 
             Assert.Equal(4, player.Inventory[0].Count);
             Assert.Equal(3, player.Inventory[1].Count);
-            Assert.Same(stone, player.Inventory[1].Prototype);
+            Assert.Same(fibre, player.Inventory[1].Prototype);
         });
     }
 
@@ -258,14 +247,14 @@ public class ControlCommandTests
     {
         InPlay(player =>
         {
-            var stone = g.DB.GetItem(new AssetID(102));
+            var fibre = g.DB.GetItem(new AssetID(2701));
             var chest = CreateEntity(105);
             var container = chest.GetModule<ContainerModule>();
-            var stored = Item.Create(stone, 8);
+            var stored = Item.Create(fibre, 8);
             container.Content.MergeOrAddUnchecked(stored, ItemCountChangeCause.Unspecified);
             chest.AddToWorld(player.World, null);
             container._OpenBy(player);
-            player.AddItem(stone, 4, InventoryChangeCause.CRAFT, true);
+            player.AddItem(fibre, 4, InventoryChangeCause.CRAFT, true);
 
             CmdContainerWithdraw.Fire(container, stored, 0);
             SendToMaster(player);
@@ -325,19 +314,19 @@ public class ControlCommandTests
     {
         InPlay(player =>
         {
-            var stone = g.DB.GetItem(new AssetID(102));
-            var catalogStone = g.DB.CatalogItems.Single(item => item.Prototype == stone);
-            // What the catalogue panel sends when the player takes five stones.
-            FireInternal("CmdClaimCatalogItem", catalogStone, 5);
+            var fibre = g.DB.GetItem(new AssetID(2701));
+            var catalogFibre = g.DB.CatalogItems.Single(item => item.Prototype == fibre);
+            // What the catalogue panel sends when the player takes five fibres.
+            FireInternal("CmdClaimCatalogItem", catalogFibre, 5);
             SendToMaster(player);
-            Assert.Equal(0, player.Inventory.CountStacks(stone));
+            Assert.Equal(0, player.Inventory.CountStacks(fibre));
 
             // The catalogue as the editor's free mode grants it.
             player.ModBaseAttribute(PlayerAttribute.CATALOGUE, 100f);
-            FireInternal("CmdClaimCatalogItem", catalogStone, 5);
+            FireInternal("CmdClaimCatalogItem", catalogFibre, 5);
             SendToMaster(player);
-            Assert.Equal(5, player.Inventory.CountStacks(stone));
-            Assert.NotSame(catalogStone, player.Inventory[0]);
+            Assert.Equal(5, player.Inventory.CountStacks(fibre));
+            Assert.NotSame(catalogFibre, player.Inventory[0]);
         });
     }
 
@@ -346,8 +335,8 @@ public class ControlCommandTests
     {
         InPlay(player =>
         {
-            var stone = g.DB.GetItem(new AssetID(102));
-            var stack = player.AddItem(stone, 7, InventoryChangeCause.CRAFT, true);
+            var fibre = g.DB.GetItem(new AssetID(2701));
+            var stack = player.AddItem(fibre, 7, InventoryChangeCause.CRAFT, true);
             // The ground under the player, its top half a unit down.
             var ground = new GameObject("Ground") { layer = Constants.Instance.LayerTerrain };
             ground.transform.position = new Vector3(0f, -1f, 0f);
@@ -390,29 +379,29 @@ public class ControlCommandTests
     }
 
     [Fact]
-    public void JobStartedOnABenchTakesTheStonesAndItsRopeIsClaimedFromTheStashOnceTheTimeHasPassed()
+    public void JobStartedOnTheLoomTakesTheFibresAndItsClothIsClaimedFromTheStashOnceTheTimeHasPassed()
     {
         InPlay(player =>
         {
-            var stone = g.DB.GetItem(new AssetID(102));
-            var bench = CreateEntity(108);
-            bench.AddToWorld(player.World, null);
-            var workstation = bench.GetModule<WorkstationModule>();
-            player.AddItem(stone, 3, InventoryChangeCause.CRAFT, true);
+            var fibre = g.DB.GetItem(new AssetID(2701));
+            var loom = CreateEntity(2704);
+            loom.AddToWorld(player.World, null);
+            var workstation = loom.GetModule<WorkstationModule>();
+            player.AddItem(fibre, 3, InventoryChangeCause.CRAFT, true);
 
-            CmdWorkstationStartJob.Fire(workstation, g.DB.GetRecipe(new AssetID(2)));
+            CmdWorkstationStartJob.Fire(workstation, g.DB.GetRecipe(new AssetID(2706)));
             SendToMaster(player);
-            Assert.Equal(0, player.Inventory.CountStacks(stone));
+            Assert.Equal(0, player.Inventory.CountStacks(fibre));
 
             // A minute of the world's real time.
             player.World.RealTimeSeconds += 61f;
             player.World._workstationSimulation.Simulate();
-            var rope = Assert.Single(workstation.Stash);
-            FireInternal("CmdWorkstationClaimStashItem", workstation, rope);
+            var cloth = Assert.Single(workstation.Stash);
+            FireInternal("CmdWorkstationClaimStashItem", workstation, cloth);
             SendToMaster(player);
 
             Assert.Empty(workstation.Stash);
-            Assert.Equal(1, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(103))));
+            Assert.Equal(1, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(2702))));
         });
     }
 

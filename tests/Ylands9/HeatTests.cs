@@ -70,20 +70,14 @@ public class HeatTests
     public void MeatBesideAFireTurnsIntoItsProductOnceItHasStayedHotLongEnough()
     {
         string definitions = DefinitionsTests.NewDefinitions();
-        DefinitionsTests.AddEntity(definitions, 200, "CAMPFIRE",
-            "<entry><object type=\"ylands.HeatSourceFacet\"><Temperature>300</Temperature><EffectRadius>3</EffectRadius></object></entry>");
-        DefinitionsTests.AddEntity(definitions, 201, "MEAT", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
-        DefinitionsTests.AddEntity(definitions, 202, "STEAK", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
-        DefinitionsTests.AddDefinition(definitions, "HeatTransitions", "ROAST",
-            "<object type=\"ylands.HeatInteraction\"><ID>1</ID><Source>201</Source><Product>202</Product><Time>2</Time><Temperature>100</Temperature></object>");
         var loop = StartWorld(definitions);
         try
         {
-            var campfire = g.DB.GetEntity(new AssetID(200));
+            var campfire = g.DB.GetEntity(new AssetID(2711));
             var fire = Entity.Create(campfire, new Vector3(1, 1, 1), Quaternion.identity, campfire.WorldPrefabs[0]);
             g.SpawnStaticEntity(new SpawnJob(fire), true);
             fire.UAssignGO();
-            var meat = Item.Create(g.DB.GetItem(new AssetID(201)), 3).Object;
+            var meat = Item.Create(g.DB.GetItem(new AssetID(2712)), 3).Object;
             meat._SetGlobalPosition(new Vector3(2, 1, 1));
             g.SpawnStaticEntity(new SpawnJob(meat), true);
             meat.UAssignGO();
@@ -96,7 +90,7 @@ public class HeatTests
                 EngineLoop.Step(0.1f);
             Assert.Null(meat.World);
             var steak = g.World._entities.Values.Single(e => e != fire).GetModule<Item>();
-            Assert.Equal(202, (int)steak.Prototype.ID);
+            Assert.Equal(2713, (int)steak.Prototype.ID);
             Assert.Equal(3, steak.Count);
             Assert.Equal(new Vector3(2, 1, 1), steak.Object.Position);
         }
