@@ -15,11 +15,11 @@ public class TamingTests
     [Fact]
     public void FeedingAHorseToItsTamingLevelMakesTheFeederItsMasterAndAsksForAName()
     {
-        string definitions = ControlCommandTests.LoadDefinitions();
+        string definitions = DefinitionsTests.NewDefinitions();
+        var loop = HeatTests.StartWorld(definitions);
         try
         {
-            var world = new WorldData(new YlandSettings());
-            g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
+            var world = g.World;
             var feeder = Player.Create(Vector3.zero, Quaternion.identity, new CharacterBodyDescriptor(), "Feeder", default(Suid));
             feeder.AddToWorld(world, null);
             var queue = BlueprintTests.ServeOneClient(feeder).WorldUpdates;
@@ -27,9 +27,13 @@ public class TamingTests
             var prototype = g.DB.GetEntity(new AssetID(8803));
             var horse = (Animal)Entity.Create(prototype, Vector3.one, Quaternion.identity, prototype.WorldPrefabs[0]);
             horse.AddToWorld(world, null);
-            Assert.True(horse.Prototype.EdibleClasses.Contains(g.DB.GetItem(new AssetID(801)).Class));
+            horse.UAssignGO();
+            feeder.UAssignGO();
+            feeder.SetActiveItem(feeder.AddItem(g.DB.GetItem(new AssetID(801)), 1, InventoryChangeCause.CRAFT, true));
             int feed = horse.Prototype.Behaviour.Domestication.BaseFoodDomesticationModifier;
 
+            // The feed action takes the berries in hand for the horse (the interact key offers it), then feeds.
+            Assert.Equal(ec.SUCCESS, g.DB.GetAction(new AssetID(8817)).CanPerform(feeder, new ActionTarget(horse)));
             WuHorseSetDomesticationLevel.Fire(horse, feeder, feed);
 
             Assert.Equal(feeder.Uid, horse.MasterPlayerID);
@@ -42,8 +46,7 @@ public class TamingTests
         finally
         {
             WorldUpdateDispatcher.ClearDispatchers();
-            g.GameState = null;
-            DefinitionsTests.RemoveDefinitions(definitions);
+            HeatTests.StopWorld(loop, definitions);
         }
     }
 }
