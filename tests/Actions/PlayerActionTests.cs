@@ -202,12 +202,10 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         Checks["TextInput"] = () =>
         {
             var sign = Put(7305, new Vector3(0, 0, -1));
-            var queries = (System.Collections.IDictionary)typeof(QueryUserInput).GetField("_queries", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-            int before = queries.Count;
-            // Of no duration, the action ends in the frame it starts, having put its query.
+            // Of no duration, the action ends in the frame it starts, having put its query: the prompt asks for the text.
             CmdUseEntity.Fire(sign, g.DB.GetAction(new AssetID(TextInput)));
-            Frames(() => queries.Count > before);
-            Assert.Equal(before + 1, queries.Count);
+            PlaySceneTests.Answer("To the mill");
+            Assert.Equal("To the mill", sign.GetSignPostText());
         };
         Checks["Harvest"] = () =>
         {

@@ -21,7 +21,7 @@ namespace Game.Tests.Gui
     {
         static readonly Action[] Jobs = { CharPanelDrag, Codex, DeathScreen,
             TrialNotice, HostSettings, Settings, CraftingHint, Crafting, DebugPanels, ContainerDrag, WorkstationUpgrade, Dyeing,
-            PotionMaking, TerraformerHint, Speech, InstancedRendering, Feedback, Landing };
+            PotionMaking, TerraformerHint, Speech, InstancedRendering, Question, SignText, Feedback, Landing };
         static Dictionary<Action, Exception> s_Outcomes;
         static GameServices.MailReceiver s_Mail;
 
@@ -677,6 +677,52 @@ namespace Game.Tests.Gui
         public void ChatLineShowsInTheSpeakersBubbleAndTheInventoryKeyStillWorks()
         {
             Check(Speech);
+        }
+
+        // A scenario script asks the player a question: the prompt shows it; the answer matching its option runs the
+        // option's action, a second question, which the prompt then shows.
+        static void Question()
+        {
+            var sure = new ylands.scripts.EditQuestionPlayerAction { Questioner = new ylands.scripts.ScriptTriggerObjectEntity(), Responder = new ylands.scripts.ScriptTriggerObjectEntity(), Question = "Sure?" };
+            var ready = new ylands.scripts.EditQuestionPlayerAction
+            {
+                Questioner = new ylands.scripts.ScriptTriggerObjectEntity(),
+                Responder = new ylands.scripts.ScriptTriggerObjectEntity(),
+                Question = "Ready?",
+                Options = new[] { new ylands.scripts.EditAskPlayerOption { Option = "yes", Action = new ylands.scripts.EditScriptAction[] { sure } } },
+            };
+            ready.Execute(g.Player);
+            Steps(4);
+            CGUITextInput prompt = ylands.gui.g.YCanvasGUI.TextInputPanel;
+            Assert.EndsWith("Ready?", prompt.m_QuestionText.text);
+
+            PlaySceneTests.Answer("Yes");
+            Assert.EndsWith("Sure?", prompt.m_QuestionText.text);
+            PlaySceneTests.Answer("No");
+        }
+
+        [Fact]
+        public void ScriptsQuestionIsShownAndItsAnswerRunsTheOptionsAction()
+        {
+            Check(Question);
+        }
+
+        // Writing on a sign (the text input action on an entity) shows the text prompt; the text answered is the sign's.
+        static void SignText()
+        {
+            Entity sign = PlayerCommandSceneTests.Put(9910, new Vector3(0, 0, 1));
+            var write = new YTextInputAction();
+            write.ChangeWorldState(new ActionExecution(g.Player, new ActionUse { Prototype = write }, new ActionTarget(sign), 0, ActionExecutionMode.Master));
+            Steps(4);
+
+            PlaySceneTests.Answer("To the harbour");
+            Assert.Equal("To the harbour", sign.GetSignPostText());
+        }
+
+        [Fact]
+        public void SignsTextIsAskedForAndSet()
+        {
+            Check(SignText);
         }
 
         // The pause menu's feedback opens the feedback panel; the description typed in its advanced form is sent as a mail

@@ -81,6 +81,22 @@ namespace Game.Tests.Starts
             });
         }
 
+        // The text prompt, once shown (a script's question, a sign's text, a tamed horse's name): its answer typed and
+        // confirmed as a user does (the prompt's confirm button, then the confirmation's OK).
+        internal static void Answer(string text)
+        {
+            ylands.gui.CGUITextInput prompt = ylands.gui.g.YCanvasGUI.TextInputPanel;
+            for (int i = 0; i < 20 && ylands.gui.g.PanelManager.Current != prompt; i++) EngineLoop.Step(0.05f);
+            Assert.Same(prompt, ylands.gui.g.PanelManager.Current);
+            prompt.m_InputField.text = text;
+            System.Threading.Thread.Sleep(300); // the prompt ignores a confirmation that comes with the key that opened it
+            prompt.OnSubmit();
+            for (int i = 0; i < 2; i++) EngineLoop.Step(0.05f);
+            Assert.Same(ylands.gui.g.YCanvasGUI.ConfirmationPanel, ylands.gui.g.PanelManager.Current);
+            ylands.gui.g.YCanvasGUI.ConfirmationPanel.OnOK();
+            for (int i = 0; i < 4; i++) EngineLoop.Step(0.05f);
+        }
+
         // The scenes' objects, all disabled before any is destroyed, as the engine quits; the loaded prefabs (assets) stay, as the engine keeps them.
         internal static void DestroySceneObjects()
         {

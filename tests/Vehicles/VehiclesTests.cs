@@ -235,6 +235,7 @@ public class VehiclesTests
         var horse = (Animal)Place(8803, new Vector3(-2, 0, 0));
         var mount = horse.GetModule<MountModule>();
         WuHorseSetDomesticationLevel.Fire(horse, g.Player, 60);
+        PlaySceneTests.Answer("Blaze"); // the tamed horse's name
         YAction action;
         Assert.True(horse.SelectAction(g.Player, out action));
         CmdUseEntity.Fire(horse, action);

@@ -138,6 +138,7 @@ public class HostedGameTests
         try
         {
             WuHorseSetDomesticationLevel.Fire(horse, g.Player, 60);
+            PlaySceneTests.Answer("Blaze"); // the tamed horse's name
             Assert.True(horse.SelectAction(g.Player, out YAction action));
             CmdUseEntity.Fire(horse, action);
             Frames(3);

@@ -136,6 +136,7 @@ public class PlayerCommandSceneTests : IClassFixture<PlayerCommandSceneTests.Pla
     {
         var horse = (Animal)Put(8803, offset);
         WuHorseSetDomesticationLevel.Fire(horse, g.Player, 60);
+        PlaySceneTests.Answer("Blaze"); // the tamed horse's name
         return horse;
     }
 
