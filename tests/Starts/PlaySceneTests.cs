@@ -94,6 +94,7 @@ namespace Game.Tests.Starts
             for (int i = 0; i < 2; i++) EngineLoop.Step(0.05f);
             Assert.Same(ylands.gui.g.YCanvasGUI.ConfirmationPanel, ylands.gui.g.PanelManager.Current);
             ylands.gui.g.YCanvasGUI.ConfirmationPanel.OnOK();
+            CController.SkipEnterChat = 0; // the chat key's skip is for the Enter that confirms, which OnOK here stands for
             for (int i = 0; i < 4; i++) EngineLoop.Step(0.05f);
         }
 
