@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Game.Tests.Starts;
 using Xunit;
@@ -54,28 +55,58 @@ namespace Game.Tests.Multiplayer
             }
         }
 
+        // The jobs of a guest joined to the game hosted here share one host and guest (those of this class,
+        // MultiplayerMovementTests and MultiplayerModerationTests): the first test that asks runs every job's check in it,
+        // in this order (the ban last, as the banned guest does not come back); each test then reports its own job's outcome.
+        static Dictionary<string, Exception> s_Outcomes;
+
+        internal static void Check(string job)
+        {
+            if (s_Outcomes == null)
+            {
+                var outcomes = new Dictionary<string, Exception>();
+                var jobs = new List<KeyValuePair<string, Action<MultiplayerPeer>>>
+                {
+                    new KeyValuePair<string, Action<MultiplayerPeer>>("join", Join),
+                    new KeyValuePair<string, Action<MultiplayerPeer>>("walk", MultiplayerMovementTests.Walk),
+                    new KeyValuePair<string, Action<MultiplayerPeer>>("kick", MultiplayerModerationTests.Kick),
+                    new KeyValuePair<string, Action<MultiplayerPeer>>("ban", MultiplayerModerationTests.Ban),
+                };
+                HostForPeer(peer =>
+                {
+                    foreach (var pair in jobs)
+                    {
+                        try { pair.Value(peer); outcomes[pair.Key] = null; }
+                        catch (Exception e) { outcomes[pair.Key] = e; }
+                    }
+                });
+                s_Outcomes = outcomes;
+            }
+            if (s_Outcomes[job] != null)
+                throw new Exception(job + " failed", s_Outcomes[job]);
+        }
+
         // A guest in another process finds the game hosted here on the LAN and joins it from its main menu: the master
         // accepts it, asks it for its character, spawns its player and sends it the world in chunks; the guest builds
         // its game from them and is in it with that player, where the host's chat line comes up in a speech bubble.
         [Fact]
-        public void GuestFindsAndJoinsHostedGame()
+        public void GuestFindsAndJoinsHostedGame() { Check("join"); }
+
+        static void Join(MultiplayerPeer peer)
         {
-            HostForPeer(peer =>
-            {
-                // A deer beside the host's player, in the world the guest is sent.
-                g.SpawnStaticEntity(new SpawnJob(Animal.Create(new AssetID(800), g.Player.Position + new UnityEngine.Vector3(2, 0, 2), UnityEngine.Quaternion.identity, default(EntityVariantDescriptor))), true);
-                Assert.True(peer.WaitFor("[peer] found", 120), peer.Output);
-                Assert.True(peer.WaitFor("[peer] ready", 120), peer.Output);
+            // A deer beside the host's player, in the world the guest is sent.
+            g.SpawnStaticEntity(new SpawnJob(Animal.Create(new AssetID(800), g.Player.Position + new UnityEngine.Vector3(2, 0, 2), UnityEngine.Quaternion.identity, default(EntityVariantDescriptor))), true);
+            Assert.True(peer.WaitFor("[peer] found", 120), peer.Output);
+            Assert.True(peer.WaitFor("[peer] ready", 120), peer.Output);
 
-                ServerToClientConnection guest = Server.Instance.Connections.Single(c => !c.IsLocal);
-                Assert.Equal(MultiplayerPeer.Account, guest.SelrovelId);
-                Assert.Contains("[peer] ready " + guest.Player.NameTr, peer.Output);
-                Assert.DoesNotContain("read missmatch", peer.Output); // the world's entities (the deer among them) read as they were written
+            ServerToClientConnection guest = Server.Instance.Connections.Single(c => !c.IsLocal);
+            Assert.Equal(MultiplayerPeer.Account, guest.SelrovelId);
+            Assert.Contains("[peer] ready " + guest.Player.NameTr, peer.Output);
+            Assert.DoesNotContain("read missmatch", peer.Output); // the world's entities (the deer among them) read as they were written
 
-                // A line the host says in its chat shows in the host player's bubble on the guest too.
-                CChat.Instance.ProcessConsoleInput("hello guest");
-                Assert.True(peer.WaitFor("[peer] bubble hello guest", 60), peer.Output);
-            });
+            // A line the host says in its chat shows in the host player's bubble on the guest too.
+            CChat.Instance.ProcessConsoleInput("hello guest");
+            Assert.True(peer.WaitFor("[peer] bubble hello guest", 60), peer.Output);
         }
     }
 }

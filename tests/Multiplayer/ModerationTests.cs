@@ -13,28 +13,27 @@ namespace Game.Tests.Multiplayer
     [Collection("Engine")]
     public class MultiplayerModerationTests
     {
-        // A guest joins from another process; the host types the command (e.g. "/kick") with the guest's name, which
-        // drops the guest's connection; then check looks on.
-        static void DropJoinedGuest(string command, Action<MultiplayerPeer, string> check)
+        // The host types the command (e.g. "/kick") with the joined guest's name, which drops the guest's connection; then
+        // check looks on.
+        static void DropJoinedGuest(MultiplayerPeer peer, string command, Action<MultiplayerPeer, string> check)
         {
-            MultiplayerJoinTests.HostForPeer(peer =>
-            {
-                Assert.True(peer.WaitFor("[peer] ready", 180), peer.Output);
-                string name = Server.Instance.Connections.Single(c => !c.IsLocal).Player.NameTr;
+            Assert.True(peer.WaitFor("[peer] ready", 180), peer.Output);
+            string name = Server.Instance.Connections.Single(c => !c.IsLocal).Player.NameTr;
 
-                ConsoleCommandProcessor.Process(command + " " + name);
+            ConsoleCommandProcessor.Process(command + " " + name);
 
-                Assert.Single(Server.Instance.Connections);
-                check(peer, name);
-            });
+            Assert.Single(Server.Instance.Connections);
+            check(peer, name);
         }
 
         // /kick drops the guest with the admin-kick cause: the guest is back in its main menu telling why, and it can
-        // join again (a kick lists nothing).
+        // join again (a kick lists nothing). (In the joined game MultiplayerJoinTests shares, after the guest's walk.)
         [Fact]
-        public void KickedGuestHearsWhyAndRejoins()
+        public void KickedGuestHearsWhyAndRejoins() { MultiplayerJoinTests.Check("kick"); }
+
+        internal static void Kick(MultiplayerPeer peer)
         {
-            DropJoinedGuest("/kick", (peer, name) =>
+            DropJoinedGuest(peer, "/kick", (_, name) =>
             {
                 Assert.True(peer.WaitFor("[peer] message " + "connectionLossCause.adminKick".LocalizeBase(), 120), peer.Output);
                 Assert.True(peer.WaitFor("[peer] ready", 180, 2), peer.Output);
@@ -45,13 +44,17 @@ namespace Game.Tests.Multiplayer
         // /ban drops the guest as /kick does (the guest hears the admin-kick cause) and puts it into banlist.txt, which
         // the master reads on each join request (WorldTransferTests.HostAcceptsJoinRequestsByItsRules): the guest's join
         // from its menu again is refused, it reads why in its menu's message box, confirms it and its menu is shown again.
+        // (In the joined game MultiplayerJoinTests shares, last, as the guest does not come back.)
         [Fact]
-        public void BannedGuestIsDroppedAndListed()
+        public void BannedGuestIsDroppedAndListed() { MultiplayerJoinTests.Check("ban"); }
+
+        internal static void Ban(MultiplayerPeer peer)
         {
-            DropJoinedGuest("/ban", (peer, name) =>
+            int drops = peer.Count("connection lost due to AdminKick");
+            DropJoinedGuest(peer, "/ban", (_, name) =>
             {
                 Assert.Equal(name + " (" + MultiplayerPeer.Account + ")", File.ReadAllLines(YSaveManager.RootSaveFolder + "/banlist.txt").Last());
-                Assert.True(peer.WaitFor("connection lost due to AdminKick", 60), peer.Output);
+                Assert.True(peer.WaitFor("connection lost due to AdminKick", 60, drops + 1), peer.Output);
                 string refused = "[peer] message " + "connectionError.SelrovelIdBanned".LocalizeBase();
                 Assert.True(peer.WaitFor(refused, 120), peer.Output);
                 Assert.True(peer.RunUntil(() => peer.Output.Substring(peer.Output.LastIndexOf(refused)).Contains("[peer] menu shown"), 60), peer.Output);

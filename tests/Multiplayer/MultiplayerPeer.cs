@@ -77,7 +77,7 @@ namespace Game.Tests.Multiplayer
             return done();
         }
 
-        int Count(string text) { lock (_lines) return _lines.Count(l => l.Contains(text)); }
+        internal int Count(string text) { lock (_lines) return _lines.Count(l => l.Contains(text)); }
 
         public void Dispose()
         {
