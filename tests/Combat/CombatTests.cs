@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.ExceptionServices;
 using UnityEngine;
 using Xunit;
 using ylands;
 using ylands.persistence;
-using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
 
 // The combat jobs in a newly generated yland hosted for play, driven as the player drives them: the primary button
 // (the mouse's left key) through the player controller's commands to the master, console commands typed in chat and
@@ -16,59 +14,21 @@ using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
 [Collection("Engine")]
 public class CombatTests
 {
-    // The jobs share one start: the first test to run plays the game and checks every job in it, in this order;
-    // each test then reports its own job's outcome.
-    static readonly Action<Player>[] Jobs = { Melee, Ranged, Firearm, CannonShot, CatapultShot, SpikeTrap, ThrowGrenade, DeathAndRespawn, NewCharacter, QuitToMainMenu };
-    static Dictionary<Action<Player>, Exception> s_Outcomes;
-    // Where the player came into the game.
-    static Vector3 s_Spawn;
+    // The jobs run in the hosted game that HostedGameTests shares, in this order, after its own; each test reports its own job's outcome.
+    internal static readonly Action<Player>[] Jobs = { Melee, Ranged, Firearm, CannonShot, CatapultShot, SpikeTrap, ThrowGrenade, DeathAndRespawn, NewCharacter, QuitToMainMenu };
 
-    static void Check(Action<Player> job)
+    static void Check(Action<Player> job) { HostedGameTests.Check(job.Method.Name); }
+
+    internal static void Run(Action<Player> job)
     {
-        if (s_Outcomes == null)
+        try { job(g.Player); }
+        finally
         {
-            s_Outcomes = new Dictionary<Action<Player>, Exception>();
-            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
-            {
-                // The simulation starts once the loading screen has been shown for two seconds of real time.
-                StepUntil(() => g.World.bSimulating, 600);
-                s_Spawn = g.Player.Position;
-                // A tutorial hint on the first hurt opens the codex panel, which the play scene's canvas does not have.
-                bool hints = CvarShowTutHints.Value;
-                CvarShowTutHints.Value = false;
-                try
-                {
-                    foreach (var each in Jobs)
-                    {
-                        try
-                        {
-                            each(g.Player);
-                            s_Outcomes[each] = null;
-                        }
-                        catch (Exception e)
-                        {
-                            s_Outcomes[each] = e;
-                        }
-                        finally
-                        {
-                            Input.SetKey(KeyCode.Mouse0, false);
-                            foreach (Entity placed in s_Placed.Where(e => e.World != null))
-                                placed.Destroy();
-                            s_Placed.Clear();
-                            Frames(3);
-                        }
-                    }
-                }
-                finally
-                {
-                    CvarShowTutHints.Value = hints;
-                }
-            });
+            Input.SetKey(KeyCode.Mouse0, false);
+            foreach (Entity placed in s_Placed.Where(e => e.World != null))
+                placed.Destroy();
+            s_Placed.Clear();
         }
-        Exception failure;
-        Assert.True(s_Outcomes.TryGetValue(job, out failure), "the game did not come to this job");
-        if (failure != null)
-            ExceptionDispatchInfo.Capture(failure).Throw();
     }
 
     // The entities a job placed, taken away after it.
@@ -102,6 +62,8 @@ public class CombatTests
     // point of its animation comes, or after 1.5 s, and takes the hand's 10 off the target's HP.
     static void Melee(Player player)
     {
+        CmdHotbarActivate.Fire_EmptyHand();
+        Frames(3);
         var target = Place(1501, player.Position + player.Transform.forward * 1.5f);
         for (int i = 0; i < 10 && g.Focusables.Focus.Entity != target; i++)
             Frames(1);
@@ -367,7 +329,7 @@ public class CombatTests
     // respawn sends the death reaction, and the master brings the player back alive, whole, up, at its spawn point.
     static void DeathAndRespawn(Player player)
     {
-        player.Relocate(s_Spawn + new Vector3(6f, 0f, 6f));
+        player.Relocate(HostedGameTests.s_Ashore + new Vector3(6f, 0f, 6f));
         Frames(2);
         WuEnterRagdoll.Fire(player);
         Frames(5);
@@ -386,7 +348,7 @@ public class CombatTests
         Assert.Equal(player.MaxHP, player.HP);
         Assert.Equal(1, player.RespawnCount);
         Assert.Same(player, g.Player);
-        Assert.True(Vector3.Distance(player.Position, s_Spawn) < 1f);
+        Assert.True(Vector3.Distance(player.Position, HostedGameTests.s_Ashore) < 1f);
     }
 
     [Fact]

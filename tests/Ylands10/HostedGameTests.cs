@@ -7,14 +7,14 @@ using ylands;
 using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
 
 // The jobs that need a hosted game of a newly generated yland (PlaySceneTests.HostNewYland) share one start, those of
-// other classes too (PlaySceneTests', BuildingTests', WorldJobsTests'): the first test that asks plays the game and runs every job's
-// check in it, one after the other, each leaving the player ashore where it came in; each test then reports its own
-// job's outcome.
+// other classes too (PlaySceneTests', BuildingTests', WorldJobsTests', HudTests', CombatTests'): the first test that asks
+// plays the game and runs every job's check in it, one after the other, each leaving the player ashore where it came in;
+// each test then reports its own job's outcome.
 [Collection("Engine")]
 public class HostedGameTests
 {
     static Dictionary<string, Exception> s_Outcomes;
-    static Vector3 s_Ashore;
+    internal static Vector3 s_Ashore;
 
     internal static void Check(string job)
     {
@@ -24,6 +24,7 @@ public class HostedGameTests
             var jobs = new List<KeyValuePair<string, Action>>
             {
                 new KeyValuePair<string, Action>("ready", Game.Tests.Starts.PlaySceneTests.NewWorldIsReady),
+                new KeyValuePair<string, Action>("pause", Game.Tests.Gui.HudTests.PauseKeyOpensPauseMenu),
                 new KeyValuePair<string, Action>("terramorph", Terramorph),
                 new KeyValuePair<string, Action>("remove", Game.Tests.Building.BuildingTests.RemovingStroke),
                 new KeyValuePair<string, Action>("ticks", Game.Tests.World.WorldJobsTests.CharacterTicks),
@@ -32,18 +33,29 @@ public class HostedGameTests
                 new KeyValuePair<string, Action>("terrain", Game.Tests.World.WorldJobsTests.TerrainColoursAndBlocksAroundThePlayer),
                 new KeyValuePair<string, Action>("longmove", LongMove),
             };
+            // CombatTests' jobs come before the long move, whose fall from the sky hurts the player, but for the last two: the
+            // new character (which takes over from the fallen player) and the exit, which ends the game.
+            for (int i = 0; i < CombatTests.Jobs.Length; i++)
+            {
+                Action<Player> each = CombatTests.Jobs[i];
+                jobs.Insert(i < CombatTests.Jobs.Length - 2 ? jobs.Count - 1 : jobs.Count, new KeyValuePair<string, Action>(each.Method.Name, () => CombatTests.Run(each)));
+            }
             PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
             {
                 // The simulation starts once the loading screen has been shown for two seconds of real time.
                 Until(() => g.World.bSimulating, 30);
                 s_Ashore = g.Player.Position;
+                // A tutorial hint on the first hurt opens the codex panel, which the play scene's canvas does not have.
+                bool hints = CvarShowTutHints.Value;
+                CvarShowTutHints.Value = false;
                 foreach (var pair in jobs)
                 {
                     // Each job starts with the player standing on the ground.
                     try { Until(() => g.Player.Motion.Type == MotionType.WALK, 20); pair.Value(); outcomes[pair.Key] = null; }
                     catch (Exception e) { outcomes[pair.Key] = e; }
-                    finally { g.Player.RelocateAndOrientate(s_Ashore, g.Player.EulerAngles, true); Frames(5); }
+                    finally { if (g.Player != null) g.Player.RelocateAndOrientate(s_Ashore, g.Player.EulerAngles, true); Frames(5); }
                 }
+                CvarShowTutHints.Value = hints;
             });
             s_Outcomes = outcomes;
         }
