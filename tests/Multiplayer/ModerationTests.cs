@@ -104,7 +104,10 @@ namespace Game.Tests.Multiplayer
                 {
                     var clock = System.Diagnostics.Stopwatch.StartNew();
                     while (server.ScenarioSavesDictionary.Count == 0 && clock.Elapsed.TotalSeconds < 60)
+                    {
                         EngineLoop.Step(0.1f);
+                        System.Threading.Thread.Sleep(5);
+                    }
                     page.HostGameButton.onClick.Invoke();
                     ylands.ServerMonitor.HostGame host = page.HostGame;
                     host.ScenariosDropdown.value = host.ScenariosDropdown.options.FindIndex(o => o.text.StartsWith("Create ("));
