@@ -15,7 +15,7 @@ namespace Game.Tests.Multiplayer
     {
         // The host types the command (e.g. "/kick") with the joined guest's name, which drops the guest's connection; then
         // check looks on.
-        static void DropJoinedGuest(MultiplayerPeer peer, string command, Action<MultiplayerPeer, string> check)
+        static void DropJoinedGuest(MultiplayerPeer peer, string command, Action<string> check)
         {
             Assert.True(peer.WaitFor("[peer] ready", 180), peer.Output);
             string name = Server.Instance.Connections.Single(c => !c.IsLocal).Player.NameTr;
@@ -23,7 +23,7 @@ namespace Game.Tests.Multiplayer
             ConsoleCommandProcessor.Process(command + " " + name);
 
             Assert.Single(Server.Instance.Connections);
-            check(peer, name);
+            check(name);
         }
 
         // /kick drops the guest with the admin-kick cause: the guest is back in its main menu telling why, and it can
@@ -33,7 +33,7 @@ namespace Game.Tests.Multiplayer
 
         internal static void Kick(MultiplayerPeer peer)
         {
-            DropJoinedGuest(peer, "/kick", (_, name) =>
+            DropJoinedGuest(peer, "/kick", name =>
             {
                 Assert.True(peer.WaitFor("[peer] message " + "connectionLossCause.adminKick".LocalizeBase(), 120), peer.Output);
                 Assert.True(peer.WaitFor("[peer] ready", 180, 2), peer.Output);
@@ -51,7 +51,7 @@ namespace Game.Tests.Multiplayer
         internal static void Ban(MultiplayerPeer peer)
         {
             int drops = peer.Count("connection lost due to AdminKick");
-            DropJoinedGuest(peer, "/ban", (_, name) =>
+            DropJoinedGuest(peer, "/ban", name =>
             {
                 Assert.Equal(name + " (" + MultiplayerPeer.Account + ")", File.ReadAllLines(YSaveManager.RootSaveFolder + "/banlist.txt").Last());
                 Assert.True(peer.WaitFor("connection lost due to AdminKick", 60, drops + 1), peer.Output);
