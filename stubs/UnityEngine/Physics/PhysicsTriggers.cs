@@ -1,6 +1,7 @@
 // Stand-in for the engine's trigger events (part of UnityEngine.Physics' simulation): after each physics step, a
 // trigger that has come to touch another collider, one of the two being a body (under a Rigidbody or a
-// CharacterController), sends OnTriggerEnter to the scripts of both objects, each given the other's collider.
+// CharacterController), sends OnTriggerEnter to the scripts of both objects, each given the other's collider; a pair that
+// has moved apart sends OnTriggerExit to both the same way (as in the engine, not when one was disabled or destroyed).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -30,6 +31,12 @@ namespace UnityEngine
                     pair.Value.gameObject.SendMessage("OnTriggerEnter", pair.Key, SendMessageOptions.DontRequireReceiver);
                 }
             }
+            foreach (var pair in s_Touching)
+                if (!touching.Contains(pair) && all.Contains(pair.Key) && all.Contains(pair.Value))
+                {
+                    pair.Key.gameObject.SendMessage("OnTriggerExit", pair.Value, SendMessageOptions.DontRequireReceiver);
+                    pair.Value.gameObject.SendMessage("OnTriggerExit", pair.Key, SendMessageOptions.DontRequireReceiver);
+                }
             s_Touching = touching;
         }
     }
