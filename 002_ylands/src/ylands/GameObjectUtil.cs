@@ -73,7 +73,8 @@ namespace ylands
 
 		public static void DestroyCollidersOnChildren(Transform root)
 		{
-			DestroyComponentsOnObjectAndChildren<Collider>(root);
+			foreach (Transform child in root)
+				DestroyComponentsOnObjectAndChildren<Collider>(child);
 		}
 
 		public static void DestroyComponentsOnObjectAndChildren<T>(Transform root) where T : Object
