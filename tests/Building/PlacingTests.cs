@@ -85,12 +85,12 @@ namespace Game.Tests.Building
             Assert.True(done(), "line " + line + ", placing: " + g.Placer.LastError);
         }
 
-        // The player aims the placing preview: the mouse look turns the camera to the side, a step a frame, the preview
-        // following it over the ground; then the camera comes to rest and the preview with it.
-        static void Aim()
+        // The player aims the placing preview: the mouse look turns the camera to the side, a step a frame (turns steps), the
+        // preview following it over the ground; then the camera comes to rest and the preview with it.
+        static void Aim(int turns = 8)
         {
             Until(() => g.Placer.IsActive);
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < turns; i++)
             {
                 g.CameraMgr.activeCamera.Rotate(new Vector3(3, 0, 0));
                 Frames(1);
@@ -121,25 +121,34 @@ namespace Game.Tests.Building
 
         // Building blocks got with /additem in the chat go to the hotbar's first slot, the active one, and turn the placing
         // preview on; a click places one of the stack where the preview stands, and the block stands there in the world
-        // with its collider. Five times in a row, the player turning to the side before each.
+        // with its collider. Ten times in a row: the player looks a little farther and turns to the side before the first, the
+        // aim then resting between clicks (placing keeps on in a row from there, the camera pointed along it, up to the player).
         static void PlaceFromHotbar(Player player)
         {
-            CSingleton<CChat>.Instance.ProcessConsoleInput("/additem 20 5");
+            CSingleton<CChat>.Instance.ProcessConsoleInput("/additem 20 10");
             Frames(2);
             Item stack = player.GetHotbarSlot(0).Item;
             Assert.Same(stack, player.ActiveItem);
             Assert.Equal(new AssetID(20), stack.Prototype.ID);
-            for (int i = 1; i <= 5; i++)
+            g.CameraMgr.activeCamera.Rotate(new Vector3(0, 6, 0));
+            try
             {
-                Aim();
-                Vector3 at = g.Placer.PreviewPosition;
+                for (int i = 1; i <= 10; i++)
+                {
+                    Aim(i == 1 ? 16 : 0);
+                    Vector3 at = g.Placer.PreviewPosition;
 
-                Click();
+                    Click();
 
-                Assert.Equal(i, Blocks().Count);
-                var placed = Blocks().OrderBy(b => Vector3.Distance(at, b.Position)).First();
-                Assert.True(Vector3.Distance(at, placed.Position) < 0.01f, i + ": " + at + " " + placed.Position);
-                Assert.True(Physics.CheckSphere(placed.Position, 0.1f, g.Constant.LayerBuildingsMask), "collider");
+                    Assert.Equal(i, Blocks().Count);
+                    var placed = Blocks().OrderBy(b => Vector3.Distance(at, b.Position)).First();
+                    Assert.True(Vector3.Distance(at, placed.Position) < 0.01f, i + ": " + at + " " + placed.Position);
+                    Assert.True(Physics.CheckSphere(placed.Position, 0.1f, g.Constant.LayerBuildingsMask), "collider");
+                }
+            }
+            finally
+            {
+                g.CameraMgr.activeCamera.Rotate(new Vector3(0, -6, 0));
             }
         }
 

@@ -62,16 +62,17 @@ namespace ylands
 		}
 
 		/// <summary>
-		/// Moves a clamped cube out along the side's normal by whole cells until it no longer sinks into the surface
-		/// hit at hitPosition (which off the grid, on terrain, can lie inside the cell).
+		/// Moves a clamped cube out along the side's normal by the whole cells that lie behind the surface hit at
+		/// hitPosition (the hit point is rounded to 0.01, which can put a face's point into the cell behind it). A cell
+		/// that the surface only cuts (terrain, off the grid) stays: the placing logic decides how far it may sink.
 		/// </summary>
 		public static Vector3 OffsetBlockPosition(Vector3 hitPosition, Vector3 clampedPosition, SnapSide side, float cubeSize, Quaternion gridOrientation)
 		{
 			Vector3 normal = gridOrientation * SideNormal(side);
-			float depth = cubeSize * 0.5f - Vector3.Dot(clampedPosition - hitPosition, normal);
-			if (depth <= cubeSize * 0.01f)
+			float cells = Mathf.Floor(0.6f - Vector3.Dot(clampedPosition - hitPosition, normal) / cubeSize);
+			if (cells <= 0f)
 				return clampedPosition;
-			return clampedPosition + normal * (Mathf.Ceil(depth / cubeSize - 0.01f) * cubeSize);
+			return clampedPosition + normal * (cells * cubeSize);
 		}
 
 		/// <summary>
