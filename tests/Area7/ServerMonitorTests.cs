@@ -50,6 +50,8 @@ public class ServerMonitorTests
         File.WriteAllText(Path.Combine(folder, "Servers", "Island.json"), "{\"Name\":\"Island\",\"LocalPort\":\"" + localPort + "\",\"RemotePort\":\"" + remotePort + "\"}");
         MainPage.DataFolderPath = folder + Path.DirectorySeparatorChar;
         NetworkManager.Servers.Clear();
+        // The game's scenes come first, so that they keep their build indices in this one process (Starter is 1).
+        typeof(Start.Program).GetMethod("RegisterScenes", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         SceneManager.RegisterScene(Monitor.Program.SceneName, Monitor.Program.BuildScene);
         SceneManager.LoadSceneNow(Monitor.Program.SceneName);
         EngineLoop.Step(0.1f);
