@@ -160,6 +160,10 @@ namespace ylands.mp
 					g.LocalState.ChangeLocalPlayer( null );
 				}
 			}
+
+			// On clients the player has lost its GameObject above: this frame's Update must not read its transform.
+			if ( ylands.g.IsClient )
+				_player = null;
 		}
 
 		private void LateUpdate()
