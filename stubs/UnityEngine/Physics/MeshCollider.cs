@@ -140,6 +140,24 @@ namespace UnityEngine
             return false;
         }
 
+        // Any triangle that meets the box, tested in the box's space.
+        internal bool OverlapsBox(BoxCollider box)
+        {
+            if (m_Mesh == null)
+                return Physics.Touches(this, box.ClosestPoint, box.bounds.center);
+            WorldShape w = World;
+            Bounds near = box.bounds;
+            for (int i = 0; i < w.Min.Length; i++)
+            {
+                if (!near.Intersects(new Bounds((w.Min[i] + w.Max[i]) * 0.5f, w.Max[i] - w.Min[i])))
+                    continue;
+                Func<int, Vector3> local = k => box.transform.InverseTransformPoint(w.Vertices[w.Triangles[i * 3 + k]]) - box.center;
+                if (PhysicsMath.BoxTriangle(box.size * 0.5f, local(0), local(1), local(2)))
+                    return true;
+            }
+            return false;
+        }
+
         internal override bool RaycastShape(Ray ray, float maxDistance, out RaycastHit hit)
         {
             hit = new RaycastHit();

@@ -212,6 +212,15 @@ namespace UnityEngine
             return n;
         }
 
+        // Whether two colliders touch. A box and a mesh are tested triangle by triangle: alternating projections stop at a
+        // nearest pair of the mesh's surface near the box's centre and miss a shallow overlap at the box's edge.
+        internal static bool Touches(Collider a, Collider b)
+        {
+            MeshCollider mesh = a as MeshCollider ?? b as MeshCollider;
+            BoxCollider box = a as BoxCollider ?? b as BoxCollider;
+            return mesh != null && box != null ? mesh.OverlapsBox(box) : Touches(a, b.ClosestPoint, b.bounds.center);
+        }
+
         // Whether a collider and a convex shape (given by its closest-point function) touch: alternating
         // projections between the two meet where they overlap.
         internal static bool Touches(Collider c, Func<Vector3, Vector3> shapeClosest, Vector3 start)

@@ -114,6 +114,25 @@ namespace UnityEngine
             return a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / len);
         }
 
+        // Whether triangle abc meets the box of half size h centred on the origin: no separating axis among the box's three,
+        // the triangle's normal and the nine crosses of box axes and triangle edges.
+        public static bool BoxTriangle(Vector3 h, Vector3 a, Vector3 b, Vector3 c)
+        {
+            Vector3[] edges = { b - a, c - b, a - c }, box = { Vector3.right, Vector3.up, Vector3.forward };
+            var axes = new System.Collections.Generic.List<Vector3>(box) { Vector3.Cross(edges[0], edges[1]) };
+            foreach (Vector3 u in box)
+                foreach (Vector3 e in edges)
+                    axes.Add(Vector3.Cross(u, e));
+            foreach (Vector3 n in axes)
+            {
+                float pa = Vector3.Dot(n, a), pb = Vector3.Dot(n, b), pc = Vector3.Dot(n, c);
+                float r = h.x * Mathf.Abs(n.x) + h.y * Mathf.Abs(n.y) + h.z * Mathf.Abs(n.z);
+                if (Mathf.Min(pa, Mathf.Min(pb, pc)) > r || Mathf.Max(pa, Mathf.Max(pb, pc)) < -r)
+                    return false;
+            }
+            return true;
+        }
+
         // Ericson's closest point on triangle abc to p.
         public static Vector3 ClosestPointOnTriangle(Vector3 p, Vector3 a, Vector3 b, Vector3 c)
         {

@@ -24,7 +24,7 @@ namespace UnityEngine
                         || Physics.GetIgnoreLayerCollision(body.gameObject.layer, other.gameObject.layer))
                         continue;
                     var pair = body.GetInstanceID() < other.GetInstanceID() ? new KeyValuePair<Collider, Collider>(body, other) : new KeyValuePair<Collider, Collider>(other, body);
-                    if (touching.Contains(pair) || !Physics.Touches(other, body.ClosestPoint, box.center)) continue;
+                    if (touching.Contains(pair) || !Physics.Touches(other, body)) continue;
                     touching.Add(pair);
                     if (s_Touching.Contains(pair)) continue;
                     pair.Key.gameObject.SendMessage("OnTriggerEnter", pair.Value, SendMessageOptions.DontRequireReceiver);
