@@ -121,34 +121,29 @@ namespace Game.Tests.Building
 
         // Building blocks got with /additem in the chat go to the hotbar's first slot, the active one, and turn the placing
         // preview on; a click places one of the stack where the preview stands, and the block stands there in the world
-        // with its collider. Ten times in a row: the player looks a little farther and turns to the side before the first, the
-        // aim then resting between clicks (placing keeps on in a row from there, the camera pointed along it, up to the player).
+        // with its collider. Five times in a row: the player looks a little farther before the first, the aim then resting
+        // between clicks (placing keeps on in a row from there, the camera pointed along it); then with the next /additem the
+        // player looks farther again and places once more, on ground that cuts the cell's edge only.
         static void PlaceFromHotbar(Player player)
         {
-            CSingleton<CChat>.Instance.ProcessConsoleInput("/additem 20 10");
+            CSingleton<CChat>.Instance.ProcessConsoleInput("/additem 20 5");
             Frames(2);
             Item stack = player.GetHotbarSlot(0).Item;
             Assert.Same(stack, player.ActiveItem);
             Assert.Equal(new AssetID(20), stack.Prototype.ID);
-            g.CameraMgr.activeCamera.Rotate(new Vector3(0, 6, 0));
-            try
+            for (int i = 1; i <= 6; i++)
             {
-                for (int i = 1; i <= 10; i++)
-                {
-                    Aim(i == 1 ? 16 : 0);
-                    Vector3 at = g.Placer.PreviewPosition;
+                if (i == 6)
+                    CSingleton<CChat>.Instance.ProcessConsoleInput("/additem 20 5");
+                Aim(i == 1 || i == 6 ? 8 : 0);
+                Vector3 at = g.Placer.PreviewPosition;
 
-                    Click();
+                Click();
 
-                    Assert.Equal(i, Blocks().Count);
-                    var placed = Blocks().OrderBy(b => Vector3.Distance(at, b.Position)).First();
-                    Assert.True(Vector3.Distance(at, placed.Position) < 0.01f, i + ": " + at + " " + placed.Position);
-                    Assert.True(Physics.CheckSphere(placed.Position, 0.1f, g.Constant.LayerBuildingsMask), "collider");
-                }
-            }
-            finally
-            {
-                g.CameraMgr.activeCamera.Rotate(new Vector3(0, -6, 0));
+                Assert.Equal(i, Blocks().Count);
+                var placed = Blocks().OrderBy(b => Vector3.Distance(at, b.Position)).First();
+                Assert.True(Vector3.Distance(at, placed.Position) < 0.01f, i + ": " + at + " " + placed.Position);
+                Assert.True(Physics.CheckSphere(placed.Position, 0.1f, g.Constant.LayerBuildingsMask), "collider");
             }
         }
 
