@@ -19,6 +19,8 @@ namespace Game.Tests.Starts
             MainPage.DataFolderPath = documents;
             NetworkManager.Servers.Clear();
 
+            // The game's scenes come first, so that they keep their build indices in this one process (Starter is 1).
+            typeof(Start.Program).GetMethod("RegisterScenes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
             SceneManager.RegisterScene(Monitor.Program.SceneName, Monitor.Program.BuildScene);
             SceneManager.LoadSceneNow(Monitor.Program.SceneName);
             for (int i = 0; i < 3; i++) EngineLoop.Step(0.1f);
