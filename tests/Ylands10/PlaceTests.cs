@@ -11,15 +11,15 @@ using Xunit;
 [Collection("Engine")]
 public class PlaceTests
 {
-    // A player puts one stone of a stack on the ground: the command carries the spot, the turn and the mode to the
-    // master, which places the stone there, the rest of the stack staying in hand, and answers naming it.
+    // A player puts one fibre of a stack on the ground: the command carries the spot, the turn and the mode to the
+    // master, which places the fibre there, the rest of the stack staying in hand, and answers naming it.
     [Fact]
     public void PlaceCommandPutsOneOfTheStackOnTheAnchorWhereThePlayerPointed()
     {
         ControlCommandTests.InPlay(player =>
         {
             g.LocalState.ChangeLocalPlayer(player);
-            var stack = player.AddItem(g.DB.GetItem(new AssetID(102)), 3, InventoryChangeCause.CRAFT, true);
+            var stack = player.AddItem(g.DB.GetItem(new AssetID(2701)), 3, InventoryChangeCause.CRAFT, true);
 
             CmdPlace.Fire(PlacingMode.Grid, stack, 1, new Vector3(10, 0, 1), Quaternion.Euler(0, 90, 0), null);
             // The player's controller numbers the command and keeps it until the answer comes; the network writes it
@@ -50,7 +50,7 @@ public class PlaceTests
             Assert.Equal(new Vector3(10, 0, 1), placed.Position, new Vector3Comparer());
             Assert.Equal(90f, placed.Orientation.eulerAngles.y, 3);
             Assert.NotEqual((EntityFlags)0, placed.Flags & EntityFlags.InGrid);
-            // The answer names the placed stone, which the player can take back.
+            // The answer names the placed fibre, which the player can take back.
             Assert.Equal(placed.Uid, player._takeback.EntityUid);
         });
     }

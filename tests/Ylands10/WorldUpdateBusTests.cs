@@ -50,10 +50,10 @@ public class WorldUpdateBusTests
     {
         ControlCommandTests.InPlay(player =>
         {
-            var stones = player.AddItem(g.DB.GetItem(new AssetID(102)), 6, InventoryChangeCause.CRAFT, true);
+            var fibres = player.AddItem(g.DB.GetItem(new AssetID(2701)), 6, InventoryChangeCause.CRAFT, true);
             var queue = BlueprintTests.ServeOneClient(player).WorldUpdates;
 
-            WuInventoryRemove.Fire(player, player.Inventory.IndexOf(stones), InventoryChangeCause.CONTAINER_INTERACTION);
+            WuInventoryRemove.Fire(player, player.Inventory.IndexOf(fibres), InventoryChangeCause.CONTAINER_INTERACTION);
 
             var sent = new BinarySerializer();
             Assert.Single(queue, wu => wu is WuInventoryRemove).Write(sent);

@@ -47,9 +47,9 @@ public class ControlCommandTests
     }
 
     // Beside the shipped fibre (2701), cloth (2702), helmet (2710) and loom (2704, whose recipe 2706 weaves three fibres
-    // into a cloth): for the inventory, placing and sound tests a stone (102), a rope (103), a hat (104) and a bench
-    // (108, workstation 301); a chest of four slots (105), an axe (106), a repair kit that mends 25 (107), a shirt (109),
-    // a red dye (110) and a recipe that makes one cloth from three fibres in hand (1); the player's prototype is shipped.
+    // into a cloth): a bench (108, workstation 301) that the inventory tests build in place; a chest of four slots (105),
+    // an axe (106), a repair kit that mends 25 (107), a shirt (109), a red dye (110) and a recipe that makes one cloth
+    // from three fibres in hand (1); the player's prototype is shipped.
     static string LoadItemDefinitions()
     {
         string shirt = ItemDefinition(109, "SHIRT", "<MaxStackCount>1</MaxStackCount><EquipSlot>INVALID</EquipSlot>");
@@ -58,11 +58,6 @@ public class ControlCommandTests
         return LoadDefinitions(
             "InteractiveContexts/_Ylands8Shirt.xml", shirt,
             "InteractiveContexts/_Ylands8Dye.xml", ItemDefinition(110, "RED DYE", "<MaxStackCount>5</MaxStackCount><DyeColor><hasValue>true</hasValue>Red</DyeColor>"),
-            "InteractiveContexts/_Ylands8Stone.xml", ItemDefinition(102, "STONE", "<MaxStackCount>10</MaxStackCount>"),
-            "InteractiveContexts/_Ylands8Rope.xml", ItemDefinition(103, "ROPE", "<MaxStackCount>5</MaxStackCount>"),
-            "InteractiveContexts/_Ylands8Hat.xml", ItemDefinition(104, "HAT", "<MaxStackCount>1</MaxStackCount><EquipSlot>HEAD</EquipSlot>" +
-                "<OnEquipPassiveSkills><entries size=\"0\"></entries></OnEquipPassiveSkills>" +
-                "<OnEquipPassiveAttributes><entries size=\"0\"></entries></OnEquipPassiveAttributes>"),
             "Workstations/_Ylands8Bench.xml", "<object type=\"ylands.Workstation\"><ID>301</ID><Name>BENCH</Name></object>",
             "InteractiveContexts/_Ylands8Bench.xml", EntityDefinition("EntityPrototype", 108, "BENCH",
                 "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>301</WorkstationDefinition><CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>"),

@@ -7,8 +7,8 @@ using Xunit;
 using ylands;
 
 // The inventory panel's, the chest's, the hotbar's and the item preview's commands, each fired as its panel fires it and
-// carried to the master as ControlCommandTests carries them (ControlCommandTests.InPlay: stone 102, rope 103, hat 104,
-// chest 105 of four slots).
+// carried to the master as ControlCommandTests carries them (ControlCommandTests.InPlay: the shipped fibre 2701, cloth
+// 2702 and helmet 2710, chest 105 of four slots).
 [Collection("Engine")]
 public class InventoryCommandTests
 {
@@ -36,48 +36,48 @@ public class InventoryCommandTests
             var chestPrototype = g.DB.GetEntity(new AssetID(105));
             var chest = Entity.Create(chestPrototype, Vector3.one, Quaternion.identity, chestPrototype.WorldPrefabs[0]);
             var container = chest.GetModule<ContainerModule>();
-            var rope = Item.Create(Proto(103), 2);
-            var hat = Item.Create(Proto(104), 1);
-            var cap = Item.Create(Proto(104), 1);
-            container.Content.MergeOrAddUnchecked(rope, ItemCountChangeCause.Unspecified);
-            container.Content.MergeOrAddUnchecked(hat, ItemCountChangeCause.Unspecified);
+            var cloth = Item.Create(Proto(2702), 2);
+            var helmet = Item.Create(Proto(2710), 1);
+            var cap = Item.Create(Proto(2710), 1);
+            container.Content.MergeOrAddUnchecked(cloth, ItemCountChangeCause.Unspecified);
+            container.Content.MergeOrAddUnchecked(helmet, ItemCountChangeCause.Unspecified);
             container.Content.MergeOrAddUnchecked(cap, ItemCountChangeCause.Unspecified);
             chest.AddToWorld(player.World, null);
             container._OpenBy(player);
-            var stones = player.AddItem(Proto(102), 7, InventoryChangeCause.CRAFT, true);
+            var fibres = player.AddItem(Proto(2701), 7, InventoryChangeCause.CRAFT, true);
 
-            // The whole stack dropped on the rope's slot: they change places.
-            Fire("CmdContainerDeposit", container, stones, 0);
+            // The whole stack dropped on the cloth's slot: they change places.
+            Fire("CmdContainerDeposit", container, fibres, 0);
             Send(player);
-            Assert.Same(stones, container.Content[0]);
-            Assert.Same(rope, player.Inventory[0]);
+            Assert.Same(fibres, container.Content[0]);
+            Assert.Same(cloth, player.Inventory[0]);
 
             Fire("CmdContainerSwapSlots", container, 0, 2);
             Send(player);
             Assert.Same(cap, container.Content[0]);
-            Assert.Same(stones, container.Content[2]);
+            Assert.Same(fibres, container.Content[2]);
 
-            Fire("CmdContainerEquip", container, hat);
+            Fire("CmdContainerEquip", container, helmet);
             Send(player);
-            Assert.Same(hat, player.GetEquippedItem(EquipmentSlot.HEAD));
+            Assert.Same(helmet, player.GetEquippedItem(EquipmentSlot.HEAD));
             Assert.Null(container.Content[1]);
 
-            // The hat dropped on the cap's slot: the cap is worn, stored on the player.
-            Fire("CmdContainerUnequipAndDeposit", container, hat, 0);
+            // The helmet dropped on the cap's slot: the cap is worn, stored on the player.
+            Fire("CmdContainerUnequipAndDeposit", container, helmet, 0);
             Send(player);
             Assert.Same(cap, player.GetEquippedItem(EquipmentSlot.HEAD));
             Assert.Same(player, cap.Object.Storage);
-            Assert.Same(hat, container.Content[0]);
+            Assert.Same(helmet, container.Content[0]);
 
-            Fire("CmdContainerDestroyEntry", container, hat);
+            Fire("CmdContainerDestroyEntry", container, helmet);
             Send(player);
             Assert.Null(container.Content[0]);
-            Assert.Null(hat.World);
+            Assert.Null(helmet.World);
 
             Fire("CmdContainerTakeAll", container);
             Send(player);
             Assert.Equal(0, container.Content.Count);
-            Assert.Equal(7, player.Inventory.CountStacks(Proto(102)));
+            Assert.Equal(7, player.Inventory.CountStacks(Proto(2701)));
 
             CmdContainerClose.Fire(container);
             Send(player);
@@ -90,10 +90,10 @@ public class InventoryCommandTests
     {
         ControlCommandTests.InPlay(player =>
         {
-            var rope = player.AddItem(Proto(103), 1, InventoryChangeCause.CRAFT, true);
-            var stones = player.AddItem(Proto(102), 2, InventoryChangeCause.CRAFT, true);
-            player._hotbarSlots[0] = new HotbarSlotData(rope);
-            player._hotbarSlots[1] = new HotbarSlotData(stones);
+            var cloth = player.AddItem(Proto(2702), 1, InventoryChangeCause.CRAFT, true);
+            var fibres = player.AddItem(Proto(2701), 2, InventoryChangeCause.CRAFT, true);
+            player._hotbarSlots[0] = new HotbarSlotData(cloth);
+            player._hotbarSlots[1] = new HotbarSlotData(fibres);
 
             // What the hotbar sends when the player drags one slot onto another.
             Fire("CmdHotbarSwap", 0, 1);
@@ -101,8 +101,8 @@ public class InventoryCommandTests
             CmdHotbarActivate.Fire_Slot(1);
             Send(player);
 
-            Assert.Equal(new[] { 1 }, player.FindHotbarIndicesOf(rope));
-            Assert.Equal(new[] { 0 }, player.FindHotbarIndicesOf(stones));
+            Assert.Equal(new[] { 1 }, player.FindHotbarIndicesOf(cloth));
+            Assert.Equal(new[] { 0 }, player.FindHotbarIndicesOf(fibres));
             Assert.Equal(1, player.GetActiveHotbarSlotIndex());
         });
     }
@@ -125,27 +125,27 @@ public class InventoryCommandTests
         }
     }
 
-    // The item preview's destroy and extract buttons: part of a stack is thrown away; a hat made of two ropes (recipe
-    // 9700, its ropes extractable) is taken apart into them.
+    // The item preview's destroy and extract buttons: part of a stack is thrown away; a helmet made of two cloths
+    // (recipe 9700, its cloths extractable) is taken apart into them.
     [Fact]
-    public void DestroyRemovesPartOfTheStackAndExtractTurnsTheHatBackIntoItsRopes()
+    public void DestroyRemovesPartOfTheStackAndExtractTurnsTheHelmetBackIntoItsCloths()
     {
         InPlayWith(player =>
         {
-            var stones = player.AddItem(Proto(102), 7, InventoryChangeCause.CRAFT, true);
-            var hat = player.AddItem(Proto(104), 1, InventoryChangeCause.CRAFT, true);
+            var fibres = player.AddItem(Proto(2701), 7, InventoryChangeCause.CRAFT, true);
+            var helmet = player.AddItem(Proto(2710), 1, InventoryChangeCause.CRAFT, true);
 
-            CmdDestroyItem.Fire(stones, 3);
+            CmdDestroyItem.Fire(fibres, 3);
             Send(player);
-            HarvestCommandBase<CmdExtractItemIngredients>.Fire(hat, 1);
+            HarvestCommandBase<CmdExtractItemIngredients>.Fire(helmet, 1);
             Send(player);
 
-            Assert.Equal(4, stones.Count);
-            Assert.Equal(0, player.Inventory.CountStacks(Proto(104)));
-            Assert.Equal(2, player.Inventory.CountStacks(Proto(103)));
-        }, "Recipes/Ylands8Hat", "<object type=\"ylands.Recipe\"><ID>9700</ID><ItemProduct><Item>104</Item><Count>1</Count></ItemProduct>" +
+            Assert.Equal(4, fibres.Count);
+            Assert.Equal(0, player.Inventory.CountStacks(Proto(2710)));
+            Assert.Equal(2, player.Inventory.CountStacks(Proto(2702)));
+        }, "Recipes/Ylands8Helmet", "<object type=\"ylands.Recipe\"><ID>9700</ID><ItemProduct><Item>2710</Item><Count>1</Count></ItemProduct>" +
             "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered><Ingredients><entries size=\"1\"><entry>" +
-            "<Type>ITEM_PROTOTYPE</Type><Item>103</Item><Count>2</Count><Extractable>true</Extractable></entry></entries></Ingredients></object>");
+            "<Type>ITEM_PROTOTYPE</Type><Item>2702</Item><Count>2</Count><Extractable>true</Extractable></entry></entries></Ingredients></object>");
     }
 
     // The workstation panel's upgrade slot: the axe is fitted to a forge (9701, which takes one axe as its upgrade) out of
@@ -180,40 +180,40 @@ public class InventoryCommandTests
     }
 
     // The player builds a bench in place (the craft-in-place placer's command) from a recipe it knows (9703, a bench
-    // of three stones): the stones are used up and the bench stands where the preview was.
+    // of three fibres): the fibres are used up and the bench stands where the preview was.
     [Fact]
-    public void PlaceCraftUsesTheStonesAndPutsTheBenchWhereThePreviewWas()
+    public void PlaceCraftUsesTheFibresAndPutsTheBenchWhereThePreviewWas()
     {
         InPlayWith(player =>
         {
             var recipe = g.DB.GetRecipe(new AssetID(9703));
             WuLearnRecipe.Fire(player, recipe);
-            player.AddItem(Proto(102), 4, InventoryChangeCause.CRAFT, true);
+            player.AddItem(Proto(2701), 4, InventoryChangeCause.CRAFT, true);
 
             Fire("CmdPlaceCraft", PlacingMode.Grid, recipe, default(EntityVariantDescriptor), new Vector3(2, 0, 1), Quaternion.identity, null);
             Send(player);
 
-            Assert.Equal(1, player.Inventory.CountStacks(Proto(102)));
+            Assert.Equal(1, player.Inventory.CountStacks(Proto(2701)));
             var bench = Assert.Single(player.World._entities.Values, e => e.Prototype.ID == new AssetID(108));
             Assert.Equal(new Vector3(2, 0, 1), bench.Position);
         }, "Recipes/Ylands8Bench", "<object type=\"ylands.Recipe\"><ID>9703</ID><EntityProduct>108</EntityProduct>" +
             "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered><Ingredients><entries size=\"1\"><entry>" +
-            "<Type>ITEM_PROTOTYPE</Type><Item>102</Item><Count>3</Count></entry></entries></Ingredients></object>");
+            "<Type>ITEM_PROTOTYPE</Type><Item>2701</Item><Count>3</Count></entry></entries></Ingredients></object>");
     }
 
-    // A stone placed from the hand is taken back (the placing key's take-back) within its window: it leaves the world
+    // A fibre placed from the hand is taken back (the placing key's take-back) within its window: it leaves the world
     // and returns to the inventory.
     [Fact]
-    public void TakebackReturnsTheStoneJustPlacedToTheInventory()
+    public void TakebackReturnsTheFibreJustPlacedToTheInventory()
     {
         ControlCommandTests.InPlay(player =>
         {
             g.LocalState.ChangeLocalPlayer(player);
-            var stones = player.AddItem(Proto(102), 3, InventoryChangeCause.CRAFT, true);
-            CmdPlace.Fire(PlacingMode.Grid, stones, 1, new Vector3(1, 0, 1), Quaternion.identity, null);
+            var fibres = player.AddItem(Proto(2701), 3, InventoryChangeCause.CRAFT, true);
+            CmdPlace.Fire(PlacingMode.Grid, fibres, 1, new Vector3(1, 0, 1), Quaternion.identity, null);
             Send(player);
             var placed = player.World.GetEntity(player._takeback.EntityUid);
-            Assert.Equal(2, stones.Count);
+            Assert.Equal(2, fibres.Count);
             EngineLoop.Step(1f);
 
             Entity found;
@@ -222,7 +222,7 @@ public class InventoryCommandTests
             Send(player);
 
             Assert.Null(placed.World);
-            Assert.Equal(3, player.Inventory.CountStacks(Proto(102)));
+            Assert.Equal(3, player.Inventory.CountStacks(Proto(2701)));
         });
     }
 }

@@ -6,7 +6,7 @@ using ylands;
 [Collection("Engine")]
 public class SoundEffectTests
 {
-    // The sound-effect manager answers the player's equipping a hat with the mixer's equip sound, played flat through
+    // The sound-effect manager answers the player's equipping a helmet with the mixer's equip sound, played flat through
     // the mixer's GUI group.
     [Fact]
     public void EquippingPlaysTheMixersEquipSoundThroughItsGuiGroup()
@@ -21,9 +21,9 @@ public class SoundEffectTests
                 g.LocalState.ChangeLocalPlayer(player);
                 sfx = new GameObject("SFXManager").AddComponent<CSFXManager>();
                 EngineLoop.Step(0.02f);
-                var hat = player.AddItem(g.DB.GetItem(new AssetID(104)), 1, InventoryChangeCause.CRAFT, true);
+                var helmet = player.AddItem(g.DB.GetItem(new AssetID(2710)), 1, InventoryChangeCause.CRAFT, true);
 
-                CmdEquip.Fire(hat, EquipmentSlot.HEAD);
+                CmdEquip.Fire(helmet, EquipmentSlot.HEAD);
                 ControlCommandTests.SendToMaster(player);
 
                 var played = Object.FindObjectsOfType<AudioSource>().Single(source => source.clip == mixer.m_GUIEquipChanged);
