@@ -94,7 +94,7 @@ namespace Game.Tests.Starts
             for (int i = 0; i < 2; i++) EngineLoop.Step(0.05f);
             Assert.Same(ylands.gui.g.YCanvasGUI.ConfirmationPanel, ylands.gui.g.PanelManager.Current);
             ylands.gui.g.YCanvasGUI.ConfirmationPanel.OnOK();
-            CController.SkipEnterChat = 0; // the chat key's skip is for the Enter that confirms, which OnOK here stands for
+            CController.SkipEnterChat = 0; // OnOK stands for the confirming Enter, whose skip this is: with a panel open (PlayerCommandSceneTests' chest leaves the character panel) the panels take the keys and no Enter reaches the chat key
             for (int i = 0; i < 4; i++) EngineLoop.Step(0.05f);
         }
 
