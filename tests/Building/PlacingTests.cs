@@ -120,10 +120,9 @@ namespace Game.Tests.Building
         }
 
         // Building blocks got with /additem in the chat go to the hotbar's first slot, the active one, and turn the placing
-        // preview on; a click places one of the stack where the preview stands, and the block stands there in the world
-        // with its collider. Five times in a row: the player looks a little farther before the first, the aim then resting
-        // between clicks (placing keeps on in a row from there, the camera pointed along it); then with the next /additem the
-        // player looks farther again and places once more, on ground that cuts the cell's edge only.
+        // preview on; a click places one of the stack where the preview stands, the block standing there with its collider.
+        // Ten in a row: a look farther, five clicks with the aim resting (placing keeps on in a row, the camera pointed along
+        // it); the next /additem, a look farther, a click on ground that cuts the cell's edge only; four after small looks.
         static void PlaceFromHotbar(Player player)
         {
             CSingleton<CChat>.Instance.ProcessConsoleInput("/additem 20 5");
@@ -131,11 +130,11 @@ namespace Game.Tests.Building
             Item stack = player.GetHotbarSlot(0).Item;
             Assert.Same(stack, player.ActiveItem);
             Assert.Equal(new AssetID(20), stack.Prototype.ID);
-            for (int i = 1; i <= 6; i++)
+            for (int i = 1; i <= 10; i++)
             {
                 if (i == 6)
                     CSingleton<CChat>.Instance.ProcessConsoleInput("/additem 20 5");
-                Aim(i == 1 || i == 6 ? 8 : 0);
+                Aim(i == 1 || i == 6 ? 8 : i > 6 ? 2 : 0);
                 Vector3 at = g.Placer.PreviewPosition;
 
                 Click();
