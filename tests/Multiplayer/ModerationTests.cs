@@ -38,7 +38,7 @@ namespace Game.Tests.Multiplayer
                 Assert.True(peer.WaitFor("[peer] message " + "connectionLossCause.adminKick".LocalizeBase(), 120), peer.Output);
                 Assert.True(peer.WaitFor("[peer] ready", 180, 2), peer.Output);
                 Assert.True(peer.RunUntil(() => Server.Instance.Connections.Any(c => !c.IsLocal && c.SelrovelId == MultiplayerPeer.Account), 30), peer.Output);
-                Assert.False(peer.Output.Contains("NullReferenceException"), peer.Output); // the kicked guest logs no exception
+                Assert.False(peer.Output.Contains("Exception:"), peer.Output); // the kicked guest logs no exception
             });
         }
 

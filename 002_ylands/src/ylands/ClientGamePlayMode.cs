@@ -75,6 +75,7 @@ namespace ylands
             saveData.LoadSettings();
 
             g.Saves.RegisterNewSaveData(saveData);
+            QaUtility.GameStart(saveData);
 
             // Runs after the game state and world are set up, since it is initialised from that
             // world.
