@@ -676,7 +676,13 @@ public static class BoltCore
             if (entity.m_Entity.Source == connection)
                 Destroy(entity);
         }
-        ForEachGlobalListener(l => l.Disconnected(connection));
+        // This end's own disconnect is heard on the next network frame, as the middleware's socket thread reports it (the
+        // game drops connections while it goes through its list of them); a stop clears that frame's work, so no
+        // listener hears of a connection after BoltShutdownBegin.
+        if (tellPeer)
+            Later(() => ForEachGlobalListener(l => l.Disconnected(connection)));
+        else
+            ForEachGlobalListener(l => l.Disconnected(connection));
     }
 
     internal static UdpChannelName CreateStreamChannel(string name)

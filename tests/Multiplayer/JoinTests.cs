@@ -57,7 +57,7 @@ namespace Game.Tests.Multiplayer
 
         // The jobs of a guest joined to the game hosted here share one host and guest (those of this class,
         // MultiplayerMovementTests and MultiplayerModerationTests): the first test that asks runs every job's check in it,
-        // in this order (the ban last, as the banned guest does not come back); each test then reports its own job's outcome.
+        // in this order (the host's exit last, after the ban, which it lifts); each test then reports its own job's outcome.
         static Dictionary<string, Exception> s_Outcomes;
 
         internal static void Check(string job)
@@ -71,6 +71,7 @@ namespace Game.Tests.Multiplayer
                     new KeyValuePair<string, Action<MultiplayerPeer>>("walk", MultiplayerMovementTests.Walk),
                     new KeyValuePair<string, Action<MultiplayerPeer>>("kick", MultiplayerModerationTests.Kick),
                     new KeyValuePair<string, Action<MultiplayerPeer>>("ban", MultiplayerModerationTests.Ban),
+                    new KeyValuePair<string, Action<MultiplayerPeer>>("exit", MultiplayerModerationTests.Exit),
                 };
                 HostForPeer(peer =>
                 {

@@ -22,7 +22,7 @@ namespace Game.Tests.Multiplayer
 
             ConsoleCommandProcessor.Process(command + " " + name);
 
-            Assert.Single(Server.Instance.Connections);
+            Assert.True(peer.RunUntil(() => Server.Instance.Connections.Count == 1, 10)); // the master hears the drop on its next network frame
             check(name);
         }
 
@@ -60,6 +60,28 @@ namespace Game.Tests.Multiplayer
                 Assert.True(peer.WaitFor(refused, 120), peer.Output);
                 Assert.True(peer.RunUntil(() => peer.Output.Substring(peer.Output.LastIndexOf(refused)).Contains("[peer] menu shown"), 60), peer.Output);
             });
+        }
+
+        // The host leaves its game with its in-game menu's Exit to main menu while the guest is in it (the ban lifted, the
+        // guest joined again): the host is back in its main menu, the guest hears the server shut down, and it logs no
+        // exception. (In the joined game MultiplayerJoinTests shares, after the ban.)
+        [Fact]
+        public void HostLeavesWithGuestIn() { MultiplayerJoinTests.Check("exit"); }
+
+        internal static void Exit(MultiplayerPeer peer)
+        {
+            string list = YSaveManager.RootSaveFolder + "/banlist.txt";
+            File.WriteAllLines(list, File.ReadAllLines(list).Where(l => !l.EndsWith("(" + MultiplayerPeer.Account + ")")));
+            peer.Tell("join");
+            Assert.True(peer.WaitFor("[peer] ready", 180, 3), peer.Output);
+            Input.SetKey(KeyCode.Escape, true);
+            EngineLoop.Step(0.02f);
+            Input.SetKey(KeyCode.Escape, false);
+            EngineLoop.Step(0.02f);
+            ylands.gui.g.Menu.m_PanelMenuTop.OnExitToMainMenu();
+            Assert.True(peer.RunUntil(() => UnityEngine.Object.FindObjectOfType<ylands.gui.CStarterScene>() != null, 120), peer.Output);
+            Assert.True(peer.WaitFor("[peer] message " + "connectionLossCause.serverShutdown".LocalizeBase(), 120), peer.Output);
+            Assert.False(peer.Output.Contains("Exception:"), peer.Output);
         }
 
         // The server monitor (its scene kept beside the game's, as it is a program of its own) is linked to the dedicated

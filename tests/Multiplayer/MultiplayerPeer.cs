@@ -107,7 +107,7 @@ namespace Game.Tests.Multiplayer
                 bool browsing = false, joined = false, ready = false, shown = false;
                 var chat = new HashSet<CChat.ChatEntry>();
                 var bubbles = new HashSet<string>();
-                // What the test tells it ("hold KEY"), read on another thread; the peer ends with the test's process.
+                // What the test tells it ("hold KEY", "join"), read on another thread; the peer ends with the test's process.
                 var told = new Queue<string>();
                 new System.Threading.Thread(() =>
                 {
@@ -171,7 +171,13 @@ namespace Game.Tests.Multiplayer
                     }
                     lock (told)
                         while (told.Count > 0)
-                            Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), told.Dequeue().Substring("hold ".Length)), true);
+                        {
+                            string line = told.Dequeue();
+                            if (line == "join")
+                                browsing = false; // it presses Join in its menu again
+                            else
+                                Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), line.Substring("hold ".Length)), true);
+                        }
                 }
             }
             catch (Exception e)
