@@ -395,7 +395,7 @@ public class CombatTests
         Assert.True(menu.IsActive);
 
         DateTime exit = DateTime.Now;
-        menu.OnExitToMainMenu();
+        menu.m_ExitMMButton.OnSubmit(null);
         StepUntil(() => ylands.gui.CStarterScene.Instance != null && ylands.gui.CStarterScene.Instance.MainCanvasObject.activeSelf, 120);
 
         Assert.Null(g.GameState);

@@ -26,7 +26,7 @@ namespace Game.Tests.Gui
             EngineLoop.Step(0.02f);
             Assert.Same(ylands.gui.g.Menu.m_PanelMenuTop, ylands.gui.g.PanelManager.Current);
             Assert.False(ylands.gui.g.YCanvasGUI.m_TargetReticle.activeSelf);
-            ylands.gui.g.Menu.m_PanelMenuTop.OnResume();
+            ylands.gui.g.Menu.m_PanelMenuTop.m_ResumeButton.OnSubmit(null);
             EngineLoop.Step(0.02f);
         }
     }

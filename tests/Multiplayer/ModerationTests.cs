@@ -78,7 +78,7 @@ namespace Game.Tests.Multiplayer
             EngineLoop.Step(0.02f);
             Input.SetKey(KeyCode.Escape, false);
             EngineLoop.Step(0.02f);
-            ylands.gui.g.Menu.m_PanelMenuTop.OnExitToMainMenu();
+            ylands.gui.g.Menu.m_PanelMenuTop.m_ExitMMButton.OnSubmit(null);
             Assert.True(peer.RunUntil(() => UnityEngine.Object.FindObjectOfType<ylands.gui.CStarterScene>() != null, 120), peer.Output);
             Assert.True(peer.WaitFor("[peer] message " + "connectionLossCause.serverShutdown".LocalizeBase(), 120), peer.Output);
             Assert.False(peer.Output.Contains("Exception:"), peer.Output);

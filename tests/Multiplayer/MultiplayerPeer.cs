@@ -135,7 +135,7 @@ namespace Game.Tests.Multiplayer
                         browsing = true;
                         joined = ready = false;
                         Say("menu");
-                        menu.StartMenuPanel.OnJoinPressed();
+                        menu.StartMenuPanel.m_JoinButton.OnSubmit(null);
                     }
                     var found = menu == null ? null : menu.m_PanelOnlineGamesList.m_GamesListParentTr.GetComponentsInChildren<ylands.gui.YGUIOnlineGameButton>().FirstOrDefault();
                     if (found != null && !joined && menu.MainCanvasObject.activeSelf) // its menu is shown

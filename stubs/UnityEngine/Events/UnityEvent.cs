@@ -13,12 +13,21 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
+        // The calls a prefab sets ("@Path:Method"): a component and its method, copied with the object as the engine copies them.
+        readonly List<Object> persistentTargets = new List<Object>();
+        readonly List<string> persistentMethods = new List<string>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
         public override void RemoveAllListeners() { listeners.Clear(); }
+        internal void AddPersistentCall(Object target, string method) { persistentTargets.Add(target); persistentMethods.Add(method); }
 
         public void Invoke()
         {
+            for (int i = 0; i < persistentTargets.Count; i++)
+            {
+                var method = persistentTargets[i].GetType().GetMethod(persistentMethods[i]);
+                method.Invoke(persistentTargets[i], System.Array.ConvertAll(method.GetParameters(), p => p.DefaultValue));
+            }
             foreach (var call in listeners.ToArray())
                 call();
         }
