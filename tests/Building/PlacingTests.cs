@@ -17,7 +17,7 @@ namespace Game.Tests.Building
     {
         // The jobs share one start: the first test to run plays the game and checks every job in it, in this order;
         // each test then reports its own job's outcome.
-        static readonly Action<Player>[] Jobs = { PlaceFromHotbar, CopyAndPaste, Cut };
+        static readonly Action<Player>[] Jobs = { PlaceFromHotbar, CopyAndPaste, Cut, MouseLook };
         static Dictionary<Action<Player>, ExceptionDispatchInfo> s_Failures;
 
         static void Check(Action<Player> job)
@@ -192,15 +192,21 @@ namespace Game.Tests.Building
             return replicator;
         }
 
+        // The player looks 30 degrees down, 25 degrees left of a world axis: the drag's mouse motion turns the camera 50
+        // degrees right, and the volume's corner follows the axis nearest the camera's forward.
         static Vector3 WhereThePlayerLooks()
         {
+            Vector3 angles = g.CameraMgr.activeCamera.transform.rotation.eulerAngles;
+            g.CameraMgr.activeCamera.Rotate(new Vector3(Mathf.Round(angles.y / 90) * 90 - 25 - angles.y, Mathf.DeltaAngle(30, angles.x), 0));
+            Frames(1);
             RaycastHit hit;
             Assert.True(Physics.Raycast(g.CameraMgr.GetLastValidCenterCameraRay(), out hit, 50, g.Constant.LayerTerrainMask), "look");
             return hit.point;
         }
 
         // Copying two blocks makes the replicator's blueprint of them and turns its placing preview on; the player turns
-        // round and a click pastes the blueprint there as two new blocks, the first two staying where they were.
+        // round, looking down again, and a click pastes the blueprint there as two new blocks, the first two staying where
+        // they were.
         static void CopyAndPaste(Player player)
         {
             var blocks = TwoBlocksAheadOf(WhereThePlayerLooks());
@@ -209,7 +215,7 @@ namespace Game.Tests.Building
 
             Assert.Equal(2, replicator.ActiveBlueprint.StructurePieces.Count);
             Assert.Same(replicator.ActiveBlueprint, g.Placer.GetBlueprint());
-            g.CameraMgr.activeCamera.Rotate(new Vector3(180, 0, 0));
+            g.CameraMgr.activeCamera.Rotate(new Vector3(180, -45, 0));
             try
             {
                 Aim();
@@ -248,6 +254,25 @@ namespace Game.Tests.Building
         public void ReplicatorCutTakesTheBlocksOutOfTheWorldIntoItsBlueprint()
         {
             Check(Cut);
+        }
+
+        // The mouse's motion turns the camera: to the right, then up.
+        static void MouseLook(Player player)
+        {
+            Vector3 before = g.Camera.transform.rotation.eulerAngles;
+            Input.SetAxis("Mouse X", 5f);
+            Frames(5);
+            Input.SetAxis("Mouse X", 0f);
+            Input.SetAxis("Mouse Y", 5f);
+            Frames(5);
+            Vector3 after = g.Camera.transform.rotation.eulerAngles;
+            Assert.True(Mathf.DeltaAngle(before.y, after.y) > 5 && Mathf.DeltaAngle(before.x, after.x) < -2, before + " " + after);
+        }
+
+        [Fact]
+        public void MouseMotionTurnsTheCamera()
+        {
+            Check(MouseLook);
         }
     }
 }
