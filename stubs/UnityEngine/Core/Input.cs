@@ -1,6 +1,6 @@
 // Stand-in for the engine (UnityEngine.Input): no input device is attached, so nothing is pressed and the
 // mouse stays still; SetKey lets a test hold a key down and SetAxis move an axis (the mouse's motion). The pointer
-// sits at the screen's centre (where the engine keeps a locked cursor) unless a test sets mousePosition.
+// sits at the screen's centre, where the engine keeps a locked cursor.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,7 +10,6 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
         static readonly Dictionary<KeyCode, int> s_ChangedFrame = new Dictionary<KeyCode, int>();
         static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
-        static Vector3? s_MousePosition;
 
         // Holds or releases a key from the next frame on (for tests; no device feeds it).
         public static void SetKey(KeyCode key, bool down)
@@ -50,11 +49,7 @@ namespace UnityEngine
             }
         }
         public static string inputString { get { return ""; } }
-        public static Vector3 mousePosition
-        {
-            get { return s_MousePosition ?? new Vector3(Screen.width / 2, Screen.height / 2, 0f); }
-            set { s_MousePosition = value; }
-        }
+        public static Vector3 mousePosition { get { return new Vector3(Screen.width / 2, Screen.height / 2, 0f); } }
         public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
     }
 }
