@@ -130,7 +130,7 @@ namespace Game.Tests.Multiplayer
                     }
                     if (menu != null && menu.MainCanvasObject.activeSelf != shown && (shown = !shown))
                         Say("menu shown");
-                    if (menu != null && !browsing)
+                    if (menu != null && !browsing && menu.StartMenuPanel.m_JoinButton.IsActive()) // a user presses Join once the menu shows it
                     {
                         browsing = true;
                         joined = ready = false;
