@@ -243,7 +243,7 @@ namespace Game.Tests.Gui
             Assert.True(dead.m_ButtonRespawn.interactable);
             Assert.NotEmpty(dead.m_DeadCauseText.text);
 
-            dead.OnRespawnPressed();
+            dead.m_ButtonRespawn.OnSubmit(null);
             Steps(10);
             Assert.False(g.Player.IsDead);
             Assert.Null(ylands.gui.g.PanelManager.Current);
@@ -555,7 +555,7 @@ namespace Game.Tests.Gui
                 panel.m_InventoryGrid.Slots.Select(slot => (YGUISlotContentInventoryDyeables)slot.Content).Single(content => content.Content == picked)
                     .OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
             Assert.True(panel.m_DyeButton.interactable);
-            panel.OnApplyDyeColor();
+            panel.m_DyeButton.OnSubmit(null);
             Steps(4);
             Assert.Equal(ETextureColors.Red, shirt.CustomColor);
             Assert.Equal(1, dyes.Count);
@@ -583,7 +583,7 @@ namespace Game.Tests.Gui
                 .OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
             Assert.Same(potion, panel.m_ItemContent.ContentProto);
             Assert.True(panel.m_CreateButton.interactable);
-            panel.OnCreatePressed();
+            panel.m_CreateButton.OnSubmit(null);
             Steps(4);
             Assert.Equal(1, g.Player.Inventory.CountStacks(potion));
             Assert.Equal(1, drops.Count);
