@@ -61,7 +61,7 @@ namespace Game.Tests.Starts
         // In the main menu (InMainMenu), where the new-yland creator's choice is the shipped biome area with the creator's
         // first seed (the new-game wizard and the dedicated server's test leave a random one), host hands a game
         // to the play scene, whose frames then run until the game is ready (the world engine generates the blocks on its
-        // worker threads) and check looks at it. The session then ends as the scene exit ends it (CScene.ExitProcessCoro),
+        // worker threads) and its world simulates (the animals' AI runs from then on), and check looks at it. The session then ends as the scene exit ends it (CScene.ExitProcessCoro),
         // less its panels.
         internal static void PlayFromMainMenu(string[] args, Action host, Action check)
         {
@@ -72,7 +72,7 @@ namespace Game.Tests.Starts
                 CGUIPanelYlandCreator.m_StoredSeed.Value = string.Empty;
                 host();
                 var clock = System.Diagnostics.Stopwatch.StartNew();
-                while (!g.IsGameReady && clock.Elapsed.TotalSeconds < 600)
+                while (!(g.IsGameReady && g.World.bSimulating) && clock.Elapsed.TotalSeconds < 600)
                 {
                     EngineLoop.Step(0.1f);
                     System.Threading.Thread.Sleep(5);
