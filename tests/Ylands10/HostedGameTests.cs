@@ -7,7 +7,7 @@ using ylands;
 using PlaySceneTests = Game.Tests.Starts.PlaySceneTests;
 
 // The jobs that need a hosted game of a newly generated yland (PlaySceneTests.HostNewYland) share one start, those of
-// other classes too (PlaySceneTests', BuildingTests', WorldJobsTests', HudTests', CombatTests'): the first test that asks
+// other classes too (PlaySceneTests', BuildingTests', WorldJobsTests', HudTests', CombatTests', WorkstationTests', SpawnChainTests'): the first test that asks
 // plays the game and runs every job's check in it, one after the other, each leaving the player ashore where it came in;
 // each test then reports its own job's outcome.
 [Collection("Engine")]
@@ -31,6 +31,8 @@ public class HostedGameTests
                 new KeyValuePair<string, Action>("dismount", Dismount),
                 new KeyValuePair<string, Action>("swim", Swim),
                 new KeyValuePair<string, Action>("terrain", Game.Tests.World.WorldJobsTests.TerrainColoursAndBlocksAroundThePlayer),
+                new KeyValuePair<string, Action>("loom", WorkstationTests.Loom),
+                new KeyValuePair<string, Action>("seeds", SpawnChainTests.Seeds),
                 new KeyValuePair<string, Action>("longmove", LongMove),
             };
             // CombatTests' jobs come before the long move, whose fall from the sky hurts the player, but for the last two: the

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using ylands;
 using ylands.mp;
@@ -49,4 +50,32 @@ public class SpawnChainTests
             DefinitionsTests.RemoveDefinitions(extra);
         }
     }
+
+    // In the hosted game (HostedGameTests), the player holding three of the shipped bush seeds (/additem) clicks the ground
+    // ahead: a small bush grows there and two seeds are left.
+    internal static void Seeds()
+    {
+        Player player = g.Player;
+        g.CameraMgr.activeCamera.Rotate(new Vector3(0, -30, 0));
+        try
+        {
+            WorkstationTests.Take(2723, 3);
+            WorkstationTests.Click(KeyCode.Mouse0, 3);
+            WorkstationTests.Until(() => Bushes().Count == 1);
+            Assert.Equal(2, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(2723))));
+        }
+        finally
+        {
+            g.CameraMgr.activeCamera.Rotate(new Vector3(0, 30, 0));
+            Bushes().ForEach(bush => bush.Destroy());
+        }
+    }
+
+    static List<Entity> Bushes()
+    {
+        return g.World._entities.Values.Where(e => e.Prototype.ID == new AssetID(2721)).ToList();
+    }
+
+    [Fact]
+    public void PlantingOneOfThreeSeedsGrowsASmallBushAndLeavesTwo() { HostedGameTests.Check("seeds"); }
 }

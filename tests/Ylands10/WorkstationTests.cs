@@ -1,57 +1,142 @@
 using System;
-using System.Collections.Generic;
-using System.Reflection;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using ylands;
-using ylands.mp;
-using ylands.scripts;
+using ylands.gui;
 using Xunit;
+using g = ylands.g;
 
 [Collection("Engine")]
 public class WorkstationTests
 {
-    // A player starts cloth on the shipped loom: the master takes the three fibres into the loom, and once the recipe's
-    // time has passed in the world's simulation the cloth waits in the loom's stash.
-    [Fact]
-    public void JobStartedOnTheLoomTakesTheFibresAndLeavesTheClothInItsStashWhenDone()
+    // In the hosted game (HostedGameTests), the player places the shipped loom got with /additem from the hotbar with a
+    // click: a tap of the use key picks it up again, a held one (placed anew) opens its panel. Two fibres teach cloth,
+    // which the grid lists but the craft button refuses; with a third it weaves, taking the fibres, and after the
+    // recipe's time the take-all button brings the cloth. The shuttle dragged onto the upgrade slot lets the loom list and
+    // make the sail of two cloths.
+    internal static void Loom()
     {
-        string definitions = ControlCommandTests.LoadDefinitions();
+        Player player = g.Player;
+        ItemPrototype loomItem = g.DB.GetItem(new AssetID(2704)), fibre = g.DB.GetItem(new AssetID(2701)), cloth = g.DB.GetItem(new AssetID(2702));
+        YGUICharPanel panel = ylands.gui.g.CharPanel;
+        g.CameraMgr.activeCamera.Rotate(new Vector3(0, -30, 0));
+        Entity loom = null;
         try
         {
-            var world = new WorldData(new YlandSettings());
-            g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
-            var player = Player.Create(Vector3.zero, Quaternion.identity, new CharacterBodyDescriptor(), "Tester", default(Suid));
-            player.AddToWorld(world, null);
-            var connection = BlueprintTests.ServeOneClient(player);
-            var fibre = g.DB.GetItem(new AssetID(2701));
-            player.AddItem(fibre, 3, InventoryChangeCause.CRAFT, true);
-            var loomPrototype = g.DB.GetEntity(new AssetID(2704));
-            var loom = Entity.Create(loomPrototype, Vector3.one, Quaternion.identity, loomPrototype.WorldPrefabs[0]);
-            loom.AddToWorld(world, null);
-            var workstation = loom.GetModule<WorkstationModule>();
-            world._workstationSimulation.StartSimulation();
+            Take(2704, 1);
+            loom = Place();
+            Click(KeyCode.Mouse1, 1);
+            Until(() => player.Inventory.CountStacks(loomItem) == 1);
+            Take(2704);
+            loom = Place();
+            Chat("/additem 2701 2");
+            Input.SetKey(KeyCode.Mouse1, true);
+            try { Until(() => ylands.gui.g.PanelManager.Current == panel); }
+            finally { Input.SetKey(KeyCode.Mouse1, false); }
+            WorkstationModule workstation = loom.GetModule<WorkstationModule>();
+            Assert.Same(workstation, panel.m_WorkstationArea.ActiveWorkstation);
 
-            CmdWorkstationStartJob.Fire(workstation, g.DB.GetRecipe(new AssetID(2706)));
-            var current = typeof(PlayerController).GetField("_currentLocalCommand", BindingFlags.Static | BindingFlags.NonPublic);
-            var command = (IControlCommand)current.GetValue(null);
-            current.SetValue(null, null);
-            command.IssuingConnection = connection;
-            command.ExecuteMaster(player);
-
+            UnityEngine.UI.Button craft = panel.m_CraftingOuput.m_CraftButton;
+            Pick(panel, 2706);
+            Assert.False(craft.interactable);
+            Chat("/additem 2701 1");
+            Pick(panel, 2706);
+            craft.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Until(() => workstation.PendingJobs.Count == 1);
             Assert.Equal(0, player.Inventory.CountStacks(fibre));
-            Assert.Single(workstation.PendingJobs);
-            // Each frame WorldSimulation.Simulate steps the workstations.
-            world.RealTimeSeconds += 11f;
-            world._workstationSimulation.Simulate();
+            Until(() => workstation.Stash.Count == 1, 150);
+            panel.m_WorkstationArea.m_TakeAllButton.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Until(() => player.Inventory.CountStacks(cloth) == 1);
 
-            Assert.Empty(workstation.PendingJobs);
-            Assert.Equal(g.DB.GetItem(new AssetID(2702)), Assert.Single(workstation.Stash).Prototype);
+            Chat("/additem 2702 1");
+            Chat("/additem 2703 1");
+            Press(KeyboardBindings.Instance.Get(ActionTrigger.TOGGLE_INVENTORY).Primary.Key.AsKeyCode());
+            var slot = panel.m_WorkstationArea.m_ImprovGrid.Slots[0].Content;
+            var from = panel.m_InventoryGrid.Slots[Array.FindIndex(player.Inventory.Slots, item => item != null && item.Prototype.ID == new AssetID(2703))].Content;
+            // dragged onto the upgrade slot (GuiPanelTests.Drag)
+            typeof(Game.Tests.Gui.GuiPanelTests).GetMethod("Drag", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { from, slot });
+            Press(KeyboardBindings.Instance.Get(ActionTrigger.TOGGLE_CRAFTING).Primary.Key.AsKeyCode());
+            Pick(panel, 2707);
+            craft.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            Until(() => player.Inventory.CountStacks(cloth) == 0 && workstation.PendingJobs.Count == 1);
         }
         finally
         {
-            WorldUpdateDispatcher.ClearDispatchers();
-            g.GameState = null;
-            DefinitionsTests.RemoveDefinitions(definitions);
+            if (ylands.gui.g.PanelManager.Current == panel) ylands.gui.g.PanelManager.GoBackInPanelSuccession();
+            g.CameraMgr.activeCamera.Rotate(new Vector3(0, 30, 0));
+            if (loom != null && loom.World != null) loom.Destroy();
         }
+    }
+
+    [Fact]
+    public void TheLoomOpensOnAHeldUseAndWeavesTheClothAndTheSailThatItsGridLists() { HostedGameTests.Check("loom"); }
+
+    // A click where the placing preview of the item in hand rests; the loom then stands there, aimed at.
+    static Entity Place()
+    {
+        Vector3 last = new Vector3(float.NaN, 0, 0);
+        Until(() => { bool resting = g.Placer.IsActive && g.Placer.PreviewPosition == last; last = g.Placer.IsActive ? g.Placer.PreviewPosition : last; return resting && g.Placer.ReadyToPlace; });
+        Click(KeyCode.Mouse0, 1);
+        Entity placed = null;
+        Until(() => (placed = g.Focusables.Focus.Entity) != null && placed.Prototype.ID == new AssetID(2704));
+        return placed;
+    }
+
+    // The recipe's slot in the panel's grid, clicked.
+    static void Pick(YGUICharPanel panel, int recipe)
+    {
+        Frames(3);
+        var content = panel.m_CraftingGrid.Slots.Select(slot => (YGUISlotContentCrafting)slot.Content)
+            .Single(each => each.CraftingOpt != null && each.CraftingOpt.Recipe.ID == new AssetID(recipe));
+        content.OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
+        Frames(1);
+    }
+
+    // The item got with /additem (with empty hands, so that it comes to the hotbar's last slot), then in hand.
+    internal static void Take(int item, int count)
+    {
+        Press(KeyboardBindings.Instance.Get(ActionTrigger.ACTIVATE_HOTBAR_SLOT_1).Primary.Key.AsKeyCode());
+        Chat("/additem " + item + " " + count);
+        Take(item);
+    }
+
+    // The item's hotbar slot picked with its key, unless it is in hand.
+    internal static void Take(int item)
+    {
+        var id = new AssetID(item);
+        if (g.Player.ActiveItem != null && g.Player.ActiveItem.Prototype.ID == id) return;
+        int slot = Enumerable.Range(0, Player.HOTBAR_SLOT_COUNT).First(i => g.Player.GetHotbarSlot(i).Item != null && g.Player.GetHotbarSlot(i).Item.Prototype.ID == id);
+        Press(KeyboardBindings.Instance.Get(ActionTrigger.ACTIVATE_HOTBAR_SLOT_1 + slot + 1).Primary.Key.AsKeyCode());
+    }
+
+    internal static void Chat(string line)
+    {
+        CSingleton<CChat>.Instance.ProcessConsoleInput(line);
+        Frames(2);
+    }
+
+    // The key held for frames frames, then let go.
+    internal static void Click(KeyCode key, int frames)
+    {
+        Input.SetKey(key, true);
+        try { Frames(frames); }
+        finally { Input.SetKey(key, false); }
+        Frames(4);
+    }
+
+    static void Press(KeyCode key) { Click(key, 1); }
+
+    internal static void Frames(int count)
+    {
+        for (int i = 0; i < count; i++)
+            EngineLoop.Step(0.1f);
+    }
+
+    internal static void Until(Func<bool> done, int frames = 30, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
+    {
+        for (int i = 0; i < frames && !done(); i++)
+            EngineLoop.Step(0.1f);
+        Assert.True(done(), "line " + line);
     }
 }

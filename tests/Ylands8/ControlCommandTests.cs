@@ -392,6 +392,7 @@ public class ControlCommandTests
             loom.AddToWorld(player.World, null);
             var workstation = loom.GetModule<WorkstationModule>();
             player.AddItem(fibre, 3, InventoryChangeCause.CRAFT, true);
+            WuLearnRecipe.Fire(player, g.DB.GetRecipe(new AssetID(2706))); // as a player with the fibres knows the cloth
 
             CmdWorkstationStartJob.Fire(workstation, g.DB.GetRecipe(new AssetID(2706)));
             SendToMaster(player);
