@@ -1,33 +1,56 @@
-// Stand-in for the engine (UnityEngine.Events.UnityEvent): keeps its listeners and invokes them in order.
+// Stand-in for the engine (UnityEngine.Events.UnityEvent): keeps its listeners and the calls a prefab sets, and invokes them in order.
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
     [System.Serializable]
     public abstract class UnityEventBase
     {
+        // The calls a prefab sets ("@Path:Method(ARG)"): a component's method and its argument, copied with the object as
+        // the engine copies them (an object argument into the clone); with no argument the event's value or the defaults.
+        [System.Serializable]
+        class PersistentCall
+        {
+            public Object target;
+            public ResolvedMethod method;
+            public object argument;
+            public bool passValue;
+        }
+        // Not serializable: a clone's calls share it.
+        class ResolvedMethod { public MethodInfo info; }
+
+        readonly List<PersistentCall> persistentCalls = new List<PersistentCall>();
+
         public abstract void RemoveAllListeners();
+
+        internal void AddPersistentCall(Object target, MethodInfo method, object argument, bool passValue)
+        {
+            persistentCalls.Add(new PersistentCall { target = target, method = new ResolvedMethod { info = method }, argument = argument, passValue = passValue });
+        }
+
+        protected void InvokePersistentCalls(object value)
+        {
+            foreach (PersistentCall call in persistentCalls.ToArray())
+            {
+                MethodInfo method = call.method.info;
+                method.Invoke(call.target, call.argument != null ? new[] { call.argument } : call.passValue ? new[] { value }
+                    : System.Array.ConvertAll(method.GetParameters(), p => p.DefaultValue));
+            }
+        }
     }
 
     [System.Serializable]
     public class UnityEvent : UnityEventBase
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
-        // The calls a prefab sets ("@Path:Method"): a component and its method, copied with the object as the engine copies them.
-        readonly List<Object> persistentTargets = new List<Object>();
-        readonly List<string> persistentMethods = new List<string>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
         public override void RemoveAllListeners() { listeners.Clear(); }
-        internal void AddPersistentCall(Object target, string method) { persistentTargets.Add(target); persistentMethods.Add(method); }
 
         public void Invoke()
         {
-            for (int i = 0; i < persistentTargets.Count; i++)
-            {
-                var method = persistentTargets[i].GetType().GetMethod(persistentMethods[i]);
-                method.Invoke(persistentTargets[i], System.Array.ConvertAll(method.GetParameters(), p => p.DefaultValue));
-            }
+            InvokePersistentCalls(null);
             foreach (var call in listeners.ToArray())
                 call();
         }
@@ -43,6 +66,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistentCalls(arg0);
             foreach (var call in listeners.ToArray())
                 call(arg0);
         }
