@@ -88,7 +88,7 @@ namespace Start
         }
 
         // The play scene: StartUp and the scene objects that it and the world engine find by name or type (the game's
-        // canvas of HUD and panels with its loading screen, a prefab; the debug panels and the change-log panel; the loading overlay; the sky; the sound sources that
+        // canvas of HUD and panels with its loading screen, a prefab; the debug panels, the control hints and the change-log panel; the loading overlay; the sky; the sound sources that
         // the sounds and ambient loops are copied from; the terrain test switches; the music player, after StartUp, whose start of play resets
         // the handlers that the player joins, playing through the mixer's music group). Each load builds them all anew: the last play's went with its scene.
         public static void BuildYlands()
@@ -96,6 +96,7 @@ namespace Start
             AudioMixerGroup musicGroup = BuildMasterMixer();
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Game Canvas")).name = "YGUICanvas";
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Debug Panels"));
+            Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Control Hint"));
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/ChangeLog Panel"));
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Loading Overlay"));
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();

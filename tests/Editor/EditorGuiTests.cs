@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using ylands;
@@ -298,24 +299,24 @@ namespace Game.Tests.Editor
             });
         }
 
-        // The Yland menu's Remove, confirmed, takes the generated yland off the edited scenario: the editor opens the
-        // scenario again on the empty world, and its saved file holds that.
+        // The Yland menu's Generate opens the yland creator, whose Generate makes a yland of its choices (a random name) and
+        // the editor opens the scenario again on it; Remove, confirmed, takes it off: the editor opens it on the empty world.
         [Fact]
-        public void YlandMenuRemovesTheScenariosYland()
+        public void YlandMenuGeneratesAndRemovesTheScenariosYland()
         {
-            PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+            InScenarioEditor(() =>
             {
-                ScenarioSettings scenario = YSaveManager.Instance.AddEmptyWorldScenario();
-                scenario.UpdateEmptyGuidIfNecessary();
-                ScenarioSaveData save = g.Saves.GetScenarioSaveData(scenario);
-                CGUIPanelScenarioEdit.AssignNewYland(PlaySceneTests.GenerateYland(scenario), save); // as the menu's Generate assigns it
-                StartUp.Starter = new GameScenarioEditMode(save);
-                CommonLogic.StartServer();
-            }, () =>
-            {
-                Step(5);
-                Assert.False(g.GameState.Settings.NoGeneratedTerrain);
                 Guid scenario = g.GameState.Scenario.Guid;
+                Click("Editor/MenuBar/Yland");
+                Click("Editor/MenuBar/YlandPanel/Generate");
+                CGUIPanelYlandCreator creator = YGUIEditor.Instance.YlandCreationPanel;
+                Assert.Same(creator, ylands.gui.g.PanelManager.Current);
+                foreach (string button in new[] { "OnRandomizeName", "Generate" })
+                    creator.transform.Find(button).GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
+                StepUntil(() => g.IsGameReady && !g.GameState.Settings.NoGeneratedTerrain);
+                Assert.False(g.GameState.Settings.NoGeneratedTerrain);
+                Assert.Equal(scenario, g.GameState.Scenario.Guid);
+
                 Click("Editor/MenuBar/Yland");
                 Click("Editor/MenuBar/YlandPanel/Remove");
                 Assert.IsType<CGUIPanelGeneralConfirmation>(ylands.gui.g.PanelManager.Current);

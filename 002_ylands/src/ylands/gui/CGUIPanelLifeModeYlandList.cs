@@ -400,10 +400,17 @@ namespace ylands.gui
 		}
 
 
+		/// <summary>
+		/// Continues the game of the tile last pointed at or selected, as its click does (this panel makes tiles, not the
+		/// list entries that set m_SelectedEntrySettings).
+		/// </summary>
 		public void OnPlay()
 		{
 			ForgetSelectedEntries();
-			m_SceneManager.ContinueGame(m_SelectedEntrySettings, m_SelectedScenario);
+			if (m_CurrentlySelectedButton != null)
+			{
+				m_CurrentlySelectedButton.OnButtonClick();
+			}
 		}
 
 
