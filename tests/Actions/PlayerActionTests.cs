@@ -21,40 +21,26 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
 
     static readonly Dictionary<string, Action> Checks = new Dictionary<string, Action>();
 
-    // Starts the hosted game once, with the test's entities (tools carrying the shipped actions, and the things they
-    // are used on) beside the shipped definitions, and runs each check in it.
+    // Starts the hosted game once, with the shipped definitions (tools carrying the shipped actions, and the things they
+    // are used on), and runs each check in it.
     public class Play
     {
         public readonly Dictionary<string, Exception> Results = new Dictionary<string, Exception>();
 
         public Play()
         {
-            string definitions = null;
-            try
+            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
             {
-                PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+                // The player comes down onto the ground first.
+                Frames(() => g.Player.Motion.Type == MotionType.WALK);
+                foreach (var check in Checks)
                 {
-                    definitions = DefinitionsTests.NewDefinitions();
-                    AddDefinitions(definitions);
-                    DataSource.Reload();
-                    PlaySceneTests.HostNewYland();
-                }, () =>
-                {
-                    // The player comes down onto the ground first.
-                    Frames(() => g.Player.Motion.Type == MotionType.WALK);
-                    foreach (var check in Checks)
-                    {
-                        // Each on the ground, with no action of the one before running.
-                        Frames(() => g.Player.Motion.Type == MotionType.WALK && Idle());
-                        try { check.Value(); Results[check.Key] = null; }
-                        catch (Exception e) { Results[check.Key] = e; }
-                    }
-                });
-            }
-            finally
-            {
-                if (definitions != null) DefinitionsTests.RemoveDefinitions(definitions);
-            }
+                    // Each on the ground, with no action of the one before running.
+                    Frames(() => g.Player.Motion.Type == MotionType.WALK && Idle());
+                    try { check.Value(); Results[check.Key] = null; }
+                    catch (Exception e) { Results[check.Key] = e; }
+                }
+            });
         }
     }
 
@@ -69,48 +55,6 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
     {
         Exception e = _play.Results[name];
         if (e != null) ExceptionDispatchInfo.Capture(e).Throw();
-    }
-
-    static string Tool(int action, string payload = "")
-    {
-        return "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount><AttackOverrideAction><Prototype>" + action +
-            "</Prototype><Payload>" + (payload == "" ? "<object></object>" : payload) + "</Payload></AttackOverrideAction>" + NoSourceUses + "</object></entry>";
-    }
-
-    const string NoUses = "<Interactions><entries size=\"0\"></entries></Interactions>";
-    const string NoSourceUses = "<InteractionsAsSource><entries size=\"0\"></entries></InteractionsAsSource>";
-
-    static string Uses(int action)
-    {
-        return "<Interactions><entries size=\"1\"><entry><Action>" + action + "</Action><SupportedClass>EMPTY</SupportedClass></entry></entries></Interactions>";
-    }
-
-    static void AddDefinitions(string definitions)
-    {
-        const string stackable = "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount>" + NoSourceUses + "</object></entry>";
-        DefinitionsTests.AddEntity(definitions, 7300, "ACT_BERRY", stackable, NoUses);
-        DefinitionsTests.AddEntity(definitions, 7301, "ACT_APPLE", stackable, Uses(Eat));
-        DefinitionsTests.AddEntity(definitions, 7302, "ACT_CHEST", "<entry><object type=\"ylands.LootFacet\"><Loot><Item>7300</Item><Count>3</Count></Loot></object></entry>", Uses(LootAll));
-        DefinitionsTests.AddEntity(definitions, 7303, "ACT_LEVER", "", Uses(EmitEvt));
-        // (The product list's entry is written "<entry >" so that the helper counts only the facet's entries.)
-        DefinitionsTests.AddEntity(definitions, 7304, "ACT_SICKLE", Tool(Harvest,
-            "<object type=\"ylands.ItemCountPair[]\"><entries size=\"1\"><entry ><Item>7300</Item><Count>2</Count></entry></entries></object>"), NoUses);
-        DefinitionsTests.AddEntity(definitions, 7305, "ACT_SIGN", "", Uses(TextInput));
-        DefinitionsTests.AddEntity(definitions, 7306, "ACT_STONE", "", NoUses);
-        DefinitionsTests.AddEntity(definitions, 7307, "ACT_SEEDS", Tool(Spawn,
-            "<object type=\"YSpawnActionPayload\"><SpawnType>ENTITY</SpawnType><PrimaryID>7306</PrimaryID><SecondaryID>Ylands9/ACT_STONE</SecondaryID></object>"), NoUses);
-        DefinitionsTests.AddEntity(definitions, 7308, "ACT_TORCH", Tool(Ignite), NoUses);
-        DefinitionsTests.AddEntity(definitions, 7309, "ACT_SHOVEL", Tool(Dig), NoUses);
-        DefinitionsTests.AddEntity(definitions, 7311, "ACT_FILLER", Tool(FillHole), NoUses);
-        DefinitionsTests.AddEntity(definitions, 7312, "ACT_DIRT", Tool(AddTerrain, "<object type=\"YAddTerrainActionPayload\"><VoxelToAdd>1</VoxelToAdd></object>"), NoUses);
-        DefinitionsTests.AddEntity(definitions, 7313, "ACT_AUGER", Tool(Hole, "<object type=\"YHoleActionPayload\"><Speed>1</Speed></object>"), NoUses);
-        DefinitionsTests.AddEntity(definitions, 7316, "ACT_SEEDER", Tool(Transmute), NoUses);
-        DefinitionsTests.AddEntity(definitions, 9201, "ACT_FLATTENER", Tool(Flat), NoUses);
-        DefinitionsTests.AddEntity(definitions, 9202, "ACT_ROD", Tool(Fish), NoUses);
-        DefinitionsTests.AddEntity(definitions, 9203, "ACT_TREE", "<entry><object type=\"ylands.TreeFacet\"><TreeTops><entries size=\"1\"><entry >Ylands9/ACT_TREE</entry></entries></TreeTops>" +
-            "<SourceElements><entries size=\"1\"><entry ><Item>7300</Item><Count>2</Count></entry></entries></SourceElements></object></entry>", NoUses + "<MaxHP>10</MaxHP><SourceElements><entries size=\"0\"></entries></SourceElements>");
-        DefinitionsTests.AddDefinition(definitions, "Voxels", "ACT_DIRT", "<object type=\"ylands.Voxel\"><ID>9</ID><Name>Dirt</Name><Material>Terrain</Material></object>");
-        DefinitionsTests.AddDefinition(definitions, "Voxels", "ACT_GRASS", "<object type=\"ylands.Voxel\"><ID>10</ID><Name>Grass</Name><Material>Terrain</Material></object>");
     }
 
     // Frames of the hosted game until done or 2 min.
@@ -179,21 +123,21 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
     {
         Checks["Eat"] = () =>
         {
-            var apple = Put(7301, new Vector3(1, 0, 0));
+            var apple = Put(2756, new Vector3(1, 0, 0));
             UseEntity(apple, Eat);
             Assert.Null(apple.World);
         };
         Checks["LootAll"] = () =>
         {
-            var chest = Put(7302, new Vector3(-1, 0, 0));
-            int before = Count(7300);
+            var chest = Put(2731, new Vector3(-1, 0, 0));
+            int before = Count(801);
             UseEntity(chest, LootAll);
-            Assert.True(Count(7300) >= before + 3);
+            Assert.True(Count(801) >= before + 3);
             Assert.Null(chest.GetModule<LootModule>());
         };
         Checks["EmitEvt"] = () =>
         {
-            var lever = Put(7303, new Vector3(0, 0, 1));
+            var lever = Put(2742, new Vector3(0, 0, 1));
             var heard = new List<string>();
             lever.AddEventHandler(new EntityEventHandler((name, data, user) => { heard.Add(name); return false; }, null));
             UseEntity(lever, EmitEvt);
@@ -201,7 +145,7 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         };
         Checks["TextInput"] = () =>
         {
-            var sign = Put(7305, new Vector3(0, 0, -1));
+            var sign = Put(2743, new Vector3(0, 0, -1));
             // Of no duration, the action ends in the frame it starts, having put its query: the prompt asks for the text.
             CmdUseEntity.Fire(sign, g.DB.GetAction(new AssetID(TextInput)));
             PlaySceneTests.Answer("To the mill");
@@ -209,34 +153,35 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         };
         Checks["Harvest"] = () =>
         {
-            var sickle = Hold(7304);
+            var sickle = Hold(2732);
             var heard = new List<string>();
             sickle.Entity.AddEventHandler(new EntityEventHandler((name, data, user) => { heard.Add(name); return false; }, null));
-            int before = Count(7300);
+            int before = Count(2701);
             UseHeld();
-            Assert.True(Count(7300) >= before + 2);
+            Assert.True(Count(2701) >= before + 2);
             Assert.True(heard.Contains("harvested"), "active " + ReferenceEquals(g.Player.ActiveItem, sickle) + " " + g.Player.ActiveItem + " target " + g.DB.GetAction(new AssetID(Harvest)).AllowedTargets);
         };
         Checks["Spawn"] = () =>
         {
-            Hold(7307);
+            // The seeds plant the bush chain's small bush.
+            Hold(2723);
             UseHeld();
-            Assert.Contains(g.World._entities.Values, e => e.Prototype.ID == new AssetID(7306));
+            Assert.Contains(g.World._entities.Values, e => e.Prototype.ID == new AssetID(2721));
         };
         Checks["Ignite"] = () =>
         {
-            Hold(7308);
+            Hold(2736);
             UseHeld();
-            Assert.Contains(g.World._entities.Values, e => e.Prototype.ID == new AssetID(7308) && e.GetModule<Item>() != null && e.Position != g.Player.Position);
+            Assert.Contains(g.World._entities.Values, e => e.Prototype.ID == new AssetID(2736) && e.GetModule<Item>() != null && e.Position != g.Player.Position);
         };
         Checks["AddTerrain"] = () =>
         {
-            float[] fill = Terraform(7312, 90f);
+            float[] fill = Terraform(2741, 90f);
             Assert.True(fill[1] > fill[0]);
         };
         Checks["FillHole"] = () =>
         {
-            Hold(7311);
+            Hold(2738);
             Transform tr = g.Player.Transform;
             Vector3 ahead = tr.position + tr.forward * 2f;
             TerrainBlock block = g.World.Engine.GetBlockFromWorldPosition(ahead);
@@ -248,23 +193,23 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         };
         Checks["Hole"] = () =>
         {
-            float[] fill = Terraform(7313, 180f, 2);
+            float[] fill = Terraform(2739, 180f, 2);
             Assert.True(fill[1] < fill[0], "hole " + fill[0] + " -> " + fill[1]);
         };
         Checks["Dig"] = () =>
         {
-            float[] fill = Terraform(7309, 0f);
+            float[] fill = Terraform(2737, 0f);
             Assert.True(fill[1] < fill[0], "dig " + fill[0] + " -> " + fill[1]);
         };
         Checks["Transmute"] = () =>
         {
-            Hold(7316);
+            Hold(2734);
             Aim(0f);
             Transform tr = g.Player.Transform;
             Vector3 ahead = tr.position + tr.forward;
             TerrainBlock block = g.World.Engine.GetBlockFromWorldPosition(ahead);
             VectorI3 v = block.GetVoxelFromWorldPosition(ahead);
-            // Dirt in the ground of the column ahead (the voxel ahead, the one above and the one below it).
+            // Dirt (the shipped voxel 9) in the ground of the column ahead (the voxel ahead, the one above and the one below it).
             using (var dirt = DirectTerrainModificationSource.New(block, VoxelModificationType.SET_TYPE, default(VoxelModificationPayload)))
                 for (int y = -1; y <= 1; y++)
                     dirt.Add(v.x, v.y + y, v.z, 9, 0f);
@@ -281,7 +226,7 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         {
             Transform tr = g.Player.Transform;
             Vector3 ashore = tr.position;
-            Hold(9202);
+            Hold(2735);
             // The coast: the nearest place from which the player, facing one of eight ways, faces water (as the action checks it).
             Vector3 coast = Vector3.zero;
             float yaw = 0f;
@@ -337,10 +282,10 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         };
         Checks["Tree"] = () =>
         {
-            Entity tree = Put(9203, new Vector3(3, 0, 3));
+            Entity tree = Put(2733, new Vector3(3, 0, 3));
             // The last blow pushes the tree over with its damage.
             tree.UReceiveDamage(10f, g.Player, DamageCause.HIT_BY_ACTOR, DamageType.Pure);
-            Entity trunk = g.World._entities.Values.First(e => e.Prototype.ID == new AssetID(9203));
+            Entity trunk = g.World._entities.Values.First(e => e.Prototype.ID == new AssetID(2733));
             Assert.Null(tree.World);
             Assert.Equal(TreeModule.TreeState.FALLEN, trunk.GetModule<TreeModule>().State);
             Rigidbody body = trunk.GO.GetComponent<Rigidbody>();
@@ -352,15 +297,15 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
             Assert.Null(trunk.GO.GetComponent<CFallingTree>());
             Assert.Equal(g.Constant.LayerStaticInteractive, trunk.GO.layer);
             // A fallen trunk hit again breaks into its wood.
-            int before = g.World._entities.Values.Count(e => e.Prototype.ID == new AssetID(7300));
+            int before = g.World._entities.Values.Count(e => e.Prototype.ID == new AssetID(2701));
             trunk.UReceiveDamage(100f, g.Player, DamageCause.HIT_BY_ACTOR, DamageType.Pure);
             Assert.Null(trunk.World);
-            Assert.True(g.World._entities.Values.Count(e => e.Prototype.ID == new AssetID(7300)) > before);
+            Assert.True(g.World._entities.Values.Count(e => e.Prototype.ID == new AssetID(2701)) > before);
         };
         // Last, as it changes the player's capsule.
         Checks["Flat"] = () =>
         {
-            Hold(9201);
+            Hold(2740);
             // The player, able to fly, taps jump twice and flies; losing the skill, it leaves fly mode and falls back
             // onto the ground on the capsule the game gives it then, its centre 0.8 over the player's origin, so that
             // the origin's voxel (which the flatten takes for the feet's) is the ground's top voxel.

@@ -13,8 +13,7 @@ using g = ylands.g;
 
 namespace Game.Tests.Gui
 {
-    // The play scene's panels, each opened as the game opens it in a hosted new yland whose definitions hold one more
-    // item (a rope of id 141). The jobs share one start: the first test to run plays the game and checks every job in it,
+    // The play scene's panels, each opened as the game opens it in a hosted new yland of the shipped definitions. The jobs share one start: the first test to run plays the game and checks every job in it,
     // in this order; each test then reports its own job's outcome.
     [Collection("Engine")]
     public class GuiPanelTests
@@ -30,13 +29,12 @@ namespace Game.Tests.Gui
             if (s_Outcomes == null)
             {
                 s_Outcomes = Jobs.ToDictionary(each => each, each => new Exception("The play start ended before the job ran."));
-                string definitions = DefinitionsTests.NewDefinitions();
                 s_Mail = new GameServices.MailReceiver(0, Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
                 try
                 {
                     // The feedback mail goes to the receiver on this machine, plainly (no SSL).
                     string[] mailSettings = { "-s_feedback.smtpServer:127.0.0.1", "-i_feedback.smtpPort:" + s_Mail.Port, "-b_feedback.smtpSsl:false" };
-                    PlaySceneTests.PlayFromMainMenu(mailSettings, () => { SetTrial(true); HostWithRope(definitions); }, () =>
+                    PlaySceneTests.PlayFromMainMenu(mailSettings, () => { SetTrial(true); PlaySceneTests.HostNewYland(); }, () =>
                     {
                         WaitForPlay();
                         foreach (var each in Jobs)
@@ -55,7 +53,6 @@ namespace Game.Tests.Gui
                 {
                     SetTrial(false);
                     s_Mail.Dispose();
-                    DefinitionsTests.RemoveDefinitions(definitions);
                 }
             }
             Exception failure;
@@ -90,64 +87,6 @@ namespace Game.Tests.Gui
                 EngineLoop.Step(0.05f);
         }
 
-        // A hosted new yland whose definitions hold one more item (a rope of id 141).
-        static void HostWithRope(string definitions)
-        {
-            const string item = "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount>" +
-                "<InteractionsAsSource><entries size=\"0\"></entries></InteractionsAsSource></object></entry>";
-            const string noUses = "<Interactions><entries size=\"0\"></entries></Interactions>";
-            DefinitionsTests.AddEntity(definitions, 141, "GUIROPE", item, noUses);
-            // A knot (9900) made of two ropes at hand (recipe 9901), for the crafting tab.
-            DefinitionsTests.AddEntity(definitions, 9900, "GUIKNOT", item, noUses);
-            DefinitionsTests.AddDefinition(definitions, "Recipes", "GUIKNOT", "<object type=\"ylands.Recipe\"><ID>9901</ID><Name>GUIKNOT</Name>" +
-                "<ItemProduct><Item>9900</Item><Count>1</Count></ItemProduct><Workstations><entries size=\"0\"></entries></Workstations>" +
-                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>141</Item><Count>2</Count></entry></entries></Ingredients></object>");
-            Resources.Folders.Add(definitions);
-            AddStations(definitions);
-            DataSource.Reload();
-            PlaySceneTests.HostNewYland();
-        }
-
-        // A chest of four slots (9910), for the container panel; a bench (9920) that takes one saw (9922) as its upgrade.
-        static void AddStations(string definitions)
-        {
-            DefinitionsTests.AddEntity(definitions, 9910, "GUICHEST", "<entry><object type=\"ylands.ContainerFacet\"><SlotCount>4</SlotCount>" +
-                "<Tags><entries size=\"0\"></entries></Tags></object></entry>", "<Interactions><entries size=\"0\"></entries></Interactions>");
-            DefinitionsTests.AddEntity(definitions, 9922, "GUISAW", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>1</MaxStackCount></object></entry>");
-            DefinitionsTests.AddEntity(definitions, 9920, "GUIBENCH", "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>9921</WorkstationDefinition>" +
-                "<CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>", "<Interactions><entries size=\"0\"></entries></Interactions>");
-            DefinitionsTests.AddDefinition(definitions, "Workstations", "GUIBENCH", "<object type=\"ylands.Workstation\"><ID>9921</ID><Name>GUIBENCH</Name>" +
-                "<Upgrades><entries size=\"1\"><entry><UpgradeItem>9922</UpgradeItem><PrerequisiteUpgrades><entries size=\"0\"></entries></PrerequisiteUpgrades>" +
-                "<TransitionOffset><entries size=\"0\"></entries></TransitionOffset><RotationEulerAngles><entries size=\"0\"></entries></RotationEulerAngles>" +
-                "<MaxUpgradeCount>1</MaxUpgradeCount></entry></entries></Upgrades><Mutexes><entries size=\"0\"></entries></Mutexes></object>");
-            // A dyeing vat (9930), a shirt that takes colours (9932) and a red dye (9933).
-            AddStation(definitions, 9930, "GUIVAT", "ColorDying");
-            DefinitionsTests.AddEntity(definitions, 9932, "GUISHIRT", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>1</MaxStackCount></object></entry>");
-            Resources.RegisterPrefab("Ylands9/GUISHIRT", () => new GameObject("GUISHIRT", typeof(ColorableObjectScript)));
-            DefinitionsTests.AddEntity(definitions, 9933, "GUIDYE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>5</MaxStackCount>" +
-                "<DyeColor><hasValue>true</hasValue>Red</DyeColor></object></entry>");
-            // An alchemy table (9940) whose potion (9942) is made of two drops of an essence (recipe 9943). The essence is the
-            // potion grid's one item of fixed id (1016), not of a tag of its own: a tag more than the shipped ones is past the
-            // tag sets' caches, sized once a process when the first data is read.
-            AddStation(definitions, 9940, "GUIALCHEMY", "PotionMaking");
-            DefinitionsTests.AddEntity(definitions, 1016, "GUIESSENCE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>5</MaxStackCount></object></entry>");
-            DefinitionsTests.AddEntity(definitions, 9942, "GUIPOTION", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>5</MaxStackCount></object></entry>");
-            DefinitionsTests.AddDefinition(definitions, "Recipes", "GUIPOTION", "<object type=\"ylands.Recipe\"><ID>9943</ID><Name>GUIPOTION</Name>" +
-                "<ItemProduct><Item>9942</Item><Count>1</Count></ItemProduct><Workstations><entries size=\"1\"><entry><Workstation>9941</Workstation>" +
-                "<Upgrades><entries size=\"0\"></entries></Upgrades></entry></entries></Workstations>" +
-                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>1016</Item><Count>2</Count></entry></entries></Ingredients></object>");
-        }
-
-        // A workstation entity (id) of the given panel kind, used through its workstation definition (id + 1).
-        static void AddStation(string definitions, int id, string name, string gui)
-        {
-            DefinitionsTests.AddEntity(definitions, id, name, "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>" + (id + 1) +
-                "</WorkstationDefinition><CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>", "<Interactions><entries size=\"0\"></entries></Interactions>");
-            DefinitionsTests.AddDefinition(definitions, "Workstations", name, "<object type=\"ylands.Workstation\"><ID>" + (id + 1) + "</ID><Name>" + name +
-                "</Name><GuiType>" + gui + "</GuiType><RecipesToLearnIfEncounteredRecipeUsingThisWorkstation><entries size=\"0\"></entries>" +
-                "</RecipesToLearnIfEncounteredRecipeUsingThisWorkstation></object>");
-        }
-
         // Dragging a slot's content onto another's with the pointer, in the order the engine's event system sends it.
         static void Drag(YGUISlotContent from, MonoBehaviour to)
         {
@@ -171,8 +110,8 @@ namespace Game.Tests.Gui
             Assert.Same(panel, ylands.gui.g.PanelManager.Current);
             Assert.Equal(YGUICharPanel.EMode.INVENTORY, panel.CurrentMode);
 
-            // The player picks up three ropes.
-            ItemPrototype rope = g.DB.GetItem(new AssetID(141));
+            // The player picks up three fibres.
+            ItemPrototype rope = g.DB.GetItem(new AssetID(2701));
             Item picked = Item.Create(rope, 3);
             picked.Object.AddToWorld(g.Player.World, g.Player);
             picked.Object._storage = null;
@@ -424,27 +363,27 @@ namespace Game.Tests.Gui
             Check(CraftingHint);
         }
 
-        // Two ropes picked up teach the knot; in the crafting tab its recipe picked from the grid and made with the craft
-        // button (one, stack confirmation off) puts a knot in the inventory for the two ropes.
+        // Two fibres picked up teach the rope; in the crafting tab its recipe picked from the grid and made with the craft
+        // button (one, stack confirmation off) puts a rope in the inventory for the two fibres.
         static void Crafting()
         {
-            ItemPrototype rope = g.DB.GetItem(new AssetID(141)), knot = g.DB.GetItem(new AssetID(9900));
-            g.Player.AddItem(rope, 2, InventoryChangeCause.LOOT_AUTOMATIC, true);
-            int ropes = g.Player.Inventory.CountStacks(rope);
+            ItemPrototype fibre = g.DB.GetItem(new AssetID(2701)), rope = g.DB.GetItem(new AssetID(2744));
+            g.Player.AddItem(fibre, 2, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            int fibres = g.Player.Inventory.CountStacks(fibre);
             Press(KeyCode.I);
             YGUICharPanel panel = ylands.gui.g.CharPanel;
             panel.OnSetModeCrafting();
             Steps(2);
             var recipe = panel.m_CraftingGrid.Slots.Select(slot => (YGUISlotContentCrafting)slot.Content)
-                .Single(content => content.CraftingOpt != null && content.CraftingOpt.Recipe.ID == new AssetID(9901));
+                .Single(content => content.CraftingOpt != null && content.CraftingOpt.Recipe.ID == new AssetID(2745));
             recipe.OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
             Assert.Same(recipe.CraftingOpt.Recipe, panel.m_CraftingOuput.ShownRecipe.Recipe);
 
             panel.m_CraftingOuput.CraftSelectedProduct();
             Steps(4);
 
-            Assert.Equal(1, g.Player.Inventory.CountStacks(knot));
-            Assert.Equal(ropes - 2, g.Player.Inventory.CountStacks(rope));
+            Assert.Equal(1, g.Player.Inventory.CountStacks(rope));
+            Assert.Equal(fibres - 2, g.Player.Inventory.CountStacks(fibre));
         }
 
         [Fact]
@@ -485,9 +424,9 @@ namespace Game.Tests.Gui
         // and shows in it.
         static void ContainerDrag()
         {
-            ItemPrototype rope = g.DB.GetItem(new AssetID(141));
+            ItemPrototype rope = g.DB.GetItem(new AssetID(2701));
             Item stack = g.Player.AddItem(rope, 1, InventoryChangeCause.LOOT_AUTOMATIC, true);
-            var chest = PlayerCommandSceneTests.Put(9910, new Vector3(1, 0, 0)).GetModule<ContainerModule>();
+            var chest = PlayerCommandSceneTests.Put(2730, new Vector3(1, 0, 0)).GetModule<ContainerModule>();
             Item kept = Item.Create(rope, 2);
             chest.Content.MergeOrAddUnchecked(kept, ItemCountChangeCause.Unspecified);
             CmdUseEntity.Fire(chest.Entity, chest.SelectAction(g.Player));
@@ -513,12 +452,12 @@ namespace Game.Tests.Gui
             Check(ContainerDrag);
         }
 
-        // Using a bench opens the character panel with the bench's upgrades beside it; the saw dragged from the inventory
+        // Using the loom opens the character panel with its upgrades beside it; the shuttle dragged from the inventory
         // tab onto an upgrade slot is fitted (CmdWorkstationUpgradeMod) and shows there.
         static void WorkstationUpgrade()
         {
-            Item saw = g.Player.AddItem(g.DB.GetItem(new AssetID(9922)), 1, InventoryChangeCause.LOOT_AUTOMATIC, true);
-            var bench = PlayerCommandSceneTests.Put(9920, new Vector3(-1, 0, 0)).GetModule<WorkstationModule>();
+            Item saw = g.Player.AddItem(g.DB.GetItem(new AssetID(2703)), 1, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            var bench = PlayerCommandSceneTests.Put(2704, new Vector3(-1, 0, 0)).GetModule<WorkstationModule>();
             CmdUseEntity.Fire(bench.Entity, bench.SelectAction(g.Player));
             Steps(4);
             YGUICharPanel panel = ylands.gui.g.CharPanel;
@@ -543,9 +482,9 @@ namespace Game.Tests.Gui
         // colour the shirt red for one dye (CmdDyeObject).
         static void Dyeing()
         {
-            Item shirt = g.Player.AddItem(g.DB.GetItem(new AssetID(9932)), 1, InventoryChangeCause.LOOT_AUTOMATIC, true);
-            Item dyes = g.Player.AddItem(g.DB.GetItem(new AssetID(9933)), 2, InventoryChangeCause.LOOT_AUTOMATIC, true);
-            var vat = PlayerCommandSceneTests.Put(9930, new Vector3(0, 0, -1)).GetModule<WorkstationModule>();
+            Item shirt = g.Player.AddItem(g.DB.GetItem(new AssetID(2749)), 1, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            Item dyes = g.Player.AddItem(g.DB.GetItem(new AssetID(2748)), 2, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            var vat = PlayerCommandSceneTests.Put(2746, new Vector3(0, 0, -1)).GetModule<WorkstationModule>();
             CmdUseEntity.Fire(vat.Entity, vat.SelectAction(g.Player));
             Steps(4);
             YGUIDyeingPanel panel = ylands.gui.g.YCanvasGUI.ColorizationPanel;
@@ -571,9 +510,9 @@ namespace Game.Tests.Gui
         // makes the table's potion, which the create button makes (CmdCraft) for two drops of the essence.
         static void PotionMaking()
         {
-            ItemPrototype essence = g.DB.GetItem(new AssetID(1016)), potion = g.DB.GetItem(new AssetID(9942));
+            ItemPrototype essence = g.DB.GetItem(new AssetID(2753)), potion = g.DB.GetItem(new AssetID(2754));
             Item drops = g.Player.AddItem(essence, 3, InventoryChangeCause.LOOT_AUTOMATIC, true);
-            var table = PlayerCommandSceneTests.Put(9940, new Vector3(0, 0, 2)).GetModule<WorkstationModule>();
+            var table = PlayerCommandSceneTests.Put(2750, new Vector3(0, 0, 2)).GetModule<WorkstationModule>();
             CmdUseEntity.Fire(table.Entity, table.SelectAction(g.Player));
             Steps(4);
             YGUIPotionMakingPanel panel = ylands.gui.g.YCanvasGUI.PotMakingPanel;
@@ -710,7 +649,7 @@ namespace Game.Tests.Gui
         // Writing on a sign (the text input action on an entity) shows the text prompt; the text answered is the sign's.
         static void SignText()
         {
-            Entity sign = PlayerCommandSceneTests.Put(9910, new Vector3(0, 0, 1));
+            Entity sign = PlayerCommandSceneTests.Put(2743, new Vector3(0, 0, 1));
             var write = new YTextInputAction();
             write.ChangeWorldState(new ActionExecution(g.Player, new ActionUse { Prototype = write }, new ActionTarget(sign), 0, ActionExecutionMode.Master));
             Steps(4);

@@ -46,29 +46,16 @@ public class ControlCommandTests
         return folder;
     }
 
-    // Beside the shipped fibre (2701), cloth (2702), helmet (2710) and loom (2704, whose recipe 2706 weaves three fibres
-    // into a cloth): a bench (108, workstation 301) that the inventory tests build in place; a chest of four slots (105),
-    // an axe (106), a repair kit that mends 25 (107), a shirt (109), a red dye (110) and a recipe that makes one cloth
-    // from three fibres in hand (1); the player's prototype is shipped.
+    // Beside the shipped fibre (2701), cloth (2702), helmet (2710), loom (2704, whose recipe 2706 weaves three fibres
+    // into a cloth), rope (2744, made of two fibres in hand by recipe 2745), chest of four slots (2730), shirt (2749) and
+    // red dye (2748): an axe (106) and a repair kit that mends 25 (107), which nothing shipped is; the player's
+    // prototype is shipped.
     static string LoadItemDefinitions()
     {
-        string shirt = ItemDefinition(109, "SHIRT", "<MaxStackCount>1</MaxStackCount><EquipSlot>INVALID</EquipSlot>");
-        // The shirt's model can be coloured.
-        Resources.RegisterPrefab("Ylands8/SHIRT", () => new GameObject("SHIRT", typeof(ColorableObjectScript)));
         return LoadDefinitions(
-            "InteractiveContexts/_Ylands8Shirt.xml", shirt,
-            "InteractiveContexts/_Ylands8Dye.xml", ItemDefinition(110, "RED DYE", "<MaxStackCount>5</MaxStackCount><DyeColor><hasValue>true</hasValue>Red</DyeColor>"),
-            "Workstations/_Ylands8Bench.xml", "<object type=\"ylands.Workstation\"><ID>301</ID><Name>BENCH</Name></object>",
-            "InteractiveContexts/_Ylands8Bench.xml", EntityDefinition("EntityPrototype", 108, "BENCH",
-                "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>301</WorkstationDefinition><CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>"),
-            "InteractiveContexts/_Ylands8Chest.xml", EntityDefinition("EntityPrototype", 105, "CHEST",
-                "<entry><object type=\"ylands.ContainerFacet\"><SlotCount>4</SlotCount><Tags><entries size=\"0\"></entries></Tags></object></entry>"),
             "InteractiveContexts/_Ylands8Axe.xml", ItemDefinition(106, "AXE", "<MaxStackCount>1</MaxStackCount>", "", "<MaxHP>100</MaxHP>"),
             "InteractiveContexts/_Ylands8RepairKit.xml", ItemDefinition(107, "REPAIR KIT", "<MaxStackCount>5</MaxStackCount>",
-                "<entry><object type=\"ylands.ItemRepairKitFacet\"><AmountRepaired>25</AmountRepaired></object></entry>"),
-            "Recipes/_Ylands8Cloth.xml", "<object type=\"ylands.Recipe\"><ID>1</ID><ItemProduct><Item>2702</Item><Count>1</Count></ItemProduct>" +
-                "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered>" +
-                "<Ingredients><entries size=\"1\"><entry><Type>ITEM_PROTOTYPE</Type><Item>2701</Item><Count>3</Count></entry></entries></Ingredients></object>");
+                "<entry><object type=\"ylands.ItemRepairKitFacet\"><AmountRepaired>25</AmountRepaired></object></entry>"));
     }
 
     // The start's layers, and the layers and masks that the game sets up once from them before the first scene; the
@@ -149,19 +136,20 @@ public class ControlCommandTests
     }
 
     [Fact]
-    public void CraftCommandSentToTheMasterTurnsFibresIntoClothAndItsResponseFindsTheCommand()
+    public void CraftCommandSentToTheMasterTurnsFibresIntoRopesAndItsResponseFindsTheCommand()
     {
         InPlay(player =>
         {
             player.AddItem(g.DB.GetItem(new AssetID(2701)), 7, InventoryChangeCause.CRAFT, true);
 
-            CmdCraft.Fire(g.DB.GetRecipe(new AssetID(1)), 2);
+            WuLearnRecipe.Fire(player, g.DB.GetRecipe(new AssetID(2745))); // (a rope is learnt once its fibres are found)
+            CmdCraft.Fire(g.DB.GetRecipe(new AssetID(2745)), 2);
             SendToMaster(player);
 
-            Assert.Equal(1, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(2701))));
-            Assert.Equal(2, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(2702))));
+            Assert.Equal(3, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(2701))));
+            Assert.Equal(2, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(2744))));
             // The master's response came back to this peer and found its command: the recipe heads the history.
-            Assert.Same(g.DB.GetRecipe(new AssetID(1)), player.KnowHow.GetCraftingHistory()[0]);
+            Assert.Same(g.DB.GetRecipe(new AssetID(2745)), player.KnowHow.GetCraftingHistory()[0]);
         });
     }
 
@@ -252,7 +240,7 @@ public class ControlCommandTests
         InPlay(player =>
         {
             var fibre = g.DB.GetItem(new AssetID(2701));
-            var chest = CreateEntity(105);
+            var chest = CreateEntity(2730);
             var container = chest.GetModule<ContainerModule>();
             var stored = Item.Create(fibre, 8);
             container.Content.MergeOrAddUnchecked(stored, ItemCountChangeCause.Unspecified);
@@ -414,8 +402,8 @@ public class ControlCommandTests
     {
         InPlay(player =>
         {
-            var shirt = player.AddItem(g.DB.GetItem(new AssetID(109)), 1, InventoryChangeCause.CRAFT, true);
-            var dyes = player.AddItem(g.DB.GetItem(new AssetID(110)), 2, InventoryChangeCause.CRAFT, true);
+            var shirt = player.AddItem(g.DB.GetItem(new AssetID(2749)), 1, InventoryChangeCause.CRAFT, true);
+            var dyes = player.AddItem(g.DB.GetItem(new AssetID(2748)), 2, InventoryChangeCause.CRAFT, true);
 
             CmdDyeObject.Fire(shirt, dyes);
             SendToMaster(player);

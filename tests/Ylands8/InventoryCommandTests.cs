@@ -8,7 +8,7 @@ using ylands;
 
 // The inventory panel's, the chest's, the hotbar's and the item preview's commands, each fired as its panel fires it and
 // carried to the master as ControlCommandTests carries them (ControlCommandTests.InPlay: the shipped fibre 2701, cloth
-// 2702 and helmet 2710, chest 105 of four slots).
+// 2702 and helmet 2710, chest 2730 of four slots).
 [Collection("Engine")]
 public class InventoryCommandTests
 {
@@ -33,7 +33,7 @@ public class InventoryCommandTests
     {
         ControlCommandTests.InPlay(player =>
         {
-            var chestPrototype = g.DB.GetEntity(new AssetID(105));
+            var chestPrototype = g.DB.GetEntity(new AssetID(2730));
             var chest = Entity.Create(chestPrototype, Vector3.one, Quaternion.identity, chestPrototype.WorldPrefabs[0]);
             var container = chest.GetModule<ContainerModule>();
             var cloth = Item.Create(Proto(2702), 2);
@@ -148,41 +148,37 @@ public class InventoryCommandTests
             "<Type>ITEM_PROTOTYPE</Type><Item>2702</Item><Count>2</Count><Extractable>true</Extractable></entry></entries></Ingredients></object>");
     }
 
-    // The workstation panel's upgrade slot: the axe is fitted to a forge (9701, which takes one axe as its upgrade) out of
-    // the inventory, then taken off back into it.
+    // The workstation panel's upgrade slot: the shuttle is fitted to the loom (which takes one shuttle as its upgrade) out
+    // of the inventory, then taken off back into it.
     [Fact]
-    public void UpgradeModFitsTheAxeToTheForgeAndTakesItBackOff()
+    public void UpgradeModFitsTheShuttleToTheLoomAndTakesItBackOff()
     {
-        InPlayWith(player =>
+        ControlCommandTests.InPlay(player =>
         {
-            var prototype = g.DB.GetEntity(new AssetID(9701));
-            var forge = Entity.Create(prototype, Vector3.one, Quaternion.identity, prototype.WorldPrefabs[0]);
-            forge.AddToWorld(player.World, null);
-            var workstation = forge.GetModule<WorkstationModule>();
-            var axe = player.AddItem(Proto(106), 1, InventoryChangeCause.CRAFT, true);
+            var prototype = g.DB.GetEntity(new AssetID(2704));
+            var loom = Entity.Create(prototype, Vector3.one, Quaternion.identity, prototype.WorldPrefabs[0]);
+            loom.AddToWorld(player.World, null);
+            var workstation = loom.GetModule<WorkstationModule>();
+            var shuttle = player.AddItem(Proto(2703), 1, InventoryChangeCause.CRAFT, true);
             var type = typeof(IControlCommand).Assembly.GetType("ylands.CmdWorkstationUpgradeMod");
 
-            type.GetMethod("FireAdd").Invoke(null, new object[] { workstation, axe });
+            type.GetMethod("FireAdd").Invoke(null, new object[] { workstation, shuttle });
             Send(player);
-            Assert.Same(axe, Assert.Single(workstation.Upgrades).Item);
+            Assert.Same(shuttle, Assert.Single(workstation.Upgrades).Item);
             Assert.Equal(0, player.Inventory.Count);
 
-            type.GetMethod("FireRemove").Invoke(null, new object[] { workstation, axe });
+            type.GetMethod("FireRemove").Invoke(null, new object[] { workstation, shuttle });
             Send(player);
             Assert.Empty(workstation.Upgrades);
-            Assert.Same(axe, player.Inventory[0]);
-        }, "Workstations/Ylands8Forge", "<object type=\"ylands.Workstation\"><ID>9701</ID><Name>FORGE</Name><Upgrades><entries size=\"1\"><entry>" +
-            "<UpgradeItem>106</UpgradeItem><PrerequisiteUpgrades><entries size=\"0\"></entries></PrerequisiteUpgrades>" +
-            "<TransitionOffset><entries size=\"0\"></entries></TransitionOffset><RotationEulerAngles><entries size=\"0\"></entries></RotationEulerAngles>" +
-            "<MaxUpgradeCount>1</MaxUpgradeCount></entry></entries></Upgrades><Mutexes><entries size=\"0\"></entries></Mutexes></object>",
-            "InteractiveContexts/Ylands8Forge", ControlCommandTests.EntityDefinition("EntityPrototype", 9701, "FORGE",
-                "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>9701</WorkstationDefinition><CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>"));
+            Assert.Same(shuttle, player.Inventory[0]);
+        });
     }
 
-    // The player builds a bench in place (the craft-in-place placer's command) from a recipe it knows (9703, a bench
-    // of three fibres): the fibres are used up and the bench stands where the preview was.
+    // The player builds a loom in place (the craft-in-place placer's command) from a recipe it knows (9703, a loom of
+    // three fibres, as no shipped recipe builds an entity of ingredients): the fibres are used up and the loom stands
+    // where the preview was.
     [Fact]
-    public void PlaceCraftUsesTheFibresAndPutsTheBenchWhereThePreviewWas()
+    public void PlaceCraftUsesTheFibresAndPutsTheLoomWhereThePreviewWas()
     {
         InPlayWith(player =>
         {
@@ -194,9 +190,9 @@ public class InventoryCommandTests
             Send(player);
 
             Assert.Equal(1, player.Inventory.CountStacks(Proto(2701)));
-            var bench = Assert.Single(player.World._entities.Values, e => e.Prototype.ID == new AssetID(108));
-            Assert.Equal(new Vector3(2, 0, 1), bench.Position);
-        }, "Recipes/Ylands8Bench", "<object type=\"ylands.Recipe\"><ID>9703</ID><EntityProduct>108</EntityProduct>" +
+            var loom = Assert.Single(player.World._entities.Values, e => e.Prototype.ID == new AssetID(2704));
+            Assert.Equal(new Vector3(2, 0, 1), loom.Position);
+        }, "Recipes/Ylands8Loom", "<object type=\"ylands.Recipe\"><ID>9703</ID><EntityProduct>2704</EntityProduct>" +
             "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered><Ingredients><entries size=\"1\"><entry>" +
             "<Type>ITEM_PROTOTYPE</Type><Item>2701</Item><Count>3</Count></entry></entries></Ingredients></object>");
     }

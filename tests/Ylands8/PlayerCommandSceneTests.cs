@@ -25,32 +25,15 @@ public class PlayerCommandSceneTests : IClassFixture<PlayerCommandSceneTests.Pla
 
         public Play()
         {
-            string definitions = null;
-            try
+            // The shipped chest (2730) and fibres (2701).
+            PlaySceneTests.PlayFromMainMenu(new string[0], PlaySceneTests.HostNewYland, () =>
             {
-                PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+                foreach (var check in Checks)
                 {
-                    // A chest used as the game's containers are (9702), and pebbles (9703).
-                    definitions = DefinitionsTests.NewDefinitions();
-                    DefinitionsTests.AddEntity(definitions, 9702, "YL8_CHEST",
-                        "<entry><object type=\"ylands.ContainerFacet\"><SlotCount>4</SlotCount><Tags><entries size=\"0\"></entries></Tags></object></entry>",
-                        "<Interactions><entries size=\"0\"></entries></Interactions>");
-                    DefinitionsTests.AddEntity(definitions, 9703, "YL8_PEBBLE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
-                    DataSource.Reload();
-                    PlaySceneTests.HostNewYland();
-                }, () =>
-                {
-                    foreach (var check in Checks)
-                    {
-                        try { Frames(() => g.Player.Motion.Type == MotionType.WALK); check.Value(); Results[check.Key] = null; }
-                        catch (Exception e) { Results[check.Key] = e; }
-                    }
-                });
-            }
-            finally
-            {
-                if (definitions != null) DefinitionsTests.RemoveDefinitions(definitions);
-            }
+                    try { Frames(() => g.Player.Motion.Type == MotionType.WALK); check.Value(); Results[check.Key] = null; }
+                    catch (Exception e) { Results[check.Key] = e; }
+                }
+            });
         }
     }
 
@@ -95,7 +78,7 @@ public class PlayerCommandSceneTests : IClassFixture<PlayerCommandSceneTests.Pla
     // runs, opening the chest to the player; the player then closes it.
     static void OpenChest()
     {
-        var container = Put(9702, new Vector3(1, 0, 0)).GetModule<ContainerModule>();
+        var container = Put(2730, new Vector3(1, 0, 0)).GetModule<ContainerModule>();
         var open = container.SelectAction(g.Player);
         Assert.IsType<ActContainerOpen>(open);
         CmdUseEntity.Fire(container.Entity, open);
@@ -106,16 +89,16 @@ public class PlayerCommandSceneTests : IClassFixture<PlayerCommandSceneTests.Pla
         Assert.False(container.IsOpen);
     }
 
-    // The player picks up pebbles lying beside it (the pick-up key on the focused item): they fly into its inventory.
+    // The player picks up fibres lying beside it (the pick-up key on the focused item): they fly into its inventory.
     static void PickUp()
     {
-        var pebbles = Item.Create(g.DB.GetItem(new AssetID(9703)), 3);
-        pebbles.Object._SetGlobalPosition(g.Player.Position + new Vector3(0, 0, 1));
-        Put(pebbles.Object);
-        CmdLootEntity.Fire(pebbles.Object);
-        Frames(() => !g.Player.IsLooting && pebbles.Object.Storage == g.Player);
-        Assert.Same(g.Player, pebbles.Object.Storage);
-        Assert.Equal(3, g.Player.Inventory.CountStacks(pebbles.Prototype));
+        var fibres = Item.Create(g.DB.GetItem(new AssetID(2701)), 3);
+        fibres.Object._SetGlobalPosition(g.Player.Position + new Vector3(0, 0, 1));
+        Put(fibres.Object);
+        CmdLootEntity.Fire(fibres.Object);
+        Frames(() => !g.Player.IsLooting && fibres.Object.Storage == g.Player);
+        Assert.Same(g.Player, fibres.Object.Storage);
+        Assert.Equal(3, g.Player.Inventory.CountStacks(fibres.Prototype));
     }
 
     // A vehicle placed from the catalog (the vehicle placer's command): the raft stands where the preview was.
@@ -218,7 +201,7 @@ public class PlayerCommandSceneTests : IClassFixture<PlayerCommandSceneTests.Pla
     }
 
     [Fact] public void UsingAChestRunsTheOpenActionAndOpensItToThePlayer() { Verify("open"); }
-    [Fact] public void LootingPebblesBesideThePlayerPutsThemIntoTheInventory() { Verify("loot"); }
+    [Fact] public void LootingFibresBesideThePlayerPutsThemIntoTheInventory() { Verify("loot"); }
     [Fact] public void PlacingAVehicleSetsTheRaftWhereThePreviewWas() { Verify("vehicle"); }
     [Fact] public void DismountingStepsDownBesideTheHorse() { Verify("dismount"); }
     [Fact] public void CallingPetsBringsTheTamedHorseToFollowThePlayer() { Verify("callpet"); }
