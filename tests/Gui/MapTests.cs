@@ -71,9 +71,11 @@ namespace Game.Tests.Gui
             EngineLoop.Step(0.05f);
         }
 
-        // Used, the held map's action (YOpenMapAction) opens the map panel over the game; its close button closes it.
+        // Held, the map shows in the hand; used, its action (YOpenMapAction) opens the map panel over the game; its close
+        // button closes it.
         static void OpenMapAction()
         {
+            Assert.Equal("Map(Clone)", g.Player.Script.Visuals.GetObjectInSlot(VisualSlot._BEGIN)?.name);
             CGUIMap map = ylands.gui.g.YCanvasGUI.MapPanel;
             Assert.False(map.IsOpen);
             UseHeld();
