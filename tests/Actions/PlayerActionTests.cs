@@ -209,12 +209,9 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
             Vector3 ahead = tr.position + tr.forward;
             TerrainBlock block = g.World.Engine.GetBlockFromWorldPosition(ahead);
             VectorI3 v = block.GetVoxelFromWorldPosition(ahead);
-            // Dirt (the shipped voxel 9) in the ground of the column ahead (the voxel ahead, the one above and the one below it).
-            using (var dirt = DirectTerrainModificationSource.New(block, VoxelModificationType.SET_TYPE, default(VoxelModificationPayload)))
-                for (int y = -1; y <= 1; y++)
-                    dirt.Add(v.x, v.y + y, v.z, 9, 0f);
+            // The land's top layer is dirt (the shipped voxel 9): some in the column ahead (the voxel ahead, the one above
+            // and the one below it).
             Func<byte, int> column = type => Enumerable.Range(-1, 3).Count(y => block.GetByte(v.x, v.y + y, v.z, true) == type);
-            Frames(() => column(9) > 0);
             int dirty = column(9);
             Assert.True(dirty > 0);
             UseHeld();
