@@ -124,8 +124,12 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         Checks["Eat"] = () =>
         {
             var apple = Put(2756, new Vector3(1, 0, 0));
+            // A hungry player (sated, its hunger value is at its top): the apple raises the value by its payload's 20.
+            g.Player.UModStateValue(YUnitState.HUNGER, -50);
+            float hunger = g.Player.GetStateValue(YUnitState.HUNGER).Current;
             UseEntity(apple, Eat);
             Assert.Null(apple.World);
+            Assert.Equal(hunger + 20, g.Player.GetStateValue(YUnitState.HUNGER).Current, 1);
         };
         Checks["LootAll"] = () =>
         {
@@ -387,7 +391,7 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         return new[] { before, Fill(block, target, dy) };
     }
 
-    [Fact] public void EatingFoodTakesItOutOfTheWorld() { Verify("Eat"); }
+    [Fact] public void EatingFoodTakesItOutOfTheWorldAndFeeds() { Verify("Eat"); }
     [Fact] public void LootingAllPutsTheLootIntoTheInventory() { Verify("LootAll"); }
     [Fact] public void UsingAnEntitySendsItTheActionsEvent() { Verify("EmitEvt"); }
     [Fact] public void WritingOnASignAsksThePlayerForTheText() { Verify("TextInput"); }

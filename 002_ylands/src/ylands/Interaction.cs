@@ -13,9 +13,11 @@ namespace ylands
 
 		public Tag SupportedClass;
 
+		public object Payload;
+
 		public ActionUse ActionUse
 		{
-			get { return new ActionUse { Prototype = Action }; }
+			get { return new ActionUse { Prototype = Action, Payload = Payload }; }
 		}
 	}
 }
