@@ -45,10 +45,8 @@ public class ChargeItemTests
     [Fact]
     public void MasterChargesFromTheBestFittingFullBatteryAndAnswersTheIssuer()
     {
-        string definitions = Define(
-            (110, "LAMP", new[] { Item, Rechargeable(100) }),
-            (111, "SMALLBATTERY", new[] { Item, Rechargeable(50), FullCharger }),
-            (112, "BIGBATTERY", new[] { Item, Rechargeable(80), FullCharger }));
+        // The shipped lamp (100) and battery (80), and a smaller battery of the test's own.
+        string definitions = Define((111, "SMALLBATTERY", new[] { Item, Rechargeable(50), FullCharger }));
         var player = new Player();
         var connection = BlueprintTests.ServeOneClient(player);
         var queue = connection.WorldUpdates;
@@ -59,7 +57,7 @@ public class ChargeItemTests
             typeof(Player).GetProperty("KnowHow").SetValue(player, new PlayerKnowhow(player));
             player.AddToWorld(world, null);
             var items = new List<ylands.Item>();
-            foreach (int id in new[] { 110, 111, 112 })
+            foreach (int id in new[] { 2802, 111, 2803 })
             {
                 var item = ylands.Item.Create(g.DB.GetItem(new AssetID(id)), 1);
                 item.Object.AddToWorld(world, null);

@@ -12,18 +12,10 @@ public class AnimalAITests
     public void AnAnimalInTheWorldIsFoundByTheAnimalManagersGridWithinTheQueriedRadiusOnly()
     {
         string definitions = DefinitionsTests.NewDefinitions();
-        DefinitionsTests.AddDefinition(definitions, "InteractiveContexts", "AI_DEER",
-            "<object type=\"ylands.AnimalPrototype\"><ID>220</ID><Name>AI_DEER</Name><Class><entries size=\"0\"></entries></Class>" +
-            "<BehaviourClassName>YBaseAnimalAIFSM</BehaviourClassName>" +
-            "<WorldPrefabs><entries size=\"1\"><entry>Ylands9/AI_DEER</entry></entries></WorldPrefabs>" +
-            "<Facets><entries size=\"0\"></entries></Facets><AttackDmg><entries size=\"0\"></entries></AttackDmg>" +
-            "<Behaviour><object type=\"ylands.AnimalBehaviourData\"><MeetingHumanCloseContact><transitions><entries size=\"0\"></entries></transitions></MeetingHumanCloseContact>" +
-            "<Idle><object type=\"ylands.IdleBehaviour\"></object></Idle></object></Behaviour></object>");
-        Resources.RegisterPrefab("Ylands9/AI_DEER", () => { var go = new GameObject("AI_DEER"); go.AddComponent<Animator>(); return go; });
         var loop = HeatTests.StartWorld(definitions);
         try
         {
-            var deer = Animal.Create(new AssetID(220), new Vector3(11, 1, 1), Quaternion.identity, default(EntityVariantDescriptor));
+            var deer = Animal.Create(new AssetID(800), new Vector3(11, 1, 1), Quaternion.identity, default(EntityVariantDescriptor));
             g.SpawnStaticEntity(new SpawnJob(deer), true);
             deer.UAssignGO();
 

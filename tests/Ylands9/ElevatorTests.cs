@@ -13,18 +13,16 @@ public class ElevatorTests
     public void PlacedRailPiecesFormOneNetworkPerConnectedRunAndAStopBlockBetweenTwoMergesThem()
     {
         string definitions = DefinitionsTests.NewDefinitions();
-        DefinitionsTests.AddEntity(definitions, 210, "ELEVATOR_RAIL", "<entry><object type=\"ylands.ElevatorRailModule+ElevatorRailFacet\"></object></entry>");
-        DefinitionsTests.AddEntity(definitions, 211, "ELEVATOR_STOP", "<entry><object type=\"ylands.ElevatorStopBlockModule+ElevatorStopBlockFacet\"></object></entry>");
         var networks = (IList<ElevatorRailNetwork>)typeof(ElevatorRailsManager).GetField("_railsList", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         var loop = HeatTests.StartWorld(definitions);
         try
         {
             networks.Clear();
-            foreach (var (id, y) in new[] { (210, 1f), (210, 1.9f), (210, 3.5f) })
+            foreach (var (id, y) in new[] { (2807, 1f), (2807, 1.9f), (2807, 3.5f) })
                 Place(id, y);
             Assert.Equal(2, networks.Count);
 
-            Place(211, 2.7f);
+            Place(2808, 2.7f);
             Assert.Single(networks);
         }
         finally

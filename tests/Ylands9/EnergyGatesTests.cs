@@ -13,11 +13,6 @@ public class EnergyGatesTests
     public void GatesPassPowerByTheirRuleAndTakeTheirCost()
     {
         string definitions = DefinitionsTests.NewDefinitions();
-        DefinitionsTests.AddEntity(definitions, 9800, "GATEGENERATOR",
-            "<entry><object type=\"ylands.Enn_YlandiumGenerator+Designation\"><GeneratedPower>10</GeneratedPower><OutputPortCount>2</OutputPortCount></object></entry>");
-        foreach (var (id, gate) in new[] { (9801, "And"), (9802, "Or"), (9803, "Xor") })
-            DefinitionsTests.AddEntity(definitions, id, "GATE" + gate.ToUpper(), "<entry><object type=\"ylands.Enn_" + gate + "+Designation\"></object></entry>");
-        DefinitionsTests.AddEntity(definitions, 9804, "GATENOT", "<entry><object type=\"ylands.Enn_Not+Designation\"><GeneratedPower>6</GeneratedPower></object></entry>");
         DataSource.Reload();
         var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
         WorldUpdateDispatcher.CurrentDispatcher = EmptyWorldUpdateDispatcher.Instance;
@@ -25,10 +20,12 @@ public class EnergyGatesTests
         {
             var world = new WorldData(new YlandSettings());
             g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
+            // The shipped generator, and, or and xor gates and energy inverter.
+            var ids = new[] { 2800, 2804, 2805, 2806, 21 };
             var nodes = new EnergyNetworkNode[5];
             for (int i = 0; i < nodes.Length; i++)
             {
-                var prototype = g.DB.GetEntity(new AssetID(9800 + i));
+                var prototype = g.DB.GetEntity(new AssetID(ids[i]));
                 var entity = Entity.Create(prototype, new Vector3(i, 0, 0), Quaternion.identity, prototype.WorldPrefabs[0]);
                 entity.AddToWorld(world, null);
                 nodes[i] = entity.GetModule<EnergyNetworkNode>();
@@ -54,7 +51,7 @@ public class EnergyGatesTests
             Assert.Equal(0f, or.GetPortFromInOutIndex(true, 0).Power);
             Assert.Equal(0f, xor.GetPortFromInOutIndex(true, 0).Power);
             Assert.Equal(1f, xor.EnergyNeeded);
-            Assert.Equal(6f, not.GetPortFromInOutIndex(true, 0).Power);
+            Assert.Equal(10f, not.GetPortFromInOutIndex(true, 0).Power);
         }
         finally
         {

@@ -19,13 +19,10 @@ public class EntityDamageTests
     public void HitsWearAnEntityDownPastItsResistanceAndItsDeathDropsItsLoot()
     {
         string definitions = DefinitionsTests.NewDefinitions();
-        DefinitionsTests.AddEntity(definitions, 230, "PLANK", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
-        DefinitionsTests.AddEntity(definitions, 231, "CASK", "", "<MaxHP>10</MaxHP><Resistances><Crushing>2</Crushing></Resistances>" +
-            "<SourceElements><entries size=\"1\"><entry><Item>230</Item><Count>3</Count></entry></entries></SourceElements>");
         var loop = HeatTests.StartWorld(definitions);
         try
         {
-            var cask = Place(231, new Vector3(4, 1, 4));
+            var cask = Place(2809, new Vector3(4, 1, 4));
             DamageInstance reported = null;
             g.World.OnEntityDamaged += (entity, damage) => reported = damage;
 
@@ -39,7 +36,7 @@ public class EntityDamageTests
             Assert.True(cask.IsDead);
             Assert.Null(cask.World);
             var loot = g.World._entities.Values.Single().GetModule<Item>();
-            Assert.Equal(230, (int)loot.Prototype.ID);
+            Assert.Equal(2701, (int)loot.Prototype.ID);
             Assert.Equal(3, loot.Count);
             Assert.InRange(Vector3.Distance(loot.Object.Position, new Vector3(4, 1, 4)), 0f, 1f);
         }

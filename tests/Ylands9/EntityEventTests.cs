@@ -8,16 +8,15 @@ using Xunit;
 [Collection("Engine")]
 public class EntityEventTests
 {
-    // An entity event defined under Definitions/EntityEvents loads with the other definitions, is imported into the
+    // The shipped entity event (under Definitions/EntityEvents) loads with the other definitions, is imported into the
     // player's translation of the actions' group and shows its translated name.
     [Fact]
     public void EntityEventDefinitionLoadsAndShowsItsTranslatedName()
     {
         string definitions = DefinitionsTests.NewDefinitions();
-        DefinitionsTests.AddDefinition(definitions, "EntityEvents", "OPENED", "<object type=\"ylands.EntityEvent\"><ID>9850</ID><Name>OPENED</Name></object>");
         string folder = Path.Combine(Path.GetTempPath(), "Ylands9Lang" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, "Actions_cs.csv"), "EntityEvent=9850.Name;OPENED;Otevřeno\n");
+        File.WriteAllText(Path.Combine(folder, "Actions_cs.csv"), "EntityEvent=2823.Name;OPENED;Otevřeno\n");
         string userFolder = LanguageManager.LocalizationPath;
         LanguageManager.LocalizationPath = folder;
         if (typeof(GameConfig).GetField("_variables", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
@@ -26,14 +25,14 @@ public class EntityEventTests
         try
         {
             DataSource.Reload();
-            var opened = g.DB.GetEntityEvent(new AssetID(9850));
+            var opened = g.DB.GetEntityEvent(new AssetID(2823));
             Assert.Equal("OPENED", opened.NameTr);
 
             manager.LoadTranslations();
             manager.ChangeLanguage("cs");
 
             Assert.Equal("OTEVŘENO", opened.NameTr);
-            Assert.Contains("EntityEvent=9850.Name;OPENED;Otevřeno", File.ReadAllLines(Path.Combine(folder, "Actions_cs.csv")));
+            Assert.Contains("EntityEvent=2823.Name;OPENED;Otevřeno", File.ReadAllLines(Path.Combine(folder, "Actions_cs.csv")));
         }
         finally
         {

@@ -9,16 +9,13 @@ public class ExplosionTests
     public void AMineKilledByDamageBlowsUpHurtsWhatIsNearAndSetsOffTheMineBesideIt()
     {
         string definitions = DefinitionsTests.NewDefinitions();
-        DefinitionsTests.AddEntity(definitions, 210, "MINE",
-            "<entry><object type=\"ylands.LandMineFacet\"><Radius>4</Radius><Damage>100</Damage></object></entry>");
-        DefinitionsTests.AddEntity(definitions, 211, "BARREL");
         var loop = HeatTests.StartWorld(definitions);
         try
         {
-            var first = EntityDamageTests.Place(210, new Vector3(0, 1, 0));
-            var second = EntityDamageTests.Place(210, new Vector3(2, 1, 0));
-            var barrel = EntityDamageTests.Place(211, new Vector3(0, 1, 2));
-            var far = EntityDamageTests.Place(211, new Vector3(20, 1, 0));
+            var first = EntityDamageTests.Place(2810, new Vector3(0, 1, 0));
+            var second = EntityDamageTests.Place(2810, new Vector3(2, 1, 0));
+            var barrel = EntityDamageTests.Place(2809, new Vector3(0, 1, 2));
+            var far = EntityDamageTests.Place(2809, new Vector3(20, 1, 0));
             barrel.MaxHP = barrel.HP = far.MaxHP = far.HP = 1000;
 
             first.UReceiveDamage(1f, null, DamageCause.HIT_BY_PROJECTILE, DamageType.Explosive);
@@ -43,16 +40,13 @@ public class ExplosionTests
     public void AThrownGrenadeFliesItsArcAndGoesOffWhenItsFuseEnds()
     {
         string definitions = DefinitionsTests.NewDefinitions();
-        DefinitionsTests.AddEntity(definitions, 212, "GRENADE",
-            "<entry><object type=\"ylands.TimedExplosiveFacet\"><Radius>3</Radius><Damage>100</Damage><SecondsToExplode>0.6</SecondsToExplode></object></entry>");
-        DefinitionsTests.AddEntity(definitions, 213, "CRATE2");
         var loop = HeatTests.StartWorld(definitions);
         try
         {
             var thrower = Player.Create(Vector3.zero, Quaternion.identity, new CharacterBodyDescriptor(), "Thrower", default(Suid));
             thrower.AddToWorld(g.World, null);
-            var grenade = EntityDamageTests.Place(212, new Vector3(0, 2, 0));
-            var crate = EntityDamageTests.Place(213, new Vector3(2.6f, 1, 0));
+            var grenade = EntityDamageTests.Place(1508, new Vector3(0, 2, 0));
+            var crate = EntityDamageTests.Place(2809, new Vector3(2.6f, 1, 0));
             crate.MaxHP = crate.HP = 1000;
 
             // Thrown up and forward at 5 m/s; the fuse ends about 2.5 m further, beside the crate.

@@ -15,15 +15,14 @@ public class HitFlashTests
     public void ClientFlashesTheBarrelItsPlayerHit()
     {
         string definitions = DefinitionsTests.NewDefinitions();
-        DefinitionsTests.AddEntity(definitions, 9860, "FLASHBARREL", "", "<MaxHP>50</MaxHP>");
-        var material = new Material(Shader.Find("Standard"));
-        Resources.RegisterPrefab("Ylands9/FLASHBARREL", () => { var go = new GameObject("FLASHBARREL", typeof(BoxCollider)); go.AddComponent<MeshRenderer>().sharedMaterial = material; return go; });
         var loop = HeatTests.StartWorld(definitions);
         // The highlight's start-up hook, as the start runs it.
         typeof(EntityHighlight).GetMethod("Initialize", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         try
         {
-            var barrel = EntityDamageTests.Place(9860, new Vector3(3, 1, 3));
+            var barrel = EntityDamageTests.Place(2809, new Vector3(3, 1, 3));
+            var renderer = barrel.Script.GetComponent<MeshRenderer>();
+            var material = renderer.sharedMaterial;
             var player = Player.Create(Vector3.zero, Quaternion.identity, new CharacterBodyDescriptor(), "Tester", default(Suid));
             player.AddToWorld(g.World, null);
             g.LocalState = new ClientGameState(g.GameState, new Queue<WorldUpdate>(), new Queue<System.ArraySegment<byte>>(), new Queue<ServerToClientMessage>());
@@ -46,7 +45,6 @@ public class HitFlashTests
 
             Assert.Equal(5f, reported.Damage);
             Assert.Same(player, reported.Source);
-            var renderer = barrel.Script.GetComponent<MeshRenderer>();
             Assert.NotSame(material, renderer.sharedMaterial);
             Assert.InRange(renderer.sharedMaterial.GetFloat("_IBLBrightness"), 0.2f, 0.34f);
             float least = 1f;

@@ -36,36 +36,29 @@ public class ItemCommandTests
     [Fact]
     public void BreakingChairsDownOnTheMasterGivesTheirPartsAndStopsWhenTheyRunOut()
     {
-        // A chair item (232) made of three pieces of gravel (237).
+        // The shipped chair (2811), made of three fibres (2701).
         string definitions = DefinitionsTests.NewDefinitions();
-        DefinitionsTests.AddEntity(definitions, 237, "GRAVEL", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>10</MaxStackCount></object></entry>");
-        DefinitionsTests.AddEntity(definitions, 232, "CHAIR", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>5</MaxStackCount></object></entry>",
-            "<SourceElements><entries size=\"1\"><entry><Item>237</Item><Count>3</Count></entry></entries></SourceElements>");
         InPlay(definitions, player =>
         {
-            var chairs = player.AddItem(g.DB.GetItem(new AssetID(232)), 2, InventoryChangeCause.CRAFT, true);
+            var chairs = player.AddItem(g.DB.GetItem(new AssetID(2811)), 2, InventoryChangeCause.CRAFT, true);
 
             CmdBreakdownItem.Fire(chairs, 3);
             ExecuteOnMaster(player);
 
-            Assert.Equal(0, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(232))));
-            Assert.Equal(6, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(237))));
+            Assert.Equal(0, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(2811))));
+            Assert.Equal(6, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(2701))));
         });
     }
 
     [Fact]
     public void AFirearmIsReloadedFromTheAmmoItTakesAndOnlyAsFarAsItsMagazineHolds()
     {
-        // A pistol (238) of six rounds and its 9 mm cartridges (239).
+        // The shipped revolver (9500) of six rounds and its 9 mm cartridges (9501).
         string definitions = DefinitionsTests.NewDefinitions();
-        DefinitionsTests.AddEntity(definitions, 238, "PISTOL", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>1</MaxStackCount></object></entry>" +
-            "<entry><object type=\"ylands.FirearmFacet\"><MagazineSize>6</MagazineSize><AmmoType>Ammo9mm</AmmoType><ItemAnimation></ItemAnimation></object></entry>");
-        DefinitionsTests.AddEntity(definitions, 239, "CARTRIDGE", "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>50</MaxStackCount></object></entry>" +
-            "<entry><object type=\"ylands.AmmoFacet\"><TypeOfAmmo>Ammo9mm</TypeOfAmmo></object></entry>");
         InPlay(definitions, player =>
         {
-            var pistol = player.AddItem(g.DB.GetItem(new AssetID(238)), 1, InventoryChangeCause.CRAFT, true);
-            var cartridges = player.AddItem(g.DB.GetItem(new AssetID(239)), 10, InventoryChangeCause.CRAFT, true);
+            var pistol = player.AddItem(g.DB.GetItem(new AssetID(9500)), 1, InventoryChangeCause.CRAFT, true);
+            var cartridges = player.AddItem(g.DB.GetItem(new AssetID(9501)), 10, InventoryChangeCause.CRAFT, true);
             // Held as a loaded player holds its active hotbar item, with no character to show it.
             player._activeItem = pistol;
 

@@ -9,31 +9,11 @@ public class MechanismTests
     public void AKeyLocksTheDoorItIsPairedWithAndTheLeverSwitchesItsAnimation()
     {
         string definitions = DefinitionsTests.NewDefinitions();
-        DefinitionsTests.AddEntity(definitions, 240, "GATE",
-            "<entry><object type=\"ylands.DoorFacet\"></object></entry><entry><object type=\"ylands.LockFacet\"></object></entry>");
-        Resources.RegisterPrefab("Ylands9/GATE", () =>
-        {
-            var go = new GameObject("GATE");
-            go.AddComponent<OpenCloseDoorAspect>();
-            new GameObject("Inside").transform.SetParent(go.transform, false);
-            return go;
-        });
-        DefinitionsTests.AddEntity(definitions, 241, "GATEKEY",
-            "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>1</MaxStackCount></object></entry><entry><object type=\"ylands.KeyFacet\"></object></entry>");
-        DefinitionsTests.AddEntity(definitions, 242, "LEVER",
-            "<entry><object type=\"ylands.LeverSwitchFacet\"><ActivateSwitchAnimatorKey>on</ActivateSwitchAnimatorKey></object></entry>");
-        Resources.RegisterPrefab("Ylands9/LEVER", () =>
-        {
-            var go = new GameObject("LEVER");
-            go.AddComponent<CLeverSwitchAspect>();
-            go.AddComponent<Animator>();
-            return go;
-        });
         var loop = HeatTests.StartWorld(definitions);
         try
         {
-            var gate = EntityDamageTests.Place(240, new Vector3(1, 1, 1));
-            var key = EntityDamageTests.Place(241, new Vector3(3, 1, 1)).GetModule<KeyModule>();
+            var gate = EntityDamageTests.Place(2815, new Vector3(1, 1, 1));
+            var key = EntityDamageTests.Place(2816, new Vector3(3, 1, 1)).GetModule<KeyModule>();
             var door = gate.GetModule<DoorModule>();
 
             gate.HandleEvent("lock", key);
@@ -50,7 +30,7 @@ public class MechanismTests
             Assert.True(door.IsOpen);
             Assert.Equal(Quaternion.Euler(0, 90, 0), door.TurnableDoor.localRotation);
 
-            var lever = EntityDamageTests.Place(242, new Vector3(5, 1, 1));
+            var lever = EntityDamageTests.Place(2817, new Vector3(5, 1, 1));
             lever.HandleEvent("switch", null);
             Assert.True(lever.GetModule<LeverSwitchModule>().IsActive);
             Assert.True(lever.GO.GetComponent<Animator>().GetBool("on"));
@@ -65,21 +45,10 @@ public class MechanismTests
     public void AnArmedLegHoldTrapCannotBePickedUpUntilAHitSpringsIt()
     {
         string definitions = DefinitionsTests.NewDefinitions();
-        DefinitionsTests.AddEntity(definitions, 243, "SNARE",
-            "<entry><object type=\"ylands.ItemPrototype\"><MaxStackCount>1</MaxStackCount></object></entry>" +
-            "<entry><object type=\"ylands.LegHoldTrapFacet\"><Damage>30</Damage><ActivateTrapAnimatorKey>armed</ActivateTrapAnimatorKey></object></entry>", "<MaxHP>50</MaxHP>");
-        Resources.RegisterPrefab("Ylands9/SNARE", () =>
-        {
-            var go = new GameObject("SNARE");
-            go.AddComponent<BoxCollider>();
-            go.AddComponent<Animator>();
-            go.AddComponent<CLegHoldTrapAspect>();
-            return go;
-        });
         var loop = HeatTests.StartWorld(definitions);
         try
         {
-            var snare = EntityDamageTests.Place(243, new Vector3(1, 1, 1));
+            var snare = EntityDamageTests.Place(803, new Vector3(1, 1, 1));
             var trap = snare.GetModule<LegHoldTrapModule>();
             var item = snare.GetModule<Item>();
 

@@ -12,17 +12,6 @@ public class TimeFreezeTests
     public void TheEditorsFreezeButtonStopsTheWorldsClockAndWhatMovesAndThawsThemAsTheyWere()
     {
         string definitions = DefinitionsTests.NewDefinitions();
-        DefinitionsTests.AddEntity(definitions, 220, "PENDULUM");
-        Resources.RegisterPrefab("Ylands9/PENDULUM", () =>
-        {
-            var go = new GameObject("PENDULUM");
-            // Swinging on its own (no gravity), so the velocity it is thawed with stays as it was.
-            var rb = go.AddComponent<Rigidbody>();
-            rb.useGravity = false;
-            rb.velocity = new Vector3(0, 0, 3);
-            go.AddComponent<Animator>();
-            return go;
-        });
         if (VegetationAnimationController.Instance == null)
             typeof(VegetationAnimationController).GetMethod("RuntimeInitialize", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
         var loop = HeatTests.StartWorld(definitions);
@@ -33,14 +22,18 @@ public class TimeFreezeTests
         panel.m_PlayButtonText = panel.gameObject.AddComponent<Text>();
         try
         {
-            EngineLoop.Step(0.1f);
-            panel.OnFreezeButtonPressed();
-            float frozenAt = g.World.RealTimeSeconds;
-            var prototype = g.DB.GetEntity(new AssetID(220));
+            var prototype = g.DB.GetEntity(new AssetID(2818));
             var pendulum = Entity.Create(prototype, Vector3.one, Quaternion.identity, prototype.WorldPrefabs[0]);
             g.SpawnStaticEntity(new SpawnJob(pendulum), true);
             pendulum.UAssignGO();
+            // Under the world engine, as a world block holds what stands on it (this world builds no blocks).
+            pendulum.GO.transform.SetParent(g.World.Engine.RootGameObject.transform, true);
+            // The shipped pendulum swings on its own (no gravity), so the velocity it is thawed with stays as it was.
             var body = pendulum.GO.GetComponent<Rigidbody>();
+            body.velocity = new Vector3(0, 0, 3);
+            EngineLoop.Step(0.1f);
+            panel.OnFreezeButtonPressed();
+            float frozenAt = g.World.RealTimeSeconds;
             for (int i = 0; i < 5; i++)
                 EngineLoop.Step(0.1f);
 
