@@ -301,8 +301,11 @@ namespace ylands
                         soundDescription.Send(GlobalTargets.OnlyReplicas);
                     }
 
-                    Script.ShouldRotateCylinder = false;
-                    Script.ShowChargingProcess = false;
+                    if(Script != null)
+                    {
+                        Script.ShouldRotateCylinder = false;
+                        Script.ShowChargingProcess = false;
+                    }
                 }
             }
 
