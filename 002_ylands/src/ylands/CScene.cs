@@ -308,7 +308,8 @@ namespace ylands
 				Catch.All(() =>
 				{
 					// Reset local state
-					g.LocalState.ChangeLocalPlayer(null);
+					if (g.LocalState != null)
+						g.LocalState.ChangeLocalPlayer(null);
 				});
 
 				Catch.All(() =>

@@ -256,13 +256,16 @@ namespace ylands.ServerMonitor
 
         public void ServerDisconnected()
         {
-            Disconnect();
             ScenarioSavesDictionary.Clear();
             ServerLogs.Clear();
             Players.Clear();
             CurrentGameName = ServerPassword = string.Empty;
             MaxPlayers = 0;
-            SetServerState(this, ServerState.STOPPED);
+            // Disconnect sets STOPPED once (a restart then starts the server again, STARTING)
+            if (IsConnected)
+                Disconnect();
+            else
+                SetServerState(this, ServerState.STOPPED);
         }
 
         public override int GetHashCode()
