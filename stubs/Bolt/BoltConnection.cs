@@ -1,5 +1,5 @@
 // Stand-in for the middleware's BoltConnection: a peer connected over UDP; its stream channels
-// carry byte blocks, split into datagrams and joined again; its ping is the last keep-alive's
+// carry byte blocks, split into datagrams (acknowledged, sent again until they arrive, taken in order) and joined again; its ping is the last keep-alive's
 // round trip, its traffic counted each second.
 using Bolt;
 using UdpKit;
@@ -11,6 +11,11 @@ public class BoltConnection
     internal bool m_Disconnected;
     internal uint m_LastReceived;
     internal int m_BytesIn, m_BytesOut;
+    // Stream pieces not acknowledged yet (the first numbered m_StreamOutFirst), how many of them are sent, when the
+    // first was sent; the number of the next piece to take in.
+    internal readonly System.Collections.Generic.List<UdpPacket> m_StreamOut = new System.Collections.Generic.List<UdpPacket>();
+    internal uint m_StreamOutFirst, m_StreamSentAt, m_StreamIn;
+    internal int m_StreamSent;
 
     internal BoltConnection(UdpEndPoint endpoint)
     {

@@ -16,8 +16,10 @@ public static class BoltCore
 {
     const byte MsgConnectRequest = 1, MsgAccept = 2, MsgRefuse = 3, MsgStream = 4, MsgDisconnect = 5,
         MsgEvent = 6, MsgSessionQuery = 7, MsgSessionInfo = 8, MsgKeepAlive = 9,
-        MsgEntityCreate = 10, MsgEntityState = 11, MsgEntityDestroy = 12, MsgEntityControl = 13, MsgCommand = 14, MsgKeepAliveAnswer = 15;
-    const int StreamPiece = 60000;
+        MsgEntityCreate = 10, MsgEntityState = 11, MsgEntityDestroy = 12, MsgEntityControl = 13, MsgCommand = 14, MsgKeepAliveAnswer = 15, MsgStreamAck = 16;
+    // A stream's pieces in flight are at most StreamWindow bytes (within a socket's default receive buffer); those not
+    // acknowledged within StreamResend ms are sent again. A LAN session not heard of for LanSessionTimeout s is gone.
+    const int StreamPiece = 60000, StreamWindow = 128 * 1024, StreamResend = 500, LanSessionTimeout = 5;
 
     static readonly List<GlobalEventListenerBase> s_Listeners = new List<GlobalEventListenerBase>();
     static readonly List<BoltConnection> s_Connections = new List<BoltConnection>();
@@ -691,7 +693,7 @@ public static class BoltCore
         return new UdpChannelName(s_Channels.Count, name);
     }
 
-    /// <summary>Sends a block of bytes on a channel, in pieces that fit a datagram.</summary>
+    /// <summary>Sends a block of bytes on a channel, in numbered pieces that fit a datagram, delivered in order.</summary>
     internal static void SendStream(BoltConnection connection, UdpChannelName channel, byte[] data)
     {
         if (connection == null || connection.m_Disconnected || s_Socket == null)
@@ -701,15 +703,36 @@ public static class BoltCore
         {
             int count = Math.Min(StreamPiece, data.Length - offset);
             UdpPacket packet = Begin(MsgStream);
+            packet.WriteUInt(connection.m_StreamOutFirst + (uint)connection.m_StreamOut.Count);
             packet.WriteInt(channel.Id);
             packet.WriteInt(data.Length);
             packet.WriteInt(offset);
             packet.WriteInt(count);
             packet.WriteByteArray(data, offset, count);
-            SendTo(connection.RemoteEndPoint, packet);
+            connection.m_StreamOut.Add(packet);
             offset += count;
         }
         while (offset < data.Length);
+        SendStreamPieces(connection);
+    }
+
+    /// <summary>Sends the pieces that fit the window and are not sent yet; all again when none was acknowledged for a while.</summary>
+    static void SendStreamPieces(BoltConnection connection)
+    {
+        uint now = Now;
+        if (now - connection.m_StreamSentAt > StreamResend)
+            connection.m_StreamSent = 0;
+        int bytes = 0;
+        for (int i = 0; i < connection.m_StreamOut.Count && bytes < StreamWindow; i++)
+        {
+            bytes += connection.m_StreamOut[i].Size;
+            if (i < connection.m_StreamSent)
+                continue;
+            if (i == 0)
+                connection.m_StreamSentAt = now;
+            SendTo(connection.RemoteEndPoint, connection.m_StreamOut[i]);
+            connection.m_StreamSent = i + 1;
+        }
     }
 
     // ---- events ----
@@ -813,6 +836,11 @@ public static class BoltCore
         else if (isClient && LanBroadcast && Time.time >= s_NextLanQuery)
         {
             s_NextLanQuery = Time.time + 1f;
+            Guid[] gone = s_Sessions.Values.Where(s => (DateTime.UtcNow - s.LastSeen).TotalSeconds > LanSessionTimeout).Select(s => s.Id).ToArray();
+            foreach (Guid id in gone)
+                s_Sessions.Remove(id);
+            if (gone.Length > 0)
+                ListSessions();
             SendTo(new UdpEndPoint(UdpIPv4Address.Parse(s_Config.lanBroadcastAddress), s_Config.lanBroadcastPort), Begin(MsgSessionQuery));
         }
     }
@@ -824,7 +852,7 @@ public static class BoltCore
 
     /// <summary>
     /// Connections say they are alive each second; one not heard from within the connection
-    /// time-out is disconnected, and a connect attempt not answered within it fails.
+    /// time-out is disconnected, and a connect attempt not answered within it fails. Stream pieces go on.
     /// </summary>
     static void UpdateTimeouts()
     {
@@ -860,6 +888,8 @@ public static class BoltCore
                 ping.WriteUInt(now);
                 SendTo(connection.RemoteEndPoint, ping);
             }
+            if (!connection.m_Disconnected)
+                SendStreamPieces(connection);
         }
     }
 
@@ -966,6 +996,15 @@ public static class BoltCore
             {
                 if (connection == null)
                     return;
+                // A piece is taken in once and in order; the answer names the next one wanted.
+                bool next = packet.ReadUInt() == connection.m_StreamIn;
+                if (next)
+                    connection.m_StreamIn++;
+                UdpPacket ack = Begin(MsgStreamAck);
+                ack.WriteUInt(connection.m_StreamIn);
+                SendTo(from, ack);
+                if (!next)
+                    return;
                 int channel = packet.ReadInt();
                 int total = packet.ReadInt();
                 int offset = packet.ReadInt();
@@ -1005,6 +1044,20 @@ public static class BoltCore
                 }
                 break;
             }
+            case MsgStreamAck:
+                if (connection != null)
+                {
+                    uint wanted = packet.ReadUInt();
+                    while (connection.m_StreamOut.Count > 0 && (int)(wanted - connection.m_StreamOutFirst) > 0)
+                    {
+                        connection.m_StreamOut.RemoveAt(0);
+                        connection.m_StreamOutFirst++;
+                        connection.m_StreamSent = Math.Max(0, connection.m_StreamSent - 1);
+                        connection.m_StreamSentAt = Now;
+                    }
+                    SendStreamPieces(connection);
+                }
+                break;
             case MsgKeepAlive:
                 if (connection != null)
                 {
@@ -1053,11 +1106,16 @@ public static class BoltCore
                 session.ConnectionsMax = packet.ReadInt();
                 session.LastSeen = DateTime.UtcNow;
                 s_Sessions[session.Id] = session;
-                Map<Guid, UdpSession> list = new Map<Guid, UdpSession>(new Dictionary<Guid, UdpSession>(s_Sessions));
-                ForEachGlobalListener(l => l.SessionListUpdated(list));
+                ListSessions();
                 break;
             }
         }
+    }
+
+    static void ListSessions()
+    {
+        Map<Guid, UdpSession> list = new Map<Guid, UdpSession>(new Dictionary<Guid, UdpSession>(s_Sessions));
+        ForEachGlobalListener(l => l.SessionListUpdated(list));
     }
 
     /// <summary>Joins the pieces of a stream block; returns the block once all of it is in.</summary>
