@@ -113,6 +113,7 @@ public class ServerMonitorTests
 
     // The dedicated server's side runs in this process behind the gate (its main menu with -dedicatedserver):
     // its bridge connects to the monitor, runs the typed command and the reply comes back to the server's log.
+    // Restart then shows STOPPING, STOPPED, STARTING and RUNNING once a new server links.
     [Fact]
     public void TypedCommandGoesToTheServerAndItsAnswerComesBack()
     {
@@ -151,9 +152,22 @@ public class ServerMonitorTests
 
             Assert.Contains("/promote Nobody", server.ServerLogs);
             Assert.Contains("Player Nobody does not exist.", server.ServerLogs);
+
+            // Restart: the server quits, the monitor starts it again and it shows STARTING until the new server links.
+            var states = new System.Collections.Generic.List<Server.ServerState>();
+            server.OnServerStateChanged += (s, state) => states.Add(state);
+            MainPage.DEDICATED_SERVER_PATH = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Quarero.exe"); // the data folder is the test's
+            page.RestartButton.onClick.Invoke();
+            Assert.True(Frames(() => states.Count >= 3), string.Join(", ", states));
+            UnityEngine.Networking.NetworkTransport.RemoveHost(ServerMonitorBridge.HostId); // the old server's process is gone
+            new GameObject("ServerMonitorBridge").AddComponent<ServerMonitorBridge>().StartDedicatedServer();
+            Assert.True(Frames(() => server.IsConnected), string.Join(", ", states));
+            Assert.Equal(new[] { Server.ServerState.STOPPING, Server.ServerState.STOPPED, Server.ServerState.STARTING, Server.ServerState.RUNNING }, states.ToArray());
         }
         finally
         {
+            try { Process.GetProcessById(ProcessId(NetworkManager.Servers[0])).Kill(); } catch (Exception) { }
+            typeof(EngineLoop).GetField("QuitRequested", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false); // the quit the bridge asked for
             CleanUp(dataFolderPath);
             UnityEngine.Networking.NetworkTransport.RemoveHost(ServerMonitorBridge.HostId);
             ServerMonitorBridge.ServerName = null;

@@ -85,10 +85,12 @@ namespace Game.Tests.Multiplayer
         }
 
         // The server monitor (its scene kept beside the game's, as it is a program of its own) is linked to the dedicated
-        // server it tests and hosts a game there with its own Host Game panel: Create, NEW GAME, the create form's name and
-        // seed (sent as "start"). The game opens itself on the LAN, where a guest finds it by that name and joins. A line
-        // typed in the monitor without a slash goes to the server as "say", which broadcasts it into the guest's chat; the
-        // admin tools' max players and password change the game's settings, and their Kick drops the guest, who hears why.
+        // server it tests and hosts a game there with its own Host Game panel: EXPLORE, NEW GAME (sent as "start"). The game
+        // opens itself on the LAN, where a guest finds it and joins its large world. A line typed in the monitor without a
+        // slash goes to the server as "say", which broadcasts it into the guest's chat; the admin tools' max players and
+        // password change the game's settings, and their Kick drops the guest, who hears why. Its online list, still
+        // searching, then holds only the game the monitor switches to (Create, NEW GAME, the create form's name and seed):
+        // the Explore session, gone, drops off it.
         [Fact]
         public void MonitorHostsGameAndItsToolsActOnTheGuest()
         {
@@ -103,9 +105,8 @@ namespace Game.Tests.Multiplayer
                 ylands.ServerMonitor.Server server = NetworkManager.Servers[0];
                 MultiplayerJoinTests.HostForPeer(peer =>
                 {
-                    Assert.True(peer.WaitFor("[peer] found Gull Isle", 180), peer.Output);
+                    Assert.True(peer.WaitFor("[peer] found Explore", 180), peer.Output);
                     Assert.True(peer.WaitFor("[peer] ready", 180), peer.Output);
-                    Assert.Equal("4711", g.GameState.Settings.mSeed);
                     Assert.True(server.IsConnected);
 
                     page.CommandInputField.text = "Welcome aboard";
@@ -123,6 +124,12 @@ namespace Game.Tests.Multiplayer
                     page.AdminTools.KickButton.onClick.Invoke();
                     Assert.True(peer.WaitFor("[peer] message " + "connectionLossCause.adminKick".LocalizeBase(), 120), peer.Output);
                     Assert.True(server.IsConnected);
+
+                    Host(page, "Create (", "Gull Isle", "4711");
+                    Func<string> list = () => peer.Output.Substring(peer.Output.LastIndexOf("[net] accepted")); // the guest's last session list
+                    Assert.True(peer.RunUntil(() => g.IsGameReady && g.GameState.Settings.mName == "Gull Isle" && list().Contains("|Gull Isle|"), 300), peer.Output);
+                    Assert.True(peer.RunUntil(() => list().StartsWith("[net] accepted 1/1 sessions"), 30), list());
+                    Assert.Equal("4711", g.GameState.Settings.mSeed);
                 }, new[] { "-dedicatedserver", "-localport:" + localPort, "-remoteport:" + remotePort }, () =>
                 {
                     var clock = System.Diagnostics.Stopwatch.StartNew();
@@ -131,14 +138,7 @@ namespace Game.Tests.Multiplayer
                         EngineLoop.Step(0.1f);
                         System.Threading.Thread.Sleep(5);
                     }
-                    page.HostGameButton.onClick.Invoke();
-                    ylands.ServerMonitor.HostGame host = page.HostGame;
-                    host.ScenariosDropdown.value = host.ScenariosDropdown.options.FindIndex(o => o.text.StartsWith("Create ("));
-                    Assert.True(host.CreateModeCanvas.gameObject.activeSelf);
-                    host.YlandNameInput.text = "Gull Isle";
-                    host.SeedInput.text = "4711";
-                    host.MaxPlayersInputField.text = "4";
-                    host.OKButton.onClick.Invoke();
+                    Host(page, "EXPLORE (", null, null);
                 });
             }
             finally
@@ -149,6 +149,22 @@ namespace Game.Tests.Multiplayer
                 MainPage.DataFolderPath = dataFolderPath;
                 Directory.Delete(folder, true);
             }
+        }
+
+        // The monitor's Host Game panel: the scenario, NEW GAME, a Create game's name and seed, four players; OK.
+        static void Host(MainPage page, string scenario, string name, string seed)
+        {
+            page.HostGameButton.onClick.Invoke();
+            ylands.ServerMonitor.HostGame host = page.HostGame;
+            host.ScenariosDropdown.value = host.ScenariosDropdown.options.FindIndex(o => o.text.StartsWith(scenario));
+            Assert.Equal(name != null, host.CreateModeCanvas.gameObject.activeSelf);
+            if (name != null)
+            {
+                host.YlandNameInput.text = name;
+                host.SeedInput.text = seed;
+            }
+            host.MaxPlayersInputField.text = "4";
+            host.OKButton.onClick.Invoke();
         }
     }
 }
