@@ -121,12 +121,14 @@ namespace Game.Tests.Multiplayer
 
                     page.AdminToolsButton.onClick.Invoke();
                     Assert.Equal("Guest (" + MultiplayerPeer.Account + ")", page.AdminTools.PlayersDropdown.captionText.text);
+                    int kicked = peer.Output.Length;
                     page.AdminTools.KickButton.onClick.Invoke();
                     Assert.True(peer.WaitFor("[peer] message " + "connectionLossCause.adminKick".LocalizeBase(), 120), peer.Output);
                     Assert.True(server.IsConnected);
+                    Assert.True(peer.RunUntil(() => peer.Output.IndexOf("|Explore|", kicked) > 0, 60), peer.Output); // its list has the game again
 
                     Host(page, "Create (", "Gull Isle", "4711");
-                    Func<string> list = () => peer.Output.Substring(peer.Output.LastIndexOf("[net] accepted")); // the guest's last session list
+                    Func<string> list = () => { string output = peer.Output; return output.Substring(output.LastIndexOf("[net] accepted")); }; // the guest's last session list
                     Assert.True(peer.RunUntil(() => g.IsGameReady && g.GameState.Settings.mName == "Gull Isle" && list().Contains("|Gull Isle|"), 300), peer.Output);
                     Assert.True(peer.RunUntil(() => list().StartsWith("[net] accepted 1/1 sessions"), 30), list());
                     Assert.Equal("4711", g.GameState.Settings.mSeed);
