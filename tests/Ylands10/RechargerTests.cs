@@ -31,9 +31,18 @@ public class RechargerTests
             var charge = lamp.GetModule<RechargeableModule>();
             charge.SetCharge(10f);
             WuEnergyConnectPorts.Apply(generator.GetPortFromInOutIndex(true, 0), station.GetPortFromInOutIndex(false, 0));
-
-            for (int i = 0; i < 5; i++)
-                EngineLoop.Step(0.1f);
+            // A station still unplaced (no GO) settles too; what the frames log (a wire's beam, the stations) throws nothing.
+            Item.Create(g.DB.GetItem(new AssetID(2801)), 1).Object.AddToWorld(g.World, null);
+            var output = System.Console.Out;
+            var log = new System.IO.StringWriter();
+            System.Console.SetOut(log);
+            try
+            {
+                for (int i = 0; i < 5; i++)
+                    EngineLoop.Step(0.1f);
+            }
+            finally { System.Console.SetOut(output); }
+            Assert.DoesNotContain("Exception", log.ToString());
             Assert.True(station.IsON);
             Assert.False(station.IsReadyToUse);
             for (int i = 0; i < 40 && !station.IsReadyToUse; i++)
