@@ -95,7 +95,7 @@ namespace UnityEngine
         }
 
         // One frame of the given length: scene loads (and the destroys their Awakes asked for, so a destroyed object never
-        // starts), FixedUpdate and trigger events, Start, Update, Invoke, coroutines, LateUpdate, the cameras' render
+        // starts), FixedUpdate and trigger events, Start, Update, Invoke, coroutines, the animators, LateUpdate, the cameras' render
         // callbacks, end of frame, then the destroys of the frame.
         public static void Step(float deltaTime)
         {
@@ -121,6 +121,7 @@ namespace UnityEngine
             RunInvokes();
             RunCoroutines(IsReadyInUpdate);
             RunTimedDestroys();
+            Animator.AdvanceAll(Time.deltaTime);
             Broadcast("LateUpdate");
             RenderCameras();
             RunCoroutines(c => c.m_Wait is WaitForEndOfFrame);

@@ -106,7 +106,7 @@ namespace UnityEngine
         static readonly string[] s_ImageExtensions = { ".png", ".jpg", ".jpeg", ".tga", ".psd", ".bmp", ".tif", ".exr" };
         static readonly string[] s_SoundExtensions = { ".wav", ".ogg", ".mp3", ".aiff", ".aif" };
 
-        // Text and data as TextAsset; a material (.mat) as a blank Material of the default shader; images as a Texture2D holding the picture (or a Sprite of all of it); sounds
+        // Text and data as TextAsset; an animator controller as asked; a material (.mat) as a blank Material of the default shader; images as a Texture2D holding the picture (or a Sprite of all of it); sounds
         // as a blank AudioClip; anything else as a blank object of the asked type.
         static Object LoadFile(string file, string path, Type type)
         {
@@ -114,6 +114,7 @@ namespace UnityEngine
             string ext = Path.GetExtension(file).ToLowerInvariant();
             bool image = Array.IndexOf(s_ImageExtensions, ext) >= 0, sound = Array.IndexOf(s_SoundExtensions, ext) >= 0;
             if (file.EndsWith(".prefab")) return null;
+            if (type == typeof(RuntimeAnimatorController)) return new RuntimeAnimatorController(name, File.ReadAllLines(file));
             if (ext == ".mat" && (type == typeof(Object) || type == typeof(Material)))
                 return new Material(Shader.Find("Standard")) { name = name };
             if (type == typeof(TextAsset) || (type == typeof(Object) && !image && !sound))
