@@ -80,14 +80,8 @@ public class AnimalsTests
         Steps(1);
     }
 
-    // The animal's clip event that the engine sends at the eating clip's bite (the clips are art, not here).
-    static void Bite(Animal animal)
-    {
-        animal.GO.SendMessage("OnSpecialEvent", CAnimalAnimation.EventKey.OBJECT_EATEN);
-    }
-
     // A deer placed beside the player flees from it; one grown hungry far from the player walks to food near it and
-    // eats it, and, fed, goes back to idling.
+    // eats it at its eating clip's bite, and, fed, goes back to idling.
     static void AnimalsJob()
     {
         Vector3 player = g.Player.Position;
@@ -112,9 +106,8 @@ public class AnimalsTests
             for (int i = 0; i < 100 && hungry.AIState != YFSM.States.Eating; i++)
                 Steps(1);
             Assert.Equal(YFSM.States.Eating, hungry.AIState);
-            Steps(10);
-            Assert.True(hungry.Script.Animation.m_Animator.GetBool(CAnimalAnimation.AnimationKey.EATING));
-            Bite(hungry);
+            for (int i = 0; i < 100 && berries.World != null; i++)
+                Steps(1);
             Steps(10);
             Assert.Null(berries.World);
             Assert.True(hungry.Hunger < 50f);
@@ -126,22 +119,22 @@ public class AnimalsTests
         }
     }
 
-    // Bait laid on an armed leg-hold trap lures an idle deer to eat it; the bite springs the trap, which holds the deer.
+    // Bait laid on an armed leg-hold trap lures an idle deer to eat it; its eating clip's bite springs the trap, which holds the deer.
     static void TrapsJob()
     {
-        Vector3 spot = Surface(g.Player.Position + new Vector3(-14, 0, 14));
+        // Where the animals job's deer ate its berries (the ground there lets a deer walk to food).
+        Vector3 spot = Surface(g.Player.Position + new Vector3(1, 0, 25));
         var trap = EntityDamageTests.Place(803, spot);
         var bait = EntityDamageTests.Place(802, spot + new Vector3(0, 0.1f, 0));
-        var deer = PlaceAnimal(800, Surface(spot + new Vector3(3, 0, 0)));
+        var deer = PlaceAnimal(800, Surface(spot + new Vector3(-1, 0, 0)));
         try
         {
             trap.HandleEvent("activate_trap", null);
             for (int i = 0; i < 150 && deer.AIState != YFSM.States.Eating; i++)
                 Steps(1);
             Assert.Equal(YFSM.States.Eating, deer.AIState);
-            Steps(20);
-            Bite(deer);
-            Steps(2);
+            for (int i = 0; i < 100 && bait.World != null; i++)
+                Steps(1);
             Assert.Null(bait.World);
             Assert.False(trap.GetModule<LegHoldTrapModule>().IsActive);
             Assert.True(deer.IsTrapped());

@@ -59,7 +59,8 @@ public class CombatTests
     }
 
     // Bare-handed, a click on the target the player faces sends the melee command; the swing lands when the attack
-    // point of its animation comes, or after 1.5 s, and takes the hand's 10 off the target's HP.
+    // point of its animation comes (0.4 s into the swing, before the game's 1.5 s fallback), and takes the hand's 10
+    // off the target's HP.
     static void Melee(Player player)
     {
         CmdHotbarActivate.Fire_EmptyHand();
@@ -72,7 +73,9 @@ public class CombatTests
         Input.SetKey(KeyCode.Mouse0, true);
         Frames(1);
         Input.SetKey(KeyCode.Mouse0, false);
-        Frames(20);
+        Frames(2);
+        Assert.Equal(100, target.HP);
+        Frames(5);
 
         Assert.Equal(90, target.HP);
     }
@@ -115,8 +118,8 @@ public class CombatTests
     }
 
     // With the revolver in the active hotbar slot and cartridges in the inventory, a click while it is empty loads it
-    // (six cartridges go into the magazine, and the trigger is held until the reload's animation state ends); the next
-    // click fires a bullet where the camera aims, which hits the target and takes the revolver's 40 off; one round is used.
+    // (six cartridges go into the magazine, and the trigger is held until the reload's animation state ends, 1.2 s); the
+    // next click fires a bullet where the camera aims, which hits the target and takes the revolver's 40 off; one round is used.
     static void Firearm(Player player)
     {
         var revolver = player.AddItem(g.DB.GetItem(new AssetID(9500)), 1, InventoryChangeCause.CRAFT, true);
@@ -131,8 +134,8 @@ public class CombatTests
         Assert.Equal(6, firearm.LoadedBulletsCount);
         Assert.Equal(4, cartridges.Count);
         Assert.Equal(100, target.HP);
-        // The end of the reload's animation state, which the engine tells the state's behaviour.
-        new LockShooting { Player = player }.OnStateExit(null, default(AnimatorStateInfo), 0);
+        Assert.False(player.IsReadyToShoot);
+        Frames(10);
         Click(KeyCode.Mouse0);
         Frames(3);
 

@@ -229,7 +229,8 @@ public class VehiclesTests
     [Fact]
     public void ThePlayerSailsAShipOnceItHasItsMast() { Check("ship"); }
 
-    // The player mounts a horse it has tamed and rides it forward.
+    // The player mounts a horse it has tamed (the use the right button sends) as the mounting clip ends, rears it with
+    // Space at a standstill and, the rear over, rides it forward with W.
     static void RideHorse()
     {
         var horse = (Animal)Place(8803, new Vector3(-2, 0, 0));
@@ -241,16 +242,24 @@ public class VehiclesTests
         CmdUseEntity.Fire(horse, action);
         Steps(3);
         Assert.Same(mount, g.Player.GetMount());
-        // The end of the mounting animation, which the engine tells the player's animation at the clip's event.
-        g.Player.Script.Animations.MountEnd();
+        Assert.Equal(MotionType.ANIMATION_LOCKED, g.Player.Motion.Type);
+        Steps(30); // the 1.5 s mounting clip
         Assert.Equal(MotionType.MOUNTED, g.Player.Motion.Type);
         for (int i = 0; i < 100 && mount.Motion.Type != MountMotionType.GROUNDED; i++)
-            EngineLoop.Step(0.05f);
+            Steps(1);
+        Input.SetKey(KeyCode.Space, true);
+        Steps(1);
+        Input.SetKey(KeyCode.Space, false);
+        Steps(3);
+        Assert.Equal(MountMotionType.REARING, mount.Motion.Type);
+        Steps(40); // the 1.5 s rear
+        for (int i = 0; i < 100 && mount.Motion.Type != MountMotionType.GROUNDED; i++)
+            Steps(1);
         Vector3 start = horse.Position;
         Input.SetKey(KeyCode.W, true);
-        try { Steps(20); }
+        try { Steps(80); }
         finally { Input.SetKey(KeyCode.W, false); }
-        Assert.True(new Vector2(horse.Position.x - start.x, horse.Position.z - start.z).magnitude > 0.5f);
+        Assert.True(new Vector2(horse.Position.x - start.x, horse.Position.z - start.z).magnitude > 2f);
         Assert.True(Vector3.Distance(horse.Position, g.Player.Position) < 2f);
     }
 

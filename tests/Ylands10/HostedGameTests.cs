@@ -137,8 +137,8 @@ public class HostedGameTests
     public void TerraformerPaintsAddsSmoothsAndFlattensTheGround() { Check("terramorph"); }
 
     // The player riding its tamed horse presses the dismount key: the dismount state takes it off the horse and puts
-    // it down where the horse stands, the clip's end event ends the state (the player moves freely again) and the
-    // horse can be mounted again.
+    // it down where the horse stands, the dismount clip's end event ends the state in about the clip's 1.5 s (the
+    // player moves freely again) and the horse can be mounted again.
     static void Dismount()
     {
         var prototype = g.DB.GetEntity(new AssetID(8803));
@@ -153,8 +153,6 @@ public class HostedGameTests
             PlaySceneTests.Answer("Blaze"); // the tamed horse's name
             Assert.True(horse.SelectAction(g.Player, out YAction action));
             CmdUseEntity.Fire(horse, action);
-            Frames(3);
-            g.Player.Script.Animations.MountEnd();
             Until(() => mount.Motion.Type == MountMotionType.GROUNDED, 10);
             Assert.Same(mount, g.Player.GetMount());
 
@@ -166,10 +164,9 @@ public class HostedGameTests
             Assert.Null(g.Player.GetMount());
             // Put down where the horse stands (its model has no dismount point).
             Assert.True(new Vector2(g.Player.Position.x - horse.Position.x, g.Player.Position.z - horse.Position.z).magnitude < 0.5f);
-            // The end of the dismount clip, which the engine tells the player's animation at the clip's event.
-            g.Player.Script.Animations.DismountEnd();
-            Until(() => g.Player.TemporaryState == null, 10);
-
+            Frames(10);
+            Assert.NotNull(g.Player.TemporaryState);
+            Frames(10);
             Assert.Null(g.Player.TemporaryState);
             Assert.NotEqual(MotionType.ANIMATION_LOCKED, g.Player.Motion.Type);
             Assert.True(mount.IsCurrentlyMountable());

@@ -150,12 +150,10 @@ public class PlayerCommandSceneTests : IClassFixture<PlayerCommandSceneTests.Pla
         Assert.True(horse.SelectAction(g.Player, out action));
         CmdUseEntity.Fire(horse, action);
         Frames(() => g.Player.GetMount() == mount);
-        g.Player.Script.Animations.MountEnd();
         Frames(() => mount.Motion.Type == MountMotionType.GROUNDED);
 
         CmdDismount.Fire();
         Frames(() => g.Player.TemporaryState is GracefulDismountPlayerState);
-        g.Player.GO.SendMessage("OnAnimEvent", "DismountEnd");
         Frames(() => g.Player.TemporaryState == null);
         Assert.Null(g.Player.GetMount());
         Assert.Null(g.Player.Anchor);
@@ -165,16 +163,23 @@ public class PlayerCommandSceneTests : IClassFixture<PlayerCommandSceneTests.Pla
     }
 
     // The player calls its pets: at the end of the calling animation its tamed horse, grazing far away, is brought
-    // near and follows the player.
+    // near and follows the player; a second call is taken too.
     static void CallPet()
     {
         var horse = TamedHorse(new Vector3(40, 0, 0));
-        CmdCallPet.Fire();
-        Frames(() => g.Player.OnAnimationEvent.GetInvocationList().Length > 1);
-        g.Player.GO.SendMessage("OnAnimEvent", "OnCallHorseEnd");
+        Func<bool> call = () =>
+        {
+            CmdCallPet.Fire();
+            Frames(() => g.Player.Script.Animations.Animator.GetBool(AnimatorNameHash.LocalActionCallPet.ToInt()));
+            return g.Player.Script.Animations.Animator.GetBool(AnimatorNameHash.LocalActionCallPet.ToInt());
+        };
+        Assert.True(call());
+        Frames(() => horse.ShouldFollowPlayer);
         Assert.True(horse.ShouldFollowPlayer);
         Assert.Same(g.Player, horse.PlayerToFollow);
         Assert.True(Vector3.Distance(horse.Position, g.Player.Position) < 20f);
+        Frames(() => !g.Player.Script.Animations.Animator.GetBool(AnimatorNameHash.LocalActionCallPet.ToInt()));
+        Assert.True(call());
         g.DestroyEntity(horse, true);
     }
 
