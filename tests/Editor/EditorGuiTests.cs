@@ -48,16 +48,17 @@ namespace Game.Tests.Editor
                 Step(1);
         }
 
-        // Clicks the button of the editor's GUI at that path under the canvas.
+        // Clicks the button of the editor's GUI at that path under the canvas (a user's left click).
         static void Click(string path)
         {
             Transform button = YGUICanvas.Instance.transform.Find(path);
             Assert.NotNull(button);
-            button.GetComponent<Button>().onClick.Invoke();
+            Game.Tests.Gui.HudTests.Click(button.gameObject);
         }
 
         // The menu bar's File > Save of a new scenario asks for its name in the scenario settings panel first; once the
-        // panel is closed the scenario is saved under that name to the user's scenarios.
+        // panel is closed the scenario is saved under that name to the user's scenarios. File > Exit to main menu then asks
+        // whether to save, and its Just leave goes to the main menu.
         [Fact]
         public void MenuBarSaveStoresTheNamedScenario()
         {
@@ -70,14 +71,22 @@ namespace Game.Tests.Editor
                 Step(2);
                 CGUIPanelScenarioEdit settings = YGUIEditor.Instance.ScenarioEditPanel;
                 Assert.True(settings.IsOpen);
+                settings.m_NameInputField.ActivateInputField();
                 settings.m_NameInputField.text = name;
-                settings.OnScenarioNameChanged();
-                settings.OnBackPressed();
+                settings.m_NameInputField.DeactivateInputField();
+                Game.Tests.Gui.HudTests.Click(settings.transform.Find("Back").gameObject);
                 StepUntil(() => SavedScenario(name) != null);
 
                 ScenarioSettings saved = SavedScenario(name);
                 Assert.NotEqual(ScenarioSettings.EmptyWorldBaseGuid, saved.Guid);
                 Assert.Equal(saved.Guid, g.GameState.Scenario.Guid);
+
+                Click("Editor/MenuBar/File");
+                Click("Editor/MenuBar/FilePanel/ExitToMainMenu");
+                Assert.Same(YGUICanvas.Instance.SaveConfirmationPanel, ylands.gui.g.PanelManager.Current);
+                Click("SaveConfirmation/JustLeave");
+                StepUntil(() => CStarterScene.Instance != null);
+                Assert.NotNull(CStarterScene.Instance);
             });
         }
 
@@ -172,7 +181,8 @@ namespace Game.Tests.Editor
             });
         }
 
-        // In the object catalog, filtered to game logic (its first filter button), a click on the spawn point's line
+        // In the object catalog, filtered to building materials (its fourth filter button), only building materials are
+        // listed, the building block among them; filtered to game logic (its first), a click on the spawn point's line
         // starts placing it; the click into the world then places a spawn point there.
         [Fact]
         public void CatalogEntryPicksTheObjectThatAClickPlaces()
@@ -180,10 +190,15 @@ namespace Game.Tests.Editor
             InScenarioEditor(() =>
             {
                 YGUIEditorCatalogPanel catalog = YGUIEditor.Instance.CatalogPanel;
-                catalog.OnFilterButtonPressed(0);
+                Click("Editor/CatalogPanel/Filters/BuildingMaterials");
+                var lines = catalog.m_ListContentTr.GetComponentsInChildren<YGUIEditorCatalogListEntry>();
+                Assert.All(lines, x => Assert.NotEqual(0, (int)(x.Entry.Categories & EditorCatalogCategoryFlags.BUILD_MATS)));
+                Assert.Single(lines, x => x.Entry.Prototype.GetID() == new AssetID(20));
+
+                Click("Editor/CatalogPanel/Filters/GameLogic");
                 YGUIEditorCatalogListEntry line = catalog.m_ListContentTr.GetComponentsInChildren<YGUIEditorCatalogListEntry>()
                     .Single(x => x.Entry.Prototype == SpawnPoint);
-                line.OnEntryClicked();
+                Game.Tests.Gui.HudTests.Click(line.gameObject);
                 Step(5);
                 Assert.Equal(SpawnPoint, catalog.SelectedEntry.Prototype);
 
@@ -343,13 +358,13 @@ namespace Game.Tests.Editor
                 Assert.False(YGUIEditor.Instance.m_ToolBar.gameObject.activeSelf);
 
                 bool paused = g.GameState.World.Time.PauseGameTime;
-                controls.OnFreezeButtonPressed();
+                Click("EditModeControls/TimeFreeze");
                 Assert.NotEqual(paused, g.GameState.World.Time.PauseGameTime);
-                controls.OnFreezeButtonPressed();
+                Click("EditModeControls/TimeFreeze");
                 Assert.Equal(paused, g.GameState.World.Time.PauseGameTime);
 
                 Step(3); // the mode switch waits out its short block
-                controls.OnModeChangeButtonPressed();
+                Click("EditModeControls/ChangeMode");
                 Step(3);
                 Assert.False(CGameModeManager.Instance.HasPlayerControlMovement());
                 Assert.False(controls.IsActive);

@@ -1,6 +1,12 @@
+using System;
+using System.IO;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using ylands;
+using ylands.gui;
+using g = ylands.g;
 
 namespace Game.Tests.Gui
 {
@@ -26,8 +32,62 @@ namespace Game.Tests.Gui
             EngineLoop.Step(0.02f);
             Assert.Same(ylands.gui.g.Menu.m_PanelMenuTop, ylands.gui.g.PanelManager.Current);
             Assert.False(ylands.gui.g.YCanvasGUI.m_TargetReticle.activeSelf);
-            ylands.gui.g.Menu.m_PanelMenuTop.m_ResumeButton.OnSubmit(null);
+            Click(ylands.gui.g.Menu.m_PanelMenuTop.m_ResumeButton.gameObject);
+            Assert.Null(ylands.gui.g.PanelManager.Current);
+        }
+
+        // A user's left click on the button of that object (which does nothing on a hidden or disabled button).
+        internal static void Click(GameObject button)
+        {
+            button.GetComponent<UnityEngine.UI.Button>().OnPointerClick(new PointerEventData(EventSystem.current));
             EngineLoop.Step(0.02f);
+        }
+
+        // With the catalogue's access (the creator's equipment gives it), the character panel's catalogue tab lists the
+        // items; its building materials filter narrows them to the shipped blocks, the building block with its size text,
+        // with no error in the panel's frames. A building block set on the building grid fills its cell of the occupancy
+        // structure.
+        [Fact]
+        public void CatalogueTabFiltersBuildingMaterialsWithTheirSize() { HostedGameTests.Check("catalogue"); }
+
+        internal static void CatalogueTab()
+        {
+            YGUICharPanel panel = ylands.gui.g.CharPanel;
+            Func<ICatalogEntry[]> listed = () => panel.m_CatalogGrid.Slots.Select(slot => ((YGUISlotContentCatalog)slot.Content).Entry).Where(e => e != null).ToArray();
+            TextWriter output = Console.Out, error = Console.Error;
+            var log = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(log));
+            Console.SetError(TextWriter.Synchronized(log));
+            g.Player.ModBaseAttribute(PlayerAttribute.CATALOGUE, 100);
+            try
+            {
+                Input.SetKey(KeyCode.I, true);
+                EngineLoop.Step(0.02f);
+                Input.SetKey(KeyCode.I, false);
+                EngineLoop.Step(0.02f);
+                Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+                Click(panel.m_CatalogButton.gameObject);
+                int all = listed().Length;
+                Click(panel.transform.Find("CategoriesBottom/Filter Button Building Materials").gameObject);
+                Assert.InRange(listed().Length, 1, all - 1);
+                YGUISlot block = panel.m_CatalogGrid.Slots.Single(slot => ((YGUISlotContentCatalog)slot.Content).Entry is CatalogEntityVariantEntry
+                    && ((CatalogEntityVariantEntry)((YGUISlotContentCatalog)slot.Content).Entry)._entity.ID == new AssetID(20));
+                Assert.Equal(LanguageManager.Instance.GetTextValue("general.itemSizeAbbrev.small"), block.SizeText);
+                Click(panel.m_CloseButton.gameObject);
+            }
+            finally
+            {
+                Console.SetOut(output);
+                Console.SetError(error);
+                g.Player.ModBaseAttribute(PlayerAttribute.CATALOGUE, -100);
+            }
+            Assert.DoesNotContain("Exception", log.ToString());
+
+            Vector3 spot = (g.Player.Position + new Vector3(3, 1, 3)) / 0.375f;
+            spot = new Vector3(Mathf.Round(spot.x), Mathf.Round(spot.y), Mathf.Round(spot.z)) * 0.375f;
+            Entity placed = EntityDamageTests.Place(20, spot);
+            Assert.True(CCollisionStructure.Instance.IsFullSubvoxel(spot + new Vector3(-0.1875f, 0.1875f, -0.1875f)));
+            placed.Destroy();
         }
     }
 }

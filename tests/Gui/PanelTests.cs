@@ -199,9 +199,11 @@ namespace Game.Tests.Gui
             YGUIItemPreviewPanel details = ylands.gui.g.YCanvasGUI.m_ItemPreviewPanel;
             Assert.Same(details, ylands.gui.g.PanelManager.Current);
             Assert.True(details.m_DropButton.interactable);
-            details.OnDrop();
+            HudTests.Click(details.m_DropButton.gameObject);
             Steps(4);
             Assert.Equal(2, stack.Count);
+            HudTests.Click(details.transform.Find("Close").gameObject);
+            Assert.Same(panel, ylands.gui.g.PanelManager.Current);
         }
 
         [Fact]
@@ -318,7 +320,7 @@ namespace Game.Tests.Gui
             try
             {
                 Press(KeyCode.Escape);
-                ylands.gui.g.Menu.m_PanelMenuTop.OnConfigure();
+                HudTests.Click(ylands.gui.g.Menu.m_PanelMenuTop.transform.Find("Configure").gameObject);
                 ylands.gui.g.Menu.m_ConfigPanels.ConfigPanelTop.OnOpenOnline();
                 CGUIPanelGameOverview host = ylands.gui.g.YCanvasGUI.GameOverviewPanel;
                 Assert.Same(host, ylands.gui.g.PanelManager.Current);
@@ -356,7 +358,7 @@ namespace Game.Tests.Gui
             try
             {
                 Press(KeyCode.Escape);
-                ylands.gui.g.Menu.m_PanelMenuTop.OnConfigure();
+                HudTests.Click(ylands.gui.g.Menu.m_PanelMenuTop.transform.Find("Configure").gameObject);
                 panels.ConfigPanelTop.OnOpenGFX();
                 CGUIPanelConfigGFX gfx = panels.ConfigPanelGFX;
                 Assert.Same(gfx, ylands.gui.g.PanelManager.Current);
@@ -370,7 +372,7 @@ namespace Game.Tests.Gui
                 Assert.NotEqual(shadows, QualitySettings.shadowDistance);
 
                 Press(KeyCode.Escape);
-                ylands.gui.g.Menu.m_PanelMenuTop.OnConfigure();
+                HudTests.Click(ylands.gui.g.Menu.m_PanelMenuTop.transform.Find("Configure").gameObject);
                 panels.ConfigPanelTop.OnOpenAudio();
                 CGUIPanelConfigAudio audio = panels.ConfigPanelAudio;
                 Assert.Same(audio, ylands.gui.g.PanelManager.Current);
@@ -524,13 +526,15 @@ namespace Game.Tests.Gui
             YGUICharPanel panel = ylands.gui.g.CharPanel;
             Assert.Same(panel, ylands.gui.g.PanelManager.Current);
             Assert.Same(bench, panel.WorkstationArea.ActiveWorkstation);
-            panel.OnSetModeInventory();
+            HudTests.Click(panel.m_InventoryButton.gameObject);
             Steps(4);
 
             var slot = panel.WorkstationArea.m_ImprovGrid.Slots[0].Content;
             Drag(panel.InventoryGrid.Slots[Array.IndexOf(g.Player.Inventory.Slots, saw)].Content, slot);
             Assert.Same(saw, Assert.Single(bench.Upgrades).Item);
             Assert.Same(saw, ((YGUISlotContentWrkstImprov)slot).Content);
+            HudTests.Click(panel.m_CloseButton.gameObject);
+            Assert.Null(ylands.gui.g.PanelManager.Current);
         }
 
         [Fact]
@@ -555,10 +559,12 @@ namespace Game.Tests.Gui
                 panel.m_InventoryGrid.Slots.Select(slot => (YGUISlotContentInventoryDyeables)slot.Content).Single(content => content.Content == picked)
                     .OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
             Assert.True(panel.m_DyeButton.interactable);
-            panel.m_DyeButton.OnSubmit(null);
+            HudTests.Click(panel.m_DyeButton.gameObject);
             Steps(4);
             Assert.Equal(ETextureColors.Red, shirt.CustomColor);
             Assert.Equal(1, dyes.Count);
+            HudTests.Click(panel.transform.Find("Close").gameObject);
+            Assert.Null(ylands.gui.g.PanelManager.Current);
         }
 
         [Fact]
@@ -583,10 +589,12 @@ namespace Game.Tests.Gui
                 .OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
             Assert.Same(potion, panel.m_ItemContent.ContentProto);
             Assert.True(panel.m_CreateButton.interactable);
-            panel.m_CreateButton.OnSubmit(null);
+            HudTests.Click(panel.m_CreateButton.gameObject);
             Steps(4);
             Assert.Equal(1, g.Player.Inventory.CountStacks(potion));
             Assert.Equal(1, drops.Count);
+            HudTests.Click(panel.transform.Find("Close").gameObject);
+            Assert.Null(ylands.gui.g.PanelManager.Current);
         }
 
         [Fact]
@@ -730,16 +738,17 @@ namespace Game.Tests.Gui
         static void Feedback()
         {
             Press(KeyCode.Escape);
-            ylands.gui.g.Menu.m_PanelMenuTop.OnFeedbackPressed();
+            HudTests.Click(ylands.gui.g.Menu.m_PanelMenuTop.transform.Find("Feedback").gameObject);
             CGUIPanelFeedback panel = ylands.gui.g.Menu.m_PanelMenuTop.m_FeedbackPanel;
             Assert.Same(panel, ylands.gui.g.PanelManager.Current);
-            panel.ShowAdvancedPressed();
+            HudTests.Click(panel.m_FacesCanvas.transform.Find("FunGood").gameObject);
+            HudTests.Click(panel.m_AdvancedButton);
             panel.m_Desc.text = "The raft sinks at dawn";
             string folder = (string)typeof(GameServices.MailReceiver).GetField("m_Folder", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(s_Mail);
             string[] mails = new string[0];
             string log = Logged(() =>
             {
-                panel.OnSendPressed();
+                HudTests.Click(panel.m_SendButtonAdvanced);
                 var clock = System.Diagnostics.Stopwatch.StartNew();
                 while ((mails = Directory.GetFiles(folder)).Length == 0 && clock.Elapsed.TotalSeconds < 20)
                     Steps(2);
@@ -747,6 +756,7 @@ namespace Game.Tests.Gui
             });
             Assert.True(mails.Length == 1, log);
             Assert.Contains("The raft sinks at dawn", File.ReadAllText(mails[0]));
+            Assert.Contains(">GOOD<", File.ReadAllText(mails[0]));
             Assert.Contains("Feedback mail: Success", log);
         }
 

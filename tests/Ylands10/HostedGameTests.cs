@@ -25,6 +25,7 @@ public class HostedGameTests
             {
                 new KeyValuePair<string, Action>("ready", Game.Tests.Starts.PlaySceneTests.NewWorldIsReady),
                 new KeyValuePair<string, Action>("pause", Game.Tests.Gui.HudTests.PauseKeyOpensPauseMenu),
+                new KeyValuePair<string, Action>("catalogue", Game.Tests.Gui.HudTests.CatalogueTab),
                 new KeyValuePair<string, Action>("terramorph", Terramorph),
                 new KeyValuePair<string, Action>("remove", Game.Tests.Building.BuildingTests.RemovingStroke),
                 new KeyValuePair<string, Action>("ticks", Game.Tests.World.WorldJobsTests.CharacterTicks),
