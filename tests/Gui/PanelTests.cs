@@ -520,7 +520,7 @@ namespace Game.Tests.Gui
             Item saw = g.Player.AddItem(g.DB.GetItem(new AssetID(9922)), 1, InventoryChangeCause.LOOT_AUTOMATIC, true);
             var bench = PlayerCommandSceneTests.Put(9920, new Vector3(-1, 0, 0)).GetModule<WorkstationModule>();
             CmdUseEntity.Fire(bench.Entity, bench.SelectAction(g.Player));
-            Steps(4);
+            Steps(14); // the workstation's use (716) is a hold of 0.2 s: ten ticks, a frame each
             YGUICharPanel panel = ylands.gui.g.CharPanel;
             Assert.Same(panel, ylands.gui.g.PanelManager.Current);
             Assert.Same(bench, panel.WorkstationArea.ActiveWorkstation);
@@ -547,7 +547,7 @@ namespace Game.Tests.Gui
             Item dyes = g.Player.AddItem(g.DB.GetItem(new AssetID(9933)), 2, InventoryChangeCause.LOOT_AUTOMATIC, true);
             var vat = PlayerCommandSceneTests.Put(9930, new Vector3(0, 0, -1)).GetModule<WorkstationModule>();
             CmdUseEntity.Fire(vat.Entity, vat.SelectAction(g.Player));
-            Steps(4);
+            Steps(14);
             YGUIDyeingPanel panel = ylands.gui.g.YCanvasGUI.ColorizationPanel;
             Assert.Same(panel, ylands.gui.g.PanelManager.Current);
 
@@ -575,7 +575,7 @@ namespace Game.Tests.Gui
             Item drops = g.Player.AddItem(essence, 3, InventoryChangeCause.LOOT_AUTOMATIC, true);
             var table = PlayerCommandSceneTests.Put(9940, new Vector3(0, 0, 2)).GetModule<WorkstationModule>();
             CmdUseEntity.Fire(table.Entity, table.SelectAction(g.Player));
-            Steps(4);
+            Steps(14);
             YGUIPotionMakingPanel panel = ylands.gui.g.YCanvasGUI.PotMakingPanel;
             Assert.Same(panel, ylands.gui.g.PanelManager.Current);
 
