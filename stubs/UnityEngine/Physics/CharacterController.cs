@@ -4,8 +4,6 @@ namespace UnityEngine
 {
     public class CharacterController : Collider
     {
-        const float Skin = 0.01f;
-
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
@@ -48,16 +46,67 @@ namespace UnityEngine
             return PhysicsMath.RayCapsule(ray, a, b, r, maxDistance, out hit);
         }
 
-        // Sideways first, then up or down; each part stops short of the first collider in its way.
+        // As the engine's: out of what it overlaps; up by an upward motion and, on a grounded walk, by the step offset; then
+        // sideways; then down by a downward motion and the step offset again. A step that ends on ground steeper than the
+        // slope limit is taken back and the move made without it. Each part stops skinWidth short of a collider in its way.
         public CollisionFlags Move(Vector3 motion)
         {
             Vector3 start = transform.position;
-            CollisionFlags flags = CollisionFlags.None;
-            flags |= MovePart(new Vector3(motion.x, 0f, motion.z), true);
-            flags |= MovePart(new Vector3(0f, motion.y, 0f));
+            PushOut();
+            Vector3 from = transform.position;
+            Vector3 side = new Vector3(motion.x, 0f, motion.z);
+            bool step = (collisionFlags & CollisionFlags.Below) != 0 && motion.y <= 0f && side != Vector3.zero;
+            CollisionFlags flags = Passes(side, motion.y, step ? stepOffset : 0f);
+            if (step && (flags & CollisionFlags.Below) != 0 && Vector3.Angle(m_Normal, Vector3.up) > slopeLimit)
+            {
+                transform.position = from;
+                flags = Passes(side, motion.y, 0f);
+            }
             collisionFlags = flags;
             velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
             return flags;
+        }
+
+        Vector3 m_Normal;
+
+        CollisionFlags Passes(Vector3 side, float y, float step)
+        {
+            CollisionFlags up = MovePart(new Vector3(0f, Mathf.Max(y, 0f) + step, 0f));
+            CollisionFlags flags = y > 0f ? up : CollisionFlags.None;
+            flags |= MovePart(side, true);
+            return flags | MovePart(new Vector3(0f, Mathf.Min(y, 0f) - step, 0f));
+        }
+
+        // Out of each collider the capsule overlaps: away from its nearest point, or through it to its front where the
+        // capsule's axis is behind a face (a mesh is hit from the front only), or up where the axis touches it.
+        void PushOut()
+        {
+            Vector3 a, b;
+            float r;
+            Capsule(out a, out b, out r);
+            foreach (var c in Physics.Candidates(Physics.AllLayers, QueryTriggerInteraction.Ignore, box => box.Intersects(bounds)))
+            {
+                if (c == this || Physics.GetIgnoreLayerCollision(gameObject.layer, c.gameObject.layer))
+                    continue;
+                Vector3 s = (a + b) * 0.5f, q = s;
+                for (int i = 0; i < 4; i++)
+                    s = PhysicsMath.ClosestPointOnSegment(a, b, q = c.ClosestPoint(s));
+                float dist = (s - q).magnitude;
+                if (dist >= r)
+                    continue;
+                Vector3 n = dist > 1e-4f ? (s - q) / dist : Vector3.up;
+                RaycastHit hit;
+                float depth = r - dist;
+                if (dist > 1e-4f && !c.RaycastShape(new Ray(s, -n), dist + 1e-3f, out hit))
+                {
+                    n = -n;
+                    depth = r + dist;
+                }
+                Vector3 push = n * (depth + skinWidth);
+                transform.position += push;
+                a += push;
+                b += push;
+            }
         }
 
         CollisionFlags MovePart(Vector3 motion, bool slide = false)
@@ -97,10 +146,11 @@ namespace UnityEngine
                     blocked = true;
                 }
             }
-            float travel = blocked ? Mathf.Max(0f, nearest.distance - Skin) : distance;
+            float travel = blocked ? Mathf.Max(0f, nearest.distance - skinWidth) : distance;
             transform.position += dir * travel;
             if (!blocked)
                 return CollisionFlags.None;
+            m_Normal = nearest.normal;
             gameObject.SendMessage("OnControllerColliderHit", new ControllerColliderHit(this, nearest.collider, nearest.point, nearest.normal, dir, distance), SendMessageOptions.DontRequireReceiver);
             // A walkable slope (up to slopeLimit) carries the rest of a sideways move along its surface.
             if (slide && Vector3.Angle(nearest.normal, Vector3.up) <= slopeLimit)
