@@ -175,7 +175,7 @@ public class CombatTests
         Assert.Equal(1, balls.Count);
 
         Transform barrel = cannon.GO.GetComponent<CannonData>().BarrelEnd;
-        var target = Place(1501, barrel.position + barrel.forward * 10f - Vector3.up * 0.5f);
+        var target = Place(1501, barrel.position + barrel.forward * 5f - Vector3.up * 0.25f); // short of the ground rising ahead
         Click(KeyCode.Mouse0);
         Frames(30);
         Assert.Equal(0, machine.LoadedAmmoCount);
@@ -237,15 +237,17 @@ public class CombatTests
     // onto upright spikes takes their 20 piercing from the trap.
     static void SpikeTrap(Player player)
     {
-        // On the ground a step ahead (the character's capsule reaches a metre below its position).
+        // On the ground a step ahead.
         Vector3 ahead = new Vector3(player.Transform.forward.x, 0f, player.Transform.forward.z).normalized;
-        var trap = Place(1507, player.Position + ahead * 3f - Vector3.up);
+        RaycastHit ground;
+        Assert.True(Physics.Raycast(player.Position + ahead * 3f + Vector3.up * 5f, Vector3.down, out ground, 20f, g.Constant.LayerTerrainMask));
+        var trap = Place(1507, ground.point);
         var hurts = new List<DamageInstance>();
         Action<Entity, DamageInstance> onDamaged = (entity, damage) => { if (entity == player) hurts.Add(damage); };
         g.World.OnEntityDamaged += onDamaged;
         try
         {
-            player.Relocate(trap.Position + Vector3.up * 6f);
+            player.Relocate(trap.Position + Vector3.up * 5f);
             Frames(40);
         }
         finally

@@ -464,7 +464,7 @@ public class ConsoleCommandSceneTests
         }
 
         var block = g.Player.ResidentTerrainBlock;
-        VectorI3 ground = block.GetVoxelFromWorldPosition(g.Player.Position) - new VectorI3(0, 3, 0), own = block.Coordinates;
+        VectorI3 ground = block.GetVoxelFromWorldPosition(g.Player.Position) - new VectorI3(0, 1, 0), own = block.Coordinates;
         byte type = block.Voxels.GetByte(ground.x, ground.y, ground.z);
         Assert.NotEqual(0, type);
         block.Voxels.SetByteAndFloat(ground.x, ground.y, ground.z, 0, 0f);

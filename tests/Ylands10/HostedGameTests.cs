@@ -24,6 +24,7 @@ public class HostedGameTests
             var jobs = new List<KeyValuePair<string, Action>>
             {
                 new KeyValuePair<string, Action>("ready", Game.Tests.Starts.PlaySceneTests.NewWorldIsReady),
+                new KeyValuePair<string, Action>("walk", Walk),
                 new KeyValuePair<string, Action>("pause", Game.Tests.Gui.HudTests.PauseKeyOpensPauseMenu),
                 new KeyValuePair<string, Action>("terramorph", Terramorph),
                 new KeyValuePair<string, Action>("remove", Game.Tests.Building.BuildingTests.RemovingStroke),
@@ -203,6 +204,34 @@ public class HostedGameTests
 
     [Fact]
     public void ThePlayerSwimsInTheSea() { Check("swim"); }
+
+    // The player holds W for 10 s (frames of 0.05 s): it walks over 15 m, never in free fall, its feet within 0.15 m of
+    // the ground under it at every 2 s.
+    static void Walk()
+    {
+        Vector3 start = g.Player.Position;
+        Input.SetKey(KeyCode.W, true);
+        try
+        {
+            for (int i = 1; i <= 200; i++)
+            {
+                EngineLoop.Step(0.05f);
+                Assert.NotEqual(MotionType.FREE_FALL, g.Player.Motion.Type);
+                Vector3 at = g.Player.Position;
+                RaycastHit hit;
+                if (i % 40 == 0)
+                    Assert.True(Physics.Raycast(at + Vector3.up * 3f, Vector3.down, out hit, 50f, g.Constant.LayerTerrainMask) && Mathf.Abs(at.y - hit.point.y) < 0.15f, at + " " + hit.point);
+            }
+        }
+        finally
+        {
+            Input.SetKey(KeyCode.W, false);
+        }
+        Assert.True(new Vector2(g.Player.Position.x - start.x, g.Player.Position.z - start.z).magnitude > 15f, start + " -> " + g.Player.Position);
+    }
+
+    [Fact]
+    public void ThePlayerHoldingForwardWalksOnTheGround() { Check("walk"); }
 
     // A move of over 100 units (here up into the sky) waits for the host's own client to load the world around the new
     // place and to say so (ClientLoadDoneAck); then it is done.
