@@ -388,17 +388,23 @@ public class CombatTests
         Check(NewCharacter);
     }
 
-    // Last, as it ends the game: the main-menu key opens the in-game menu, whose exit to the main menu saves and ends the
-    // game and loads the main menu, where the camera turns down from the sky and the menu's canvas shows again. The play
-    // scene's objects went with it (its canvas, StartUp's object with its update loop, the music manager), so that the
-    // next game builds its own, whose singletons and music start anew.
+    // Last, as it ends the game: after a walk and a quicksave (F10), the main-menu key opens the in-game menu, whose exit
+    // to the main menu saves and ends the game and loads the main menu, where the camera turns down from the sky and the
+    // menu's canvas shows again. The play scene's objects went with it (its canvas, StartUp's object with its update loop,
+    // the music manager), so that the next game builds its own, whose singletons and music start anew. Continue there
+    // loads the game with the player within 0.5 m of where it was saved.
     static void QuitToMainMenu(Player player)
     {
+        Input.SetKey(KeyCode.W, true);
+        Frames(20);
+        Input.SetKey(KeyCode.W, false);
+        Click(KeyCode.F10);
         Click(KeyboardBindings.Instance.Get(ActionTrigger.MAIN_MENU).Primary.Key.AsKeyCode());
         Frames(2);
         var menu = ylands.gui.YGUIIngameMenu.Instance.m_PanelMenuTop;
         Assert.True(menu.IsActive);
 
+        Vector3 at = player.Position;
         DateTime exit = DateTime.Now;
         menu.m_ExitMMButton.OnSubmit(null);
         StepUntil(() => ylands.gui.CStarterScene.Instance != null && ylands.gui.CStarterScene.Instance.MainCanvasObject.activeSelf, 120);
@@ -418,6 +424,9 @@ public class CombatTests
         // The game was saved on the way out.
         Assert.Contains(System.IO.Directory.GetFiles(YSaveManager.RootSaveFolder, "*" + YSaveManager.PlaysSufix, System.IO.SearchOption.AllDirectories),
             file => System.IO.File.GetLastWriteTime(file) >= exit);
+        ylands.gui.CStarterScene.Instance.m_ContinueButton.OnSubmit(null);
+        StepUntil(() => g.IsGameReady && g.World.bSimulating && g.Player != null, 300);
+        Assert.True(Vector3.Distance(at, g.Player.Position) < 0.5f, at + " -> " + g.Player.Position);
     }
 
     [Fact]
