@@ -2,6 +2,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using ylands;
+using ylands.mp;
 using ylands.persistence;
 using ylands.scripts;
 using Xunit;
@@ -11,7 +12,7 @@ public class TamingTests
 {
     // Feeding the shipped horse up to its taming level makes the feeder its master, asks the feeder to name it, and tells
     // the clients how much the horse trusts the feeder now. A feed of its food (berries, of its edible class FOOD and no
-    // treat) raises its trust by its base food modifier (ActFeedAnimal): one feed tames it.
+    // treat) takes one berry and raises its trust by its base food modifier (ActFeedAnimal): one feed tames it.
     [Fact]
     public void FeedingAHorseToItsTamingLevelMakesTheFeederItsMasterAndAsksForAName()
     {
@@ -29,13 +30,19 @@ public class TamingTests
             horse.AddToWorld(world, null);
             horse.UAssignGO();
             feeder.UAssignGO();
-            feeder.SetActiveItem(feeder.AddItem(g.DB.GetItem(new AssetID(801)), 1, InventoryChangeCause.CRAFT, true));
+            var berries = feeder.AddItem(g.DB.GetItem(new AssetID(801)), 2, InventoryChangeCause.CRAFT, true);
+            feeder.SetActiveItem(berries);
             int feed = horse.Prototype.Behaviour.Domestication.BaseFoodDomesticationModifier;
 
-            // The feed action takes the berries in hand for the horse (the interact key offers it), then feeds.
-            Assert.Equal(ec.SUCCESS, g.DB.GetAction(new AssetID(8817)).CanPerform(feeder, new ActionTarget(horse)));
-            WuHorseSetDomesticationLevel.Fire(horse, feeder, feed);
+            // The feed action (the interact key offers it), as the master runs it: it takes one berry from the hand and feeds.
+            EngineLoop.Step(0.1f); // the player can act once the clock has run
+            CmdInteract.Fire(horse, g.DB.GetAction(new AssetID(8817)));
+            var current = typeof(PlayerController).GetField("_currentLocalCommand", BindingFlags.Static | BindingFlags.NonPublic);
+            var command = (IControlCommand)current.GetValue(null);
+            current.SetValue(null, null);
+            command.ExecuteMaster(feeder);
 
+            Assert.Equal(1, berries.Count);
             Assert.Equal(feeder.Uid, horse.MasterPlayerID);
             Assert.Equal(horse.Uid, queue.OfType<SetHorseNameQuery>().Single().UidPayload);
             var sent = new BinarySerializer();

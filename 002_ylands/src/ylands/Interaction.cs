@@ -13,9 +13,11 @@ namespace ylands
 
 		public Tag SupportedClass;
 
+		public ItemActionUseCost Cost;
+
 		public ActionUse ActionUse
 		{
-			get { return new ActionUse { Prototype = Action }; }
+			get { return new ActionUse { Prototype = Action, Cost = Cost }; }
 		}
 	}
 }
