@@ -15,9 +15,11 @@ namespace ylands
 
 		public object Payload;
 
+		public ItemActionUseCost Cost;
+
 		public ActionUse ActionUse
 		{
-			get { return new ActionUse { Prototype = Action, Payload = Payload }; }
+			get { return new ActionUse { Prototype = Action, Payload = Payload, Cost = Cost }; }
 		}
 	}
 }
