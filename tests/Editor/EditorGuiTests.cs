@@ -345,12 +345,35 @@ namespace Game.Tests.Editor
         }
 
         // The tool bar's character button puts the editor into the character form: the editor's bars go and the play-mode
-        // controls come; their time button freezes the world's time and their mode button brings the editor back.
+        // controls come; their time button thaws the editor's frozen time (the world's clock runs and a pendulum placed
+        // from the catalog's Misc filter swings) and freezes it again, and their mode button brings the editor back.
         [Fact]
         public void PlayModeControlsToggleTimeAndEditorForm()
         {
             InScenarioEditor(() =>
             {
+                Click("Editor/CatalogPanel/Filters/Misc");
+                Game.Tests.Gui.HudTests.Click(YGUIEditor.Instance.CatalogPanel.m_ListContentTr.GetComponentsInChildren<YGUIEditorCatalogListEntry>()
+                    .Single(x => x.Entry.Prototype.GetID() == new AssetID(2818)).gameObject);
+                Step(5);
+                Input.SetKey(KeyCode.Mouse0, true);
+                Step(1);
+                Input.SetKey(KeyCode.Mouse0, false);
+                Step(2);
+                Input.SetKey(KeyCode.Mouse1, true); // a right click ends the placing
+                Step(1);
+                Input.SetKey(KeyCode.Mouse1, false);
+                Step(1);
+                CEntityScript pendulum = UnityEngine.Object.FindObjectsOfType<CEntityScript>().Single(x => (int)x.Entity.Prototype.ID == 2818);
+                Action<bool> frozen = on =>
+                {
+                    float time = g.World.RealTimeSeconds;
+                    Step(3);
+                    Assert.Equal(on, time == g.World.RealTimeSeconds);
+                    Assert.Equal(on, !pendulum.GetComponent<Animator>().enabled);
+                    Assert.Equal(on, pendulum.GetComponent<Rigidbody>().isKinematic);
+                };
+                frozen(true);
                 Click("Editor/ToolBar/CharMode");
                 Step(3);
                 YGUIPanelEditModeControls controls = YGUICanvas.Instance.EditModeControlsPanel;
@@ -358,11 +381,10 @@ namespace Game.Tests.Editor
                 Assert.True(controls.IsActive);
                 Assert.False(YGUIEditor.Instance.m_ToolBar.gameObject.activeSelf);
 
-                bool paused = g.GameState.World.Time.PauseGameTime;
                 Click("EditModeControls/TimeFreeze");
-                Assert.NotEqual(paused, g.GameState.World.Time.PauseGameTime);
+                frozen(false);
                 Click("EditModeControls/TimeFreeze");
-                Assert.Equal(paused, g.GameState.World.Time.PauseGameTime);
+                frozen(true);
 
                 Step(3); // the mode switch waits out its short block
                 Click("EditModeControls/ChangeMode");
