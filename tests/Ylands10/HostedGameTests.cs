@@ -142,7 +142,7 @@ public class HostedGameTests
 
     // The player riding its tamed horse presses the dismount key: the dismount state takes it off the horse and puts
     // it down where the horse stands, the dismount clip's end event ends the state in about the clip's 1.5 s (the
-    // player moves freely again) and the horse can be mounted again.
+    // player moves freely again, standing on the ground) and the horse can be mounted again.
     static void Dismount()
     {
         var prototype = g.DB.GetEntity(new AssetID(8803));
@@ -174,6 +174,11 @@ public class HostedGameTests
             Assert.Null(g.Player.TemporaryState);
             Assert.NotEqual(MotionType.ANIMATION_LOCKED, g.Player.Motion.Type);
             Assert.True(mount.IsCurrentlyMountable());
+            // 2 s later it stands on the ground.
+            Frames(20);
+            Vector3 at = g.Player.Position;
+            RaycastHit hit;
+            Assert.True(Physics.Raycast(at + Vector3.up * 3f, Vector3.down, out hit, 50f, g.Constant.LayerTerrainMask) && Mathf.Abs(at.y - hit.point.y) < 0.15f, at + " " + hit.point);
         }
         finally
         {
