@@ -307,6 +307,8 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         Checks["Flat"] = () =>
         {
             Hold(2740);
+            // The bush the seeds planted (grown by now, a box the player may stand on) is taken away first.
+            g.World._entities.Values.Where(e => e.Prototype.ID == new AssetID(2721) || e.Prototype.ID == new AssetID(2722)).ToList().ForEach(e => e.Destroy());
             // The player, able to fly, taps jump twice and flies; losing the skill, it leaves fly mode and falls back
             // onto the ground on the capsule the game gives it then, its centre 0.8 over the player's origin, so that
             // the origin's voxel (which the flatten takes for the feet's) is the ground's top voxel.
