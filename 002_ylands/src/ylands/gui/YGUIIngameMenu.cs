@@ -104,7 +104,7 @@ namespace ylands.gui
 
 		public void EnablePanelGameOverview(bool enable)
 		{
-			m_ConfigPanels.m_PanelMenuConfig.OnOpenOnline();
+			g.PanelManager.ShowPanel(g.YCanvasGUI.GameOverviewPanel);
 		}
 
 		public void EnablePanelConfig(bool enable)
