@@ -143,6 +143,8 @@ namespace Game.Tests.Starts
                 CommonLogic.Shutdown();
                 TaskExecutor.Shutdown();
                 CGameModeManager.SetMode(null);
+                // The edit mode's end (a user's exit) unsubscribes its tool manager from the catalogue; SetMode(null) does not.
+                ylands.gui.YGUIEditor.OnCatalogEntrySelected = delegate { };
                 PersistentBiomeData.ClearCachedData();
                 PersistentCaveBiomeData.ClearCachedData();
                 g.ClearGlobalsOnEndPlay();
