@@ -88,7 +88,7 @@ namespace Game.Tests.Gui
         }
 
         // Dragging a slot's content onto another's with the pointer, in the order the engine's event system sends it.
-        static void Drag(YGUISlotContent from, MonoBehaviour to)
+        internal static void Drag(YGUISlotContent from, MonoBehaviour to)
         {
             var data = new PointerEventData(EventSystem.current);
             EventSystem.current.pointerOverObject = to.gameObject;

@@ -54,8 +54,7 @@ public class WorkstationTests
             Press(KeyboardBindings.Instance.Get(ActionTrigger.TOGGLE_INVENTORY).Primary.Key.AsKeyCode());
             var slot = panel.m_WorkstationArea.m_ImprovGrid.Slots[0].Content;
             var from = panel.m_InventoryGrid.Slots[Array.FindIndex(player.Inventory.Slots, item => item != null && item.Prototype.ID == new AssetID(2703))].Content;
-            // dragged onto the upgrade slot (GuiPanelTests.Drag)
-            typeof(Game.Tests.Gui.GuiPanelTests).GetMethod("Drag", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { from, slot });
+            Game.Tests.Gui.GuiPanelTests.Drag(from, slot);
             Press(KeyboardBindings.Instance.Get(ActionTrigger.TOGGLE_CRAFTING).Primary.Key.AsKeyCode());
             Pick(panel, 2707);
             craft.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });

@@ -202,6 +202,8 @@ namespace ylands.gui
 		public void OnEntrySelectedOrMouseOver(YGUIScenarioPreviewButton instigator, bool enable)
 		{
 			m_CurrentlySelectedButton = instigator;
+			m_SelectedEntrySettings = instigator.Game;
+			m_SelectedScenario = m_ActiveScenario;
 			gameObject.GetComponent<YGUIButtonPressListener>().IsActive = enable;
 
 			if ( global::CSingleton<YGUIPanelManager>.Instance.Current != null )
@@ -400,17 +402,10 @@ namespace ylands.gui
 		}
 
 
-		/// <summary>
-		/// Continues the game of the tile last pointed at or selected, as its click does (this panel makes tiles, not the
-		/// list entries that set m_SelectedEntrySettings).
-		/// </summary>
 		public void OnPlay()
 		{
 			ForgetSelectedEntries();
-			if (m_CurrentlySelectedButton != null)
-			{
-				m_CurrentlySelectedButton.OnButtonClick();
-			}
+			m_SceneManager.ContinueGame(m_SelectedEntrySettings, m_SelectedScenario);
 		}
 
 

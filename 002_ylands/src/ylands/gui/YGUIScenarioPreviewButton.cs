@@ -439,6 +439,14 @@ namespace ylands.gui
             }
         }
 
+        public YlandSettings Game
+        {
+            get
+            {
+                return m_Game;
+            }
+        }
+
         public bool IsBuiltin
         {
             get
