@@ -1,4 +1,4 @@
-// Stand-in for the engine (UnityEngine.Rigidbody): keeps its body values; forces change its velocity, and each physics
+// Stand-in for the engine (UnityEngine.Rigidbody): keeps its body values (made kinematic, it stops); forces change its velocity, and each physics
 // step (Simulate) moves the body by it: gravity, drag, then velocity and spin into position and rotation. Contacts are
 // not simulated, only a plain landing: a body moving down stops on the first solid collider below it.
 namespace UnityEngine
@@ -13,7 +13,8 @@ namespace UnityEngine
         public float drag { get; set; }
         public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
+        bool m_IsKinematic;
+        public bool isKinematic { get { return m_IsKinematic; } set { if (value && !m_IsKinematic) Sleep(); m_IsKinematic = value; } }
         public bool freezeRotation { get; set; }
         public bool detectCollisions { get; set; } = true;
         public float maxAngularVelocity { get; set; } = 7f;
