@@ -1,6 +1,6 @@
-// Stand-in for the engine (UnityEngine.Rigidbody): keeps its body values (made kinematic, it stops); forces change its velocity, and each physics
-// step (Simulate) moves the body by it: gravity, drag, then velocity and spin into position and rotation. Contacts are
-// not simulated, only a plain landing: a body moving down stops on the first solid collider below it.
+// Stand-in for the engine (UnityEngine.Rigidbody): keeps its body values (made kinematic, it stops); forces change its
+// velocity, and each physics step (Simulate) moves the body by it: gravity, drag, then velocity and spin into position and
+// rotation. Contacts are not simulated, only a plain landing: a body moving down stops on the first solid collider below it.
 namespace UnityEngine
 {
     public class Rigidbody : Component
