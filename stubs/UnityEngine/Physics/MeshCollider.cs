@@ -140,6 +140,34 @@ namespace UnityEngine
             return false;
         }
 
+        // The nearest points of segment ab and of the triangles within reach of it; false when none is.
+        internal bool NearestToSegment(Vector3 a, Vector3 b, float reach, out Vector3 onSegment, out Vector3 onMesh)
+        {
+            onSegment = onMesh = Vector3.zero;
+            if (m_Mesh == null)
+                return false;
+            WorldShape w = World;
+            Vector3 lo = Vector3.Min(a, b) - Vector3.one * reach, hi = Vector3.Max(a, b) + Vector3.one * reach;
+            float best = reach * reach;
+            bool found = false;
+            for (int i = 0; i < w.Min.Length; i++)
+            {
+                if (w.Min[i].x > hi.x || w.Min[i].y > hi.y || w.Min[i].z > hi.z || w.Max[i].x < lo.x || w.Max[i].y < lo.y || w.Max[i].z < lo.z)
+                    continue;
+                Vector3 s, q;
+                PhysicsMath.SegmentTriangle(a, b, w.Vertices[w.Triangles[i * 3]], w.Vertices[w.Triangles[i * 3 + 1]], w.Vertices[w.Triangles[i * 3 + 2]], out s, out q);
+                float sqr = (s - q).sqrMagnitude;
+                if (sqr <= best)
+                {
+                    best = sqr;
+                    onSegment = s;
+                    onMesh = q;
+                    found = true;
+                }
+            }
+            return found;
+        }
+
         // Any triangle that meets the box, tested in the box's space.
         internal bool OverlapsBox(BoxCollider box)
         {

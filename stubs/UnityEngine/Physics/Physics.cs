@@ -239,9 +239,14 @@ namespace UnityEngine
             return false;
         }
 
-        // Whether a capsule from a to b of radius r touches the collider.
+        // Whether a capsule from a to b of radius r touches the collider. A mesh is tested triangle by triangle: alternating
+        // projections stop at a nearest pair on one part of its surface and miss an overlap at another (a ledge's edge).
         internal static bool CapsuleTouches(Collider c, Vector3 a, Vector3 b, float r)
         {
+            Vector3 s, q;
+            MeshCollider mesh = c as MeshCollider;
+            if (mesh != null && mesh.sharedMesh != null)
+                return mesh.NearestToSegment(a, b, r, out s, out q);
             return Touches(c, p => PhysicsMath.CapsuleClosestPoint(a, b, r, p), (a + b) * 0.5f);
         }
 
@@ -284,8 +289,13 @@ namespace UnityEngine
                 if (CapsuleTouches(c, a + o, b + o, r)) t = m; else prev = m;
             }
             Vector3 off = dir * t;
-            Vector3 center = PhysicsMath.ClosestPointOnSegment(a + off, b + off, c.ClosestPoint(mid + off));
-            Vector3 point = c.ClosestPoint(center);
+            Vector3 center, point;
+            MeshCollider mesh = c as MeshCollider;
+            if (mesh == null || !mesh.NearestToSegment(a + off, b + off, r, out center, out point))
+            {
+                center = PhysicsMath.ClosestPointOnSegment(a + off, b + off, c.ClosestPoint(mid + off));
+                point = c.ClosestPoint(center);
+            }
             hit.distance = t;
             hit.point = point;
             Vector3 n = center - point;

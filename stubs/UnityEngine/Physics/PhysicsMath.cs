@@ -155,6 +155,57 @@ namespace UnityEngine
             return a + ab * (vb * denom) + ac * (vc * denom);
         }
 
+        // The nearest points c1 on segment p1q1 and c2 on segment p2q2 (Ericson).
+        public static void SegmentSegment(Vector3 p1, Vector3 q1, Vector3 p2, Vector3 q2, out Vector3 c1, out Vector3 c2)
+        {
+            Vector3 d1 = q1 - p1, d2 = q2 - p2, r = p1 - p2;
+            float a = d1.sqrMagnitude, e = d2.sqrMagnitude, f = Vector3.Dot(d2, r);
+            if (a < 1e-12f || e < 1e-12f)
+            {
+                c1 = a < 1e-12f ? p1 : ClosestPointOnSegment(p1, q1, p2);
+                c2 = ClosestPointOnSegment(p2, q2, c1);
+                return;
+            }
+            float c = Vector3.Dot(d1, r), b = Vector3.Dot(d1, d2), denom = a * e - b * b;
+            float s = denom > 1e-12f ? Mathf.Clamp01((b * f - c * e) / denom) : 0f;
+            float t = (b * s + f) / e;
+            if (t < 0f || t > 1f)
+            {
+                t = Mathf.Clamp01(t);
+                s = Mathf.Clamp01((b * t - c) / a);
+            }
+            c1 = p1 + d1 * s;
+            c2 = p2 + d2 * t;
+        }
+
+        // The nearest points s on segment pq and t on triangle abc: where the segment passes through the triangle, else the
+        // nearest of the segment's ends to the triangle and of the segment to the triangle's edges.
+        public static void SegmentTriangle(Vector3 p, Vector3 q, Vector3 a, Vector3 b, Vector3 c, out Vector3 s, out Vector3 t)
+        {
+            float len = (q - p).magnitude, at, u, v;
+            if (len > 1e-6f && RayTriangle(new Ray(p, q - p), a, b, c, out at, out u, out v) && at <= len)
+            {
+                s = t = p + (q - p) * (at / len);
+                return;
+            }
+            s = q;
+            t = ClosestPointOnTriangle(q, a, b, c);
+            Vector3[] corners = { a, b, c };
+            for (int i = 0; i < 4; i++)
+            {
+                Vector3 s1 = p, t1;
+                if (i == 3)
+                    t1 = ClosestPointOnTriangle(p, a, b, c);
+                else
+                    SegmentSegment(p, q, corners[i], corners[(i + 1) % 3], out s1, out t1);
+                if ((s1 - t1).sqrMagnitude < (s - t).sqrMagnitude)
+                {
+                    s = s1;
+                    t = t1;
+                }
+            }
+        }
+
         // The end points and radius of a capsule in world space.
         public static void CapsuleWorld(Transform t, Vector3 center, float radius, float height, int direction, out Vector3 a, out Vector3 b, out float r)
         {
