@@ -104,7 +104,7 @@ namespace ylands.gui
 
 		public void EnablePanelGameOverview(bool enable)
 		{
-			g.PanelManager.ShowPanel(g.YCanvasGUI.GameOverviewPanel);
+			m_ConfigPanels.m_PanelMenuConfig.OnOpenOnline();
 		}
 
 		public void EnablePanelConfig(bool enable)
