@@ -14,7 +14,8 @@ namespace Game.Tests.Gui
     public class HudTests
     {
         // In a hosted game the game's canvas is up with the third-person camera active and its reticle shown; the pause key
-        // opens the pause menu on the panel stack, which hides the reticle.
+        // opens the pause menu on the panel stack, which hides the reticle; its scenario settings open the game overview (whose
+        // Done goes back).
         [Fact]
         public void PauseKeyOpensPauseMenuOverTheHud() { HostedGameTests.Check("pause"); }
 
@@ -32,6 +33,10 @@ namespace Game.Tests.Gui
             EngineLoop.Step(0.02f);
             Assert.Same(ylands.gui.g.Menu.m_PanelMenuTop, ylands.gui.g.PanelManager.Current);
             Assert.False(ylands.gui.g.YCanvasGUI.m_TargetReticle.activeSelf);
+            Click(ylands.gui.g.Menu.m_PanelMenuTop.m_ScenarioSettingButton.gameObject);
+            Assert.Same(ylands.gui.g.YCanvasGUI.GameOverviewPanel, ylands.gui.g.PanelManager.Current);
+            Click(ylands.gui.g.YCanvasGUI.GameOverviewPanel.m_DoneButton);
+            Assert.Same(ylands.gui.g.Menu.m_PanelMenuTop, ylands.gui.g.PanelManager.Current);
             Click(ylands.gui.g.Menu.m_PanelMenuTop.m_ResumeButton.gameObject);
             Assert.Null(ylands.gui.g.PanelManager.Current);
         }
