@@ -21,9 +21,12 @@ public class CombatTests
 
     internal static void Run(Action<Player> job)
     {
+        // A player without the catalogue (the creator's outfit gives it; with it no ammo is spent)
+        g.Player.ModBaseAttribute(PlayerAttribute.CATALOGUE, -1);
         try { job(g.Player); }
         finally
         {
+            if (g.Player != null) g.Player.ModBaseAttribute(PlayerAttribute.CATALOGUE, 1);
             Input.SetKey(KeyCode.Mouse0, false);
             foreach (Entity placed in s_Placed.Where(e => e.World != null))
                 placed.Destroy();
