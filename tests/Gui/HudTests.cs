@@ -58,7 +58,6 @@ namespace Game.Tests.Gui
             var log = new StringWriter();
             Console.SetOut(TextWriter.Synchronized(log));
             Console.SetError(TextWriter.Synchronized(log));
-            g.Player.ModBaseAttribute(PlayerAttribute.CATALOGUE, 100);
             try
             {
                 Input.SetKey(KeyCode.I, true);
@@ -79,7 +78,6 @@ namespace Game.Tests.Gui
             {
                 Console.SetOut(output);
                 Console.SetError(error);
-                g.Player.ModBaseAttribute(PlayerAttribute.CATALOGUE, -100);
             }
             Assert.DoesNotContain("Exception", log.ToString());
 
