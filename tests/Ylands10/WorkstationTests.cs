@@ -22,6 +22,7 @@ public class WorkstationTests
         YGUICharPanel panel = ylands.gui.g.CharPanel;
         g.CameraMgr.activeCamera.Rotate(new Vector3(0, -30, 0));
         Entity loom = null;
+        player.ModBaseAttribute(PlayerAttribute.CATALOGUE, -1); // a player without the creator's catalogue
         try
         {
             Take(2704, 1);
@@ -65,6 +66,7 @@ public class WorkstationTests
             if (ylands.gui.g.PanelManager.Current == panel) ylands.gui.g.PanelManager.GoBackInPanelSuccession();
             g.CameraMgr.activeCamera.Rotate(new Vector3(0, 30, 0));
             if (loom != null && loom.World != null) loom.Destroy();
+            if (g.Player != null) g.Player.ModBaseAttribute(PlayerAttribute.CATALOGUE, 1);
         }
     }
 
