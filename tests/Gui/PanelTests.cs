@@ -421,35 +421,71 @@ namespace Game.Tests.Gui
             Check(DebugPanels);
         }
 
-        // Using a chest (its container-open action) shows the character panel with the chest's grid beside it, showing what
-        // the chest holds; a stack dragged from the inventory tab onto the chest's third slot goes there (CmdContainerDeposit)
-        // and shows in it.
+        // The item got with /additem, in hand and placed with a click where its placing preview rests, the camera looking
+        // down ahead: it stands on the ground there, aimed at, for the job; then it is taken away.
+        internal static void WithPlaced(int id, Action<Entity> job)
+        {
+            g.CameraMgr.activeCamera.Rotate(new Vector3(0, -30, 0));
+            Entity placed = null;
+            try
+            {
+                WorkstationTests.Take(id, 1);
+                placed = WorkstationTests.Place(id);
+                RaycastHit ground;
+                Assert.True(Physics.Raycast(placed.Position + Vector3.up, Vector3.down, out ground, 5, g.Constant.LayerTerrainMask));
+                Assert.InRange(placed.GO.GetComponent<Collider>().bounds.min.y - ground.point.y, -0.05f, 0.05f);
+                job(placed);
+            }
+            finally
+            {
+                g.CameraMgr.activeCamera.Rotate(new Vector3(0, 30, 0));
+                if (placed != null && placed.World != null) placed.Destroy();
+            }
+        }
+
+        // The use key held on the placed item (a use that is a hold) until a panel opens.
+        static void HoldUse()
+        {
+            Input.SetKey(KeyCode.Mouse1, true);
+            try { WorkstationTests.Until(() => ylands.gui.g.PanelManager.Current != null); }
+            finally { Input.SetKey(KeyCode.Mouse1, false); }
+            Steps(4);
+        }
+
+        // The player places a chest; a tap of the use key on it (its container-open action) shows the character panel with
+        // the chest's grid beside it; a stack dragged from the inventory tab onto the chest's third slot goes there
+        // (CmdContainerDeposit) and shows in it; the take-all button brings it back to the inventory.
         static void ContainerDrag()
         {
             ItemPrototype rope = g.DB.GetItem(new AssetID(2701));
-            Item stack = g.Player.AddItem(rope, 1, InventoryChangeCause.LOOT_AUTOMATIC, true);
-            var chest = PlayerCommandSceneTests.Put(2730, new Vector3(1, 0, 0)).GetModule<ContainerModule>();
-            Item kept = Item.Create(rope, 2);
-            chest.Content.MergeOrAddUnchecked(kept, ItemCountChangeCause.Unspecified);
-            CmdUseEntity.Fire(chest.Entity, chest.SelectAction(g.Player));
-            Steps(4);
-            YGUICharPanel panel = ylands.gui.g.CharPanel;
-            Assert.Same(panel, ylands.gui.g.PanelManager.Current);
-            Assert.Same(chest, panel.ActiveContainer);
-            Assert.Same(kept, ((YGUISlotContentContainer)panel.m_ContainerGrid.Slots[0].Content).Content);
-            panel.OnSetModeInventory();
-            Steps(4);
+            WorkstationTests.Chat("/additem 2701 1");
+            int ropes = g.Player.Inventory.CountStacks(rope);
+            Item stack = g.Player.Inventory.Slots.First(item => item != null && item.Prototype == rope);
+            WithPlaced(2730, placed =>
+            {
+                var chest = placed.GetModule<ContainerModule>();
+                WorkstationTests.Click(KeyCode.Mouse1, 1);
+                YGUICharPanel panel = ylands.gui.g.CharPanel;
+                Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+                Assert.Same(chest, panel.ActiveContainer);
+                HudTests.Click(panel.m_InventoryButton.gameObject);
+                Steps(4);
 
-            int from = Array.IndexOf(g.Player.Inventory.Slots, stack);
-            var target = panel.m_ContainerGrid.Slots[2].Content;
-            Drag(panel.InventoryGrid.Slots[from].Content, target);
-            Assert.Same(stack, chest.Content[2]);
-            Assert.Same(stack, ((YGUISlotContentContainer)target).Content);
-            CmdContainerClose.Fire(chest);
+                var target = panel.m_ContainerGrid.Slots[2].Content;
+                Drag(panel.InventoryGrid.Slots[Array.IndexOf(g.Player.Inventory.Slots, stack)].Content, target);
+                Assert.Same(stack, chest.Content[2]);
+                Assert.Same(stack, ((YGUISlotContentContainer)target).Content);
+
+                HudTests.Click(panel.transform.Find("ContainerPanel/TakeAllContainerContent").gameObject);
+                Steps(4);
+                Assert.Null(chest.Content[2]);
+                Assert.Equal(ropes, g.Player.Inventory.CountStacks(rope));
+                HudTests.Click(panel.m_CloseButton.gameObject);
+            });
         }
 
         [Fact]
-        public void ContainerPanelTakesTheStackDraggedOntoTheChestsSlot()
+        public void ContainerPanelTakesTheStackDraggedOntoThePlacedChestsSlotAndGivesAllBack()
         {
             Check(ContainerDrag);
         }
@@ -482,28 +518,29 @@ namespace Game.Tests.Gui
             Check(WorkstationUpgrade);
         }
 
-        // Using a dyeing vat opens the dyeing panel; the shirt and then the dye picked from its grid and the dye button
-        // colour the shirt red for one dye (CmdDyeObject).
+        // A dyeing vat placed by the player opens the dyeing panel on a held use; the shirt and then the dye picked from its
+        // grid and the dye button colour the shirt red for one dye (CmdDyeObject).
         static void Dyeing()
         {
             Item shirt = g.Player.AddItem(g.DB.GetItem(new AssetID(2749)), 1, InventoryChangeCause.LOOT_AUTOMATIC, true);
             Item dyes = g.Player.AddItem(g.DB.GetItem(new AssetID(2748)), 2, InventoryChangeCause.LOOT_AUTOMATIC, true);
-            var vat = PlayerCommandSceneTests.Put(2746, new Vector3(0, 0, -1)).GetModule<WorkstationModule>();
-            CmdUseEntity.Fire(vat.Entity, vat.SelectAction(g.Player));
-            Steps(14);
-            YGUIDyeingPanel panel = ylands.gui.g.YCanvasGUI.ColorizationPanel;
-            Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+            WithPlaced(2746, vat =>
+            {
+                HoldUse();
+                YGUIDyeingPanel panel = ylands.gui.g.YCanvasGUI.ColorizationPanel;
+                Assert.Same(panel, ylands.gui.g.PanelManager.Current);
 
-            foreach (Item picked in new[] { shirt, dyes })
-                panel.m_InventoryGrid.Slots.Select(slot => (YGUISlotContentInventoryDyeables)slot.Content).Single(content => content.Content == picked)
-                    .OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
-            Assert.True(panel.m_DyeButton.interactable);
-            HudTests.Click(panel.m_DyeButton.gameObject);
-            Steps(4);
-            Assert.Equal(ETextureColors.Red, shirt.CustomColor);
-            Assert.Equal(1, dyes.Count);
-            HudTests.Click(panel.transform.Find("Close").gameObject);
-            Assert.Null(ylands.gui.g.PanelManager.Current);
+                foreach (Item picked in new[] { shirt, dyes })
+                    panel.m_InventoryGrid.Slots.Select(slot => (YGUISlotContentInventoryDyeables)slot.Content).Single(content => content.Content == picked)
+                        .OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
+                Assert.True(panel.m_DyeButton.interactable);
+                HudTests.Click(panel.m_DyeButton.gameObject);
+                Steps(4);
+                Assert.Equal(ETextureColors.Red, shirt.CustomColor);
+                Assert.Equal(1, dyes.Count);
+                HudTests.Click(panel.transform.Find("Close").gameObject);
+                Assert.Null(ylands.gui.g.PanelManager.Current);
+            });
         }
 
         [Fact]
@@ -512,28 +549,29 @@ namespace Game.Tests.Gui
             Check(Dyeing);
         }
 
-        // Using an alchemy table opens the potion panel on its inventory tab; the essence picked from its grid as the base
-        // makes the table's potion, which the create button makes (CmdCraft) for two drops of the essence.
+        // An alchemy table placed by the player opens the potion panel on a held use, on its inventory tab; the essence picked
+        // from its grid as the base makes the table's potion, which the create button makes (CmdCraft) for two drops of the essence.
         static void PotionMaking()
         {
             ItemPrototype essence = g.DB.GetItem(new AssetID(2753)), potion = g.DB.GetItem(new AssetID(2754));
             Item drops = g.Player.AddItem(essence, 3, InventoryChangeCause.LOOT_AUTOMATIC, true);
-            var table = PlayerCommandSceneTests.Put(2750, new Vector3(0, 0, 2)).GetModule<WorkstationModule>();
-            CmdUseEntity.Fire(table.Entity, table.SelectAction(g.Player));
-            Steps(14);
-            YGUIPotionMakingPanel panel = ylands.gui.g.YCanvasGUI.PotMakingPanel;
-            Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+            WithPlaced(2750, table =>
+            {
+                HoldUse();
+                YGUIPotionMakingPanel panel = ylands.gui.g.YCanvasGUI.PotMakingPanel;
+                Assert.Same(panel, ylands.gui.g.PanelManager.Current);
 
-            panel.m_InventoryGrid.Slots.Select(slot => (YGUISlotContentInventoryPotIngredients)slot.Content).Single(content => content.Content == drops)
-                .OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
-            Assert.Same(potion, panel.m_ItemContent.ContentProto);
-            Assert.True(panel.m_CreateButton.interactable);
-            HudTests.Click(panel.m_CreateButton.gameObject);
-            Steps(4);
-            Assert.Equal(1, g.Player.Inventory.CountStacks(potion));
-            Assert.Equal(1, drops.Count);
-            HudTests.Click(panel.transform.Find("Close").gameObject);
-            Assert.Null(ylands.gui.g.PanelManager.Current);
+                panel.m_InventoryGrid.Slots.Select(slot => (YGUISlotContentInventoryPotIngredients)slot.Content).Single(content => content.Content == drops)
+                    .OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
+                Assert.Same(potion, panel.m_ItemContent.ContentProto);
+                Assert.True(panel.m_CreateButton.interactable);
+                HudTests.Click(panel.m_CreateButton.gameObject);
+                Steps(4);
+                Assert.Equal(1, g.Player.Inventory.CountStacks(potion));
+                Assert.Equal(1, drops.Count);
+                HudTests.Click(panel.transform.Find("Close").gameObject);
+                Assert.Null(ylands.gui.g.PanelManager.Current);
+            });
         }
 
         [Fact]

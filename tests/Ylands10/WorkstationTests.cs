@@ -73,14 +73,14 @@ public class WorkstationTests
     [Fact]
     public void TheLoomOpensOnAHeldUseAndWeavesTheClothAndTheSailThatItsGridLists() { HostedGameTests.Check("loom"); }
 
-    // A click where the placing preview of the item in hand rests; the loom then stands there, aimed at.
-    static Entity Place()
+    // A click where the placing preview of the item in hand rests; the item (the loom) then stands there, aimed at.
+    internal static Entity Place(int item = 2704)
     {
         Vector3 last = new Vector3(float.NaN, 0, 0);
         Until(() => { bool resting = g.Placer.IsActive && g.Placer.PreviewPosition == last; last = g.Placer.IsActive ? g.Placer.PreviewPosition : last; return resting && g.Placer.ReadyToPlace; });
         Click(KeyCode.Mouse0, 1);
         Entity placed = null;
-        Until(() => (placed = g.Focusables.Focus.Entity) != null && placed.Prototype.ID == new AssetID(2704));
+        Until(() => (placed = g.Focusables.Focus.Entity) != null && placed.Prototype.ID == new AssetID(item));
         return placed;
     }
 
