@@ -15,10 +15,10 @@ public class AnimalsTests
     static readonly Dictionary<string, Action> s_Jobs = new Dictionary<string, Action>
     {
         { "animals", AnimalsJob },
-        { "traps", TrapsJob },
         { "occupancy", OccupancyJob },
         { "meshes", MeshesJob },
         { "beds", BedsJob },
+        { "traps", TrapsJob },
     };
     static Dictionary<string, Exception> s_Outcomes;
 
@@ -119,30 +119,41 @@ public class AnimalsTests
         }
     }
 
-    // Bait laid on an armed leg-hold trap lures an idle deer to eat it; its eating clip's bite springs the trap, which holds the deer.
+    // The player places a leg-hold trap, arms it with a held use and steps back out of a deer's sight (12 m); bait laid
+    // on the trap lures the deer, which eats it from its eating reach (1.3 times its chase stop distance, 1.95 m) as
+    // its clip bites, springing the trap, which holds it.
     static void TrapsJob()
     {
-        // Where the animals job's deer ate its berries (the ground there lets a deer walk to food).
-        Vector3 spot = Surface(g.Player.Position + new Vector3(1, 0, 25));
-        var trap = EntityDamageTests.Place(803, spot);
-        var bait = EntityDamageTests.Place(802, spot + new Vector3(0, 0.1f, 0));
-        var deer = PlaceAnimal(800, Surface(spot + new Vector3(-1, 0, 0)));
+        Entity trap = null, bait = null;
+        Animal deer = null;
         try
         {
-            trap.HandleEvent("activate_trap", null);
-            for (int i = 0; i < 150 && deer.AIState != YFSM.States.Eating; i++)
+            WorkstationTests.Take(803, 1);
+            trap = WorkstationTests.Place(803);
+            var legHold = trap.GetModule<LegHoldTrapModule>();
+            Input.SetKey(KeyCode.Mouse1, true);
+            for (int i = 0; i < 30 && !legHold.IsActive; i++)
                 Steps(1);
-            Assert.Equal(YFSM.States.Eating, deer.AIState);
-            for (int i = 0; i < 100 && bait.World != null; i++)
+            Input.SetKey(KeyCode.Mouse1, false);
+            Assert.True(legHold.IsActive);
+            bait = EntityDamageTests.Place(802, trap.Position + new Vector3(0, 0.1f, 0));
+            Input.SetKey(KeyCode.S, true);
+            for (int i = 0; i < 200 && Vector3.Distance(g.Player.Position, trap.Position) < 16; i++)
+                Steps(1);
+            Input.SetKey(KeyCode.S, false);
+            deer = PlaceAnimal(800, Surface(trap.Position + (trap.Position - g.Player.Position).normalized * 3));
+            for (int i = 0; i < 300 && bait.World != null; i++)
                 Steps(1);
             Assert.Null(bait.World);
-            Assert.False(trap.GetModule<LegHoldTrapModule>().IsActive);
+            Assert.InRange(Vector3.Distance(deer.Position, bait.Position), 1.2f, 2f);
+            Assert.False(legHold.IsActive);
             Assert.True(deer.IsTrapped());
-            Assert.Equal(deer.Uid.Value, trap.GetModule<LegHoldTrapModule>().TrappedUnit);
+            Assert.Equal(deer.Uid.Value, legHold.TrappedUnit);
         }
         finally
         {
-            Remove(deer, bait, trap);
+            Input.SetKey(KeyCode.S, false);
+            Remove(new[] { deer, bait, trap }.Where(e => e != null).ToArray());
         }
     }
 
@@ -189,7 +200,7 @@ public class AnimalsTests
         }
     }
 
-    // The player lies down in a bed beside it, held by the bed, and stands up out of it (last: it moves the player).
+    // The player lies down in a bed beside it, held by the bed, and stands up out of it (it moves the player).
     static void BedsJob()
     {
         var bed = EntityDamageTests.Place(805, Surface(g.Player.Position + new Vector3(2, 0, 0)));

@@ -161,7 +161,9 @@ namespace ylands
                 moveDirection = targetPosDif;
                 moveSpeed = Animal.IdleSpeedRatio;
 
-                if (m_lastPath != null)
+                // A path is followed only out of eating range, so that an animal on a path eats
+                // from as far as one without.
+                if (m_lastPath != null && targetPosDif.magnitude > Animal.Prototype.Behaviour.Attack.chaseStopDistance * 1.3f)
                 {
                     // use old path
                     if (!FollowPath(m_lastPath, ref moveDirection))
