@@ -145,25 +145,36 @@ public class PlayerCommandSceneTests : IClassFixture<PlayerCommandSceneTests.Pla
         g.DestroyEntity(horse, true);
     }
 
-    // The player calls its pets: at the end of the calling animation its tamed horse, grazing far away, is brought
-    // near and follows the player; a second call is taken too.
+    // The player calls its pets with the call key: at the end of the calling animation its tamed horse, grazing far away,
+    // is brought near and, its call reaction over, walks up to the player (it stops within 3.9 m); a second call is taken too.
     static void CallPet()
     {
         var horse = TamedHorse(new Vector3(40, 0, 0));
         Func<bool> call = () =>
         {
-            CmdCallPet.Fire();
+            Press(KeyboardBindings.Instance.Get(ActionTrigger.CALL_PET).Primary.Key.AsKeyCode());
             Frames(() => g.Player.Script.Animations.Animator.GetBool(AnimatorNameHash.LocalActionCallPet.ToInt()));
             return g.Player.Script.Animations.Animator.GetBool(AnimatorNameHash.LocalActionCallPet.ToInt());
         };
+        if (ylands.gui.g.PanelManager.Current != null) // the chest's panel, closed with the inventory key
+            Press(KeyboardBindings.Instance.Get(ActionTrigger.TOGGLE_INVENTORY).Primary.Key.AsKeyCode());
         Assert.True(call());
         Frames(() => horse.ShouldFollowPlayer);
         Assert.True(horse.ShouldFollowPlayer);
         Assert.Same(g.Player, horse.PlayerToFollow);
-        Assert.True(Vector3.Distance(horse.Position, g.Player.Position) < 20f);
+        Frames(() => Vector3.Distance(horse.Position, g.Player.Position) < 4f);
+        Assert.InRange(Vector3.Distance(horse.Position, g.Player.Position), 0f, 4f);
         Frames(() => !g.Player.Script.Animations.Animator.GetBool(AnimatorNameHash.LocalActionCallPet.ToInt()));
         Assert.True(call());
         g.DestroyEntity(horse, true);
+    }
+
+    static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        EngineLoop.Step(0.05f);
+        Input.SetKey(key, false);
+        EngineLoop.Step(0.05f);
     }
 
     // Shift+F12 pressed and let go, and the frames of the capture.
