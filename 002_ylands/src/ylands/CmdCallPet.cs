@@ -179,9 +179,9 @@ namespace ylands {
 
             if (Physics.Raycast(ray, out var rayHit, Mathf.Infinity, g.Constant.MaskAllStaticInteractive)) {
                 if (rayHit.transform.gameObject.layer == g.Constant.LayerTerrain) {
-                    var block = engine.GetBlockFromWorldPosition(rayHit.transform.position);
+                    var block = engine.GetBlockFromWorldPosition(rayHit.point);
                     if (block != null) {
-                        var voxel = block.GetVoxelFromWorldPosition(rayHit.transform.position);
+                        var voxel = block.GetVoxelFromWorldPosition(rayHit.point);
                         var localPos = TerrainSurfaceUtility.GetWorldPosition(block, voxel.x, voxel.y, voxel.z, true);
                         newPosition = localPos;
                     }
