@@ -395,7 +395,7 @@ public class CombatTests
     // to the main menu saves and ends the game and loads the main menu, where the camera turns down from the sky and the
     // menu's canvas shows again. The play scene's objects went with it (its canvas, StartUp's object with its update loop,
     // the music manager), so that the next game builds its own, whose singletons and music start anew. Continue there
-    // loads the game with the player within 0.5 m of where it was saved.
+    // loads the game with the player within 0.5 m of where it was saved, with its hit points.
     static void QuitToMainMenu(Player player)
     {
         Input.SetKey(KeyCode.W, true);
@@ -408,6 +408,7 @@ public class CombatTests
         Assert.True(menu.IsActive);
 
         Vector3 at = player.Position;
+        int hp = player.HP;
         DateTime exit = DateTime.Now;
         menu.m_ExitMMButton.OnSubmit(null);
         StepUntil(() => ylands.gui.CStarterScene.Instance != null && ylands.gui.CStarterScene.Instance.MainCanvasObject.activeSelf, 120);
@@ -430,6 +431,7 @@ public class CombatTests
         ylands.gui.CStarterScene.Instance.m_ContinueButton.OnSubmit(null);
         StepUntil(() => g.IsGameReady && g.World.bSimulating && g.Player != null, 300);
         Assert.True(Vector3.Distance(at, g.Player.Position) < 0.5f, at + " -> " + g.Player.Position);
+        Assert.InRange(g.Player.HP, hp - 1, hp + 1);
     }
 
     [Fact]
