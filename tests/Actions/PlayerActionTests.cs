@@ -17,7 +17,7 @@ using ylands;
 public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
 {
     const int Dig = 701, Spawn = 703, Ignite = 704, FillHole = 705, AddTerrain = 706, Harvest = 707, Hole = 708, TextInput = 710,
-        LootAll = 712, Eat = 713, Transmute = 714, EmitEvt = 715, Flat = 702, Fish = 711;
+        LootAll = 712, Transmute = 714, EmitEvt = 715, Flat = 702, Fish = 711;
 
     static readonly Dictionary<string, Action> Checks = new Dictionary<string, Action>();
 
@@ -123,13 +123,24 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
     {
         Checks["Eat"] = () =>
         {
-            var apple = Put(2756, new Vector3(1, 0, 0));
-            // A hungry player (sated, its hunger value is at its top): the apple raises the value by its payload's 20.
-            g.Player.UModStateValue(YUnitState.HUNGER, -50);
-            float hunger = g.Player.GetStateValue(YUnitState.HUNGER).Current;
-            UseEntity(apple, Eat);
-            Assert.Null(apple.World);
-            Assert.Equal(hunger + 20, g.Player.GetStateValue(YUnitState.HUNGER).Current, 1);
+            // The apple placed from the hand with a click, looking down at the ground ahead, and aimed at there; a hungry player
+            // (sated, its hunger value is at its top) holds the use key on it: it raises the value by its payload's 20.
+            Game.Tests.Gui.GuiPanelTests.WaitForPlay();
+            WorkstationTests.Frames(15); // the camera's blend from the loading screen (1 s), which takes no turn, ends
+            g.CameraMgr.activeCamera.Rotate(new Vector3(0, -30, 0));
+            try
+            {
+                Game.Tests.Gui.GuiPanelTests.WithPlaced(2756, apple =>
+                {
+                    g.Player.UModStateValue(YUnitState.HUNGER, -50);
+                    float hunger = g.Player.GetStateValue(YUnitState.HUNGER).Current;
+                    Input.SetKey(KeyCode.Mouse1, true);
+                    try { WorkstationTests.Until(() => apple.World == null); }
+                    finally { Input.SetKey(KeyCode.Mouse1, false); }
+                    Assert.InRange(g.Player.GetStateValue(YUnitState.HUNGER).Current - hunger, 19.5f, 20f);
+                });
+            }
+            finally { g.CameraMgr.activeCamera.Rotate(new Vector3(0, 30, 0)); }
         };
         Checks["LootAll"] = () =>
         {
