@@ -66,6 +66,15 @@ public class CombatTests
     // off the target's HP.
     static void Melee(Player player)
     {
+        // The player looks ahead at the target (the camera comes out of the loading screen looking up, where the focus,
+        // sweeping from the body's middle along the view, passes over a thing low in front).
+        g.CameraMgr.activeCamera.Rotate(new Vector3(0, -45, 0));
+        try { MeleeAhead(player); }
+        finally { g.CameraMgr.activeCamera.Rotate(new Vector3(0, 45, 0)); }
+    }
+
+    static void MeleeAhead(Player player)
+    {
         CmdHotbarActivate.Fire_EmptyHand();
         Frames(3);
         var target = Place(1501, player.Position + player.Transform.forward * 1.5f);
@@ -202,6 +211,7 @@ public class CombatTests
     // forward, lands well away and is gone from the world.
     static void CatapultShot(Player player)
     {
+        g.CameraMgr.activeCamera.Rotate(new Vector3(0, -45, 0)); // looking ahead, as in Melee; the player's camera comes back from the catapult's as it was
         var catapult = Place(1506, player.Position + player.Transform.forward * 3f);
         for (int i = 0; i < 10 && g.Focusables.Focus.Entity != catapult; i++)
             Frames(1);
