@@ -127,20 +127,15 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
             // (sated, its hunger value is at its top) holds the use key on it: it raises the value by its payload's 20.
             Game.Tests.Gui.GuiPanelTests.WaitForPlay();
             WorkstationTests.Frames(15); // the camera's blend from the loading screen (1 s), which takes no turn, ends
-            g.CameraMgr.activeCamera.Rotate(new Vector3(0, -30, 0));
-            try
+            Game.Tests.Gui.GuiPanelTests.WithPlaced(2756, apple =>
             {
-                Game.Tests.Gui.GuiPanelTests.WithPlaced(2756, apple =>
-                {
-                    g.Player.UModStateValue(YUnitState.HUNGER, -50);
-                    float hunger = g.Player.GetStateValue(YUnitState.HUNGER).Current;
-                    Input.SetKey(KeyCode.Mouse1, true);
-                    try { WorkstationTests.Until(() => apple.World == null); }
-                    finally { Input.SetKey(KeyCode.Mouse1, false); }
-                    Assert.InRange(g.Player.GetStateValue(YUnitState.HUNGER).Current - hunger, 19.5f, 20f);
-                });
-            }
-            finally { g.CameraMgr.activeCamera.Rotate(new Vector3(0, 30, 0)); }
+                g.Player.UModStateValue(YUnitState.HUNGER, -50);
+                float hunger = g.Player.GetStateValue(YUnitState.HUNGER).Current;
+                Input.SetKey(KeyCode.Mouse1, true);
+                try { WorkstationTests.Until(() => apple.World == null); }
+                finally { Input.SetKey(KeyCode.Mouse1, false); }
+                Assert.InRange(g.Player.GetStateValue(YUnitState.HUNGER).Current - hunger, 19.5f, 20f);
+            });
         };
         Checks["LootAll"] = () =>
         {

@@ -66,11 +66,11 @@ public class CombatTests
     // off the target's HP.
     static void Melee(Player player)
     {
-        // The player looks ahead at the target (the camera comes out of the loading screen looking up, where the focus,
-        // sweeping from the body's middle along the view, passes over a thing low in front).
-        g.CameraMgr.activeCamera.Rotate(new Vector3(0, -45, 0));
+        // The player looks ahead at the target (looking up, as the camera may come out of the loading screen, the focus
+        // sweeps from the body's middle along the view over a thing low in front).
+        float pitch = Game.Tests.Gui.GuiPanelTests.Look(0);
         try { MeleeAhead(player); }
-        finally { g.CameraMgr.activeCamera.Rotate(new Vector3(0, 45, 0)); }
+        finally { Game.Tests.Gui.GuiPanelTests.Look(pitch); }
     }
 
     static void MeleeAhead(Player player)
@@ -211,7 +211,7 @@ public class CombatTests
     // forward, lands well away and is gone from the world.
     static void CatapultShot(Player player)
     {
-        g.CameraMgr.activeCamera.Rotate(new Vector3(0, -45, 0)); // looking ahead, as in Melee; the player's camera comes back from the catapult's as it was
+        Game.Tests.Gui.GuiPanelTests.Look(0); // looking ahead, as in Melee; the player's camera comes back from the catapult's as it was
         var catapult = Place(1506, player.Position + player.Transform.forward * 3f);
         for (int i = 0; i < 10 && g.Focusables.Focus.Entity != catapult; i++)
             Frames(1);

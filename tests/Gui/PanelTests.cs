@@ -421,11 +421,21 @@ namespace Game.Tests.Gui
             Check(DebugPanels);
         }
 
+        // The third-person camera turned to look down by pitch degrees (up if less than 0), as the mouse turns it whatever
+        // the settings' inverted camera; the pitch before is returned.
+        internal static float Look(float pitch)
+        {
+            CCamera camera = g.CameraMgr.activeCamera;
+            float before = CTools.AngleToSigned180(camera.transform.parent.eulerAngles.x);
+            camera.Rotate(new Vector3(0, before - pitch, 0), true, true);
+            return before;
+        }
+
         // The item got with /additem, in hand and placed with a click where its placing preview rests, the camera looking
         // down ahead: it stands on the ground there, aimed at, for the job; then it is taken away.
         internal static void WithPlaced(int id, Action<Entity> job)
         {
-            g.CameraMgr.activeCamera.Rotate(new Vector3(0, -30, 0));
+            float pitch = Look(35);
             Entity placed = null;
             try
             {
@@ -438,7 +448,7 @@ namespace Game.Tests.Gui
             }
             finally
             {
-                g.CameraMgr.activeCamera.Rotate(new Vector3(0, 30, 0));
+                Look(pitch);
                 if (placed != null && placed.World != null) placed.Destroy();
             }
         }
