@@ -421,13 +421,15 @@ namespace Game.Tests.Gui
             Check(DebugPanels);
         }
 
-        // The third-person camera turned to look down by pitch degrees (up if less than 0), as the mouse turns it whatever
-        // the settings' inverted camera; the pitch before is returned.
+        // The camera turned as the mouse turns it (whatever the settings' inverted camera) until it looks down by pitch
+        // degrees (up if less than 0); the pitch before is returned.
         internal static float Look(float pitch)
         {
             CCamera camera = g.CameraMgr.activeCamera;
-            float before = CTools.AngleToSigned180(camera.transform.parent.eulerAngles.x);
-            camera.Rotate(new Vector3(0, before - pitch, 0), true, true);
+            Func<float> now = () => -(float)Math.Asin(camera.transform.forward.y) * Mathf.Rad2Deg;
+            float before = now();
+            for (int i = 0; i < 4; i++)
+                camera.Rotate(new Vector3(0, now() - pitch, 0), true, true);
             return before;
         }
 
