@@ -66,6 +66,15 @@ public class CombatTests
     // off the target's HP.
     static void Melee(Player player)
     {
+        // The player looks ahead at the target (looking up, as the camera may come out of the loading screen, the focus
+        // sweeps from the body's middle along the view over a thing low in front).
+        float pitch = Game.Tests.Gui.GuiPanelTests.Look(0);
+        try { MeleeAhead(player); }
+        finally { Game.Tests.Gui.GuiPanelTests.Look(pitch); }
+    }
+
+    static void MeleeAhead(Player player)
+    {
         CmdHotbarActivate.Fire_EmptyHand();
         Frames(3);
         var target = Place(1501, player.Position + player.Transform.forward * 1.5f);
@@ -202,6 +211,7 @@ public class CombatTests
     // forward, lands well away and is gone from the world.
     static void CatapultShot(Player player)
     {
+        Game.Tests.Gui.GuiPanelTests.Look(0); // looking ahead, as in Melee; the player's camera comes back from the catapult's as it was
         var catapult = Place(1506, player.Position + player.Transform.forward * 3f);
         for (int i = 0; i < 10 && g.Focusables.Focus.Entity != catapult; i++)
             Frames(1);
