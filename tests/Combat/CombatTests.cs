@@ -395,9 +395,13 @@ public class CombatTests
     // to the main menu saves and ends the game and loads the main menu, where the camera turns down from the sky and the
     // menu's canvas shows again. The play scene's objects went with it (its canvas, StartUp's object with its update loop,
     // the music manager), so that the next game builds its own, whose singletons and music start anew. Continue there
-    // loads the game with the player within 0.5 m of where it was saved, with its hit points.
+    // loads the game with the player within 0.5 m of where it was saved, with its hit points, what it carries (five
+    // berries, 801, on the hotbar as in the inventory) and wears (the creator's outfit of its role).
     static void QuitToMainMenu(Player player)
     {
+        player.AddItem(g.DB.GetItem(new AssetID(801)), 5, InventoryChangeCause.LOOT_MANUAL, true);
+        string carried = Carried(player);
+        Assert.Contains("801x5", carried);
         Input.SetKey(KeyCode.W, true);
         Frames(20);
         Input.SetKey(KeyCode.W, false);
@@ -432,6 +436,16 @@ public class CombatTests
         StepUntil(() => g.IsGameReady && g.World.bSimulating && g.Player != null, 300);
         Assert.True(Vector3.Distance(at, g.Player.Position) < 0.5f, at + " -> " + g.Player.Position);
         Assert.InRange(g.Player.HP, hp - 1, hp + 1);
+        Assert.Equal(carried, Carried(g.Player));
+    }
+
+    // The inventory's, the equipment's and the hotbar's items (a hotbar's item is one of the inventory's).
+    static string Carried(Player p)
+    {
+        return string.Join(",", p.Inventory.AllItems.Select(i => i.Prototype.ID + "x" + i.Count)) + " wears " +
+            string.Join(",", Enumerable.Range(0, 7).Select(s => p.GetEquippedItem((EquipmentSlot)s)).Where(i => i != null).Select(i => i.Prototype.ID)) + " hotbar " +
+            string.Join(",", Enumerable.Range(0, Player.HOTBAR_SLOT_COUNT).Select(p.GetHotbarSlot)
+                .Select(h => h.Item == null ? "-" : p.Inventory.AllItems.Contains(h.Item) ? h.Item.Prototype.ID.ToString() : "copy"));
     }
 
     [Fact]

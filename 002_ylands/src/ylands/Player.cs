@@ -2741,7 +2741,10 @@ namespace ylands
                 case HotbarSlotContentType.EMPTY:
                     break;
                 case HotbarSlotContentType.ITEM:
-                    data.Data = ItemExt.ReadItemSubobjectLegacy(bu, context);
+                    // A saved slot holds a copy of an item the player carries: the slot takes the carried one.
+                    var item = ItemExt.ReadItemSubobjectLegacy(bu, context);
+                    data.Data = item == null ? null : Array.Find(self._inventory.Slots, x => x != null && x.Uid == item.Uid)
+                        ?? self._mutableCatalogInstances.Find(x => x.Uid == item.Uid) ?? item;
                     break;
                 case HotbarSlotContentType.CUBE_ANIMAL:
                 case HotbarSlotContentType.CUBE_ENTITY:
@@ -2824,15 +2827,26 @@ namespace ylands
         }
 
         // A player travels in the world a host replicates to its clients and in a save, written as a unit with its account
-        // and role (a loaded game finds its players by account): its know-how is not in it, so it starts anew as a
-        // created player's does.
+        // and role (a loaded game finds its players by account), its inventory, equipment, catalogue instances, hotbar
+        // and attributes: its know-how is not in it, so it starts anew as a created player's does.
         [BinaryDeserializerSinceVersion(26)]
         private static void              DeserializePlayer(Entity a, BinaryDeserializer bu, ObjectReadContext context)
         {
+            var self = (Player)a;
             DeserializeUnit(a, bu, context);
-            ((Player)a).SelrovelID = bu.ReadString();
-            ((Player)a)._scenarioRoleId = new Suid(bu.ReadUInt());
-            ((Player)a).KnowHow = new PlayerKnowhow((Player)a);
+            self.SelrovelID = bu.ReadString();
+            self._scenarioRoleId = new Suid(bu.ReadUInt());
+            for(var i = 0; i < INVENTORY_SIZE; ++i)
+                self._inventory.Slots[i] = ItemExt.ReadItemSubobjectLegacy(bu, context);
+            for(var i = 0; i < self._equipment.Length; ++i)
+            {
+                if((self._equipment[i] = ItemExt.ReadItemSubobjectLegacy(bu, context)) != null)
+                    self._OnItemEquipped(self._equipment[i].Prototype);
+            }
+            DeserializeMutableCatalogInstances(self, bu, context);
+            DeserializeHotbar(self, bu, context);
+            DeserializeAttributes(self, bu, context);
+            self.KnowHow = new PlayerKnowhow(self);
         }
 
         protected override void          SerializeToBinaryImpl(BinarySerializer bu, ObjectWriteContext context)
@@ -2840,6 +2854,30 @@ namespace ylands
             base.SerializeToBinaryImpl(bu, context);
             bu.Write(SelrovelID);
             bu.Write(_scenarioRoleId.Value);
+            foreach(var item in _inventory.Slots)
+                ItemExt.WriteSubobject(bu, item != null ? item.Object : null, context);
+            foreach(var item in _equipment)
+                ItemExt.WriteSubobject(bu, item != null ? item.Object : null, context);
+            bu.Write(_mutableCatalogInstances.Count);
+            foreach(var item in _mutableCatalogInstances)
+                ItemExt.WriteSubobject(bu, item.Object, context);
+            bu.Write(_activeHotbarIndex);
+            foreach(var slot in _hotbarSlots)
+            {
+                bu.Write((byte)slot.Type);
+                switch(slot.Type)
+                {
+                    case HotbarSlotContentType.ITEM: ItemExt.WriteSubobject(bu, slot.Item.Object, context); break;
+                    case HotbarSlotContentType.CUBE_ANIMAL:
+                    case HotbarSlotContentType.CUBE_ENTITY:
+                    case HotbarSlotContentType.CUBE_VEHICLE: bu.Write((int)slot.Entity.ID); break;
+                    case HotbarSlotContentType.RECIPE: bu.Write((int)slot.Recipe.ID); break;
+                    case HotbarSlotContentType.CUBE_SPAWN_CHAIN_LINK: bu.Write((int)slot.Link.Prototype.ID); break;
+                }
+            }
+            bu.Write((int)PlayerAttribute._COUNT);
+            for(var i = 0; i < (int)PlayerAttribute._COUNT; i++)
+                bu.Write(_properties[GetAttributePropertyIndex((PlayerAttribute)i)]);
         }
 
         public CPlayerScript     Script                     { get { return (CPlayerScript) _script; } }
