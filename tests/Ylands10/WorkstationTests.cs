@@ -26,11 +26,13 @@ public class WorkstationTests
         try
         {
             Take(2704, 1);
-            loom = Place();
+            loom = player.ActiveItem.Object; // the loom placed: taken away at the end even if it never comes into focus
+            Place();
             Click(KeyCode.Mouse1, 1);
             Until(() => player.Inventory.CountStacks(loomItem) == 1);
             Take(2704);
-            loom = Place();
+            loom = player.ActiveItem.Object;
+            Place();
             Chat("/additem 2701 2");
             Input.SetKey(KeyCode.Mouse1, true);
             try { Until(() => ylands.gui.g.PanelManager.Current == panel); }
