@@ -20,9 +20,7 @@ public class WorkstationTests
         Player player = g.Player;
         ItemPrototype loomItem = g.DB.GetItem(new AssetID(2704)), fibre = g.DB.GetItem(new AssetID(2701)), cloth = g.DB.GetItem(new AssetID(2702));
         YGUICharPanel panel = ylands.gui.g.CharPanel;
-        // The view turned down to 28 degrees (as the mouse's y turns it), at the ground ahead of the player.
-        float turn = Mathf.DeltaAngle(0, g.CameraMgr.activeCamera.cameraComp.transform.eulerAngles.x) - 28;
-        g.CameraMgr.activeCamera.Rotate(new Vector3(0, turn, 0), true, true);
+        float pitch = Game.Tests.Gui.GuiPanelTests.Look(28); // at the ground ahead of the player
         Entity loom = null;
         player.ModBaseAttribute(PlayerAttribute.CATALOGUE, -1); // a player without the creator's catalogue
         try
@@ -68,7 +66,7 @@ public class WorkstationTests
         finally
         {
             if (ylands.gui.g.PanelManager.Current == panel) ylands.gui.g.PanelManager.GoBackInPanelSuccession();
-            g.CameraMgr.activeCamera.Rotate(new Vector3(0, -turn, 0), true, true);
+            Game.Tests.Gui.GuiPanelTests.Look(pitch);
             if (loom != null && loom.World != null) loom.Destroy();
             if (g.Player != null) g.Player.ModBaseAttribute(PlayerAttribute.CATALOGUE, 1);
         }
