@@ -442,7 +442,8 @@ namespace Game.Tests.Gui
             try
             {
                 WorkstationTests.Take(id, 1);
-                placed = WorkstationTests.Place(id);
+                placed = g.Player.ActiveItem.Object; // the item placed: taken away at the end even if it never comes into focus
+                WorkstationTests.Place(id);
                 RaycastHit ground;
                 Assert.True(Physics.Raycast(placed.Position + Vector3.up, Vector3.down, out ground, 5, g.Constant.LayerTerrainMask));
                 Assert.InRange(placed.GO.GetComponent<Collider>().bounds.min.y - ground.point.y, -0.05f, 0.05f);
