@@ -346,7 +346,8 @@ namespace Game.Tests.Editor
 
         // The tool bar's character button puts the editor into the character form: the editor's bars go and the play-mode
         // controls come; their time button thaws the editor's frozen time (the world's clock runs and a pendulum placed
-        // from the catalog's Misc filter swings) and freezes it again, and their mode button brings the editor back.
+        // from the catalog's Misc filter swings, and moves on when pushed) and freezes it again (the pushed pendulum held
+        // still, moving on as pushed when thawed), and their mode button brings the editor back.
         [Fact]
         public void PlayModeControlsToggleTimeAndEditorForm()
         {
@@ -368,11 +369,14 @@ namespace Game.Tests.Editor
                 Action<bool> frozen = on =>
                 {
                     float time = g.World.RealTimeSeconds;
+                    Vector3 at = pendulum.transform.position;
                     Step(3);
                     Assert.Equal(on, time == g.World.RealTimeSeconds);
+                    Assert.Equal(on, at == pendulum.transform.position);
                     Assert.Equal(on, !pendulum.GetComponent<Animator>().enabled);
                     Assert.Equal(on, pendulum.GetComponent<Rigidbody>().isKinematic);
                 };
+                Step(3); // the placed pendulum comes down onto the ground first
                 frozen(true);
                 Click("Editor/ToolBar/CharMode");
                 Step(3);
@@ -382,9 +386,14 @@ namespace Game.Tests.Editor
                 Assert.False(YGUIEditor.Instance.m_ToolBar.gameObject.activeSelf);
 
                 Click("EditModeControls/TimeFreeze");
+                pendulum.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 0.5f); // a push
                 frozen(false);
                 Click("EditModeControls/TimeFreeze");
                 frozen(true);
+                Click("EditModeControls/TimeFreeze");
+                frozen(false);
+                Assert.Equal(new Vector3(0, 0, 0.5f), pendulum.GetComponent<Rigidbody>().velocity);
+                Click("EditModeControls/TimeFreeze");
 
                 Step(3); // the mode switch waits out its short block
                 Click("EditModeControls/ChangeMode");
@@ -420,7 +429,6 @@ namespace Game.Tests.Editor
                 var item = YGUICanvas.Instance.transform.Find("Editor/MenuBar/ViewPanel/GameLogics").GetComponent<YGUIEditorViewToggleItem>();
                 Assert.True(item.m_Toggle.isOn);
                 item.m_Toggle.isOn = false;
-                item.OnToggleClicked();
 
                 Assert.False(g.Editor.View.ShowGameLogics);
                 Assert.False(spawn.GO.activeSelf);

@@ -532,8 +532,8 @@ namespace ylands.gui
 
 		public void OnFilterTextChange()
 		{
-			// The filter text is forced to upper case. ApplyFilterToYlandList uses a
-			// case-sensitive Contains, so only names containing this upper-case text will pass.
+			// The filter text is forced to upper case. ApplyFilterToYlandList compares it with the
+			// upper-cased names, so the filter ignores case.
 			this.m_FilterStr = this.m_FilterInputField.text.ToUpper();
 			this.m_FilterInputField.text = this.m_FilterStr;
 			this.PopulateYlandList();
@@ -660,14 +660,14 @@ namespace ylands.gui
 			restList = this.SortYlandListAlph(list2);
 		}
 
-		private List<YlandSettings> ApplyFilterToYlandList(List<YlandSettings> allList)
+		protected List<YlandSettings> ApplyFilterToYlandList(List<YlandSettings> allList)
 		{
 			if (!string.IsNullOrEmpty(this.m_FilterStr))
 			{
 				List<YlandSettings> list = new List<YlandSettings>();
 				foreach (YlandSettings current in allList)
 				{
-					if (current.mName.Contains(this.m_FilterStr))
+					if (current.mName.ToUpper().Contains(this.m_FilterStr))
 					{
 						list.Add(current);
 					}

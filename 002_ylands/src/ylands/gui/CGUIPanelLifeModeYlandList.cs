@@ -170,6 +170,7 @@ namespace ylands.gui
 			{
 				yLandList = SortedGamesList(saveManager.GetAllGamesFromScenario(m_ActiveScenario));
 			}
+			yLandList = ApplyFilterToYlandList(yLandList);
 			
 			if (yLandList.Count > MAX_CUSTOM_SCENARIOS_PER_PAGE)
 			{
