@@ -436,7 +436,8 @@ namespace Game.Tests.Editor
         }
 
         // A time trigger's panel shows its nested properties (the initial delay's duration within its time) beside its
-        // plain ones (the repeat count); both edits are the trigger's once the panel is closed.
+        // plain ones (the repeat count), and its list of actions takes a new one (with the list of its kinds); the edits
+        // are the trigger's once the panel is closed.
         [Fact]
         public void PropertyPanelEditsNestedProperties()
         {
@@ -455,12 +456,16 @@ namespace Game.Tests.Editor
                 delayKind.OnElementValueChanged();
                 repeats.m_InputField.text = "3";
                 repeats.OnElementValueChanged();
+                Game.Tests.Gui.HudTests.Click(panel.m_ElementContentTr.GetComponentsInChildren<YGUIGLPanelElementArrayEntry>()
+                    .Single(x => x.FieldInfo.FullIdentifier.EndsWith(".Actions")).transform.Find("Add").gameObject);
+                Assert.Single(panel.m_ElementContentTr.GetComponentsInChildren<YGUIGLPanelElementDynClass>()); // the new action's kind
                 Assert.Equal(5f, trigger.Time.duration); // the object takes the edits on closing
                 panel.OnClosePressed();
 
                 Assert.Equal(12.5f, trigger.Time.duration);
                 Assert.Equal(EditTime.Kind.GameHours, trigger.Time.kind);
                 Assert.Equal(3, trigger.RepeatCount);
+                Assert.Single(trigger.Actions);
             });
         }
     }
