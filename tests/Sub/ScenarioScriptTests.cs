@@ -1,7 +1,9 @@
 using System.Linq;
+using UnityEngine;
 using ylands;
 using ylands.scripts;
 using Xunit;
+using Game.Tests.Starts;
 
 [Collection("Engine")]
 public class ScenarioScriptTests
@@ -40,5 +42,68 @@ public class ScenarioScriptTests
         {
             g.GameState = null;
         }
+    }
+
+    // In the scenario editor, a lever, a gate and a leg-hold trap placed as the catalog places them, and two event listeners
+    // on the lever: its switch-on sends the gate's open event and the trap's arm event, its switch-off the gate's close
+    // event and a door event to the lever. The play button saves the scenario and test-plays it: the use key on the lever
+    // opens the gate and arms the trap; a second use shuts the gate, and the door event leaves the lever off.
+    [Fact]
+    public void LeverScriptOpensAndShutsTheGateAndArmsTheTrapInTestPlay()
+    {
+        PlaySceneTests.PlayFromMainMenu(new string[0], PlayModeTests.EditNewEmptyWorldScenario, () =>
+        {
+            Vector3 at = g.Player.Position;
+            for (int x = -2; x <= 2; x += 2) // a floor of walls laid flat: the empty world has no ground
+                for (int z = -2; z <= 2; z += 2)
+                    Put(2813, at + new Vector3(x, -0.125f, z), 90);
+            Entity lever = Put(2817, at + new Vector3(0, 0, 1.5f)), gate = Put(2815, at + new Vector3(2, 0, 3)), trap = Put(803, at + new Vector3(-2, 0, 3));
+            g.EditScripts.CreateEditGameLogicObject(g.DB.GetGameLogic(new AssetID(1)), at + Vector3.up * 0.1f, Vector3.zero);
+            Listen(lever, 8815, Send(gate, 11), Send(trap, 16));
+            Listen(lever, 8816, Send(gate, 12), Send(lever, 11));
+            Game.Tests.Gui.HudTests.Click(ylands.gui.YGUICanvas.Instance.transform.Find("Editor/PlayButton").gameObject);
+            WorkstationTests.Until(() => g.Mode is DebugScenarioGamePlayMode && g.IsGameReady && g.World.bSimulating, 3000);
+            Game.Tests.Gui.GuiPanelTests.WaitForPlay();
+            System.Func<int, Entity> placed = id => g.World._entities.Values.Single(x => x.Prototype.ID == new AssetID(id));
+            var door = placed(2815).GetModule<DoorModule>();
+            var switched = placed(2817).GetModule<LeverSwitchModule>();
+            WorkstationTests.Until(() => g.Focusables.Focus != null && g.Focusables.Focus.Entity == placed(2817)); // it stands ahead of the spawn
+
+            var error = System.Console.Error;
+            var log = new System.IO.StringWriter();
+            System.Console.SetError(log);
+            try
+            {
+                WorkstationTests.Click(KeyCode.Mouse1, 1);
+                Assert.True(switched.IsActive);
+                Assert.True(door.IsOpen);
+                Assert.True(placed(803).GetModule<LegHoldTrapModule>().IsActive);
+                WorkstationTests.Frames(10);
+                WorkstationTests.Click(KeyCode.Mouse1, 1);
+                Assert.False(switched.IsActive);
+                Assert.False(door.IsOpen);
+            }
+            finally { System.Console.SetError(error); error.Write(log); }
+            Assert.DoesNotContain("Exception", log.ToString());
+        });
+    }
+
+    // Placed as the editor's catalog places it (ItemBusinessLogic.PlaceInEditor), tilted about x by that many degrees.
+    static Entity Put(int id, Vector3 position, float tilt = 0)
+    {
+        return CmdPlace.Place(PlacingMode.Free, CmdPlace.PlaceSourceType.EntityVariantId, (uint)id, 0, 1, position, Quaternion.Euler(tilt, 0, 0), null);
+    }
+
+    static EditSendEntityEventAction Send(Entity target, int entityEvent)
+    {
+        return new EditSendEntityEventAction { Target = new ScriptRealEntity { _entityID = target.Uid }, Event = g.DB.GetEntityEvent(new AssetID(entityEvent)) };
+    }
+
+    // An event listener on the player's interaction (by its action id) with the entity, running the actions.
+    static void Listen(Entity on, int action, params EditScriptAction[] actions)
+    {
+        var listener = (EditEventListener)g.EditScripts.CreateEditGameLogicObject(g.DB.GameLogics.Single(x => x.ClassName == "EditEventListener"), on.Position, Vector3.zero);
+        listener.Event = new EditOnPlayerInteractionWithEntityEvent { EntityTarget = new EditActionConcreteEntityTarget { Target = on.Uid }, Action = g.DB.GetAction(new AssetID(action)) };
+        listener.Actions = actions;
     }
 }
