@@ -59,7 +59,8 @@ public class ScenarioScriptTests
                     Put(2813, at + new Vector3(x, -0.125f, z), 90);
             Entity lever = Put(2817, at + new Vector3(0, 0, 1.5f)), gate = Put(2815, at + new Vector3(2, 0, 3)), trap = Put(803, at + new Vector3(-2, 0, 3));
             g.EditScripts.CreateEditGameLogicObject(g.DB.GetGameLogic(new AssetID(1)), at + Vector3.up * 0.1f, Vector3.zero);
-            Listen(lever, 8815, Send(gate, 11), Send(trap, 16));
+            Listen(lever, 8815, Send(trap, 16));
+            ThroughPanel(lever, gate);
             Listen(lever, 8816, Send(gate, 12), Send(lever, 11));
             Game.Tests.Gui.HudTests.Click(ylands.gui.YGUICanvas.Instance.transform.Find("Editor/PlayButton").gameObject);
             WorkstationTests.Until(() => g.Mode is DebugScenarioGamePlayMode && g.IsGameReady && g.World.bSimulating, 3000);
@@ -86,6 +87,37 @@ public class ScenarioScriptTests
             finally { System.Console.SetError(error); error.Write(log); }
             Assert.DoesNotContain("Exception", log.ToString());
         });
+    }
+
+    // A user's event listener made through its property panel (a double click on its scene-list line): the lever's id
+    // typed in, the panel closed and opened again, its interaction SWITCH_ON chosen, an action added and made a sent
+    // event, the gate's id typed in and OPEN chosen; Close keeps it.
+    static void ThroughPanel(Entity lever, Entity gate)
+    {
+        var listener = g.EditScripts.CreateEditGameLogicObject(g.DB.GetGameLogic(new AssetID(5)), lever.Position, Vector3.zero);
+        System.Func<ylands.gui.YGUIGameLogicObjPanel> open = () =>
+        {
+            WorkstationTests.Frames(1);
+            var line = ylands.gui.YGUIEditor.Instance.m_LvlEntListPanel.m_ListContentTr.GetComponentsInChildren<ylands.gui.YGUIEditorLvlEntsListEntry>().Single(x => x.Entry == listener).gameObject;
+            Game.Tests.Gui.HudTests.Click(line);
+            Game.Tests.Gui.HudTests.Click(line);
+            System.Threading.Thread.Sleep(600); // a kind's list takes no choice in its first half second
+            return (ylands.gui.YGUIGameLogicObjPanel)ylands.gui.g.PanelManager.Current;
+        };
+        var panel = open();
+        System.Func<System.Func<ylands.gui.YGUIGLPanelElement, bool>, ylands.gui.YGUIGLPanelElement> last = which => panel.m_ElementContentTr.GetComponentsInChildren<ylands.gui.YGUIGLPanelElement>().Last(x => x.FieldInfo != null && which(x));
+        System.Action<Entity> type = on => { var f = last(x => x is ylands.gui.YGUIGLPanelElementYUID).m_InputField; f.ActivateInputField(); f.text = on.Uid.Value.ToString(); f.DeactivateInputField(); };
+        System.Action<System.Type, string> choose = (element, option) => { var d = last(x => x.GetType() == element).m_DropDown; d.value = d.options.FindIndex(o => o.text == option); };
+        type(lever);
+        Game.Tests.Gui.HudTests.Click(panel.transform.Find("Close").gameObject);
+        panel = open();
+        choose(typeof(ylands.gui.YGUIGLPanelElementDataDefinition), "SWITCH_ON");
+        Game.Tests.Gui.HudTests.Click(last(x => x is ylands.gui.YGUIGLPanelElementArrayEntry).transform.Find("Add").gameObject);
+        System.Threading.Thread.Sleep(600);
+        choose(typeof(ylands.gui.YGUIGLPanelElementDynClass), "_SEND EVENT TO ENTITY");
+        type(gate);
+        choose(typeof(ylands.gui.YGUIGLPanelElementDataDefinition), "OPEN");
+        Game.Tests.Gui.HudTests.Click(panel.transform.Find("Close").gameObject);
     }
 
     // Placed as the editor's catalog places it (ItemBusinessLogic.PlaceInEditor), tilted about x by that many degrees.
