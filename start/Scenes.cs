@@ -62,7 +62,7 @@ namespace Start
         }
 
         // The main menu: the object named SceneManager with CStarterScene and its canvas of panels (a prefab), the loading overlay,
-        // the control hints, its backdrop islands, sounds and camera, the event system it finds, and its
+        // the control hints, the sound effects manager, its backdrop islands, sounds and camera, the event system it finds, and its
         // music player (a day or night track by the backdrop sky's sun, through the mixer's music group; the preloader's music starts it).
         public static void BuildStarter()
         {
@@ -71,6 +71,7 @@ namespace Start
             starter.name = "SceneManager";
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Loading Overlay"));
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/GUI/Control Hint"));
+            Object.Instantiate(Resources.Load<GameObject>("Prefabs/Essentials/SFXManager"));
             starter._genericMessageBox = MessageBox(Ui<Canvas>(starter.transform, "MessageBoxCanvas").transform); // its own canvas: shown while the menu's is hidden
             starter.m_Camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             starter.m_MainCamAnimator = starter.m_Camera.gameObject.AddComponent<Animator>();
