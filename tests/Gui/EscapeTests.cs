@@ -110,25 +110,22 @@ namespace Game.Tests.Gui
                     CGUIMap map = ylands.gui.g.YCanvasGUI.MapPanel;
                     var item = ylands.g.Player.AddItem(ylands.g.DB.GetItem(new AssetID(3235)), 1, InventoryChangeCause.CRAFT, true);
                     CmdHotbarSet.Fire(new HotbarSlotData(item), ylands.g.Player.GetActiveHotbarSlotIndex(), true, true);
-                    Until(() => ylands.g.Player.ActiveItem == item);
-                    Key(KeyCode.Mouse0);
-                    Until(() => Current != null);
-                    Assert.Same(map, Current);
-                    Key(KeyCode.Escape);
-                    Assert.Null(Current);
-                    Assert.False(map.IsOpen);
-
-                    // The user leaves by the pause menu's exit to the main menu, which stops the map's updater thread (a
-                    // held map's thread outlives a session ended otherwise); the exit's marks are then cleared, as the
-                    // next play scene's start would clear them.
-                    object updater = typeof(CGUIMap).GetField("m_MapUpdater", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(map);
-                    PropertyInfo alive = updater.GetType().GetProperty("IsAlive");
-                    bool running = YlandsSceneStats.Instance.Running;
-                    Key(KeyCode.Escape);
-                    HudTests.Click(pause.m_ExitMMButton.gameObject);
-                    Until(() => !(bool)alive.GetValue(updater));
-                    typeof(CScene).GetField("_exitting", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-                    YlandsSceneStats.Instance.Running = running;
+                    try
+                    {
+                        Until(() => ylands.g.Player.ActiveItem == item);
+                        Key(KeyCode.Mouse0);
+                        Until(() => Current != null);
+                        Assert.Same(map, Current);
+                        Key(KeyCode.Escape);
+                        Assert.Null(Current);
+                        Assert.False(map.IsOpen);
+                    }
+                    finally
+                    {
+                        // The held map's updater thread stops as the scene's exit stops it (CScene: m_MapPanel.Finish()):
+                        // it would outlive the session.
+                        typeof(CGUIMap).GetMethod("Finish", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(map, null);
+                    }
                 });
             }
             finally
