@@ -97,6 +97,7 @@ namespace ylands.gui
 		{
 			SingletonDestroy();
 			g.OnGameReady -= HandleGameReady;
+			g.LangManager.OnLanguageChanged -= UpdateLocalizedLabelsAndSort;
 		}
 
 		private void MinimizePanel()
