@@ -49,8 +49,11 @@ namespace Game.Tests.Gui
         }
 
         // With the catalogue's access (the creator's equipment gives it), the character panel's catalogue tab lists the
-        // items; its building materials filter narrows them to the shipped blocks, the building block with its size text,
-        // with no error in the panel's frames. A building block set on the building grid fills its cell of the occupancy
+        // items, a page at a time: a notch of the wheel scrolls its bar a line down, the bar at its end shows the entries past
+        // the first page, the loom among them, which a click shows and its put-to-inventory claims; "loom" typed in the search
+        // field (focused by its button) and Enter leave only the loom. Its building materials filter narrows the items to the
+        // shipped blocks, the building block with its size text, with no error in the panel's frames. The claimed loom,
+        // taken from the hotbar, is placed. A building block set on the building grid fills its cell of the occupancy
         // structure.
         [Fact]
         public void CatalogueTabFiltersBuildingMaterialsWithTheirSize() { HostedGameTests.Check("catalogue"); }
@@ -71,7 +74,34 @@ namespace Game.Tests.Gui
                 EngineLoop.Step(0.02f);
                 Assert.Same(panel, ylands.gui.g.PanelManager.Current);
                 Click(panel.m_CatalogButton.gameObject);
+                ICatalogEntry[] page = listed();
+                Func<ICatalogEntry> loom = () => listed().SingleOrDefault(e => e.LocalizedName == "LOOM");
+                Assert.Null(loom());
+                UnityEngine.UI.Scrollbar bar = panel.m_ItemGridScrollbar;
+                Input.SetAxis("Mouse ScrollWheel", -0.1f);
+                EngineLoop.Step(0.02f);
+                Input.SetAxis("Mouse ScrollWheel", 0f);
+                Assert.Equal(1f - 1f / (bar.numberOfSteps - 1), bar.value, 3);
+                int columns = panel.m_CatalogGrid.m_SlotColumns;
+                Assert.Equal(page.Skip(columns), listed().Take(page.Length - columns));
+                bar.value = 0f;
+                var entry = (YGUISlotContentCatalog)panel.m_CatalogGrid.Slots.Single(slot => ((YGUISlotContentCatalog)slot.Content).Entry == loom()).Content;
+                entry.OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
+                YGUIItemPreviewPanel details = ylands.gui.g.YCanvasGUI.m_ItemPreviewPanel;
+                Click(details.m_PutToInvButton.gameObject);
+                Click(details.transform.Find("Close").gameObject);
+                Assert.Equal(1, g.Player.Inventory.CountStacks(g.DB.GetItem(new AssetID(2704))));
+
+                GameObject search = panel.transform.Find("SearchField/Button").gameObject;
+                ExecuteEvents.Execute<IPointerClickHandler>(search, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+                Assert.True(panel.m_SearchField.isFocused);
+                panel.m_SearchField.text = "loom";
+                GuiPanelTests.Press(KeyCode.Return);
+                Assert.False(panel.m_SearchField.isFocused);
+                Assert.Equal(new[] { loom() }, listed());
+                Click(search);
                 int all = listed().Length;
+                Assert.Equal(page, listed());
                 Click(panel.transform.Find("CategoriesBottom/Filter Button Building Materials").gameObject);
                 Assert.InRange(listed().Length, 1, all - 1);
                 YGUISlot block = panel.m_CatalogGrid.Slots.Single(slot => ((YGUISlotContentCatalog)slot.Content).Entry is CatalogEntityVariantEntry
@@ -85,6 +115,10 @@ namespace Game.Tests.Gui
                 Console.SetError(error);
             }
             Assert.DoesNotContain("Exception", log.ToString());
+            float pitch = GuiPanelTests.Look(28);
+            WorkstationTests.Take(2704);
+            WorkstationTests.Place().Destroy();
+            GuiPanelTests.Look(pitch);
 
             Vector3 spot = (g.Player.Position + new Vector3(3, 1, 3)) / 0.375f;
             spot = new Vector3(Mathf.Round(spot.x), Mathf.Round(spot.y), Mathf.Round(spot.z)) * 0.375f;
