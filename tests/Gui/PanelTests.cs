@@ -532,10 +532,12 @@ namespace Game.Tests.Gui
         }
 
         // A dyeing vat placed by the player opens the dyeing panel on a held use; the shirt and then the dye picked from its
-        // grid and the dye button colour the shirt red for one dye (CmdDyeObject).
+        // grid and the dye button colour the shirt red for one dye (CmdDyeObject). With nine shirts the dye is past the grid's
+        // first page (two lines of four) until its scroll bar is dragged to the end.
         static void Dyeing()
         {
             Item shirt = g.Player.AddItem(g.DB.GetItem(new AssetID(2749)), 1, InventoryChangeCause.LOOT_AUTOMATIC, true);
+            g.Player.AddItem(shirt.Prototype, 8, InventoryChangeCause.LOOT_AUTOMATIC, true);
             Item dyes = g.Player.AddItem(g.DB.GetItem(new AssetID(2748)), 2, InventoryChangeCause.LOOT_AUTOMATIC, true);
             WithPlaced(2746, vat =>
             {
@@ -543,9 +545,11 @@ namespace Game.Tests.Gui
                 YGUIDyeingPanel panel = ylands.gui.g.YCanvasGUI.ColorizationPanel;
                 Assert.Same(panel, ylands.gui.g.PanelManager.Current);
 
-                foreach (Item picked in new[] { shirt, dyes })
-                    panel.m_InventoryGrid.Slots.Select(slot => (YGUISlotContentInventoryDyeables)slot.Content).Single(content => content.Content == picked)
-                        .OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
+                Func<IEnumerable<YGUISlotContentInventoryDyeables>> shown = () => panel.m_InventoryGrid.Slots.Select(slot => (YGUISlotContentInventoryDyeables)slot.Content);
+                shown().Single(content => content.Content == shirt).OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
+                Assert.DoesNotContain(shown(), content => content.Content == dyes);
+                panel.m_ItemGridScrollbar.value = 0f;
+                shown().Single(content => content.Content == dyes).OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
                 Assert.True(panel.m_DyeButton.interactable);
                 HudTests.Click(panel.m_DyeButton.gameObject);
                 Steps(4);
@@ -564,9 +568,11 @@ namespace Game.Tests.Gui
 
         // An alchemy table placed by the player opens the potion panel on a held use, on its inventory tab; the essence picked
         // from its grid as the base makes the table's potion, which the create button makes (CmdCraft) for two drops of the essence.
+        // After eight full stacks the drops are past the grid's first page until its scroll bar is dragged to the end.
         static void PotionMaking()
         {
             ItemPrototype essence = g.DB.GetItem(new AssetID(2753)), potion = g.DB.GetItem(new AssetID(2754));
+            g.Player.AddItem(essence, 40, InventoryChangeCause.LOOT_AUTOMATIC, true);
             Item drops = g.Player.AddItem(essence, 3, InventoryChangeCause.LOOT_AUTOMATIC, true);
             WithPlaced(2750, table =>
             {
@@ -574,14 +580,16 @@ namespace Game.Tests.Gui
                 YGUIPotionMakingPanel panel = ylands.gui.g.YCanvasGUI.PotMakingPanel;
                 Assert.Same(panel, ylands.gui.g.PanelManager.Current);
 
-                panel.m_InventoryGrid.Slots.Select(slot => (YGUISlotContentInventoryPotIngredients)slot.Content).Single(content => content.Content == drops)
-                    .OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
+                Func<IEnumerable<YGUISlotContentInventoryPotIngredients>> shown = () => panel.m_InventoryGrid.Slots.Select(slot => (YGUISlotContentInventoryPotIngredients)slot.Content);
+                Assert.DoesNotContain(shown(), content => content.Content == drops);
+                panel.m_ItemGridScrollbar.value = 0f;
+                shown().Single(content => content.Content == drops).OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
                 Assert.Same(potion, panel.m_ItemContent.ContentProto);
                 Assert.True(panel.m_CreateButton.interactable);
                 HudTests.Click(panel.m_CreateButton.gameObject);
                 Steps(4);
                 Assert.Equal(1, g.Player.Inventory.CountStacks(potion));
-                Assert.Equal(1, drops.Count);
+                Assert.Equal(41, g.Player.Inventory.CountStacks(essence));
                 HudTests.Click(panel.transform.Find("Close").gameObject);
                 Assert.Null(ylands.gui.g.PanelManager.Current);
             });

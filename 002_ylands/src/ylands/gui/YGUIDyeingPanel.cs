@@ -54,7 +54,8 @@ public class YGUIDyeingPanel : CGUIPanel, InputSink {
         YGUICanvas.OnDyeingPanelToggled(true);
         CSingleton<CItemScreenTextManager>.Instance.ShowTexts = false;
         
-        m_InventoryGrid.PopulateGrid();
+        // The list opens at its top (the bar's value 1), where Refresh fills it from.
+        m_ItemGridScrollbar.value = 1f;
 
         Refresh();
     }
@@ -86,8 +87,7 @@ public class YGUIDyeingPanel : CGUIPanel, InputSink {
 
     public void OnClosePressed() => g.PanelManager.GoBackInPanelSuccession();
 
-    public void OnItemGridScrollbarChange() {
-    }
+    public void OnItemGridScrollbarChange() => m_InventoryGrid.PopulateGrid(1f - m_ItemGridScrollbar.value);
 
     public void OnApplyDyeColor() {
         CmdDyeObject.Fire(m_ItemToDye, m_Dyes[0]);
@@ -114,7 +114,7 @@ public class YGUIDyeingPanel : CGUIPanel, InputSink {
         // Dyeing needs both an item and a dye in slot 0, the only dye slot the command uses.
         m_DyeButton.interactable = m_ItemToDye != null && m_Dyes[0] != null;
 
-        m_InventoryGrid.PopulateGrid();
+        m_InventoryGrid.PopulateGrid(1f - m_ItemGridScrollbar.value);
 
         RefreshPreviewDyedItem();
         RefreshCharPreview();

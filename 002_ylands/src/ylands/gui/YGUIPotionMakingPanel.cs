@@ -133,6 +133,8 @@ namespace ylands.gui
             {
                 OnInventorySelect();
             }
+            // The list opens at its top (the bar's value 1).
+            m_ItemGridScrollbar.value = 1f;
 
             Refresh();
 
@@ -350,13 +352,13 @@ namespace ylands.gui
             {
                 m_RecipesGrid.gameObject.SetActive(false);
                 m_InventoryGrid.gameObject.SetActive(true);
-                m_InventoryGrid.PopulateGrid();
+                m_InventoryGrid.PopulateGrid(1f - m_ItemGridScrollbar.value);
             }
             else // recipes
             {
                 m_RecipesGrid.gameObject.SetActive(true);
                 m_InventoryGrid.gameObject.SetActive(false);
-                m_RecipesGrid.PopulateGrid();
+                m_RecipesGrid.PopulateGrid(1f - m_ItemGridScrollbar.value);
             }
         }
 
@@ -901,6 +903,7 @@ namespace ylands.gui
             // with different kinds of content.
             RemoveAllIngredients();
             RemoveResultingPotion();
+            m_ItemGridScrollbar.value = 1f;
 
             Refresh();
 
@@ -922,6 +925,7 @@ namespace ylands.gui
 
             RemoveAllIngredients();
             RemoveResultingPotion();
+            m_ItemGridScrollbar.value = 1f;
                     
             Refresh();
 
@@ -983,6 +987,7 @@ namespace ylands.gui
 
         public void OnItemGridScrollbarChange()
         {
+            RefreshGrid();
         }
 
         #endregion SCROLLBAR

@@ -80,8 +80,13 @@ namespace ylands.gui
             CSingleton<YGUISlotPreview>.Instance.HideSlotPreview();
 
             ScanPlayerDyesAndDyeables();
+            // Items placed in the panel are left out before paging, so the lines count only what is shown.
+            _allRelevantItems.RemoveAll(item => g.YCanvasGUI.ColorizationPanel.IsItemUsed(item));
+            m_CurrFirstEntryShownPerc = firstEntryShownPerc;
+            int nLinesIn = UnityEngine.Mathf.CeilToInt((float)_allRelevantItems.Count / m_SlotColumns);
+            int maxScrolls = UnityEngine.Mathf.Max(nLinesIn - m_SlotRows, 0);
 
-            int srcIdx = 0;
+            int srcIdx = UnityEngine.Mathf.RoundToInt(maxScrolls * firstEntryShownPerc) * m_SlotColumns;
             for (int dstIdx = 0; dstIdx < m_SlotRows * m_SlotColumns; ++dstIdx)
             {
                 bool found = false;
@@ -104,7 +109,8 @@ namespace ylands.gui
                     EmptySlot(dstIdx);
                 }
             }
-            m_ScrollBar.size = 1f;
+            m_ScrollBar.numberOfSteps = maxScrolls + 1;
+            m_ScrollBar.size = UnityEngine.Mathf.Min(1f, m_SlotRows / (float)nLinesIn);
 
 
             PopulatingGrid = false;

@@ -100,10 +100,14 @@ namespace ylands.gui
 
             YGUISlotPreview.Instance.HideSlotPreview(false);
 
-            int idxItemsBuffer = 0;
+            // Copied to a list so the scan works on a snapshot taken at the start of the refresh;
+            // only the valid items are kept, so the lines count only what is shown.
+            var items = ylands.g.Player.Inventory.AllItems.Where(ItemIsValid).ToList();
+            m_CurrFirstEntryShownPerc = firstEntryShownPerc;
+            int nLinesIn = Mathf.CeilToInt((float)items.Count / m_SlotColumns);
+            int maxScrolls = Mathf.Max(nLinesIn - m_SlotRows, 0);
 
-            // Copied to a list so the scan works on a snapshot taken at the start of the refresh.
-            var items = ylands.g.Player.Inventory.AllItems.ToList();
+            int idxItemsBuffer = Mathf.RoundToInt(maxScrolls * firstEntryShownPerc) * m_SlotColumns;
             for (var slotIdx = 0; slotIdx < m_SlotRows * m_SlotColumns; slotIdx++)
             {
                 var foundItemToPopulate = false;
@@ -130,9 +134,9 @@ namespace ylands.gui
                 }
             }
 
-            // A size of 1 fills the whole bar, so no scrolling is offered and items beyond the
-            // slot count are not shown.
-            m_ScrollBar.size = 1f;
+            // One step per possible top line; the handle's size is the share of lines shown.
+            m_ScrollBar.numberOfSteps = maxScrolls + 1;
+            m_ScrollBar.size = Mathf.Min(1f, m_SlotRows / (float)nLinesIn);
 
             PopulatingGrid = false;
         }

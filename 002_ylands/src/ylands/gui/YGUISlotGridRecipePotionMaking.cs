@@ -101,7 +101,10 @@ namespace ylands.gui
             // Shows one page from the first entry at the scroll position; for example, 3 rows by 4
             // columns with 20 recipes and a first index of 10 shows entries 10 to 19 in slots 0 to
             // 9.
-            var firstEntryPos = GetFirstEntryIdx(firstEntryShownPerc, validRecipes.Count);
+            m_CurrFirstEntryShownPerc = firstEntryShownPerc;
+            int nLinesIn = Mathf.CeilToInt((float)validRecipes.Count / m_SlotColumns);
+            int maxScrolls = Mathf.Max(nLinesIn - m_SlotRows, 0);
+            var firstEntryPos = Mathf.RoundToInt(maxScrolls * firstEntryShownPerc) * m_SlotColumns;
             // Clamped to the recipe count so a short last page never reads past the list.
             var firstEntryNextPageIdx = Mathf.Min(validRecipes.Count, firstEntryPos + (m_SlotRows * m_SlotColumns));
 
@@ -117,7 +120,8 @@ namespace ylands.gui
                 EmptySlot(slotIdx);
             }
 
-            m_ScrollBar.size = 1f;
+            m_ScrollBar.numberOfSteps = maxScrolls + 1;
+            m_ScrollBar.size = Mathf.Min(1f, m_SlotRows / (float)nLinesIn);
 
             PopulatingGrid = false;
         }
