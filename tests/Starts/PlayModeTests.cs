@@ -19,13 +19,14 @@ namespace Game.Tests.Starts
             string dataFolderPath = quarero.ServerMonitor.MainPage.DataFolderPath;
             quarero.ServerMonitor.MainPage.DataFolderPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName()) + "/";
             ylands.ServerMonitor.Server monitored = null;
+            int local = Multiplayer.MultiplayerJoinTests.FreeUdpPort(), remote = Multiplayer.MultiplayerJoinTests.FreeUdpPort(); // ports no other game here holds
             try
             {
-                PlaySceneTests.PlayFromMainMenu(new[] { "-dedicatedserver", "-localport:25320", "-remoteport:25321" }, () =>
+                PlaySceneTests.PlayFromMainMenu(new[] { "-dedicatedserver", "-localport:" + local, "-remoteport:" + remote }, () =>
                 {
                     // The monitor, a program of its own, outlives the game's scenes.
                     UnityEngine.Object.DontDestroyOnLoad(new UnityEngine.GameObject("NetworkManager", typeof(quarero.ServerMonitor.NetworkManager)));
-                    quarero.ServerMonitor.NetworkManager.Servers.Add(monitored = new ylands.ServerMonitor.Server("Island", 25320, 25321));
+                    quarero.ServerMonitor.NetworkManager.Servers.Add(monitored = new ylands.ServerMonitor.Server("Island", (ushort)local, (ushort)remote));
                     ServerMonitorBridge.LaunchDedicatedServerTest();
                 }, () =>
                 {

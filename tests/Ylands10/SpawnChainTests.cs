@@ -56,7 +56,7 @@ public class SpawnChainTests
     internal static void Seeds()
     {
         Player player = g.Player;
-        g.CameraMgr.activeCamera.Rotate(new Vector3(0, -30, 0));
+        float pitch = Game.Tests.Gui.GuiPanelTests.Look(30); // at the ground ahead of the player
         try
         {
             WorkstationTests.Take(2723, 3);
@@ -66,7 +66,7 @@ public class SpawnChainTests
         }
         finally
         {
-            g.CameraMgr.activeCamera.Rotate(new Vector3(0, 30, 0));
+            Game.Tests.Gui.GuiPanelTests.Look(pitch);
             Bushes().ForEach(bush => bush.Destroy());
         }
     }
