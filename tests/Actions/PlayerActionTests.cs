@@ -247,7 +247,8 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
             try
             {
                 g.Player.RelocateAndOrientate(coast, new Vector3(0f, yaw, 0f), true);
-                Aim(yaw);
+                Turn(yaw);
+                Game.Tests.Gui.GuiPanelTests.Look(30); // at the water ahead
                 // Casts until a fish bites (six casts of ten do).
                 for (int cast = 0; cast < 12 && !g.World._entities.Values.Any(e => e.Prototype.ID == new AssetID(3199)); cast++)
                     UseHeld();
@@ -357,20 +358,28 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         };
     }
 
-    // The player looks down at the ground in the given direction with the camera (whose angles the player's input
-    // carries as the aim), and the terraforming gizmo's display aims the previewer there in the frame.
+    // The player turns the camera as the mouse does (whose angles the player's input carries as the aim) to the given
+    // direction and looks down at the ground there, and the terraforming gizmo's display aims the previewer there in the frame.
     static CActorDigging Aim(float yaw)
     {
         CActorDigging digging = g.Player.Script.Digging;
-        for (float pitch = 50f; pitch <= 90f; pitch += 10f)
+        Turn(yaw);
+        for (float pitch = 50f; pitch <= 70f; pitch += 10f)
         {
-            g.CameraMgr.activeCameraTr.rotation = Quaternion.Euler(pitch, yaw, 0f);
+            Game.Tests.Gui.GuiPanelTests.Look(pitch);
             EngineLoop.Step(0.05f);
             if (digging.DiggPosValid && Mathf.Abs(Mathf.DeltaAngle(g.Player.AimYaw_Y, yaw)) < 1f)
                 break;
         }
         Assert.True(digging.DiggPosValid, "aim " + g.Player.AimPitch_X + " " + g.Player.AimYaw_Y + " from " + g.Player.Position);
         return digging;
+    }
+
+    // The camera turned as the mouse turns it to the given direction.
+    static void Turn(float yaw)
+    {
+        CCamera camera = g.CameraMgr.activeCamera;
+        camera.Rotate(new Vector3(Mathf.DeltaAngle(camera.transform.eulerAngles.y, yaw), 0f, 0f), true, true);
     }
 
     // The volume of the voxels around v, from dy below to dy above it.
