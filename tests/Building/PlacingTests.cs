@@ -256,7 +256,7 @@ namespace Game.Tests.Building
             Check(Cut);
         }
 
-        // The mouse's motion turns the camera: to the right, then up.
+        // The mouse's motion turns the camera: to the right, then up, then down as far as it goes.
         static void MouseLook(Player player)
         {
             Vector3 before = g.Camera.transform.rotation.eulerAngles;
@@ -267,6 +267,13 @@ namespace Game.Tests.Building
             Frames(5);
             Vector3 after = g.Camera.transform.rotation.eulerAngles;
             Assert.True(Mathf.DeltaAngle(before.y, after.y) > 5 && Mathf.DeltaAngle(before.x, after.x) < -2, before + " " + after);
+            // Down as far as the mouse turns it, the view follows its pivot (the third-person camera's) to the player's feet.
+            Input.SetAxis("Mouse Y", -20f);
+            Frames(30);
+            Input.SetAxis("Mouse Y", 0f);
+            Transform view = g.CameraMgr.activeCameraTr;
+            Assert.InRange(Vector3.Angle(view.forward, view.parent.forward), 0f, 1f);
+            Assert.InRange(-(float)Math.Asin(view.forward.y) * Mathf.Rad2Deg, 72f, 74f);
         }
 
         [Fact]
