@@ -210,19 +210,20 @@ public class HostedGameTests
     [Fact]
     public void ThePlayerSwimsInTheSea() { Check("swim"); }
 
-    // The player, turned north-east (the camera's yaw, which its input carries), holds W for 10 s (frames of 0.05 s): it
+    // The player, turned north-east by the camera (the mouse's turn of its pivot; its yaw the input carries), holds W for 10 s (frames of 0.05 s): it
     // walks over 12 m up to a steep bank and stops there, never in free fall (neither through the bank nor off a ledge),
     // its feet within 0.15 m of the ground under it at every 2 s.
     static void Walk()
     {
         Vector3 start = g.Player.Position;
-        Quaternion view = g.CameraMgr.activeCameraTr.rotation;
+        CCamera camera = g.CameraMgr.activeCamera;
+        camera.Rotate(new Vector3(Mathf.DeltaAngle(camera.transform.eulerAngles.y, 26f), 0f, 0f), true, true);
+        float pitch = Game.Tests.Gui.GuiPanelTests.Look(20f);
         Input.SetKey(KeyCode.W, true);
         try
         {
             for (int i = 1; i <= 200; i++)
             {
-                g.CameraMgr.activeCameraTr.rotation = Quaternion.Euler(20f, 26f, 0f);
                 EngineLoop.Step(0.05f);
                 Assert.NotEqual(MotionType.FREE_FALL, g.Player.Motion.Type);
                 Vector3 at = g.Player.Position;
@@ -234,7 +235,7 @@ public class HostedGameTests
         finally
         {
             Input.SetKey(KeyCode.W, false);
-            g.CameraMgr.activeCameraTr.rotation = view;
+            Game.Tests.Gui.GuiPanelTests.Look(pitch);
         }
         Assert.True(new Vector2(g.Player.Position.x - start.x, g.Player.Position.z - start.z).magnitude > 12f, start + " -> " + g.Player.Position);
     }
