@@ -301,6 +301,7 @@ namespace ylands
 
 		void IOrderlyInitialized.OIDestroy()
 		{
+			StopCoroutine("RemoveLastDelayed");
 			SingletonDestroy();
 		}
 		#endregion
