@@ -1,6 +1,7 @@
 using System;
 using ylands.scripts;
 using ylands.gui;
+using ylands.persistence;
 using UdpKit;
 using UnityEngine;
 
@@ -116,6 +117,20 @@ namespace ylands
 		public override void OnAttach (Entity parent, ref int propertyBufferOffset)
 		{
 			_SetParentAndPropertyBufferOffset (parent, ref propertyBufferOffset, (int)Properties._COUNT);
+		}
+
+		public override void SerializeToBinary (BinarySerializer s, ObjectWriteContext context)
+		{
+			for (int i = 0; i < Content.Capacity; i++) {
+				ItemExt.WriteSubobject (s, Content [i] != null ? Content [i].Object : null, context);
+			}
+		}
+
+		public override void DeserializeFromBinary (BinaryDeserializer s, ObjectReadContext context, int formatVersion)
+		{
+			for (int i = 0; i < Content.Capacity; i++) {
+				Content [i] = ItemExt.ReadItemSubobjectLegacy (s, context);
+			}
 		}
 
 		public override void OnAddedToWorld ()
