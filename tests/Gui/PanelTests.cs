@@ -731,18 +731,30 @@ namespace Game.Tests.Gui
             Check(SignText);
         }
 
-        // The pause menu's feedback opens the feedback panel; the description typed in its advanced form is sent as a mail
-        // that the mail receiver (the feedback.smtpServer and smtpPort settings) stores, and the game logs its success.
+        // The pause menu's feedback opens the feedback panel; its back button, and so Escape, return to the pause menu with
+        // no mail. The description typed in its advanced form is sent as a mail that the mail receiver (the
+        // feedback.smtpServer and smtpPort settings) stores, the game logs its success and the panel is left.
         static void Feedback()
         {
             Press(KeyCode.Escape);
-            HudTests.Click(ylands.gui.g.Menu.m_PanelMenuTop.transform.Find("Feedback").gameObject);
-            CGUIPanelFeedback panel = ylands.gui.g.Menu.m_PanelMenuTop.m_FeedbackPanel;
+            CGUIPanelIngMenuTop menu = ylands.gui.g.Menu.m_PanelMenuTop;
+            CGUIPanelFeedback panel = menu.m_FeedbackPanel;
+            string folder = (string)typeof(GameServices.MailReceiver).GetField("m_Folder", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(s_Mail);
+            foreach (Action back in new Action[] { () => HudTests.Click(panel.transform.Find("Cancel").gameObject), () => Press(KeyCode.Escape) })
+            {
+                HudTests.Click(menu.transform.Find("Feedback").gameObject);
+                Assert.Same(panel, ylands.gui.g.PanelManager.Current);
+                back();
+                Steps(2);
+                Assert.Same(menu, ylands.gui.g.PanelManager.Current);
+                Assert.False(panel.gameObject.activeSelf);
+                Assert.Empty(Directory.GetFiles(folder));
+            }
+            HudTests.Click(menu.transform.Find("Feedback").gameObject);
             Assert.Same(panel, ylands.gui.g.PanelManager.Current);
             HudTests.Click(panel.m_FacesCanvas.transform.Find("FunGood").gameObject);
             HudTests.Click(panel.m_AdvancedButton);
             panel.m_Desc.text = "The raft sinks at dawn";
-            string folder = (string)typeof(GameServices.MailReceiver).GetField("m_Folder", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(s_Mail);
             string[] mails = new string[0];
             string log = Logged(() =>
             {
@@ -756,6 +768,7 @@ namespace Game.Tests.Gui
             Assert.Contains("The raft sinks at dawn", File.ReadAllText(mails[0]));
             Assert.Contains(">GOOD<", File.ReadAllText(mails[0]));
             Assert.Contains("Feedback mail: Success", log);
+            Assert.Same(menu, ylands.gui.g.PanelManager.Current);
         }
 
         [Fact]
