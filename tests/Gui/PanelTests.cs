@@ -366,7 +366,8 @@ namespace Game.Tests.Gui
         }
 
         // Two fibres picked up teach the rope; in the crafting tab its recipe picked from the grid and made with the craft
-        // button (one, stack confirmation off) puts a rope in the inventory for the two fibres.
+        // button (one, stack confirmation off) puts a rope in the inventory for the two fibres. The known recipes fit on one
+        // page, so with the scroll bar at its end the grid still shows them from its first line.
         static void Crafting()
         {
             ItemPrototype fibre = g.DB.GetItem(new AssetID(2701)), rope = g.DB.GetItem(new AssetID(2744));
@@ -376,6 +377,7 @@ namespace Game.Tests.Gui
             YGUICharPanel panel = ylands.gui.g.CharPanel;
             panel.OnSetModeCrafting();
             Steps(2);
+            panel.m_ItemGridScrollbar.value = 0f;
             var recipe = panel.m_CraftingGrid.Slots.Select(slot => (YGUISlotContentCrafting)slot.Content)
                 .Single(content => content.CraftingOpt != null && content.CraftingOpt.Recipe.ID == new AssetID(2745));
             recipe.OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });

@@ -430,7 +430,7 @@ namespace ylands.gui
         /// </returns>
         protected int GetFirstEntryIdx(float firstEntryShownPerc, int totalCount)
         {
-            int numberOfScrolls = 0;
+            int numberOfScrolls = -1;
 
             #region Work out number of possible scrolls
 
@@ -440,7 +440,7 @@ namespace ylands.gui
             {
                 // Line i is a scroll position while the window starting there cannot reach the
                 // end. With 9 columns, 5 rows and 100 entries, lines 0 to 6 qualify, making 8
-                // positions after the increment.
+                // positions after the increment; with none qualifying (all fits) it ends at 0.
                 if (i * m_SlotColumns + m_SlotColumns * m_SlotRows < totalCount)
                 {
                     numberOfScrolls = i;
@@ -456,8 +456,9 @@ namespace ylands.gui
             #endregion
 
             // the number of scroll positions scaled by the given scroll (0..1), multiplied by
-            // the number of our columns, yields the index of the entry we should first display
-            int indexOfFirstDataEntry = (int)Mathf.Lerp(0f, numberOfScrolls, firstEntryShownPerc) * m_SlotColumns;
+            // the number of our columns, yields the index of the entry we should first display; rounded to the
+            // nearest line, as a stepped fraction (2/3 of 3 is 1.9999999) would else land a line short
+            int indexOfFirstDataEntry = Mathf.RoundToInt(Mathf.Lerp(0f, numberOfScrolls, firstEntryShownPerc)) * m_SlotColumns;
 
             return indexOfFirstDataEntry;
         }

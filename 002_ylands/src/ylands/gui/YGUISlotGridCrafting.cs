@@ -195,10 +195,10 @@ namespace ylands.gui
             m_GUIOutput.ShowRecipe(currentlySelectedOption);
 
             // For example 23 matches in 5 columns give 5 rows; with 4 visible rows the bar is 0.8
-            // long and has 1 step.
+            // long and has 2 steps, one per top line.
             int totalRows = (int)Mathf.Ceil((float)matchedRecipes.Count / m_SlotColumns);
             m_ScrollBar.size = (float)m_SlotRows / totalRows;
-            m_ScrollBar.numberOfSteps = totalRows - m_SlotRows;
+            m_ScrollBar.numberOfSteps = totalRows - m_SlotRows + 1;
 
             PopulatingGrid = false;
         }

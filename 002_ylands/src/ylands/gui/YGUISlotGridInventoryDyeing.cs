@@ -84,9 +84,8 @@ namespace ylands.gui
             _allRelevantItems.RemoveAll(item => g.YCanvasGUI.ColorizationPanel.IsItemUsed(item));
             m_CurrFirstEntryShownPerc = firstEntryShownPerc;
             int nLinesIn = UnityEngine.Mathf.CeilToInt((float)_allRelevantItems.Count / m_SlotColumns);
-            int maxScrolls = UnityEngine.Mathf.Max(nLinesIn - m_SlotRows, 0);
 
-            int srcIdx = UnityEngine.Mathf.RoundToInt(maxScrolls * firstEntryShownPerc) * m_SlotColumns;
+            int srcIdx = GetFirstEntryIdx(firstEntryShownPerc, _allRelevantItems.Count);
             for (int dstIdx = 0; dstIdx < m_SlotRows * m_SlotColumns; ++dstIdx)
             {
                 bool found = false;
@@ -109,7 +108,7 @@ namespace ylands.gui
                     EmptySlot(dstIdx);
                 }
             }
-            m_ScrollBar.numberOfSteps = maxScrolls + 1;
+            m_ScrollBar.numberOfSteps = UnityEngine.Mathf.Max(nLinesIn - m_SlotRows + 1, 0);
             m_ScrollBar.size = UnityEngine.Mathf.Min(1f, m_SlotRows / (float)nLinesIn);
 
 

@@ -105,9 +105,8 @@ namespace ylands.gui
             var items = ylands.g.Player.Inventory.AllItems.Where(ItemIsValid).ToList();
             m_CurrFirstEntryShownPerc = firstEntryShownPerc;
             int nLinesIn = Mathf.CeilToInt((float)items.Count / m_SlotColumns);
-            int maxScrolls = Mathf.Max(nLinesIn - m_SlotRows, 0);
 
-            int idxItemsBuffer = Mathf.RoundToInt(maxScrolls * firstEntryShownPerc) * m_SlotColumns;
+            int idxItemsBuffer = GetFirstEntryIdx(firstEntryShownPerc, items.Count);
             for (var slotIdx = 0; slotIdx < m_SlotRows * m_SlotColumns; slotIdx++)
             {
                 var foundItemToPopulate = false;
@@ -135,7 +134,7 @@ namespace ylands.gui
             }
 
             // One step per possible top line; the handle's size is the share of lines shown.
-            m_ScrollBar.numberOfSteps = maxScrolls + 1;
+            m_ScrollBar.numberOfSteps = Mathf.Max(nLinesIn - m_SlotRows + 1, 0);
             m_ScrollBar.size = Mathf.Min(1f, m_SlotRows / (float)nLinesIn);
 
             PopulatingGrid = false;

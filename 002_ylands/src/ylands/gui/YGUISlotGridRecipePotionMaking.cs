@@ -103,8 +103,7 @@ namespace ylands.gui
             // 9.
             m_CurrFirstEntryShownPerc = firstEntryShownPerc;
             int nLinesIn = Mathf.CeilToInt((float)validRecipes.Count / m_SlotColumns);
-            int maxScrolls = Mathf.Max(nLinesIn - m_SlotRows, 0);
-            var firstEntryPos = Mathf.RoundToInt(maxScrolls * firstEntryShownPerc) * m_SlotColumns;
+            var firstEntryPos = GetFirstEntryIdx(firstEntryShownPerc, validRecipes.Count);
             // Clamped to the recipe count so a short last page never reads past the list.
             var firstEntryNextPageIdx = Mathf.Min(validRecipes.Count, firstEntryPos + (m_SlotRows * m_SlotColumns));
 
@@ -120,7 +119,7 @@ namespace ylands.gui
                 EmptySlot(slotIdx);
             }
 
-            m_ScrollBar.numberOfSteps = maxScrolls + 1;
+            m_ScrollBar.numberOfSteps = Mathf.Max(nLinesIn - m_SlotRows + 1, 0);
             m_ScrollBar.size = Mathf.Min(1f, m_SlotRows / (float)nLinesIn);
 
             PopulatingGrid = false;
