@@ -405,13 +405,25 @@ public class CombatTests
     // to the main menu saves and ends the game and loads the main menu, where the camera turns down from the sky and the
     // menu's canvas shows again. The play scene's objects went with it (its canvas, StartUp's object with its update loop,
     // the music manager), so that the next game builds its own, whose singletons and music start anew. Continue there
-    // loads the game with the player within 0.5 m of where it was saved, with its hit points, what it carries (five
-    // berries, 801, on the hotbar as in the inventory) and wears (the creator's outfit of its role).
+    // loads the game, with no deserialization error, with the player within 0.5 m of where it was saved, with its hit
+    // points, what it carries (five berries, 801, on the hotbar as in the inventory, and a fibre, 2701, of the three
+    // whose two made a rope, 2744, with the crafting command) and wears (the creator's outfit of its role), its know-how
+    // (the known recipes, the rope's, 2745, heading the crafting history) and its look (the random avatar's, whose hair
+    // is never the default bald).
     static void QuitToMainMenu(Player player)
     {
         player.AddItem(g.DB.GetItem(new AssetID(801)), 5, InventoryChangeCause.LOOT_MANUAL, true);
+        player.AddItem(g.DB.GetItem(new AssetID(2701)), 3, InventoryChangeCause.LOOT_MANUAL, true);
+        Frames(2); // the rope is learnt once the fibres are met
+        CmdCraft.Fire(g.DB.GetRecipe(new AssetID(2745)), 1);
+        StepUntil(() => player.KnowHow.GetCraftingHistory().Count > 0, 10);
+        Assert.Same(g.DB.GetRecipe(new AssetID(2745)), player.KnowHow.GetCraftingHistory()[0]);
+        string known = string.Join(",", player.KnowHow.KnownRecipes.Select(r => r.ID).OrderBy(id => (int)id));
+        CharacterBodyDescriptor look = player.BodyDescriptor;
+        Assert.NotEqual(0, look.HairType);
         string carried = Carried(player);
         Assert.Contains("801x5", carried);
+        Assert.Contains("2701x1", carried);
         Input.SetKey(KeyCode.W, true);
         Frames(20);
         Input.SetKey(KeyCode.W, false);
@@ -442,11 +454,22 @@ public class CombatTests
         // The game was saved on the way out.
         Assert.Contains(System.IO.Directory.GetFiles(YSaveManager.RootSaveFolder, "*" + YSaveManager.PlaysSufix, System.IO.SearchOption.AllDirectories),
             file => System.IO.File.GetLastWriteTime(file) >= exit);
-        ylands.gui.CStarterScene.Instance.m_ContinueButton.OnSubmit(null);
-        StepUntil(() => g.IsGameReady && g.World.bSimulating && g.Player != null, 300);
+        var error = Console.Error;
+        var log = new System.IO.StringWriter();
+        Console.SetError(log);
+        try
+        {
+            ylands.gui.CStarterScene.Instance.m_ContinueButton.OnSubmit(null);
+            StepUntil(() => g.IsGameReady && g.World.bSimulating && g.Player != null, 300);
+        }
+        finally { Console.SetError(error); error.Write(log); }
+        Assert.DoesNotContain("Deserialization Errors", log.ToString());
         Assert.True(Vector3.Distance(at, g.Player.Position) < 0.5f, at + " -> " + g.Player.Position);
         Assert.InRange(g.Player.HP, hp - 1, hp + 1);
         Assert.Equal(carried, Carried(g.Player));
+        Assert.Same(g.DB.GetRecipe(new AssetID(2745)), g.Player.KnowHow.GetCraftingHistory()[0]);
+        Assert.Equal(known, string.Join(",", g.Player.KnowHow.KnownRecipes.Select(r => r.ID).OrderBy(id => (int)id)));
+        Assert.Equal(look, g.Player.BodyDescriptor);
     }
 
     // The inventory's, the equipment's and the hotbar's items (a hotbar's item is one of the inventory's).

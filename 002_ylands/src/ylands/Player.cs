@@ -2827,8 +2827,9 @@ namespace ylands
         }
 
         // A player travels in the world a host replicates to its clients and in a save, written as a unit with its account
-        // and role (a loaded game finds its players by account), its inventory, equipment, catalogue instances, hotbar
-        // and attributes: its know-how is not in it, so it starts anew as a created player's does.
+        // and role (a loaded game finds its players by account), its look, inventory, equipment, catalogue instances, hotbar,
+        // know-how and attributes. The know-how is given its player once read; the host data it rebuilds (from what the
+        // player has met and carries) is only in a save, as its own record says.
         [BinaryDeserializerSinceVersion(26)]
         private static void              DeserializePlayer(Entity a, BinaryDeserializer bu, ObjectReadContext context)
         {
@@ -2836,6 +2837,7 @@ namespace ylands
             DeserializeUnit(a, bu, context);
             self.SelrovelID = bu.ReadString();
             self._scenarioRoleId = new Suid(bu.ReadUInt());
+            self.BodyDescriptor = CharacterBodyDescriptor.Read(bu, context.FormatVersion);
             for(var i = 0; i < INVENTORY_SIZE; ++i)
                 self._inventory.Slots[i] = ItemExt.ReadItemSubobjectLegacy(bu, context);
             for(var i = 0; i < self._equipment.Length; ++i)
@@ -2845,8 +2847,11 @@ namespace ylands
             }
             DeserializeMutableCatalogInstances(self, bu, context);
             DeserializeHotbar(self, bu, context);
+            DeserializeRecipes(self, bu, context);
             DeserializeAttributes(self, bu, context);
-            self.KnowHow = new PlayerKnowhow(self);
+            self.KnowHow.AssignCharacter(self);
+            if(!context.IsMpReplicate)
+                self.KnowHow.InitializeHostData();
         }
 
         protected override void          SerializeToBinaryImpl(BinarySerializer bu, ObjectWriteContext context)
@@ -2854,6 +2859,7 @@ namespace ylands
             base.SerializeToBinaryImpl(bu, context);
             bu.Write(SelrovelID);
             bu.Write(_scenarioRoleId.Value);
+            BodyDescriptor.Write(bu);
             foreach(var item in _inventory.Slots)
                 ItemExt.WriteSubobject(bu, item != null ? item.Object : null, context);
             foreach(var item in _equipment)
@@ -2875,6 +2881,7 @@ namespace ylands
                     case HotbarSlotContentType.CUBE_SPAWN_CHAIN_LINK: bu.Write((int)slot.Link.Prototype.ID); break;
                 }
             }
+            _knowHow.SerializeToBinary(bu, context);
             bu.Write((int)PlayerAttribute._COUNT);
             for(var i = 0; i < (int)PlayerAttribute._COUNT; i++)
                 bu.Write(_properties[GetAttributePropertyIndex((PlayerAttribute)i)]);
