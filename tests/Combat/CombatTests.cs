@@ -408,10 +408,25 @@ public class CombatTests
     // loads the game, with no deserialization error, with the player within 0.5 m of where it was saved, with its hit
     // points, what it carries (five berries, 801, on the hotbar as in the inventory, and a fibre, 2701, of the three
     // whose two made a rope, 2744, with the crafting command) and wears (the creator's outfit of its role), its know-how
-    // (the known recipes, the rope's, 2745, heading the crafting history) and its look (the random avatar's, whose hair
-    // is never the default bald).
+    // (the known recipes, the rope's, 2745, heading the crafting history), its look (the random avatar's, whose hair
+    // is never the default bald) and a chest's contents (fibres and berries dragged into its slots before).
     static void QuitToMainMenu(Player player)
     {
+        // A chest beside the player, with fibres and berries dragged from the character panel's inventory tab into its slots.
+        Entity chest = EntityDamageTests.Place(2730, player.Position + player.Transform.right * 1.5f);
+        WorkstationTests.Chat("/additem 2701 5");
+        WorkstationTests.Chat("/additem 801 2");
+        CmdUseEntity.Fire(chest, chest.GetModule<ContainerModule>().SelectAction(player));
+        Frames(4);
+        var panel = ylands.gui.g.CharPanel;
+        Assert.Same(chest.GetModule<ContainerModule>(), panel.ActiveContainer);
+        Game.Tests.Gui.HudTests.Click(panel.m_InventoryButton.gameObject);
+        Frames(4);
+        foreach (var put in new[] { new { Item = 2701, Slot = 2 }, new { Item = 801, Slot = 0 } })
+            Game.Tests.Gui.GuiPanelTests.Drag(panel.InventoryGrid.Slots[Array.FindIndex(player.Inventory.Slots, i => i != null && i.Prototype.ID == new AssetID(put.Item))].Content, panel.m_ContainerGrid.Slots[put.Slot].Content);
+        Game.Tests.Gui.HudTests.Click(panel.m_CloseButton.gameObject);
+        Func<Entity, string> held = e => string.Join(",", e.GetModule<ContainerModule>().Content.Slots.Select(i => i == null ? "-" : i.Prototype.ID + "x" + i.Count));
+        Assert.Equal("801x2,-,2701x5,-", held(chest));
         player.AddItem(g.DB.GetItem(new AssetID(801)), 5, InventoryChangeCause.LOOT_MANUAL, true);
         player.AddItem(g.DB.GetItem(new AssetID(2701)), 3, InventoryChangeCause.LOOT_MANUAL, true);
         Frames(2); // the rope is learnt once the fibres are met
@@ -470,6 +485,7 @@ public class CombatTests
         Assert.Same(g.DB.GetRecipe(new AssetID(2745)), g.Player.KnowHow.GetCraftingHistory()[0]);
         Assert.Equal(known, string.Join(",", g.Player.KnowHow.KnownRecipes.Select(r => r.ID).OrderBy(id => (int)id)));
         Assert.Equal(look, g.Player.BodyDescriptor);
+        Assert.Equal("801x2,-,2701x5,-", held(g.World.GetEntity(chest.Uid)));
     }
 
     // The inventory's, the equipment's and the hotbar's items (a hotbar's item is one of the inventory's).
