@@ -208,8 +208,15 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         };
         Checks["Dig"] = () =>
         {
-            float[] fill = Terraform(2737, 0f);
+            // The dig's flush (its loot read from the voxels dug) logs no exception.
+            var error = Console.Error;
+            var log = new System.IO.StringWriter();
+            Console.SetError(log);
+            float[] fill;
+            try { fill = Terraform(2737, 0f); }
+            finally { Console.SetError(error); error.Write(log); }
             Assert.True(fill[1] < fill[0], "dig " + fill[0] + " -> " + fill[1]);
+            Assert.DoesNotContain("Exception", log.ToString());
         };
         Checks["Transmute"] = () =>
         {
