@@ -611,12 +611,14 @@ namespace TerrainEngine
 		}
 
 		/// <summary>
-		/// Mesh jobs run only for visible blocks. The swap hands the pending chunk set to the job
-		/// and leaves the block an empty set to collect further requests.
+		/// Mesh jobs run only for visible blocks whose neighbours the job reads are loaded, as a
+		/// block is built only then: a built block whose unload was withdrawn may have lost its
+		/// upper neighbours meanwhile and waits until they are loaded again. The swap hands the
+		/// pending chunk set to the job and leaves the block an empty set to collect further requests.
 		/// </summary>
 		private void TryPrepareMeshJob(FluidBlockDataImpl data)
 		{
-			if (!data.RequiresRebuild || !data._visible)
+			if (!data.RequiresRebuild || !data._visible || !TerrainMarchingCubes.IsReadyToBuildTerrain(data.Block))
 				return;
 
 			BuildMeshJob job = data.MeshJob;
