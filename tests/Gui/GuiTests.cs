@@ -92,17 +92,19 @@ public class GuiCatalogTests
 [Collection("Engine")]
 public class GuiFeedbackTests
 {
-    // Sent from the feedback panel, the mail opens an SMTP conversation with the server of the setting, here a tiny
-    // listener on this machine, never the address the code once named.
+    // Sent from the feedback panel, the mail opens an SMTP conversation with the server and port of the settings, here
+    // a tiny listener on a free port of this machine, never the address the code once named.
     [Fact]
     public void FeedbackMailGoesToTheSmtpServerOfTheSetting()
     {
         if (typeof(GameConfig).GetField("_variables", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
             typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-        var smtp = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 587);
+        var smtp = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         smtp.Start();
         string server = CvarFeedbackSmtpServer.Value;
+        int port = CvarFeedbackSmtpPort.Value;
         CvarFeedbackSmtpServer.Value = "127.0.0.1";
+        CvarFeedbackSmtpPort.Value = ((System.Net.IPEndPoint)smtp.LocalEndpoint).Port;
         Resources.Folders.Add(DefinitionsTests.ShippedResources());
         GameObject[] chat;
         ChatCommandTests.OpenChat(out chat);
@@ -129,6 +131,7 @@ public class GuiFeedbackTests
         {
             smtp.Stop();
             CvarFeedbackSmtpServer.Value = server;
+            CvarFeedbackSmtpPort.Value = port;
             Resources.Folders.Remove(DefinitionsTests.ShippedResources());
             ChatCommandTests.CloseChat(chat);
             foreach (var o in new Component[] { manager, panel, panel.m_Email, panel.m_Desc })
