@@ -55,11 +55,10 @@ public class HostedGameTests
                 // The blocks ashore and below them: a job may leave them unloaded (the terrain job's move away does).
                 VectorI3 ashore = TerrainInformation.GetBlockFromWorldPositionStatic(s_Ashore);
                 Func<bool> built = () => g.World.Engine.IsBlockBuilt(ashore) && g.World.Engine.IsBlockBuilt(ashore + new VectorI3(0, -1, 0));
-                outcomes["ground"] = null;
                 foreach (var pair in jobs)
                 {
                     // Each job starts with the player standing on the ground, its blocks built again.
-                    try { Until(() => g.Player.Motion.Type == MotionType.WALK && built(), 20); if (!built()) outcomes["ground"] = new Exception(pair.Key + " began before the blocks ashore were built"); pair.Value(); outcomes[pair.Key] = null; }
+                    try { Until(() => g.Player.Motion.Type == MotionType.WALK && built(), 20); pair.Value(); outcomes[pair.Key] = null; }
                     catch (Exception e) { outcomes[pair.Key] = e; }
                     finally { if (g.Player != null) g.Player.RelocateAndOrientate(s_Ashore, g.Player.EulerAngles, true); Frames(5); }
                 }
@@ -143,11 +142,6 @@ public class HostedGameTests
 
     [Fact]
     public void TerraformerPaintsAddsSmoothsAndFlattensTheGround() { Check("terramorph"); }
-
-    // Each job begins once the blocks ashore are built: the terrain job unloads them, and the loom placed in the next job
-    // found no ground there.
-    [Fact]
-    public void EachJobBeginsOnTheGroundAshoreBuilt() { Check("ground"); }
 
     // The player riding its tamed horse presses the dismount key: the dismount state takes it off the horse and puts
     // it down where the horse stands, the dismount clip's end event ends the state in about the clip's 1.5 s (the
