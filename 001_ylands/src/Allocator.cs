@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// Pool of arrays by element type and exact length, shared by all threads. A pooled array is handed out as it was
-/// freed: its content is not cleared.
+/// Pool of arrays by element type and exact length, shared by all threads. A freed array is cleared before it is
+/// pooled, so the pool keeps nothing alive that the array referred to (a world's terrain blocks).
 /// </summary>
 public static class Allocator
 {
@@ -29,6 +29,7 @@ public static class Allocator
 	{
 		if (array == null || array.Length == 0)
 			return;
+		Array.Clear(array, 0, array.Length);
 		lock (Pool<T>.Free)
 		{
 			Stack<T[]> stack;

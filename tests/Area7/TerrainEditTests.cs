@@ -118,6 +118,31 @@ public class TerrainEditTests
         }
     }
 
+    // A dig of more than 32 voxels grows its batch, whose arrays go back to the shared pool that the next batches (the next
+    // world's among them) take theirs from: they keep none of the dug block, which would keep its whole world alive in a
+    // process that plays one session after another.
+    [Fact]
+    public void AGrownDigLeavesNoBlockToTheNextBatch()
+    {
+        WorldEngine engine = null;
+        try
+        {
+            engine = World();
+            TerrainBlock block = engine.GetBlockFromCoordinates(new VectorI3(0, 0, 0));
+
+            using (var vms = DirectTerrainModificationSource.New_RemoveVolume(block, null))
+                for (int i = 0; i < 64; i++) // a 4 x 4 x 4 cube from the top down
+                    vms.Add(38 + i % 4, GroundTop - i / 16, 38 + i / 4 % 4, 1f);
+            Frames(() => block.GetFloat(40, GroundTop, 40) < 0.5f);
+
+            Assert.DoesNotContain(block, new TerrainModification()._block);
+        }
+        finally
+        {
+            CleanUp(engine);
+        }
+    }
+
     // Water that an edit puts down is taken up by the fluid processor and flows out over the ground.
     [Fact]
     public void WaterPutDownFlowsOverTheGround()
