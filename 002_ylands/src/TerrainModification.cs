@@ -58,6 +58,7 @@ public class TerrainModification : IEnumerable<VoxelPoint>
 
     public void Clear()
     {
+        System.Array.Clear(_block, 0, _count); // a pooled or scratch batch keeps no block of an ended world
         _count      = 0;
         // Clearing also drops any cached or assigned bounds, so the next read computes them again
         // from the new edits.

@@ -155,6 +155,7 @@ public class YFlatAction : YAction, ITerraformingModeProvider {
 		}
 
 		public void Release () {
+			block = pivotBlock = null; // the pool keeps no block of an ended world
 			GlobalThreadSafePool<FlattenBatchGenerator>.Release(this);
 		}
 		

@@ -41,6 +41,8 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
                     catch (Exception e) { Results[check.Key] = e; }
                 }
             });
+            try { Ended(); Results["Ended"] = null; }
+            catch (Exception e) { Results["Ended"] = e; }
         }
     }
 
@@ -365,6 +367,28 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
         };
     }
 
+    // Once the session has ended, what outlives it keeps none of its world (a process that plays one session after another
+    // would keep them all): the canvas has left the static event that its start joined, and the flatten's and the
+    // terraformer's generators are back in their pools with no block.
+    static void Ended()
+    {
+        Assert.DoesNotContain(ylands.gui.YGUICanvas.OnTrialPanelToggled.GetInvocationList(), d => d.Target is ylands.gui.YGUICanvas);
+        foreach (string[] pooled in new[] { new[] { "YFlatAction+FlattenBatchGenerator", "block", "pivotBlock" },
+            new[] { "ylands.YUltraTerraformAction+BatchGenerator", "_info.block", "_info.firstVoxelBlock" } })
+        {
+            Type pool = typeof(GlobalThreadSafePool<>).MakeGenericType(typeof(g).Assembly.GetType(pooled[0]));
+            object generator = pool.GetMethod("Acquire").Invoke(null, null);
+            foreach (string path in pooled.Skip(1))
+            {
+                object value = generator;
+                foreach (string field in path.Split('.'))
+                    value = value.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance).GetValue(value);
+                Assert.Null(value);
+            }
+            pool.GetMethod("Release").Invoke(null, new[] { generator });
+        }
+    }
+
     // The player turns the camera as the mouse does (whose angles the player's input carries as the aim) to the given
     // direction and looks down at the ground there, and the terraforming gizmo's display aims the previewer there in the frame.
     static CActorDigging Aim(float yaw)
@@ -432,4 +456,5 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
     [Fact] public void TerraformerClickRemovesTheAimedGround() { Verify("Terraformer"); }
     [Fact] public void GlowAttributeFadesThePlayersLightInAndOut() { Verify("Glow"); }
     [Fact] public void CutTreeFallsAndBreaksIntoItsWood() { Verify("Tree"); }
+    [Fact] public void AnEndedSessionLeavesNothingThatKeepsItsWorld() { Verify("Ended"); }
 }

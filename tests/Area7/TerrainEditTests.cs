@@ -119,8 +119,8 @@ public class TerrainEditTests
     }
 
     // A dig of more than 32 voxels grows its batch, whose arrays go back to the shared pool that the next batches (the next
-    // world's among them) take theirs from: they keep none of the dug block, which would keep its whole world alive in a
-    // process that plays one session after another.
+    // world's among them) take theirs from, and the dig itself goes back to its own pool: neither keeps the dug block, which
+    // would keep its whole world alive in a process that plays one session after another.
     [Fact]
     public void AGrownDigLeavesNoBlockToTheNextBatch()
     {
@@ -136,6 +136,10 @@ public class TerrainEditTests
             Frames(() => block.GetFloat(40, GroundTop, 40) < 0.5f);
 
             Assert.DoesNotContain(block, new TerrainModification()._block);
+            DirectTerrainModificationSource pooled = DirectTerrainModificationSource.New(); // the dig's, back from the pool
+            Assert.DoesNotContain(block, pooled._block);
+            Assert.Null(typeof(DirectTerrainModificationSource).GetField("_block", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(pooled));
+            pooled.Submit();
         }
         finally
         {

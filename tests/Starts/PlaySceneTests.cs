@@ -142,6 +142,9 @@ namespace Game.Tests.Starts
                 if (g.GameState != null) g.SetCurrentPhase(GameLifecyclePhase.CleaningUp); // a session was played
                 CommonLogic.Shutdown();
                 TaskExecutor.Shutdown();
+                // The scene's exit stops the map's updater thread; left running, each session's thread (and what its stack holds) stays.
+                ylands.gui.CGUIMap map = ylands.gui.g.YCanvasGUI != null ? ylands.gui.g.YCanvasGUI.m_MapPanel : null;
+                if (map != null) typeof(ylands.gui.CGUIMap).GetMethod("Finish", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(map, null);
                 CGameModeManager.SetMode(null);
                 // The edit mode's end (a user's exit) unsubscribes its tool manager from the catalogue; SetMode(null) does not.
                 ylands.gui.YGUIEditor.OnCatalogEntrySelected = delegate { };

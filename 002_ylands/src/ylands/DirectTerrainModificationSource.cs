@@ -73,6 +73,7 @@ namespace ylands
             }
             else
             {
+                _block = _bottomBlock = null;
                 SimpleObjectPool<DirectTerrainModificationSource>.Global.Release(this);
             }
         }
@@ -92,8 +93,9 @@ namespace ylands
             // The engine passes back the same instance returned by GenerateBatch, so the cast
             // holds.
             var direct = (DirectTerrainModificationSource)mod;
-            // Cleared before release so a reacquired instance starts empty.
+            // Cleared before release so a reacquired instance starts empty, and the pool keeps no block of an ended world.
             direct.Clear();
+            direct._block = direct._bottomBlock = null;
 
             SimpleObjectPool<DirectTerrainModificationSource>.Global.Release(direct);
         }

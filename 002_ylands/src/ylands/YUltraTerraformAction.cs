@@ -229,6 +229,7 @@ namespace ylands {
 			}
 
 			public void Release() {
+				_info.block = _info.firstVoxelBlock = null; // the pool keeps no block of an ended world
 				GlobalThreadSafePool<BatchGenerator>.Release(this);
 			}
 		}

@@ -298,6 +298,14 @@ namespace UnityEngine
                 foreach (GameObject g in all) g.m_Destroyed = true;
                 s_HasDestroyed = true;
                 if (go.m_Transform.m_Parent != null) go.m_Transform.m_Parent.m_Children.Remove(go.m_Transform);
+                // The engine frees a destroyed object's native side, and with it the links to its components, parent and children:
+                // what still refers to one of them (a static event's subscriber) keeps that object alone, not the scene it was in.
+                foreach (GameObject g in all)
+                {
+                    g.m_Components.RemoveAll(c => c != g.m_Transform);
+                    g.m_Transform.m_Children.Clear();
+                    g.m_Transform.m_Parent = null;
+                }
             }
             else if (comp != null)
             {

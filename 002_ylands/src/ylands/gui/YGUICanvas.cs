@@ -187,6 +187,7 @@ namespace ylands.gui
 
         void OnDestroy()
         {
+            OnTrialPanelToggled -= OnTrialToggled; // a static event: left, it keeps this canvas and its ended session
             // Unsubscribing is attempted only while local state exists. With no local state, the
             // handlers stay registered.
             if (g.LocalState != null)
