@@ -1,7 +1,6 @@
 using Game.Tests.Starts;
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -110,22 +109,13 @@ namespace Game.Tests.Gui
                     CGUIMap map = ylands.gui.g.YCanvasGUI.MapPanel;
                     var item = ylands.g.Player.AddItem(ylands.g.DB.GetItem(new AssetID(3235)), 1, InventoryChangeCause.CRAFT, true);
                     CmdHotbarSet.Fire(new HotbarSlotData(item), ylands.g.Player.GetActiveHotbarSlotIndex(), true, true);
-                    try
-                    {
-                        Until(() => ylands.g.Player.ActiveItem == item);
-                        Key(KeyCode.Mouse0);
-                        Until(() => Current != null);
-                        Assert.Same(map, Current);
-                        Key(KeyCode.Escape);
-                        Assert.Null(Current);
-                        Assert.False(map.IsOpen);
-                    }
-                    finally
-                    {
-                        // The held map's updater thread stops as the scene's exit stops it (CScene: m_MapPanel.Finish()):
-                        // it would outlive the session.
-                        typeof(CGUIMap).GetMethod("Finish", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(map, null);
-                    }
+                    Until(() => ylands.g.Player.ActiveItem == item);
+                    Key(KeyCode.Mouse0);
+                    Until(() => Current != null);
+                    Assert.Same(map, Current);
+                    Key(KeyCode.Escape);
+                    Assert.Null(Current);
+                    Assert.False(map.IsOpen);
                 });
             }
             finally
