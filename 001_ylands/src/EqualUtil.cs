@@ -112,7 +112,7 @@ public static class EqualUtil
 			return false;
 		for (var i = 0; i < a.Count; i++)
 		{
-			if (!a[i].Equals(b[i]))
+			if (!EqualityComparer<T>.Default.Equals(a[i], b[i]))
 				return false;
 		}
 		return true;
@@ -144,6 +144,9 @@ public static class EqualUtil
 			var fieldCheck = Expression.Equal(Expression.Field(xx, field), Expression.Field(yy, field));
 			body = body == null ? (Expression)fieldCheck : Expression.AndAlso(body, fieldCheck);
 		}
+
+		if (body == null)
+			body = Expression.Constant(true);
 
 		// When y is not of the type, the result falls back to reference equality.
 		body = Expression.Condition(Expression.TypeIs(y, type), body, Expression.ReferenceEqual(x, y));
