@@ -54,8 +54,7 @@ namespace FrameWork
             return Output;
         }
         /// <summary>
-        /// Any exception is logged and swallowed. The caller then gets whatever bytes reached the
-        /// memory stream before the failure, which may be none.
+        /// Any exception is logged and then rethrown to the caller.
         /// </summary>
         static void Process(ZOutputStream ZStream, byte[] Input)
         {
@@ -68,6 +67,7 @@ namespace FrameWork
             catch (Exception e)
             {
                 GeneralLog.LogError("Zlib - Process Error : " + e.ToString());
+                throw;
             }
         }
     }
