@@ -52,6 +52,6 @@ public class MeshData
     public override string ToString()
     {
         // Reports only the first submesh's index count.
-        return "Vertices:" + (Vertices == null ? 0 : Vertices.Count) + ",Indices:" + (Indices == null ? 0 : Indices[0].Count);
+        return "Vertices:" + (Vertices == null ? 0 : Vertices.Count) + ",Indices:" + (Indices == null || Indices.Length == 0 ? 0 : Indices[0].Count);
     }
 }
