@@ -50,16 +50,16 @@ public class PoolInfo
     {
         this.Name = Name != null ? Name : string.Empty;
         this.Pool = new Queue<IPoolable>();
-        this.EnablePooling = EnablePooling;
         Clear();
+        this.EnablePooling = EnablePooling;
     }
 
     public string Name { get; private set; }
 
     public void Clear()
     {
-        // EnablePooling is forced back to true here, so a pool created with pooling disabled still
-        // pools after construction.
+        // EnablePooling is forced back to true here; the constructor applies its own setting
+        // afterwards.
         EnablePooling = true;
         Pool.Clear();
         CreatedData = DequeueData = EnqueueData = QueueCount = MaxPool = LowerNumberInPool = 0;
@@ -198,10 +198,14 @@ public class PoolInfo
                         freeMemory = LowerNumberInPool;
                         DeletedData += freeMemory;
                         Debug.Log("Freeing Memory :" + Name + ",Count:" + freeMemory);
-                        // LowerNumberInPool is not decremented in this loop, so it dequeues until
-                        // the queue is empty.
+                        // LowerNumberInPool is decremented in this loop, so it dequeues only the
+                        // unused count.
                         while (LowerNumberInPool > 0 && Pool.Count != 0)
+                        {
                             Pool.Dequeue().Delete();
+                            LowerNumberInPool--;
+                        }
+                        QueueCount = Pool.Count;
                     }
 
                     // Starts a new observation window of 120 seconds from the current queue size.
