@@ -9,7 +9,10 @@ public class PredicateLogger<T>
 
     public static void Info(string message)
     {
-        Debug.Log(message);
+        if (Enabled)
+        {
+            Debug.Log(message);
+        }
     }
 
     public static void Info<U>(string format, U arg)
