@@ -34,8 +34,12 @@ namespace TerrainEngine
 				int bestIndex = GetBestCostCollapse(vertices);
 				if (bestIndex != -1)
 				{
+					int triangleCount = triangles.Count;
 					CollapseVertexNode(originalData, vertices, triangles, vertices[bestIndex]);
-					vertexCount--;
+					if (triangles.Count > triangleCount)
+					{
+						vertexCount--;
+					}
 					if (vertexCount >= keepVertexCount)
 					{
 						retry = true;
