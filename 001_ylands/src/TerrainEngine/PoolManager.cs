@@ -64,8 +64,11 @@ namespace TerrainEngine
 		{
 			UnityPool.Materials.Clear();
 
-			foreach (var Data in ObjectPool)
-				Data.Value.Clear();
+			lock (ObjectPool)
+			{
+				foreach (var Data in ObjectPool)
+					Data.Value.Clear();
+			}
 		}
 
 		/// <summary>
