@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using UnityEngine;
 
 namespace TerrainEngine
@@ -33,12 +34,12 @@ namespace TerrainEngine
 			if (Name == null)
 				return;
 
-			// this is NOT thread safe
+			// creation is atomic, so concurrent callers share one dictionary
 			if (ProgressObjects == null)
-				ProgressObjects = new Dictionary<string, float>();
+				Interlocked.CompareExchange(ref ProgressObjects, new Dictionary<string, float>(), null);
 			
 			// Locking on ProgressObjects only works once the dictionary exists; the lazy creation
-			// above can race.
+			// above ensures every caller sees the same one.
 			lock (ProgressObjects)
 			{
 				if (ProgressObjects.ContainsKey(Name))
@@ -174,7 +175,7 @@ namespace TerrainEngine
 				}
 
 				// Rect of the first line
-				Rect rScroll = new Rect(5, Position.y + 5, Position.width - 10, 20);
+				Rect rScroll = new Rect(Position.x + 5, Position.y + 5, Position.width - 10, 20);
 
 				// Draw progress bars
 				GUI.Box(Position, string.Empty);
