@@ -142,9 +142,9 @@ namespace TerrainEngine
                 // and its two neighbours.
                 if (T1.Link.Count == 2)
                 {
-                    // Indice 0 means not yet emitted. The first emitted vertex also gets index 0,
-                    // so later references to it are treated as new and are added again.
-                    if (T1.Indice == 0)
+                    // Indice -1 means not yet emitted. Each vertex is emitted once and later
+                    // references to it reuse its index.
+                    if (T1.Indice == -1)
                     {
                         Vertices.Add(T1.Vertex);
                         Normals.Add(T1.Normal);
@@ -152,7 +152,7 @@ namespace TerrainEngine
                         Indices.Add(counter++);
                     }
                     else Indices.Add(T1.Indice);
-                    if (T1.Link[0].Indice == 0)
+                    if (T1.Link[0].Indice == -1)
                     {
                         Vertices.Add(T1.Link[0].Vertex);
                         Normals.Add(T1.Link[0].Normal);
@@ -160,7 +160,7 @@ namespace TerrainEngine
                         Indices.Add(counter++);
                     }
                     else Indices.Add(T1.Link[0].Indice);
-                    if (T1.Link[1].Indice == 0)
+                    if (T1.Link[1].Indice == -1)
                     {
                         Vertices.Add(T1.Link[1].Vertex);
                         Normals.Add(T1.Link[1].Normal);
@@ -187,7 +187,7 @@ namespace TerrainEngine
         public TempTriangle(Vector3 Vertex, Vector3 Normal)
         {
             this.Vertex = Vertex; this.Normal = Normal;
-            Indice = 0;
+            Indice = -1;
         }
     }
 }
