@@ -125,12 +125,14 @@ public static class XmlUtil
     /// </summary>
     public static bool ReadContent<T>(this XmlReader reader, out T rv) {
         rv = (T) reader.ReadElementContentAs(typeof(T), null);
-        return AdvanceToNextNodeSE(reader);
+        return reader.NodeType == XmlNodeType.Element || reader.NodeType == XmlNodeType.EndElement || AdvanceToNextNodeSE(reader);
     }
 
     public static T ReadContent<T>(this XmlReader reader) {
         var rv = (T) reader.ReadElementContentAs(typeof(T), null);
-        AdvanceToNextNodeSE(reader);
+        if (reader.NodeType != XmlNodeType.Element && reader.NodeType != XmlNodeType.EndElement) {
+            AdvanceToNextNodeSE(reader);
+        }
         return rv;
     }
 
