@@ -55,7 +55,7 @@ namespace ylands {
 					}
 				}
 
-				bmp.Save(outStream, ImageFormat.Png);
+				bmp.Save(outStream, format);
 			}
 		}
 
