@@ -109,7 +109,7 @@ namespace ylands.persistence
 		public static void PatchSegmentData(FileStream stream, Image header)
 		{
 			// Only the first segment is checked, because all segments share one buffer or none.
-			if (header.Segments[0]._data == null)
+			if (header.Segments.Length > 0 && header.Segments[0]._data == null)
 			{
 				// Every segment points into the same whole-file array, since its start offsets are
 				// counted from the file start.
@@ -167,7 +167,7 @@ namespace ylands.persistence
 				int start = reader.ReadInt(pos + zeroIndex);
 				int size = reader.ReadInt(pos + 4 + zeroIndex);
 				// Bounds are checked only when the data buffer is known.
-				if (imageArray != null && size + start > imageArray.Length)
+				if (imageArray != null && size + start + zeroIndex > imageArray.Length)
 					throw new RestoreFailedException(RestoreFailCause.CORRUPTED);
 
 				long meta = reader.ReadLong(pos + 8 + zeroIndex);
