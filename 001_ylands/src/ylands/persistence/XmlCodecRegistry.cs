@@ -140,7 +140,7 @@ namespace ylands.persistence
             codec = new XmlCodec();
             Type[]      typeArray  = tag != null ? _customCodecParameterTypes : Type.EmptyTypes;
             MethodInfo  methodInfo = null;
-            while (type != typeof (object)) {
+            while (type != null && type != typeof (object)) {
                 methodInfo = type.GetMethod("GetCustomXmlCodec", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy, null, typeArray, null);
                 if (methodInfo != null) {
                     break;
@@ -297,6 +297,9 @@ namespace ylands.persistence
             return new Vector4(ToFloat(token[0]), ToFloat(token[1]), ToFloat(token[2]), ToFloat(token[3]));
         }
         private static string ToString(float value) {
+            return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+        private static string ToString(int value) {
             return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
         }
         private static float ToFloat(string str) {
