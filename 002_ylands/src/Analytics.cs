@@ -78,7 +78,7 @@ public static class Analytics
         var oldAllowDataCollection = IsCollectionEnabled;
         // This runs before IsCollectionEnabled is updated on purpose. ReportOptions checks that
         // flag, so the opt-out event can only pass while the old value is still true.
-        if (oldAllowDataCollection && !CvarDataCollectionAllowed.Value && DeltaDNA == null)
+        if (oldAllowDataCollection && !CvarDataCollectionAllowed.Value && DeltaDNA != null)
         {
             ReportOptions(CvarDataCollectionAllowed.Name, false.ToString());
         }
@@ -102,7 +102,7 @@ public static class Analytics
                                                               CreateCompactGfxConfigString());
                 evt.Send();
             };
-            DeltaDNA.Test = true;
+            DeltaDNA.Test = false;
             if (Commandline.Has("tester"))
             {
                 DeltaDNA.Test = true;
