@@ -5,8 +5,8 @@ using Ray = UnityEngine.Ray;
 public class AttackAction
 {
     /// <summary>
-    /// The splatter is parented to tr and driven by target's coroutine, so stopping or destroying
-    /// target leaves the object alive.
+    /// The splatter is parented to tr and driven by target's coroutine; the particle system also
+    /// removes the object itself when it stops, so stopping target does not leave it alive.
     /// </summary>
     public static void CreateBloodSplatter(Vector3 origin, MonoBehaviour target, Transform tr)
     {
@@ -20,10 +20,13 @@ public class AttackAction
     static IEnumerator RunSplatter(GameObject splat)
     {
         var effect = splat.GetComponent<ParticleSystem>();
+        var main = effect.main;
+        main.stopAction = ParticleSystemStopAction.Destroy;
         effect.Play(true);
         // Polls once per frame until the particles finish, then removes the object.
-        while (effect.isPlaying)
+        while (effect != null && effect.isPlaying)
             yield return null;
-        Object.Destroy(splat);
+        if (splat != null)
+            Object.Destroy(splat);
     }
 }

@@ -51,6 +51,7 @@ namespace UnityEngine
             public float startSizeMultiplier { get { return m_System.m_StartSize; } set { m_System.m_StartSize = value; } }
             public float startSpeedMultiplier { get { return m_System.m_StartSpeed; } set { m_System.m_StartSpeed = value; } }
             public float startLifetimeMultiplier { get { return m_System.m_StartLifetime; } set { m_System.m_StartLifetime = value; } }
+            public ParticleSystemStopAction stopAction { get { return m_System.m_StopAction; } set { m_System.m_StopAction = value; } }
         }
 
         public struct EmissionModule
@@ -70,6 +71,7 @@ namespace UnityEngine
         float m_StartSpeed = 5f;
         float m_StartLifetime = 5f;
         bool m_EmissionEnabled = true;
+        ParticleSystemStopAction m_StopAction;
         MinMaxCurve m_RateOverTime = 10f;
         Particle[] m_Particles = new Particle[0];
         bool m_Playing;
@@ -93,7 +95,15 @@ namespace UnityEngine
         public void Play(bool withChildren) { foreach (var s in Systems(withChildren)) { s.m_Playing = true; s.m_Paused = false; } }
 
         public void Stop() { Stop(true); }
-        public void Stop(bool withChildren) { foreach (var s in Systems(withChildren)) { s.m_Playing = false; s.m_Paused = false; s.m_Time = 0f; } }
+        public void Stop(bool withChildren)
+        {
+            foreach (var s in Systems(withChildren))
+            {
+                s.m_Playing = false; s.m_Paused = false; s.m_Time = 0f;
+                if (s.m_StopAction == ParticleSystemStopAction.Destroy)
+                    Destroy(s.gameObject);
+            }
+        }
 
         public void Pause() { Pause(true); }
         public void Pause(bool withChildren) { foreach (var s in Systems(withChildren)) s.m_Paused = true; }
@@ -134,4 +144,6 @@ namespace UnityEngine
             Array.Copy(particles, m_Particles, m_Particles.Length);
         }
     }
+
+    public enum ParticleSystemStopAction { None, Disable, Destroy, Callback }
 }
