@@ -25,6 +25,7 @@ public class CGUICharacterColorizerPreview : CSingleton<CGUICharacterColorizerPr
     }
 
     void OnDestroy() {
+        ylands.LocalCallbacks.OnPlayerChange -= HandleAvatarChange;
         SingletonDestroy();
     }
 
