@@ -22,6 +22,7 @@ public class CGUICharacterPreview : CSingleton<CGUICharacterPreview> {
     }
 
     void OnDestroy() {
+        ylands.LocalCallbacks.OnPlayerChange -= HandleAvatarChange;
         SingletonDestroy();
     }
 
