@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -19,8 +20,9 @@ public class CItemOffset : MonoBehaviour
     {
         StreamReader read = new StreamReader(path);
 
-        // Lines accumulate in a field list, so a second call appends the file again before
-        // writing.
+        // Lines are collected in a field list, which is cleared first so each call holds
+        // only the current file before writing.
+        MyList.Clear();
         while ((line = read.ReadLine()) != null)
         {
             MyList.Add(line);
@@ -38,8 +40,8 @@ public class CItemOffset : MonoBehaviour
                 RotIndexVal = i;
             }
         }
-        MyList[PosIndexVal] = "    <field name=\"EquipLinkTranslation\">" + Px.ToString() + " " + Py.ToString() + " " + Pz.ToString() + "</field>" ;
-        MyList[RotIndexVal] = "    <field name=\"EquipLinkRotEuler\">" + Rx.ToString() + " " + Ry.ToString() + " " + Rz.ToString() + "</field>" ;
+        MyList[PosIndexVal] = "    <field name=\"EquipLinkTranslation\">" + Px.ToString(CultureInfo.InvariantCulture) + " " + Py.ToString(CultureInfo.InvariantCulture) + " " + Pz.ToString(CultureInfo.InvariantCulture) + "</field>" ;
+        MyList[RotIndexVal] = "    <field name=\"EquipLinkRotEuler\">" + Rx.ToString(CultureInfo.InvariantCulture) + " " + Ry.ToString(CultureInfo.InvariantCulture) + " " + Rz.ToString(CultureInfo.InvariantCulture) + "</field>" ;
 
         StreamWriter write = new StreamWriter(path);
         
