@@ -161,7 +161,7 @@ public class CLightIntensityModifier : EntityScriptAspect
             {
                 // Example: sun 0.725 gives halfway, so intensity 0.25 with the default minimum
                 // 0.5.
-                targetIntensity = ((sunIntensity - MaxSunIntensity)/ LerpSunIntensityDelta) * m_MinIntensity;
+                targetIntensity = (1f - (sunIntensity - MaxSunIntensity)/ LerpSunIntensityDelta) * m_MinIntensity;
                 m_TargetRange = m_MinRange;
             }
 
