@@ -9,6 +9,7 @@ public class CParticleScaler : MonoBehaviour
 	private void Awake()
 	{
 		List<ParticleSystem> allParticlesInInventory = StaticListInstance<ParticleSystem>.ClearAndGet();
+		GetComponentsInChildren(true, allParticlesInInventory);
 		_particles = new ParticleSystem.MainModule[allParticlesInInventory.Count];  
 
 		for (int i = 0; i < allParticlesInInventory.Count; i++)
