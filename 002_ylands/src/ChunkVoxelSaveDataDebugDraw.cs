@@ -7,6 +7,7 @@ class ChunkVoxelSaveDataDebugDraw : MonoBehaviour
 
 	public void OnDrawGizmos()
 	{
+		if (!Draw) return;
 		var engine = ylands.g.World.Engine;
 		if (engine == null) return;
 
