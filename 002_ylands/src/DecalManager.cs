@@ -124,6 +124,8 @@ public class DecalManager : MonoBehaviour
 		// reused.
 		_currentDecalIndices[ decalType ] = ( _currentDecalIndices[ decalType ] + 1 ) % _decalPools[ decalType ].Length;
 		var decal = _decalPools[ decalType ][ decalIndex ];
+		decal.gameObject.SetActive( false );
+		decal.transform.SetParent( transform, false );
 		decal.transform.position = position;
 		// Setting right first and then up points the decal's up axis along dir. The right vector
 		// ends up only roughly pointing up.
@@ -132,6 +134,7 @@ public class DecalManager : MonoBehaviour
 
 		decal.gameObject.SetActive( true );
 		decal.SetParented( false );
+		_removedDecalsToReparent.Remove( decal.GetInstanceID() );
 
 		return decal;
 	}
@@ -149,6 +152,7 @@ public class DecalManager : MonoBehaviour
 		_currentDecalIndices[ decalType ] = ( _currentDecalIndices[ decalType ] + 1 ) % _decalPools[ decalType ].Length;
 		var decal = _decalPools[ decalType ][ decalIndex ];
 
+		decal.gameObject.SetActive( false );
 		decal.gameObject.SetActive( true );
 		decal.transform.SetParent( parent, false );
 		decal.SetParented( true );
@@ -324,6 +328,7 @@ public class DecalManager : MonoBehaviour
 				commandBuffer.DrawMeshInstanced( mesh, 0, currentDecal.CurrentMaterial, 0, _decalWorldMatrices, numInstances, _instanceMaterialPropertyBlock );
 				numInstances = 0;
 				lastInstancedDecalIndex = 0;
+				currentDecal = _decalsToRender[ i ];
 			}
 
 			++numInstances;

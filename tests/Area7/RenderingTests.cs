@@ -40,4 +40,33 @@ public class RenderingTests
             Object.DestroyImmediate(prefab);
         }
     }
+
+    // A pooled decal taken again while it still shows (a full pool) starts its fade anew from that hit.
+    [Fact]
+    public void ReusedDecalFadesFromItsNewHit()
+    {
+        var prefab = new GameObject("Hole");
+        prefab.SetActive(false);
+        Decal hole = prefab.AddComponent<Decal>();
+        hole.Materials = new[] { new Material((Shader)null) };
+        hole.FadeAfterSeconds = 1f;
+        var manager = new GameObject("DecalManager").AddComponent<DecalManager>();
+        manager.DecalPoolDescriptors = new[] { new DecalPoolDesc { Prefab = prefab, Capacity = 1 } };
+        try
+        {
+            EngineLoop.Step(0.02f);
+            Decal decal = DecalManager.Instance.SpawnDecal(0, Vector3.zero, Vector3.back);
+            for (int i = 0; i < 8; i++) EngineLoop.Step(0.1f);
+            Assert.Same(decal, DecalManager.Instance.SpawnDecal(0, Vector3.zero, Vector3.back));
+            for (int i = 0; i < 9; i++) EngineLoop.Step(0.1f);
+
+            Assert.True(decal.gameObject.activeSelf, "the decal faded out by its first hit's clock");
+            Assert.Equal(1f, decal.Alpha);
+        }
+        finally
+        {
+            Object.DestroyImmediate(manager.gameObject);
+            Object.DestroyImmediate(prefab);
+        }
+    }
 }
