@@ -51,9 +51,15 @@ public class DecalRenderer : MonoBehaviour
 
 	public void OnDestroy()
 	{
-		// The buffer is only cleared, not removed from the camera.
+		// The buffer is removed from the camera and released.
 		if ( _commandBuffer != null )
-			_commandBuffer.Clear();
+		{
+			Camera cam = GetComponent<Camera>();
+			if ( cam != null )
+				cam.RemoveCommandBuffer( CameraEvent.BeforeReflections, _commandBuffer );
+			_commandBuffer.Release();
+			_commandBuffer = null;
+		}
 
 		if ( _cullingGroup != null )
 			_cullingGroup.Dispose();

@@ -148,5 +148,6 @@ namespace UnityEngine
         public void Render() { }
 
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer) { m_CommandBuffers.Add(buffer); }
+        public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer) { m_CommandBuffers.Remove(buffer); }
     }
 }
