@@ -21,12 +21,14 @@ public class FlushInfo {
 
 	/// <summary>
 	/// Clears before pushing so a pooled instance never carries chunks or a token into its next
-	/// use. The push is not under the lock that AllocateFlush takes.
+	/// use. The push is under the same lock that AllocateFlush takes.
 	/// </summary>
 	public static void FreeFlush(FlushInfo flush) {
 
 		flush.Clear();
-		_flushes.Push(flush);
+		lock (_flushes) {
+			_flushes.Push(flush);
+		}
 	}
 
 	/// <summary>
