@@ -21,7 +21,7 @@ public class FlyCam : MonoBehaviour
         // Starts from the current orientation so the first mouse look does not jump.
         var euler = transform.localEulerAngles;
         rotationX = euler.y;
-        rotationY = euler.x;
+        rotationY = -Mathf.DeltaAngle(0f, euler.x);
     }
 
     void Update()
@@ -39,9 +39,9 @@ public class FlyCam : MonoBehaviour
             transform.localRotation *= Quaternion.AngleAxis( rotationY, Vector3.left);
         }
 
-        // Moves a fixed distance per frame, not scaled by deltaTime; the slow, fast and climb
+        // Moves at a fixed speed scaled by deltaTime; the slow, fast and climb
         // settings are not used.
-        float f = normalMoveSpeed;
+        float f = normalMoveSpeed * Time.deltaTime;
 
         // The else-if chain allows one direction per frame, with W taking priority over S, A, D,
         // Space and shift.
