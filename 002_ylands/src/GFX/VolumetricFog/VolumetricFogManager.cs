@@ -86,7 +86,7 @@ namespace GFX.VolumetricFog
 		/// </summary>
 		public static void AddLight(VolumetricFogLight light)
 		{
-			if (!(light == null) && light.LightIndex == -1)
+			if (!(light == null) && light.LightIndex == -1 && _lights.Count < MaxLightCount)
 			{
 				_lights.Add(light);
 				light.UpdateIndex(_lights.Count - 1);
@@ -706,8 +706,7 @@ namespace GFX.VolumetricFog
 		private static float[] _spotLightData = new float[192];
 
 		/// <summary>
-		/// These buffers are sized by MaxLightCount. More than 1000 registered lights overflow
-		/// them.
+		/// These buffers are sized by MaxLightCount. AddLight registers no more than 1000 lights.
 		/// </summary>
 		private static VolumetricFogLight[] _lightsToRender = new VolumetricFogLight[1000];
 
