@@ -907,9 +907,9 @@ public static class ItemUtils
         foreach(var invItem in (item.Object.Storage as ylands.Player).Inventory.GetAllInstances(item.Prototype))
         {
             //	if the item in the inventory is not the currently	selected item inhand
-            if(item.Count > 1 && invItem != item)
+            if(invItem.Count > 1 && invItem != item)
             {
-                transfuseItem = item;
+                transfuseItem = invItem;
                 break;
             }
         }
