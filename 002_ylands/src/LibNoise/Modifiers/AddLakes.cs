@@ -160,24 +160,34 @@ namespace LibNoise.Modifiers
                 SetInspectedAs(column, row, LakeOccurance.NoLake);
         }
 
-        //Recursive inspection
+        //Iterative inspection
         private void SetInspectedAs(int x, int z, LakeOccurance occurance)
         {
-            // Only BeingInspected cells change. This stops the recursion at region edges and at
-            // cells it has already finalized.
-            if (m_LakeOccurance[z, x] == LakeOccurance.BeingInspected)
-            {
-                m_LakeOccurance[z, x] = occurance;
-                m_LakeHeight[z, x] = (short)m_minAltitude;
+            Stack<KeyValuePair<int, int>> cells = new Stack<KeyValuePair<int, int>>();
+            cells.Push(new KeyValuePair<int, int>(x, z));
 
-                if (x > 0)
-                    SetInspectedAs(x - 1, z, occurance);
-                if (x < (WORLD_WIDTH - 1))
-                    SetInspectedAs(x + 1, z, occurance);
-                if (z > 0)
-                    SetInspectedAs(x, z - 1, occurance);
-                if (z < (WORLD_WIDTH - 1))
-                    SetInspectedAs(x, z + 1, occurance);
+            while (cells.Count > 0)
+            {
+                KeyValuePair<int, int> cell = cells.Pop();
+                x = cell.Key;
+                z = cell.Value;
+
+                // Only BeingInspected cells change. This stops the walk at region edges and at
+                // cells it has already finalized.
+                if (m_LakeOccurance[z, x] == LakeOccurance.BeingInspected)
+                {
+                    m_LakeOccurance[z, x] = occurance;
+                    m_LakeHeight[z, x] = (short)m_minAltitude;
+
+                    if (x > 0)
+                        cells.Push(new KeyValuePair<int, int>(x - 1, z));
+                    if (x < (WORLD_WIDTH - 1))
+                        cells.Push(new KeyValuePair<int, int>(x + 1, z));
+                    if (z > 0)
+                        cells.Push(new KeyValuePair<int, int>(x, z - 1));
+                    if (z < (WORLD_WIDTH - 1))
+                        cells.Push(new KeyValuePair<int, int>(x, z + 1));
+                }
             }
         }
 
@@ -217,10 +227,10 @@ namespace LibNoise.Modifiers
 
         private bool ToArrayIndexes(double x, double z, out int column, out int row)
         {
-            // The cast truncates toward zero, so x = -1 and x = 1 both map to column 750. The
-            // cells on either side of the origin therefore share an index.
-            column = (int)(x / lakeStep) + 750;
-            row = (int)(z / lakeStep) + 750;
+            // Flooring maps x = -1 to column 749 and x = 1 to column 750, so the cells on either
+            // side of the origin keep separate indexes.
+            column = (int)System.Math.Floor(x / lakeStep) + 750;
+            row = (int)System.Math.Floor(z / lakeStep) + 750;
 
             if (column < 0 || column >= WORLD_WIDTH || row < 0 || row >= WORLD_WIDTH)
                 return false;
