@@ -67,9 +67,21 @@ namespace LibNoise.Modifiers
         private float bound1;
         private float bound2;
         private float boundDelta;
+        private float treshold;
+        private float transition;
 
         public IModule SourceModule { get; set; }
-        public float Treshold { get; set; }
+        public float Treshold
+        {
+            get { return treshold; }
+            set
+            {
+                treshold = value;
+                bound1 = Mathf.Max(value - transition, 0.0f);
+                bound2 = Mathf.Min(value + transition, 1.0f);
+                boundDelta = bound2 - bound1;
+            }
+        }
 
         public BinarizeWithTransition(IModule sourceModule, float treshold, float transition)
         {
@@ -79,6 +91,7 @@ namespace LibNoise.Modifiers
             }
 
             SourceModule = sourceModule;
+            this.transition = transition;
             Treshold = treshold;
 
             // The band is clamped to [0, 1], so the source is expected in that range. For example,
