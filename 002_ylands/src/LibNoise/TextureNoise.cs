@@ -50,8 +50,8 @@ namespace LibNoise
 			SetScales( 1, 1 );
 
 			// Retrieve texture dimensions that we need to compute seamless wrapping
-			m_textureWidth = heightMap.GetLength( 0 );
-			m_textureHeight = heightMap.GetLength( 1 );
+			m_textureWidth = heightMap.GetLength( 1 );
+			m_textureHeight = heightMap.GetLength( 0 );
 		}
 
 		void IInputScalable.SetScales( double x, double y, double z )
