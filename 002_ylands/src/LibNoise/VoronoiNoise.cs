@@ -16,12 +16,11 @@ namespace LibNoise
         double frequencyZ;
 
         /// <summary>
-        /// Scales start at zero and the constructor never sets them. Axis frequencies therefore
-        /// stay zero, and every input collapses to one point, until SetScales is called.
+        /// Scales start at one, so axis frequencies equal Frequency until SetScales is called.
         /// </summary>
-        double scaleX;
-        double scaleY;
-        double scaleZ;
+        double scaleX = 1.0;
+        double scaleY = 1.0;
+        double scaleZ = 1.0;
 
         public VoronoiNoise()
         {
