@@ -296,7 +296,7 @@ namespace TerrainEngine.Fluid {
                 var fluidChunk = regionCustomBlock != null ? regionCustomBlock.GetChunkData(regionChunk.ChunkId) : null;
                 var voxelChunk = regionBlock.GetChunkData(regionChunk.ChunkId);
 
-                if (voxelChunk == null && fluidChunk == null) {
+                if (voxelChunk == null) {
                     continue;
                 }
 
