@@ -377,7 +377,7 @@ namespace TerrainEngine
             _engine.GetWorldVisibility().OnBlockBecameVisible += OnBlockBecameVisible;
 			
 			// create template for fluid meshes
-			GameObject fluidGo = defaultWaterObject == null ? new GameObject() : UnityEngine.Object.Instantiate(defaultWaterObject);
+			GameObject fluidGo = defaultWaterObject == null ? new GameObject("Fluid Chunk", typeof(MeshFilter), typeof(MeshRenderer)) : UnityEngine.Object.Instantiate(defaultWaterObject);
 			fluidGo.name = "Fluid Chunk";
 			fluidGo.SetActive(true);
 			MeshFilter filter = fluidGo.GetComponent<MeshFilter>();
@@ -674,7 +674,8 @@ namespace TerrainEngine
 
 				var chunkr = new TerrainChunkRef(idx);
 				TerrainChunk chunk = new TerrainChunk();
-				chunkr.Resolve(uidToBlock, ref chunk);
+				if (!chunkr.Resolve(uidToBlock, ref chunk))
+				{ continue; }
 				var data = (FluidBlockDataImpl)chunk.Block.Voxels.GetCustomData<FluidBlockData>();
 				data.ChunksToSimulate.Add((int)chunk.ChunkId);
 			}
@@ -1079,6 +1080,23 @@ namespace TerrainEngine
 				{
 					SetCombinedUnityMeshes(job.Data, result.CombinedMeshes);
 				}
+
+				// Unity meshes hold their own copies, so the pooled buffers go back to the pool.
+				foreach (var combined in result.CombinedMeshes)
+				{
+					if (combined.Value.Mesh != null)
+					{ FreeMeshData(combined.Value.Mesh); }
+				}
+				result.CombinedMeshes.Clear();
+
+				foreach (var generated in result.GeneratedMeshes)
+				{
+					if (generated.Value != null)
+					{
+						FreeMeshData(generated.Value);
+					}
+				}
+				result.GeneratedMeshes.Clear();
 				data._fluidMeshesReady = true;
 			}
 
