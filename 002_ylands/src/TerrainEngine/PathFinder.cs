@@ -153,7 +153,7 @@ namespace TerrainEngine
                         if (dp.y != 0) ++dims;
                         if (dp.z != 0) ++dims;
                         // Mark degrees of freedom, with reported difficulty penalty
-                        var difference = node.directionFromParent != neighbor.directionFromParent ? 1 : 0;
+                        var difference = node.directionFromParent != dp ? 1 : 0;
                         var g = node.g + _voxelDistances[dims] + difficulty + difference;
 
                         // Found better path to neighbor
@@ -165,6 +165,7 @@ namespace TerrainEngine
                                 neighbor.h = neighbor.position.GetPathDistance(End);
                             }
                             neighbor.prev = node;
+                            neighbor.directionFromParent = dp;
 
                             //Re-add to adjust priority
                             if (neighbor.State == 0) {
@@ -280,7 +281,7 @@ namespace TerrainEngine
                 return false;
             }
             float difficulty = 0.0f;
-            if (!Template.IsValid(this, End.x, End.y, End.z, 0, 0, 0, VoxelHeight, ref difficulty)) {
+            if (!Template.IsValid(this, End.x, End.y, End.z, 0, 0, 0, _voxelHeight, ref difficulty)) {
                 return false;
             }
 
