@@ -161,7 +161,7 @@ namespace TerrainEngine
                 if (Dz != 0)
                 {
                     if (IsFull(Info.Terrain, px - 1, py + VoxelHeight - 1, pz) ||
-                        IsFull(Info.Terrain, px + 1, py - 1, pz))
+                        IsFull(Info.Terrain, px + 1, py + VoxelHeight - 1, pz))
                     {
                         // Steps next to walls cost more, which keeps routes away from edges.
                         Difficulty += 1.0f;
@@ -170,8 +170,8 @@ namespace TerrainEngine
 
                 if (Dx != 0)
                 {
-                    if (IsFull(Info.Terrain, px, py - 1, pz - 1) ||
-                        IsFull(Info.Terrain, px, py - 1, pz + 1))
+                    if (IsFull(Info.Terrain, px, py + VoxelHeight - 1, pz - 1) ||
+                        IsFull(Info.Terrain, px, py + VoxelHeight - 1, pz + 1))
                     {
                         Difficulty += 1.0f;
                     }
