@@ -17,7 +17,7 @@ namespace TerrainEngine
 			{
 				// Builds its own key with BlockId high, so sorting groups by block then chunk
 				// regardless of byte order.
-				return ((int)a.BlockId << 16 | (int)a.ChunkId) - ((int)b.BlockId << 16 | (int)b.ChunkId);
+				return ((uint)a.BlockId << 16 | (uint)a.ChunkId).CompareTo((uint)b.BlockId << 16 | (uint)b.ChunkId);
 			}
 		}
 
