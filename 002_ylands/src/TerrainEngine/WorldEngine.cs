@@ -634,7 +634,7 @@ namespace TerrainEngine
                 _loadedOrLoading.Entries[index].Value.CurrentState = BlockState.Built;
                 _builderPool.Push(_integratedBuilder);
                 _integratedBuilder = null;
-                return _buildersToIntegrate.Count > 0;
+                return _buildersToIntegrate.Count == 0;
             }
             return false;
         }
