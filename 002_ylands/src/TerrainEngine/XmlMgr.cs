@@ -21,7 +21,7 @@ namespace TerrainEngine
 				return true;
 			}
 			if (!Directory.Exists (Path)) {
-				Console.WriteLine("[Loading]", "Creating Directory : " + Path);
+				Console.WriteLine("[Loading] Creating Directory : " + Path);
 				Directory.CreateDirectory (Path);
 				return true;
 			}
