@@ -138,9 +138,16 @@ namespace quarero.ServerMonitor
 								break;
 
 							case NetworkEventType.DataEvent:
-								var messageString = ReadSerializedString(server.MessageBuffer);
-								Debug.Log("Monitor: Incoming message event received: " + messageString);
-								ParseMessage(server, messageString);
+								try
+								{
+									var messageString = ReadSerializedString(server.MessageBuffer);
+									Debug.Log("Monitor: Incoming message event received: " + messageString);
+									ParseMessage(server, messageString);
+								}
+								catch (Exception e)
+								{
+									Debug.LogError("Could not handle message from server " + server.LocalPort + ": " + e);
+								}
 								// A fresh zeroed buffer is used so leftover bytes from this
 								// message do not carry into the next one.
 								server.MessageBuffer = new byte[server.MessageBufferSize];
@@ -253,6 +260,7 @@ namespace quarero.ServerMonitor
 
 		private static void ParseScenariosAndSaves(Server server, List<string> scenarios, List<string> saves)
 		{
+			server.ScenarioSavesDictionary.Clear();
 			foreach (var scenario in scenarios)
 			{
 				// The name and GUID are split at the last dot, so a scenario name may itself
@@ -261,8 +269,8 @@ namespace quarero.ServerMonitor
 				var scenarioName = scenario.Substring(0, seperatorIndex);
 				var scenarioGuid = new Guid(scenario.Substring(seperatorIndex + 1));
 				var scenarioInfo = new Scenario {Guid = scenarioGuid, Name = scenarioName};
-				// Add throws if the same scenario object is already present. Each call creates new
-				// Scenario objects, though, and lists from repeated messages keep accumulating.
+				// Add throws if the same scenario object is already present. The entries are cleared
+				// first, so a repeated message replaces the previous list.
 				server.ScenarioSavesDictionary.Add(scenarioInfo, new List<SavedGame>());
 			}
 
