@@ -208,12 +208,14 @@ namespace ylands
                     for (int j = 0; j < m_Manager._activeAnimals.Count; j++)
                     {
                         Animal animal = m_Manager._activeAnimals[j];
-                        if (animal.Prototype.Behaviour.Hunting.CanHuntPlayer == false)
+                        if (animal.Prototype.Behaviour.Hunting.CanHuntPlayer == false || animal.IsDead)
                             continue;
 
                         float dist = Vector3.SqrMagnitude(animal.Position - player.Position);
                         // SortedList.Add throws if two hunters have exactly the same squared
-                        // distance to the player.
+                        // distance to the player, so only the first of them is kept.
+                        if (huntAnimals.ContainsKey(dist))
+                            continue;
                         huntAnimals.Add(dist, animal);
                     }
                     
