@@ -136,8 +136,8 @@ namespace ylands
                         {
                             case HttpStatusCode.OK:
                                 // A malformed body or a missing field throws here and is logged by
-                                // the catch; properties then stay empty while Error is still
-                                // Success.
+                                // the catch; properties then stay empty and Error is set to
+                                // Failed.
                                 var items = (ArrayList)Json.JsonDecode(www.ResponseText);
 
                                 var newProperties = new AccountProperty[items.Count];
@@ -166,14 +166,16 @@ namespace ylands
                                 // yet.
                                 error.Error = ErrorCode.ProfileNotFound;
                                 break;
-                            // Any other status leaves Error at its default value, Success.
+                            // Any other status is reported as Failed.
                             default:
+                                error.Error = ErrorCode.Failed;
                                 break;
                         }
                     }
                     catch (System.Exception e)
                     {
                         UnityEngine.Debug.LogException(e);
+                        error.Error = ErrorCode.Failed;
                     }
                 }
 
@@ -209,6 +211,7 @@ namespace ylands
                             error.Error = ErrorCode.ProfileAlreadyExists;
                             break;
                         default:
+                            error.Error = ErrorCode.Failed;
                             break;
                     }
                 }
@@ -280,6 +283,7 @@ namespace ylands
                             error.Error = ErrorCode.TooManyRequests;
                             break;
                         default:
+                            error.Error = ErrorCode.Failed;
                             break;
                     }
                 }
@@ -317,6 +321,7 @@ namespace ylands
                             error.Error = ErrorCode.ProfileNotFound;
                             break;
                         default:
+                            error.Error = ErrorCode.Failed;
                             break;
                     }
                 }
