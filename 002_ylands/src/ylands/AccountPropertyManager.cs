@@ -155,8 +155,8 @@ namespace ylands
                 // cache afterwards.
                 var propertiesBeforeRedeem = properties.Properties.ToArray();
 
-                // Retries are passed in but never checked, so profile creation or a token refresh
-                // can repeat without limit.
+                // Retries limit how often profile creation or a token refresh is followed by
+                // another redeem attempt.
                 RedeemCode(code, 2, error =>
                 {
                     IAccountPropertyDescriptor newProperty = null;
@@ -294,7 +294,7 @@ namespace ylands
                     // that listing's result, not the redeem result.
                     UpdateAccountProperties(Account.Instance.Id, onDone);
                 }
-                else if (error.Error == AccountPropertyApi.ErrorCode.ProfileNotFound)
+                else if (error.Error == AccountPropertyApi.ErrorCode.ProfileNotFound && retries > 0)
                 {
                     AccountPropertyApi.CreateProfile(error1 =>
                     {
@@ -304,7 +304,7 @@ namespace ylands
                             onDone(error1);
                     });
                 }
-                else if (error.Error == AccountPropertyApi.ErrorCode.Unauthorized)
+                else if (error.Error == AccountPropertyApi.ErrorCode.Unauthorized && retries > 0)
                 {
                     ApplicationQuit.Instance.StartCoroutine(AccountClient.Instance.RefreshAccessTokenCoro(status =>
                     {
