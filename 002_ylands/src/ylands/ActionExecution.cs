@@ -50,7 +50,8 @@ namespace ylands
                 // the flag and resets it.
                 OnAnimEvent = delegate (Unit unit, string name)
                 {
-                    AnimationEventFired = name == AnimEventName;
+                    if (name == AnimEventName)
+                        AnimationEventFired = true;
                 };
             }
         }
