@@ -596,7 +596,7 @@ namespace ylands
                         {
                             foreach (Tag otherClass in classSet.Members)
                             {
-                                if (protoClassMemberClass.IsA(otherClass))
+                                if (protoClassMemberClass.IsA(otherClass) && !entityList.Contains(item))
                                     entityList.Add(item);
                             }
 
@@ -607,7 +607,7 @@ namespace ylands
                                 {
                                     foreach (Tag otherClass in classSet.Members)
                                     {
-                                        if (lootProtoMemberClass.IsA(otherClass))
+                                        if (lootProtoMemberClass.IsA(otherClass) && !entityList.Contains(item))
                                             entityList.Add(item);
                                     }
                                 }
@@ -1671,7 +1671,7 @@ namespace ylands
         Yuid _playerToFollowUid;
         public Player PlayerToFollow
         {
-            get { return g.World._players[_playerToFollowUid]; }
+            get { Player p; g.World._players.TryGetValue(_playerToFollowUid, out p); return p; }
             set { _playerToFollowUid = value != null ? value.Uid : Yuid.Empty; }
         }
 
@@ -1938,6 +1938,9 @@ namespace ylands
 
                 OnAnimatorInited();
 
+                OnNameUpdate -= UpdateHint;
+                OnHPUpdate -= UpdateHint;
+                OnAIStateChanged -= OnUpdateState;
                 OnNameUpdate += UpdateHint;
                 OnHPUpdate += UpdateHint;
                 OnAIStateChanged += OnUpdateState;
