@@ -19,13 +19,12 @@ namespace ylands
             public ArtCategory Cat2;
 
             /// <summary>
-            /// With Cat1 DEFAULT, Cat2 STONE and key STONE, STONE the second clause holds, so the
-            /// swapped-order test matches more pairs than it mirrors.
+            /// The second clause matches the pair in swapped order, so (A, B) equals (B, A).
             /// </summary>
             public bool Equals(CatPairKey cpk)
             {
                 return (Cat1 == cpk.Cat1 && Cat2 == cpk.Cat2) 
-                    || (Cat2 == cpk.Cat1 && Cat2 == cpk.Cat1);
+                    || (Cat2 == cpk.Cat1 && Cat1 == cpk.Cat2);
             }
             public override int GetHashCode()
             {
