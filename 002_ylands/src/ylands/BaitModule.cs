@@ -64,6 +64,10 @@ namespace ylands
 		public void OnAttachedToEntityObject()
 		{
 			this.m_Transform = base.transform;
+			if (this.m_Coroutine != null)
+			{
+				base.StopCoroutine(this.m_Coroutine);
+			}
 			// Passes run 10 to 11 seconds apart; the random offset staggers the baits so they do
 			// not all scan on one frame.
 			this.m_Coroutine = this.CheckVicinity(10f + UnityEngine.Random.value * 1f);
