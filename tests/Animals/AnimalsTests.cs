@@ -18,6 +18,7 @@ public class AnimalsTests
         { "occupancy", OccupancyJob },
         { "meshes", MeshesJob },
         { "beds", BedsJob },
+        { "bedAfterDeath", BedAfterDeathJob },
         { "traps", TrapsJob },
     };
     static Dictionary<string, Exception> s_Outcomes;
@@ -225,8 +226,44 @@ public class AnimalsTests
         }
     }
 
+    // Killed while lying in a bed and brought back by the death panel's respawn, the player has left the bed, which is
+    // free again.
+    static void BedAfterDeathJob()
+    {
+        Vector3 start = g.Player.Position;
+        // Stood up out of the bed of the job before, the player lands first.
+        for (int i = 0; i < 100 && g.Player.Motion.Type != MotionType.WALK; i++)
+            Steps(1);
+        var bed = EntityDamageTests.Place(805, Surface(g.Player.Position + new Vector3(2, 0, 0)));
+        var bedModule = bed.GetModule<BedModule>();
+        try
+        {
+            CmdUseEntity.Fire(bed, bedModule.SelectAction(g.Player));
+            Steps(3);
+            Assert.Equal(g.Player.Uid, bedModule.Resident);
+            ConsoleCommandProcessor.Process("/killme");
+            Steps(2);
+            typeof(g).Assembly.GetType("ylands.CmdDeathReaction").GetMethod("Fire_Respawn").Invoke(null, null);
+            Steps(10);
+            Assert.True(g.Player.IsAlive);
+            Assert.Null(g.Player.Anchor);
+            Assert.Equal(Yuid.Empty, bedModule.Resident);
+        }
+        finally
+        {
+            Remove(bed);
+            // The respawn leaves the motion that the bed locked; the next job walks from where this one began.
+            g.Player.Motion.Type = MotionType.WALK;
+            g.Player.Relocate(start);
+            Steps(10);
+        }
+    }
+
     [Fact]
     public void ThePlayerLiesInABedAndStandsUpOutOfIt() { Run("beds"); }
+
+    [Fact]
+    public void ABedLeftByDeathIsFreeAgain() { Run("bedAfterDeath"); }
 
     [Fact]
     public void ABuildingBlockFillsItsCellOfTheOccupancyStructureUntilItIsRemoved() { Run("occupancy"); }

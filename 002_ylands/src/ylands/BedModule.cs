@@ -306,6 +306,7 @@ namespace ylands
 		void OnPlayerAliveStateChanged(Player player)
 		{
 			SetupResidentLocal(player, false);
+			Resident = Yuid.Empty;
 		}
 
 		/// <summary>
