@@ -234,6 +234,7 @@ namespace ylands
 
         public override void Reset()
         {
+            base.Reset();
             _child.Reset();
         }
     }
@@ -289,7 +290,12 @@ namespace ylands
                 _currentTime = 0f;
                 for (int i = 0; i < _conditions.Length; i++)
                 {
-                    if (_conditions[i].Tick() == Behaviour.BehaviourState.FAILURE)
+                    Behaviour.BehaviourState conditionState = _conditions[i].Tick();
+                    if (conditionState != Behaviour.BehaviourState.RUNNING)
+                    {
+                        _conditions[i].Reset();
+                    }
+                    if (conditionState == Behaviour.BehaviourState.FAILURE)
                     {
                         return Behaviour.BehaviourState.FAILURE;
                     }
