@@ -41,4 +41,18 @@ public class GamepadBindingsTests
         }
         Assert.Equal(KeyCode.JoystickButton0, bindings.Get(ActionTrigger.JUMP).Primary.Key.AsKeyCode());
     }
+
+    // The Controls panel's reset brings back the default modifier too: a jump rebound to the left trigger and A is A alone again.
+    [Fact]
+    public void ResetToDefaultDropsARebindingsModifier()
+    {
+        var bindings = GamepadBindings.Instance;
+        var rebound = new Keybind(KeyCode.JoystickButton0);
+        rebound.Primary.Modifier = KeybindKeyModifier.LeftTrigger;
+        bindings.Set(ActionTrigger.JUMP, rebound);
+
+        bindings.ResetToDefault();
+
+        Assert.False(bindings.Get(ActionTrigger.JUMP).Primary.Modifier.IsValid);
+    }
 }

@@ -59,10 +59,12 @@ namespace ylands
 			{
 				string primaryKey, secondaryKey;
 				GetBindingPreferenceKey((ActionTrigger)i,out primaryKey,out secondaryKey);
-				// Removing both entries makes the reload below fall back to the defaults for the
-				// key codes.
+				// Removing the stored entries makes the reload below fall back to the defaults for the
+				// key codes and modifiers.
 				PlayerPrefs.DeleteKey(primaryKey);
 				PlayerPrefs.DeleteKey(secondaryKey);
+				PlayerPrefs.DeleteKey(primaryKey + "_mod");
+				PlayerPrefs.DeleteKey(secondaryKey + "_mod");
 			}
 			
 			ReloadFromPreferences();
@@ -115,11 +117,14 @@ namespace ylands
 		{
 			string primary, secondary;
 			GetBindingPreferenceKey(action,out primary,out secondary);
-			var defaultCustomName = string.Empty;
+			var defaultCustomName = Defaults[(int)action].CustomName;
 
 			var rv = new Keybind {CustomName = defaultCustomName};
 			RetrieveFromPreferences(primary, dprimary, primaryMod, ref rv.Primary);
 			RetrieveFromPreferences(secondary, dsecondary, secondaryMod, ref rv.Secondary);
+			// The default's custom name names the default keys; a rebound action shows its own key.
+			if (rv.Primary.Key != dprimary || rv.Secondary.Key != dsecondary)
+				rv.CustomName = string.Empty;
 				
 			return rv;
 		}
