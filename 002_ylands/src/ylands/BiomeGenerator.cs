@@ -541,7 +541,7 @@ namespace ylands {
 
                 // A tested piece is removed from the shuffled list even if the block check then
                 // fails, so each piece is tried at most once for this size pass.
-                shuffled.RemoveAt(shPos);
+                shuffled.RemoveAt(shPos--);
                 Vector3 centerCandidate;
                 if (blueprint.LocationBase != BlueprintWithRules.BaseLocation.Cave) {
                   // Sites live in heightmap units and the world is 0.75 times that. The height is
@@ -728,14 +728,14 @@ namespace ylands {
         // ylandID
         for (int i = 0; i < ylandCenters.Length; i++) {
           // Yland centres are in world units, so they are divided by 0.75 to match site
-          // coordinates. closestLYEL keeps the unscaled position, so orientation below mixes the
-          // two scales.
+          // coordinates. closestLYEL is scaled the same way, so orientation below uses site
+          // coordinates.
           var ls = piece.Center - ylandCenters[i].Position / 0.75f;
           float m = ls.SqrMagnitude();
           if (m < distanceLYELLower) {
             piece.ylandID = i;
             piece.biomeAreaID = ylandCenters[i].Biome;
-            closestLYEL = ylandCenters[i].Position;
+            closestLYEL = ylandCenters[i].Position / 0.75f;
             distanceLYELLower = m;
           }
         }
@@ -833,11 +833,10 @@ namespace ylands {
         piece.perimeter = perimeter;
 
         float projectedArea = 0;
-        // This sums triangles (i, i+1, i+2), not a fan from vertex 0, so it is not the exact
-        // polygon area. The result is then capped at the layer's area limit (400 for land, 2000
-        // for sea).
+        // This sums a fan of triangles (0, i+1, i+2) from vertex 0, giving the polygon area. The
+        // result is then capped at the layer's area limit (400 for land, 2000 for sea).
         for (int i = 0; i < region.Count - 2; i++) {
-          v1.x = region[i].x; v1.y = region[i].y;
+          v1.x = region[0].x; v1.y = region[0].y;
           v2.x = region[i + 1].x; v2.y = region[i + 1].y;
           v3.x = region[i + 2].x; v3.y = region[i + 2].y;
           projectedArea += (v1.x * v2.y + v2.x * v3.y + v3.x * v1.y - v1.y * v2.x - v2.y * v3.x - v3.y * v1.x) / 2;
