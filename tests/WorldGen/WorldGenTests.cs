@@ -60,6 +60,16 @@ public class WorldGenTests
         });
     }
 
+    // A steep voxel takes its biotope's rock biotope, whatever its id (each of the three ids is kept in 12 bits).
+    [Fact]
+    public void PackedBiotopeInfoKeepsARockBiotopeIdAbove255()
+    {
+        var info = new PackedBiotopeInfo(1, 3, 300);
+
+        Assert.Equal(300, info.RockBiotope);
+        Assert.Equal(3, info.BeachBiotope);
+    }
+
     [Fact]
     public void MapGeneratorMakesThePreviewAndBiotopesOfANewYland()
     {

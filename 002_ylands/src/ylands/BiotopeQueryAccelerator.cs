@@ -5,21 +5,20 @@ using LibNoise;
 namespace ylands
 {
     /// <summary>
-    /// Wrapper type for an int which is internally partitioned into three 12-bit regions holding
+    /// Wrapper type for a long which is internally partitioned into three 12-bit regions holding
     /// biotope IDs.
     /// </summary>
     public struct PackedBiotopeInfo
     {
         public PackedBiotopeInfo(int baseBiotope, int beachBiotope, int rockBiotope)
         {
-            // Each ID must fit in 12 bits (0..4095); a larger ID spills into the next field, and a
-            // rock ID at or above 2048 makes the int negative.
-            _packed = baseBiotope | (beachBiotope << 12) | (rockBiotope << 24);
+            // Each ID must fit in 12 bits (0..4095); a larger ID spills into the next field.
+            _packed = baseBiotope | ((long)beachBiotope << 12) | ((long)rockBiotope << 24);
         }
-        private readonly int _packed;
-        public int BaseBiotope { get { return _packed & 0xFFF; } }
-        public int BeachBiotope { get { return (_packed >> 12) & 0xFFF; } }
-        public int RockBiotope { get { return (_packed >> 24) & 0xFFF; } }
+        private readonly long _packed;
+        public int BaseBiotope { get { return (int)(_packed & 0xFFF); } }
+        public int BeachBiotope { get { return (int)((_packed >> 12) & 0xFFF); } }
+        public int RockBiotope { get { return (int)((_packed >> 24) & 0xFFF); } }
     }
 
     /// <summary>
