@@ -123,6 +123,7 @@ namespace ylands
             {
                 _headerBytes.Restore(saveImage.GetSegment(_headerBytes.ID));
                 _dataBytes.Restore(saveImage.GetSegment(_dataBytes.ID));
+                _header = null;
                 
                 // Parses the header right away, so a corrupt header fails during loading rather
                 // than on first use.
