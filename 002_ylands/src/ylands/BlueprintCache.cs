@@ -81,6 +81,8 @@ namespace ylands
             {
                 Resources.UnloadAsset(entry.TextAsset);;
             }
+            ms_Entries.Clear();
+            ms_Map.Clear();
         }
         #endregion
     }
