@@ -238,7 +238,7 @@ namespace ylands
 
             if (stateHasChanged) {
                 // Speed category index 0..4 maps power type -2..2.
-                _vehicle.Script.Motion.SpeedCategoryIndex = _powerType + 2;
+                _vehicle.Script.Motion.SpeedCategoryIndex = Mathf.Clamp(_powerType, -2, 2) + 2;
                 (_vehicle as Boat).OnSailSpeedChange();
             }
 
@@ -343,7 +343,11 @@ namespace ylands
 
             // Forward force
             Vector3 force = currentDirection * _currentPower;
-            _rigidBody.AddForceAtPosition(force, Propulsion.transform.position);
+            if (Propulsion) {
+                _rigidBody.AddForceAtPosition(force, Propulsion.transform.position);
+            } else {
+                _rigidBody.AddForce(force);
+            }
 
             // Steering force
             if (Steering) {
@@ -366,7 +370,7 @@ namespace ylands
             _rigidBody.velocity = Mathf.Min(_rigidBody.velocity.magnitude, MaxSpeed * _windFactor) * _rigidBody.velocity.normalized;
 
             // Plow water
-            if (WaterManager.Instance.GetWaveHeight(WaveGenerator.transform.position, waterSimTime) > WaveGenerator.transform.position.y) {
+            if (WaveGenerator != null && WaterManager.Instance.GetWaveHeight(WaveGenerator.transform.position, waterSimTime) > WaveGenerator.transform.position.y) {
                 float dotSide = Vector3.Dot(transform.right, _rigidBody.velocity.normalized);
                 Vector3 smoothSpeed = Vector3.Lerp(-transform.right * _rigidBody.velocity.magnitude * dotSide, -_rigidBody.velocity * Mathf.Abs(dotSide), 0.5f);
                 Vector3 sideForce = smoothSpeed * SideDrag;
