@@ -161,7 +161,6 @@ namespace ylands
             // water plays no landing.
             if (CurrentMotionType == MotionType.WALK)
             {
-                _sound.PlayStepSound();
                 HandleLanding();
 
                 // Once the character has landed, LateUpdate drives the hips layer weight again.
@@ -697,13 +696,7 @@ namespace ylands
             // they read it.
             _attachedPlayer = attachedPlayer;
 
-            _attachedPlayer.Callbacks.OnAttributeValueChange += (PlayerAttribute attribute, float value) =>
-             {
-                 if (attribute == PlayerAttribute.FLYING)
-                 {
-                     UpdateFlyingAnimation(_attachedPlayer.Motion.Type == MotionType.FLY, value);
-                 }
-             };
+            _attachedPlayer.Callbacks.OnAttributeValueChange += OnAttributeValueChanged;
             _attachedPlayer.Callbacks.OnMotionTypeChange += OnMotionTypeChanged;
             _attachedPlayer.Callbacks.OnActiveItemChanged += SynchronizeMeleeAnimationTypeWithWeapon;
             SynchronizeMeleeAnimationTypeWithWeapon(_attachedPlayer.ActiveItem);
@@ -716,6 +709,14 @@ namespace ylands
             _particle = GetComponent<CUnitParticle>();
 
             SetupBehaviours();
+        }
+
+        private void OnAttributeValueChanged(PlayerAttribute attribute, float value)
+        {
+            if (attribute == PlayerAttribute.FLYING)
+            {
+                UpdateFlyingAnimation(_attachedPlayer.Motion.Type == MotionType.FLY, value);
+            }
         }
 
         public int ActiveEmotes
@@ -744,9 +745,9 @@ namespace ylands
 
         public void OnModelDetached(Player attachedPlayer)
         {
-            // The flying-attribute lambda is never unsubscribed; the other two handlers are
-            // removed here.
+            // All three player handlers are removed here.
             Animator = null;
+            _attachedPlayer.Callbacks.OnAttributeValueChange -= OnAttributeValueChanged;
             _attachedPlayer.Callbacks.OnActiveItemChanged -= SynchronizeMeleeAnimationTypeWithWeapon;
             _attachedPlayer.Callbacks.OnMotionTypeChange -= OnMotionTypeChanged;
         }
