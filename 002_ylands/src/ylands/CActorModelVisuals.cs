@@ -144,19 +144,19 @@ namespace ylands
         public CActorModelVisuals CurrentlyMirroring { get; private set; }
 
         /// <summary>
-        /// Does nothing when this instance is itself a mirror of itself. Otherwise this instance
+        /// Does nothing when the mirror already mirrors this instance. Otherwise the mirror
         /// first leaves whatever it currently mirrors. Slots are paired by index, which relies on
         /// both instances having built _attachments in the same order in Awake.
         /// </summary>
         public void AddMirror(CActorModelVisuals mirror)
         {
-            if (CurrentlyMirroring == this)
+            if (mirror.CurrentlyMirroring == this)
             {
                 return;
             }
-            if (CurrentlyMirroring != null)
+            if (mirror.CurrentlyMirroring != null)
             {
-                CurrentlyMirroring.RemoveMirror(this);
+                mirror.CurrentlyMirroring.RemoveMirror(mirror);
             }
             _mirrors.Add(mirror);
             for (int i = 0; i < _attachments.Count; i++)
@@ -799,7 +799,7 @@ namespace ylands
 
         /// <summary>
         /// Notifies the content's script, if it has one, and then repeats the same call, with the
-        /// same object, on every mirror.
+        /// mirror's own object in that slot, on every mirror.
         /// </summary>
         public void DispatchCallbacks(GameObject visualContent, VisualSlot slot, Item ActiveItem, Player player)
         {
@@ -810,7 +810,9 @@ namespace ylands
             }
             foreach (var cactorModelVisuals in _mirrors)
             {
-                cactorModelVisuals.DispatchCallbacks(visualContent, slot, ActiveItem, player);
+                var mirrorContent = cactorModelVisuals.GetVisualSlotObject(slot);
+                if (mirrorContent != null)
+                    cactorModelVisuals.DispatchCallbacks(mirrorContent, slot, ActiveItem, player);
             }
         }
 
