@@ -82,6 +82,7 @@ namespace ylands
                         _fadeInCoro = null;
                     }
                     // Day period has changed (or initing) - update audio (switch, start blending)
+                    bool blendWasActive = m_BlendingActive;
 
                     if (m_BlendingActive)
 	                    // VERY UNLIKELY (blending quite long, game day quite mininall)
@@ -103,9 +104,9 @@ namespace ylands
                     {
                         if (AnySourcePlays())
                         {
-                            // The current track is already audible, so its real volume becomes the
+                            // The current track is already audible, so its base volume becomes the
                             // starting level for the next blend and no jump is heard.
-                            m_CurrentPeriodTrackBaseVol = _GetVolume(m_SndSourcePlayingCurrentIdx);
+                            m_CurrentPeriodTrackBaseVol = m_BaseVolume[m_SndSourcePlayingCurrentIdx];
 
                         }
                         else
@@ -138,7 +139,7 @@ namespace ylands
                         // playing, so only a non-blended change restarts the track.
                         StartAmbient(AudioGetCurrentAudioClip());	// Start Simple
                     }
-                    else if (!m_BlendingActive)
+                    else if (!blendWasActive)
                     {
                         _StopTrack(m_SndSourcePlayingCurrentIdx);	// period change - stop old cos no blending
                         StartAmbient(AudioGetCurrentAudioClip());
