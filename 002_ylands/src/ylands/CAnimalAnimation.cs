@@ -50,7 +50,8 @@ public class CAnimalAnimation : InstanceTranckedMonobehavior<CAnimalAnimation>
 	public void Init()
 	{
 		// Disable updates until we have inited the animator
-		enabled = false; //DISABLE FOR GAMEPLAY OPTIMIZATION
+		if (this.m_Animator == null)
+			enabled = false; //DISABLE FOR GAMEPLAY OPTIMIZATION
 
 		// Only starts the delayed init once; a second Init after the animator is set does nothing.
 		if (this.m_Animator == null)
@@ -113,7 +114,8 @@ public class CAnimalAnimation : InstanceTranckedMonobehavior<CAnimalAnimation>
 	void OnDestroy()
 	{
 		// Unsubscribes so the animal does not keep calling into a destroyed component.
-		m_Animal.OnTargetSpeedChanged -= this.OnTargetSpeedChanged;
+		if (m_Animal != null)
+			m_Animal.OnTargetSpeedChanged -= this.OnTargetSpeedChanged;
     }
 
 	public void AttachAnimationEndListener(string eventName, AnimationEventFire cbFunction)
@@ -410,11 +412,10 @@ public class CAnimalAnimation : InstanceTranckedMonobehavior<CAnimalAnimation>
 		for (int i = 0; i < _enabledInstances.Count; i++)
 		{
 			CAnimalAnimation anim = _enabledInstances[i];
-			// Returns rather than skipping, so one uninitialised animator stops updates for every
-			// instance after it this frame.
+			// Skips only this instance while its animator is uninitialised.
 			if (!anim.m_Animator.isInitialized)
 			{
-				return;
+				continue;
 			}
 
 			anim.CheckGroundTouch();
