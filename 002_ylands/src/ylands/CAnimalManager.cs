@@ -263,6 +263,7 @@ public sealed class CAnimalManager
 			{
 				// Hunting animals count as next to a player, so distance never freezes them.
 				minDist = 0;
+				distVertical = 0;
 			}
 			else if(isGround)
 			{
