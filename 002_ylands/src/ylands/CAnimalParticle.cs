@@ -83,9 +83,9 @@ class CAnimalParticle : MonoBehaviour
             if (enable)
             {
                 float sunLightIntensity = CSingleton<CGameTimeManager>.Instance.SunLightIntensity;
-                // Local light and sunlight are summed, so alpha can be scaled above its original
-                // value when both are bright.
-                float normalizedIntensity = LightUtils.GetLightIntensity(transform.position) + sunLightIntensity;
+                // Local light and sunlight are summed and capped at one, so alpha is never scaled
+                // above its original value.
+                float normalizedIntensity = Mathf.Clamp01(LightUtils.GetLightIntensity(transform.position) + sunLightIntensity);
 
                 for (int i = 0; i < m_particles.Count; i++)
                 {
