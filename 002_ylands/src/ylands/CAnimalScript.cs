@@ -188,7 +188,12 @@ namespace ylands
         protected void CountAnimalBounds()
         {
             Transform transform = this.transform;
+            // Bounds are measured with the animal unrotated, so the world offsets match its
+            // local axes.
+            Quaternion savedRotation = transform.rotation;
+            transform.rotation = Quaternion.identity;
             Bounds bounds = GameObjectUtil.GetBounds(gameObject);
+            transform.rotation = savedRotation;
             Vector3 agentPos = transform.position;
             Vector3 agentMiddleToBack = new Vector3(bounds.center.x - agentPos.x, bounds.center.y - agentPos.y, bounds.min.z - agentPos.z);
             Vector3 agentMiddleToFront = new Vector3(bounds.center.x - agentPos.x, bounds.center.y - agentPos.y, bounds.max.z - agentPos.z);
