@@ -39,18 +39,18 @@ namespace ylands
         private void HandleOnGameReady()
         {
             // Both fades are stopped by name before a new one starts, so two fades never change
-            // AudioListener.volume at once. This only works because they were started from
-            // IEnumerator methods with these exact names.
+            // AudioListener.volume at once. This only works because they were started by
+            // these exact method names.
             StopCoroutine("FadeInGeneralVolume");
             StopCoroutine("FadeOutGeneralVolume");
-            StartCoroutine(FadeInGeneralVolume());
+            StartCoroutine("FadeInGeneralVolume");
         }
 
         private void HandleGameExit()
         {
             StopCoroutine("FadeInGeneralVolume");
             StopCoroutine("FadeOutGeneralVolume");
-            StartCoroutine(FadeOutGeneralVolume());
+            StartCoroutine("FadeOutGeneralVolume");
         }
 
         public AudioSource PlaySound(AudioClip clip, Vector3 worldPosition, ESoundType soundType, float volume = 1f, string debugName = "", bool shouldLoop = false)
@@ -175,6 +175,7 @@ namespace ylands
 			{
 				asrc.outputAudioMixerGroup = mm.GroupMusic;
 				// no template required for music
+				if (copyFromTemplate) asrc.volume = 1f;
 			}
 			else
 			{
