@@ -36,8 +36,8 @@ namespace ylands
 			// Subscribes first, so a mixer that is set up later still raises the event. OnDestroy
 			// removes the handler again.
 			CMasterMixer.OnMasterMixerInited += HandleMasterMixerInit;
-			// if the master mixer is not yet initied, init all found audio sources with standard settings
-			if (CMasterMixer.Instance == null)
+			// if the master mixer is not yet initied, the audio sources are set when it is
+			if (CMasterMixer.Instance != null)
 			{
 				SetAudioSources();
 			}
@@ -54,6 +54,7 @@ namespace ylands
 
 		private void HandleMasterMixerInit()
 		{
+			SetAudioSources();
 		}
 		
 		#endregion 
