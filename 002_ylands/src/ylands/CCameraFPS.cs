@@ -265,7 +265,6 @@ namespace ylands
                     Material[]  mats = forceHands ? _noClipMaterialsHands : _noClipMaterials;
                     for (int i = 0; i < matLenght; i++)
                     {
-                        _noClipMaterials[i] = Instantiate(mr.sharedMaterials[i]);
                         mats[i] = new Material(mr.sharedMaterials[i]);
                         mats[i].renderQueue = 3000;
                     }
