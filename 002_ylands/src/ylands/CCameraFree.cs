@@ -69,7 +69,7 @@ namespace ylands
 		public override void Activate(bool forceInit = false)
 		{
 			YCanvasGUI.ReticleShown = !CGameModeManager.Instance.IsCursorForced();
-			base.Activate(false);
+			base.Activate(forceInit);
 			// Activating always leaves sky view, so LateUpdate and Rotate respond again.
 			_lookAtSky = false;
 		}
