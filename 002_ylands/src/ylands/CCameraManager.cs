@@ -441,13 +441,17 @@ namespace ylands
 				case ECameraType.Rotation:
 					newActiveCamera = RotationCam;
 					break;
+				case ECameraType.Aiming:
+					// Aiming uses the first person camera.
+					newActiveCamera = FirstPersonCam;
+					break;
 				case ECameraType.None:
 					_dummyListener.enabled = true;
 					// None returns before setting the active camera or type; the previous camera
 					// stays deactivated but referenced.
 					return;
 			}
-			// Aiming matches no case here, so newActiveCamera stays null and this call throws.
+			// A type that matches no case leaves newActiveCamera null and this call throws.
 			newActiveCamera.Activate(force);
 			activeCamera = newActiveCamera;
 			m_ActiveCameraType = camType;
