@@ -101,7 +101,9 @@ namespace ylands
 					// The layer must be restored, or the machine would stay out of
 					// terrain/building raycasts.
 					ControlledMachine.Entity.Transform.gameObject.layer = originalLayer;
-				} 
+				} else if (hit.collider != null) {
+					g.MachineOperatingMode.ForceFPS = true;
+				}
             }
             else
             {
@@ -123,7 +125,7 @@ namespace ylands
 
             foreach (RaycastHit rh in hit)
             {
-                if (!rh.transform.IsChildOf(g.Player.Transform) && rh.transform != null && rh.transform != m_Transform && !rh.transform.IsChildOf(ControlledMachine.Entity.Transform) && g.Player != null)
+                if (g.Player != null && rh.transform != null && !rh.transform.IsChildOf(g.Player.Transform) && rh.transform != m_Transform && !rh.transform.IsChildOf(ControlledMachine.Entity.Transform))
                 {
                     // The component lookup is skipped when there are no exempt entities.
                     if (dontHideEntitiesList.Count > 0)
