@@ -490,15 +490,15 @@ namespace ylands
 		}
 		
 		/// <summary>
-		/// AddInfoMessage queues the text again if the panel is still inactive. Clear runs after
-		/// the loop, so re-adding during the loop would modify the list while it is being
-		/// enumerated.
+		/// AddInfoMessage queues the text again if the panel is still inactive. The list is copied
+		/// and cleared before the loop, so re-added texts stay queued for the next call.
 		/// </summary>
 		public void ShowStoredEntries() {
-			foreach(var i in m_QeuedEntriesToShow) {
+			var stored = m_QeuedEntriesToShow.ToList();
+			m_QeuedEntriesToShow.Clear();
+			foreach(var i in stored) {
 				AddInfoMessage(i);
 			}
-			m_QeuedEntriesToShow.Clear();
 		}
 		
 		public void RecallNextHistoryString()
