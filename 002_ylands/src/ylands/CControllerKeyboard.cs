@@ -16,8 +16,8 @@ namespace ylands
         private float MouseSensitivity
         {
             // Zero maps to 1x, a positive value v gives v + 1 (2 gives 3x), and a negative value v
-            // gives -v / 6 (-3 gives 0.5x).
-            get { return CvarMouseSensitivity.Value == 0 ? 1.0f : CvarMouseSensitivity.Value > 0 ? CvarMouseSensitivity.Value + 1.0f : -CvarMouseSensitivity.Value * (0.5f / 3.0f); }
+            // gives 3 / (3 - v) (-3 gives 0.5x).
+            get { return CvarMouseSensitivity.Value == 0 ? 1.0f : CvarMouseSensitivity.Value > 0 ? CvarMouseSensitivity.Value + 1.0f : 3.0f / (3.0f - CvarMouseSensitivity.Value); }
         }
 
         public CControllerKeyboard()
