@@ -159,7 +159,22 @@ namespace ylands
 
 		public void InitColorTransition(Color globalColor, Color fogColor, float transTime)
 		{
-			InitColorTransition(globalColor, fogColor, transTime);
+			StartCoroutine(ColorTransition(globalColor, fogColor, transTime));
+		}
+
+		private IEnumerator ColorTransition(Color globalColor, Color fogColor, float transTime)
+		{
+			Color startGlobal = m_ColorCurrGlobal;
+			Color startFog = RenderSettings.fogColor;
+			for (float t = 0f; t < transTime; t += Time.deltaTime)
+			{
+				float k = t / transTime;
+				m_ColorCurrGlobal = Color.Lerp(startGlobal, globalColor, k);
+				RenderSettings.fogColor = Color.Lerp(startFog, fogColor, k);
+				yield return null;
+			}
+			m_ColorCurrGlobal = globalColor;
+			RenderSettings.fogColor = fogColor;
 		}
 
 		//---------------------------------------------------------------------	
