@@ -75,6 +75,7 @@ namespace ylands
         {
             public void Update()
             {
+                if(m_currentGameMode == null) return;
                 m_currentGameMode.Update();
                 ToggleOnGuiInvoke(m_currentGameMode.NeedsOnGUIRender);
             }
