@@ -525,7 +525,7 @@ namespace ylands
 			{
 				m_GameSecsTillNextPeriod = m_NextDayPeriod.m_StartTime - m_GameDayTimeSeconds;
 			}
-			else if( m_GameDayTimeSeconds > m_CurrDayPeriod.m_StartTime )
+			else if( m_GameDayTimeSeconds >= m_CurrDayPeriod.m_StartTime )
 			{
 				// Current period wraps midnight and we are still before midnight, so the rest of
 				// today is added.
