@@ -54,7 +54,7 @@ namespace ylands {
             m_SinkStack.RemoveAt(i);
             // The removed sink is told LOST even when it was not the top one; GAINED and the
             // cursor refresh happen only if the top actually changed.
-            last.OnFocusChange(InputSinkFocusChange.LOST);
+            sink.OnFocusChange(InputSinkFocusChange.LOST);
 
             InputSink cur = this.Current;
             if(cur != null && cur != last) {
