@@ -83,6 +83,7 @@ namespace ylands
         {
             // Zero is handled apart from the curve because the curve bottoms out at LowestVolDB,
             // while DisableAudio writes -80 dB.
+            this.EnsureInitMaxGroupVolumesSet();
             if (CvarAudioMasterVolume.Value == 0f)
             {
                 this.DisableAudio();
