@@ -120,4 +120,23 @@ public class AudioTests
             Assert.Same(CMasterMixer.Instance.SnapshotDefault, CMasterMixer.Instance.ActiveSnapshot);
         });
     }
+
+    // A custom track is found in the user's music folder whatever the case of its extension.
+    [Fact]
+    public void CustomTrackWithAnUpperCaseExtensionIsFound()
+    {
+        string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "music-" + System.Guid.NewGuid().ToString("N"));
+        System.IO.Directory.CreateDirectory(folder);
+        try
+        {
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "Song.MP3"), new byte[16]);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "notes.txt"), "");
+
+            Assert.Equal("Song.MP3", System.IO.Path.GetFileName(Assert.Single(CMusicTracks.GetTracks(folder))));
+        }
+        finally
+        {
+            System.IO.Directory.Delete(folder, true);
+        }
+    }
 }

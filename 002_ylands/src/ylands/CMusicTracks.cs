@@ -142,9 +142,9 @@ namespace ylands
         //make list of found tracks, reads custom folder tracks
         public static List<string> GetTracks(string path)
         {
-            // Any path containing "Resources", even a user folder with that word in its name, is
-            // treated as bundled.
-            if (path.Contains("Resources"))
+            // Only a path starting with the "Resources/" marker is bundled; a user folder with that
+            // word in its name is read from disk.
+            if (path.StartsWith("Resources/", StringComparison.Ordinal))
             {
                 return GetTracksFromRes(path);
             }
@@ -160,7 +160,7 @@ namespace ylands
                 {
                     string ext = Path.GetExtension(f.FullName);
 
-                    // The check is case-sensitive, so a file named "Song.MP3" is skipped.
+                    // The check ignores case, so a file named "Song.MP3" is accepted.
                     if (ExtIsValid(ext))
                     {
                         prepList.Add(f.FullName);
@@ -269,7 +269,7 @@ namespace ylands
         #region Extension and Track count checks
         static bool ExtIsValid(string ext)
         {
-            return s_ValidExtensions.Contains(ext);
+            return s_ValidExtensions.Contains(ext, StringComparer.OrdinalIgnoreCase);
         }
 
         public static bool AnyCustomTrackPresent()
@@ -319,7 +319,7 @@ namespace ylands
 
             string trackPath = s_TrackLists[(int) trackType][trackIdx];
 
-            if (trackPath.Contains("Resources"))
+            if (trackPath.StartsWith("Resources/", StringComparison.Ordinal))
             {
                 // For example, "Resources/Music/Day/Ysland D1m5" becomes "Music/Day/Ysland D1m5"
                 // for the asset manager.
