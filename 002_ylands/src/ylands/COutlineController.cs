@@ -68,17 +68,17 @@ public class COutlineController : CSingleton<COutlineController>, IOrderlyInitia
             {
                 // Only the flat-shaded and vegetation shaders have outline variants; renderers
                 // with other shaders are left untouched and not recorded.
-                if (r.material.shader == flatShadedShader)
+                if (r.sharedMaterial.shader == flatShadedShader)
                 {
-                    rendererInfos.Add(new RendererInfo(r, r.material));
+                    rendererInfos.Add(new RendererInfo(r, r.sharedMaterial));
                     // All outlined renderers share these two materials, so thickness and colour
                     // apply to every one of them at once.
-                    r.material = outlineMaterial;
+                    r.sharedMaterial = outlineMaterial;
                 }
-                else if (r.material.shader == vegetationShader)
+                else if (r.sharedMaterial.shader == vegetationShader)
                 {
-                    rendererInfos.Add(new RendererInfo(r, r.material));
-                    r.material = outlineVegetationMaterial;
+                    rendererInfos.Add(new RendererInfo(r, r.sharedMaterial));
+                    r.sharedMaterial = outlineVegetationMaterial;
                 }
             }
         }
@@ -97,7 +97,7 @@ public class COutlineController : CSingleton<COutlineController>, IOrderlyInitia
         {
             // Renderers destroyed meanwhile are skipped; the list is cleared in every case.
             if (info.renderer != null)
-                info.renderer.material = info.material;
+                info.renderer.sharedMaterial = info.material;
         }
         rendererInfos.Clear();
     }
