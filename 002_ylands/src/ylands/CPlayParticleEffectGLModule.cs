@@ -39,7 +39,7 @@ public class CPlayParticleEffectGLModule : MonoBehaviour
         m_particlePrefab.transform.localPosition = Vector3.zero;
         
         //Loop
-        m_particles = m_particlePrefab.GetComponents<ParticleSystem>();
+        m_particles = m_particlePrefab.GetComponentsInChildren<ParticleSystem>();
         foreach (ParticleSystem p in m_particles)
         {
             ParticleSystem.MainModule main = p.main;
