@@ -546,6 +546,9 @@ namespace ylands
 
         void IOrderlyInitialized.OIDestroy()
         {
+            LocalCallbacks.OnPlayerChange -= OnPlayerChanged;
+            OnPlayerChanged(g.Player, null);
+            OnFocusChanged -= HandleHighlights;
             SingletonDestroy();
         }
 
@@ -586,7 +589,7 @@ namespace ylands
 
             // No player means no Update. SetActive does not see this, so the active counter and
             // enabled can disagree.
-            enabled = newPlayer != null;
+            enabled = newPlayer != null && IsActive();
         }
 
         void OnActStart(ActionExecution ae, float v)
