@@ -264,7 +264,11 @@ namespace ylands
 			// Start the store history loop
 			this.Player.InitHistoryPositions(this.transform.position);
 			// Samples every 0.1 s once the game is ready and stops when it no longer is.
-			this.StartCoroutine(this.StoreHistoryPosition());
+			if (this._storeHistoryCoroutine != null)
+			{
+				this.StopCoroutine(this._storeHistoryCoroutine);
+			}
+			this._storeHistoryCoroutine = this.StartCoroutine(this.StoreHistoryPosition());
 
 			this.Digging.OnModelAttached(this.Player);
 
@@ -327,6 +331,7 @@ namespace ylands
 
 		private bool _hiddenDueToInWater;
 		private bool _busyFlightActiveItemHidden;
+		private Coroutine _storeHistoryCoroutine;
 
 		private void UpdateBusyFlightItemVisibility(MotionType motion, bool hasFlying)
 		{
