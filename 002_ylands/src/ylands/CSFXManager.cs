@@ -200,8 +200,7 @@ namespace ylands
             {
                 if (is3D)
                 {
-                    // 3D sounds get no position set here, so the source stays at the new object's
-                    // default origin.
+                    // 3D sounds are placed at the given world position.
                     PlayClip3D(clip, pos.Value, volume);
                 }
                 else
@@ -226,6 +225,7 @@ namespace ylands
             // Concatenating the clip gives its ToString(), which includes the clip name, so the
             // temporary object is identifiable in the hierarchy.
             GameObject go = new GameObject("3DSnd_" + clip); //create the temp object            
+            go.transform.position = pos;
             AudioSource src = go.AddComponent<AudioSource>(); //add an audio source            
 
             src.outputAudioMixerGroup = CSingleton<CMasterMixer>.Instance.GroupSFX;   //assign the mixer group                
