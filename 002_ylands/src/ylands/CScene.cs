@@ -163,6 +163,7 @@ namespace ylands
 
             // Encode to Jpeg
             var bytes = screenShot.EncodeToJPG(70);
+            UnityEngine.Object.Destroy(screenShot);
             // The screenshot is stored in the save data before the save below starts, which is why
             // the exit coroutine waits for this one.
             saveData.ScreenshotJPGBytes = bytes.MakeSegment();
