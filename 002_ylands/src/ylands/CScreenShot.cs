@@ -152,7 +152,10 @@ namespace ylands
         public void TakeScreenshotSuperSampled()
         {
             EnsurePathExists();
-            m_OrigBias = QualitySettings.lodBias;
+            if (!enabled)
+            {
+                m_OrigBias = QualitySettings.lodBias;
+            }
             // Raises the LOD bias and pauses time, so the 20 frames before the capture all show
             // the same scene at full detail; Update puts both back.
             QualitySettings.lodBias = 10.0f;
@@ -179,9 +182,9 @@ namespace ylands
 
         public void _TakeScreenshotSuperSampled()
         {
-            // "hh" is a 12-hour clock with no AM/PM marker, so a morning shot and an evening shot
-            // can get the same name.
-            string fileName = "Ylands_4x_" + DateTime.Now.ToString("yyMMdd_hhmmss") + ".png";
+            // "HH" is a 24-hour clock, so a morning shot and an evening shot get different
+            // names.
+            string fileName = "Ylands_4x_" + DateTime.Now.ToString("yyMMdd_HHmmss") + ".png";
             // A factor of 4 saves the image at four times the screen resolution.
             Application.CaptureScreenshot(m_SavePath + "/" + fileName, 4);
 
@@ -194,7 +197,7 @@ namespace ylands
 
         public void TakeScreenshot()
         {
-            StartCoroutine(ScreenshotEncode("Ylands_" + DateTime.Now.ToString("yyMMdd_hhmmss")));
+            StartCoroutine(ScreenshotEncode("Ylands_" + DateTime.Now.ToString("yyMMdd_HHmmss")));
         }
 
         private IEnumerator ScreenshotEncode(string name = "ScreenShot", string path = "", bool logCreated = true)
@@ -242,7 +245,7 @@ namespace ylands
                 else
                 {
                     texture = new Texture2D(Screen.width, Screen.width, TextureFormat.ARGB32, false);
-                    texture.ReadPixels(new Rect(Screen.width / 2 - (Screen.width / 2), 0, Screen.width, Screen.width), 0, 0);
+                    texture.ReadPixels(new Rect(Screen.width / 2 - (Screen.width / 2), Screen.height / 2 - (Screen.width / 2), Screen.width, Screen.width), 0, 0);
                 }
             }
             else
