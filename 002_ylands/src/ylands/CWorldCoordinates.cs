@@ -119,7 +119,7 @@ namespace ylands
 			value = Mathf.Abs(value);
 			float allMinutes = ((value - ExtractDegrees(value)) * 60);
 
-			return (int)Mathf.Round(((allMinutes - ExtractMinutes(value)) * 60));
+			return Mathf.Min(59, (int)Mathf.Round(((allMinutes - ExtractMinutes(value)) * 60)));
 		}
 
 		// degrees gets representation of '-12 .. 12'
