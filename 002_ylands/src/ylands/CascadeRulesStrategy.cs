@@ -350,6 +350,7 @@ namespace ylands
                 if (piece.biotope == null)
                 {
                     Debug.LogError("Error");
+                    continue;
                 }
                 float currentArea;
                 if (!formerAreaOfBiotopes.TryGetValue(piece.biotope, out currentArea))
