@@ -356,7 +356,7 @@ namespace ylands
             if (IsInWater())
                 return false;
 
-            if (Entity.GO.transform.eulerAngles.x > 5 || Entity.GO.transform.eulerAngles.z > 5)
+            if (Mathf.Abs(Mathf.DeltaAngle(0f, Entity.GO.transform.eulerAngles.x)) > 5 || Mathf.Abs(Mathf.DeltaAngle(0f, Entity.GO.transform.eulerAngles.z)) > 5)
                 return false;
 
             return true;

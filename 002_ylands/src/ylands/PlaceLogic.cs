@@ -3682,8 +3682,8 @@ namespace ylands
 
     private void CheckValidityOfAskew()
     {
-      // Euler angles are 0 to 360, so a tilt to 355 also counts as more than 5.
-      if (m_FinalPreviewObjectParent.transform.eulerAngles.x > 5f || m_FinalPreviewObjectParent.transform.eulerAngles.z > 5f)
+      // Euler angles are 0 to 360, so they are taken as signed: a tilt to 355 is -5, within the limit.
+      if (Mathf.Abs(Mathf.DeltaAngle(0f, m_FinalPreviewObjectParent.transform.eulerAngles.x)) > 5f || Mathf.Abs(Mathf.DeltaAngle(0f, m_FinalPreviewObjectParent.transform.eulerAngles.z)) > 5f)
       {
         this.ShowWarning(m_AskewWarning);
       }
