@@ -120,12 +120,8 @@ namespace ylands
 					// When set, every entrance piece of this cave is dropped below, so it keeps no
 					// piece at the surface.
 					bool addExtraBiomeOnEntrance = _rnd.randomFloatAbs() > currentCave.AtLeastOneEntranceOnSurfaceProbability;
-					// Counters are reset for each cave, so the break below looks only at the last
-					// cave generated.
-					structureCount = 0;
-					caveBiomeCount = 0;
-					caveCount = 0;
-					dangerousCaveCount = 0;
+					// Counters accumulate over all caves of this land area, so the break below
+					// looks at the area total.
 					for (int k = 0; k < caveBiomePieces.Count; k++) {
 						var biomePiece = caveBiomePieces[k] as CaveBiomePiece;
 						biomePiece.caveDefinition = currentCave;
@@ -144,8 +140,8 @@ namespace ylands
 						} else {
 							caveCount++;
 						}
-						// Pieces with danger below 1.5 are the ones counted as dangerous.
-						if (biomePiece.danger < 1.5f) {
+						// Pieces with danger of 1.5 or more are the ones counted as dangerous.
+						if (biomePiece.danger >= 1.5f) {
 							dangerousCaveCount++;
 						} else {
 							structureCount++;
