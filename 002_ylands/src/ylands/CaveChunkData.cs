@@ -282,8 +282,8 @@ namespace ylands
 				}
 				return;
 			}
-			// representativeShape is declared outside the point loop, so once set it stays the
-			// first containing shape found for every later point too.
+			// representativeShape is declared outside the point loop and reset for each point,
+			// so it is the first containing shape found for that point.
 			ICaveShape representativeShape = null;
 			// One 4096-float slice per shape, so the buffer grows linearly with shape count; a
 			// chunk must have 16x16x16 positions.
@@ -297,6 +297,7 @@ namespace ylands
 			{
 				float bestDistance = -1f;
 				float worstDistance = float.MinValue;
+				representativeShape = null;
 				for (int caveShapeId = 0; caveShapeId < _caveShapes.Count; caveShapeId++)
 				{
 					// We really want to keep these in long arrays, because GetDistance
