@@ -68,7 +68,8 @@ namespace ylands
 		/// </summary>
 		public override float PavementMembership(Vector3 worldPosition)
 		{
-			float num = ((worldPosition.x - _startPoint.x) * _direction.x + (worldPosition.z - _startPoint.z) * _direction.z) / _directionSqrMagnitude;
+			float flatSqrMagnitude = _direction.x * _direction.x + _direction.z * _direction.z;
+			float num = flatSqrMagnitude > 0f ? ((worldPosition.x - _startPoint.x) * _direction.x + (worldPosition.z - _startPoint.z) * _direction.z) / flatSqrMagnitude : 0f;
 			Vector3 vector = _startPoint + num * _direction;
 			if (vector.y < worldPosition.y)
 			{

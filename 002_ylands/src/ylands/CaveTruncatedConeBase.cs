@@ -77,10 +77,11 @@ namespace ylands
         /// </summary>
         public override float PavementMembership(Vector3 worldPosition)
         {
-            // u is projected in XZ only, but divided by the full 3D squared length, so on a sloped
-            // axis u is smaller than the flat projection fraction.
-            float u = ((worldPosition.x - _startPoint.x) * _direction.x
-                   + (worldPosition.z - _startPoint.z) * _direction.z) / _directionSqrMagnitude;
+            // u is projected in XZ only and divided by the flat squared length, so the pavement
+            // follows the axis in plan view on a sloped passage too.
+            float flatSqrMagnitude = _direction.x * _direction.x + _direction.z * _direction.z;
+            float u = flatSqrMagnitude > 0f ? ((worldPosition.x - _startPoint.x) * _direction.x
+                   + (worldPosition.z - _startPoint.z) * _direction.z) / flatSqrMagnitude : 0f;
             Vector3 cylinderAxisClosestPoint = _startPoint + u * _direction;
 
             float radius = _radiusStartPoint + _radiusDelta * u;
