@@ -93,6 +93,7 @@ namespace ylands
 					}
 					DistanceToSurface(worldPositions, distances, outputOffsetId, array, array2, array3, startIndex, i);
 					flag = false;
+					continue;
 				}
 				if (!flag)
 				{
@@ -128,7 +129,7 @@ namespace ylands
 			}
 			Vector3 vector = worldPosition - _center;
 			vector.y /= _axisRatios.y;
-			float num3 = 0f - vector.y;
+			float num3 = vector.y;
 			// Membership is 1 below the centre line and fades to 0 over 2.5 wall thicknesses above
 			// it.
 			if (num3 > WallTransitionThickness * 2.5f)

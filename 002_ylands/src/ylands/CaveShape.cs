@@ -136,7 +136,7 @@ namespace ylands
 			}
 			Vector3 deformedDistanceBelowCenter = (worldPosition - _center);
 			deformedDistanceBelowCenter.y /= _axisRatios.y;
-			float yDistance = -deformedDistanceBelowCenter.y;
+			float yDistance = deformedDistanceBelowCenter.y;
 			if (yDistance > WallTransitionThickness * 2.5f)
 			{
 				return 0f;
@@ -145,7 +145,7 @@ namespace ylands
 			{
 				return 1f;
 			}
-			// Falls linearly from 1 at center height to 0 at 2.5 wall thicknesses below it.
+			// Falls linearly from 1 at center height to 0 at 2.5 wall thicknesses above it.
 			return 1f - yDistance / WallTransitionThickness / 2.5f;
 		}
 
