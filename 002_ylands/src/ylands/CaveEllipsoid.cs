@@ -90,6 +90,7 @@ namespace ylands
 					}
 					DistanceToSurface(worldPositions, distances, outputOffsetId, array, array2, array3, startIndex, i);
 					flag = false;
+					continue;
 				}
 				if (!flag)
 				{
