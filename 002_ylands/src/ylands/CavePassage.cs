@@ -145,8 +145,8 @@ namespace ylands {
       }
 
       // If the ends are always inside ground then that is really the case
-      if (_startPoint.y + fudge < terrainHeightStart) {
-        return false;
+      if (_startPoint.y + fudge >= terrainHeightStart) {
+        return true;
       }
       if (_endPoint.y + fudge < terrainHeightEnd) {
         return false;
