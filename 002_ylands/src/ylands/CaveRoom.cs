@@ -318,9 +318,8 @@ namespace ylands {
 
           bool goodPosition = true;
           for (int j = 0; j < angles.Count; j++) {
-            // Attachments must be at least 15 degrees apart. The check uses the signed DeltaAngle,
-            // so only neighbours on one side are tested.
-            if (Mathf.DeltaAngle(angles[j], angleBetweenAttachments) < 15) {
+            // Attachments must be at least 15 degrees apart, on either side.
+            if (Mathf.Abs(Mathf.DeltaAngle(angles[j], angleBetweenAttachments)) < 15) {
               goodPosition = false;
               break;
             }
@@ -332,6 +331,7 @@ namespace ylands {
         // A part is skipped if no angle was accepted within the attempts.
         if (tries == totalAttempts)
           continue;
+        angles.Add(angleBetweenAttachments);
 
         float heightOfFloor = rnd.Range(-totalHeight, totalHeight);
         float localHeight = rnd.Range(chosenType.HeightRange.x, chosenType.HeightRange.y);
