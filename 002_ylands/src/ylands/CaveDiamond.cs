@@ -166,15 +166,14 @@ namespace ylands
 		}
 
 		/// <summary>
-		/// Scales by the ratios where DistanceToSurface divides by them; with ratios of 1 the two
-		/// agree.
+		/// Divides by the ratios as DistanceToSurface does, so the two agree.
 		/// </summary>
 		public bool ContainsPoint(Vector3 point)
 		{
 			Vector3 vector = _center - point;
-			vector.x *= _axisRatios.x;
-			vector.y *= _axisRatios.y;
-			vector.z *= _axisRatios.z;
+			vector.x /= _axisRatios.x;
+			vector.y /= _axisRatios.y;
+			vector.z /= _axisRatios.z;
 			return Mathf.Abs(vector.x) + Mathf.Abs(vector.y) + Mathf.Abs(vector.z) < _baseRadius;
 		}
 	}

@@ -176,11 +176,10 @@ namespace ylands
 		public bool ContainsPoint(Vector3 point)
 		{
 			Vector3 vector = _center - point;
-			vector.x *= _axisRatios.x;
-			vector.y *= _axisRatios.y;
-			vector.z *= _axisRatios.z;
-			// Multiplies by the ratios where DistanceToSurface divides; with ratios of 1 the two
-			// agree.
+			vector.x /= _axisRatios.x;
+			vector.y /= _axisRatios.y;
+			vector.z /= _axisRatios.z;
+			// Divides by the ratios as DistanceToSurface does, so the two agree.
 			return vector.sqrMagnitude < _baseRadius * _baseRadius;
 		}
 	}

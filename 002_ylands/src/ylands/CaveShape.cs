@@ -172,9 +172,9 @@ namespace ylands
 		public bool ContainsPoint(Vector3 point)
 		{
 			Vector3 offset = _center - point;
-			offset.x *= _axisRatios.x;
-			offset.y *= _axisRatios.y;
-			offset.z *= _axisRatios.z;
+			offset.x /= _axisRatios.x;
+			offset.y /= _axisRatios.y;
+			offset.z /= _axisRatios.z;
 			float distance = Mathf.Max(
 				Mathf.Abs(offset.x),
 				Mathf.Abs(offset.y),
