@@ -4,7 +4,7 @@ using ylands.persistence;
 
 namespace ylands {
 	/// <summary>
-	/// Angles are in degrees; steepness is measured from vertical after the direction is folded
+	/// Angles are in degrees; steepness is measured from horizontal after the direction is folded
 	/// into the upper half.
 	/// </summary>
 	public sealed class CaveStructurePassage : CaveStructurePart {
@@ -28,14 +28,14 @@ namespace ylands {
 			var turningRotation = Quaternion.AngleAxis(rnd.Range(TurningVariance.x, TurningVariance.y), Vector3.up);
 			var endPoint = turningRotation * joint.Normal;
 			endPoint.Normalize();
-			// The downward sign is stored and removed so that Acos and Tan work in the upper
+			// The downward sign is stored and removed so that Asin and Tan work in the upper
 			// hemisphere; it is restored afterwards.
 			var yIsNegative = endPoint.y < 0;
 			if(yIsNegative) {
 				endPoint.y = -endPoint.y;
 			}
 
-			var angle = Mathf.Acos(endPoint.y) * Mathf.Rad2Deg;
+			var angle = Mathf.Asin(endPoint.y) * Mathf.Rad2Deg;
 			angle += rnd.Range(SteepnessVariance.x, SteepnessVariance.y);
 			angle = Mathf.Clamp(angle, SteepnessRange.x, SteepnessRange.y);
 
