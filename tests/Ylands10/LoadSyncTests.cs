@@ -58,4 +58,15 @@ public class LoadSyncTests
             UnityEngine.Object.DestroyImmediate(host);
         }
     }
+
+    // An update the client can't read (a type code it doesn't know) ends its batch: the batch is read to its end and
+    // so leaves the queue, instead of being read again from the same update on every call.
+    [Fact]
+    public void UnreadableUpdateEndsItsBatch()
+    {
+        int position = 0;
+
+        Assert.True(ClientGameState.ProcessRemoteWorldUpdateBatch(null, new ArraySegment<byte>(new byte[] { 255, 0 }), ref position));
+        Assert.Equal(2, position);
+    }
 }

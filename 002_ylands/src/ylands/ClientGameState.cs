@@ -199,7 +199,7 @@ namespace ylands
                     // after it can't be located. The rest of that batch is dropped instead of
                     // being retried forever.
                     position = endPosition;
-                    break;
+                    return true;
                 }
 
                 // Retain and Release bracket the handling, so Release runs even when
@@ -256,9 +256,11 @@ namespace ylands
             {
                 Debug.LogErrorFormat("closing closed command stream {0}", id);
             }
-            // After closing, commands can still be dequeued until the queue drains. That drain is
-            // what frees the slot again.
+            // After closing, commands can still be dequeued until the queue drains. An empty queue
+            // frees the slot at once, otherwise that drain frees it.
             _commandStreams[id].CanEnqueue = false;
+            if( _commandStreams[id].PendingCommands == null || _commandStreams[id].PendingCommands.Count == 0 )
+                _commandStreams[id].CanDequeue = false;
         }
 
         public void EnqueueSequencedCommand(IControlCommand command)
