@@ -110,6 +110,10 @@ namespace ylands
                 {
                     rc = RC.INTERNAL_ERROR;
                 }
+                else if (StackCount <= 0 || (!ItemRef.zentaVioCatalogEntry && StackCount > item.Count))
+                {
+                    rc = RC.INTERNAL_ERROR;
+                }
                 else
                 {
                     var slotItem = cm.Content[SlotIndex];
@@ -154,6 +158,11 @@ namespace ylands
 
                             if (slotItem != null)
                                 WuInventoryAdd.Fire(player, slotItem, inventorySlot, InventoryChangeCause.CONTAINER_INTERACTION);
+                        }
+                        else if (slotItem != null)
+                        {
+                            rc = RC.NOT_ENOUGH_INVENTORY_SPACE;
+                            goto EXIT;
                         }
                         else
                         {
