@@ -153,6 +153,35 @@ public class ControlCommandTests
         });
     }
 
+    // Asked for more ropes than its fibres make, the master makes what it can and answers OK.
+    [Fact]
+    public void CraftCommandForMoreRopesThanTheFibresMakeCraftsWhatItCanAndIsAnsweredOk()
+    {
+        var results = new List<CmdCraft.RC>();
+        Action<CmdCraft.Response> onResponse = response => results.Add(response.Result);
+        WorldUpdateSubscription.Subscribe(onResponse);
+        try
+        {
+            InPlay(player =>
+            {
+                player.AddItem(g.DB.GetItem(new AssetID(2701)), 5, InventoryChangeCause.CRAFT, true);
+
+                WuLearnRecipe.Fire(player, g.DB.GetRecipe(new AssetID(2745)));
+                CmdCraft.Fire(g.DB.GetRecipe(new AssetID(2745)), 3);
+                SendToMaster(player);
+
+                Assert.Equal(1, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(2701))));
+                Assert.Equal(2, player.Inventory.CountStacks(g.DB.GetItem(new AssetID(2744))));
+            });
+
+            Assert.Equal(CmdCraft.RC.OK, Assert.Single(results));
+        }
+        finally
+        {
+            WorldUpdateSubscription.Unsubscribe(onResponse);
+        }
+    }
+
     [Fact]
     public void CommandThatFailsOnTheMasterIsReportedAndAnsweredWithAnInternalError()
     {

@@ -57,6 +57,10 @@ namespace ylands
 						player.AddItem (recipe.ItemProduct.Item, recipe.ItemProduct.Count, InventoryChangeCause.CRAFT, true);
 
 						player.KnowHow.OnRecipeCrafted (recipe);
+					} else {
+						if (i > 0)
+							rc = RC.OK;
+						break;
 					}
 				}
 			} catch (System.Exception e) {
