@@ -120,6 +120,8 @@ namespace ylands {
             Yuid blueprintUid = BlueprintUid;
 
             GameObject finaleVolumeObject = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            bool nothingToPlace = true;
+            try {
             finaleVolumeObject.GetComponent<Renderer>().enabled = false;
             finaleVolumeObject.GetComponent<Collider>().isTrigger = true;
             CollisionComponent collisionComponent = finaleVolumeObject.AddComponent<CollisionComponent>();
@@ -139,7 +141,6 @@ namespace ylands {
 
             yield return null;
 
-            bool nothingToPlace = true;
             //Collect all found game objects
             var buildingBlocks = collisionComponent.GetCollidingGameObjects(g.Constant.MaskAllStaticInteractive);
             if (buildingBlocks.Count > 0) {
@@ -158,6 +159,10 @@ namespace ylands {
                         structureBlueprint = new StructureBlueprint();
                     } else {
                         structureBlueprint = g.World.GetBlueprint(BlueprintUid);
+                        if (structureBlueprint == null) {
+                            Debug.LogErrorFormat("blueprint {0} not found", BlueprintUid);
+                            yield break;
+                        }
                         structureBlueprint.Clear();
                     }
 
@@ -226,20 +231,24 @@ namespace ylands {
                     foreach (var obj in buildingBlocks) {
                         CEntityScript ent = obj.GetComponent<CEntityScript>();
                         Entity entity = ent.Entity;
-                        entity.UDisintegrate(g.Player);
+                        if (entity != null) {
+                            entity.UDisintegrate(player);
+                        }
                     }
                 }
             }
 
+            } finally {
             //Clean up our temporary gameobject
             UnityEngine.Object.Destroy(finaleVolumeObject);
+            }
 
             if (!StartPlacing) {
                 blueprintUid = Yuid.Empty;
             }
             if (Mode != BMode.JustDestroyOriginalNoBlueprint && !nothingToPlace) {
                 //Forward the response to the player's client
-                DelayedResponse.Fire(player, blueprintUid, ItemToUpdateUid);
+                DelayedResponse.Fire(player, blueprintUid, StartPlacing ? ItemToUpdateUid : Yuid.Empty);
             }
         }
 
