@@ -114,6 +114,7 @@ namespace ylands {
 
         public override void ExecuteMaster( Player player ) {
             var error = RC.OK;
+            bool responseSent = false;
             try {
                 var state = g.GameState;
                 switch (Reaction) {
@@ -129,6 +130,7 @@ namespace ylands {
                             error = RC.ROLE_UNAVAILABLE;
                         } else {
                             Response.Fire(this, error);
+                            responseSent = true;
                             var newPlayer = CreateNewPlayerCharacter(state, player, Avatar);
                             WuPlayerCharacterChange.Fire(player.ControllingConnection, newPlayer);
                             // the corpse is created as a result of the player being removed.
@@ -155,7 +157,9 @@ namespace ylands {
                 error = RC.INTERNAL_ERROR;
                 Debug.LogError(IControlCommand.ComposeExecutionErrorReport(this, e));
             }
-            Response.Fire(this, error);
+            if (!responseSent) {
+                Response.Fire(this, error);
+            }
         }
 
         static Player CreateNewPlayerCharacter( GameState state, Player oldCharacter, ScenarioAvatarDescriptor avatar ) {
