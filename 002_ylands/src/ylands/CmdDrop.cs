@@ -3,7 +3,7 @@ using UdpKit;
 using UnityEngine;
 
 namespace ylands {
-    public sealed class CmdDestroyItem : ControlCommandBase<CmdDrop> {
+    public sealed class CmdDestroyItem : ControlCommandBase<CmdDestroyItem> {
         #region Enums
 
         public enum RC {

@@ -364,7 +364,7 @@ namespace ylands
 
     #region recharge
 
-    public class CmdFullRecharge : ControlCommandBase<CmdStandUp>
+    public class CmdFullRecharge : ControlCommandBase<CmdFullRecharge>
     {
         public Yuid Rechargeable { get; private set; }
 
