@@ -53,7 +53,8 @@ namespace ylands
 				Object.Destroy ( cannon.Match );	
 				
 				Player player = cannon.ControllingPlayer;
-				player.SetActiveItem(player.GetActiveHotbarSlot().Item);
+				if( player != null )
+					player.SetActiveItem(player.GetActiveHotbarSlot().Item);
 			}
 			public override void Write(UdpKit.UdpPacket packet)
 			{
