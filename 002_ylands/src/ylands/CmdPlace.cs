@@ -169,6 +169,8 @@ namespace ylands
                 }
                 else
                 {
+                    if (count < 0 || count > itemInstance.Count)
+                        throw new ArgumentOutOfRangeException("count");
                     splitStack = true;
                     entity = EntityUtility.CreateItemWorldRep(
                         itemInstance.Prototype, variant, count,
