@@ -26,7 +26,7 @@ namespace ylands
 					{
 						rayOrigin = player.ActiveWeaponBarrel.position;
 					}
-					Vector3 rayVec = hitPos - rayOrigin;
+					Vector3 rayVec = hitPos + CmdRangedRelease.ModifyAccuracy(weaponFacet) - rayOrigin;
 					Ray ray = new Ray(rayOrigin, rayVec);
 					rays.Add(ray);
 				}
