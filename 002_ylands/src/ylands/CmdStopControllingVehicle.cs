@@ -43,8 +43,15 @@ namespace ylands
                 var vehicle = g.World.GetEntity(VehicleId) as Vehicle;
                 if (player2 != null && vehicle != null)
                 {
-                    WuStopControllingVehicle.Fire(vehicle, player2);
-                    rc = RC.OK;
+                    if (player2 == player && vehicle.ControllingPlayer == player2)
+                    {
+                        WuStopControllingVehicle.Fire(vehicle, player2);
+                        rc = RC.OK;
+                    }
+                    else
+                    {
+                        rc = RC.CANT_DO_THAT_NOW;
+                    }
                 }
             }
             catch (System.Exception ex)
