@@ -165,7 +165,7 @@ L0:
 
 				workstation.AddUpgradeUnchecked( newItem, collectionIndex, itemIndex );
 
-				WuWorkstationUpgradeMod.FireAdd( workstation, item, collectionIndex, itemIndex );
+				WuWorkstationUpgradeMod.FireAdd( workstation, newItem, collectionIndex, itemIndex );
 
 				return RC.OK;
 			}
