@@ -146,7 +146,7 @@ namespace ylands
                 if (item)
                     str += " " + item.gameObject.name;
 
-                item = collider.gameObject.transform.parent.GetComponentInChildren<CItemDropMovement>();
+                item = collider.gameObject.transform.parent ? collider.gameObject.transform.parent.GetComponentInChildren<CItemDropMovement>() : null;
                 str += " " + (item == null);
                 if (item)
                     str += " " + item.gameObject.name;

@@ -46,7 +46,7 @@ namespace ylands {
 					if (entityScript == null) {
 						// The interactor object is not traced to its parent's entity script.
 						if (hitCollider.gameObject.name != g.Constant.RBInteractorObjectName) {
-							entityScript = hitCollider.transform.parent.GetComponent<CEntityScript>();
+							entityScript = hitCollider.transform.parent ? hitCollider.transform.parent.GetComponent<CEntityScript>() : null;
 						}
 					}
 					if (entityScript != null) {
