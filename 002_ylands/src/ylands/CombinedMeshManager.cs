@@ -580,7 +580,10 @@ namespace ylands {
             GameObject go = entity.GO;
             if (go) {
                 entity.Script.EnableRenderers(true, false);
-                go.GetComponent<LODGroup>().enabled = true;
+                LODGroup lodGroup = go.GetComponent<LODGroup>();
+                if (lodGroup) {
+                    lodGroup.enabled = true;
+                }
             }
         }
 
