@@ -197,7 +197,7 @@ namespace ylands
                 }
 
                 // Backwards compatibility: before V43 roles are indices into the scenario, later ones are SUIDs.
-                if (YObjectVersion < 43)
+                if (YObjectVersion < 43 && !HasLegacyPlayerData)
                 {
                     var scenario = GetAssociatedScenarioSettings();
                     foreach (var avatar in _worldInfo.PresentAvatars)
