@@ -153,9 +153,18 @@ namespace ylands
 				// Find all classes that are derived from ConsoleCommand and create instances. Ugly? Yes. Works? Yes.
 				foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
 				{
-					foreach (Type t in asm.GetTypes())
+					Type[] types;
+					try
 					{
-						if (!t.IsAbstract && typeof(ConsoleCommand).IsAssignableFrom(t))
+						types = asm.GetTypes();
+					}
+					catch (ReflectionTypeLoadException typeLoadEx)
+					{
+						types = typeLoadEx.Types;
+					}
+					foreach (Type t in types)
+					{
+						if (t != null && !t.IsAbstract && typeof(ConsoleCommand).IsAssignableFrom(t))
 						{
 							if (!pickUpPublicCommandsOnly &&
 							    !t.HasAttribute<PublicCommandAttribute>(true)

@@ -30,9 +30,18 @@ namespace ylands
 				// Scans every loaded assembly. The menu lists entries in this discovery order.
 				foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
 				{
-					foreach (Type type in assembly.GetTypes())
+					Type[] types;
+					try
 					{
-						if (!type.IsAbstract)
+						types = assembly.GetTypes();
+					}
+					catch (ReflectionTypeLoadException typeLoadEx)
+					{
+						types = typeLoadEx.Types;
+					}
+					foreach (Type type in types)
+					{
+						if (type != null && !type.IsAbstract)
 						{
 							if (typeof(ContextMenuEntry).IsAssignableFrom(type))
 							{

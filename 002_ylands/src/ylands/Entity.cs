@@ -1855,10 +1855,18 @@ namespace ylands
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
             foreach (var assembly in assemblies)
             {
-                var types = assembly.GetTypes();
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException typeLoadEx)
+                {
+                    types = typeLoadEx.Types;
+                }
                 foreach (var type in types)
                 {
-                    if (type.IsAbstract || !typeof(Entity).IsAssignableFrom(type))
+                    if (type == null || type.IsAbstract || !typeof(Entity).IsAssignableFrom(type))
                         continue;
 
                     var dm = type.GetMethod("GetDeserializers",

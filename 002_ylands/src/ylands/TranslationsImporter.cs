@@ -46,9 +46,18 @@ namespace ylands
 
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                foreach (Type type in assembly.GetTypes())
+                Type[] types;
+                try
                 {
-                    if (type.IsEnum)
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException typeLoadEx)
+                {
+                    types = typeLoadEx.Types;
+                }
+                foreach (Type type in types)
+                {
+                    if (type != null && type.IsEnum)
                     {
                         FieldInfo[] fields = type.GetFields();
                         String descrid, descrcs;

@@ -77,9 +77,18 @@ namespace ylands.gui
             // loaded types.
             foreach (Assembly ass in asss)
             {
-                foreach (Type type in ass.GetTypes())
+                Type[] types;
+                try
                 {
-                    if (!type.IsAbstract && FieldInfo.FieldType.IsAssignableFrom(type) && TestType(type, variablevector3Type, providesTarget))
+                    types = ass.GetTypes();
+                }
+                catch (ReflectionTypeLoadException typeLoadEx)
+                {
+                    types = typeLoadEx.Types;
+                }
+                foreach (Type type in types)
+                {
+                    if (type != null && !type.IsAbstract && FieldInfo.FieldType.IsAssignableFrom(type) && TestType(type, variablevector3Type, providesTarget))
                     {
                         m_Classes.Add(new Tuple<Type, string>(type, this.GetClassName(type)));
                     }
