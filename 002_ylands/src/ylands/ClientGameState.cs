@@ -25,7 +25,7 @@ namespace ylands
         public PlayerAreaOfInterest Locus;
 
         private readonly LocalCommandStream[] _commandStreams
-            = new LocalCommandStream[4096];
+            = new LocalCommandStream[ControlCommandId.kMaxStreamIndex + 1];
 
         public ClientGameState(GameState state, Queue<WorldUpdate> localUpdates, Queue<ArraySegment<byte>> worldUpdateBatches, Queue<ServerToClientMessage> messages)
         {
@@ -226,8 +226,8 @@ namespace ylands
 
         public int OpenCommandStream()
         {
-            // Id 0 is never handed out. The ids range from 1 to 4095, and the exception is thrown
-            // when all of them are busy.
+            // Id 0 is never handed out. The ids range from 1 to ControlCommandId.kMaxStreamIndex (15), the
+            // most that a packed command id holds, and the exception is thrown when all of them are busy.
             for(int i = 1; i < _commandStreams.Length; ++i)
             {
                 if( ! _commandStreams[i].IsAllocated )

@@ -15,7 +15,7 @@ namespace ylands
         public const int kStreamIndexBits = 16 - kSequenceBits;
 
         public const int kMaxSequence = (1 << kSequenceBits) - 1;
-        public const int kMaxStreamIndex = (1 << kSequenceBits) - 1;
+        public const int kMaxStreamIndex = (1 << kStreamIndexBits) - 1;
 
         public ushort Packed;
 
