@@ -117,6 +117,9 @@ namespace ylands
             r.IsWorkstationSatisfied = WorkstationModule.SatisfiesRecipe(workstation, recipe);
             r.Count = int.MaxValue;
             IntScratchpad.Clear();
+            countPerItem.Clear();
+            countPerClass.Clear();
+            countPerGroup.Clear();
             var itemProduct = recipe.ItemProduct.Item;
             for (int i = 0; i < recipe.Ingredients.Length; ++i)
             {
