@@ -69,9 +69,9 @@ namespace ylands
 		/// <summary>
 		/// Indexed by the low byte of a voxel ID, so GetVoxel(byte) is a plain array read with no
 		/// dictionary lookup. Slots for IDs never loaded stay null. Byte values run from 0 to 255,
-		/// so a lookup of 255 falls outside the array's 255 entries.
+		/// so the array holds 256 entries, one for every byte value.
 		/// </summary>
-		private readonly Voxel[] _fastVoxelAccess = new Voxel[255];
+		private readonly Voxel[] _fastVoxelAccess = new Voxel[256];
 
 		/// <summary>
 		/// Linear scan over every registered definition. Subtypes match too, so asking for a base

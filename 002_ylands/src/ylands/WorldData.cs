@@ -115,7 +115,7 @@ public sealed class WorldData
     private byte _nextTransientPackedPlayerId = 1;
     
     // Array that contains the players for each transiend id
-    private Player[] _playerByTransientId = new Player[255];
+    private Player[] _playerByTransientId = new Player[256];
     
     // Entities that have changed
     public List<Entity> _dirtyEntities = new List<Entity>();
