@@ -74,13 +74,13 @@ namespace ylands
             _lastFrameForward = _nowFrameForward;
             _nowFrameForward = this.MoveForward(input);
 
-            // The timer starts only on the frame back first engages; on any other frame it is
-            // stopped, so it cannot run across frames.
+            // The timer starts only on the frame back first engages; it keeps running while back
+            // is held and is stopped once back is released.
             if (_nowFrameBack && !_lastFrameBack)
             {
                 _breakTimer.Start(0.2f);
             }
-            else
+            else if (!_nowFrameBack)
             {
                 _breakTimer.Stop();
             }
