@@ -227,9 +227,10 @@ namespace ylands
             if (!Aspect)
             {
                 Debug.LogErrorFormat("Fixme: Expected OpenCloseDoorAspect on {0} or no door module on {1}", Entity.Prefab.Name, Entity.Prototype);
+                return;
             }
 
-            // Runs even when Aspect is missing, after only logging the error.
+            // Runs only when Aspect is present.
             Aspect.SynchronizeGO(this);
         }
 
