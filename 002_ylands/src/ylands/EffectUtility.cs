@@ -94,10 +94,10 @@ namespace ylands
         private static int PackAudio(AudioReference reference, int clipId)
         {
             const int SHORT_MASK = 0xffff;
-            // Only the low 16 bits of the id survive; the upper fields are not masked, so a clip
-            // index above 255 or strength or type above 15 spill into higher bits.
+            // Only the low 16 bits of the id and the low 8 bits of the clip index survive; strength
+            // and type are not masked, so a value above 15 spills into higher bits.
             int idInt16 = (short) reference._clips._id & SHORT_MASK;
-            int clipIdByte = clipId;
+            int clipIdByte = clipId & 0xff;
             int volumeIntUpper = (ushort) reference._strength;
             int soundTypeIntUpper = (int) reference.SoundType;
             return idInt16
@@ -116,6 +116,9 @@ namespace ylands
             const int HALFSHORT_MASK = 0xf;
             int idInt16 = packedAudio & SHORT_MASK;
             clipId = (packedAudio >> 16) & BYTE_MASK;
+            // A random clip (-1) arrives as 255 and stays random.
+            if (clipId == BYTE_MASK)
+                clipId = RandomClipId;
             int volumeIntHalfShort = (packedAudio >> 24) & HALFSHORT_MASK;
             int wantedSoundInt = (packedAudio >> 28) & HALFSHORT_MASK;
             reference = new AudioReference
