@@ -164,6 +164,10 @@ namespace ylands
 			{
 				UnityEngine.Vector3 fromPosition = this.Port1.Transform.position;
 				UnityEngine.Vector3 toPosition = this.Port2.Transform.position;
+				if (!this._visualFlowPort1Origin)
+				{
+					global::Swapper.Swap<UnityEngine.Vector3>(ref fromPosition, ref toPosition);
+				}
 				SegmentParticleRay.Color color = SegmentParticleRay.Color.Green;
 				UnityEngine.Color32? pauseColor = null;
 				if (this.IsVisualPaused())
