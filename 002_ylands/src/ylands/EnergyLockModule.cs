@@ -20,10 +20,11 @@ namespace ylands
         public override void OnAddedToWorld()
         {
             LockedObject = Entity.GetModuleWithInterface<ILockableModule>();
-            // The error is logged but AssignLock still runs and would fail on null.
+            // The error is logged and AssignLock is skipped when no lockable module exists.
             if (LockedObject == null)
             {
                 Debug.LogErrorFormat("no lockable module present on {0}", Entity);
+                return;
             }
 
             LockedObject.AssignLock(this);
