@@ -168,8 +168,8 @@ namespace ylands
                 return;
             }
             
-            // If every removed link was an input, or every one was an output, the rest is assumed
-            // to stay connected. Mixed links, or any universal link, force the component search.
+            // If at most one link was removed, the rest is assumed to stay connected. Several
+            // links, or any universal link, force the component search.
             bool connectedToAllOutputPorts = true;
             bool connectedToAllInputPorts  = true;
             bool connectedToUniversalPorts = false;
@@ -207,7 +207,7 @@ namespace ylands
             }
             
 
-            if (!connectedToAllOutputPorts && !connectedToAllInputPorts || connectedToUniversalPorts)
+            if (_portScratchRemove.Count > 1 || connectedToUniversalPorts)
             {
                 // split flow
                 SplitToNetworksByComponents();
