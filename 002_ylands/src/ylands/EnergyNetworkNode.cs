@@ -163,9 +163,8 @@ namespace ylands
                     ports.Length, locations.Length, Entity);
             }
 
-            // If the counts differ, the loop still indexes locations with the port count, so a
-            // shorter array throws.
-            for (int i = 0; i < ports.Length; i++)
+            // If the counts differ, only the ports that have a matching location are set up.
+            for (int i = 0; i < Mathf.Min(ports.Length, locations.Length); i++)
             {
                 ports[i].Transform = locations[i];
 
