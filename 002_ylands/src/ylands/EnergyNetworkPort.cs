@@ -35,6 +35,7 @@ namespace ylands
 
         public void Destroy()
         {
+            Object.Destroy(_lr.sharedMaterial);
             Object.Destroy(_lr.gameObject);
             _lr = null;
         }
