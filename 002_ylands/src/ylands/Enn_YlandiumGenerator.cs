@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace ylands
@@ -91,8 +92,9 @@ namespace ylands
 		private void CalculateUsedEnergy()
 		{
 			// Depth-first walk along output ports that adds the EnergyUsed of every downstream
-			// node. There is no visited set, so a node reached by two paths is counted twice.
+			// node. Each node is visited and counted once, even when reached by two paths.
 			var toBeVisited = StaticListInstance<EnergyNetworkNode>.ClearAndGet();
+			var visited = new HashSet<EnergyNetworkNode> { this };
 			toBeVisited.PushBack(this);
 			
 			while (toBeVisited.Count > 0)
@@ -107,7 +109,7 @@ namespace ylands
 					// Enqueue an output port for visiting if it has a connected node
 					if (port.Function == EnergyNetworkPortFlags.FunctionOutput)
 					{
-						if (port.IsConnected)
+						if (port.IsConnected && visited.Add(port.ConnectedPort.Node))
 						{
 							toBeVisited.PushBack(port.ConnectedPort.Node);
 							EnergyUsed += port.ConnectedPort.Node.EnergyUsed;
