@@ -1393,15 +1393,15 @@ namespace ylands
 
                 var legacyDeserializerName = Prototype.LegacyDeserializerName;
                 // Pre-threshold prototypes naming a legacy deserializer must find it in
-                // _legacyDeserializers, or the load fails. That lookup only chooses the
-                // deserializer: nothing on this path invokes it, so the stream is checked against
-                // the skip limit without being read.
+                // _legacyDeserializers, or the load fails. The deserializer found there reads the
+                // stream before it is checked against the skip limit.
                 if (context.FormatVersion < LegacyVersionThreshold && !string.IsNullOrEmpty(legacyDeserializerName))
                 {
                     // uses a different deserializer
                     if (!_legacyDeserializers.TryGetValue(legacyDeserializerName, out deserializer))
                         throw new Exception("can't deserialize object: unrecognized legacy deserializer " +
                                             legacyDeserializerName);
+                    deserializer.Invoke(this, bu, context);
                 }
                 else
                 {
