@@ -58,9 +58,9 @@ namespace ylands {
 
 				highlight._targetHighlight = targetBrightness;
 				highlight._disposeWhenDone = disposeWhenDone;
-				// The start brightness is applied at once even when a running fade is reused, so
-				// the visible value may briefly differ from the stored current value.
-				highlight.SetBrightness(startBrightness);
+				// The stored current value is applied at once, so a reused running fade continues
+				// from its visible value.
+				highlight.SetBrightness(highlight._currentHighlight);
 				// Speed is derived from the current highlight, not the start value: fading 0 to
 				// 0.35 over 0.15 s gives about 2.33 units per second. A zero duration gives an
 				// infinite or NaN speed.
