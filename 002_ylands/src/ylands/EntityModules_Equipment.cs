@@ -176,7 +176,7 @@ namespace ylands
         public void UpdateAllIndicators()
         {
             if (_chargeIndicator != null)
-                _chargeIndicator.sharedMaterial.mainTextureOffset = GetOffsetIndex();
+                _chargeIndicator.material.mainTextureOffset = GetOffsetIndex();
 
             if (_anim != null && _anim.GetComponentInParent<CPlayerScript>() != null && _anim.GetComponentInParent<CPlayerScript>().Player.ActiveItem != null)
                 _anim.GetComponentInParent<CPlayerScript>().Player.ToggleActiveItemAnimation("ON", CurrentCharge > 0.0f);
