@@ -654,7 +654,7 @@ namespace ylands
                 // spawnJobIndices. Only one block is served per frame.
                 int chosen = _loadStrategy.SelectHighestPriorityBlock(spawnJobCoordinates);
 
-                bool budgetPending = UpdateBlockEntitySpawns(_spawnJobData[spawnJobIndices[chosen]], budget, maxMillis);
+                bool budgetPending = !UpdateBlockEntitySpawns(_spawnJobData[spawnJobIndices[chosen]], budget, maxMillis);
 
                 // The updater stays Pending when more than two blocks still have work, even if the
                 // current block finished within budget.
@@ -834,6 +834,7 @@ namespace ylands
                 catch (Exception e)
                 {
                     UnityEngine.Debug.LogException(e);
+                    _entities.Clear();
                 }
 
                 // The generator is queued even when generation threw an exception, so the blocks
