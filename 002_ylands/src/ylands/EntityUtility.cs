@@ -157,6 +157,8 @@ namespace ylands
 		public static void PlayAndReplicateEffect(ArtCategory sourceArt, ArtKitBundle bundle, ArtCategory otherArt, Vector3 position, float partScale = 1f)
 		{
 			ArtKit newItem = bundle.Get(sourceArt, otherArt);
+			if (newItem == null)
+				return;
 			PlayAndReplicateEffect(null, newItem.ParticlesEffectPoint, newItem.AudioEffectPoint, position, partScale);
 		}
 
@@ -164,6 +166,8 @@ namespace ylands
 	    {
 	        ArtCategory sourceArt = entity.Prototype.ArtCategory;
 	        ArtKit newItem = bundle.Get(sourceArt, otherArt);
+	        if (newItem == null)
+	            return;
 	        PlayAndReplicateEffect(entity, newItem.ParticlesEffectPoint, newItem.AudioEffectPoint, position, particleScale);
 	    }
 		
@@ -296,7 +300,7 @@ namespace ylands
 			{
 				var proto = entity.Prototype;
 				PrefabReference[] arr = proto.WorldPrefabs;
-				int prefab = SanitizeEntityPrefabIndex(entity.Prototype, -1);
+				int prefab = SanitizeEntityPrefabIndex(entity.Prototype, -1, false);
 				entity.Prefab = arr[prefab];
 			}
 			
