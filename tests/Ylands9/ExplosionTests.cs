@@ -36,6 +36,35 @@ public class ExplosionTests
         }
     }
 
+    // A cask (2809) whose model has two colliders, its body and a lid: a blast hurts the entity once.
+    [Fact]
+    public void AMineHurtsAnEntityOfTwoCollidersOnce()
+    {
+        string definitions = DefinitionsTests.NewDefinitions();
+        var loop = HeatTests.StartWorld(definitions);
+        try
+        {
+            var mine = EntityDamageTests.Place(2810, new Vector3(0, 1, 0));
+            var cask = EntityDamageTests.Place(2809, new Vector3(0, 1, 2));
+            var lid = cask.GO.AddComponent<BoxCollider>();
+            lid.size = new Vector3(0.8f, 0.1f, 0.8f);
+            lid.center = new Vector3(0, 1.05f, 0);
+            cask.MaxHP = cask.HP = 1000;
+
+            mine.UReceiveDamage(1f, null, DamageCause.HIT_BY_PROJECTILE, DamageType.Explosive);
+            for (int i = 0; i < 10; i++)
+                EngineLoop.Step(0.1f);
+
+            Assert.Null(mine.World);
+            // About 60 from the body, 1.6 away (radius 4 +-10 %), and not another 50 from the lid.
+            Assert.InRange(cask.HP, 920, 970);
+        }
+        finally
+        {
+            HeatTests.StopWorld(loop, definitions);
+        }
+    }
+
     [Fact]
     public void AThrownGrenadeFliesItsArcAndGoesOffWhenItsFuseEnds()
     {

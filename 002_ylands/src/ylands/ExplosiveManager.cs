@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Bolt;
 using TerrainEngine;
 using UdpKit;
@@ -218,6 +219,7 @@ namespace ylands
 		static void DamageEntities( Vector3 center, float radius, int damage, Entity damageSource )
 		{
 			var hit = Physics.OverlapSphere(center, radius, g.Constant.MaskAllStaticInteractive);
+			var damaged = new HashSet<Entity>();
 			foreach (var h in hit)
 			{
 				CEntityScript script;
@@ -235,6 +237,8 @@ namespace ylands
 					float dist = Vector3.Distance(h.ClosestPointOnBounds(center), center);
 					if (dist < radius)
 					{
+						if (!damaged.Add(entity))
+							continue;
 						float ind = (1.0f - dist/radius)*damage;
 						int val = (int) ind;
 						entity.UReceiveDamage(val, damageSource, DamageCause.EXPLOSION, DamageType.Explosive);
