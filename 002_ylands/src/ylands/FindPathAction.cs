@@ -55,7 +55,7 @@ namespace ylands
                     }
                 }
             }
-            Vector3 normalized = new Vector3(_animal.Transform.forward.x, 0f, _animal.Transform.forward.z);
+            Vector3 normalized = new Vector3(_animal.Transform.forward.x, 0f, _animal.Transform.forward.z).normalized;
             // The start is taken 0.3 units behind the animal along its flat forward direction.
             VectorI3 worldVoxel2 = sourceBlock.GetWorldVoxel(sourceBlock.GetVoxelFromWorldPosition(_animal.Transform.position - normalized * 0.3f));
             _currentPathFinder = TerrainEngine.PathFinderUtility.AcquireType(sourceBlock, worldVoxel2, worldVoxel, pathType, 2, pathVoxelLimit);
