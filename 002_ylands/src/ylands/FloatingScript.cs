@@ -19,8 +19,8 @@ namespace ylands
 		{
 			_entity = entity;
 			// Sets per-entity offsets so nearby floating objects do not tilt together.
-			_tiltOffsetX = (entity.Uid.GetHashCode() % 1f);
-			_tiltOffsetZ = (_tiltOffsetX.GetHashCode() % 1f);
+			_tiltOffsetX = (entity.Uid.GetHashCode() % 30f);
+			_tiltOffsetZ = (_tiltOffsetX.GetHashCode() % 30f);
 		}
 
 		void Update()
