@@ -150,7 +150,10 @@ namespace ylands
                 {
                     for (int j = 0; j < list.Count; j++)
                     {
-                        list[j].Play(false);
+                        if (list[j] != null)
+                        {
+                            list[j].Play(false);
+                        }
                     }
                     frozenParticleSystems.Remove(script.Entity.Uid);
                 }
@@ -188,8 +191,15 @@ namespace ylands
             {
                 if (beamParticle.isPlaying)
                 {
-                    frozenEnergyBeams.Add(beamParticle);
-                    beamParticle.Pause(true);
+                    ParticleSystem[] beamSystems = beamParticle.GetComponentsInChildren<ParticleSystem>();
+                    for (int i = 0; i < beamSystems.Length; i++)
+                    {
+                        if (beamSystems[i].isPlaying)
+                        {
+                            frozenEnergyBeams.Add(beamSystems[i]);
+                            beamSystems[i].Pause(false);
+                        }
+                    }
                 }
             }
         }
@@ -245,8 +255,8 @@ namespace ylands
                     return;
                 }
             }
-            // Entries can refer to objects destroyed during the freeze. Particle systems, beams
-            // and bodies are null-checked before use.
+            // Entries can refer to objects destroyed during the freeze. Particle systems, animators,
+            // beams and bodies are null-checked before use.
             lock (frozenParticleSystems)
             {
                 foreach (List<ParticleSystem> list in frozenParticleSystems.Values)
@@ -267,7 +277,10 @@ namespace ylands
                 {
                     for (int l = 0; l < list2.Count; l++)
                     {
-                        list2[l].enabled = true;
+                        if (list2[l] != null)
+                        {
+                            list2[l].enabled = true;
+                        }
                     }
                 }
                 frozenAnimators.Clear();
