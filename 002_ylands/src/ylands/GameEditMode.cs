@@ -531,7 +531,7 @@ namespace ylands
             if (g.IsGameEditorMode)
             {
                 PlayGame();
-                yield return null;
+                yield break;
             }
 
             // An unknown or empty role id falls back to the first role. This assumes the scenario
