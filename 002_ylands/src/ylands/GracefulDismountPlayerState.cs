@@ -55,12 +55,9 @@ namespace ylands {
             Animal mountAnimal = player.World.GetEntity( MountId ) as Animal;
 
             var mount = mountAnimal != null ? mountAnimal.GetModule<MountModule>() : null;
-            // If the animal is gone there is nothing to restore, so the rider's motion type and
-            // the event handler are left as they are.
-            if( mount == null )
-                return;
-
-            mount._SetCurrentlyMountable(true);
+            // If the animal is gone there is no mount to make mountable again.
+            if( mount != null )
+                mount._SetCurrentlyMountable(true);
 
             if ( g.IsMaster ) {
                 player.Motion.Type = MotionType.FREE_FALL;
