@@ -30,4 +30,27 @@ public class AnimalAITests
             HeatTests.StopWorld(loop, definitions);
         }
     }
+
+    // The grid's sphere query finds an animal within its radius across a grid cell's corner (cells are 12 wide): the
+    // deer 3.5 away, in the cell diagonal to the query's.
+    [Fact]
+    public void TheAnimalManagersGridFindsAnAnimalAcrossACellCorner()
+    {
+        string definitions = DefinitionsTests.NewDefinitions();
+        var loop = HeatTests.StartWorld(definitions);
+        try
+        {
+            var deer = Animal.Create(new AssetID(800), new Vector3(11.5f, 1, 11.5f), Quaternion.identity, default(EntityVariantDescriptor));
+            g.SpawnStaticEntity(new SpawnJob(deer), true);
+            deer.UAssignGO();
+
+            var found = new List<Animal>();
+            g.World._animalSimulation.SphereCast(new Vector3(14, 1, 14), 4f, found);
+            Assert.Equal(new[] { deer }, found);
+        }
+        finally
+        {
+            HeatTests.StopWorld(loop, definitions);
+        }
+    }
 }

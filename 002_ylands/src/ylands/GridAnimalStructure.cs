@@ -112,9 +112,10 @@ namespace ylands
             result.Clear();
 
             float radiusSq = radius * radius;
-            // Widens the radius by half a cell to cull whole cells by their centers. For example,
-            // radius 10 culls cells whose center is more than 16 away.
-            float cornerRadiusSq = (radius + CELL_HALF_WIDTH) * (radius + CELL_HALF_WIDTH);
+            // Widens the radius by half a cell diagonal to cull whole cells by their centers. For example,
+            // radius 10 culls cells whose center is more than about 18.5 away.
+            float cellHalfDiagonal = CELL_HALF_WIDTH * Mathf.Sqrt(2f);
+            float cornerRadiusSq = (radius + cellHalfDiagonal) * (radius + cellHalfDiagonal);
             VectorI2 minCell = WorldPosToCellPos(center.x - radius, center.z - radius);
             VectorI2 maxCell = WorldPosToCellPos(center.x + radius, center.z + radius);
             VectorI2 scanCell;
