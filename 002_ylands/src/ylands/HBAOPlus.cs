@@ -109,6 +109,7 @@ namespace ylands
                 if (_hbaoTexture != null)
                 {
                     _hbaoTexture.Release();
+                    GameObject.DestroyImmediate (_hbaoTexture);
                     _hbaoTexture = null;
                 }
             }
@@ -127,6 +128,7 @@ namespace ylands
             if (_hbaoTexture.width != source.width || _hbaoTexture.height != source.height)
             {
                 _hbaoTexture.Release();
+                GameObject.DestroyImmediate (_hbaoTexture);
                 _hbaoTexture = new RenderTexture(source.width, source.height, 0);
                 _hbaoTexture.Create();
                 _hbaoTextureNativePtr = _hbaoTexture.GetNativeTexturePtr();
