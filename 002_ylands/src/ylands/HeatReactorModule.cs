@@ -103,7 +103,7 @@ namespace ylands {
             }
             PrefabReference particle = default(PrefabReference);
             _nextUpdateTime = null;
-            if(_temperature > Model.Temperature) {
+            if(_temperature >= Model.Temperature) {
                 // Wake again when the transformation completes, or earlier when the particle is
                 // due.
                 float max = Model.Time - _elapsedTransitionTime;
@@ -111,7 +111,7 @@ namespace ylands {
                     if(_elapsedTransitionTime >= Model.ParticleDelay) {
                         particle = Model.Particle;
                     } else {
-                        max = Mathf.Min(max, Model.ParticleDelay);
+                        max = Mathf.Min(max, Model.ParticleDelay - _elapsedTransitionTime);
                     }
                 }
                 _nextUpdateTime = max + YTime.Real;
