@@ -25,7 +25,7 @@ namespace ylands {
 
         protected override void OnUnequippedImpl() {
             _player._ModTransientAttribute(PlayerAttribute.LIGHT_GLOW, -1.0f);
-            _player.Script.Animations.SetFloatParam(AnimatorNameHash.FLASHLIGHT_STATE, 1.0f);
+            _player.Script.Animations.SetFloatParam(AnimatorNameHash.FLASHLIGHT_STATE, 0.0f);
             EnableLight(false);
         }
 
