@@ -154,6 +154,7 @@ namespace ylands
 				{
 					UnityEngine.Vector3 orientationEuler;
 					PlayerSetupUtility.GetValidStartingPosition( state.World, player.ScenarioRoleID, out position, out orientationEuler );
+					player.Relocate( position + StartUp.spawnSlackSpace );
 					
 					player.Orientate( UnityEngine.Quaternion.Euler( orientationEuler ) );
 				}
