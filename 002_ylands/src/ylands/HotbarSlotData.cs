@@ -122,12 +122,13 @@ namespace ylands
 				case HotbarSlotContentType.CUBE_ENTITY:
 				case HotbarSlotContentType.RECIPE:
 				case HotbarSlotContentType.CUBE_VEHICLE:
+				case HotbarSlotContentType.GAME_LOGIC:
 					return this.Data == other.Data && this.Variant.Equals(other.Variant);
 
 				case HotbarSlotContentType.ITEM:
 					return HoldsEquivalentItem_ItemType(other.Item);
 
-				// GAME_LOGIC is not listed, so two game logic slots land here and compare unequal.
+				// Types not listed above land here and compare unequal.
 				default:
 					CDebug.UnhandledCase(this.Type);
 					return false;
