@@ -997,7 +997,7 @@ namespace ylands
 
         public static bool SatifiesUseCost(Player player, Item item, ItemActionUseCost cost)
         {
-            // Only CONSUME tolerates a null item, yet its branch still reads item.Count.
+            // Only CONSUME tolerates a null item here, and its branch reports false for it.
             if (item == null && cost.Type != ItemActionUseCostType.CONSUME)
             {
                 return false;
@@ -1006,7 +1006,7 @@ namespace ylands
             {
                 // Passes when this stack alone or all of the player's stacks together cover the
                 // cost.
-                return item.Count >= cost.ConsumeCount || player.Inventory.CountStacks(item.Prototype) >= cost.ConsumeCount;
+                return item != null && (item.Count >= cost.ConsumeCount || player.Inventory.CountStacks(item.Prototype) >= cost.ConsumeCount);
             }
             else if (cost.Type == ItemActionUseCostType.DURABILITY_LOSS)
             {
