@@ -209,8 +209,7 @@ namespace ylands {
         public string GetTextValue(string key, bool keepCase = false) {
             bool ok;
             string translation = g.LangManager.GetBaseTr(key, out ok);
-            // string.ToUpper uses the thread's current culture, not CurrentCultureInfo.
-            return ok ? (keepCase ? translation : translation.ToUpper()) : key;
+            return ok ? (keepCase ? translation : translation.ToUpper(CurrentCultureInfo)) : key;
         }
 
 
@@ -300,7 +299,7 @@ namespace ylands {
             string translation;
             if (translations.m_Voxels.TryGetValue(id, out translation)) {
                 ok = true;
-                return translation.ToUpper();
+                return translation.ToUpper(CurrentCultureInfo);
             }
 
             _missingKeys.Add(new LangTuple(g.LangManager.LoadedLanguage, id));
@@ -313,7 +312,7 @@ namespace ylands {
             string translation;
             if (translations.m_Bio.TryGetValue(id, out translation)) {
                 ok = true;
-                return translation.ToUpper();
+                return translation.ToUpper(CurrentCultureInfo);
             }
 
             _missingKeys.Add(new LangTuple(g.LangManager.LoadedLanguage, id));
@@ -326,7 +325,7 @@ namespace ylands {
             string translation;
             if (translations.m_Actions.TryGetValue(id, out translation)) {
                 ok = true;
-                return translation.ToUpper();
+                return translation.ToUpper(CurrentCultureInfo);
             }
 
             _missingKeys.Add(new LangTuple(g.LangManager.LoadedLanguage, id));
@@ -336,7 +335,7 @@ namespace ylands {
 
         public bool GetTagTr(string id, out string translation) {
             if (GetTranslationsForCurrentLanguage().m_Tags.TryGetValue(id, out translation)) {
-                translation = translation.ToUpper();
+                translation = translation.ToUpper(CurrentCultureInfo);
                 return true;
             }
 
@@ -371,7 +370,7 @@ namespace ylands {
             string translation;
             if (translations.m_Scripts.TryGetValue(id, out translation)) {
                 ok = true;
-                return translation.ToUpper();
+                return translation.ToUpper(CurrentCultureInfo);
             }
 
             _missingKeys.Add(new LangTuple(g.LangManager.LoadedLanguage, id));
@@ -386,7 +385,7 @@ namespace ylands {
             TranslationsForLanguage translations = GetTranslationsForCurrentLanguage();
             string translation;
             if (translations.m_ItemGroups.TryGetValue(id, out translation)) {
-                return translation.ToUpper();
+                return translation.ToUpper(CurrentCultureInfo);
             }
 
             _missingKeys.Add(new LangTuple(g.LangManager.LoadedLanguage, id));
@@ -399,7 +398,7 @@ namespace ylands {
             string translation;
             if (translations.m_SpawnChains.TryGetValue(id, out translation)) {
                 ok = true;
-                return translation.ToUpper();
+                return translation.ToUpper(CurrentCultureInfo);
             }
 
             _missingKeys.Add(new LangTuple(g.LangManager.LoadedLanguage, id));
@@ -434,7 +433,7 @@ namespace ylands {
             string translation;
             if (translations.m_Entities.TryGetValue(id, out translation)) {
                 ok = true;
-                return translation.ToUpper();
+                return translation.ToUpper(CurrentCultureInfo);
             }
 
             _missingKeys.Add(new LangTuple(g.LangManager.LoadedLanguage, id));
@@ -466,9 +465,8 @@ namespace ylands {
                     translation = split[1];
                 }
 
-                // Add throws ArgumentException on a duplicate first field, and nothing on the
-                // loading path catches it.
-                d.Add(original, translation);
+                // On a duplicate first field the later line replaces the earlier one.
+                d[original] = translation;
             }
         }
 
@@ -550,6 +548,7 @@ namespace ylands {
 
                             completeText = completeText.Replace("\\\"", "\"");
                             row.Add(completeText);
+                            concatenatedLine = string.Empty;
                             quotesStart = -1;
                             quotesEnd = -1;
                             // Skips the delimiter after the closing quote. With the loop's own
@@ -557,9 +556,13 @@ namespace ylands {
                             i++;
                             firstLetter = i + 1;
                         } else if (!inQuotes && i == line.Length - 1) {
-                            var lastToken = concatenatedLine + line.Substring(firstLetter, i - firstLetter + 1);
+                            bool endsWithDelimiter = line[i] == delimiter;
+                            var lastToken = concatenatedLine + line.Substring(firstLetter, i - firstLetter + (endsWithDelimiter ? 0 : 1));
                             lastToken = lastToken.Replace("\\\"", "\"");
                             row.Add(lastToken);
+                            if (endsWithDelimiter) {
+                                row.Add(string.Empty);
+                            }
                         } else if (!inQuotes && line[i] == delimiter) {
                             var token = concatenatedLine + line.Substring(firstLetter, i - firstLetter);
                             token = token.Replace("\\\"", "\"");
