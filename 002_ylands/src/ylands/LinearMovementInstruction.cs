@@ -37,6 +37,7 @@ namespace ylands
             else
             {
                 Speed = 0.3f;
+                TotalTime = 1f / Speed;
                 zeroDistance = true;
             }
         }
