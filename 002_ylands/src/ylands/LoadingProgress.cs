@@ -70,8 +70,8 @@ namespace ylands
 
         public void AddBlockEvent(VectorI3 block, string eventName)
         {
-            // ThreadID is always 0 here, so the log's thread column carries no information.
-            BlockEvent e = new BlockEvent{ Block = block, Event = eventName, ThreadID = 0 };
+            // ThreadID records the calling thread, shown in the log's thread column.
+            BlockEvent e = new BlockEvent{ Block = block, Event = eventName, ThreadID = System.Threading.Thread.CurrentThread.ManagedThreadId };
 
             _eventSequenceLock.Acquire();
 
