@@ -51,6 +51,8 @@ namespace ylands {
         foreach(var ent in ms_Entries.Values) {
             UnityEngine.Resources.UnloadAsset(ent.second);
         }
+        ms_Entries.Clear();
+        ms_Map.Clear();
     }
   }
 }
