@@ -77,7 +77,7 @@ public abstract class Message {
 			var mi = types[i].GetMethod("Create",
 				BindingFlags.Static | BindingFlags.Public);
 			if (mi != null && baseType.IsAssignableFrom(mi.ReturnType)
-				&& mi.GetParameters() == null) {
+				&& mi.GetParameters().Length == 0) {
 				// found creator method
 				_codeToConstructor[i] =
 					System.Linq.Expressions.Expression.Lambda<Func<Message>>(
