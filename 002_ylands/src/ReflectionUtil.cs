@@ -31,6 +31,21 @@ public static class ReflectionUtil
 				action(type);
 	}
 
+	/// <summary>
+	/// The assembly's types that load; one whose dependency is missing is left out instead of failing the whole scan.
+	/// </summary>
+	public static Type[] GetLoadableTypes(this Assembly assembly)
+	{
+		try
+		{
+			return assembly.GetTypes();
+		}
+		catch (ReflectionTypeLoadException e)
+		{
+			return e.Types.Where(t => t != null).ToArray();
+		}
+	}
+
 	public static T GetAttribute<T>(this MemberInfo member, bool ignoreBaseClass = false) where T : Attribute
 	{
 		var attributes = member.GetCustomAttributes(typeof(T), !ignoreBaseClass);

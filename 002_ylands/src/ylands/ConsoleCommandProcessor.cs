@@ -153,18 +153,9 @@ namespace ylands
 				// Find all classes that are derived from ConsoleCommand and create instances. Ugly? Yes. Works? Yes.
 				foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
 				{
-					Type[] types;
-					try
+					foreach (Type t in asm.GetLoadableTypes())
 					{
-						types = asm.GetTypes();
-					}
-					catch (ReflectionTypeLoadException typeLoadEx)
-					{
-						types = typeLoadEx.Types;
-					}
-					foreach (Type t in types)
-					{
-						if (t != null && !t.IsAbstract && typeof(ConsoleCommand).IsAssignableFrom(t))
+						if (!t.IsAbstract && typeof(ConsoleCommand).IsAssignableFrom(t))
 						{
 							if (!pickUpPublicCommandsOnly &&
 							    !t.HasAttribute<PublicCommandAttribute>(true)

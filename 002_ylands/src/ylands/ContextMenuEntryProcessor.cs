@@ -30,18 +30,9 @@ namespace ylands
 				// Scans every loaded assembly. The menu lists entries in this discovery order.
 				foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
 				{
-					Type[] types;
-					try
+					foreach (Type type in assembly.GetLoadableTypes())
 					{
-						types = assembly.GetTypes();
-					}
-					catch (ReflectionTypeLoadException typeLoadEx)
-					{
-						types = typeLoadEx.Types;
-					}
-					foreach (Type type in types)
-					{
-						if (type != null && !type.IsAbstract)
+						if (!type.IsAbstract)
 						{
 							if (typeof(ContextMenuEntry).IsAssignableFrom(type))
 							{

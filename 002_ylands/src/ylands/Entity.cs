@@ -1855,18 +1855,9 @@ namespace ylands
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
             foreach (var assembly in assemblies)
             {
-                Type[] types;
-                try
+                foreach (var type in assembly.GetLoadableTypes())
                 {
-                    types = assembly.GetTypes();
-                }
-                catch (ReflectionTypeLoadException typeLoadEx)
-                {
-                    types = typeLoadEx.Types;
-                }
-                foreach (var type in types)
-                {
-                    if (type == null || type.IsAbstract || !typeof(Entity).IsAssignableFrom(type))
+                    if (type.IsAbstract || !typeof(Entity).IsAssignableFrom(type))
                         continue;
 
                     var dm = type.GetMethod("GetDeserializers",

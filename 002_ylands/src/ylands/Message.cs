@@ -51,14 +51,8 @@ public abstract class Message {
 		// Every loaded assembly is scanned, so message types from any assembly get a code. Only
 		// assemblies loaded at the moment this static constructor first runs are included.
 		foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies()) {
-			Type[] assemblyTypes;
-			try {
-				assemblyTypes = assembly.GetTypes();
-			} catch (ReflectionTypeLoadException typeLoadEx) {
-				assemblyTypes = typeLoadEx.Types;
-			}
-			foreach (var type in assemblyTypes) {
-				if (type != null && baseType.IsAssignableFrom(type) && !type.IsAbstract) {
+			foreach (var type in assembly.GetLoadableTypes()) {
+				if (baseType.IsAssignableFrom(type) && !type.IsAbstract) {
 					types.Add(type);
 				}
 			}

@@ -46,18 +46,9 @@ namespace ylands
 
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                Type[] types;
-                try
+                foreach (Type type in assembly.GetLoadableTypes())
                 {
-                    types = assembly.GetTypes();
-                }
-                catch (ReflectionTypeLoadException typeLoadEx)
-                {
-                    types = typeLoadEx.Types;
-                }
-                foreach (Type type in types)
-                {
-                    if (type != null && type.IsEnum)
+                    if (type.IsEnum)
                     {
                         FieldInfo[] fields = type.GetFields();
                         String descrid, descrcs;

@@ -145,5 +145,5 @@ namespace UnityEngine
         }
     }
 
-    public enum ParticleSystemStopAction { None, Disable, Destroy, Callback }
+    public enum ParticleSystemStopAction { None, Destroy }
 }

@@ -77,18 +77,9 @@ namespace ylands.gui
             // loaded types.
             foreach (Assembly ass in asss)
             {
-                Type[] types;
-                try
+                foreach (Type type in ass.GetLoadableTypes())
                 {
-                    types = ass.GetTypes();
-                }
-                catch (ReflectionTypeLoadException typeLoadEx)
-                {
-                    types = typeLoadEx.Types;
-                }
-                foreach (Type type in types)
-                {
-                    if (type != null && !type.IsAbstract && FieldInfo.FieldType.IsAssignableFrom(type) && TestType(type, variablevector3Type, providesTarget))
+                    if (!type.IsAbstract && FieldInfo.FieldType.IsAssignableFrom(type) && TestType(type, variablevector3Type, providesTarget))
                     {
                         m_Classes.Add(new Tuple<Type, string>(type, this.GetClassName(type)));
                     }
