@@ -13,7 +13,7 @@ public class AnalyticsTests
     {
         string dataPath = Application.dataPath, persistentDataPath = Application.persistentDataPath;
         string[] resources = Resources.Folders.ToArray();
-        bool wasEnabled = Analytics.IsCollectionEnabled;
+        bool wasEnabled = Analytics.IsCollectionEnabled, wasAllowed = CvarDataCollectionAllowed.Value;
         string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         Directory.CreateDirectory(folder);
         string token = Path.Combine(folder, "token");
@@ -27,42 +27,9 @@ public class AnalyticsTests
             ConsoleCommandProcessor.Process("/nosuchcommand");
 
             Assert.Contains("commandExecuted command=nosuchcommand valid=False", File.ReadAllText(Path.Combine(folder, "analytics.log")));
-        }
-        finally
-        {
-            foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
-                if (go != null && go.transform.parent == null) Object.DestroyImmediate(go);
-            Commandline.Set(new string[0]);
-            Analytics.IsCollectionEnabled = wasEnabled;
-            Application.dataPath = dataPath;
-            Application.persistentDataPath = persistentDataPath;
-            Resources.Folders.Clear();
-            Resources.Folders.AddRange(resources);
-        }
-    }
-
-    // A run without -tester is not marked as test data, and turning data collection off reports the opt-out.
-    [Fact]
-    public void RealRunIsNotTestDataAndOptOutIsReported()
-    {
-        string dataPath = Application.dataPath, persistentDataPath = Application.persistentDataPath;
-        string[] resources = Resources.Folders.ToArray();
-        bool wasAllowed = CvarDataCollectionAllowed.Value;
-        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-        Directory.CreateDirectory(folder);
-        string token = Path.Combine(folder, "token");
-        File.WriteAllLines(token, new[] { "user_id=7", "user_name=player", "access_token=t" });
-        Start.Program.Setup(new[] { "-launcherToken", token, "-persistentdatapath:" + folder, "-datapath:" + folder, "-resources:" + DefinitionsTests.ShippedResources() });
-        AccountClient.Instance.LoadFromFile(null, null);
-        try
-        {
-            EngineLoop.Start("Starter", typeof(Commandline).Assembly);
-            // The flag a start sets from the setting; an earlier test in this process may have cleared it.
-            Analytics.IsCollectionEnabled = CvarDataCollectionAllowed.Value;
-
-            CvarDataCollectionAllowed.Value = false;
-
+            // A run without -tester is not marked as test data, and turning data collection off reports the opt-out.
             Assert.False(Analytics.DeltaDNA.Test);
+            CvarDataCollectionAllowed.Value = false;
             Assert.Contains("options option=" + CvarDataCollectionAllowed.Name + " action=False", File.ReadAllText(Path.Combine(folder, "analytics.log")));
         }
         finally
@@ -71,6 +38,7 @@ public class AnalyticsTests
             foreach (GameObject go in Resources.FindObjectsOfTypeAll<GameObject>())
                 if (go != null && go.transform.parent == null) Object.DestroyImmediate(go);
             Commandline.Set(new string[0]);
+            Analytics.IsCollectionEnabled = wasEnabled;
             Application.dataPath = dataPath;
             Application.persistentDataPath = persistentDataPath;
             Resources.Folders.Clear();

@@ -43,6 +43,11 @@ public class EnergyGatesTests
             Assert.Equal(7f, xor.GetPortFromInOutIndex(true, 0).Power);
             Assert.Equal(0f, not.GetPortFromInOutIndex(true, 0).Power);
             Assert.Equal(1f, xor.EnergyUsed);
+            // The generator settles first, so it sums what the gates used at the settle before: the AND, reached by
+            // both its wires, is counted once.
+            world._energySimulation.SettleFlowLater(generator.Network);
+            world._energySimulation.Simulate();
+            Assert.Equal(10f, generator.EnergyUsed);
 
             EnergyNetwork.SeverPortConnection(and.GetPortFromInOutIndex(false, 1));
             world._energySimulation.Simulate();
@@ -52,48 +57,6 @@ public class EnergyGatesTests
             Assert.Equal(0f, xor.GetPortFromInOutIndex(true, 0).Power);
             Assert.Equal(1f, xor.EnergyNeeded);
             Assert.Equal(10f, not.GetPortFromInOutIndex(true, 0).Power);
-        }
-        finally
-        {
-            WorldUpdateDispatcher.CurrentDispatcher = dispatcher;
-            g.GameState = null;
-            DefinitionsTests.RemoveDefinitions(definitions);
-        }
-    }
-
-    // The generator's two outputs both feed the AND gate, which feeds an OR: the generator counts what each gate uses
-    // once, though the AND is reached by two wires.
-    [Fact]
-    public void GeneratorCountsTheUseOfAGateFedByBothItsOutputsOnce()
-    {
-        string definitions = DefinitionsTests.NewDefinitions();
-        DataSource.Reload();
-        var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
-        WorldUpdateDispatcher.CurrentDispatcher = EmptyWorldUpdateDispatcher.Instance;
-        try
-        {
-            var world = new WorldData(new YlandSettings());
-            g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
-            var ids = new[] { 2800, 2804, 2805 };
-            var nodes = new EnergyNetworkNode[3];
-            for (int i = 0; i < nodes.Length; i++)
-            {
-                var prototype = g.DB.GetEntity(new AssetID(ids[i]));
-                var entity = Entity.Create(prototype, new Vector3(i, 0, 0), Quaternion.identity, prototype.WorldPrefabs[0]);
-                entity.AddToWorld(world, null);
-                nodes[i] = entity.GetModule<EnergyNetworkNode>();
-            }
-            var (generator, and, or) = (nodes[0], nodes[1], nodes[2]);
-            WuEnergyConnectPorts.Apply(generator.GetPortFromInOutIndex(true, 0), and.GetPortFromInOutIndex(false, 0));
-            WuEnergyConnectPorts.Apply(generator.GetPortFromInOutIndex(true, 1), and.GetPortFromInOutIndex(false, 1));
-            WuEnergyConnectPorts.Apply(and.GetPortFromInOutIndex(true, 0), or.GetPortFromInOutIndex(false, 0));
-            world._energySimulation.Simulate();
-            // The generator settles first, so it sums what the gates used at the settle before.
-            world._energySimulation.SettleFlowLater(generator.Network);
-            world._energySimulation.Simulate();
-
-            Assert.Equal(2f, and.EnergyUsed + or.EnergyUsed);
-            Assert.Equal(2f, generator.EnergyUsed);
         }
         finally
         {

@@ -17,6 +17,10 @@ public class ExplosionTests
             var barrel = EntityDamageTests.Place(2809, new Vector3(0, 1, 2));
             var far = EntityDamageTests.Place(2809, new Vector3(20, 1, 0));
             barrel.MaxHP = barrel.HP = far.MaxHP = far.HP = 1000;
+            // The barrel's model gets a second collider, a lid: each blast hurts the entity once.
+            var lid = barrel.GO.AddComponent<BoxCollider>();
+            lid.size = new Vector3(0.8f, 0.1f, 0.8f);
+            lid.center = new Vector3(0, 1.05f, 0);
 
             first.UReceiveDamage(1f, null, DamageCause.HIT_BY_PROJECTILE, DamageType.Explosive);
             Assert.True(first.IsDead);
@@ -29,35 +33,6 @@ public class ExplosionTests
             // Hit by both blasts: about 62 from the first (1.5 away), 47 from the second (2.1 away), radius 4 +-10 %.
             Assert.InRange(barrel.HP, 870, 910);
             Assert.Equal(1000, far.HP);
-        }
-        finally
-        {
-            HeatTests.StopWorld(loop, definitions);
-        }
-    }
-
-    // A cask (2809) whose model has two colliders, its body and a lid: a blast hurts the entity once.
-    [Fact]
-    public void AMineHurtsAnEntityOfTwoCollidersOnce()
-    {
-        string definitions = DefinitionsTests.NewDefinitions();
-        var loop = HeatTests.StartWorld(definitions);
-        try
-        {
-            var mine = EntityDamageTests.Place(2810, new Vector3(0, 1, 0));
-            var cask = EntityDamageTests.Place(2809, new Vector3(0, 1, 2));
-            var lid = cask.GO.AddComponent<BoxCollider>();
-            lid.size = new Vector3(0.8f, 0.1f, 0.8f);
-            lid.center = new Vector3(0, 1.05f, 0);
-            cask.MaxHP = cask.HP = 1000;
-
-            mine.UReceiveDamage(1f, null, DamageCause.HIT_BY_PROJECTILE, DamageType.Explosive);
-            for (int i = 0; i < 10; i++)
-                EngineLoop.Step(0.1f);
-
-            Assert.Null(mine.World);
-            // About 60 from the body, 1.6 away (radius 4 +-10 %), and not another 50 from the lid.
-            Assert.InRange(cask.HP, 920, 970);
         }
         finally
         {
