@@ -650,7 +650,8 @@ namespace ylands
 				}
 				else
 				{
-					rider.ControllingConnection.RelinquishControl(Animal.BoltScript);
+					if (rider.ControllingConnection != null)
+						rider.ControllingConnection.RelinquishControl(Animal.BoltScript);
 				}
 			}
 		}
