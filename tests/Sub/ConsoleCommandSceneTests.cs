@@ -321,6 +321,17 @@ public class ConsoleCommandSceneTests
             Frames(10);
             Assert.True(Vector3.Distance(first + new Vector3(6f, 0f, 0f), free.transform.position) < 0.01f, free.transform.position.ToString());
             Assert.Equal("View #3 was not stored.", Type("/runcamera 1 3"));
+
+            // Options follow each other: half a second at view 2, then back to view 1 at 10 a second.
+            Assert.Equal(string.Empty, Type("/runcamera 2 1 -d 0.5 -s 10 10"));
+            Frames(3);
+            Assert.True(Vector3.Distance(first + new Vector3(6f, 0f, 0f), free.transform.position) < 0.01f, free.transform.position.ToString());
+            Frames(10);
+            Assert.True(Vector3.Distance(first, free.transform.position) < 0.01f, free.transform.position.ToString());
+            // A path from a view to itself holds the camera there.
+            Assert.Equal(string.Empty, Type("/runcamera 2 2"));
+            Frames(10);
+            Assert.True(Vector3.Distance(first + new Vector3(6f, 0f, 0f), free.transform.position) < 0.01f, free.transform.position.ToString());
         }
         finally
         {

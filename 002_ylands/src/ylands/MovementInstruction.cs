@@ -39,6 +39,7 @@ namespace ylands
                     startSpeed = 5.0f;
                     endSpeed = 5.0f;
                     delay = 0.0f;
+                    linear = true;
 
                     if (int.TryParse(bits[index++], out int a))
                     {
@@ -53,6 +54,7 @@ namespace ylands
                         {
                             if (bits.Length > index)
                             {
+                                while (bits.Length > index && bits[index].StartsWith("-"))
                                 switch (bits[index++])
                                 {
                                     case "-d":
@@ -63,10 +65,14 @@ namespace ylands
                                         float.TryParse(bits[index++], out startSpeed);
                                         if (bits.Length > index)
                                         {
-                                            if (!float.TryParse(bits[index++], out endSpeed))
+                                            if (!float.TryParse(bits[index], out endSpeed))
                                             {
                                                 endSpeed = startSpeed;
                                                 startSpeed = 0;
+                                            }
+                                            else
+                                            {
+                                                index++;
                                             }
                                         }
                                         else
@@ -99,7 +105,7 @@ namespace ylands
                             results.Add(new DelayMoveInstruction(delay, views[a].first, views[a].second));
                         }
 
-                        if (!CheckForErrors(a, b, startSpeed, endSpeed, views, out errorMessage))
+                        if (parsedWithNoErrors && !CheckForErrors(a, b, startSpeed, endSpeed, views, out errorMessage))
                         {
                             parsedWithNoErrors = false;
                         }
@@ -118,6 +124,8 @@ namespace ylands
             catch (Exception ex)
             {
                 Debug.LogError(ex);
+                parsedWithNoErrors = false;
+                errorMessage = ex.Message;
                 return new List<MovementInstruction>();
             }
             
@@ -204,6 +212,7 @@ namespace ylands
                     Debug.DrawLine(result[i+1].first, result[i].first, Color.yellow, 120.0f);
             }
             
+            s_increasingViewId = true;
             return CreateLineSegments(1, result.Length, startSpeed, endSpeed, result);
         }
 
@@ -226,6 +235,17 @@ namespace ylands
         {
             List<MovementInstruction> instructions = new List<MovementInstruction>();
             var currentView = FindFirstValidView(startViewId, out int startingViewId, views);
+            if (startingViewId == endViewId)
+            {
+                // A path from a view to itself holds the camera there.
+                var hold = new LinearMovementInstruction();
+                hold.StartPosition = hold.EndPosition = currentView.first;
+                hold.StartRotation = hold.EndRotation = currentView.second;
+                hold.StartSpeed = startSpeed;
+                hold.EndSpeed = endSpeed;
+                instructions.Add(hold);
+                return instructions;
+            }
 
             var distance = 0.0f;
             
