@@ -46,9 +46,8 @@ namespace ylands
 		{
 			if (_logLevel >= levelThreshold)
 			{
-				// ToString is called directly, so a null argument throws even when formatting
-				// would accept null.
-				Debug.Log(string.Format(format, arg1.ToString()));
+				// The argument is passed to string.Format as is, which accepts null.
+				Debug.Log(string.Format(format, arg1));
 			}
 		}
 
@@ -56,7 +55,7 @@ namespace ylands
 		{
 			if (_logLevel >= levelThreshold)
 			{
-				Debug.Log(string.Format(format, arg1.ToString(), arg2.ToString()));
+				Debug.Log(string.Format(format, arg1, arg2));
 			}
 		}
 
@@ -64,7 +63,7 @@ namespace ylands
 		{
 			if (_logLevel >= levelThreshold)
 			{
-				Debug.Log(string.Format(format, arg1.ToString(), arg2.ToString(), arg3.ToString()));
+				Debug.Log(string.Format(format, arg1, arg2, arg3));
 			}
 		}
 	}
