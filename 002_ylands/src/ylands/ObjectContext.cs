@@ -189,7 +189,7 @@ namespace ylands
         /// <summary>
         /// Runs each end callback once and isolates its exceptions so one failure does not skip the
         /// rest, then drops callbacks and userdata. A mismatched end is logged and ignored.
-        /// _massRead is not reset here.
+        /// _massRead is reset at the end.
         /// </summary>
         public void EndMassRead()
         {
@@ -212,6 +212,7 @@ namespace ylands
             }
             _onMassReadEnd.Clear();
             _userdata.Clear();
+            _massRead = false;
         }
 
         public void RegisterMassReadEndCallback(Callback<ObjectReadContext> callback)
