@@ -168,14 +168,14 @@ namespace ylands
                 var dz = 0;
                 if(x < 0) {
                     // C# division truncates toward zero, hence the -1: x = -1 gives dx = -1, newX
-                    // = 127. An exact multiple such as x = -128 gives dx = -2 and newX = 128,
-                    // which is still out of range.
-                    dx = x / VoxelsPerBlockX - 1;
+                    // = 127. Adding 1 first keeps an exact multiple such as x = -128 at dx = -1
+                    // and newX = 0.
+                    dx = (x + 1) / VoxelsPerBlockX - 1;
                 } else if(x >= VoxelsPerBlockX) {
                     dx = x / VoxelsPerBlockX;
                 }
                 if(z < 0) {
-                    dz = z / VoxelsPerBlockZ - 1;
+                    dz = (z + 1) / VoxelsPerBlockZ - 1;
                 } else if(z >= VoxelsPerBlockZ) {
                     dz = z / VoxelsPerBlockZ;
                 }
@@ -523,8 +523,8 @@ namespace ylands
                         neighbourMatrix[3] = heights[i - kRowStep];
                     }
 
-                    if(x >= PersistentBiomeData.VoxelsPerBlockX - kSlopeCalculationDistance || z < kSlopeCalculationDistance) {
-                        positions[written] = new UnityEngine.Vector3(x0 + kSlopeCalculationDistance, 0, z0 - kSlopeCalculationDistance);
+                    if(x >= PersistentBiomeData.VoxelsPerBlockX - kSlopeCalculationDistance) {
+                        positions[written] = new UnityEngine.Vector3(x0 + kSlopeCalculationDistance, 0, z0);
                         matrixOffsets[written] = 5; ++written;
                     } else {
                         neighbourMatrix[5] = heights[i + kRowStep];
