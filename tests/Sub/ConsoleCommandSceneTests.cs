@@ -213,6 +213,7 @@ public class ConsoleCommandSceneTests
         try
         {
             Assert.Equal("intelsnap disabled", Type("/intelsnap 0"));
+            Assert.Equal("bgizmo disabled", Type("/bgizmo 0"));
             Assert.False(g.Placer.IntelligentSnapping);
             Assert.Equal("bgizmo enabled", Type("/bgizmo 1"));
             Assert.True(g.Placer.ShowSnappingCube);

@@ -3114,8 +3114,8 @@ namespace ylands
         }
         else
         {
-          // After the first item, the camera is pointed at where a second item would go.
-          g.CameraMgr.activeCamera.LookAt(m_RepeatLastPlace.nextPosition);
+          // After the first item, the camera is pointed at that item.
+          g.CameraMgr.activeCamera.LookAt(m_RepeatLastPlace.firstPosition);
         }
       }
       m_ObjectPositionIsDirty = true;
@@ -3535,7 +3535,7 @@ namespace ylands
       set
       {
         m_ShowSnappingHelperCubes = value;
-        if (!value)
+        if (!value && m_SnappedCubeNeighboursEnds != null)
         {
           for (int i = 0; i < m_SnappedCubeNeighboursEnds.Length; i++)
           {
