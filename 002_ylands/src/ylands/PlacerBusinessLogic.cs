@@ -158,9 +158,9 @@ namespace ylands
 		{
 			bool bOverflow = true;
 
-			int nNewPrefab = 0;
-			// The returned descriptor always carries the first color, never the advanced one; only
-			// the prefab index comes from the cycling.
+			int nNewPrefab = variant.PrefabIndex;
+			// The returned descriptor carries the advanced color when colors cycle, otherwise the
+			// first color.
 			ETextureColors newColors = ETextureColors._BEGIN;
 
 			if(bWithColors)
@@ -173,6 +173,7 @@ namespace ylands
 				// in CycleEntity.
 				int nColors = 16;
 				iNewColor = Cycle.Advance(iNewColor, nColors, bForward);
+				newColors = (ETextureColors)iNewColor;
 				
 				// Wrap detection: forward wrapping lands on 0, backward wrapping lands on nColors
 				// - 1; for example 15 forward gives 0.
