@@ -19,7 +19,7 @@ public class PlayParticleEffectGLModule : PermanentModuleBase
         /// <summary>
         /// _COUNT is 1, the number of properties reserved in the entity's property buffer.
         /// </summary>
-        _COUNT             = _END - 1
+        _COUNT             = _END - _BEGIN
     } 
 
 
