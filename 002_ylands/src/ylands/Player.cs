@@ -1379,7 +1379,7 @@ namespace ylands
 		private void HandleDamageTakenDefault(DamageInstance damage, int hitzone, bool min1)
 		{
 			damage.Damage = damage.Damage - GetDamageMitigation(damage.Type);
-			damage.Damage = min1 ? damage.Damage : Mathf.Max(1f, damage.Damage);
+			damage.Damage = min1 ? Mathf.Max(1f, damage.Damage) : Mathf.Max(0f, damage.Damage);
 
 			UnitStateStage before = _stateStages[(int) UnitState.HP];
 			UpdateStateStage((int) UnitState.HP, StatesDoMod((int) UnitState.HP, -damage.Damage));
