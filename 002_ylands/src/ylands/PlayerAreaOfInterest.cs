@@ -33,6 +33,8 @@ namespace ylands {
 				// back to a locus around a missing player.
 				if (_target == null && OverrideBlocks == null) {
 					OverrideBlocks = _emptyLongSet;
+				} else if (_target != null && ReferenceEquals(_overrideBlocks, _emptyLongSet)) {
+					_overrideBlocks = null;
 				}
 			}
 		}
