@@ -197,6 +197,25 @@ public class InventoryCommandTests
             "<Type>ITEM_PROTOTYPE</Type><Item>2701</Item><Count>3</Count></entry></entries></Ingredients></object>");
     }
 
+    // Fibres picked up teach the cord made of them (9711) on a wheel (9710) whose learn list names that same cord: the
+    // player knows it.
+    [Fact]
+    public void FibresTeachTheCordThatItsOwnWorkstationTeachesToo()
+    {
+        InPlayWith(player =>
+        {
+            player.AddItem(Proto(2701), 3, InventoryChangeCause.CRAFT, true);
+            g.LocalState.ProcessPendingMessages(); // the master's updates reach their listeners
+
+            Assert.True(player.KnowHow.KnowsRecipe(g.DB.GetRecipe(new AssetID(9711))));
+        }, "Workstations/Ylands8Wheel", "<object type=\"ylands.Workstation\"><ID>9710</ID><Name>YLANDS8 WHEEL</Name>" +
+            "<RecipesToLearnIfEncounteredRecipeUsingThisWorkstation><entries size=\"1\"><entry>9711</entry></entries></RecipesToLearnIfEncounteredRecipeUsingThisWorkstation></object>",
+            "Recipes/Ylands8Cord", "<object type=\"ylands.Recipe\"><ID>9711</ID><ItemProduct><Item>2744</Item><Count>1</Count></ItemProduct>" +
+            "<LearnIfAllIngredientsWereEncountered>true</LearnIfAllIngredientsWereEncountered><Workstations><entries size=\"1\"><entry><Workstation>9710</Workstation>" +
+            "<Upgrades><entries size=\"0\"></entries></Upgrades></entry></entries></Workstations><Ingredients><entries size=\"1\"><entry>" +
+            "<Type>ITEM_PROTOTYPE</Type><Item>2701</Item><Count>2</Count></entry></entries></Ingredients></object>");
+    }
+
     // A fibre placed from the hand is taken back (the placing key's take-back) within its window: it leaves the world
     // and returns to the inventory.
     [Fact]

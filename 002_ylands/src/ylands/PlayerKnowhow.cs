@@ -338,6 +338,13 @@ namespace ylands
 
 		void DiscoverRecipe(Recipe recipe, bool learnWorkstationRecipes)
 		{
+			DiscoverRecipe(recipe, learnWorkstationRecipes, new HashSet<Recipe>());
+		}
+
+		void DiscoverRecipe(Recipe recipe, bool learnWorkstationRecipes, HashSet<Recipe> visited)
+		{
+			if (!visited.Add(recipe))
+				return;
 			WuLearnRecipe.Fire(Player, recipe);
 			// Learning a recipe can also learn the recipes its workstations list, recursively.
 			if (learnWorkstationRecipes && recipe.Workstations != null)
@@ -345,7 +352,7 @@ namespace ylands
 				foreach (var wp in recipe.Workstations)
 				{
 					foreach (var r in wp.Workstation.RecipesToLearnIfEncounteredRecipeUsingThisWorkstation)
-						DiscoverRecipe(r, learnWorkstationRecipes);
+						DiscoverRecipe(r, learnWorkstationRecipes, visited);
 				}
 			}
 		}
