@@ -284,7 +284,7 @@ namespace ylands
                                          ETextureColors color = ETextureColors._BEGIN, float blastRadius = 1.0f)
         {
             yield return YieldersUtil.WaitForSeconds(seconds);
-            Fire(ray, owner, projectilePrefab, projectileDamage, type, speed, useGravity, vanishingTime, minDistanceToTravel, useEntityRotation, rotation, color, blastRadius);
+            StartCoroutine(Fire(ray, owner, projectilePrefab, projectileDamage, type, speed, useGravity, vanishingTime, minDistanceToTravel, useEntityRotation, rotation, color, blastRadius));
         }
 
 		/// <summary>
@@ -298,8 +298,8 @@ namespace ylands
         {
             // Reset
             _transform = transform;
-            _position = _transform.position;
-            _forward = _transform.forward;
+            _position = ray.origin;
+            _forward = ray.direction;
             _released = false;
             _contact = true;
             
@@ -331,6 +331,7 @@ namespace ylands
 			if (useEntityRotation)
 			{
 				_transform.rotation = rotation;
+				_forward = _transform.forward;
 			}
 
 			_dgts = gameObject.AddMissingComponent<DontGoThroughThings>();
@@ -416,6 +417,10 @@ namespace ylands
 		{
 			// Position and facing are set again every rendered frame from the last FixedUpdate
 			// values.
+			if (_contact)
+			{
+				return;
+			}
 			_transform.position = _position;
 			_transform.forward = _forward;
 		}
@@ -617,7 +622,7 @@ namespace ylands
 
             //This is for multiplayer where sometimes the projectile bumps into the shooter for whatever reason
             //A bolt cannot travel less than one blockage to sit inside an object. This fixes the problem in most cases
-			if ((_ray.origin - _transform.position).sqrMagnitude < _minDistanceToTravel)
+			if ((_ray.origin - _transform.position).sqrMagnitude < _minDistanceToTravel * _minDistanceToTravel)
             {
                 return false;
             }
