@@ -37,9 +37,9 @@ namespace ylands
 		{
 			// Contacts with the ragdoll's own hierarchy are ignored for the hips but not for other
 			// parts. The else branch handles both other bodies and self-contacts of non-hip parts.
-			if(transform.root != collision.transform.root && gameObject.name == "Hips")
+			if(gameObject.name == "Hips")
 			{
-				if (collision.relativeVelocity.magnitude > 5f && _helper.CanHarm && _player.IsAlive)
+				if (transform.root != collision.transform.root && collision.relativeVelocity.magnitude > 5f && _helper.CanHarm && _player.IsAlive)
 				{
 					// The score is 100 times the rounded impact speed. For example, 7.4 gives 700.
 					int score = 100 * Mathf.RoundToInt(collision.relativeVelocity.magnitude);
