@@ -47,7 +47,7 @@ namespace ylands
             HumanBodyBones.LeftLowerLeg,
             HumanBodyBones.RightLowerLeg,
             HumanBodyBones.LeftUpperLeg,
-            HumanBodyBones.LeftUpperLeg,
+            HumanBodyBones.RightUpperLeg,
         };
 
         private enum RagdollState
@@ -100,7 +100,7 @@ namespace ylands
 
         public bool CheckEndOfMovement = false;
 
-        static GameObject _trackedGO;
+        GameObject _trackedGO;
 
         PassiveTimer timeout = new PassiveTimer();
 
@@ -130,8 +130,6 @@ namespace ylands
             int initialVelocityRigidBodyIndex,
             bool force = false)
         {
-            ExitSitOrLie(player);
-
             if (player.IsRagdolled)
             {
                 Debug.LogErrorFormat("{0} already ragdolled", player);
@@ -142,6 +140,8 @@ namespace ylands
             {
                 return;
             }
+
+            ExitSitOrLie(player);
 
             CPlayerScript playerScript = player.Script;
 
@@ -266,7 +266,7 @@ namespace ylands
         {
             Vector3 approximateSpineCenter = 0.5f * (
                 _anim.GetBoneTransform(HumanBodyBones.LeftUpperLeg).position +
-                _anim.GetBoneTransform(HumanBodyBones.LeftUpperLeg).position);
+                _anim.GetBoneTransform(HumanBodyBones.RightUpperLeg).position);
 
             position = approximateSpineCenter;
             Vector3 avgHeadPosition = _anim.GetBoneTransform(HumanBodyBones.Head).position;
@@ -383,7 +383,10 @@ namespace ylands
             _trackedGO.transform.position = CSingleton<CCameraManager>.Instance.RagdollTransform.position;
             _trackedGO.transform.rotation = CSingleton<CCameraManager>.Instance.RagdollTransform.rotation;
 
-            CSingleton<CCameraManager>.Instance.SetRagdollMode(true, _trackedGO.transform);
+            if (Player.IsLocal)
+            {
+                CSingleton<CCameraManager>.Instance.SetRagdollMode(true, _trackedGO.transform);
+            }
 
             _anim.enabled = true;
             _ragdollingEndTime = Time.time;
