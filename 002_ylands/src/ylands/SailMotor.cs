@@ -142,7 +142,7 @@ namespace ylands
                         DesiredMoveDirection += fForwardDirection;
                     }
                 }
-                else if (facingVelocity.y < 0.2f)
+                else if (facingVelocity.y < 0)
                 {
                     if (IsValidVoxelForSailing(boat, engine, boat.Position - boat.Transform.forward * DIRECTION_OFFSET))
                     {
@@ -473,9 +473,13 @@ namespace ylands
                 }
                 else
                 {
-                    // Both keyboard turning paths read ControllingPlayer, so a controlling player
-                    // must exist here.
-                    boat.ControllingPlayer.FacingRelativeTravelVelocity.x = boat.FacingDirection.x = 0;
+                    // The keyboard turning paths read ControllingPlayer; with no key held it may
+                    // be absent.
+                    boat.FacingDirection.x = 0;
+                    if (boat.ControllingPlayer != null)
+                    {
+                        boat.ControllingPlayer.FacingRelativeTravelVelocity.x = 0;
+                    }
                 }
 
                 boat.Orientate(boat.Transform.eulerAngles, true);
