@@ -29,7 +29,7 @@ namespace ylands
         public byte[] ToBytes()
         {
             _writer.Header._1 = ScenarioSaveVersion;
-            _writer.Header._2 = 45;
+            _writer.Header._2 = YObjectVersion;
             byte[] bytes = _writer.StoreToMemory();
             return bytes;
         }
@@ -69,6 +69,7 @@ namespace ylands
 
                 _iconData.Restore(saveImage.GetSegment(_iconData.ID));
                 // The settings are decoded right away, so a load also fills the cached settings.
+                _scenarioCommon = null;
                 LoadScenarioSettings();
             }
             else
