@@ -77,8 +77,8 @@ namespace ylands
         }
 
         /// <summary>
-        /// Any failure, including an unknown version, is logged and swallowed, so the object keeps
-        /// whatever fields were set before the error.
+        /// Any failure, including an unknown version, is logged and swallowed, and the object is
+        /// reset to NONE with no ExactYland.
         /// </summary>
         public void FromBytes(ArraySegment<byte> bytes, int scenarioVersion, int yObjectVersion)
         {
@@ -104,6 +104,8 @@ namespace ylands
             }
             catch (Exception arg)
             {
+                this._dataType = ScenarioWorld.DataType.NONE;
+                this._exactYland = null;
                 Debug.LogErrorFormat("resetting world data due to\n {0}", new object[]
 				{
 					arg
