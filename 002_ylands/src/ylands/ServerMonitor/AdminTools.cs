@@ -84,6 +84,12 @@ namespace ylands.ServerMonitor
 			}
 		}
 
+		void OnDestroy()
+		{
+			NetworkManager.OnPlayerConnected -= this.AddPlayer;
+			NetworkManager.OnPlayerDisconnected -= this.RemovePlayer;
+		}
+
 		private void PlayerChanged(int a)
 		{
 			this.RefreshGUI();
