@@ -104,6 +104,11 @@ namespace ylands.ServerMonitor
 			this.RefreshGUI();
 		}
 
+		void OnDestroy()
+		{
+			NetworkManager.OnScenarioListReceived -= this.ScenarioListReceived;
+		}
+
 		private void RefreshGUI()
 		{
 			// Both lists are cleared first so a server with no scenarios shows empty captions,
