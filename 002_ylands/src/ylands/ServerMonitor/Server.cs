@@ -136,11 +136,15 @@ namespace ylands.ServerMonitor
 
         public void OnPlayerConnected(Server server, Player player)
         {
+            if (!ReferenceEquals(server, this))
+                return;
             Players.Add(player);
         }
 
         public void OnPlayerDisconnected(Server server, Player player)
         {
+            if (!ReferenceEquals(server, this))
+                return;
             Players.Remove(player);
         }
 
@@ -199,6 +203,8 @@ namespace ylands.ServerMonitor
 
         public void Delete()
         {
+            NetworkManager.OnPlayerConnected -= OnPlayerConnected;
+            NetworkManager.OnPlayerDisconnected -= OnPlayerDisconnected;
             string path = Name;
             foreach (char c in Path.GetInvalidFileNameChars())
             {
@@ -227,6 +233,7 @@ namespace ylands.ServerMonitor
                 process.StartInfo.Arguments = MainPage.ARGUMENTS + " -localport:" + LocalPort + " -remoteport:" + RemotePort;
                 process.Start();
                 _processId = process.Id;
+                process.Dispose();
             }
             SetServerState(this, ServerState.STARTING);
         }
@@ -270,7 +277,7 @@ namespace ylands.ServerMonitor
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Name == null ? 0 : Name.GetHashCode();
         }
 
         public override bool Equals(object obj)
