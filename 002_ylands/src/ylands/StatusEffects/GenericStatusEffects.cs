@@ -248,7 +248,7 @@ namespace ylands.StatusEffects
 				float start = Time.realtimeSinceStartup;
 				while (start + 0.5f > Time.realtimeSinceStartup)
 				{
-					base.transform.localScale += delta * scaleSpeed * Time.deltaTime;
+					base.transform.localScale += delta * scaleSpeed * Time.unscaledDeltaTime;
 					yield return null;
 				}
 				base.transform.localScale = target;
