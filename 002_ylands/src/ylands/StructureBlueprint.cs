@@ -53,7 +53,12 @@ namespace ylands
 			}
 			
 			m_World = world;
-			return world._registerRuntimeBlueprint(this);
+			if(!world._registerRuntimeBlueprint(this))
+			{
+				m_World = null;
+				return false;
+			}
+			return true;
 		}
 
 		public bool RemoveFromWorld()
@@ -143,6 +148,7 @@ namespace ylands
 			int itemCount = System.Int32.Parse (lines [2 + digit].Substring (9));
 
 			this.m_StructurePieces = new List<StructurePiece> (itemCount);
+			this.m_energyConnections.Clear ();
 			for (int i = 0; i < itemCount; i++) {
 				// Each piece spans five lines: ID, three position lines, rotation.
 				AssetID id = new AssetID (System.Int32.Parse (lines [i * 5 + 4 + digit].Substring (11)));
@@ -159,8 +165,7 @@ namespace ylands
 			int connectionCount = System.Int32.Parse (lines [index].Substring (19));
 
 			for (int i = 0; i < connectionCount; i++) {
-					// Connections are appended to the existing list, so loading into a blueprint
-					// that already has connections keeps them.
+					// Connections replace any earlier ones, since they refer to the loaded pieces.
 					this.m_energyConnections.Add (new BlueprintEnergyConnection{ 
 					structurePiece1Id=System.Int16.Parse(lines[index+i*4+1].Substring(21)),  
 					structurePiece2Id=System.Int16.Parse (lines [index + i * 4 + 2].Substring (21)),  
