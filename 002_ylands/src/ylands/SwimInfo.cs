@@ -118,6 +118,9 @@ namespace ylands {
 		public float CalculateHeight(TerrainEngine.WorldEngine engine, Vector3 positionInWater) {
 			Vector3 actorPosition = positionInWater + Vector3.up*0.5f;
 			TerrainEngine.TerrainBlock block = engine.GetBlockFromWorldPosition(actorPosition);
+			if(block == null) {
+				return lastWaterLevel;
+			}
 			VectorI3 voxelCoord = block.GetVoxelFromWorldPosition(actorPosition);
 			int y = 0;
 			if(block != null) {
