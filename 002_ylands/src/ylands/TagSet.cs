@@ -232,6 +232,7 @@ namespace ylands
 					if (tags[i].IsA(tags[j]))
 					{
 						tags.RemoveAt(j);
+						j--;
 					}
 					else if (tags[j].IsA(tags[i]))
 					{
