@@ -88,6 +88,7 @@ namespace ylands
 			}
 			terraformer.MorphShape = (UltraTerraformingContext.Shape)shapeIndex;
 			TerraformerUtil.FindValidShape(terraformer);
+			TerraformerUtil.StoreCurrentMode(terraformer);
 		}
 
 		public static void FindValidShape(IUltraTerraformer terraformer)
