@@ -38,7 +38,8 @@ namespace ylands
 				}
 				
 				// Use cost is charged on the master even when the item is not a timed explosive.
-				ai.Player.ActiveItem.ApplyActionUseCost(ai.Player.ActiveItem.Prototype.ActionUseCost);
+				if (ai.Player.ActiveItem != null)
+					ai.Player.ActiveItem.ApplyActionUseCost(ai.Player.ActiveItem.Prototype.ActionUseCost);
 			}
 		}
 
