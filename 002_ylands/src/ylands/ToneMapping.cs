@@ -220,10 +220,20 @@ namespace ylands
             UpdateDamageIndicator(hp, maxHp, intensity < _targetHealth);
         }
 
+        void OnDestroy()
+        {
+            Destroy();
+        }
+
         void Destroy()
         {
             LocalCallbacks.OnPlayerChange -= OnPlayerChanged;
-            _histogram.CleanUp();
+            if (_histogram != null)
+                _histogram.CleanUp();
+            if (_material != null)
+                Object.DestroyImmediate(_material);
+            if (_blurMaterial != null)
+                Object.DestroyImmediate(_blurMaterial);
         }
 
         void UpdateParameters()
