@@ -125,7 +125,7 @@ namespace ylands
                 : (Modifier.Mask & activeModifiersMask) == Modifier.Mask; // 0 is a subset of all masks
 
             var down = Key.GetDown() & modifiersActive;
-            var up = Key.GetUp();
+            var up = Key.GetUp() && State;
             var state = Key.GetState();
 
             // This catches a key that is already held when its modifiers become active, or a press
