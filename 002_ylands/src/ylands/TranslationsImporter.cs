@@ -338,10 +338,10 @@ namespace ylands
                             // stored source text; equal or empty translations are not reported.
                             if (klingonName != fileEntry.Value.TrName)
                             {
-                                if (fileEntry.Value.TrName != string.Empty)
+                                if (fileEntry.Value.TrName != string.Empty && !resultItems.ContainsKey(gameId))
                                 {
-                                    // An ID listed twice in the game definitions would throw here,
-                                    // since Add rejects duplicate keys.
+                                    // An ID listed twice in the game definitions is reported once;
+                                    // the first occurrence wins.
                                     valuesAddedInKlingon.Add(gameId, new EntryWithNameValue(klingonName, fileEntry.Value.TrName));
                                     resultItems.Add(gameId, fileEntry.Value.TrName);
                                 }
@@ -402,10 +402,10 @@ namespace ylands
                 }
 
                 string[] lines = System.IO.File.ReadAllLines(normalTranslationPath);
-                // Lines with a single field and the import marker are skipped; the third field is
-                // taken, so a two-field line would throw.
+                // Lines with fewer than three fields and the import marker are skipped; the third
+                // field is taken.
                 czTranslation = lines.Select(line => line.Split(';'))
-                    .Where(x => x.Length > 1 && x[0] != IMPORT_DONE_FLAG)
+                    .Where(x => x.Length > 2 && x[0] != IMPORT_DONE_FLAG)
                     .ToDictionary(data => data[0].Trim('"'), data => data[2].Trim('"'));
 
                 lines = System.IO.File.ReadAllLines(internalTranslationPath);
