@@ -34,6 +34,18 @@ namespace ylands
 			}
 		}
 
+		private void OnDestroy()
+		{
+			g.OnGameReady -= this.OnGameReady;
+			LocalCallbacks.OnPlayerChange -= OnPlayerChanged;
+
+			if(_player != null)
+			{
+				_player.Callbacks.OnActiveHotbarSlotChange -= HandleActiveHotbarSlotChange;
+				_player = null;
+			}
+		}
+
 		void LateUpdate()
 		{
 			bool isPanelShown = (ylands.gui.g.PanelManager.Current != null);
