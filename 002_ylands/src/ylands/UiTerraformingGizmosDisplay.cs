@@ -44,6 +44,7 @@ namespace ylands
 
 		private void OnDestroy()
 		{
+			LocalCallbacks.OnPlayerChange -= this.OnPlayerChanged;
 			base.SingletonDestroy();
 		}
 
