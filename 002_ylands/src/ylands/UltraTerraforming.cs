@@ -796,6 +796,9 @@ namespace ylands {
             block = other.block;
             voxel = other.voxel;
             hitPoint = other.hitPoint;
+            hitNormal = other.hitNormal;
+            clampNormal = other.clampNormal;
+            normalDirection = other.normalDirection;
         }
 
         public override string ToString() {
