@@ -70,9 +70,8 @@ namespace ylands
 					}
 				}
 			}
-			// The divisor counts edge spans, not voxels, so a flat region with min equal to max on
-			// one axis divides by zero.
-			num /= (float)((max.x - min.x) * (max.y - min.y) * (max.z - min.z));
+			// The divisor counts the voxels in the region, bounds included.
+			num /= (float)((max.x - min.x + 1) * (max.y - min.y + 1) * (max.z - min.z + 1));
 			if (num < 0.05f)
 			{
 				if (info.firstVoxel == info.voxel)
