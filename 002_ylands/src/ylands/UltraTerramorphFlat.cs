@@ -105,7 +105,7 @@ namespace ylands
 				queue.Add(new VoxelPoint(Block, num3, num4, num5, (type == 0) ? originType : type, 1.5f, (b == 0) ? VoxelModificationType._DOES_NOT_REQUIRE_LOAD_FIRST : VoxelModificationType.SET_TYPE_ADD_VOLUME));
 				if (num > 0.5f)
 				{
-					IUltraTerramorphVoxel.AddPosInNormal(ref num3, ref num4, ref num5, info.normalDirection, -1);
+					IUltraTerramorphVoxel.AddPosInNormal(ref num3, ref num4, ref num5, info.normalDirection, 1);
 					b = Block.GetByte(num3, num4, num5, false);
 					queue.Add(new VoxelPoint(Block, num3, num4, num5, (type == 0) ? originType : type, num - 0.5f, (b == 0) ? VoxelModificationType._DOES_NOT_REQUIRE_LOAD_FIRST : VoxelModificationType.SET_TYPE_ADD_VOLUME));
 				}
