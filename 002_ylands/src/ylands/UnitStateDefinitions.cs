@@ -112,7 +112,7 @@ namespace ylands {
 					ID = 3, Name = "DIGESTION", BaseMaxValue = 100.0f, ShowCurrentStage = true,
 					Stages = new[] {
 						new UnitStateStage { Idx = 0, Name = "FINE", MinStateValue = 0.7f,
-							StateValueImpact = 0.0f,  TextOnInit = "actore.states.notSickAnymore"},
+							StateValueImpact = 0.0f,  TextOnInit = "actor.states.notSickAnymore"},
 						new UnitStateStage { Idx = 1, Name = "SICK", MinStateValue = 0.4f,
 							StateValueImpact = -5.0f, TextOnInit = "actor.states.sick"},
 						new UnitStateStage { Idx = 2, Name = "POISONED", MinStateValue = 0.0f,
