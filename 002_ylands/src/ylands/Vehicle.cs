@@ -292,14 +292,14 @@ namespace ylands
 			// If it happens and I have a driver, we need to stop the controling!
 			if (this.ControllingPlayer != null && g.IsMaster)
 			{
-				// The master handles these events by ending control and reports them as handled,
-				// so the base handler never sees them while someone is driving.
+				// The master handles these events by ending control and then passes them on to
+				// the base handler.
 				if (type == "_int.disintegrate" ||
 					type == "_int.died" ||
 					type == "_int.zeroHp")
 				{
 					WuStopControllingVehicle.Fire(this, this.ControllingPlayer);
-					return true;
+					return base.HandleEvent(type, data);
 				}
 			}
 			
