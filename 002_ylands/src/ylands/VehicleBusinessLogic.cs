@@ -61,8 +61,8 @@ namespace ylands
 		
 		public override PlacerBusinessLogic CyclePrevVariation()
 		{
-			// Cycles with forward set to true while CycleVariant then moves backward.
-			EntityVariantDescriptor newVariant = CycleEntityVariant(this.Variant, this.Vehicle.WorldPrefabs.Length, this.Vehicle.HasColorVariants, true);
+			// Cycles with forward set to false, matching the backward direction passed to CycleVariant.
+			EntityVariantDescriptor newVariant = CycleEntityVariant(this.Variant, this.Vehicle.WorldPrefabs.Length, this.Vehicle.HasColorVariants, false);
 			
 			return PlacerBusinessLogic.CycleVariant(this.Vehicle, newVariant, Placer, false, false);
 		}
