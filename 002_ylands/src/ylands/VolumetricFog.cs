@@ -53,6 +53,12 @@ namespace ylands
             Shader.DisableKeyword("VOLUMETRIC_FOG");
         }
 
+        public void OnDestroy()
+        {
+            if (fogMaterial != null)
+                DestroyImmediate(fogMaterial);
+        }
+
         public void OnEnable()
         {
             Shader.EnableKeyword("VOLUMETRIC_FOG");
