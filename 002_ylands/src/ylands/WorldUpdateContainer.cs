@@ -26,16 +26,18 @@ public abstract class EntityScopedWorldUpdateBase : WorldUpdate
 public class LocalOnly<T> where T : EntityScopedWorldUpdateBase
 {
 	static System.Action<T> _subscriptions = null;
+	static bool _executeSubscribed = false;
 	/// <summary>
 	/// The first handler subscribes Execute once. The clear hook empties the list so the next add
 	/// subscribes again.
 	/// </summary>
 	public static event System.Action<T> Subscriptions {
 		add {
-			if (_subscriptions == null) {
-				_subscriptions = value;
+			if (!_executeSubscribed) {
+				_executeSubscribed = true;
+				_subscriptions += value;
 				WorldUpdateSubscription.Subscribe<T>(Execute);
-				WorldUpdateSubscription._clearHandlers += () => { _subscriptions = null; };
+				WorldUpdateSubscription._clearHandlers += () => { _subscriptions = null; _executeSubscribed = false; };
 			} else {
 				_subscriptions += value;
 			}
@@ -196,6 +198,7 @@ public class WuChangeObjectColor : WorldUpdate {
 		var item = g.World.GetItem(Item);
 		if (item != null) {
 			Apply(item, Color);
+			NotifyLocalListeners(state);
 		} else {
 			UnityEngine.Debug.LogErrorFormat("bad target of WuChangeObjectColor {0}", Item);
 		}
