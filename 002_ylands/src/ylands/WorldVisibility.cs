@@ -284,9 +284,12 @@ namespace ylands
         {
             if (entity.GO)
             {
-                // Only entities with a game object are tracked; repeated moves overwrite the
-                // stored previous position.
-                _movedEntities[entity] = previousPosition;
+                // Only entities with a game object are tracked; repeated moves keep the
+                // first stored previous position.
+                if (!_movedEntities.ContainsKey(entity))
+                {
+                    _movedEntities[entity] = previousPosition;
+                }
             }
         }
     }
