@@ -43,7 +43,10 @@ namespace ylands
 
 		public override bool UpdateClientState(ClientGameState state)
 		{
-			var cannon = g.World.GetEntity(Cannon).GetModule<Cannon>();
+			var entity = g.World.GetEntity(Cannon);
+			if (entity == null)
+				return base.UpdateClientState(state);
+			var cannon = entity.GetModule<Cannon>();
 			Apply( cannon );
 			return base.UpdateClientState(state);
 		}
