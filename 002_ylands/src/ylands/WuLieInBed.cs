@@ -51,12 +51,14 @@ namespace ylands
 
 		public override bool UpdateClientState(ClientGameState state)
 		{
-			var entity = g.World.GetEntity(BedId).GetModule<BedModule>();
+			var bedEntity = g.World.GetEntity(BedId);
+			var entity = bedEntity != null ? bedEntity.GetModule<BedModule>() : null;
 
 			// An invalid PlayerId skips entering, although the bed is still looked up.
 			if (PlayerId.IsValid) {
 				var player = g.World.GetEntity(PlayerId) as Player;
-				Enter(player, entity);
+				if (entity != null && player != null)
+					Enter(player, entity);
 			}
 
 			return base.UpdateClientState(state);
