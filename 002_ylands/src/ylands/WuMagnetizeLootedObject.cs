@@ -71,13 +71,14 @@ namespace ylands
 			var targetTransform = target.Transform;
 
 			// The aim point is the Jaw bone if present, else Head, else the target root. The
-			// offset below is written onto that transform itself.
+			// offset below is written onto the bone transform itself, only when a bone is found.
 			var headBoneTransform = targetTransform.FindChildRecursive("Jaw");
 			if (headBoneTransform == null)
 				headBoneTransform = targetTransform.FindChildRecursive("Head");
-			if(headBoneTransform != null)
+			if(headBoneTransform != null) {
 				targetTransform = headBoneTransform;
-			targetTransform.position = targetTransform.position + Vector3.down*0.2f - targetTransform.right*0.2f; // move the magnetization point a bit down
+				targetTransform.position = targetTransform.position + Vector3.down*0.2f - targetTransform.right*0.2f; // move the magnetization point a bit down
+			}
 			
 			// Unparented so the item moves in world space, no longer following the hand.
 			item.SetParent(null);
@@ -190,7 +191,7 @@ namespace ylands
 			} else if (entity.GetModule<Item>() != null && !ActiveItem) {
 				MagnetizeExistingEntity(entity, target);
 			} else if (ActiveItem && player != null) {
-				Transform jaw = player.Script.Animations.Animator.GetBoneTransform(HumanBodyBones.RightHand).gameObject.GetComponentInChildren<Collider>(true).transform;
+				Transform jaw = player.Script.Animations.Animator.GetBoneTransform(HumanBodyBones.RightHand).gameObject.GetComponentInChildren<MeshRenderer>(true).transform;
 				MagnetizeActiveItem(jaw, target, player._UpdateActiveItemVisual);
 			}
 
