@@ -19,8 +19,8 @@ namespace ylands
             if (!character.CanRespawn())
             { respawnPos = character.Position; }
 
-            // The server moves to the point raised by 0.5, but the event below carries
-            // _respawnPoint unchanged.
+            // The server moves to the point raised by 0.5, and the event below carries
+            // that same position.
             respawnPos.y += 0.5f;
 
             character.Orientate(character._respawnRotation);
@@ -30,7 +30,7 @@ namespace ylands
             character.DoMaybeLongMove(respawnPos,
                 ()=>{
                     var wu = new WuPlayerCharacterRespawn() {
-                        RespawnPosition = character._respawnPoint,
+                        RespawnPosition = respawnPos,
                         RespawnOrientation = character._respawnRotation,
                         _entityId = character.Uid
                     };
