@@ -46,10 +46,11 @@ namespace ylands
 
 		public override bool UpdateClientState(ClientGameState state)
 		{
-			var entity = g.World.GetEntity(SittableId).GetModule<SittableModule>();
-			// Unlike WuLieInBed, the player id is not checked for validity before entering.
+			var entity = g.World.GetEntity(SittableId)?.GetModule<SittableModule>();
+			// Unlike WuLieInBed, the player id is only checked for presence before entering.
 			var player = g.World.GetEntity(PlayerId) as Player;
-			Enter(player, entity);
+			if (entity != null && player != null)
+				Enter(player, entity);
 
 			return base.UpdateClientState(state);
 		}
