@@ -37,9 +37,9 @@ namespace ylands
 			// interval 0 the condition is tested on every call.
 			if (Time.realtimeSinceStartup > m_NextTimeCheck)
 			{
-				// Adds to the previous due time rather than to now, so after a long pause several
-				// calls in a row will test the condition.
-				m_NextTimeCheck += m_IntervalCheckInSeconds;
+				// Schedules the next check one interval after now, so after a long pause only one
+				// call tests the condition.
+				m_NextTimeCheck = Time.realtimeSinceStartup + m_IntervalCheckInSeconds;
 				return m_Condition();
 			}
 			return false;
