@@ -54,6 +54,7 @@ namespace ylands
             if (LockedObject == null)
             {
                 Debug.LogErrorFormat("no lockable module present on {0}", Entity);
+                return;
             }
 
             LockedObject.AssignLock(this);
