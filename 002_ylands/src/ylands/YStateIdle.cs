@@ -113,7 +113,7 @@ namespace ylands
 			// Also triggers within about 1.41 units of the target (squared 2.0), so a walk can end
 			// before the 0.5-unit stop is reached.
 			if (m_actionTime <= 0 ||
-                (m_targetPoint - Animal.Transform.position).sqrMagnitude < 2.0f)
+                (m_state == State.Walking && (m_targetPoint - Animal.Transform.position).sqrMagnitude < 2.0f))
 			{
 				// Animals with a default domestication level of 75 or more never pick a walk
 				// target and only stand.
