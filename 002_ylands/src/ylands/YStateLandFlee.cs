@@ -22,9 +22,8 @@ namespace ylands
 
             m_tryingToUnstuck = false;
 
-            // The flee target is the away-from-threat vector scaled by 8, used as a point; it
-            // matches a spot away from the threat only when the threat lies near the world origin.
-            FindPath((Animal.Transform.position - GetThreatPosition()) * 8.0f, 5000);
+            // The flee target is the away-from-threat vector scaled by 8, offset from the animal's position.
+            FindPath(Animal.Transform.position + (Animal.Transform.position - GetThreatPosition()) * 8.0f, 5000);
         }
 
         public override void Update(float deltaTime,
@@ -85,8 +84,8 @@ namespace ylands
 
                 moveDirection.Normalize();
 
-                // The 5-unit vector is passed as a point, not offset from the animal's position.
-                Vector3 newPoint = moveDirection * 5.0f;
+                // The 5-unit vector is offset from the animal's position.
+                Vector3 newPoint = Animal.Transform.position + moveDirection * 5.0f;
 
                 FindPath(newPoint, 5000);
             }
