@@ -228,10 +228,11 @@ namespace ylands
 
             public override void OnAfterLocalProcessing()
             {
-                // Assumes the issuer still holds a terraformer; GetModule on another item would
-                // leave term null here.
+                // The issuer may no longer hold a terraformer; GetModule on another item
+                // leaves term null here.
                 var term = Issuer.ActiveItem.Object.GetModule<YUltraTerraformer>();
-                global::Analytics.ReportTerraformAction(term.MorphMode.ToString(), term.MorphShape.ToString(), term.MorphSize, term.MorphVoxelType.ToString());
+                if (term != null)
+                    global::Analytics.ReportTerraformAction(term.MorphMode.ToString(), term.MorphShape.ToString(), term.MorphSize, term.MorphVoxelType.ToString());
                 LocalCallbacks.OnTerraformStgChanged.Invoke();
             }
 
