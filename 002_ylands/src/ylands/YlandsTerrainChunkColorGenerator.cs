@@ -58,9 +58,8 @@ namespace ylands
         if (v != null && v.ColorData is VeinColorData)
         {
           _voxelIdToVeinColor[i] = v.ColorData as VeinColorData;
-          // The shift is on a 32-bit uint, so ids of 32 and above wrap onto lower bits before the
-          // widening cast.
-          _useVeinColors |= (UInt64)(1U << i);
+          // The shift is on a 64-bit ulong, so ids of 64 and above wrap onto lower bits.
+          _useVeinColors |= (UInt64)(1UL << i);
         }
       }
 
@@ -92,7 +91,7 @@ namespace ylands
         {
           if (voxel.ColorData is BiomeColors)
           {
-            _useBiomeColors |= (UInt64)(1U << i);
+            _useBiomeColors |= (UInt64)(1UL << i);
 
             BiomeColors biotopeVoxelColor;
             Biotope defaultBiome;
