@@ -83,7 +83,13 @@ namespace ylands.cc
 
 		public override void Process(ExecutionContext context)
 		{
-			byte[] bytes = File.ReadAllBytes(CCBlueprintSave.GetPath(context.Input) + ".bytes");
+			string path = CCBlueprintSave.GetPath(context.Input) + ".bytes";
+			if (!File.Exists(path))
+			{
+				context.WarningMessage("usage: /bpload name");
+				return;
+			}
+			byte[] bytes = File.ReadAllBytes(path);
 			Blueprint cb = new Blueprint();
 			cb.FromBytes(bytes);
 
