@@ -27,10 +27,13 @@ namespace ylands.cc
 			if (player != null)
 			{
 				context.WarningMessage("Player " + player.NameTr + " has been banned.");
-				// First throws if no connection belongs to this player.
-				ServerToClientConnection serverToClientConnection = Server.Instance.Connections.First((ServerToClientConnection x) => x.Player == player);
+				// Null if no connection belongs to this player.
+				ServerToClientConnection serverToClientConnection = Server.Instance.Connections.FirstOrDefault((ServerToClientConnection x) => x.Player == player);
 				// Disconnects with the AdminKick cause, the same one kick uses.
-				serverToClientConnection.Connection.Disconnect(new ConnectionTerminatedToken(ConnectionTerminationCause.AdminKick));
+				if (serverToClientConnection != null)
+				{
+					serverToClientConnection.Connection.Disconnect(new ConnectionTerminatedToken(ConnectionTerminationCause.AdminKick));
+				}
 				string path = YSaveManager.RootSaveFolder + "/banlist.txt";
 				File.AppendAllText(path, player.NameTr + " (" + player.SelrovelID + ")" + System.Environment.NewLine);
 				return;
