@@ -156,7 +156,7 @@ public class ConsoleCommandTests
         {
             Assert.Equal("Max players changed to 3.", session.Type("/maxplayers 3"));
             Assert.Equal(3, g.GameState.Settings.mMaxConcurrentPlayers);
-            Assert.Equal("Error in command processing", session.Type("/maxplayers three")); // the command throws
+            Assert.Equal("Max players must be a positive whole number.", session.Type("/maxplayers three"));
 
             // /mp keeps at least two places and sets the password given after "pass".
             session.Type("/mp off pass secret count 1");

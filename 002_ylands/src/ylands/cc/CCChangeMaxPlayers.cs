@@ -13,12 +13,17 @@ namespace ylands.cc
         {
         }
         /// <summary>
-        /// Input must be the whole number alone; int.Parse throws on anything else.
+        /// Input must be the whole number alone; anything else, or a value below one, is rejected with a warning.
         /// </summary>
         protected override void ChangeState(ConsoleCommand.ExecutionContext context)
         {
             int mMaxConcurrentPlayers = g.GameState.Settings.mMaxConcurrentPlayers;
-            int num = int.Parse(context.Input);
+            int num;
+            if (!int.TryParse(context.Input, out num) || num < 1)
+            {
+                context.WarningMessage("Max players must be a positive whole number.");
+                return;
+            }
             // Nothing changes and no message is sent when the value equals the current one.
             if (num != mMaxConcurrentPlayers)
             {
