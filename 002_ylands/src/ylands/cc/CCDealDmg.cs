@@ -52,6 +52,11 @@ namespace ylands.cc
 				}
 			}
 			Entity entity = ylands.g.World.GetEntity(new Yuid(num));
+			if (entity == null)
+			{
+				context.WarningMessage("unknown target");
+				return;
+			}
             // No instigator is passed, so the damage has no source player.
             entity.UReceiveDamage(num2, null, damageCause, damageType);
         }
