@@ -22,9 +22,14 @@ namespace ylands.cc
                              select x).FirstOrDefault<KeyValuePair<Yuid, Player>>().Value;
             if (player != null)
             {
+                // FirstOrDefault yields null when no server connection has this player.
+                ServerToClientConnection serverToClientConnection = Server.Instance.Connections.FirstOrDefault((ServerToClientConnection x) => x.Player == player);
+                if (serverToClientConnection == null)
+                {
+                    context.WarningMessage("Player " + player.NameTr + " has no connection to kick.");
+                    return;
+                }
                 context.WarningMessage("Player " + player.NameTr + " has been kicked.");
-                // First throws when no server connection has this player.
-                ServerToClientConnection serverToClientConnection = Server.Instance.Connections.First((ServerToClientConnection x) => x.Player == player);
                 serverToClientConnection.Connection.Disconnect(new ConnectionTerminatedToken(ConnectionTerminationCause.AdminKick));
                 return;
             }
