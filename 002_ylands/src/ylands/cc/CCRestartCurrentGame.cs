@@ -45,7 +45,7 @@ namespace ylands.cc
 			Box<YlandSaveData> value = CStarterScene.CreatePlaySaveAsync(saveData.LoadScenarioSettings(), currentGameSettings);
 			YlandSettings settings = g.GameState.Settings;
 			// The coroutine runs on the ApplicationQuit singleton so it survives the scene exit.
-			Func<Coroutine> waitForDataReadyCoro = () => (Coroutine)CSingleton<ApplicationQuit>.Instance.StartCoroutine(RestartAfterDataReadyCoro(scenarioSettings, currentGameSettings, value));
+			Func<Coroutine> waitForDataReadyCoro = () => (Coroutine)CSingleton<ApplicationQuit>.Instance.StartCoroutine(RestartAfterDataReadyCoro(scenarioSettings, settings, value));
 			CScene.ExitAsync(CScene.ExitMode.EmptyScene, false, waitForDataReadyCoro);
 		}
 
