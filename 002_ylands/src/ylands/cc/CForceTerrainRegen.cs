@@ -15,8 +15,10 @@ namespace ylands.cc {
         /// </summary>
         public override void Process(ConsoleCommand.ExecutionContext context) {
             var i = 0;
-            if (context.Input != string.Empty)
-                i = int.Parse(context.Input);
+            if (context.Input != string.Empty && !int.TryParse(context.Input, out i)) {
+                context.WarningMessage("usage: /tfrgen [radius in chunks]");
+                return;
+            }
 
             var block = context.Instigator.Block.TerrainBlock;
             var voxel = block.GetVoxelFromWorldPosition(g.Player.Position);
