@@ -10,6 +10,10 @@ namespace ylands.cc {
 
         public override void Process(ConsoleCommand.ExecutionContext context) {
             var bits = context.Input.Split();
+            if (bits.Length < 2) {
+                context.WarningMessage("usage: /testdye item dye");
+                return;
+            }
 
             var item1 = FindSome(bits[0]);
             var item2 = FindSome(bits[1]);
