@@ -14,7 +14,7 @@ namespace ylands.cc {
             var bits = context.Input.Split();
             // The "t" check lets a trigger be given with just two words; other kinds need exactly
             // three.
-            if (bits.Length == 3 || bits[0] == "t") {
+            if (bits.Length == 3 || (bits[0] == "t" && bits.Length >= 2)) {
                 // Only single-letter kinds are accepted, so "bool" or "tr" fall through to the
                 // usage message.
                 if (bits[0].Length == 1) {
