@@ -34,6 +34,7 @@ namespace ylands.gui
                 return;
             }
             m_PanelStats.SetActive(enable);
+            m_DebugPanelActive = enable;
         }
 
         /// <summary>
