@@ -58,6 +58,7 @@ namespace ylands.gui
 			float fadeOutDur = 1;
             StartCoroutine(PositionCor());
 			m_Text.color = m_TextBaseColor;
+			m_Text.CrossFadeAlpha(1f, 0f, true);
 			yield return YieldersUtil.WaitForSeconds(m_ShowDur - fadeInDur - fadeOutDur);
 			// CrossFadeAlpha works on the canvas renderer alpha, not on m_Text.color.
 			m_Text.CrossFadeAlpha(0f, fadeOutDur, true);
