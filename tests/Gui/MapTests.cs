@@ -71,8 +71,8 @@ namespace Game.Tests.Gui
             EngineLoop.Step(0.05f);
         }
 
-        // Held, the map shows in the hand; used, its action (YOpenMapAction) opens the map panel over the game; its close
-        // button closes it.
+        // Held, the map shows in the hand; used, its action (YOpenMapAction) opens the map panel over the game, with the
+        // player's marker on it; its close button closes it, and the marker goes with it.
         static void OpenMapAction()
         {
             Assert.Equal("Map(Clone)", g.Player.Script.Visuals.GetObjectInSlot(VisualSlot._BEGIN)?.name);
@@ -82,12 +82,14 @@ namespace Game.Tests.Gui
             Assert.Same(map, ylands.gui.g.PanelManager.Current);
             Assert.True(map.IsOpen);
             Assert.True(map.m_TiledBackground.gameObject.activeSelf);
+            Assert.True(map.m_PlayerLocation.enabled);
 
             map.OnCloseButtonClicked();
             EngineLoop.Step(0.05f);
             Assert.Null(ylands.gui.g.PanelManager.Current);
             Assert.False(map.IsOpen);
             Assert.False(map.m_TiledBackground.gameObject.activeSelf);
+            Assert.False(map.m_PlayerLocation.enabled);
         }
 
         [Fact]

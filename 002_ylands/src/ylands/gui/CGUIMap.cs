@@ -216,7 +216,7 @@ namespace ylands.gui
             if (!Inited) { return; }
             if (g.Player != null && HasPlayerMap())
             {
-                m_PlayerLocation.enabled = false;
+                m_PlayerLocation.enabled = m_Active;
                 m_PlayerLocation.transform.eulerAngles = new Vector3(0, 0, -g.Player.EulerAngles.y);
                 UpdateMapTexture();
             }
@@ -284,7 +284,7 @@ namespace ylands.gui
                     {
                         tex.gameObject.GetComponent<RawImage>().enabled = true;
                         var mymap = GetActiveMap();
-                        var texcolors = mymap.GetTextureColors(position);
+                        var texcolors = mymap != null ? mymap.GetTextureColors(position) : null;
                         var mytexture = GetOrCreateTexture(position, texcolors != null);
 
                         bool dotexdirty;
@@ -402,11 +402,13 @@ namespace ylands.gui
             if (activemap != m_lastMap)
             {
                 m_lastMap = activemap;
-                var positions = m_lastMap.GetStoredBlockPositions();
                 lock (m_dirty)
                 {
-                    foreach (var pos in positions) { m_dirty[pos] = true; }
-                    m_dirty = m_dirty.ToDictionary(pair => pair.Key, pair => true);
+                    foreach (var key in m_dirty.Keys.ToList()) { m_dirty[key] = true; }
+                    if (m_lastMap != null)
+                    {
+                        foreach (var pos in m_lastMap.GetStoredBlockPositions()) { m_dirty[pos] = true; }
+                    }
                 }
             }
             return activemap;
@@ -649,7 +651,7 @@ namespace ylands.gui
                     m_MapCenterBlock.x--;
                     m_MapCenterVoxel.x += 128;
                 }
-                while (m_MapCenterVoxel.x >= 0)
+                while (m_MapCenterVoxel.x >= 128)
                 {
                     m_MapCenterBlock.x++;
                     m_MapCenterVoxel.x -= 128;
@@ -661,7 +663,7 @@ namespace ylands.gui
                     m_MapCenterBlock.z--;
                     m_MapCenterVoxel.z += 128;
                 }
-                while (m_MapCenterVoxel.z >= 0)
+                while (m_MapCenterVoxel.z >= 128)
                 {
                     m_MapCenterBlock.z++;
                     m_MapCenterVoxel.z -= 128;
