@@ -853,13 +853,14 @@ namespace ylands.gui
 			yield return null;
 
 			// Mutes the selection sound only for the selection made by this coroutine. The early
-			// return leaves the flag set.
+			// return clears the flag as well.
 			CSingleton<CSFXManager>.Instance.IgnoreNextSelectionSound = true;
 
 			// Waits one frame so the panel's hierarchy is active before selecting.
 			if(!m_InitialSelection.activeInHierarchy)
 			{
 				Debug.LogError("Trying to select inactive GUI object " + m_InitialSelection);
+				CSingleton<CSFXManager>.Instance.IgnoreNextSelectionSound = false;
 				yield break;
             }
 
