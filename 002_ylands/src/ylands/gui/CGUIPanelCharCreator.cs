@@ -313,9 +313,9 @@ namespace ylands.gui
       var headVariants = BodyPartVariants.Instances[body.BodyType].HeadVariants;
       body.HeadType = (body.HeadType + UnityEngine.Random.Range(0, headVariants.Count)) % headVariants.Count;
       var numHairVariants = headVariants[body.HeadType].HairVariants.Count;
-      // The random offset is added to HeadType, not to HairType, and the result is then taken
+      // The random offset is added to HairType, and the result is then taken
       // modulo the hair count.
-      body.HairType = (body.HeadType + UnityEngine.Random.Range(1, numHairVariants)) % numHairVariants;
+      body.HairType = (body.HairType + UnityEngine.Random.Range(1, numHairVariants)) % numHairVariants;
       // Raises hair type 0 to 1, so a random look is never bald. This also biases the result
       // toward 1.
       body.HairType = Math.Max(body.HairType, 1); // Bald is not available yet
