@@ -106,9 +106,10 @@ namespace ylands.gui
       int startIdx = 0;
       if (allList.Count > MAX_CUSTOM_SCENARIOS_PER_PAGE)
       {
-        // A scrollbar value of 1 maps to the list start and 0 to the end. For example, with 40
-        // entries and a value of 0.25, the start index is 40 - 10 = 30.
-        startIdx = (int)(allList.Count - allList.Count * scrollPos);
+        // A scrollbar value of 1 maps to the list start and 0 to the last page, rounded up to a
+        // whole row. For example, with 40 entries and a value of 0.25, the start index is
+        // (40 - 16) * 0.75 = 18.
+        startIdx = (int)Math.Ceiling((allList.Count - (MAX_CUSTOM_SCENARIOS_PER_PAGE - m_CustomScenariosButtons.Count)) * (1f - scrollPos) / 3f) * 3;
       }
       CreateCustomScenariosButtonsFromList(allList, startIdx);
       m_SliderHandleImg.enabled = total > MAX_CUSTOM_SCENARIOS_PER_PAGE;
