@@ -95,7 +95,7 @@ namespace ylands.gui {
             string lastVerSent = PlayerPrefs.GetString("lastGenFeebackSentForVer", "0");
 
             int lastVerSentInt = int.Parse(lastVerSent);
-            return (lastVerSentInt >= GameVersion.CurrentVersionMinor);
+            return (lastVerSentInt == GameVersion.CurrentVersionMinor);
         }
 
         void RefreshBasic() {
@@ -237,7 +237,7 @@ namespace ylands.gui {
                 + "<br>DirectX: " + SystemInfo.graphicsDeviceVersion
                 + "<br>GPU multithreading: " + SystemInfo.graphicsMultiThreaded
                 + "<br>Shader level: " + SystemInfo.graphicsShaderLevel
-                + "<br>Max. texture size: " + SystemInfo.maxTextureSize / 1000 + "GB"
+                + "<br>Max. texture size: " + SystemInfo.maxTextureSize + "px"
                 + "<br>Supports instancing: " + BoolToString(SystemInfo.supportsInstancing);
         }
 
@@ -329,10 +329,15 @@ namespace ylands.gui {
                 smtpClient.SendCompleted += (o, e) => {
                     if (e.Error == null) { Debug.Log("Feedback mail: Success"); } else { Debug.LogError(e.Error.Message); }
                 };
+                smtpClient.SendCompleted += (s, e) => {
+                    mail.Dispose();
+                    smtpClient.Dispose();
+                };
                 smtpClient.SendAsync(mail, "Send feedback");
             }
             catch (Exception ex) {
                 Debug.LogError(ex.Message);
+                smtpClient.Dispose();
             }
         }
 
