@@ -289,11 +289,13 @@ namespace ylands.gui
         public void OnVisibilityValueChange()
         {
             RefreshMPSegment();
+            RefreshMPSetupButton();
         }
 
 
         public void OnRoleChange()
         {
+            RefreshGameTypeText();
             // The selection is deferred by a frame so that it runs after the dropdown has finished
             // its own handling of the change. With a gamepad, focus then moves to the done button.
             StartCoroutine(RoleFocusHack());
