@@ -294,7 +294,7 @@ namespace ylands.gui
             OnFilterChanged(m_CurrentSortingStr, m_CurrentSortingClass);
             // The scrollbar value runs 1 at the top, so 1 - value gives the scroll fraction from
             // the top.
-            ActiveLoadOutGrid.PopulateGrid(1.0f - m_ItemGridScrollbar.value);
+            m_CatalogGrid.PopulateGrid(1.0f - m_ItemGridScrollbar.value);
         }
 
         /// <summary>
