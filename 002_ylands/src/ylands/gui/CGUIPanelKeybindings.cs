@@ -232,11 +232,14 @@ namespace ylands.gui
 				// Both lookups return null when no entry is inside their band.
 				GameObject lowestButtonEntryGO = GetLowestVisibeButtonEntryGO();
 				GameObject highestButtonEntryGO = GetHighestVisibeButtonEntryGO();
-				YGuiUtility.SetNavigation(m_ButtonDone.gameObject, GetRightButton(lowestButtonEntryGO), UnityEngine.Vector2.up, true);
-				YGuiUtility.SetNavigation(m_ButtonReset.gameObject, GetLeftButton(lowestButtonEntryGO), UnityEngine.Vector2.up, true);
-				YGuiUtility.SetNavigation(m_ButtonConfirm.gameObject, GetRightButton(lowestButtonEntryGO), UnityEngine.Vector2.up, true);
-				YGuiUtility.SetNavigation(m_ButtonRevert.gameObject, GetLeftButton(lowestButtonEntryGO), UnityEngine.Vector2.up, true);
-				for (int i = 0; i < m_TabsChangedViaRBLB.Length; i++)
+				if (lowestButtonEntryGO != null)
+				{
+					YGuiUtility.SetNavigation(m_ButtonDone.gameObject, GetRightButton(lowestButtonEntryGO), UnityEngine.Vector2.up, true);
+					YGuiUtility.SetNavigation(m_ButtonReset.gameObject, GetLeftButton(lowestButtonEntryGO), UnityEngine.Vector2.up, true);
+					YGuiUtility.SetNavigation(m_ButtonConfirm.gameObject, GetRightButton(lowestButtonEntryGO), UnityEngine.Vector2.up, true);
+					YGuiUtility.SetNavigation(m_ButtonRevert.gameObject, GetLeftButton(lowestButtonEntryGO), UnityEngine.Vector2.up, true);
+				}
+				for (int i = 0; highestButtonEntryGO != null && i < m_TabsChangedViaRBLB.Length; i++)
 				{
 					// Tab buttons with index below 4 go down to the left binding column, and the
 					// rest go to the right column.
@@ -249,7 +252,10 @@ namespace ylands.gui
 						YGuiUtility.SetNavigation(m_TabsChangedViaRBLB[i].gameObject, GetRightButton(highestButtonEntryGO), UnityEngine.Vector2.down, true);
 					}
 				}
-				YGuiUtility.SetNavigation(m_ButtonRevert.gameObject, GetLeftButton(lowestButtonEntryGO), UnityEngine.Vector2.up, true);
+				if (lowestButtonEntryGO != null)
+				{
+					YGuiUtility.SetNavigation(m_ButtonRevert.gameObject, GetLeftButton(lowestButtonEntryGO), UnityEngine.Vector2.up, true);
+				}
 				GameObject selectedGO = EventSystem.current.currentSelectedGameObject;
 				if (!(selectedGO == null))
 				{
@@ -452,7 +458,10 @@ namespace ylands.gui
 			CurrentActiveTabIdx = tabIdx;
 			RefreshTabs();
 			PopulateKeybindings();
-			ShowDefaultButtons();
+			if (!m_Changed)
+			{
+				ShowDefaultButtons();
+			}
 		}
 
 		private void RefreshTabs()
