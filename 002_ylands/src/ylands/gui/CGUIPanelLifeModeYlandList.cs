@@ -120,7 +120,8 @@ namespace ylands.gui
 				this.m_Scrollbar.value = 1.0f;
 				RefreshGameButtons();
 				RefreshSortButtonText();
-				RefreshRespawnRules();
+				if (m_ActiveScenario != null)
+					RefreshRespawnRules();
 			}
 		}
 
