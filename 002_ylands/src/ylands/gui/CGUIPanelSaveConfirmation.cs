@@ -21,17 +21,17 @@ namespace ylands.gui
         }
 
         /// <summary>
-        /// Subscribes on open, but the removal below runs on every call, including right after
-        /// subscribing on open.
+        /// Subscribes on open and unsubscribes on close.
         /// </summary>
         protected override void OnOpenOrClose(bool open) {
             base.OnOpenOrClose(open);
             if (open) {
                 LocalCallbacks.OnSaveStart += HandleSaveStart;
                 LocalCallbacks.OnSaveComplete += HandleSaveComplete;
+            } else {
+                LocalCallbacks.OnSaveStart -= HandleSaveStart;
+                LocalCallbacks.OnSaveComplete -= HandleSaveComplete;
             }
-            LocalCallbacks.OnSaveStart -= HandleSaveStart;
-            LocalCallbacks.OnSaveComplete -= HandleSaveComplete;
         }
 
         public void Init(Action onCancel, Action onSave, Action onDoNotSave, bool forceStayingAtScene)
@@ -98,7 +98,9 @@ namespace ylands.gui
                 ClearCallbacks();
             }
 
-            LeaveScene();
+            if (!m_ForceStayingAtScene) {
+                LeaveScene();
+            }
             m_SavingInProgress = false;
         }
 
