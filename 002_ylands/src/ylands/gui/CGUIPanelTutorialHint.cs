@@ -23,8 +23,8 @@ namespace ylands.gui
         bool m_Showing;
 
         /// <summary>
-        /// Focus and HP subscriptions need a player, so they are added once, on the first non-null
-        /// player change.
+        /// The focus subscription needs a player, so it is added once, on the first non-null
+        /// player change; the HP subscription follows each player change.
         /// </summary>
         bool m_DelayedCallbacksSet = false;
         List<TutorialHintEntry> m_HintsToShow;
@@ -49,8 +49,7 @@ namespace ylands.gui
             YGUICanvas.OnCatalogPanelToggled -= OnCatalogToggled;
             YGUICanvas.OnFeedbackPanelToggled -= OnFeedbackToggled;
             LocalCallbacks.OnPlayerChange -= OnPlayerChanged;
-            // The HP handler is removed from the current player only; if the player changed since
-            // subscribing, the old player keeps it.
+            // The HP handler moves with each player change, so it is removed from the current player.
             if (g.Player != null)
                 g.Player.Callbacks.OnHpChanged -= OnHPChanged;
 
@@ -159,13 +158,20 @@ namespace ylands.gui
         #region CALLBACKS
         void OnPlayerChanged(Player oldPlayer, Player newPlayer)
         {
+            // A panel never shown gets no OnDestroy, so one destroyed with its canvas is still called here.
+            if (this == null)
+                return;
+
             if (!m_DelayedCallbacksSet && newPlayer != null)
             {
                 m_DelayedCallbacksSet = true;
                 g.Focusables.OnFocusChanged += HandleFocusChanged;
-
-                g.Player.Callbacks.OnHpChanged += OnHPChanged;
             }
+
+            if (oldPlayer != null)
+                oldPlayer.Callbacks.OnHpChanged -= OnHPChanged;
+            if (newPlayer != null)
+                newPlayer.Callbacks.OnHpChanged += OnHPChanged;
 
         }
 
