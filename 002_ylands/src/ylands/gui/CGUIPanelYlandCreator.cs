@@ -215,7 +215,7 @@ namespace ylands.gui
 
 			// Captured once so the date and time fields can switch back from red to their original
 			// highlight color.
-			m_ValidDateTextColor = m_InputDate.colors.normalColor;
+			m_ValidDateTextColor = m_InputDate.colors.highlightedColor;
 
 			m_DateFormatText.text = this.DateFormat.ToUpper();
 			// Resets the stored date on each first init, so the date persisted from a previous
@@ -506,6 +506,7 @@ namespace ylands.gui
 
 		public void OnDropDownValueChanged()
 		{
+			this.ClearStoredSettings();
 			YGUICanvas.OnGUIElementClicked();
 		}
 
@@ -869,6 +870,8 @@ namespace ylands.gui
 		public void OnGameSpeedSliderChange()
 		{
 			this.RefreshGameSpeedText();
+			if (this._lastGeneratedSettings != null)
+				this._lastGeneratedSettings.mInitialGameTimeScale = this.YlandGameTimeScale;
 			YGUICanvas.OnGUISliderDragged();
 		}
 
