@@ -75,6 +75,10 @@ namespace ylands.gui
 
     void ClearGenerationResult()
     {
+      if ( _lastGeneratedSettings != null && _lastGeneratedSettings.mTexture2D )
+      {
+        UnityEngine.Object.Destroy( _lastGeneratedSettings.mTexture2D );
+      }
       _lastResult = null;
       _lastGeneratedSettings = null;
     }
@@ -245,6 +249,7 @@ namespace ylands.gui
 
 
       _lastGeneratedSettings = settings;
+      _lastResult = result;
       _mapGenerationCoro = null;
 
       CSingleton<UiLoadingOverlay>.Instance.IsOverlayActive = false;
