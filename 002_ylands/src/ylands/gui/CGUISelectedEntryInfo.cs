@@ -61,8 +61,8 @@ namespace ylands.gui
       m_SelEntryTextAuthor.text = " - ";
       m_SelEntryTextName.text = stg.mName;
       m_SelEntryTextSeed.text = stg.mSeed;
-      // Size is shown in km² and converted by dividing by 1.609; for example 10.00 becomes 6.21.
-      m_SelEntryTextSize.text = stg.mSize.ToString( "F2" ) + " KM² (" + (stg.mSize / 1.609f).ToString( "F2" ) + " MI²)";
+      // Size is shown in km² and converted by dividing by 2.589988; for example 10.00 becomes 3.86.
+      m_SelEntryTextSize.text = stg.mSize.ToString( "F2" ) + " KM² (" + (stg.mSize / 2.589988f).ToString( "F2" ) + " MI²)";
       m_SelEntryTextType.text = stg.mCreativeMode ? "CREATIVE MODE" : "LIFE MODE";
       // Formatting uses the current culture, and the result is upper-cased, so month names come
       // out in capitals.
