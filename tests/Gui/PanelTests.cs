@@ -703,6 +703,15 @@ namespace Game.Tests.Gui
             Steps(4);
             CGUITextInput prompt = ylands.gui.g.YCanvasGUI.TextInputPanel;
             Assert.EndsWith("Ready?", prompt.m_QuestionText.text);
+            // The answer's confirmation cancelled gives the prompt back, for the answer to be changed; none is sent.
+            prompt.m_InputField.text = "No";
+            System.Threading.Thread.Sleep(300); // the prompt ignores a confirmation that comes with the key that opened it
+            prompt.OnSubmit();
+            Steps(2);
+            Assert.Same(ylands.gui.g.YCanvasGUI.ConfirmationPanel, ylands.gui.g.PanelManager.Current);
+            HudTests.Click(ylands.gui.g.YCanvasGUI.ConfirmationPanel.transform.Find("Cancel").gameObject);
+            Steps(4);
+            Assert.Same(prompt, ylands.gui.g.PanelManager.Current);
 
             PlaySceneTests.Answer("Yes");
             Assert.EndsWith("Sure?", prompt.m_QuestionText.text);

@@ -54,7 +54,7 @@ namespace ylands.gui
 			m_HeaderText = header;
 			m_OpeningText = openingText;
 			
-			m_ShowAgainOnCancel = false;
+			m_ShowAgainOnCancel = showAgainOnCancel;
 
 			m_OnSubmit = submitcb;
 			m_OnCancel = cancelCB;
