@@ -257,7 +257,7 @@ namespace ylands.gui
 
 			if (m_MapImage != null)
 			{
-				m_MapImage.texture = m_Settings.mTexture2D;
+				m_MapImage.texture = m_Settings != null ? m_Settings.mTexture2D : m_Scenario.mIcon;
 				m_MapImage.enabled = m_MapImage.texture != null;
 			}
 
