@@ -44,6 +44,8 @@ namespace ylands.gui {
 		}
 
         void OnDestroy() {
+            LocalCallbacks.OnPlayerChange -= OnPlayerChanged;
+            OnPlayerChanged(g.Player, null);
             SingletonDestroy();
         }
 
