@@ -140,8 +140,8 @@ namespace ylands.gui
         /// </summary>
         public static void ReInit()
         {
-            // Only clears the flag. Initialize then rebuilds and subscribes Localize to
-            // OnLanguageChanged again, so each rebuild adds one more handler.
+            // Only clears the flag. Initialize then rebuilds and resubscribes Localize to
+            // OnLanguageChanged, keeping a single handler.
             _initialized = false;
         }
 
@@ -317,6 +317,7 @@ namespace ylands.gui
             // Initialize.
             _initialized = true;
 
+            LanguageManager.Instance.OnLanguageChanged -= Localize;
             LanguageManager.Instance.OnLanguageChanged += Localize;
             Localize();
         }
