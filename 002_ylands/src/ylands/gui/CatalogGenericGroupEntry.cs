@@ -81,7 +81,6 @@ namespace ylands.gui
                 _members[0].GetVisualSlotDisplayData(out go, out flags, out sizeText);
             }
             // gather eventual flags, as they're applicable to groups as well:
-            flags = CatalogEntryDisplayFlags.None;
             if (_disabled)
                 flags |= CatalogEntryDisplayFlags.Disabled;
             if (_trending)
