@@ -322,11 +322,11 @@ namespace ylands.gui
                 CGUIPanel panel = t.GetComponent<CGUIPanel>();
                 if (panel)
                 {
-                    if (panel == CGUIPanel.s_ActivePanel)
+                    if (panel.IsActive)
                     {
                         return true;
                     }
-                    return true;
+                    return false;
                 }
             }
             return true;
