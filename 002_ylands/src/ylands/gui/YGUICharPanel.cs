@@ -296,6 +296,11 @@ namespace ylands.gui
 			ylands.g.Player.Callbacks.OnActiveHotbarSlotChange += HandleHotbarChange;
 		}
 
+		void OnDisable()
+		{
+			Ondisable();
+		}
+
 		void Ondisable()
 		{
 			ylands.g.Player.Callbacks.OnGUIStateStageChange -= OnStateStageChange;
@@ -771,6 +776,9 @@ namespace ylands.gui
 			}
 
 			if (filterName == "_ITEMS") {
+				tag = Tag.Invalid;
+			}
+			else if (filterName == "_OBJECTS") {
 				tag = Tag.Invalid;
 			}
 			else if (filterName == "_TRENDING") {
