@@ -77,9 +77,10 @@ namespace ylands.gui {
                 SetInitialPos();
             }
             m_CurrentState = state;
-            // This subscription runs on every state change while active, and only the HIDDEN end
-            // of the slide unsubscribes once, so the handler can be registered more than once.
+            // This subscription runs on every state change while active, so any earlier
+            // registration is removed first to keep the handler registered only once.
             if( gameObject.activeInHierarchy ) {
+                LanguageManager.Instance.OnLanguageChanged -= HandleLanguageChange;
                 LanguageManager.Instance.OnLanguageChanged += HandleLanguageChange;
             }
             gameObject.SetActive(true);
