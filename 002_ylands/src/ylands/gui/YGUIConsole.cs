@@ -257,10 +257,10 @@ namespace ylands.gui
                 m_Active=value;
                 gameObject.SetActive( m_Active );
                 
-                // Runs only while m_ConsoleShownOnce is true and clears it, so the init message
+                // Runs only while m_ConsoleShownOnce is false and sets it, so the init message
                 // and stored entries are shown at most once.
-                if(value && m_ConsoleShownOnce==true) {
-                    m_ConsoleShownOnce=false;
+                if(value && m_ConsoleShownOnce==false) {
+                    m_ConsoleShownOnce=true;
                     ShowInitMessage();
                     CChat.Instance.ShowStoredEntries();
                 }
