@@ -127,13 +127,12 @@ namespace ylands.gui
 
                 float bodyTemperature = g.Player.GetBodyTemperature();
                 stringB.Append("BOD: ");
-                // Any value of 35.5 or more is caught by the first test, so the orange branch for
-                // values above 36 can never be reached.
-                if(bodyTemperature >= 35.5)
+                // Values above 36 are red, 35.5 to 36 orange, and anything lower blue.
+                if(bodyTemperature > 36)
                 {
                     stringB.Append("<color=red>");
                 }
-                else if(bodyTemperature > 36)
+                else if(bodyTemperature >= 35.5)
                 {
                     stringB.Append("<color=orange>");
                 }
