@@ -84,7 +84,7 @@ namespace ylands.gui
             YGUIClickBlocker.Instance.OnBlockerClicked += HandleClickBlockerClicked;
             YGUIClickBlocker.Instance.Show(transform, YGUIClickBlocker.EBlockerVisbility.INVISIBLE, 0.25f);
 
-            // The sink pushed here is not popped in the shown closing path.
+            // The sink pushed here is popped again in CloseCurrentMenuList.
             g.InputFocus.PushSink(this);
         }
 
@@ -96,6 +96,8 @@ namespace ylands.gui
 
                 YGUIClickBlocker.Instance.OnBlockerClicked -= HandleClickBlockerClicked;
                 YGUIClickBlocker.Instance.Hide();
+
+                g.InputFocus.PopSink(this);
             }
         }
 
