@@ -28,8 +28,8 @@ namespace ylands.gui
         {
             m_Button = GetComponent<Button>();
             m_DefaltColor = m_Button.colors;
-            // The Color constructor takes 0–1 floats, so these values are above 1.
-            m_DefaltColor.normalColor = new Color(197, 201, 204);
+            // The Color constructor takes 0–1 floats, so these byte values are divided by 255.
+            m_DefaltColor.normalColor = new Color(197 / 255f, 201 / 255f, 204 / 255f);
             m_SelectedColor = m_DefaltColor;
             m_SelectedColor.normalColor = m_SelectedColor.highlightedColor;
         }
