@@ -18,9 +18,9 @@ namespace ylands.gui
 		
 		private void Update()
 		{
-			if (Input.GetKeyDown(KeyCode.B))
+			if (Application.isEditor && Input.GetKeyDown(KeyCode.B))
 			{
-				// Pressing B adds a slot for a default EditorCatalogEntry.
+				// In the Unity editor, pressing B adds a slot for a default EditorCatalogEntry.
 				this.AddObject(default(EditorCatalogEntry));
 			}
 		}
