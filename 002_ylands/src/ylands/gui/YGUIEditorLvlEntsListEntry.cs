@@ -24,8 +24,8 @@ namespace ylands.gui {
         private void Awake() {
             m_Button = GetComponent<Button>();
             m_DefaltColor = m_Button.colors;
-            // These components are well above Unity's 0 to 1 color range.
-            m_DefaltColor.normalColor = new Color(197f, 201f, 204f);
+            // These components are scaled from 0-255 into Unity's 0 to 1 color range.
+            m_DefaltColor.normalColor = new Color(197f / 255f, 201f / 255f, 204f / 255f);
             m_SelectedColor = m_DefaltColor;
             // The selected look reuses the button's highlighted color as its normal color.
             m_SelectedColor.normalColor = m_SelectedColor.highlightedColor;
