@@ -30,7 +30,7 @@ namespace ylands.gui {
 			// normalColor differs between them.
 			m_DefaltColor = m_Button.colors;
 			
-			m_DefaltColor.normalColor = new Color(197,201,204);
+			m_DefaltColor.normalColor = new Color32(197,201,204,255);
 			m_SelectedColor = m_DefaltColor;
 			m_SelectedColor.normalColor = m_SelectedColor.highlightedColor;
 		}
