@@ -138,6 +138,9 @@ namespace ylands.gui
             YGUICanvas.OnTrialPanelToggled -= HandleOverlayingPanelActive;
 
             CControls.OnControllerTypeChanged -= HandleControlChange;
+
+            LocalCallbacks.OnPlayerChange -= OnPlayerChanged;
+            OnPlayerChanged(g.Player, null);
         }
 
         private void HideInteractions()
@@ -250,6 +253,7 @@ namespace ylands.gui
             {
                 m_AlphaFadeActive = false;
                 StopAllCoroutines();
+                _bIndeterminate = false;
                 ShowProgress();
                 StartCoroutine(ProgressLoop(ae.GetProgress, true));
             }
@@ -268,8 +272,8 @@ namespace ylands.gui
         {
             m_ProgressActive = false;
             // Only a determinate bar is hidden here. _bIndeterminate is set when an indeterminate
-            // loop starts and nothing shown here resets it, so after that the bar is hidden
-            // through Interrupt.
+            // loop starts and cleared when a determinate one starts, so an indeterminate bar is
+            // hidden through Interrupt.
             if (!_bIndeterminate) Interrupt(e, a);
 
             Refresh();
@@ -286,7 +290,8 @@ namespace ylands.gui
             {
                 while (cur < 1)
                 {
-                    m_ProgressForeground.fillAmount += Time.deltaTime;
+                    cur += Time.deltaTime;
+                    m_ProgressForeground.fillAmount = cur;
                     yield return null;
                 }
 
@@ -321,7 +326,7 @@ namespace ylands.gui
                 yield return null;
             }
 
-            yield return 2; // So players can see 
+            yield return new WaitForSeconds(2); // So players can see 
 
             if (autohide)
             {
