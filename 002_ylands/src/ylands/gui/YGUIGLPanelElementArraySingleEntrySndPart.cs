@@ -104,10 +104,13 @@ namespace ylands.gui {
 
 		public void PlayClip(int idx, bool playNextClip = false) {
 			m_AudioSource.Stop();
+			if (GetSoundEffectOrGroup(idx) == null) {
+				return;
+			}
 
 			// Clip dropdown index 0 is random, so subtracting 1 maps it to -1 and clip N to index
 			// N-1.
-			int clipIdx = playNextClip ? m_ClipIdxToPlay[idx] : m_SoundClipDropDown.value - 1;
+			int clipIdx = playNextClip ? m_ClipIdxToPlay[idx] : (IsSoundEffectGroup(idx) ? m_SoundClipDropDown.value - 1 : -1);
 
 			if (clipIdx == -1) {	//-1 should select "Any"; 0..N-1 selects respective clips => run the sound on random
 				clipIdx = UnityEngine.Random.Range(0, GetEffectGroupLength(idx));
@@ -158,7 +161,7 @@ namespace ylands.gui {
 		private void RefreshClipGO() {
 			EditSoundEffect soundEffect = (EditSoundEffect)FieldInfo.GetValue(ParentObject);
 			
-			if (!IsSoundEffectGroup(m_SoundDropDown.value)) {
+			if (GetSoundEffectOrGroup(m_SoundDropDown.value) == null || !IsSoundEffectGroup(m_SoundDropDown.value)) {
 				m_SoundClipGO.SetActive(false);
 				return;
 			}
