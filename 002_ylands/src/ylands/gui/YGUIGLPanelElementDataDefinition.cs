@@ -65,9 +65,8 @@ namespace ylands.gui
                 m_DataDefinitionsList[c] = new Tuple<IDataDefinition, string>(list[k], list[k].GetNameTr()); c++;
             }
 
-            // Sorting by display name also moves the "none" entry, so it is not guaranteed to stay
-            // first.
-            Array.Sort(m_DataDefinitionsList, (x, y) => x.second.CompareTo(y.second));
+            // Sorting by display name keeps the "none" entry first.
+            Array.Sort(m_DataDefinitionsList, (x, y) => x.first == null ? (y.first == null ? 0 : -1) : (y.first == null ? 1 : x.second.CompareTo(y.second)));
         }
 
         private void SetDropDownValues(bool useStoreInitialValue = false)
