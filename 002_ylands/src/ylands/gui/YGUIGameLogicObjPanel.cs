@@ -295,8 +295,8 @@ namespace ylands.gui {
 				// The array context is saved and restored around the loop so nested arrays do not
 				// leave their own context in place for later siblings.
 				var oldArrayFieldInfo = m_CurrArrayFieldInfo;
-				var oldArrayListElement = newPanelElement;
-				var oldParentForDynamicElement = entryParentTr;
+				var oldArrayListElement = m_CurrArrayElement;
+				var oldParentForDynamicElement = m_ParentForDynamicClassElement;
 
 				m_CurrArrayFieldInfo = field;
 				m_CurrArrayElement = newPanelElement;
