@@ -39,9 +39,9 @@ namespace ylands.gui {
 													}
 													else
 													{
-														// The fade only lowers alpha; the object stays
-														// active, which lets OnEnable-free paths keep it in
-														// the hierarchy.
+														// The fade lowers alpha and then deactivates the
+														// object, so a later activation runs OnEnable and
+														// shows it again.
 														StartCoroutine(FadeOut());
 													}
 												}
@@ -113,6 +113,7 @@ namespace ylands.gui {
 														m_CanvasGroup.alpha -= Time.deltaTime;
 														yield return null;
 													}
+													gameObject.SetActive(false);
 												}
 
 	}
