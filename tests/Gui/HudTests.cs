@@ -48,6 +48,43 @@ namespace Game.Tests.Gui
             EngineLoop.Step(0.02f);
         }
 
+        // The hotbar's slot keys select a slot, its key pressed again while it is active too; an item then put into another
+        // slot and taken in hand (as a drag onto the hotbar does) shows that slot as the hotbar's selected one.
+        [Fact]
+        public void HotbarShowsTheSlotTakenInHandAfterTheActiveSlotsKey() { HostedGameTests.Check("hotbar"); }
+
+        internal static void HotbarKeys()
+        {
+            YGUISlotGridHotbar grid = ylands.gui.g.YHotbar.HotbarGrid;
+            int before = g.Player.GetActiveHotbarSlotIndex();
+            // The key 3 is hotbar slot 1 (the key 1 is the empty hand, -1); grid slot 0 is the bin, so slot i is grid slot i + 1.
+            for (int press = 0; press < 2; press++)
+            {
+                System.Threading.Thread.Sleep(150);
+                GuiPanelTests.Press(KeyCode.Alpha3);
+                for (int i = 0; i < 5; i++)
+                    EngineLoop.Step(0.02f);
+                Assert.Equal(1, g.Player.GetActiveHotbarSlotIndex());
+                Assert.Equal(2, grid.SelectedSlotIdx);
+            }
+            Item rope = g.Player.AddItem(g.DB.GetItem(new AssetID(2744)), 1, InventoryChangeCause.CRAFT, true);
+            CmdHotbarSet.Fire(new HotbarSlotData(rope), 4, true, true);
+            for (int i = 0; i < 50 && g.Player.ActiveItem != rope; i++)
+                EngineLoop.Step(0.02f);
+            Assert.Equal(4, g.Player.GetActiveHotbarSlotIndex());
+            Assert.Equal(5, grid.SelectedSlotIdx);
+            // The hotbar and the inventory as they were (one command a frame).
+            CmdHotbarSet.Fire(new HotbarSlotData(), 4, false);
+            EngineLoop.Step(0.02f);
+            CmdDestroyItem.Fire(rope, 1);
+            EngineLoop.Step(0.02f);
+            CmdHotbarActivate.Fire_Slot(before);
+            for (int i = 0; i < 5; i++)
+                EngineLoop.Step(0.02f);
+            Assert.Equal(before, g.Player.GetActiveHotbarSlotIndex());
+            Assert.Equal(0, g.Player.Inventory.CountStacks(rope.Prototype));
+        }
+
         // With the catalogue's access (the creator's equipment gives it), the character panel's catalogue tab lists the
         // items, a page at a time: a notch of the wheel scrolls its bar a line down, the bar at its end shows the entries past
         // the first page, the loom among them, which a click shows and its put-to-inventory claims; "loom" typed in the search

@@ -27,6 +27,7 @@ public class HostedGameTests
                 new KeyValuePair<string, Action>("walk", Walk),
                 new KeyValuePair<string, Action>("pause", Game.Tests.Gui.HudTests.PauseKeyOpensPauseMenu),
                 new KeyValuePair<string, Action>("catalogue", Game.Tests.Gui.HudTests.CatalogueTab),
+                new KeyValuePair<string, Action>("hotbar", Game.Tests.Gui.HudTests.HotbarKeys),
                 new KeyValuePair<string, Action>("terramorph", Terramorph),
                 new KeyValuePair<string, Action>("remove", Game.Tests.Building.BuildingTests.RemovingStroke),
                 new KeyValuePair<string, Action>("ticks", Game.Tests.World.WorldJobsTests.CharacterTicks),

@@ -27,7 +27,8 @@ namespace ylands.gui {
         private const float kHotbarRequestSettlePeriod = 0.15f;
         /// <summary>
         /// Pending selection, in hotbar indices (-1 to 8). It stays set after the command is sent
-        /// and is cleared only when the game reports the same index back.
+        /// and is cleared when the game reports the same index back, or by Update when the game
+        /// already holds it or the index is fixed.
         /// </summary>
         private int? _hotbarSlotIndexRequested;
         private float _tCommitHotbarRequest;
@@ -80,6 +81,11 @@ namespace ylands.gui {
         private void OnPlayerChanged(Player oldPlayer, Player newPlayer) {
             _player = newPlayer;
 
+            if (oldPlayer != null) {
+                oldPlayer.Callbacks.OnRangedRelease -= OnRagnedWeaponShot;
+                oldPlayer.Callbacks.OnActiveHotbarSlotChange -= OnReload;
+            }
+
             if (newPlayer != null) {
                 // Removing the handler first keeps it attached only once when the player changes
                 // several times.
@@ -92,8 +98,7 @@ namespace ylands.gui {
                 }
                 HotbarGrid.SelectedSlotIdx = newPlayer.GetActiveHotbarSlotIndex() + 1;
 
-                // These handlers stay on the previous player after a change. Only the recipe
-                // handler is guarded against duplicates.
+                // These handlers are removed from the previous player above.
                 newPlayer.Callbacks.OnRangedRelease += OnRagnedWeaponShot;
 
                 newPlayer.Callbacks.OnActiveHotbarSlotChange += OnReload;
@@ -147,14 +152,19 @@ namespace ylands.gui {
         private void Update() {
             // Once the settle time passes, the request is sent only if the game still differs. The
             // deadline then moves on by one settle period, so the command is sent again every 0.15
-            // s until the game confirms the index or HotbarIndexFixed is set.
-            if (_player != null && !_player.HotbarIndexFixed
+            // s until the game confirms the index. When the game already holds the index, or
+            // HotbarIndexFixed is set, the request is dropped and the grid resynced.
+            if (_player != null
                 && _hotbarSlotIndexRequested.HasValue
                 && _tCommitHotbarRequest < Time.realtimeSinceStartup) {
-                if (_player.GetActiveHotbarSlotIndex() != _hotbarSlotIndexRequested.Value) {
+                if (!_player.HotbarIndexFixed
+                    && _player.GetActiveHotbarSlotIndex() != _hotbarSlotIndexRequested.Value) {
                     CmdHotbarActivate.Fire_Slot(_hotbarSlotIndexRequested.Value);
+                    _tCommitHotbarRequest += kHotbarRequestSettlePeriod;
+                } else {
+                    _hotbarSlotIndexRequested = null;
+                    m_HotbarGridPlayMode.SelectedSlotIdx = _player.GetActiveHotbarSlotIndex() + 1;
                 }
-                _tCommitHotbarRequest += kHotbarRequestSettlePeriod;
             }
         }
 
