@@ -44,6 +44,7 @@ namespace ylands.gui {
         }
 
         private void OnDestroy() {
+            LocalCallbacks.OnPlayerChange -= HandleAvatarChange;
             base.SingletonDestroy();
         }
 
