@@ -140,6 +140,7 @@ public class YGUIIneractionHintManager : CSingleton<YGUIIneractionHintManager>
     public void CleanUp()
     {
         g.Focusables.OnFocusChanged -= HandleFocusChanged;
+        LocalCallbacks.OnPlayerChange -= OnPlayerChanged;
         CControls.OnControllerTypeChanged -= RefreshHint;
         LocalCallbacks.OnPlacingModeToggle -= HandlePlaceModeToggle;
         LocalCallbacks.OnTerraformStgChanged -= ForceRefresh;
@@ -158,6 +159,7 @@ public class YGUIIneractionHintManager : CSingleton<YGUIIneractionHintManager>
 
     public void OnDestroy()
     {
+        LocalCallbacks.OnPlayerChange -= OnPlayerChanged;
         SingletonDestroy();
     }
 
