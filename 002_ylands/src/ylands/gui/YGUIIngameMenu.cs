@@ -163,7 +163,7 @@ namespace ylands.gui
 		{
 			get
 			{
-				return m_PanelMenuTop.IsActive || m_ConfigPanels.m_PanelMenuConfig.IsActive || m_ConfigPanels.m_PanelMenuConfigAudio.IsActive || m_ConfigPanels.m_PanelMenuConfirm.IsActive || m_ConfigPanels.m_PanelMenuControls.IsActive || m_ConfigPanels.m_PanelMenuCredits.IsActive || m_ConfigPanels.m_PanelMenuKeybinds.IsActive || m_ConfigPanels.m_PanelMenuKeybindsChange.IsActive;
+				return m_PanelMenuTop.IsActive || (m_PanelMenuTopRestart != null && m_PanelMenuTopRestart.IsActive) || m_ConfigPanels.m_PanelMenuConfig.IsActive || m_ConfigPanels.m_PanelMenuConfigAudio.IsActive || m_ConfigPanels.m_PanelMenuConfirm.IsActive || m_ConfigPanels.m_PanelMenuControls.IsActive || m_ConfigPanels.m_PanelMenuCredits.IsActive || m_ConfigPanels.m_PanelMenuKeybinds.IsActive || m_ConfigPanels.m_PanelMenuKeybindsChange.IsActive;
 			}
 		}
 
