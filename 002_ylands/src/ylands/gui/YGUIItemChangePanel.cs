@@ -83,6 +83,7 @@ namespace ylands.gui {
 													yield return null;
 													i += Time.deltaTime * 4f;
 												}
+												transform.localScale = Vector3.one;
 											}
 	}
 }
