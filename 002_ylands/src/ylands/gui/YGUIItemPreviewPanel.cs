@@ -113,7 +113,7 @@ namespace ylands.gui
             m_ExtractionInValidText.enabled = true;
             m_ExtractButton.interactable = false;
             // Dropping needs a real item and is not offered for items inside a container.
-            m_DropButton.interactable = (_selectedItem != null) && _inContainer == null;
+            m_DropButton.interactable = (_selectedItem != null) && !isCatalogEntryPreview && _inContainer == null;
             if (_selectedItem != null && !isCatalogEntryPreview)
             {
                 this.m_RepairButton.interactable = this.CanItemBeRepaired() && _inContainer == null;
