@@ -52,11 +52,11 @@ namespace ylands.gui
             bool changed = false;
             // Both lines are always refreshed; the |= only gathers the results, and neither call
             // is skipped once one returns true.
-            changed |= RefreshOneBindingText(m_KeybControl1Name, ref m_Keybind.Primary, m_DefaultBindPrimary, _defaultPrimaryMod);
-            changed |= RefreshOneBindingText(m_KeybControl2Name, ref m_Keybind.Secondary, _defaultSecondary, _defaultSecondaryMod);
+            changed |= m_PrimaryChanged = RefreshOneBindingText(m_KeybControl1Name, ref m_Keybind.Primary, m_DefaultBindPrimary, _defaultPrimaryMod);
+            changed |= m_SecondaryChanged = RefreshOneBindingText(m_KeybControl2Name, ref m_Keybind.Secondary, _defaultSecondary, _defaultSecondaryMod);
 
-            // The name colour follows m_PrimaryChanged and m_SecondaryChanged, which this class
-            // never sets, not the local result gathered above.
+            // The name colour follows m_PrimaryChanged and m_SecondaryChanged, which are set
+            // from the results gathered above.
             if ( m_PrimaryChanged || m_SecondaryChanged )
                 m_KeybName.text = ("<color=olive>" + GetBindingNameTr() + "</color>");
             else
