@@ -142,7 +142,7 @@ namespace ylands.gui
 	    }
 
         /// <summary>
-        /// This name is not the Unity OnDestroy message, so it runs only if called directly.
+        /// This name is not the Unity OnDestroy message; OnDestroy calls it.
         /// </summary>
         void OnDestroyed()
         {
@@ -158,6 +158,11 @@ namespace ylands.gui
 
 
             CControls.OnControllerTypeChanged -= HandleControllerChange;
+        }
+
+        void OnDestroy()
+        {
+            OnDestroyed();
         }
 
         IEnumerator CreateSelObjectsDelayed()
@@ -207,10 +212,11 @@ namespace ylands.gui
             ElementToBeSelected = gameObject;
             if (!ShouldSelElementsBeHilighted())
                 return;
+            StopCoroutine("HideSelectionObjDelayed");
             ShowSelectionObj();
 
-            // Reselecting the same object keeps the frame visible but skips the inner flash, the
-            // events and the navigation refresh.
+            // A repeated select of the same object with no deselect in between keeps the frame
+            // visible but skips the inner flash, the events and the navigation refresh.
             if (LastSelectedGO == gameObject)
                 return;
             ShowSelectionObjInside(); 
@@ -360,6 +366,11 @@ namespace ylands.gui
             // Hiding waits a frame; started by name so it can be stopped by name.
             StartCoroutine("HideSelectionObjDelayed");
             StartCoroutine(CheckReselectOnClickEmpty());
+
+            if (LastSelectedGO == gameObject)
+            {
+                LastSelectedGO = null;
+            }
 
             if (!string.IsNullOrEmpty(EventOnDeselected))
             {
