@@ -110,8 +110,8 @@ namespace ylands.gui
         public void Init(InputField inputField)
         {
             this.m_InputField = inputField;
-            m_Text.text = m_InputField.text;
-            m_CarePos = m_InputField.text.Length;
+            m_Text.text = m_InputField.text.Replace("|", String.Empty);
+            m_CarePos = m_Text.text.Length;
         }
 
         protected override void OnOpenOrClose(bool open)
@@ -235,11 +235,12 @@ namespace ylands.gui
             //return if gui is being closed (dont work with gui scenarios)
             if (IsBeingClosed) return;
 
-            // The caret is clamped to length-1, not length. With "abc" and the caret at 3, it
-            // moves back to 2. The length read here may still contain the "|".
+            // The caret is clamped to the length of the text without the "|", so moving right
+            // at the end of the text does nothing.
             m_CarePos++;
-            if (m_CarePos >= m_Text.text.Length)
-                m_CarePos = m_Text.text.Length-1;
+            int textLength = m_Text.text.Replace("|", String.Empty).Length;
+            if (m_CarePos > textLength)
+                m_CarePos = textLength;
 
             StopAllCoroutines();
             StartCoroutine(ShowManualCaretCor());
@@ -329,7 +330,6 @@ namespace ylands.gui
                 case YGUIOnScreenKeyboardKey.EKeyType.SPACE:
                     {
                         KeyPressed(" ");
-                        UpdateField();
                     }break;                
             }
         }
