@@ -12,23 +12,40 @@ namespace ylands.gui
         public UnityEngine.UI.Image m_ImageBack;
 
         private bool m_IsActive = false;
+        private bool m_GUIVisible = true;
         private Player _player = null;
 
         private void Awake()
         {
-            // Subscribed for the lifetime of the object, because a static event has no matching
-            // unsubscribe here.
-            YGUICanvas.OnGUIVisibiliteChanged += HandleGUIVisChange;
+            // Subscribed for the lifetime of the object; the matching unsubscribe is in OnDestroy.
+            YGUICanvas.OnGUIVisibiliteChanged += OnGUIVisibilityChanged;
+        }
+
+        private void OnDestroy()
+        {
+            YGUICanvas.OnGUIVisibiliteChanged -= OnGUIVisibilityChanged;
+            LocalCallbacks.OnPlayerChange -= OnPlayerChanged;
+            if (_player != null)
+            {
+                _player.Callbacks.OnDiveModeActive -= OnDiveChange;
+            }
+        }
+
+        private void OnGUIVisibilityChanged(bool guiVisible)
+        {
+            m_GUIVisible = guiVisible;
+            HandleGUIVisChange(guiVisible);
         }
 
         public void SetupCallbacks()
         {
+            LocalCallbacks.OnPlayerChange -= OnPlayerChanged;
             LocalCallbacks.OnPlayerChange += OnPlayerChanged;
             // Applies the current player at once, since the change event only covers later
             // switches.
             if (g.Player != null)
             {
-                OnPlayerChanged(null, g.Player);
+                OnPlayerChanged(_player, g.Player);
             }
             
         }
@@ -40,6 +57,8 @@ namespace ylands.gui
                 oldPlayer.Callbacks.OnDiveModeActive -= OnDiveChange;
             }
 
+            _player = newPlayer;
+
             if (newPlayer != null)
             {
                 newPlayer.Callbacks.OnDiveModeActive += OnDiveChange;
@@ -48,8 +67,6 @@ namespace ylands.gui
                 OnDiveChange(newPlayer.Motion.Type == MotionType.SWIM &&
                              newPlayer.Motion.SwimHeight < 0f);
             }
-
-            _player = newPlayer;
         }
 
         private void OnDiveChange(bool diveActive)
@@ -92,7 +109,7 @@ namespace ylands.gui
 
                 // The bar is hidden while oxygen is full, so it only appears once oxygen starts to
                 // drop. A zero Max would make this ratio NaN or infinite.
-                HandleGUIVisChange(oxygenVal.Current / oxygenVal.Max < 1f);
+                HandleGUIVisChange(m_GUIVisible && oxygenVal.Current / oxygenVal.Max < 1f);
                 
                 m_ImageFront.fillAmount = oxygenVal.Current / oxygenVal.Max;
                 yield return YieldersUtil.WaitForSeconds(0.1f);
