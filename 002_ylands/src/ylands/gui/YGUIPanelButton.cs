@@ -88,6 +88,7 @@ namespace ylands.gui {
 		private bool m_DeselectOnDragOverEnds;
 		private YGUIMenuItemSelector m_Selector;
 		private Coroutine m_DelayedSelectionCor;
+		private bool m_InSimulatedPress;
 
 #pragma warning restore 0414
 
@@ -217,7 +218,7 @@ namespace ylands.gui {
 			yield return null;
 
 			// While the input field has focus
-			while(m_InputFieldToActivate.isFocused && YGUIOnScreenKeyboard.Instance != null && YGUIOnScreenKeyboard.Instance.IsActive) {
+			while(m_InputFieldToActivate.isFocused || (YGUIOnScreenKeyboard.Instance != null && YGUIOnScreenKeyboard.Instance.IsActive)) {
 				yield return null;
 			}
 
@@ -243,6 +244,7 @@ namespace ylands.gui {
 
 			// Stops any earlier focus-wait coroutine so that only one reselect runs.
 			StopAllCoroutines();
+			RestartGamepadButtonCheck();
 			StartCoroutine(WaitForInputFieldFocusDone());
 		}
 
@@ -292,6 +294,7 @@ namespace ylands.gui {
 			m_NavLockedTolist = enable;
 
 			StopAllCoroutines();
+			RestartGamepadButtonCheck();
 
 			if(enable) {
 
@@ -318,9 +321,10 @@ namespace ylands.gui {
                     StartCoroutine(ReleaseCancelOverrideDelayed());
                 }
 
-                // Reports unlock state 0 to the panel; this needs m_PanelToNotifyOnSelect to be
-                // set.
-                m_PanelToNotifyOnSelect.SpecButtonActivated(m_NotificationIdx,0);
+                // Reports unlock state 0 to the panel, if one is set.
+                if (m_PanelToNotifyOnSelect != null) {
+                    m_PanelToNotifyOnSelect.SpecButtonActivated(m_NotificationIdx,0);
+                }
 
 				ResetDefNavigation();
 			}
@@ -386,14 +390,18 @@ namespace ylands.gui {
 
 			// Simulate even handler
 			if(simulatedPress) {
-				// Invokes onClick, which calls Press again through OnButtonClickedDefault while a
-				// gamepad is active.
-				GetComponent<Button>().onClick.Invoke();
+				// Invokes onClick; OnButtonClickedDefault skips this invoke so Press runs once.
+				m_InSimulatedPress = true;
+				try {
+					GetComponent<Button>().onClick.Invoke();
+				} finally {
+					m_InSimulatedPress = false;
+				}
 			}
 		}
 
 		public void OnButtonClickedDefault() {
-			if (!g.GamepadActive)
+			if (!g.GamepadActive || m_InSimulatedPress)
 				return;
 
 			Press();
@@ -619,6 +627,12 @@ namespace ylands.gui {
 
 		#endregion
 
+		private void RestartGamepadButtonCheck() {
+			if(isActiveAndEnabled && m_HasGamepadButton && m_ShowGamepadButtIconInsideButton) {
+				StartCoroutine(GamepadButtonCheck());
+			}
+		}
+
 		IEnumerator GamepadButtonCheck() {
 
 			if(m_GamepadButtonImage == null) {
@@ -656,11 +670,11 @@ namespace ylands.gui {
 			YGUIGamepadButtonImage gpBtnImg = gamepadButtonGao.GetComponent<YGUIGamepadButtonImage>();
 			gpBtnImg.SetType(m_GamepadButton, m_HideGamepadButton);
 
-            // Height-to-width ratio of the icon texture, used to keep its proportions.
-            float ratio        = ((Texture)gamepadButtonImage.sprite.texture).height / (float)((Texture)gamepadButtonImage.sprite.texture).width;
+            // Width-to-height ratio of the icon texture, used to keep its proportions.
+            float ratio        = ((Texture)gamepadButtonImage.sprite.texture).width / (float)((Texture)gamepadButtonImage.sprite.texture).height;
 			const float TWEAK_SCALE = 0.75f;
 			// Example: a button height of 40 gives an icon height of 30; a 64x128 texture has
-			// ratio 2, giving a width of 60.
+			// ratio 0.5, giving a width of 15.
 			gpRectTr.sizeDelta 	   = new Vector2(buttonRectTr.sizeDelta.y * ratio * TWEAK_SCALE, buttonRectTr.sizeDelta.y * TWEAK_SCALE); // take sizeDelta y, because buttons are rotated in the editor
 			gpRectTr.anchoredPosition3D = Vector3.zero;
 
