@@ -37,6 +37,14 @@ namespace ylands.gui
 			gameObject.SetActive (false);
 		}
 
+		private void OnEnable()
+		{
+			CControls.OnControllerTypeChanged -= RefreshButtons;
+			g.OnGameReady -= HandleGameReady;
+			CControls.OnControllerTypeChanged += RefreshButtons;
+			g.OnGameReady += HandleGameReady;
+		}
+
 		private void OnDisable()
 		{
 			CControls.OnControllerTypeChanged -= RefreshButtons;
