@@ -149,13 +149,13 @@ namespace ylands.gui
             // all YGUI panels closed?
             if (Current == null && g.InputFocus != null)
             {
-                // When a focus system exists, OnAllPanelsClosed fires here and again one frame
-                // later from the coroutine.
+                // When a focus system exists, OnAllPanelsClosed fires one frame later from the
+                // coroutine.
                 _pendingPopSink = StartCoroutine(PopSinkNextFrameCoro());
             }
 
             // all YGUI panels are closed?
-            if (Current == null)
+            else if (Current == null)
             {
                 OnAllPanelsClosed();
             }
