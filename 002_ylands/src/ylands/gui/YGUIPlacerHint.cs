@@ -83,6 +83,11 @@ namespace ylands.gui
         {
             Refresh();
         }
+
+        private void OnDestroy()
+        {
+            CControls.OnControllerTypeChanged -= HandleControllerTypeChanged;
+        }
     }
 
 }
