@@ -59,8 +59,8 @@ namespace ylands.gui
 
         /// <summary>
         /// Scratch buffer reused by SetPotionToCreateBasedOnChosenIngreds and cleared before each
-        /// use. Every inventory item whose prototype matches a slot takes one entry, so more than
-        /// 45 matching items would run past the end.
+        /// use. Every inventory item whose prototype matches a slot takes one entry, so its 45
+        /// entries (the inventory's size) always suffice.
         /// </summary>
         Item[] _tmpIngredients = new Item[45];
 
@@ -370,17 +370,17 @@ namespace ylands.gui
         }
 
         /// <summary>
-        /// Order matters: the create button and the result overlay read m_EnoughIngredsToCraft
-        /// before RefreshIngredientCountAndOverlay recomputes it last, so they reflect the previous
-        /// pass. SetPotionToCreate runs the same steps in the order that uses the fresh value.
+        /// Order matters: RefreshIngredientCountAndOverlay recomputes m_EnoughIngredsToCraft first,
+        /// so the create button, the result overlay and the hint read the fresh value.
+        /// SetPotionToCreate runs the same steps in the same order.
         /// </summary>
         public void Refresh()
         {
+            RefreshIngredientCountAndOverlay();
             RefreshGridButtons();
             RefreshCreateButton();
             RefreshResRecipeAvailability();
             RefreshHintText();
-            RefreshIngredientCountAndOverlay();
         }
 
         private void RefreshCreateButton()
@@ -759,6 +759,7 @@ namespace ylands.gui
                     {
 
                         _tmpIngredients[i++] = ingrItem;
+                        break;
                     }
                 }
             }
