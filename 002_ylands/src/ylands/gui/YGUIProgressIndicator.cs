@@ -146,6 +146,8 @@ namespace ylands.gui
 
         private void OnDestroy()
         {
+            LocalCallbacks.OnPlayerChange -= OnPlayerChanged;
+            OnPlayerChanged(g.Player, null);
             SingletonDestroy();
         }
 
@@ -192,7 +194,8 @@ namespace ylands.gui
 
             // wait for graphic raycast to update, so that moving the mouse while pressing left mouse button
             // does not interrupt the next action.
-            yield return 2;
+            yield return null;
+            yield return null;
 
             if (autohide)
             {
