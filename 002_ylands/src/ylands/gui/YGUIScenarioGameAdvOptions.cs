@@ -228,9 +228,11 @@ namespace ylands.gui
             {
                 // Path is quoted so spaces survive, e.g. /select, "C:\Saves\My Game".
                 string args = "/select, \"" + loc.SavePath + "\"";
-                Process p = new Process();
-                p.StartInfo = new ProcessStartInfo("explorer.exe", args);
-                p.Start();
+                using (Process p = new Process())
+                {
+                    p.StartInfo = new ProcessStartInfo("explorer.exe", args);
+                    p.Start();
+                }
             }
         }
 
