@@ -121,12 +121,16 @@ namespace ylands.gui
                     }
                 }
                 // Background is shown again for game tiles even though it was hidden above.
-                m_ImageBcg.enabled = true;
+                if (m_ImageBcg) {
+                    m_ImageBcg.enabled = true;
+                }
             } else {
                 if (m_Scenario.mIcon == null) {
-                    // GetImageTexture can return null, and the texture is then read without a
-                    // check below.
+                    // GetImageTexture can return null, and the sizing below is then skipped.
                     m_PreviewImageOverride.texture = GetImageTexture();
+                    if (m_PreviewImageOverride.texture == null) {
+                        return;
+                    }
                 } else {
                     m_PreviewImageOverride.texture = m_Scenario.mIcon;
                 }
