@@ -50,7 +50,7 @@ namespace ylands.gui
 
 				if (KeysOrGamepadeNavigationActive()) {
 					
-					if (m_FadeState != EFadeState.None || m_FadeState != EFadeState.FadeIn) {
+					if (m_FadeState != EFadeState.None && m_FadeState != EFadeState.FadeIn) {
 						m_FadeState = EFadeState.FadeIn;
 						m_Image.CrossFadeAlpha(1f, 0.5f, true);
 					}
