@@ -222,13 +222,13 @@ namespace ylands.gui
         }
 
         /// <summary>
-        /// True when content changes are disallowed, but the setter stores the value as is, so
-        /// setting true allows changes.
+        /// True when content changes are disallowed; the setter stores the inverse, so setting
+        /// true disallows changes.
         /// </summary>
         public bool ContentImmutable
         {
             get { return !m_ChangeContent; }
-            set { m_ChangeContent = value; }
+            set { m_ChangeContent = !value; }
         }
 
         public bool IsSelected
