@@ -188,9 +188,9 @@ namespace ylands.gui
             {
                 if (_contentGo.GetComponent<Animator>() == null)
                 {
-                    // This composes the pivot's world rotation into its local rotation. Any parent
-                    // rotation therefore affects the result.
-                    _pivotLinkTransform.localRotation = _pivotLinkTransform.rotation * Quaternion.AngleAxis(90, Vector3.up);
+                    // This composes the extra turn into the pivot's local rotation. Parent rotation
+                    // does not affect the result.
+                    _pivotLinkTransform.localRotation = _pivotLinkTransform.localRotation * Quaternion.AngleAxis(90, Vector3.up);
                 }
             }
 
@@ -693,6 +693,8 @@ namespace ylands.gui
             m_CanvasGroup.blocksRaycasts = false;
 
             m_DragStartParentTr = transform.parent;
+            // Recorded before reparenting, so this is the index under the original parent.
+            m_DragStartHierarchyIdx = transform.GetSiblingIndex();
 
             m_DragStartPosition = transform.position;
 
@@ -703,9 +705,6 @@ namespace ylands.gui
             if (ParentSlotGrid != null)
             {
                 transform.SetParent(ParentSlotGrid.transform, false);
-                // Recorded after reparenting, so this is the index under the grid, not under the
-                // original parent.
-                m_DragStartHierarchyIdx = transform.GetSiblingIndex();
                 transform.SetAsLastSibling();
             }
 
@@ -747,6 +746,7 @@ namespace ylands.gui
         public virtual void OnEndDrag(PointerEventData eventData)
         {
             if (!m_DragActive) { return; }
+            m_DragActive = false;
 
             YGUICanvas.OnGUIItemDragEnd.Invoke();
 
@@ -773,11 +773,12 @@ namespace ylands.gui
                 // inventory.
                 ResetToStartPos();
                 DropContent();
+                StartCoroutine(ClearRecentlyDraggedFlag());
             }
             else
             {
                 // Keeps ContentDraggedRecently true for 0.1s, so clicks that follow right after a
-                // drop can tell a drag from a click. A drop on the ground leaves the flag set.
+                // drop can tell a drag from a click. A drop on the ground clears the flag the same way.
                 StartCoroutine(ClearRecentlyDraggedFlag());
             }
         }
