@@ -89,9 +89,9 @@ namespace Game.Tests.Gui
         // items, a page at a time: a notch of the wheel scrolls its bar a line down, the bar at its end shows the entries past
         // the first page, the loom among them, which a click shows and its put-to-inventory claims; "loom" typed in the search
         // field (focused by its button) and Enter leave only the loom. Its building materials filter narrows the items to the
-        // shipped blocks, the building block with its size text, with no error in the panel's frames. The claimed loom,
-        // taken from the hotbar, is placed. A building block set on the building grid fills its cell of the occupancy
-        // structure.
+        // shipped blocks, the building block with its size text (a right click on an empty slot does nothing), with no error
+        // in the panel's frames. The claimed loom, taken from the hotbar, is placed. A building block set on the building
+        // grid fills its cell of the occupancy structure.
         [Fact]
         public void CatalogueTabFiltersBuildingMaterialsWithTheirSize() { HostedGameTests.Check("catalogue"); }
 
@@ -144,6 +144,10 @@ namespace Game.Tests.Gui
                 YGUISlot block = panel.m_CatalogGrid.Slots.Single(slot => ((YGUISlotContentCatalog)slot.Content).Entry is CatalogEntityVariantEntry
                     && ((CatalogEntityVariantEntry)((YGUISlotContentCatalog)slot.Content).Entry)._entity.ID == new AssetID(20));
                 Assert.Equal(LanguageManager.Instance.GetTextValue("general.itemSizeAbbrev.small"), block.SizeText);
+                // A right click on an empty slot of the filtered page does nothing.
+                var empty = (YGUISlotContentCatalog)panel.m_CatalogGrid.Slots.First(slot => ((YGUISlotContentCatalog)slot.Content).Entry == null).Content;
+                empty.OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -2 });
+                Assert.Same(panel, ylands.gui.g.PanelManager.Current);
                 Click(panel.m_CloseButton.gameObject);
             }
             finally

@@ -95,7 +95,11 @@ namespace ylands.gui
 			base.OnExecute(controlId);
 			if (controlId == -2)
 			{
-				// Assumes an entry is set. A -2 click on an empty slot would dereference null.
+				// A -2 click on an empty slot does nothing.
+				if (this.m_CatalogEntry == null)
+				{
+					return;
+				}
 				HotbarSlotData hotbarSlotData = this.m_CatalogEntry.CreateHotbarSlotData();
 				switch (hotbarSlotData.Type)
 				{
