@@ -32,9 +32,9 @@ namespace ylands.gui
 			lockActive = g.Player.EquipSlotLocked((int)m_EquipmentSlotType);
 			m_LockSymbol.enabled = lockActive;
 
-			// The slot is made immutable when it is not locked, which is the inverse of the lock
+			// The slot is made immutable when it is locked, matching the lock
 			// flag.
-			ParentSlot.ContentImmutable = !lockActive;
+			ParentSlot.ContentImmutable = lockActive;
 		}
 
 		/// <summary>
