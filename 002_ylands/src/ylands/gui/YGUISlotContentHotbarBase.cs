@@ -141,9 +141,11 @@ namespace ylands.gui
                 OnSlotSelect();
             }
 
-            // Called on every content change, so any change shows the name tooltip even when the
-            // slot is not selected.
-            ShowTooltip();
+            // Called on content change, showing the name tooltip only while the slot is selected.
+            if (m_ParentSlot.IsSelected)
+            {
+                ShowTooltip();
+            }
         }
 
         /// <summary>
