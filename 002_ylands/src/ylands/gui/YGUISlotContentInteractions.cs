@@ -178,13 +178,13 @@ public static class YGUISlotContentInteractions
 
     private static bool ContainerToCatalog(YGUISlotContentContainer from, YGUISlotContentCatalog to, bool onlyCheck)
     {
-        var container = g.CharPanel.ActiveContainer;
-        // Indexes the panel's active container directly, so this handler expects that container to
+        var container = ActiveContainerModule;
+        // Indexes the active container module directly, so this handler expects that container to
         // be set and SlotIdx to be within its Content.
         var item = container.Content[from.SlotIdx];
         if (!onlyCheck)
         {
-            CmdContainerDestroyEntry.Fire(g.CharPanel.ActiveContainer, item);
+            CmdContainerDestroyEntry.Fire(container, item);
         }
         return true;
     }
