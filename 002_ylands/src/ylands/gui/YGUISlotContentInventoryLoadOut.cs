@@ -101,8 +101,9 @@ namespace ylands.gui
       base.OnExecute(controlId);
       if (controlId == -2)
       {
-        // Control -2 binds the inventory item to the dynamic hotbar slot without checking whether
-        // the slot is empty.
+        // Control -2 binds the inventory item to the dynamic hotbar slot when the slot holds one.
+        if (this.InventoryIdx <= -1 || g.Player.Inventory[this.InventoryIdx] == null)
+          return;
         g.YHotbar.SetDynamicSlotContent(new HotbarSlotData(g.Player.Inventory[this.InventoryIdx]), true);
       }
       else
