@@ -187,6 +187,8 @@ namespace ylands.gui
 
     private void RotateItem()
     {
+      if (!(bool) ((Object) this._contentGo))
+        return;
       float num1 = 0.0f;
       float num2 = 0.0f;
       if (g.GamepadActive)
