@@ -570,7 +570,8 @@ namespace Game.Tests.Gui
 
         // An alchemy table placed by the player opens the potion panel on a held use, on its inventory tab; the essence picked
         // from its grid as the base makes the table's potion, which the create button makes (CmdCraft) for two drops of the essence.
-        // After eight full stacks the drops are past the grid's first page until its scroll bar is dragged to the end.
+        // After eight full stacks the drops are past the grid's first page until its scroll bar is dragged to the end. On its
+        // recipes tab a click on an empty slot picks nothing.
         static void PotionMaking()
         {
             ItemPrototype essence = g.DB.GetItem(new AssetID(2753)), potion = g.DB.GetItem(new AssetID(2754));
@@ -592,6 +593,12 @@ namespace Game.Tests.Gui
                 Steps(4);
                 Assert.Equal(1, g.Player.Inventory.CountStacks(potion));
                 Assert.Equal(41, g.Player.Inventory.CountStacks(essence));
+
+                HudTests.Click(panel.m_RecipesToggle.gameObject);
+                Steps(4);
+                YGUISlotContent empty = panel.m_RecipesGrid.Slots.Select(slot => slot.Content).First(content => content.ContentHintName == string.Empty);
+                empty.OnPointerClick(new PointerEventData(EventSystem.current) { pointerId = -1 });
+                Assert.Same(panel, ylands.gui.g.PanelManager.Current);
                 HudTests.Click(panel.transform.Find("Close").gameObject);
                 Assert.Null(ylands.gui.g.PanelManager.Current);
             });

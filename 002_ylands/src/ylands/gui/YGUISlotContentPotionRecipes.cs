@@ -132,8 +132,8 @@ namespace ylands.gui
         {
             base.OnExecute(controlId);
 
-            // A click assumes a recipe option is set; an ingredient-only slot has none.
-            if (controlId == OnClickIndexEventIndicator)
+            // A click selects the recipe option; an ingredient-only or empty slot has none.
+            if (controlId == OnClickIndexEventIndicator && m_ContentRecipeOpt != null)
             {
                 g.YCanvasGUI.PotMakingPanel.SetPotionToCreate(m_ContentRecipeOpt.Recipe);
                 SetScaleAnimated(1f);
