@@ -73,12 +73,18 @@ namespace ylands.gui
 				{
 					WuContainerSlotChange.Fire(
 						_containerModule,
-						data.SlotIndex - _currentScrollIndexBase,
-						data.Container.Content[data.SlotIndex - _currentScrollIndexBase]);
+						data.SlotIndex,
+						data.Container.Content[data.SlotIndex]);
 				}
 
 				// The data slot index is shifted by the scroll base to get the visible slot, so
 				// with base 6 data slot 8 lands in slot 2.
+				int visibleIdx = data.SlotIndex - _currentScrollIndexBase;
+				if (visibleIdx < 0 || visibleIdx >= m_SlotRows * m_SlotColumns)
+				{
+					return;
+				}
+
 				if (data.NewContent == null)
 				{
 					EmptySlot(data.SlotIndex - _currentScrollIndexBase);
@@ -172,9 +178,9 @@ namespace ylands.gui
             // deactivate slots outside the containers capacity
             for (int i = 0; i < m_SlotRows*m_SlotColumns; i++)
             {
-                // Only compares the slot index with capacity, so slots are hidden only when the
-                // container holds fewer than 15 entries.
-                if (i >= _containerModule.Content.Capacity)
+                // Compares the data index shown by the slot with capacity, so slots past the last
+                // entry are hidden at any scroll position.
+                if (_currentScrollIndexBase + i >= _containerModule.Content.Capacity)
                 {
                     m_Slots[i].gameObject.SetActive(false);
                 }
@@ -227,7 +233,7 @@ namespace ylands.gui
 
         private void EmptySlot(int slotIdx)
         {
-            ((YGUISlotContentContainer) Slots[slotIdx].Content).SetContainer(_containerModule, slotIdx);
+            ((YGUISlotContentContainer) Slots[slotIdx].Content).SetContainer(_containerModule, slotIdx + _currentScrollIndexBase);
             ((YGUISlotContentContainer) Slots[slotIdx].Content).RemoveContent();
             Slots[slotIdx].CountText = string.Empty;
         }
@@ -235,7 +241,7 @@ namespace ylands.gui
         private void PopulateSlot(int slotIdx, Item item, bool isDisabled = false)
         {
             // pass a pointer to this grid (for dragging ops) and the data slot we're displaying
-            ((YGUISlotContentContainer) Slots[slotIdx].Content).SetContainer(_containerModule, slotIdx);
+            ((YGUISlotContentContainer) Slots[slotIdx].Content).SetContainer(_containerModule, slotIdx + _currentScrollIndexBase);
             ((YGUISlotContentContainer) Slots[slotIdx].Content).SetContent(item);
             Slots[slotIdx].OverlayEnabled = isDisabled;
 		}
