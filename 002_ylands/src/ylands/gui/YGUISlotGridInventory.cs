@@ -156,6 +156,7 @@ namespace ylands.gui
         {
             ((YGUISlotContentInventory)Slots[slotIdx].Content).RemoveContent();
             Slots[slotIdx].CountText = string.Empty;
+            Slots[slotIdx].Overlay.enabled = false;
         }
 
         private void PopulateSlot(int slotIdx, Item _item, bool isDisabled = false)
@@ -175,6 +176,10 @@ namespace ylands.gui
                     {
                         Slots[slotIdx].Overlay.color = g.LookAndFeel.DisabledItemOverlay;
                     }
+                }
+                else
+                {
+                    Slots[slotIdx].Overlay.enabled = false;
                 }
             }
         }
