@@ -73,8 +73,8 @@ namespace ylands.gui
             EmptyAllSlots();
 
             var items = GetAvailableItemUpgradesPM();
-            // Fills one slot for each matching item without checking the slot count.
-            for (int i = 0; i < items.Count; i++)
+            // Fills one slot for each matching item, up to the slot count.
+            for (int i = 0; i < items.Count && i < m_Slots.Count; i++)
             {
                 PopulateSlot(i, items[i], false);
             }
@@ -155,13 +155,13 @@ namespace ylands.gui
 
             foreach (var item in ylands.g.Player.Inventory.AllItems)
             {
-                // An item is added once for each upgrade entry that names its prototype, so two
-                // matching entries list it twice.
+                // An item is added once when any upgrade entry names its prototype.
                 foreach (var upgrade in workstation.Upgrades)
                 {
                     if (upgrade.UpgradeItem == item.Prototype)
                     {
                         availableItems.Add(item);
+                        break;
                     }
                 }
             }
