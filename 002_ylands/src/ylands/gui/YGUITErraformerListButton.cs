@@ -27,7 +27,7 @@ namespace ylands.gui
         {
             if (!m_Highlight.gameObject.activeInHierarchy)
             {
-                m_Highlight.gameObject.SetActive(false);
+                m_Highlight.gameObject.SetActive(true);
             }
             m_TypeImage.texture = image;
             m_Highlight.enabled = false;
