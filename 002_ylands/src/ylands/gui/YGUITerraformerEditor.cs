@@ -79,6 +79,7 @@ namespace ylands.gui
 		private void HandleLanguageChange()
 		{
 			CreateVoxelTypeButtons();
+			ToggleActiveVoxelButton();
 		}
 
 		private void RefreshTerraformerState()
