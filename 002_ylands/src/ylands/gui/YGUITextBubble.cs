@@ -80,9 +80,9 @@ namespace ylands.gui
             YGUITextBubbleManager.Instance.OnBubbleActivated(this);
 
             // Stopping first lets a reused bubble restart its timers instead of running two show
-            // cycles. It also ends the light loop, so its flag is cleared by OnDisable or Hide
-            // beforehand.
+            // cycles. It also ends the light loop, so its flag is cleared here as well.
             StopAllCoroutines();
+            m_LightCheckCorRuns = false;
             StartCoroutine(ShowCor());
             StartCoroutine(UpdateSize());
             StartCoroutine(LightCheck());
@@ -174,6 +174,7 @@ namespace ylands.gui
         {
             m_sound = sound;
             m_WorldPos = pos;
+            ShowTempHidden();
 
             if (rt == null)
             {
@@ -261,8 +262,8 @@ namespace ylands.gui
                 // and local light.
                 if(!m_sound)
                 {
-                        // The light is sampled at m_WorldPos even when the bubble follows an
-                        // entity, so it reads the position last passed to Show.
+                        // The light is sampled at m_WorldPos; when the bubble follows an
+                        // entity, SetEntityPos keeps it at the entity's position.
                         float res = CSingleton<CGameTimeManager>.Instance.SunLightIntensity;
                         res += LightUtils.GetLightIntensity(m_WorldPos);
 
@@ -309,6 +310,7 @@ namespace ylands.gui
                 if (m_LinkedToEnt != null && m_LinkedToEnt.Transform != null)
                 {
                     entityPos = m_LinkedToEnt.Transform.position + Vector3.up * height;
+                    m_WorldPos = entityPos;
                 }
                 else
                 {
