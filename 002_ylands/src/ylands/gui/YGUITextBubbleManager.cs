@@ -99,9 +99,18 @@ namespace ylands.gui
         {
             foreach(YGUITextBubble bubble in m_BubblesPool)
             {
-                // A free bubble is reused, or an active bubble already linked to the same entity,
+                // A bubble already linked to the same entity is reused first,
                 // so one entity never stacks two bubbles.
-                if(!bubble.IsActive || ((linkedEnt != null) && (bubble.LinkedToEnt == linkedEnt)))
+                if((linkedEnt != null) && (bubble.LinkedToEnt == linkedEnt))
+                {
+                    return bubble;
+                }
+            }
+
+            foreach(YGUITextBubble bubble in m_BubblesPool)
+            {
+                // Otherwise a free bubble is reused.
+                if(!bubble.IsActive)
                 {
                     return bubble;
                 }
