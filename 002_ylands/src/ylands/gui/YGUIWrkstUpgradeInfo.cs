@@ -35,9 +35,9 @@ namespace ylands.gui
                 RemoveContent();
             }
 
-            // Installed upgrades can always be removed, so the button is enabled regardless of
-            // prerequisites.
-            m_AddUpgradeButton.interactable = true; // remove
+            // Installed upgrades can always be removed, so the button is enabled for a selected
+            // one regardless of prerequisites.
+            m_AddUpgradeButton.interactable = upgradeItem != null; // remove
 
             RefreshTexts();
         }
