@@ -104,9 +104,13 @@ namespace ylands.gui
         // Particle renderers keep their own shaders and only move to the UI layer.
         if (!(rendererList[i] is ParticleSystemRenderer))
         {
-          // Reading material makes a per-renderer copy, so the shared scene material is left
+          // Reading materials makes per-renderer copies, so the shared scene materials are left
           // unchanged.
-          SubstituteGuiShader(rendererList[i].material);
+          Material[] materials = rendererList[i].materials;
+          for (int j = 0; j < materials.Length; j++)
+          {
+            SubstituteGuiShader(materials[j]);
+          }
         }
         // Put everything on the UI layer
         rendererList[i].gameObject.layer = GuiLayer;
