@@ -96,14 +96,15 @@ namespace ylands.mp
 					{
 						try
 						{
-							// A message that fails to read or cast is logged and dropped rather
-							// than stopping the receive handler.
+							// A message that fails to read or cast is logged and the rest of its
+							// segment is dropped rather than stopping the receive handler.
 							ServerToClientMessage serverToClientMessage = (ServerToClientMessage)Message.Read(deserializer);
 							this.Messages.Enqueue(serverToClientMessage);
 						}
 						catch (Exception exception)
 						{
 							Debug.LogException(exception);
+							break;
 						}
 					}
 				}

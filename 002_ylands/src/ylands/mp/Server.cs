@@ -196,6 +196,7 @@ namespace ylands.mp
                     catch (Exception ex)
                     {
                         Debug.LogException(ex);
+                        break;
                     }
                 }
             }
