@@ -172,8 +172,8 @@ namespace ylands.mp
 			Action onShutdown = delegate()
 			{
 				CommonLogic.SetUdpPlatform();
-				// Stored for BoltStartDone, which invokes it once and clears it, so a failed start
-				// leaves it pending until the next successful one.
+				// Stored for BoltStartDone, which invokes it once and clears it; BoltStartFailed
+				// clears it without invoking it.
 				CommonLogic.OnNetworkStartDone = onDone;
 				BoltConfig configCopy = BoltRuntimeSettings.instance.GetConfigCopy();
 				configCopy.packetSize = 1100;
@@ -326,6 +326,7 @@ namespace ylands.mp
 		public override void BoltStartFailed()
 		{
 			NetLog.Log(NetLogFlags.Net, "[net] start failed");
+			OnNetworkStartDone = null;
 		}
 
 		public override void Connected(BoltConnection connection)
