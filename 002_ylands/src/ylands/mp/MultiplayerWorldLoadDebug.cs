@@ -536,6 +536,12 @@ namespace ylands.mp
                 Instance = null;
             }
 
+            if (!_server.IsNull())
+            {
+                _server.OnConnected -= OnClientConnected;
+                _server.OnDisconnected -= OnClientDisconnected;
+            }
+
             if (_engine != null)
             {
                 _engine.UserLogic.OnBlockLoadBegun -= OnBlockLoadBegin;
