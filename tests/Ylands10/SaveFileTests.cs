@@ -48,6 +48,29 @@ public class SaveFileTests
         Assert.Equal("Bay", loaded.LoadScenario().LoadScenarioSettings().Name);
     }
 
+    // A save whose world a newer version of the game wrote can't be read: it loads as an empty world and counts as
+    // failed, so the game backs the save up before play writes over it.
+    [Fact]
+    public void SaveWhoseWorldCannotBeReadCountsAsFailed()
+    {
+        var settings = new YlandSettings { mName = "Gull Rock", mVoxelsInChunk = new VectorI3(16, 16, 16), mChunksInBlock = new VectorI3(8, 8, 8) };
+        var world = new WorldData(settings);
+        world.GameTimeSeconds = 5400f;
+        var save = new YlandSaveData();
+        save.SerializeWorldAndSettings(world, new ObjectWriteContext(ObjectSerializationFlags.SaveLoad), false);
+        byte[] bytes = world.ToBytes(new ObjectWriteContext(ObjectSerializationFlags.SaveLoad));
+        Array.Copy(BitConverter.GetBytes(WorldData.BinaryFormatVersion + 1), bytes, 4);
+        save.GetWorldSegment().SetUncompressedBytes(bytes.MakeSegment());
+
+        var loaded = new YlandSaveData();
+        loaded.FromBytes(save.ToBytes());
+        var info = new WorldData.DeserializationInfo();
+        var loadedWorld = loaded.LoadWorld(ObjectSerializationFlags.SaveLoad, false, info);
+
+        Assert.NotEqual(5400f, loadedWorld.GameTimeSeconds);
+        Assert.True(info.nErrors > 0);
+    }
+
     // An item lying in the world is saved in its block with the module map and comes back the same object.
     [Fact]
     public void SavedGameLoadsBackTheItemsLyingInTheWorld()

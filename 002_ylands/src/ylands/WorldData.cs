@@ -245,13 +245,15 @@ public sealed class WorldData
 
     /// <summary>
     /// Transient ids are a byte starting at 1 and are not reused after a player leaves; past 255
-    /// the byte wraps back to 0.
+    /// the byte wraps back to 1.
     /// </summary>
     public void _addPlayer(Player player)
     {
         _players.Add(player.Uid, player);
         byte id;
         id = _nextTransientPackedPlayerId++;
+        if (_nextTransientPackedPlayerId == 0)
+            _nextTransientPackedPlayerId = 1;
         player.TransientId = new TransientPlayerId(id);
         _playerByTransientId[player.TransientId.Value] = player;
     }
@@ -1186,8 +1188,11 @@ public sealed class WorldData
         catch (Exception e)
         {
             Debug.LogErrorFormat("resetting world data due to\n {0}", e);
-            // The replacement world is built with replication on, so the +1 below raises its
-            // counters to 2.
+            // The failed load counts as an error, so the caller can tell it from a loaded world.
+            if (optOutInfo != null)
+                optOutInfo.nErrors = 1;
+            // The replacement world is built with its counters at 0, so the +1 below raises them
+            // to 1.
             world = new WorldData(settings);
         }
         finally
@@ -1195,7 +1200,7 @@ public sealed class WorldData
             if(context != null)
             {
                 if(optOutInfo != null)
-                    optOutInfo.nErrors = context.SpooledErrorMessages.Count;
+                    optOutInfo.nErrors += context.SpooledErrorMessages.Count;
                 // Spooled messages are logged in one batch, after the error count has been copied,
                 // also when reading failed.
                 context.BulkLogSpooledMessages(true);
@@ -1339,8 +1344,10 @@ public sealed class WorldData
             } catch (Exception e) {
                 Debug.LogErrorFormat("resetting block {0} due to: \n{1}", coords, e);
                 EvictBlock(coords);
-                // For versions below 5, blockSize and rollback stay at their earlier values, so
-                // this seek does not skip the failed block.
+                // Versions below 5 store no block length, so the failed block cannot be skipped
+                // and the whole load fails.
+                if (WorldDataVersion < 5)
+                    throw;
                 bu.Position = rollback + blockSize;
             }
 
