@@ -81,6 +81,8 @@ public class ConsoleCommandTests
                 typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             GameConfig.FindOrCreateVariable("AllowDevCommands", false, ConfigVariableFlags.ConsoleEditable).Value = true;
             ReloadCommands();
+            // A play begins with its local hooks cleared, as the game's start does (StartUp).
+            LocalCallbacks.OnBeginPlay();
             g.GameState = new GameState();
             Ann = AddPlayer("Ann");
             Bob = AddPlayer("Bob");

@@ -51,8 +51,7 @@ namespace ylands
 
 		public override bool UpdateClientState(ClientGameState state)
 		{
-			var bedEntity = g.World.GetEntity(BedId);
-			var entity = bedEntity != null ? bedEntity.GetModule<BedModule>() : null;
+			var entity = g.World.GetEntity(BedId)?.GetModule<BedModule>();
 
 			// An invalid PlayerId skips entering, although the bed is still looked up.
 			if (PlayerId.IsValid) {

@@ -158,10 +158,6 @@ namespace ylands.gui
         #region CALLBACKS
         void OnPlayerChanged(Player oldPlayer, Player newPlayer)
         {
-            // A panel never shown gets no OnDestroy, so one destroyed with its canvas is still called here.
-            if (this == null)
-                return;
-
             if (!m_DelayedCallbacksSet && newPlayer != null)
             {
                 m_DelayedCallbacksSet = true;

@@ -298,11 +298,6 @@ namespace ylands.gui
 
 		void OnDisable()
 		{
-			Ondisable();
-		}
-
-		void Ondisable()
-		{
 			ylands.g.Player.Callbacks.OnGUIStateStageChange -= OnStateStageChange;
 			ylands.g.Player.Callbacks.OnHpChanged -= RefreshCharStateIndicator;
 			ylands.g.Player.Callbacks.OnAliveStateChange -= HandlePlrStateChange;

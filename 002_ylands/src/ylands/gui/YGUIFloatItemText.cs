@@ -326,7 +326,7 @@ namespace ylands.gui
                 yield return null;
             }
 
-            yield return new WaitForSeconds(2); // So players can see 
+            yield return YieldersUtil.WaitForSeconds(2); // So players can see 
 
             if (autohide)
             {
