@@ -52,14 +52,6 @@ namespace ylands.gui
 			m_HintElementsList.Clear();
 		}
 
-		private static LayoutElement GetOrAddLayoutElement( GameObject go )
-		{
-			var layoutEl = go.GetComponent<LayoutElement>();
-			if( layoutEl == null )
-				layoutEl = go.AddComponent<LayoutElement>();
-			return layoutEl;
-		}
-
 		private void RefreshHint()
 		{
 			this.ClearHintElements();
@@ -118,14 +110,14 @@ namespace ylands.gui
 						if( elem.m_WidthControlObj != null )
 						{
 							// minWidth makes the layout group reserve the glyph's full width.
-							LayoutElement layoutEl = GetOrAddLayoutElement( elem.gameObject );
+							LayoutElement layoutEl = elem.gameObject.AddMissingComponent<LayoutElement>();
 							layoutEl.minWidth = elem.m_WidthControlObj.GetComponent<RectTransform>().sizeDelta.x;
 						}
 					}
 					else
 					{
 						// Text elements reserve the current width of their own RectTransform.
-						LayoutElement layoutEl = GetOrAddLayoutElement( elem.gameObject );
+						LayoutElement layoutEl = elem.gameObject.AddMissingComponent<LayoutElement>();
 						layoutEl.minWidth = elem.gameObject.GetComponent<RectTransform>().sizeDelta.x;
 					}
 				}

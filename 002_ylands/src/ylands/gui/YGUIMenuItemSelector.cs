@@ -141,10 +141,7 @@ namespace ylands.gui
 
 	    }
 
-        /// <summary>
-        /// This name is not the Unity OnDestroy message; OnDestroy calls it.
-        /// </summary>
-        void OnDestroyed()
+        void OnDestroy()
         {
             if ( FocusedObject == this)
             {
@@ -158,11 +155,6 @@ namespace ylands.gui
 
 
             CControls.OnControllerTypeChanged -= HandleControllerChange;
-        }
-
-        void OnDestroy()
-        {
-            OnDestroyed();
         }
 
         IEnumerator CreateSelObjectsDelayed()
