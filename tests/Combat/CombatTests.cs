@@ -360,6 +360,9 @@ public class CombatTests
 
         typeof(g).Assembly.GetType("ylands.CmdDeathReaction").GetMethod("Fire_Respawn").Invoke(null, null);
         Frames(10);
+        // The respawn puts the player 0.5 above its spawn point, on the master and here alike; it lands first.
+        for (int i = 0; i < 100 && player.Motion.Type != MotionType.WALK; i++)
+            Frames(1);
 
         Assert.False(player.IsRagdolled);
         Assert.False(player.IsDead);
