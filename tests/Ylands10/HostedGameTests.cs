@@ -49,6 +49,8 @@ public class HostedGameTests
             {
                 // The simulation starts once the loading screen has been shown for two seconds of real time.
                 Until(() => g.World.bSimulating, 30);
+                // The new player may still be coming down onto the beach: the place ashore is where it stands.
+                Until(() => g.Player.Motion.Type == MotionType.WALK, 20);
                 s_Ashore = g.Player.Position;
                 // A tutorial hint on the first hurt opens the codex panel, which the play scene's canvas does not have.
                 bool hints = CvarShowTutHints.Value;
