@@ -68,8 +68,14 @@ public class CombatTests
     {
         // The player looks ahead at the target (looking up, as the camera may come out of the loading screen, the focus
         // sweeps from the body's middle along the view over a thing low in front).
+        Ahead(player, MeleeAhead);
+    }
+
+    // The job with the camera level, its pitch put back after.
+    static void Ahead(Player player, Action<Player> job)
+    {
         float pitch = Game.Tests.Gui.GuiPanelTests.Look(0);
-        try { MeleeAhead(player); }
+        try { job(player); }
         finally { Game.Tests.Gui.GuiPanelTests.Look(pitch); }
     }
 
@@ -100,7 +106,13 @@ public class CombatTests
 
     // With the bow in the active hotbar slot, holding the button draws it and letting go shoots an arrow where the
     // camera aims: the arrow flies, sticks in the target and takes the bow's 30 off; one arrow is used.
+    // The camera looks ahead: looking down, as it may come out of the loading screen, the target would stand in the ground.
     static void Ranged(Player player)
+    {
+        Ahead(player, RangedAhead);
+    }
+
+    static void RangedAhead(Player player)
     {
         var bow = player.AddItem(g.DB.GetItem(new AssetID(1502)), 1, InventoryChangeCause.CRAFT, true);
         var arrows = player.AddItem(g.DB.GetItem(new AssetID(1503)), 5, InventoryChangeCause.CRAFT, true);
@@ -133,6 +145,11 @@ public class CombatTests
     // (six cartridges go into the magazine, and the trigger is held until the reload's animation state ends, 1.2 s); the
     // next click fires a bullet where the camera aims, which hits the target and takes the revolver's 40 off; one round is used.
     static void Firearm(Player player)
+    {
+        Ahead(player, FirearmAhead);
+    }
+
+    static void FirearmAhead(Player player)
     {
         var revolver = player.AddItem(g.DB.GetItem(new AssetID(9500)), 1, InventoryChangeCause.CRAFT, true);
         var cartridges = player.AddItem(g.DB.GetItem(new AssetID(9501)), 10, InventoryChangeCause.CRAFT, true);
