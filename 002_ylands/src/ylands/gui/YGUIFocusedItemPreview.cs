@@ -174,11 +174,12 @@ namespace ylands.gui
 			}
 			else if ( !ovrlPanelActive && !m_IsActive )
 			{
-				// Re-shows only when something is focused now, showing the current focus.
+				// Re-shows only when something is focused now, but shows the remembered
+				// m_LastFocused rather than the current focus.
 				var focus = CPlayerFocus.Instance.Focus.Entity;
 				if ( focus != null)
 				{				
-					Show(CPlayerFocus.Instance.Focus);
+					Show(m_LastFocused);
 				}
 			}
 		}
@@ -259,13 +260,9 @@ namespace ylands.gui
 			if(focus.IsEmpty)
 			{
 				CSingleton<YGUIFloatItemText>.Instance.Hide();
-				m_IsActive = false;
 			}
 			else if(focus != CSingleton<YGUIFloatItemText>.Instance.LastFocused)
-			{
 				CSingleton<YGUIFloatItemText>.Instance.Show(focus);
-				m_IsActive = true;
-			}
 		}
 
 		private void HandleGUIVisChange(bool GUIactive)
@@ -329,7 +326,6 @@ namespace ylands.gui
 		    var ent = focusable.Entity;
 
             CSingleton<YGUIFloatItemText>.Instance.Show(focusable);
-            m_IsActive = true;
 
 		    if (ent == null)
 		        return; // no entity focused
@@ -422,7 +418,6 @@ namespace ylands.gui
 		        return;            
 
             CSingleton<YGUIFloatItemText>.Instance.Hide();
-            m_IsActive = false;
 		}
 	}
 }

@@ -156,7 +156,6 @@ namespace ylands.gui
         {
             ((YGUISlotContentInventory)Slots[slotIdx].Content).RemoveContent();
             Slots[slotIdx].CountText = string.Empty;
-            Slots[slotIdx].Overlay.enabled = false;
         }
 
         private void PopulateSlot(int slotIdx, Item _item, bool isDisabled = false)
@@ -176,10 +175,6 @@ namespace ylands.gui
                     {
                         Slots[slotIdx].Overlay.color = g.LookAndFeel.DisabledItemOverlay;
                     }
-                }
-                else
-                {
-                    Slots[slotIdx].Overlay.enabled = false;
                 }
             }
         }
