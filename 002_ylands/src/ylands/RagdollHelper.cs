@@ -380,11 +380,11 @@ namespace ylands
             SetKinematic(true);
 
             _trackedGO = new GameObject();
-            _trackedGO.transform.position = CSingleton<CCameraManager>.Instance.RagdollTransform.position;
-            _trackedGO.transform.rotation = CSingleton<CCameraManager>.Instance.RagdollTransform.rotation;
 
             if (Player.IsLocal)
             {
+                _trackedGO.transform.position = CSingleton<CCameraManager>.Instance.RagdollTransform.position;
+                _trackedGO.transform.rotation = CSingleton<CCameraManager>.Instance.RagdollTransform.rotation;
                 CSingleton<CCameraManager>.Instance.SetRagdollMode(true, _trackedGO.transform);
             }
 

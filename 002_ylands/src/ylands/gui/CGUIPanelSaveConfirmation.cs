@@ -26,6 +26,7 @@ namespace ylands.gui
         protected override void OnOpenOrClose(bool open) {
             base.OnOpenOrClose(open);
             if (open) {
+                m_LeaveGameOnSaveDone = false;
                 LocalCallbacks.OnSaveStart += HandleSaveStart;
                 LocalCallbacks.OnSaveComplete += HandleSaveComplete;
             } else {

@@ -126,16 +126,16 @@ namespace ylands.gui
                 }
             } else {
                 if (m_Scenario.mIcon == null) {
-                    // GetImageTexture can return null, and the sizing below is then skipped.
                     m_PreviewImageOverride.texture = GetImageTexture();
-                    if (m_PreviewImageOverride.texture == null) {
-                        return;
-                    }
                 } else {
                     m_PreviewImageOverride.texture = m_Scenario.mIcon;
                 }
             }
 
+            // GetImageTexture, or a game's scenario without an icon, can leave no texture; the sizing is then skipped.
+            if (m_PreviewImageOverride.texture == null) {
+                return;
+            }
             textureSize = new Vector2(m_PreviewImageOverride.texture.width, m_PreviewImageOverride.texture.height);
             float imageAspect = rect.sizeDelta.y / textureSize.y;
             rect.sizeDelta = new Vector2(textureSize.x * imageAspect, rect.sizeDelta.y);
