@@ -124,8 +124,9 @@ namespace ylands
             catch (Exception ex)
             {
                 Debug.LogError(ex);
+                if (parsedWithNoErrors)
+                    errorMessage = ex.Message;
                 parsedWithNoErrors = false;
-                errorMessage = ex.Message;
                 return new List<MovementInstruction>();
             }
             

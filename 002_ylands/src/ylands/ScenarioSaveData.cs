@@ -29,7 +29,6 @@ namespace ylands
         public byte[] ToBytes()
         {
             _writer.Header._1 = ScenarioSaveVersion;
-            _writer.Header._2 = YObjectVersion;
             byte[] bytes = _writer.StoreToMemory();
             return bytes;
         }

@@ -115,8 +115,8 @@ namespace ylands
 
         private void FromBytesV0(BinaryDeserializer bu, int scenarioVersion, int yObjectVersion)
         {
-            // The type field is assigned before the payload is read, so a failure in the payload
-            // read can leave EXACT_YLAND with a stale or partly filled ExactYland.
+            // The type field is assigned before the payload is read; a failure in the payload read
+            // is reset to NONE by FromBytes.
             this._dataType = (ScenarioWorld.DataType)bu.ReadByte();
             if (this._dataType == ScenarioWorld.DataType.EXACT_YLAND)
             {

@@ -222,11 +222,6 @@ namespace ylands
 
         void OnDestroy()
         {
-            Destroy();
-        }
-
-        void Destroy()
-        {
             LocalCallbacks.OnPlayerChange -= OnPlayerChanged;
             if (_histogram != null)
                 _histogram.CleanUp();

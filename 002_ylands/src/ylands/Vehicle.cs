@@ -292,14 +292,13 @@ namespace ylands
 			// If it happens and I have a driver, we need to stop the controling!
 			if (this.ControllingPlayer != null && g.IsMaster)
 			{
-				// The master handles these events by ending control and then passes them on to
-				// the base handler.
+				// The master handles these events by ending control; they then reach the base
+				// handler as usual.
 				if (type == "_int.disintegrate" ||
 					type == "_int.died" ||
 					type == "_int.zeroHp")
 				{
 					WuStopControllingVehicle.Fire(this, this.ControllingPlayer);
-					return base.HandleEvent(type, data);
 				}
 			}
 			

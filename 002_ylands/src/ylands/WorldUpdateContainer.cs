@@ -35,12 +35,10 @@ public class LocalOnly<T> where T : EntityScopedWorldUpdateBase
 		add {
 			if (!_executeSubscribed) {
 				_executeSubscribed = true;
-				_subscriptions += value;
 				WorldUpdateSubscription.Subscribe<T>(Execute);
 				WorldUpdateSubscription._clearHandlers += () => { _subscriptions = null; _executeSubscribed = false; };
-			} else {
-				_subscriptions += value;
 			}
+			_subscriptions += value;
 		}
 		remove {
 			_subscriptions -= value;

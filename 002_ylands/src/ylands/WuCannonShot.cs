@@ -43,11 +43,9 @@ namespace ylands
 
 		public override bool UpdateClientState(ClientGameState state)
 		{
-			var entity = g.World.GetEntity(Cannon);
-			if (entity == null)
-				return base.UpdateClientState(state);
-			var cannon = entity.GetModule<Cannon>();
-			Apply( cannon );
+			var cannon = g.World.GetEntity(Cannon)?.GetModule<Cannon>();
+			if (cannon != null)
+				Apply( cannon );
 			return base.UpdateClientState(state);
 		}
 	}

@@ -852,17 +852,15 @@ namespace ylands.gui
 		{
 			yield return null;
 
-			// Mutes the selection sound only for the selection made by this coroutine. The early
-			// return clears the flag as well.
-			CSingleton<CSFXManager>.Instance.IgnoreNextSelectionSound = true;
-
 			// Waits one frame so the panel's hierarchy is active before selecting.
 			if(!m_InitialSelection.activeInHierarchy)
 			{
 				Debug.LogError("Trying to select inactive GUI object " + m_InitialSelection);
-				CSingleton<CSFXManager>.Instance.IgnoreNextSelectionSound = false;
 				yield break;
             }
+
+			// Mutes the selection sound only for the selection made by this coroutine.
+			CSingleton<CSFXManager>.Instance.IgnoreNextSelectionSound = true;
 
             Debug.Log("SelectInitialButtonDelayed for " + this + " " + m_InitialSelection);
 			// set the selection directly

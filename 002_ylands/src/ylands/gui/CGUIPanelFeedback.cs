@@ -328,8 +328,6 @@ namespace ylands.gui {
 
                 smtpClient.SendCompleted += (o, e) => {
                     if (e.Error == null) { Debug.Log("Feedback mail: Success"); } else { Debug.LogError(e.Error.Message); }
-                };
-                smtpClient.SendCompleted += (s, e) => {
                     mail.Dispose();
                     smtpClient.Dispose();
                 };

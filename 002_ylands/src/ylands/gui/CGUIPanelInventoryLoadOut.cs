@@ -292,9 +292,6 @@ namespace ylands.gui
 
             ((YGUISlotGridCatalog) m_CatalogGrid).FilterFlags = CatalogFilterFlags.WithItems;
             OnFilterChanged(m_CurrentSortingStr, m_CurrentSortingClass);
-            // The scrollbar value runs 1 at the top, so 1 - value gives the scroll fraction from
-            // the top.
-            m_CatalogGrid.PopulateGrid(1.0f - m_ItemGridScrollbar.value);
         }
 
         /// <summary>

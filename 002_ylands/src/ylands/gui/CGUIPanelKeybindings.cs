@@ -252,10 +252,6 @@ namespace ylands.gui
 						YGuiUtility.SetNavigation(m_TabsChangedViaRBLB[i].gameObject, GetRightButton(highestButtonEntryGO), UnityEngine.Vector2.down, true);
 					}
 				}
-				if (lowestButtonEntryGO != null)
-				{
-					YGuiUtility.SetNavigation(m_ButtonRevert.gameObject, GetLeftButton(lowestButtonEntryGO), UnityEngine.Vector2.up, true);
-				}
 				GameObject selectedGO = EventSystem.current.currentSelectedGameObject;
 				if (!(selectedGO == null))
 				{

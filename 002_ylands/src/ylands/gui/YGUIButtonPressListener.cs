@@ -322,11 +322,7 @@ namespace ylands.gui
                 CGUIPanel panel = t.GetComponent<CGUIPanel>();
                 if (panel)
                 {
-                    if (panel.IsActive)
-                    {
-                        return true;
-                    }
-                    return false;
+                    return panel.IsActive;
                 }
             }
             return true;

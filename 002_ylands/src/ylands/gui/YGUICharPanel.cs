@@ -770,10 +770,7 @@ namespace ylands.gui
 				itemFilterMode = CatalogItemFilterMode.ITEMS;
 			}
 
-			if (filterName == "_ITEMS") {
-				tag = Tag.Invalid;
-			}
-			else if (filterName == "_OBJECTS") {
+			if (filterName == "_ITEMS" || filterName == "_OBJECTS") {
 				tag = Tag.Invalid;
 			}
 			else if (filterName == "_TRENDING") {

@@ -49,14 +49,11 @@ namespace ylands.gui
 
         public void Refresh()
         {
-            bool changed = false;
-            // Both lines are always refreshed; the |= only gathers the results, and neither call
-            // is skipped once one returns true.
-            changed |= m_PrimaryChanged = RefreshOneBindingText(m_KeybControl1Name, ref m_Keybind.Primary, m_DefaultBindPrimary, _defaultPrimaryMod);
-            changed |= m_SecondaryChanged = RefreshOneBindingText(m_KeybControl2Name, ref m_Keybind.Secondary, _defaultSecondary, _defaultSecondaryMod);
+            m_PrimaryChanged = RefreshOneBindingText(m_KeybControl1Name, ref m_Keybind.Primary, m_DefaultBindPrimary, _defaultPrimaryMod);
+            m_SecondaryChanged = RefreshOneBindingText(m_KeybControl2Name, ref m_Keybind.Secondary, _defaultSecondary, _defaultSecondaryMod);
 
             // The name colour follows m_PrimaryChanged and m_SecondaryChanged, which are set
-            // from the results gathered above.
+            // from the results above.
             if ( m_PrimaryChanged || m_SecondaryChanged )
                 m_KeybName.text = ("<color=olive>" + GetBindingNameTr() + "</color>");
             else

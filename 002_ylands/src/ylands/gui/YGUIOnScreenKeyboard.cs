@@ -238,9 +238,9 @@ namespace ylands.gui
             // The caret is clamped to the length of the text without the "|", so moving right
             // at the end of the text does nothing.
             m_CarePos++;
-            int textLength = m_Text.text.Replace("|", String.Empty).Length;
-            if (m_CarePos > textLength)
-                m_CarePos = textLength;
+            RemoveManualCaret();
+            if (m_CarePos > m_Text.text.Length)
+                m_CarePos = m_Text.text.Length;
 
             StopAllCoroutines();
             StartCoroutine(ShowManualCaretCor());

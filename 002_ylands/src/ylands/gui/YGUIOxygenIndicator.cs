@@ -12,29 +12,22 @@ namespace ylands.gui
         public UnityEngine.UI.Image m_ImageBack;
 
         private bool m_IsActive = false;
-        private bool m_GUIVisible = true;
         private Player _player = null;
 
         private void Awake()
         {
             // Subscribed for the lifetime of the object; the matching unsubscribe is in OnDestroy.
-            YGUICanvas.OnGUIVisibiliteChanged += OnGUIVisibilityChanged;
+            YGUICanvas.OnGUIVisibiliteChanged += HandleGUIVisChange;
         }
 
         private void OnDestroy()
         {
-            YGUICanvas.OnGUIVisibiliteChanged -= OnGUIVisibilityChanged;
+            YGUICanvas.OnGUIVisibiliteChanged -= HandleGUIVisChange;
             LocalCallbacks.OnPlayerChange -= OnPlayerChanged;
             if (_player != null)
             {
                 _player.Callbacks.OnDiveModeActive -= OnDiveChange;
             }
-        }
-
-        private void OnGUIVisibilityChanged(bool guiVisible)
-        {
-            m_GUIVisible = guiVisible;
-            HandleGUIVisChange(guiVisible);
         }
 
         public void SetupCallbacks()
@@ -109,7 +102,7 @@ namespace ylands.gui
 
                 // The bar is hidden while oxygen is full, so it only appears once oxygen starts to
                 // drop. A zero Max would make this ratio NaN or infinite.
-                HandleGUIVisChange(m_GUIVisible && oxygenVal.Current / oxygenVal.Max < 1f);
+                HandleGUIVisChange(g.YCanvasGUI.IsVisible && oxygenVal.Current / oxygenVal.Max < 1f);
                 
                 m_ImageFront.fillAmount = oxygenVal.Current / oxygenVal.Max;
                 yield return YieldersUtil.WaitForSeconds(0.1f);

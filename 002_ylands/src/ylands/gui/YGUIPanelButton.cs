@@ -150,9 +150,7 @@ namespace ylands.gui {
 			// re-enabling.
 			m_DelayedSelectionCor = null;
 
-			if(m_HasGamepadButton && m_ShowGamepadButtIconInsideButton) {
-				StartCoroutine(GamepadButtonCheck());
-			}
+			RestartGamepadButtonCheck();
 		}
 
 		/// <summary>

@@ -773,14 +773,10 @@ namespace ylands.gui
                 // inventory.
                 ResetToStartPos();
                 DropContent();
-                StartCoroutine(ClearRecentlyDraggedFlag());
             }
-            else
-            {
-                // Keeps ContentDraggedRecently true for 0.1s, so clicks that follow right after a
-                // drop can tell a drag from a click. A drop on the ground clears the flag the same way.
-                StartCoroutine(ClearRecentlyDraggedFlag());
-            }
+            // Keeps ContentDraggedRecently true for 0.1s, so clicks that follow right after a
+            // drop can tell a drag from a click.
+            StartCoroutine(ClearRecentlyDraggedFlag());
         }
 
         private IEnumerator ClearRecentlyDraggedFlag() { yield return YieldersUtil.WaitForSeconds(0.1f); s_ContentDraggedRecently = false; }

@@ -140,12 +140,6 @@ namespace ylands.gui
             {
                 OnSlotSelect();
             }
-
-            // Called on content change, showing the name tooltip only while the slot is selected.
-            if (m_ParentSlot.IsSelected)
-            {
-                ShowTooltip();
-            }
         }
 
         /// <summary>

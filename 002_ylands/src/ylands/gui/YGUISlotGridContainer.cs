@@ -87,11 +87,11 @@ namespace ylands.gui
 
 				if (data.NewContent == null)
 				{
-					EmptySlot(data.SlotIndex - _currentScrollIndexBase);
+					EmptySlot(visibleIdx);
 				}
 				else
 				{
-					PopulateSlot(data.SlotIndex - _currentScrollIndexBase, data.NewContent);
+					PopulateSlot(visibleIdx, data.NewContent);
 				}
 			}
 		}
