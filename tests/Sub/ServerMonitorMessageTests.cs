@@ -69,4 +69,56 @@ public class ServerMonitorMessageTests
             UnityEngine.Object.DestroyImmediate(monitor.gameObject);
         }
     }
+
+    // The monitor's kick of a player who has left (its list is older than the game) does nothing, and the link goes
+    // on: the monitor's next command still runs.
+    [Fact]
+    public void KickOfAPlayerWhoLeftLeavesTheLinkWorking()
+    {
+        FieldInfo dedicated = typeof(g).GetField("_isDedicatedServer", BindingFlags.NonPublic | BindingFlags.Static);
+        int port = 46000 + new System.Random().Next(1000) * 2;
+        Commandline.Set(new[] { "-localport:" + port, "-remoteport:" + (port + 1) });
+        var monitor = new GameObject("NetworkManager").AddComponent<quarero.ServerMonitor.NetworkManager>();
+        var server = new MonitoredServer("Cove", (ushort)port, (ushort)(port + 1));
+        quarero.ServerMonitor.NetworkManager.Servers.Add(server);
+        var bridge = new GameObject("ServerMonitorBridge").AddComponent<ServerMonitorBridge>();
+        Func<Func<bool>, bool> frames = done =>
+        {
+            for (int i = 0; i < 100 && !done(); i++)
+            {
+                EngineLoop.Step(0.5f);
+                Thread.Sleep(20);
+            }
+            return done();
+        };
+        try
+        {
+            using (new ConsoleCommandTests.Session())
+            {
+                dedicated.SetValue(null, true);
+                bridge.StartDedicatedServer();
+                Assert.True(frames(() => ServerMonitorBridge.ServerName == "Cove"));
+
+                var kick = new ServerMonitorMessage();
+                kick.AddCommand("kick").AddParameter("selrovelid", "id-Gone");
+                server.SendMessage(kick);
+                var maxPlayers = new ServerMonitorMessage();
+                maxPlayers.AddCommand("maxplayers").AddValue("3");
+                server.SendMessage(maxPlayers);
+
+                Assert.True(frames(() => server.ServerLogs.Contains("Max players changed to 3.")));
+            }
+        }
+        finally
+        {
+            dedicated.SetValue(null, false);
+            ServerMonitorBridge.ServerName = null;
+            Commandline.Set(new string[0]);
+            NetworkTransport.RemoveHost(ServerMonitorBridge.HostId);
+            server.ClearConnection();
+            quarero.ServerMonitor.NetworkManager.Servers.Clear();
+            UnityEngine.Object.DestroyImmediate(bridge.gameObject);
+            UnityEngine.Object.DestroyImmediate(monitor.gameObject);
+        }
+    }
 }

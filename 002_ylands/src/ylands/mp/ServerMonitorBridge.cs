@@ -124,6 +124,7 @@ namespace ylands.mp
                         default:
                             break;
                     }
+                    yield return new WaitForSeconds(0.5f);
                     continue;
                 }
                 else
@@ -225,6 +226,8 @@ namespace ylands.mp
                     case "promote":
                     case "demote":
                         playerName = GetPlayerNameFromParameters(parameters);
+                        if (playerName == null)
+                            break;
                         string consoleCommand = "/" + command.ToString() + " " + playerName;
                         ConsoleCommandProcessor.Process(consoleCommand);
                         break;
@@ -271,7 +274,8 @@ namespace ylands.mp
             if (parameters.Keys.Contains("selrovelid"))
             {
                 string selrovelId = parameters["selrovelid"][0].ToString();
-                return g.GameState.Players.Values.FirstOrDefault(x => x.SelrovelID == selrovelId).NameTr;
+                var player = g.GameState.Players.Values.FirstOrDefault(x => x.SelrovelID == selrovelId);
+                return player != null ? player.NameTr : null;
             }
             return parameters["values"][0].ToString();
         }
@@ -280,6 +284,11 @@ namespace ylands.mp
         void StartGame(string saveName,int maxPlayers, string password)
         {
             YlandSettings save = YSaveManager.Instance.AllSaveGames.FirstOrDefault(x => x.mName == saveName);            
+            if (save == null)
+            {
+                Debug.LogError("Save not found: " + saveName);
+                return;
+            }
             LaunchDedicatedServerFromSave(save, maxPlayers, password);
         }
 
