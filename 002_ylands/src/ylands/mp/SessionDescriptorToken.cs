@@ -28,7 +28,7 @@ namespace ylands.mp
             PasswordHashInBase64 = string.Empty;
             if (!string.IsNullOrEmpty(state.Settings.mMpPassword))
             {
-                PasswordHashInBase64 = ComputeHashBase64(state.Settings.mMpPassword, HostUsername, YlandName);
+                PasswordHashInBase64 = ComputeHashBase64(state.Settings.mMpPassword, Escape(HostUsername), Escape(YlandName));
             }
             Region = region;
         }
@@ -41,7 +41,7 @@ namespace ylands.mp
 
         public bool IsPassword(string password)
         {
-            return PasswordHashInBase64 == ComputeHashBase64(password, HostUsername, YlandName);
+            return PasswordHashInBase64 == ComputeHashBase64(password, Escape(HostUsername), Escape(YlandName));
         }
 
         public string PackToString()
