@@ -60,7 +60,7 @@ namespace ylands.mp
 			}
 				
 			// A failed relay join is final; a failed direct join falls back to the relay.
-			if (session.Source == UdpKit.UdpSessionSource.Photon)
+			if (session.Source == UdpKit.UdpSessionSource.Photon || _pendingJoin.UsingPhoton)
 			{
 				FirePendingJoinFailed(ConnectionError.HostUnreachable);
 			}
@@ -77,6 +77,7 @@ namespace ylands.mp
 
 		private void JoinUsingPhoton()
 		{
+			_pendingJoin.UsingPhoton = true;
 			string region = _pendingJoin.Session.Descriptor.Region;
 			// Without a region no relay room can be joined.
 			if (string.IsNullOrEmpty(region))
@@ -203,6 +204,7 @@ namespace ylands.mp
 			public Bolt.IProtocolToken Token;
 			public Action<ConnectionError> OnDone;
 			public SessionInfo Session;
+			public bool UsingPhoton;
 		}
 	}
 }
