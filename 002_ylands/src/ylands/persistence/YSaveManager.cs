@@ -1098,7 +1098,7 @@ namespace ylands.persistence
             allEditSaves.SortBy(x => -x.mModifiedDateTime.Ticks);
 
             int i = 0, j = 0;
-            for (; i < allEditSaves.Count && i < recentEdits.Length; i++)
+            for (; i < allEditSaves.Count && j < recentEdits.Length; i++)
             {
                 if (allEditSaves[i].Builtin)
                 {
