@@ -56,10 +56,7 @@ namespace ylands.scripts
             // null.
             enabled = false;
 
-            LocalCallbacks.OnPlayerChange += delegate(Player oldPlayer, Player newPlayer)
-            {
-                enabled = newPlayer != null;
-            };
+            LocalCallbacks.OnPlayerChange += OnPlayerChanged;
 
             _editor = CGameModeManager.Instance.EditMode.Editor;
             _editor.OnCameraRotationStart += OnCameraRotationStart;
@@ -72,6 +69,12 @@ namespace ylands.scripts
 
         public void OIDestroy()
         {
+            LocalCallbacks.OnPlayerChange -= OnPlayerChanged;
+            if (_editor != null)
+            {
+                _editor.OnCameraRotationStart -= OnCameraRotationStart;
+                _editor.OnCameraRotationEnd -= OnCameraRotationEnd;
+            }
             CGameModeManager.Instance.EditMode.OnFormChange -= OnCharacterFormChanged;
         }
 
@@ -85,6 +88,11 @@ namespace ylands.scripts
         void OnCameraRotationEnd()
         {
             _cameraRotating = false;
+        }
+
+        void OnPlayerChanged(Player oldPlayer, Player newPlayer)
+        {
+            enabled = newPlayer != null;
         }
 
         /// <summary>
