@@ -146,12 +146,13 @@ namespace ylands.scripts
         }
 
         /// <summary>
-        /// OnWidgetCoordinateSystemChanged is subscribed in OIAwake but not removed here.
+        /// OnWidgetCoordinateSystemChanged is subscribed in OIAwake and removed here.
         /// </summary>
         public void OIDestroy()
         {
             m_Editor.OnSelectionChanged -= OnSelectionChanged;
             m_Editor.OnSelectionWidgetChanged -= OnSelectionWidgetChanged;
+            m_Editor.OnWidgetCoordinateSystemChanged -= OnWidgetCoordinateSystemChanged;
             CGameModeManager.Instance.EditMode.OnFormChange -= OnCharacterFormChanged;
         }
 
