@@ -236,6 +236,9 @@ namespace ylands.scripts
                 return;
             }
 
+            if (_editTriggerZone == null)
+                return;
+
             // Searches parent objects, so a child collider counts as its owning entity. Several
             // colliders of one entity add a single Yuid.
             CEntityScript entityScript =
