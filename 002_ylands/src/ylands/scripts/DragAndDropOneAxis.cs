@@ -54,7 +54,7 @@ namespace ylands.scripts
 			m_gridNormal = Vector3.up;
 			// For a mostly vertical drag the grid stands upright, facing whichever horizontal axis
 			// the camera looks along more.
-			if (m_worldDragVector.y > 0.5f)
+			if (Mathf.Abs(m_worldDragVector.y) > 0.5f)
 			{
 				Vector3 forward = g.CameraMgr.activeCameraTr.forward;
 				if (Mathf.Abs(forward.x) > Mathf.Abs(forward.z))
