@@ -44,6 +44,42 @@ public class ScenarioScriptTests
         }
     }
 
+    // An event listener's target of the kind "Entity type", chosen by a placed gate: another gate is its target, also once
+    // the chosen one is destroyed, and a lever is not.
+    [Fact]
+    public void EntityTypeTargetTakesEveryEntityOfTheChosenTypeAlsoOnceTheChosenIsGone()
+    {
+        var dispatcher = WorldUpdateDispatcher.CurrentDispatcher;
+        WorldUpdateDispatcher.CurrentDispatcher = EmptyWorldUpdateDispatcher.Instance;
+        try
+        {
+            ConsoleCommandTests.WithShippedDefinitions(() =>
+            {
+                var world = new WorldData(new YlandSettings());
+                g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
+                System.Func<int, Entity> place = id =>
+                {
+                    var prototype = g.DB.GetEntity(new AssetID(id));
+                    var entity = Entity.Create(prototype, Vector3.zero, Quaternion.identity, prototype.WorldPrefabs[0]);
+                    entity.AddToWorld(world, null);
+                    return entity;
+                };
+                Entity chosen = place(2815), gate = place(2815), lever = place(2817);
+                var target = new EditActionEntityPrototypeTarget { EntityID = chosen.Uid };
+
+                Assert.True(target.TestEntityTarget(gate));
+                Assert.False(target.TestEntityTarget(lever));
+                chosen.Destroy();
+                Assert.True(target.TestEntityTarget(gate));
+            });
+        }
+        finally
+        {
+            WorldUpdateDispatcher.CurrentDispatcher = dispatcher;
+            g.GameState = null;
+        }
+    }
+
     // In the scenario editor, a lever, a gate and a leg-hold trap placed as the catalog places them, and two event listeners
     // on the lever: its switch-on sends the gate's open event and the trap's arm event, its switch-off the gate's close
     // event and a door event to the lever. The play button saves the scenario and test-plays it: the use key on the lever

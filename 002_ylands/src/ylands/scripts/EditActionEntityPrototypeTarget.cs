@@ -7,7 +7,7 @@ namespace ylands.scripts
     {
         /// <summary>
         /// EntityID is used to filter actions in the editor. TestEntityTarget compares against
-        /// AssetID instead, which is never set here.
+        /// AssetID, the prototype of that entity, kept for when the entity is gone.
         /// </summary>
         [Script( Name = "Entity type")]
         public Yuid EntityID;
@@ -39,6 +39,9 @@ namespace ylands.scripts
 
         public override bool TestEntityTarget(Entity sender)
         {
+            Entity target = g.World.GetEntity(EntityID);
+            if (target != null)
+                AssetID = target.Prototype.ID;
             return sender.Prototype.ID == AssetID;
         }
     }
