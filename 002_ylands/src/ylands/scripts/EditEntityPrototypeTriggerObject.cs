@@ -12,8 +12,12 @@ namespace ylands.scripts {
         AssetID AssetID;
 
         internal override bool TestEntity(Entity entity) {
-            // Compares against the AssetID field, not EntityID. Validation below only checks
-            // EntityID.
+            // Compares against the AssetID field, taken from the prototype of the EntityID entity.
+            // Validation below only checks EntityID.
+            var source = g.World.GetEntity(this.EntityID);
+            if (source != null) {
+                this.AssetID = source.Prototype.ID;
+            }
             return entity.Prototype.ID == this.AssetID;
         }
 
