@@ -42,9 +42,10 @@ namespace ylands.scripts {
 
         protected override bool DoDeserializeImpl(BinaryDeserializer bd, int version, IAssignMeLaterScripts css)
         {
-            // The base result is ignored here, so the two floats are read even when base
-            // deserialization fails.
-            base.DoDeserializeImpl(bd, version, css);
+            // The two floats are read only when base
+            // deserialization succeeds.
+            if (!base.DoDeserializeImpl(bd, version, css))
+                return false;
             this.LightIntensity = bd.ReadFloat();
             this.InteriorIntensity = bd.ReadFloat();
             return true;
