@@ -132,8 +132,8 @@ namespace ylands.scripts {
                 int version = deserializer.ReadInt();
 
                                 // Versions 0 through 9 share one reader, and anything newer
-                                // throws. Any exception is only logged, so a failed load keeps
-                                // whatever was already stored.
+                                // throws. Any exception is logged and the stored objects are
+                                // reset.
                                 if (version <= 9) {
                     FromBytesV0(deserializer, version, entityBinaryFormatVersion);
                 } else {
@@ -141,6 +141,12 @@ namespace ylands.scripts {
                 }
             } catch (Exception e) {
                 Debug.LogErrorFormat("resetting scenario scripts due to\n {0}", e);
+                foreach (var egloLoaded in this._gameLogicObjects.Values.ToArray()) {
+                    this.Delete(egloLoaded);
+                }
+                this._gameLogicObjects.Clear();
+                this._nextSuid = 1;
+                this.OnGameLogicListChanged.Invoke(GameLogicObjects);
             }
         }
 
