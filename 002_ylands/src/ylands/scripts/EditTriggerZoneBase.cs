@@ -31,8 +31,10 @@ namespace ylands.scripts {
             // From version 2 on the shape is stored polymorphically with its type name. Version 1
             // stored only a radius, rebuilt here as a sphere.
             if (version >= 2) {
-                // Deserialize can return null for an unknown type, which leaves shape null.
+                // Deserialize can return null for an unknown type, in which case loading fails.
                 shape = NotSealedClassSeriazable<EditTriggerZoneShape>.Deserialize(bd, version, css);
+                if (shape == null)
+                    return false;
             } else {
                 // version 1 = default deserialization with radius first
                 float radius = bd.ReadFloat();
