@@ -559,13 +559,27 @@ public class EditorGroupObject : IEditorObject {
   internal void Start() {
     if (m_TempEditorObjectsID != null) {
       m_EditorObjects = new List<IEditorObject>();
+      var index = 0;
+      var pivotLost = false;
       foreach (var editorObjectID in m_TempEditorObjectsID) {
         var editorObject = editorObjectID.EditorObject;
-        if (editorObject != null)
+        if (editorObject != null) {
           m_EditorObjects.Add(editorObject);
-        else
+          index++;
+        } else {
           Debug.LogError("Null object stored in a group.");
+          m_EditorObjectOffsets.RemoveAt(index);
+          m_EditorObjectLocalRotations.RemoveAt(index);
+          if (m_PivotObjectID == index) {
+            m_PivotObjectID = 0;
+            pivotLost = true;
+          } else if (m_PivotObjectID > index) {
+            m_PivotObjectID--;
+          }
+        }
       }
+      if (pivotLost && m_EditorObjects.Count > 0)
+        RefreshPositionAndRotations();
 
       // Clearing the IDs marks the group as resolved, so a second Start does nothing.
       m_TempEditorObjectsID = null;
@@ -591,7 +605,7 @@ public class EditorGroupObject : IEditorObject {
   public bool AllowUsingWhenAskew {
     get {
       var allowItems = m_EditorObjects.Select(x => x.AllowUsingWhenAskew);
-      return allowItems.Count() > 0;
+      return allowItems.Count() > 0 && allowItems.All(x => x);
     } 
     set {
       
