@@ -16,9 +16,19 @@ namespace ylands.scripts
             if (x is EditGameLogicObject && y is Entity)
                 return 1;
 
-            // The uint difference is cast to int; for example 5 - 3 gives 2, and 3 - 5 wraps
-            // around and casts to -2.
-            return (int)(x.Uid - y.Uid);
+            int rank = Rank(x).CompareTo(Rank(y));
+            if (rank != 0)
+                return rank;
+
+            // The uint values are compared directly, so the sign holds for any two uids.
+            return x.Uid.CompareTo(y.Uid);
+        }
+
+        private static int Rank(IEditorObject o)
+        {
+            if (o is Entity)
+                return 0;
+            return o is EditGameLogicObject ? 2 : 1;
         }
     }
 }
