@@ -194,5 +194,17 @@ namespace Game.Tests.Building
 
             Assert.True(GroundAround(info.block, info.voxel) < before, before + " -> " + GroundAround(info.block, info.voxel));
         }
+
+        // An object aligned to the terrain where it is put down (the editor's drag, the building preview) leans as far on
+        // a slope that rises toward +z as on the same slope rising toward -z.
+        [Fact]
+        public void TerrainAlignmentLeansAlikeOnOppositeSlopes()
+        {
+            var alignment = new Tuple<bool, float>(true, 0.3f);
+            Quaternion onRising, onFalling;
+            GenesysEditor.AdjustAlignement(Vector3.zero, 0f, alignment, new Vector3(0, 0.8f, 0.6f), out onRising, VerticalMode.SurfaceLevel);
+            GenesysEditor.AdjustAlignement(Vector3.zero, 0f, alignment, new Vector3(0, 0.8f, -0.6f), out onFalling, VerticalMode.SurfaceLevel);
+            Assert.Equal(Vector3.Angle(Vector3.up, onRising * Vector3.up), Vector3.Angle(Vector3.up, onFalling * Vector3.up), 2);
+        }
     }
 }

@@ -1126,7 +1126,7 @@ namespace ylands
 
                 // Y is rebuilt from the clamped x and z rather than renormalized. LookRotation
                 // accepts a vector that is not normalized.
-                normal.y = 1f - (normal.x * 0.5f) + (normal.z * 0.5f);
+                normal.y = 1f - (Mathf.Abs(normal.x) * 0.5f) - (Mathf.Abs(normal.z) * 0.5f);
                 return normal;
             }
 

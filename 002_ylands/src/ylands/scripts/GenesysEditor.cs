@@ -580,7 +580,7 @@ namespace ylands.scripts {
             }
 
             // To keep the normal vector normal, you need to adjust the y to the clamping in x and z directions
-            normal.y = 1 - normal.x * 0.5f + normal.z * 0.5f;
+            normal.y = 1 - Mathf.Abs(normal.x) * 0.5f - Mathf.Abs(normal.z) * 0.5f;
             return normal;
         }
 
@@ -985,8 +985,8 @@ namespace ylands.scripts {
 
         internal bool IsGridBuildingForced {
             get { return _buildingGridMode.Enabled; }
-            // The setter ignores the value it is given and always writes false.
-            set { _buildingGridMode.Enabled = false; }
+            // The setter writes the value it is given to the grid building mode.
+            set { _buildingGridMode.Enabled = value; }
         }
 
         internal void UpdateGridBuildingModeFromCurrentSelection() {
