@@ -85,11 +85,13 @@ public abstract class PlayGameLogicObject
         PlayGameLogicObject j = (PlayGameLogicObject) Activator.CreateInstance(t);
         j._eglo = NotSealedClassSeriazable<EditGameLogicObject>.Deserialize(bd, editScenarioVersion, css);
 
-        // A null edit object returns before the length is read, so the reader is left inside this
-        // record.
+        // A null edit object still reads the length and skips the subclass data, so the reader
+        // moves past this record.
         if (j._eglo == null)
         {
             Debug.LogErrorFormat("Object of type {0} was not correctly deserialized", type);
+            int skip = bd.ReadInt();
+            bd.Position += skip;
             return null;
         }
 
