@@ -37,6 +37,8 @@ namespace ylands.scripts
         {
             Debug.Log("ENABLE "+ Eglo.Position);
             // dummyEntity stays null when no particle was set in Init.
+            if (dummyEntity == null)
+                return;
             PlayParticleEffectGLModule m = dummyEntity.GetModule<PlayParticleEffectGLModule>();
             m.IsActive = enabled;
         }
