@@ -83,10 +83,10 @@ namespace ylands.scripts{
         {
           _editor.OnPositionChanged(_transformedObjects[i]);
         }
-        askewChecker = askewChecker || CheckAskew(_transformedObjects[i]);
+        askewChecker = askewChecker && CheckAskew(_transformedObjects[i]);
       }
 
-      // CheckAskew returns true when not askew, so the warning shows only when every object is
+      // CheckAskew returns true when not askew, so the warning shows when any object is
       // tilted.
       if (!askewChecker) {
         ylands.gui.g.ShowWarning(g.LangManager.GetTextValue("machines.generalwarning.placedaskew"));
@@ -98,9 +98,9 @@ namespace ylands.scripts{
     {
       if (!rotatedObject.AllowUsingWhenAskew)
       {
-        // Euler angles lie in 0..360, so a small negative tilt reads as about 355 and also counts
-        // as askew.
-        if (rotatedObject.PivotEulerAngles.x > 5f || rotatedObject.PivotEulerAngles.z > 5f) {
+        // Euler angles lie in 0..360, so they are mapped to -180..180 and a small negative tilt
+        // counts like an equal positive one.
+        if (Mathf.Abs(Mathf.DeltaAngle(0f, rotatedObject.PivotEulerAngles.x)) > 5f || Mathf.Abs(Mathf.DeltaAngle(0f, rotatedObject.PivotEulerAngles.z)) > 5f) {
           return false; // object is askew
         }
       }
