@@ -190,6 +190,7 @@ namespace ylands.scripts
 			// cancelled but kept.
 			if(_toolStack.Count > 1)
 			{
+				_toolStack.Peek().OnActiveChanged(false);
 				_editor.OnToolEnd(_toolStack.Peek());
 			}
 				
@@ -197,6 +198,7 @@ namespace ylands.scripts
 			if(_toolStack.Count > 1)
 			{
 				_toolStack.Pop();
+				_toolStack.Peek().OnActiveChanged(true);
 			}
 		}
 
