@@ -39,9 +39,7 @@ namespace ylands
 
         public override bool UpdateClientState(ClientGameState state)
         {
-            // GetEntity is called on an id that may be unknown before the null check, and only the
-            // module lookup is checked for null.
-            var charger = g.World.GetEntity(Charger).GetModule<RechargerEnergyModule>();
+            var charger = g.World.GetEntity(Charger)?.GetModule<RechargerEnergyModule>();
             if (charger != null)
             {
                 charger.ShowImpuls();

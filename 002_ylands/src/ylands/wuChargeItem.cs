@@ -41,8 +41,8 @@ namespace ylands
 
         public void Apply()
         {
-            var item = g.World.GetEntity(Item).GetModule<RechargeableModule>();
-            var charger = g.World.GetEntity(Charger).GetModule<RechargerModule>();
+            var item = g.World.GetEntity(Item)?.GetModule<RechargeableModule>();
+            var charger = g.World.GetEntity(Charger)?.GetModule<RechargerModule>();
             if (charger != null && item != null)
             {
                 // Example: current 30, capacity 80, MaxCharge 100 gives min(110, 100), so the item
