@@ -279,7 +279,7 @@ namespace ylands.mp
                             ConnectionError.InvalidConnectionRequest));
 
                     Debug.LogFormat("Invalid connection request payload of type '{0}' from {1}",
-                        token.GetType().Name, endpoint);
+                        token != null ? token.GetType().Name : "<null>", endpoint);
 
                     return;
                 }
