@@ -42,8 +42,7 @@ namespace ylands.scripts {
 
         protected override bool DoDeserializeImpl(BinaryDeserializer bd, int version, IAssignMeLaterScripts css)
         {
-            // The two floats are read only when base
-            // deserialization succeeds.
+            // The two floats are read only when base deserialization succeeds.
             if (!base.DoDeserializeImpl(bd, version, css))
                 return false;
             this.LightIntensity = bd.ReadFloat();

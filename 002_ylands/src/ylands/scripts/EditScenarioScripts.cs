@@ -144,9 +144,7 @@ namespace ylands.scripts {
                 foreach (var egloLoaded in this._gameLogicObjects.Values.ToArray()) {
                     this.Delete(egloLoaded);
                 }
-                this._gameLogicObjects.Clear();
                 this._nextSuid = 1;
-                this.OnGameLogicListChanged.Invoke(GameLogicObjects);
             }
         }
 
