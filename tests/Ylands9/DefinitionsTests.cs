@@ -15,9 +15,9 @@ public class DefinitionsTests
         if (typeof(GameConfig).GetField("_variables", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) == null)
             typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         string root = AppDomain.CurrentDomain.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(root, "002_ylands", "Resources")))
+        while (!Directory.Exists(Path.Combine(root, "Resources")))
             root = Path.GetDirectoryName(root);
-        return Path.Combine(root, "002_ylands", "Resources");
+        return Path.Combine(root, "Resources");
     }
 
     // Loads the shipped definitions and one entity prototype (with one world prefab and the given facets) from a
