@@ -22,14 +22,14 @@ public class ConsoleCommandSceneTests
     static string LoadDefinitions()
     {
         const string rechargeable = "<entry><object type=\"ylands.RechargeableFacet\"><MaxCharge>{0}</MaxCharge></object></entry>";
-        string shirt = ControlCommandTests.ItemDefinition(9614, "SUB SHIRT", "<MaxStackCount>1</MaxStackCount><EquipSlot>INVALID</EquipSlot>");
-        Resources.RegisterPrefab("Ylands8/SUB SHIRT", () => new GameObject("SUB SHIRT", typeof(ColorableObjectScript)));
+        string shirt = ControlCommandTests.ItemDefinition(9614, "SCENE SHIRT", "<MaxStackCount>1</MaxStackCount><EquipSlot>INVALID</EquipSlot>");
+        Resources.RegisterPrefab("ControlCommandTests/SCENE SHIRT", () => new GameObject("SCENE SHIRT", typeof(ColorableObjectScript)));
         return ControlCommandTests.LoadDefinitions(
-            "InteractiveContexts/_SubLamp.xml", ControlCommandTests.ItemDefinition(9611, "SUB LAMP", "<MaxStackCount>1</MaxStackCount>", string.Format(rechargeable, 100)),
-            "InteractiveContexts/_SubBattery.xml", ControlCommandTests.ItemDefinition(9612, "SUB BATTERY", "<MaxStackCount>1</MaxStackCount>", string.Format(rechargeable, 50) +
+            "InteractiveContexts/_ConsoleSceneLamp.xml", ControlCommandTests.ItemDefinition(9611, "SCENE LAMP", "<MaxStackCount>1</MaxStackCount>", string.Format(rechargeable, 100)),
+            "InteractiveContexts/_ConsoleSceneBattery.xml", ControlCommandTests.ItemDefinition(9612, "SCENE BATTERY", "<MaxStackCount>1</MaxStackCount>", string.Format(rechargeable, 50) +
                 "<entry><object type=\"ylands.RechargerFacet\"><IsCharged>true</IsCharged></object></entry>"),
-            "InteractiveContexts/_SubDye.xml", ControlCommandTests.ItemDefinition(9613, "SUB DYE", "<MaxStackCount>5</MaxStackCount><DyeColor><hasValue>true</hasValue>Red</DyeColor>"),
-            "InteractiveContexts/_SubShirt.xml", shirt);
+            "InteractiveContexts/_ConsoleSceneDye.xml", ControlCommandTests.ItemDefinition(9613, "SCENE DYE", "<MaxStackCount>5</MaxStackCount><DyeColor><hasValue>true</hasValue>Red</DyeColor>"),
+            "InteractiveContexts/_ConsoleSceneShirt.xml", shirt);
     }
 
     static string Type(string line)

@@ -16,9 +16,9 @@ public class ControlCommandTests
     // An entity prototype as the definitions hold it: one world prefab (registered here), no classes, the given facets.
     internal static string EntityDefinition(string type, int id, string name, string facets = "", string fields = "")
     {
-        Resources.RegisterPrefab("Ylands8/" + name, () => new GameObject(name));
+        Resources.RegisterPrefab("ControlCommandTests/" + name, () => new GameObject(name));
         return "<object type=\"ylands." + type + "\"><ID>" + id + "</ID><Name>" + name + "</Name>" + fields + "<Class><entries size=\"0\"></entries></Class>" +
-            "<WorldPrefabs><entries size=\"1\"><entry>Ylands8/" + name + "</entry></entries></WorldPrefabs>" +
+            "<WorldPrefabs><entries size=\"1\"><entry>ControlCommandTests/" + name + "</entry></entries></WorldPrefabs>" +
             "<Facets><entries size=\"" + (facets.Split(new[] { "<entry>" }, StringSplitOptions.None).Length - 1) + "\">" + facets + "</entries></Facets></object>";
     }
 
@@ -29,10 +29,10 @@ public class ControlCommandTests
 
     // Loads the shipped definitions and the given ones (file under Definitions/ and its text) from a Resources
     // folder of the test's own; returns that folder for DefinitionsTests.RemoveDefinitions. The engine keeps what it
-    // loaded by path, so the files are named after this area, apart from other tests' definitions.
+    // loaded by path, so the files are named after this class, apart from other tests' definitions.
     internal static string LoadDefinitions(params string[] pathsAndTexts)
     {
-        string folder = Path.Combine(Path.GetTempPath(), "Ylands8Defs" + Guid.NewGuid().ToString("N"));
+        string folder = Path.Combine(Path.GetTempPath(), "ControlCommandTests" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         for (int i = 0; i < pathsAndTexts.Length; i += 2)
         {
@@ -53,8 +53,8 @@ public class ControlCommandTests
     static string LoadItemDefinitions()
     {
         return LoadDefinitions(
-            "InteractiveContexts/_Ylands8Axe.xml", ItemDefinition(106, "AXE", "<MaxStackCount>1</MaxStackCount>", "", "<MaxHP>100</MaxHP>"),
-            "InteractiveContexts/_Ylands8RepairKit.xml", ItemDefinition(107, "REPAIR KIT", "<MaxStackCount>5</MaxStackCount>",
+            "InteractiveContexts/_ControlCommandAxe.xml", ItemDefinition(106, "AXE", "<MaxStackCount>1</MaxStackCount>", "", "<MaxHP>100</MaxHP>"),
+            "InteractiveContexts/_ControlCommandRepairKit.xml", ItemDefinition(107, "REPAIR KIT", "<MaxStackCount>5</MaxStackCount>",
                 "<entry><object type=\"ylands.ItemRepairKitFacet\"><AmountRepaired>25</AmountRepaired></object></entry>"));
     }
 

@@ -6,7 +6,7 @@ using UnityEngine;
 using ylands;
 using Xunit;
 
-// The developer console commands of this area, as a game started with -b_AllowDevCommands:1 finds them.
+// The developer console commands tested here, as a game started with -b_AllowDevCommands:1 finds them.
 [Collection("Engine")]
 public class DevCommandTests
 {

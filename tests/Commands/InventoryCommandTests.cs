@@ -110,7 +110,7 @@ public class InventoryCommandTests
     // Runs the body in ControlCommandTests.InPlay with these definitions (path under Definitions/, text) beside its own.
     static void InPlayWith(Action<Player> body, params string[] pathsAndTexts)
     {
-        string extra = Path.Combine(Path.GetTempPath(), "Ylands8More" + Guid.NewGuid().ToString("N"));
+        string extra = Path.Combine(Path.GetTempPath(), "InventoryCommandTests" + Guid.NewGuid().ToString("N"));
         for (int i = 0; i < pathsAndTexts.Length; i += 2)
             DefinitionsTests.AddDefinition(extra, Path.GetDirectoryName(pathsAndTexts[i]), Path.GetFileName(pathsAndTexts[i]), pathsAndTexts[i + 1]);
         Resources.Folders.Add(extra);
@@ -143,7 +143,7 @@ public class InventoryCommandTests
             Assert.Equal(4, fibres.Count);
             Assert.Equal(0, player.Inventory.CountStacks(Proto(2710)));
             Assert.Equal(2, player.Inventory.CountStacks(Proto(2702)));
-        }, "Recipes/Ylands8Helmet", "<object type=\"ylands.Recipe\"><ID>9700</ID><ItemProduct><Item>2710</Item><Count>1</Count></ItemProduct>" +
+        }, "Recipes/InventoryCommandHelmet", "<object type=\"ylands.Recipe\"><ID>9700</ID><ItemProduct><Item>2710</Item><Count>1</Count></ItemProduct>" +
             "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered><Ingredients><entries size=\"1\"><entry>" +
             "<Type>ITEM_PROTOTYPE</Type><Item>2702</Item><Count>2</Count><Extractable>true</Extractable></entry></entries></Ingredients></object>");
     }
@@ -192,7 +192,7 @@ public class InventoryCommandTests
             Assert.Equal(1, player.Inventory.CountStacks(Proto(2701)));
             var loom = Assert.Single(player.World._entities.Values, e => e.Prototype.ID == new AssetID(2704));
             Assert.Equal(new Vector3(2, 0, 1), loom.Position);
-        }, "Recipes/Ylands8Loom", "<object type=\"ylands.Recipe\"><ID>9703</ID><EntityProduct>2704</EntityProduct>" +
+        }, "Recipes/InventoryCommandLoom", "<object type=\"ylands.Recipe\"><ID>9703</ID><EntityProduct>2704</EntityProduct>" +
             "<LearnIfAllIngredientsWereEncountered>false</LearnIfAllIngredientsWereEncountered><Ingredients><entries size=\"1\"><entry>" +
             "<Type>ITEM_PROTOTYPE</Type><Item>2701</Item><Count>3</Count></entry></entries></Ingredients></object>");
     }
@@ -208,9 +208,9 @@ public class InventoryCommandTests
             g.LocalState.ProcessPendingMessages(); // the master's updates reach their listeners
 
             Assert.True(player.KnowHow.KnowsRecipe(g.DB.GetRecipe(new AssetID(9711))));
-        }, "Workstations/Ylands8Wheel", "<object type=\"ylands.Workstation\"><ID>9710</ID><Name>YLANDS8 WHEEL</Name>" +
+        }, "Workstations/InventoryCommandWheel", "<object type=\"ylands.Workstation\"><ID>9710</ID><Name>TEST WHEEL</Name>" +
             "<RecipesToLearnIfEncounteredRecipeUsingThisWorkstation><entries size=\"1\"><entry>9711</entry></entries></RecipesToLearnIfEncounteredRecipeUsingThisWorkstation></object>",
-            "Recipes/Ylands8Cord", "<object type=\"ylands.Recipe\"><ID>9711</ID><ItemProduct><Item>2744</Item><Count>1</Count></ItemProduct>" +
+            "Recipes/InventoryCommandCord", "<object type=\"ylands.Recipe\"><ID>9711</ID><ItemProduct><Item>2744</Item><Count>1</Count></ItemProduct>" +
             "<LearnIfAllIngredientsWereEncountered>true</LearnIfAllIngredientsWereEncountered><Workstations><entries size=\"1\"><entry><Workstation>9710</Workstation>" +
             "<Upgrades><entries size=\"0\"></entries></Upgrades></entry></entries></Workstations><Ingredients><entries size=\"1\"><entry>" +
             "<Type>ITEM_PROTOTYPE</Type><Item>2701</Item><Count>2</Count></entry></entries></Ingredients></object>");

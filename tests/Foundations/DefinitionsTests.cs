@@ -33,7 +33,7 @@ public class DefinitionsTests
     // A Resources folder of the test's own, read after the shipped one (DataSource.Reload loads both).
     internal static string NewDefinitions()
     {
-        string extra = Path.Combine(Path.GetTempPath(), "Ylands9Defs" + Guid.NewGuid().ToString("N"));
+        string extra = Path.Combine(Path.GetTempPath(), "DefinitionsTests" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(extra);
         Resources.Folders.Add(ShippedResources());
         Resources.Folders.Add(extra);
@@ -46,9 +46,9 @@ public class DefinitionsTests
     {
         AddDefinition(extra, "InteractiveContexts", name,
             "<object type=\"ylands.EntityPrototype\"><ID>" + id + "</ID><Name>" + name + "</Name><Class><entries size=\"0\"></entries></Class>" + fields +
-            "<WorldPrefabs><entries size=\"1\"><entry>Ylands9/" + name + "</entry></entries></WorldPrefabs>" +
+            "<WorldPrefabs><entries size=\"1\"><entry>DefinitionsTests/" + name + "</entry></entries></WorldPrefabs>" +
             "<Facets><entries size=\"" + (facets.Split(new[] { "<entry>" }, StringSplitOptions.None).Length - 1) + "\">" + facets + "</entries></Facets></object>");
-        Resources.RegisterPrefab("Ylands9/" + name, () => { var go = new GameObject(name); go.AddComponent<BoxCollider>(); return go; });
+        Resources.RegisterPrefab("DefinitionsTests/" + name, () => { var go = new GameObject(name); go.AddComponent<BoxCollider>(); return go; });
     }
 
     internal static void AddDefinition(string extra, string kind, string name, string xml)

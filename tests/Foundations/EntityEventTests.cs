@@ -14,7 +14,7 @@ public class EntityEventTests
     public void EntityEventDefinitionLoadsAndShowsItsTranslatedName()
     {
         string definitions = DefinitionsTests.NewDefinitions();
-        string folder = Path.Combine(Path.GetTempPath(), "Ylands9Lang" + Guid.NewGuid().ToString("N"));
+        string folder = Path.Combine(Path.GetTempPath(), "EntityEventLang" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         File.WriteAllText(Path.Combine(folder, "Actions_cs.csv"), "EntityEvent=2823.Name;OPENED;Otevřeno\n");
         string userFolder = LanguageManager.LocalizationPath;

@@ -20,7 +20,7 @@ public class LegacyIdMapTests
     [Fact]
     public void OldCatalogIdsAreUpgradedThroughTheMapsTheDefinitionsLoad()
     {
-        string folder = Path.Combine(Path.GetTempPath(), "SubIdMaps" + Guid.NewGuid().ToString("N"));
+        string folder = Path.Combine(Path.GetTempPath(), "LegacyIdMaps" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(folder, "Definitions"));
         File.WriteAllText(Path.Combine(folder, "Definitions/LegacyItemAssetIdMap.txt"), "5 105\n");
         File.WriteAllText(Path.Combine(folder, "Definitions/EntityIdMap26.txt"), "105 205\n106 206\n");

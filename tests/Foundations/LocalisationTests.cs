@@ -9,7 +9,7 @@ public class LocalisationTests
     [Fact]
     public void TextsComeFromTheLanguagesCsvInResources()
     {
-        string root = Path.Combine(Path.GetTempPath(), "Ylands9Lang" + System.Guid.NewGuid().ToString("N"));
+        string root = Path.Combine(Path.GetTempPath(), "LocalisationLang" + System.Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(root, "Translations"));
         File.WriteAllText(Path.Combine(root, "Translations", "Base_en.csv"),
             "\"menu.play\";\"Play\";\"\"\n\"menu.quit\";\"Quit\";\"Leave\"\nnot a row\n");

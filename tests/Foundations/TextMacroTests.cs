@@ -18,7 +18,7 @@ public class TextMacroTests
     [Fact]
     public void SignTextTurnsItsMacrosIntoTheBoundKeyALineBreakAndATranslatedText()
     {
-        string root = Path.Combine(Path.GetTempPath(), "Ylands8Lang" + System.Guid.NewGuid().ToString("N"));
+        string root = Path.Combine(Path.GetTempPath(), "TextMacroLang" + System.Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(root, "Translations"));
         File.WriteAllText(Path.Combine(root, "Translations", "Base_en.csv"), "\"sign.welcome\";\"Welcome aboard\";\"\"\n");
         string userFolder = LanguageManager.LocalizationPath;

@@ -14,7 +14,7 @@ public class TranslationImportTests
     [Fact]
     public void UserTranslationFileIsImportedAgainstTheDefinitionsAndShown()
     {
-        string folder = Path.Combine(Path.GetTempPath(), "Ylands10Lang" + Guid.NewGuid().ToString("N"));
+        string folder = Path.Combine(Path.GetTempPath(), "TranslationImportLang" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         File.WriteAllText(Path.Combine(folder, "Voxels_cs.csv"), "Voxel=99.Name;STONE;Kámen\n");
         string userFolder = LanguageManager.LocalizationPath;

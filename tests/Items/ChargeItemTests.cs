@@ -24,15 +24,15 @@ public class ChargeItemTests
     // Loads the shipped definitions and these entity prototypes (id, name, facets) from a folder of the test's own.
     internal static string Define(params (int id, string name, string[] facets)[] entities)
     {
-        string extra = Path.Combine(Path.GetTempPath(), "Ylands10Defs" + Guid.NewGuid().ToString("N"));
+        string extra = Path.Combine(Path.GetTempPath(), "ChargeItemTests" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(extra, "Definitions", "InteractiveContexts"));
         foreach (var (id, name, facets) in entities)
         {
             File.WriteAllText(Path.Combine(extra, "Definitions", "InteractiveContexts", "_" + name + ".xml"),
                 "<object type=\"ylands.EntityPrototype\"><ID>" + id + "</ID><Name>" + name + "</Name>" +
-                "<WorldPrefabs><entries size=\"1\"><entry>Ylands10/" + name + "</entry></entries></WorldPrefabs>" +
+                "<WorldPrefabs><entries size=\"1\"><entry>ChargeItemTests/" + name + "</entry></entries></WorldPrefabs>" +
                 "<Facets><entries size=\"" + facets.Length + "\">" + string.Concat(facets) + "</entries></Facets></object>");
-            Resources.RegisterPrefab("Ylands10/" + name, () => new GameObject(name));
+            Resources.RegisterPrefab("ChargeItemTests/" + name, () => new GameObject(name));
         }
         Resources.Folders.Add(DefinitionsTests.ShippedResources());
         Resources.Folders.Add(extra);

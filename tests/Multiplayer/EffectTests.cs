@@ -19,12 +19,12 @@ public class EffectTests
     public void AnEffectPlaysOnTheMasterAndTheClientsPlayTheSameOneFromTheWire()
     {
         string definitions = DefinitionsTests.NewDefinitions();
-        Resources.RegisterPrefab("Ylands9/SPARKS", () => { var go = new GameObject("SPARKS"); go.AddComponent<ParticleSystem>(); return go; });
+        Resources.RegisterPrefab("EffectTests/SPARKS", () => { var go = new GameObject("SPARKS"); go.AddComponent<ParticleSystem>(); return go; });
         var loop = HeatTests.StartWorld(definitions);
         var manager = new GameObject("ParticleEffects").AddComponent<ParticleEffectManager>();
         try
         {
-            var effect = new EffectData { Position = new Vector3(3, 1, 3), ParticlePrefab = g.DB.PrefabDb.AddResourcePrefab("Ylands9/SPARKS", false), ParticleScale = 1f };
+            var effect = new EffectData { Position = new Vector3(3, 1, 3), ParticlePrefab = g.DB.PrefabDb.AddResourcePrefab("EffectTests/SPARKS", false), ParticleScale = 1f };
             EffectUtility.PlayAndReplicateEffect(effect);
             Assert.Single(SparksAt(new Vector3(3, 1, 3)));
 

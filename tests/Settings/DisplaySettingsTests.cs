@@ -10,7 +10,7 @@ public class DisplaySettingsTests
     public void AppliedDisplaySettingsReachTheWindowAndTheCvarsAndAreKept()
     {
         string dataPath = Application.persistentDataPath;
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "Ylands9Display" + System.Guid.NewGuid().ToString("N"));
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "DisplaySettings" + System.Guid.NewGuid().ToString("N"));
         var before = DisplayConfig.CreateCurrent();
         try
         {

@@ -16,10 +16,10 @@ public class StartUpHooksTests
     [Fact]
     public void OrderedHooksRunInTheirOrderBeforeTheFirstScene()
     {
-        SceneManager.RegisterScene("Area7Empty", () => { });
+        SceneManager.RegisterScene("StartUpHooksEmpty", () => { });
         try
         {
-            EngineLoop.Start("Area7Empty", typeof(Commandline).Assembly);
+            EngineLoop.Start("StartUpHooksEmpty", typeof(Commandline).Assembly);
 
             // ApplicationQuit's hook (Order -2) comes before DrmWatcher's (no Order: last).
             GameObject quit = GameObject.Find("Application Quit");
