@@ -281,7 +281,7 @@ public static class BoltCore
         GameObject prefab = Resources.Load<GameObject>(name);
         if (prefab == null)
             throw new BoltException("No prefab {0} for {1}", name, prefabId);
-        BoltEntity entity = Attach((GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation), prefabId, token);
+        BoltEntity entity = Attach(UnityEngine.Object.Instantiate(prefab, position, rotation), prefabId, token);
         entity.m_Entity.PrefabName = name;
         return entity;
     }
@@ -291,7 +291,7 @@ public static class BoltCore
         BoltEntity prefabEntity = prefab.GetComponent<BoltEntity>();
         PrefabId prefabId = prefabEntity != null && prefabEntity.m_Entity != null ? prefabEntity.m_Entity.PrefabId : default(PrefabId);
         s_PrefabsByName[prefab.name] = prefab;
-        BoltEntity entity = Attach((GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation), prefabId, token);
+        BoltEntity entity = Attach(UnityEngine.Object.Instantiate(prefab, position, rotation), prefabId, token);
         entity.m_Entity.PrefabName = prefab.name;
         return entity;
     }
@@ -504,7 +504,7 @@ public static class BoltCore
                 GameObject prefab;
                 if (!s_PrefabsByName.TryGetValue(name, out prefab))
                     prefab = Resources.Load<GameObject>(name);
-                GameObject go = prefab != null ? (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation) : new GameObject(name);
+                GameObject go = prefab != null ? UnityEngine.Object.Instantiate(prefab, position, rotation) : new GameObject(name);
                 go.transform.position = position;
                 go.transform.rotation = rotation;
                 entity = Attach(go, prefabId, token, id, false);
