@@ -42,8 +42,7 @@ public sealed class YlandHeightMapGenerator : HeightMapGenerator
 		this._heightFlat = (settings.mHeight == 1f);
 		// Generator version 2 and later set the peak and depth limits so high that the clamp
 		// branches in GetRealHeight effectively never trigger.
-		bool flag = settings.mGeneratorVersion >= 2;
-		if (flag)
+		if (settings.mGeneratorVersion >= 2)
 		{
 			this._heighestPeak = 3.141592E+06f;
 			this._deepestDepth = 3.141592E+06f;
@@ -79,18 +78,18 @@ public sealed class YlandHeightMapGenerator : HeightMapGenerator
 	/// </summary>
 	public override float GetRealHeight(float x, float z)
 	{
-		Vector3[] array = Allocator.MallocArray<Vector3>(1);
-		float[] array2 = Allocator.MallocArray<float>(64);
-		array[0].x = x;
-		array[0].y = 0f;
-		array[0].z = z;
-		ModuleInput input = new ModuleInput(array, 0);
-		ModuleOutput output = new ModuleOutput(array2, 0);
-		ModuleComputeContext context = new ModuleComputeContext(array2, 1, 1);
+		Vector3[] positions = Allocator.MallocArray<Vector3>(1);
+		float[] values = Allocator.MallocArray<float>(64);
+		positions[0].x = x;
+		positions[0].y = 0f;
+		positions[0].z = z;
+		ModuleInput input = new ModuleInput(positions, 0);
+		ModuleOutput output = new ModuleOutput(values, 0);
+		ModuleComputeContext context = new ModuleComputeContext(values, 1, 1);
 		this.GetRealHeight(input, output, ref context);
-		float result = array2[0];
-		Allocator.FreeArray<Vector3>(array);
-		Allocator.FreeArray<float>(array2);
+		float result = values[0];
+		Allocator.FreeArray<Vector3>(positions);
+		Allocator.FreeArray<float>(values);
 		return result;
 	}
 
@@ -109,7 +108,7 @@ public sealed class YlandHeightMapGenerator : HeightMapGenerator
 		// land, < -0.8 is deep sea, and [-0.8, 0) is the shore band where both land and sea noise
 		// are needed.
 		this._shapeMapNoise.GetValue(input, output, ref context);
-		ModuleOutput moduleOutput = context.AllocateTempOutput();
+		ModuleOutput landHeights = context.AllocateTempOutput();
 		int end = output.Begin + context.Count;
 		int j = 0;
 		// Walks runs of consecutive samples so land noise is evaluated only for contiguous
@@ -117,30 +116,30 @@ public sealed class YlandHeightMapGenerator : HeightMapGenerator
 		while (j < context.Count)
 		{
 			int begin = output.Begin + j;
-			while (begin < end && output.Data[begin] >= -0.8f)
+			while (begin < end && output.Data[begin] >= -SeaLevelLeftSize)
 			{
 				begin++;
 			}
-			int num = begin - j - output.Begin;
-			if (num > 0)
+			int runLength = begin - j - output.Begin;
+			if (runLength > 0)
 			{
-				for (int k = 0; k < num; k++)
+				for (int k = 0; k < runLength; k++)
 				{
 					// The land and sea modules read the shape value from y, so y must be set
 					// before each run is evaluated.
 					input.Data[input.Begin + j + k].y = output.Data[output.Begin + j + k];
 				}
-				ModuleComputeContext context2 = context.MakeChild(num);
-				this._landHeightMapNoise.GetValue(input.Slice(j), moduleOutput.Slice(j), ref context2);
-				j += num;
+				ModuleComputeContext runContext = context.MakeChild(runLength);
+				this._landHeightMapNoise.GetValue(input.Slice(j), landHeights.Slice(j), ref runContext);
+				j += runLength;
 			}
-			while (begin < end && output.Data[begin] < -0.8f)
+			while (begin < end && output.Data[begin] < -SeaLevelLeftSize)
 			{
 				begin++;
 			}
 			j = begin - output.Begin;
 		}
-		ModuleOutput moduleOutput2 = context.AllocateTempOutput();
+		ModuleOutput seaHeights = context.AllocateTempOutput();
 		int l = 0;
 		// Same run scan for sea noise, covering every sample with shape < 0; the shore band is
 		// therefore computed by both passes.
@@ -151,16 +150,16 @@ public sealed class YlandHeightMapGenerator : HeightMapGenerator
 			{
 				begin2++;
 			}
-			int num2 = begin2 - l - output.Begin;
-			if (num2 > 0)
+			int runLength = begin2 - l - output.Begin;
+			if (runLength > 0)
 			{
-				for (int m = 0; m < num2; m++)
+				for (int m = 0; m < runLength; m++)
 				{
 					input.Data[input.Begin + l + m].y = output.Data[output.Begin + l + m];
 				}
-				ModuleComputeContext context3 = context.MakeChild(num2);
-				this._seaHeightMapNoise.GetValue(input.Slice(l), moduleOutput2.Slice(l), ref context3);
-				l += num2;
+				ModuleComputeContext runContext = context.MakeChild(runLength);
+				this._seaHeightMapNoise.GetValue(input.Slice(l), seaHeights.Slice(l), ref runContext);
+				l += runLength;
 			}
 			while (begin2 < end && output.Data[begin2] >= 0f)
 			{
@@ -168,25 +167,25 @@ public sealed class YlandHeightMapGenerator : HeightMapGenerator
 			}
 			l = begin2 - output.Begin;
 		}
-		int num3 = 0;
+		int offset = 0;
 		// Final pass over the three classes in order land, deep sea, shore; each inner scan
 		// advances begin3 past one run, and the outer loop repeats until all samples are
 		// classified.
-		while (num3 < context.Count)
+		while (offset < context.Count)
 		{
-			int begin3 = output.Begin + num3;
+			int begin3 = output.Begin + offset;
 			while (begin3 < end && output.Data[begin3] >= 0f)
 			{
 				begin3++;
 			}
-			int num4 = begin3 - num3 - output.Begin;
-			if (num4 > 0)
+			int runLength = begin3 - offset - output.Begin;
+			if (runLength > 0)
 			{
 				if (this._heightFlat)
 				{
-					int n = num3;
-					int num5 = n + num4;
-					while (n < num5)
+					int n = offset;
+					int runEnd = n + runLength;
+					while (n < runEnd)
 					{
 						output.Data[output.Begin + n] = 1f;
 						n++;
@@ -194,78 +193,78 @@ public sealed class YlandHeightMapGenerator : HeightMapGenerator
 				}
 				else
 				{
-					float num6 = this._heighestPeak;
-					int num7 = num3;
-					int num8 = num7 + num4;
-					while (num7 < num8)
+					float peak = this._heighestPeak;
+					int n = offset;
+					int runEnd = n + runLength;
+					while (n < runEnd)
 					{
-						float num9 = moduleOutput.Data[moduleOutput.Begin + num7];
-						if (num9 > num6)
+						float height = landHeights.Data[landHeights.Begin + n];
+						if (height > peak)
 						{
 							// Above the peak limit the height becomes limit plus a noise term
 							// sampled at 0.02 of scaled x/z, with the raw height as the y
 							// coordinate.
-							float num10 = PerlinSimplexNoise.noise(input.Data[input.Begin + num7].x * 0.02f, num9, input.Data[input.Begin + num7].z * 0.02f);
-							output.Data[output.Begin + num7] = num6 + num10;
+							float wobble = PerlinSimplexNoise.noise(input.Data[input.Begin + n].x * 0.02f, height, input.Data[input.Begin + n].z * 0.02f);
+							output.Data[output.Begin + n] = peak + wobble;
 						}
 						else
 						{
-							output.Data[output.Begin + num7] = num9;
+							output.Data[output.Begin + n] = height;
 						}
-						num7++;
+						n++;
 					}
 				}
-				num3 += num4;
+				offset += runLength;
 			}
-			while (begin3 < end && output.Data[begin3] < -0.8f)
+			while (begin3 < end && output.Data[begin3] < -SeaLevelLeftSize)
 			{
 				begin3++;
 			}
-			num4 = begin3 - num3 - output.Begin;
-			if (num4 > 0)
+			runLength = begin3 - offset - output.Begin;
+			if (runLength > 0)
 			{
-				float num11 = -this._deepestDepth;
-				int num12 = num3;
-				int num13 = num12 + num4;
-				while (num12 < num13)
+				float depth = -this._deepestDepth;
+				int n = offset;
+				int runEnd = n + runLength;
+				while (n < runEnd)
 				{
-					float num14 = moduleOutput2.Data[moduleOutput2.Begin + num12];
-					if (num14 < num11)
+					float height = seaHeights.Data[seaHeights.Begin + n];
+					if (height < depth)
 					{
-						float num15 = PerlinSimplexNoise.noise(input.Data[input.Begin + num12].x * 0.01f, num14, input.Data[input.Begin + num12].z * 0.01f);
-						output.Data[output.Begin + num12] = num11 + num15;
+						float wobble = PerlinSimplexNoise.noise(input.Data[input.Begin + n].x * 0.01f, height, input.Data[input.Begin + n].z * 0.01f);
+						output.Data[output.Begin + n] = depth + wobble;
 					}
 					else
 					{
-						output.Data[output.Begin + num12] = num14;
+						output.Data[output.Begin + n] = height;
 					}
-					num12++;
+					n++;
 				}
-				num3 += num4;
+				offset += runLength;
 			}
-			while (begin3 < end && output.Data[begin3] >= -0.8f && output.Data[begin3] < 0f)
+			while (begin3 < end && output.Data[begin3] >= -SeaLevelLeftSize && output.Data[begin3] < 0f)
 			{
 				begin3++;
 			}
-			num4 = begin3 - num3 - output.Begin;
-			if (num4 > 0)
+			runLength = begin3 - offset - output.Begin;
+			if (runLength > 0)
 			{
-				int num16 = num3;
-				int num17 = num16 + num4;
-				while (num16 < num17)
+				int n = offset;
+				int runEnd = n + runLength;
+				while (n < runEnd)
 				{
 					// Blend weight rises linearly from 0 at shape -0.8 to 1 at shape 0; for
 					// example shape -0.2 gives 0.75 land and 0.25 sea.
-					float num18 = (output.Data[output.Begin + num16] - -0.8f) / 0.8f;
-					output.Data[output.Begin + num16] = num18 * moduleOutput.Data[moduleOutput.Begin + num16] + (1f - num18) * moduleOutput2.Data[moduleOutput2.Begin + num16];
-					num16++;
+					float landWeight = (output.Data[output.Begin + n] - -SeaLevelLeftSize) / SeaLevelLeftSize;
+					output.Data[output.Begin + n] = landWeight * landHeights.Data[landHeights.Begin + n] + (1f - landWeight) * seaHeights.Data[seaHeights.Begin + n];
+					n++;
 				}
-				num3 += num4;
+				offset += runLength;
 			}
 		}
 		// Temp outputs are freed in reverse order of allocation.
-		context.FreeTempOutput(moduleOutput2);
-		context.FreeTempOutput(moduleOutput);
+		context.FreeTempOutput(seaHeights);
+		context.FreeTempOutput(landHeights);
 	}
 
 	public override void GetHeight(Vector3[] input, float[] output, int start, int end)
@@ -283,12 +282,11 @@ public sealed class YlandHeightMapGenerator : HeightMapGenerator
 	{
 		this.GetRealHeight(input, output, ref context);
 		// WorldOffset.y is applied after the real height, so GetRealHeight values are offset-free.
-		bool flag = this.WorldOffset.y != 0;
-		if (flag)
+		if (this.WorldOffset.y != 0)
 		{
 			int i = output.Begin;
-			int num = i + context.Count;
-			while (i < num)
+			int end = i + context.Count;
+			while (i < end)
 			{
 				output.Data[i] += this.WorldOffset.y;
 				i++;
@@ -298,22 +296,19 @@ public sealed class YlandHeightMapGenerator : HeightMapGenerator
 
 	public override float GetHeight(int WorldX, int WorldZ)
 	{
-		double num = (double)this.GetRealHeight((float)WorldX, (float)WorldZ);
-		return (float)(num + (double)this.WorldOffset.y);
+		return (float)((double)this.GetRealHeight((float)WorldX, (float)WorldZ) + (double)this.WorldOffset.y);
 	}
 
 	public override float GetHeight(float WorldX, float WorldZ)
 	{
-		double num = (double)this.GetRealHeight((float)WorldX, (float)WorldZ);
-		return (float)(num + (double)this.WorldOffset.y);
+		return (float)((double)this.GetRealHeight(WorldX, WorldZ) + (double)this.WorldOffset.y);
 	}
 
 	private static void EnsureRangeMatch(float[] a, float[] b, int begin, int end)
 	{
 		for (int i = begin; i < end; i++)
 		{
-			bool flag = a[i] != b[i];
-			if (flag)
+			if (a[i] != b[i])
 			{
 				throw new Exception("mismatch");
 			}
@@ -326,112 +321,107 @@ public sealed class YlandHeightMapGenerator : HeightMapGenerator
 	/// </summary>
 	private void GetRealHeightOld(Vector3[] input, float[] output, int start, int end)
 	{
-		float[] array = Allocator.MallocArray<float>(output.Length);
-		float[] array2 = Allocator.MallocArray<float>(output.Length);
+		float[] landHeights = Allocator.MallocArray<float>(output.Length);
+		float[] seaHeights = Allocator.MallocArray<float>(output.Length);
 		for (int i = start; i < end; i++)
 		{
 			input[i].x = input[i].x * this._noiseInputScale;
 			input[i].z = input[i].z * this._noiseInputScale;
 		}
 		this._shapeMapNoise.GetValue(input, output, start, end);
-		int num = -1;
+		int runStart = -1;
 		for (int j = start; j < end; j++)
 		{
 			input[j].y = output[j];
-			if (output[j] >= -0.8f)
+			if (output[j] >= -SeaLevelLeftSize)
 			{
-				if (num < 0)
+				if (runStart < 0)
 				{
-					num = j;
+					runStart = j;
 				}
 			}
 			else
 			{
-				if (num >= 0)
+				if (runStart >= 0)
 				{
-					this._landHeightMapNoise.GetValue(input, array, num, j);
-					num = -1;
+					this._landHeightMapNoise.GetValue(input, landHeights, runStart, j);
+					runStart = -1;
 				}
 			}
 		}
-		if (num >= 0)
+		if (runStart >= 0)
 		{
-			this._landHeightMapNoise.GetValue(input, array, num, end);
-			num = -1;
+			this._landHeightMapNoise.GetValue(input, landHeights, runStart, end);
+			runStart = -1;
 		}
 		for (int k = start; k < end; k++)
 		{
 			input[k].y = output[k];
 			if (output[k] < 0f)
 			{
-				if (num < 0)
+				if (runStart < 0)
 				{
-					num = k;
+					runStart = k;
 				}
 			}
 			else
 			{
-				if (num >= 0)
+				if (runStart >= 0)
 				{
-					this._seaHeightMapNoise.GetValue(input, array2, num, k);
-					num = -1;
+					this._seaHeightMapNoise.GetValue(input, seaHeights, runStart, k);
+					runStart = -1;
 				}
 			}
 		}
-		if (num >= 0)
+		if (runStart >= 0)
 		{
-			this._seaHeightMapNoise.GetValue(input, array2, num, end);
-			num = -1;
+			this._seaHeightMapNoise.GetValue(input, seaHeights, runStart, end);
+			runStart = -1;
 		}
 		for (int l = start; l < end; l++)
 		{
-			bool flag = output[l] >= 0f;
-			if (flag)
+			if (output[l] >= 0f)
 			{
-				bool heightFlat = this._heightFlat;
-				if (heightFlat)
+				if (this._heightFlat)
 				{
 					output[l] = 1f;
 				}
 				else
 				{
-					bool flag2 = array[l] > this._heighestPeak;
-					if (flag2)
+					if (landHeights[l] > this._heighestPeak)
 					{
-						float num2 = PerlinSimplexNoise.noise(input[l].x * 0.02f, array[l], input[l].z * 0.02f);
-						output[l] = this._heighestPeak + num2;
+						float wobble = PerlinSimplexNoise.noise(input[l].x * 0.02f, landHeights[l], input[l].z * 0.02f);
+						output[l] = this._heighestPeak + wobble;
 					}
 					else
 					{
-						output[l] = array[l];
+						output[l] = landHeights[l];
 					}
 				}
 			}
 			else
 			{
-				bool flag3 = output[l] < -0.8f;
-				if (flag3)
+				if (output[l] < -SeaLevelLeftSize)
 				{
-					bool flag4 = array2[l] < -this._deepestDepth;
-					if (flag4)
+					if (seaHeights[l] < -this._deepestDepth)
 					{
-						float num3 = PerlinSimplexNoise.noise(input[l].x * 0.01f, array2[l], input[l].z * 0.01f);
-						output[l] = -this._deepestDepth + num3;
+						float wobble = PerlinSimplexNoise.noise(input[l].x * 0.01f, seaHeights[l], input[l].z * 0.01f);
+						output[l] = -this._deepestDepth + wobble;
 					}
 					else
 					{
-						output[l] = array2[l];
+						output[l] = seaHeights[l];
 					}
 				}
 				else
 				{
-					float num4 = (output[l] - -0.8f) / 0.8f;
-					output[l] = num4 * array[l] + (1f - num4) * array2[l];
+					float landWeight = (output[l] - -SeaLevelLeftSize) / SeaLevelLeftSize;
+					output[l] = landWeight * landHeights[l] + (1f - landWeight) * seaHeights[l];
 				}
 			}
 		}
-		Allocator.FreeArray<float>(array);
-		Allocator.FreeArray<float>(array2);
+		Allocator.FreeArray<float>(landHeights);
+		Allocator.FreeArray<float>(seaHeights);
 	}
 
 	public const float SeaLevelLeftSize = 0.8f;
