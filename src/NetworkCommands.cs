@@ -123,11 +123,11 @@ class MountCommandResult : NetworkCommand_Data, IMountCommandResult, INetworkCom
 			return base.Storage.Values[base.OffsetStorage].Vector3;
 		}
 		set {
-			Vector3 vector = base.Storage.Values[base.OffsetStorage].Vector3;
+			Vector3 old = base.Storage.Values[base.OffsetStorage].Vector3;
 			base.Storage.Values[base.OffsetStorage].Vector3 = (value);
 			// The setter always writes the new value, but PropertyChanged fires only on an actual
 			// difference. Writing an equal value therefore marks nothing dirty.
-			if (NetworkValue.Diff(vector, value)) {
+			if (NetworkValue.Diff(old, value)) {
 				base.Storage.PropertyChanged(base.OffsetProperties);
 			}
 		}
@@ -142,9 +142,9 @@ class MountCommandResult : NetworkCommand_Data, IMountCommandResult, INetworkCom
 			value.x = Mathf.Clamp(value.x, -100f, 100f);
 			value.y = Mathf.Clamp(value.y, -100f, 100f);
 			value.z = Mathf.Clamp(value.z, -100f, 100f);
-			Vector3 vector = base.Storage.Values[base.OffsetStorage + 1].Vector3;
+			Vector3 old = base.Storage.Values[base.OffsetStorage + 1].Vector3;
 			base.Storage.Values[base.OffsetStorage + 1].Vector3 = (value);
-			if (NetworkValue.Diff(vector, value)) {
+			if (NetworkValue.Diff(old, value)) {
 				base.Storage.PropertyChanged(base.OffsetProperties + 1);
 			}
 		}
@@ -157,9 +157,9 @@ class MountCommandResult : NetworkCommand_Data, IMountCommandResult, INetworkCom
 			// The clamp allows up to 256, but the compression below covers only 0..250, so values
 			// from 250 to 256 fall outside the encoded range.
 			value = Mathf.Clamp(value, 0f, 256f);
-			float @float = base.Storage.Values[base.OffsetStorage + 2].Float0;
+			float old = base.Storage.Values[base.OffsetStorage + 2].Float0;
 			base.Storage.Values[base.OffsetStorage + 2].Float0 = (value);
-			if (NetworkValue.Diff(@float, value)) {
+			if (NetworkValue.Diff(old, value)) {
 				base.Storage.PropertyChanged(base.OffsetProperties + 2);
 			}
 		}
@@ -174,9 +174,9 @@ class MountCommandResult : NetworkCommand_Data, IMountCommandResult, INetworkCom
 			value.x = Mathf.Clamp(value.x, 0f, 360f);
 			value.y = Mathf.Clamp(value.y, 0f, 360f);
 			value.z = Mathf.Clamp(value.z, 0f, 360f);
-			Vector3 vector = base.Storage.Values[base.OffsetStorage + 3].Vector3;
+			Vector3 old = base.Storage.Values[base.OffsetStorage + 3].Vector3;
 			base.Storage.Values[base.OffsetStorage + 3].Vector3 = (value);
-			if (NetworkValue.Diff(vector, value)) {
+			if (NetworkValue.Diff(old, value)) {
 				base.Storage.PropertyChanged(base.OffsetProperties + 3);
 			}
 		}
@@ -189,9 +189,9 @@ class MountCommandResult : NetworkCommand_Data, IMountCommandResult, INetworkCom
 			// The 0..8 clamp keeps the index within the 4-bit integer compression, which holds
 			// 0..15.
 			value = Mathf.Clamp(value, 0, 8);
-			int @int = base.Storage.Values[base.OffsetStorage + 4].Int0;
+			int old = base.Storage.Values[base.OffsetStorage + 4].Int0;
 			base.Storage.Values[base.OffsetStorage + 4].Int0 = (value);
-			if (NetworkValue.Diff(@int, value)) {
+			if (NetworkValue.Diff(old, value)) {
 				base.Storage.PropertyChanged(base.OffsetProperties + 4);
 			}
 		}
@@ -202,9 +202,9 @@ class MountCommandResult : NetworkCommand_Data, IMountCommandResult, INetworkCom
 		}
 		set {
 			value = Mathf.Clamp(value, 0, 8);
-			int @int = base.Storage.Values[base.OffsetStorage + 5].Int0;
+			int old = base.Storage.Values[base.OffsetStorage + 5].Int0;
 			base.Storage.Values[base.OffsetStorage + 5].Int0 = (value);
-			if (NetworkValue.Diff(@int, value)) {
+			if (NetworkValue.Diff(old, value)) {
 				base.Storage.PropertyChanged(base.OffsetProperties + 5);
 			}
 		}
@@ -369,9 +369,9 @@ class VehicleCommandResult : NetworkCommand_Data, IVehicleCommandResult, INetwor
 			return base.Storage.Values[base.OffsetStorage].Vector3;
 		}
 		set {
-			Vector3 vector = base.Storage.Values[base.OffsetStorage].Vector3;
+			Vector3 old = base.Storage.Values[base.OffsetStorage].Vector3;
 			base.Storage.Values[base.OffsetStorage].Vector3 = (value);
-			if (NetworkValue.Diff(vector, value)) {
+			if (NetworkValue.Diff(old, value)) {
 				base.Storage.PropertyChanged(base.OffsetProperties);
 			}
 		}
@@ -384,9 +384,9 @@ class VehicleCommandResult : NetworkCommand_Data, IVehicleCommandResult, INetwor
 			value.x = Mathf.Clamp(value.x, -100f, 100f);
 			value.y = Mathf.Clamp(value.y, -100f, 100f);
 			value.z = Mathf.Clamp(value.z, -100f, 100f);
-			Vector3 vector = base.Storage.Values[base.OffsetStorage + 1].Vector3;
+			Vector3 old = base.Storage.Values[base.OffsetStorage + 1].Vector3;
 			base.Storage.Values[base.OffsetStorage + 1].Vector3 = (value);
-			if (NetworkValue.Diff(vector, value)) {
+			if (NetworkValue.Diff(old, value)) {
 				base.Storage.PropertyChanged(base.OffsetProperties + 1);
 			}
 		}
@@ -397,9 +397,9 @@ class VehicleCommandResult : NetworkCommand_Data, IVehicleCommandResult, INetwor
 		}
 		set {
 			value = Mathf.Clamp(value, 0f, 256f);
-			float @float = base.Storage.Values[base.OffsetStorage + 2].Float0;
+			float old = base.Storage.Values[base.OffsetStorage + 2].Float0;
 			base.Storage.Values[base.OffsetStorage + 2].Float0 = (value);
-			if (NetworkValue.Diff(@float, value)) {
+			if (NetworkValue.Diff(old, value)) {
 				base.Storage.PropertyChanged(base.OffsetProperties + 2);
 			}
 		}
@@ -412,9 +412,9 @@ class VehicleCommandResult : NetworkCommand_Data, IVehicleCommandResult, INetwor
 			value.x = Mathf.Clamp(value.x, 0f, 360f);
 			value.y = Mathf.Clamp(value.y, 0f, 360f);
 			value.z = Mathf.Clamp(value.z, 0f, 360f);
-			Vector3 vector = base.Storage.Values[base.OffsetStorage + 3].Vector3;
+			Vector3 old = base.Storage.Values[base.OffsetStorage + 3].Vector3;
 			base.Storage.Values[base.OffsetStorage + 3].Vector3 = (value);
-			if (NetworkValue.Diff(vector, value)) {
+			if (NetworkValue.Diff(old, value)) {
 				base.Storage.PropertyChanged(base.OffsetProperties + 3);
 			}
 		}

@@ -259,9 +259,9 @@ class PlayerState : NetworkState, IPlayerState, IState, IDisposable {
 			return base.Storage.Values[base.OffsetStorage + 47].Float0;
 		}
 		set {
-			float @float = base.Storage.Values[base.OffsetStorage + 47].Float0;
+			float old = base.Storage.Values[base.OffsetStorage + 47].Float0;
 			base.Storage.Values[base.OffsetStorage + 47].Float0 = (value);
-			if (NetworkValue.Diff(@float, value)) {
+			if (NetworkValue.Diff(old, value)) {
 				// A change marks property 44, not 47. Marking by the storage offset would flag the
 				// wrong property.
 				base.Storage.PropertyChanged(base.OffsetProperties + 44);
@@ -276,9 +276,9 @@ class PlayerState : NetworkState, IPlayerState, IState, IDisposable {
 			return base.Storage.Values[base.OffsetStorage + 49].Float0;
 		}
 		set {
-			float @float = base.Storage.Values[base.OffsetStorage + 49].Float0;
+			float old = base.Storage.Values[base.OffsetStorage + 49].Float0;
 			base.Storage.Values[base.OffsetStorage + 49].Float0 = (value);
-			if (NetworkValue.Diff(@float, value)) {
+			if (NetworkValue.Diff(old, value)) {
 				base.Storage.PropertyChanged(base.OffsetProperties + 45);
 			}
 		}
@@ -334,9 +334,9 @@ class PlayerState : NetworkState, IPlayerState, IState, IDisposable {
 			return base.Storage.Values[base.OffsetStorage + 60].Float0;
 		}
 		set {
-			float @float = base.Storage.Values[base.OffsetStorage + 60].Float0;
+			float old = base.Storage.Values[base.OffsetStorage + 60].Float0;
 			base.Storage.Values[base.OffsetStorage + 60].Float0 = (value);
-			if (NetworkValue.Diff(@float, value)) {
+			if (NetworkValue.Diff(old, value)) {
 				// Changing only the storage index here would leave property 54 pointing at the old
 				// slot, so the two offsets must be updated together.
 				base.Storage.PropertyChanged(base.OffsetProperties + 54);
