@@ -181,18 +181,18 @@ public class CEntityScript : MonoBehaviour
     public ArraySegment<Material> AllocateTemporaryExclusiveMaterials() {
         // Only the first allocation swaps materials in; nested calls just raise the refcount.
         if (_temporaryMaterialsRefcount == 0) {
-            int num = Renderers.Length;
+            int rendererCount = Renderers.Length;
             if (_temporaryMaterialData == null) {
                 // The array is kept across releases and sized from the renderer count at first
                 // use, e.g. 3 renderers give 6 slots.
-                _temporaryMaterialData = new Material[num * 2];
+                _temporaryMaterialData = new Material[rendererCount * 2];
             }
 
             // copy the renderer's shared materials:
             // instance material goes into renderers,
             // original material gets copied to second half of temp array for saving
             Material prev = null;
-            for (int i = 0; i < num; ++i) {
+            for (int i = 0; i < rendererCount; ++i) {
                 var sharedMaterial = _renderers[i].sharedMaterial;
                 // Adjacent renderers with the same shared material reuse one cached instance
                 // instead of acquiring another.
@@ -202,7 +202,7 @@ public class CEntityScript : MonoBehaviour
                     _temporaryMaterialData[i] = RawMaterialCache.Acquire(sharedMaterial);
                     prev = sharedMaterial;
                 }
-                _temporaryMaterialData[i + num] = sharedMaterial;
+                _temporaryMaterialData[i + rendererCount] = sharedMaterial;
                 _renderers[i].sharedMaterial = _temporaryMaterialData[i];
             }
         }
@@ -215,8 +215,8 @@ public class CEntityScript : MonoBehaviour
         // Extra releases at zero do nothing.
         if (_temporaryMaterialsRefcount > 0) {
             if (--_temporaryMaterialsRefcount == 0) {
-                int num = _renderers.Length;
-                for (int i = 0; i < num; ++i) {
+                int rendererCount = _renderers.Length;
+                for (int i = 0; i < rendererCount; ++i) {
                     var instance = _temporaryMaterialData[i];
                     bool release = true;
                     // Because adjacent renderers can share an instance, each distinct instance is
@@ -232,9 +232,9 @@ public class CEntityScript : MonoBehaviour
                         RawMaterialCache.Release(instance);
                     }
 
-                    _renderers[i].sharedMaterial = _temporaryMaterialData[num + i];
+                    _renderers[i].sharedMaterial = _temporaryMaterialData[rendererCount + i];
                     _temporaryMaterialData[i] = null;
-                    _temporaryMaterialData[num + i] = null;
+                    _temporaryMaterialData[rendererCount + i] = null;
                 }
 
             }
