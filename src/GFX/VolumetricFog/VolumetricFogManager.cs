@@ -305,8 +305,8 @@ namespace GFX.VolumetricFog
 			for (int i = 0; i < 4; i++)
 			{
 				_frustumCorners[i].z = Camera.current.farClipPlane;
-				Vector3 vector = Camera.current.ViewportToWorldPoint(_frustumCorners[i]) - position;
-				_frustumRayVectors[i] = vector;
+				Vector3 ray = Camera.current.ViewportToWorldPoint(_frustumCorners[i]) - position;
+				_frustumRayVectors[i] = ray;
 			}
 			float actualFarClipPlane = ActualFarClipPlane;
 			float z = Mathf.Min(AnalyticFogFarClipPlane, Camera.current.farClipPlane);
@@ -436,10 +436,10 @@ namespace GFX.VolumetricFog
 			for (int i = 0; i < 4; i++)
 			{
 				_frustumCorners[i].z = actualFarClipPlane;
-				Vector3 vector = Camera.current.ViewportToWorldPoint(_frustumCorners[i]) - position;
-				_frustumRays[i * 4] = vector.x;
-				_frustumRays[i * 4 + 1] = vector.y;
-				_frustumRays[i * 4 + 2] = vector.z;
+				Vector3 ray = Camera.current.ViewportToWorldPoint(_frustumCorners[i]) - position;
+				_frustumRays[i * 4] = ray.x;
+				_frustumRays[i * 4 + 1] = ray.y;
+				_frustumRays[i * 4 + 2] = ray.z;
 			}
 			_scatteringShader.SetFloats("_FrustumRays", _frustumRays);
 			_scatteringShader.SetVector("_CameraPos", Camera.current.transform.position);
@@ -526,10 +526,10 @@ namespace GFX.VolumetricFog
 					_pointLightData[8 * pointLightCount + 1] = color.g;
 					_pointLightData[8 * pointLightCount + 2] = color.b;
 					_pointLightData[8 * pointLightCount + 3] = color.a;
-					Vector3 position2 = volumetricFogLight.Light.transform.position;
-					_pointLightData[8 * pointLightCount + 4] = position2.x;
-					_pointLightData[8 * pointLightCount + 5] = position2.y;
-					_pointLightData[8 * pointLightCount + 6] = position2.z;
+					Vector3 lightPosition = volumetricFogLight.Light.transform.position;
+					_pointLightData[8 * pointLightCount + 4] = lightPosition.x;
+					_pointLightData[8 * pointLightCount + 5] = lightPosition.y;
+					_pointLightData[8 * pointLightCount + 6] = lightPosition.z;
 					float range = volumetricFogLight.Light.range * volumetricFogLight.RangeMultiplier;
 					_pointLightData[8 * pointLightCount + 7] = 1f / (range * range);
 					pointLightCount++;
@@ -543,17 +543,17 @@ namespace GFX.VolumetricFog
 					{
 						continue;
 					}
-					Color color2 = volumetricFogLight.Light.color * volumetricFogLight.Light.intensity * volumetricFogLight.IntensityMultiplier * distanceFade * LocalLightsMultiplier;
-					_spotLightData[12 * spotLightCount] = color2.r;
-					_spotLightData[12 * spotLightCount + 1] = color2.g;
-					_spotLightData[12 * spotLightCount + 2] = color2.b;
+					Color color = volumetricFogLight.Light.color * volumetricFogLight.Light.intensity * volumetricFogLight.IntensityMultiplier * distanceFade * LocalLightsMultiplier;
+					_spotLightData[12 * spotLightCount] = color.r;
+					_spotLightData[12 * spotLightCount + 1] = color.g;
+					_spotLightData[12 * spotLightCount + 2] = color.b;
 					_spotLightData[12 * spotLightCount + 3] = Mathf.Cos(volumetricFogLight.Light.spotAngle * 0.5f * ((float)Math.PI / 180f));
-					Vector3 position3 = volumetricFogLight.Light.transform.position;
-					_spotLightData[12 * spotLightCount + 4] = position3.x;
-					_spotLightData[12 * spotLightCount + 5] = position3.y;
-					_spotLightData[12 * spotLightCount + 6] = position3.z;
-					float range2 = volumetricFogLight.Light.range * volumetricFogLight.RangeMultiplier;
-					_spotLightData[12 * spotLightCount + 7] = 1f / (range2 * range2);
+					Vector3 lightPosition = volumetricFogLight.Light.transform.position;
+					_spotLightData[12 * spotLightCount + 4] = lightPosition.x;
+					_spotLightData[12 * spotLightCount + 5] = lightPosition.y;
+					_spotLightData[12 * spotLightCount + 6] = lightPosition.z;
+					float range = volumetricFogLight.Light.range * volumetricFogLight.RangeMultiplier;
+					_spotLightData[12 * spotLightCount + 7] = 1f / (range * range);
 					Vector3 forward = volumetricFogLight.Light.transform.forward;
 					_spotLightData[12 * spotLightCount + 8] = forward.x;
 					_spotLightData[12 * spotLightCount + 9] = forward.y;
