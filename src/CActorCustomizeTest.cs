@@ -34,10 +34,10 @@ public class CActorCustomizeTest : MonoBehaviour
 	{
 		// The upper bound is exclusive, so exactly one entry stays active; an empty list does
 		// nothing.
-		int num = UnityEngine.Random.Range(0, gos.Count);
+		int activeIndex = UnityEngine.Random.Range(0, gos.Count);
 		for (int i = 0; i < gos.Count; i++)
 		{
-			gos[i].SetActive(i == num);
+			gos[i].SetActive(i == activeIndex);
 		}
 	}
 }

@@ -25,13 +25,13 @@ using System;using ylands.gui; namespace ylands.scripts{
       m_pivotObject = editor.CurrentSelectionPivot();
       _transformedObjects = new List<IEditorObject>();
       m_alignementParameters = new List<Tuple<bool, float>>();
-      bool flag;
-      float num;
+      bool alignToTerrain;
+      float alignmentClamp;
       foreach (var editorObject in editor.CurrentSelection())
       {
         _transformedObjects.Add(editorObject);
-        editorObject.GetAlignementParameters(EditorObjectPlacerUtil.Instance, out flag, out num);
-        m_alignementParameters.Add(new Tuple<bool, float>(flag, num));
+        editorObject.GetAlignementParameters(EditorObjectPlacerUtil.Instance, out alignToTerrain, out alignmentClamp);
+        m_alignementParameters.Add(new Tuple<bool, float>(alignToTerrain, alignmentClamp));
       }
         
       m_screenObjectOrigin = g.Camera.WorldToScreenPoint(m_pivotObject.EGlobalPosition);

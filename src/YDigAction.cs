@@ -166,7 +166,7 @@ public class YDigAction : YAction, ITerraformingModeProvider {
 
 		TerrainEngine.TerrainBlock block = previewer.DigBlock;
 		// Radius 1, giving a 3x3x3 cube.
-		int num = 1;
+		int radius = 1;
 		VectorI3 digTarget = previewer.DigTarget;
 
 		byte voxelID = block.GetByte(digTarget.x, digTarget.y, digTarget.z, true);
@@ -211,11 +211,11 @@ public class YDigAction : YAction, ITerraformingModeProvider {
 		
 		using (var vms = DirectTerrainModificationSource.New_RemoveVolume(block, player))
 		{
-			for (int x = digTarget.x - num; x <= digTarget.x + num; x++)
+			for (int x = digTarget.x - radius; x <= digTarget.x + radius; x++)
 			{
-				for (int y = digTarget.y - num; y <= digTarget.y + num; y++)
+				for (int y = digTarget.y - radius; y <= digTarget.y + radius; y++)
 				{
-					for (int z = digTarget.z - num; z <= digTarget.z + num; z++)
+					for (int z = digTarget.z - radius; z <= digTarget.z + radius; z++)
 					{
 						float dsriffedStrengthEx = strengthEx;
 						if (x != digTarget.x || y != digTarget.y || z != digTarget.z)

@@ -47,8 +47,8 @@ public class YExchangeActiveItem : YAction {
 			} else {
 				item.Object.RemoveFromWorld();
 			}
-			Item item2 = ae.Player.AddItem(payload.ItemToChange, 1, InventoryChangeCause.CRAFT, false);
-			CmdHotbarSet.Apply(ae.Player, new HotbarSlotData(item2), ae.Player.GetActiveHotbarSlotIndex(), false);
+			Item newItem = ae.Player.AddItem(payload.ItemToChange, 1, InventoryChangeCause.CRAFT, false);
+			CmdHotbarSet.Apply(ae.Player, new HotbarSlotData(newItem), ae.Player.GetActiveHotbarSlotIndex(), false);
 		}
 	}
 }

@@ -7,17 +7,17 @@ public class YSpawnAction : YAction
 {
 	/// <summary>
 	/// Finds a ground point just ahead of the player by casting a ray straight down from 2 units
-	/// above a point num ahead; returns false if nothing on terrain or buildings lies within 10
+	/// above a point farther ahead; returns false if nothing on terrain or buildings lies within 10
 	/// units below.
 	/// </summary>
 	public static bool GetForwardPosition(Transform transform, Bounds objectBounds, out Vector3 pos)
 	{
 		// Offset is 0.6 of the footprint diagonal, at least 1; a 3 by 4 footprint gives 5 * 0.6 =
 		// 3 units ahead.
-		float num = Mathf.Max(1f, Mathf.Sqrt(objectBounds.size.x * objectBounds.size.x + objectBounds.size.z * objectBounds.size.z) * 0.6f);
+		float distance = Mathf.Max(1f, Mathf.Sqrt(objectBounds.size.x * objectBounds.size.x + objectBounds.size.z * objectBounds.size.z) * 0.6f);
 		pos = Vector3.zero;
 		RaycastHit raycastHit;
-		if (Physics.Raycast(transform.position + transform.forward * num + Vector3.up * 2f, -Vector3.up, out raycastHit, 10f, g.Constant.LayerTerrainMask | g.Constant.LayerBuildingsMask))
+		if (Physics.Raycast(transform.position + transform.forward * distance + Vector3.up * 2f, -Vector3.up, out raycastHit, 10f, g.Constant.LayerTerrainMask | g.Constant.LayerBuildingsMask))
 		{
 			pos = raycastHit.point;
 			return true;
