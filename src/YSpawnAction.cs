@@ -112,15 +112,15 @@ public class YSpawnAction : YAction
 		if (sc)
 		{
 			SpawnChainBehaviorModule newModule = new SpawnChainBehaviorModule();
-			SpawnChain sc2 = g.DB.GetSC(new AssetID(major));
-			newModule.Link = sc2.Links[minor];
-			newModule.VisualIndex = EntityUtility.GetRandomVisualIndex(sc2.MaxVisualIndex);
+			SpawnChain chain = g.DB.GetSC(new AssetID(major));
+			newModule.Link = chain.Links[minor];
+			newModule.VisualIndex = EntityUtility.GetRandomVisualIndex(chain.MaxVisualIndex);
 			entity = EntityUtility.CreateScLink(newModule, position, rotation);
 		}
 		else
 		{
-			EntityPrototype entity2 = g.DB.GetEntity(new AssetID(major));
-			entity = Entity.Create(entity2, position, rotation, new PrefabReference(g.DB.PrefabDb, minor), default(PrefabAdornments), null, null, 1f, default(Yuid));
+			EntityPrototype prototype = g.DB.GetEntity(new AssetID(major));
+			entity = Entity.Create(prototype, position, rotation, new PrefabReference(g.DB.PrefabDb, minor), default(PrefabAdornments), null, null, 1f, default(Yuid));
 		}
 		return new SpawnJob(entity)
 		{

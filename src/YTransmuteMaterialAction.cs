@@ -28,24 +28,24 @@ public class YTransmuteMaterialAction : YAction
 		VectorI3 center = block.GetVoxelFromWorldPosition(position);
 		DataSource dB = ae.Player.World.DB;
 		// Materials are found by name; without both Dirt and Grass the action does nothing.
-		Voxel voxel = dB.Voxels.FirstOrDefault((Voxel x) => x.Name == "Dirt");
-		Voxel voxel2 = dB.Voxels.FirstOrDefault((Voxel x) => x.Name == "Grass");
-		if (voxel == null || voxel2 == null)
+		Voxel dirt = dB.Voxels.FirstOrDefault((Voxel x) => x.Name == "Dirt");
+		Voxel grass = dB.Voxels.FirstOrDefault((Voxel x) => x.Name == "Grass");
+		if (dirt == null || grass == null)
 		{
 			return;
 		}
-		byte id = (byte)voxel.ID.m_Id;
-		byte id2 = (byte)voxel2.ID.m_Id;
+		byte dirtId = (byte)dirt.ID.m_Id;
+		byte grassId = (byte)grass.ID.m_Id;
 		// The using block closes the batch, so all five columns go out as one modification.
 		using (DirectTerrainModificationSource directTerrainModificationSource = DirectTerrainModificationSource.New(block, VoxelModificationType.SET_TYPE_IF_TYPE, default(VoxelModificationPayload)))
 		{
 			// A plus-shaped set of five 3-voxel columns around the voxel one unit ahead of the
 			// player, 15 voxels in all.
-			YTransmuteMaterialAction.Transmute(directTerrainModificationSource, id, id2, center.x, center.z, center.y, 1);
-			YTransmuteMaterialAction.Transmute(directTerrainModificationSource, id, id2, center.x + 1, center.z, center.y, 1);
-			YTransmuteMaterialAction.Transmute(directTerrainModificationSource, id, id2, center.x - 1, center.z, center.y, 1);
-			YTransmuteMaterialAction.Transmute(directTerrainModificationSource, id, id2, center.x, center.z + 1, center.y, 1);
-			YTransmuteMaterialAction.Transmute(directTerrainModificationSource, id, id2, center.x, center.z - 1, center.y, 1);
+			YTransmuteMaterialAction.Transmute(directTerrainModificationSource, dirtId, grassId, center.x, center.z, center.y, 1);
+			YTransmuteMaterialAction.Transmute(directTerrainModificationSource, dirtId, grassId, center.x + 1, center.z, center.y, 1);
+			YTransmuteMaterialAction.Transmute(directTerrainModificationSource, dirtId, grassId, center.x - 1, center.z, center.y, 1);
+			YTransmuteMaterialAction.Transmute(directTerrainModificationSource, dirtId, grassId, center.x, center.z + 1, center.y, 1);
+			YTransmuteMaterialAction.Transmute(directTerrainModificationSource, dirtId, grassId, center.x, center.z - 1, center.y, 1);
 		}
 		base.ChangeWorldState(ae);
 	}
