@@ -9,7 +9,7 @@ public sealed class PrefabProxy : MonoBehaviour {
 	void Awake() {
 		// The instance is parented to the proxy's parent without keeping its world position.
 		// Copying the local transform below puts it exactly where the proxy sits.
-		var instance = (GameObject)Instantiate(Prefab, transform.parent, false);
+		var instance = Instantiate(Prefab, transform.parent, false);
 
 		var t = instance.transform;
 		t.localScale = transform.localScale;

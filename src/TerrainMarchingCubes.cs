@@ -75,8 +75,8 @@ public static class TerrainMarchingCubes
         /// CoordToAddress.
         /// </summary>
         public int OffsetForward { get { return 1; } }
-        public int OffsetUp { get { return (int)Size.z; } }
-        public int OffsetRight { get { return (int)(Size.z * Size.y); } }
+        public int OffsetUp { get { return Size.z; } }
+        public int OffsetRight { get { return Size.z * Size.y; } }
 
         static Shared _chachedShared;
         public void EnsureArraySizes(VectorI3 voxelsPerChunk, int nMaxSubmeshes)

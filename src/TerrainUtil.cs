@@ -134,9 +134,8 @@ public static partial class TerrainUtil {
 			return float.MaxValue;
 		}
 		var voxel = block.GetVoxelFromWorldPosition(pos);
-		var world1 = TerrainEngine.TerrainSurfaceUtility.GetTopWorldPosition(block, voxel.x, voxel.y, voxel.z, autoAlignToGround);
-		float distance = pos.y - world1.y;
-		return distance;
+		var surface = TerrainEngine.TerrainSurfaceUtility.GetTopWorldPosition(block, voxel.x, voxel.y, voxel.z, autoAlignToGround);
+		return pos.y - surface.y;
 	}
 	#endregion
 
@@ -356,9 +355,9 @@ public static partial class TerrainUtil {
 		VectorI3 iv;
 		// FloorToInt rounds negatives down, so -0.5 with size 1 gives block -1, where a cast would
 		// give 0.
-		iv.x = Mathf.FloorToInt(worldPosition.x / (float)blockSizes.x);
-		iv.y = Mathf.FloorToInt(worldPosition.y / (float)blockSizes.y);
-		iv.z = Mathf.FloorToInt(worldPosition.z / (float)blockSizes.z);
+		iv.x = Mathf.FloorToInt(worldPosition.x / blockSizes.x);
+		iv.y = Mathf.FloorToInt(worldPosition.y / blockSizes.y);
+		iv.z = Mathf.FloorToInt(worldPosition.z / blockSizes.z);
 		return iv;
 	}
 
