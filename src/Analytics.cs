@@ -55,8 +55,7 @@ public static class Analytics
 
         // SHA-256 gives 32 bytes, which Base64 encodes to a fixed 44-character string whatever the
         // input length is.
-        string base64 = System.Convert.ToBase64String(hash);
-        return base64;
+        return System.Convert.ToBase64String(hash);
     }
 
     private static bool IsMultiplayer()

@@ -212,8 +212,7 @@ public class Decal : MonoBehaviour
 		// Distance from the centre to a corner of the unit cube in world space. It covers the
 		// scaled and rotated box, so an unscaled decal gets about 0.866.
 		float radiusSquared = ( transform.TransformPoint( new Vector3( 0.5f, 0.5f, 0.5f ) ) - transform.position ).sqrMagnitude;
-		float radius = Mathf.Sqrt( radiusSquared );
-		return radius;
+		return Mathf.Sqrt( radiusSquared );
 	}
 	
 	/// <summary>

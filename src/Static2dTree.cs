@@ -296,8 +296,7 @@ public class Static2dTree {
       throw new ArgumentException("outMapping");
     for (int i = 0; i < outMapping.Length; i++)
       outMapping[i] = i;
-    var tree = BuildTree(points, outMapping, maxInLeaf);
-    return tree;
+    return BuildTree(points, outMapping, maxInLeaf);
   }
   
   private static Static2dTree BuildTree(Point[] points, int[] indices,

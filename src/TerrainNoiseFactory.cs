@@ -27,7 +27,6 @@ public static class TerrainNoiseFactory
 
         // A missing asset or XML whose root is not an INoiseFactory throws here; nothing is
         // caught.
-        var biomeDataset = (INoiseFactory)XmlPersistence.ReadStringAsObject(asset.text, new Context(null));
-        return biomeDataset;
+        return (INoiseFactory)XmlPersistence.ReadStringAsObject(asset.text, new Context(null));
     }
 }

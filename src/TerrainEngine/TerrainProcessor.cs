@@ -115,8 +115,7 @@ namespace TerrainEngine
 
         MeshData AllocateMeshData()
         {
-            MeshData chunkMeshData = _meshPool.Acquire();
-            return chunkMeshData;
+            return _meshPool.Acquire();
         }
 
         /// <summary>

@@ -118,8 +118,7 @@ namespace nmd
         public override LibNoise.IModule Wrap(LibNoise.IModule baseNoise, NoiseBuildContext parameters)
         {
             // Scale is passed at construction.
-            var scaleModule = new LibNoise.Modifiers.ScaleOutput(baseNoise, Scale);
-            return scaleModule;
+            return new LibNoise.Modifiers.ScaleOutput(baseNoise, Scale);
         }
 
         public override bool GeneratesSameNoise(INoiseFactory other)

@@ -12,8 +12,7 @@ namespace TerrainEngine.Fluid {
 		/// give 0x00020005. A chunk id above 0xffff would overlap the fluid bits.
 		/// </summary>
 		public static int PackKey(int chunkId, int fluidId) {
-			Int32 value = chunkId | (fluidId << 16);
-			return value;
+			return chunkId | (fluidId << 16);
 		}
 
 		public static void UnpackKey(int key, out int chunkId, out int fluidId) {
