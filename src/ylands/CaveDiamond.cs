@@ -34,113 +34,112 @@ namespace ylands
 			_ceilingNoise.GetValue(worldPositions, ceilingNoises, startIndex, endIndex);
 			for (int i = startIndex; i < endIndex; i++)
 			{
-				float num = pureDistances[i];
+				float distance = pureDistances[i];
 				// Noise only pushes the wall inward; floor noise fades toward the top and ceiling
 				// noise toward the bottom, reaching zero two base radii above or below the centre.
-				float num2 = Mathf.Abs(floorNoises[i] * _floorNoiseMultiplier);
-				float num3 = Mathf.Abs(ceilingNoises[i] * _ceilingNoiseMultiplier);
-				float num4 = 1f;
-				float num5 = 1f;
-				float num6 = (worldPositions[i].y - _center.y) / _axisRatios.y;
-				if (num6 < 0f)
+				float floorNoise = Mathf.Abs(floorNoises[i] * _floorNoiseMultiplier);
+				float ceilingNoise = Mathf.Abs(ceilingNoises[i] * _ceilingNoiseMultiplier);
+				float floorNoiseWeight = 1f;
+				float ceilingNoiseWeight = 1f;
+				float heightAboveCenter = (worldPositions[i].y - _center.y) / _axisRatios.y;
+				if (heightAboveCenter < 0f)
 				{
-					num5 = 1f + num6 / _baseRadius / 2f;
+					ceilingNoiseWeight = 1f + heightAboveCenter / _baseRadius / 2f;
 				}
 				else
 				{
-					num4 = 1f - num6 / _baseRadius / 2f;
+					floorNoiseWeight = 1f - heightAboveCenter / _baseRadius / 2f;
 				}
-				num += Mathf.Max(num2 * num4, num3 * num5);
-				int num7 = i + outputOffsetId;
-				if (num > _baseRadius)
+				distance += Mathf.Max(floorNoise * floorNoiseWeight, ceilingNoise * ceilingNoiseWeight);
+				int outIndex = i + outputOffsetId;
+				if (distance > _baseRadius)
 				{
-					distances[num7] = 0f - num + _baseRadius;
+					distances[outIndex] = 0f - distance + _baseRadius;
 				}
-				else if (num < _freeSpaceRadius)
+				else if (distance < _freeSpaceRadius)
 				{
-					distances[num7] = 0f;
+					distances[outIndex] = 0f;
 				}
 				else
 				{
-					distances[num7] = Mathf.Clamp01((num - _freeSpaceRadius) / FloorHeight);
+					distances[outIndex] = Mathf.Clamp01((distance - _freeSpaceRadius) / FloorHeight);
 				}
 			}
 		}
 
 		public override void DistanceToSurface(Vector3[] worldPositions, float[] distances, int outputOffsetId)
 		{
-			float[] array = Allocator.MallocArray<float>(worldPositions.Length);
-			float[] array2 = Allocator.MallocArray<float>(worldPositions.Length);
-			float[] array3 = Allocator.MallocArray<float>(worldPositions.Length);
+			float[] pureDistances = Allocator.MallocArray<float>(worldPositions.Length);
+			float[] floorNoises = Allocator.MallocArray<float>(worldPositions.Length);
+			float[] ceilingNoises = Allocator.MallocArray<float>(worldPositions.Length);
 			int startIndex = 0;
-			bool flag = false;
+			bool inRun = false;
 			// Groups consecutive in-range points into runs; a far point closes the current run and
 			// is given -2 without noise sampling.
 			for (int i = 0; i < worldPositions.Length; i++)
 			{
-				Vector3 vector = worldPositions[i];
-				Vector3 vector2 = vector - _center;
-				vector2.x /= _axisRatios.x;
-				vector2.y /= _axisRatios.y;
-				vector2.z /= _axisRatios.z;
-				float num = Mathf.Abs(vector2.x) + Mathf.Abs(vector2.y) + Mathf.Abs(vector2.z);
-				if (num > _behindWallDistance)
+				Vector3 scaledOffset = worldPositions[i] - _center;
+				scaledOffset.x /= _axisRatios.x;
+				scaledOffset.y /= _axisRatios.y;
+				scaledOffset.z /= _axisRatios.z;
+				float distance = Mathf.Abs(scaledOffset.x) + Mathf.Abs(scaledOffset.y) + Mathf.Abs(scaledOffset.z);
+				if (distance > _behindWallDistance)
 				{
 					distances[i + outputOffsetId] = -2f;
-					if (!flag)
+					if (!inRun)
 					{
 						continue;
 					}
-					DistanceToSurface(worldPositions, distances, outputOffsetId, array, array2, array3, startIndex, i);
-					flag = false;
+					DistanceToSurface(worldPositions, distances, outputOffsetId, pureDistances, floorNoises, ceilingNoises, startIndex, i);
+					inRun = false;
 					continue;
 				}
-				if (!flag)
+				if (!inRun)
 				{
 					startIndex = i;
 				}
-				flag = true;
-				array[i] = num;
+				inRun = true;
+				pureDistances[i] = distance;
 			}
-			if (flag)
+			if (inRun)
 			{
-				DistanceToSurface(worldPositions, distances, outputOffsetId, array, array2, array3, startIndex, worldPositions.Length);
+				DistanceToSurface(worldPositions, distances, outputOffsetId, pureDistances, floorNoises, ceilingNoises, startIndex, worldPositions.Length);
 			}
 			// Scratch arrays go back to the pool on every path; they must not be held past this
 			// call.
-			Allocator.FreeArray(array);
-			Allocator.FreeArray(array2);
-			Allocator.FreeArray(array3);
+			Allocator.FreeArray(pureDistances);
+			Allocator.FreeArray(floorNoises);
+			Allocator.FreeArray(ceilingNoises);
 		}
 
 		public override float PavementMembership(Vector3 worldPosition)
 		{
-			float num = PerlinSimplexNoise.noise(worldPosition.x, _center.y, worldPosition.z);
+			float jitter = PerlinSimplexNoise.noise(worldPosition.x, _center.y, worldPosition.z);
 			// Only points below half the base radius under the centre, with a little noise jitter,
 			// can be floor.
-			if (_center.y - _baseRadius / 2f - num < worldPosition.y)
+			if (_center.y - _baseRadius / 2f - jitter < worldPosition.y)
 			{
 				return 0f;
 			}
-			float num2 = (float)_floorNoise.GetValue(worldPosition.x, _center.y, worldPosition.z) * _floorNoiseMultiplier;
-			if (num2 > 0.1f)
+			float floorNoise = (float)_floorNoise.GetValue(worldPosition.x, _center.y, worldPosition.z) * _floorNoiseMultiplier;
+			if (floorNoise > 0.1f)
 			{
 				return 0f;
 			}
-			Vector3 vector = worldPosition - _center;
-			vector.y /= _axisRatios.y;
-			float num3 = vector.y;
+			Vector3 scaledOffset = worldPosition - _center;
+			scaledOffset.y /= _axisRatios.y;
+			float heightAboveCenter = scaledOffset.y;
 			// Membership is 1 below the centre line and fades to 0 over 2.5 wall thicknesses above
 			// it.
-			if (num3 > WallTransitionThickness * 2.5f)
+			if (heightAboveCenter > WallTransitionThickness * 2.5f)
 			{
 				return 0f;
 			}
-			if (num3 < 0f)
+			if (heightAboveCenter < 0f)
 			{
 				return 1f;
 			}
-			return 1f - num3 / WallTransitionThickness / 2.5f;
+			return 1f - heightAboveCenter / WallTransitionThickness / 2.5f;
 		}
 
 		public override Vector3 GetRandomAnimalSpawnPoint(FastRandom random)
@@ -157,12 +156,11 @@ namespace ylands
 		{
 			// Joint sits on the sphere shrunk by the wall thickness and then stretched by the axis
 			// ratios, pointing outward from the centre.
-			Vector3 vector = random.OnUnitSphere() * (_baseRadius - WallTransitionThickness);
-			vector.x *= _axisRatios.x;
-			vector.y *= _axisRatios.y;
-			vector.z *= _axisRatios.z;
-			CaveJoint result = new CaveJoint(vector + _center, vector.normalized, ownerBlueprint, null);
-			return result;
+			Vector3 offset = random.OnUnitSphere() * (_baseRadius - WallTransitionThickness);
+			offset.x *= _axisRatios.x;
+			offset.y *= _axisRatios.y;
+			offset.z *= _axisRatios.z;
+			return new CaveJoint(offset + _center, offset.normalized, ownerBlueprint, null);
 		}
 
 		/// <summary>
@@ -170,11 +168,11 @@ namespace ylands
 		/// </summary>
 		public bool ContainsPoint(Vector3 point)
 		{
-			Vector3 vector = _center - point;
-			vector.x /= _axisRatios.x;
-			vector.y /= _axisRatios.y;
-			vector.z /= _axisRatios.z;
-			return Mathf.Abs(vector.x) + Mathf.Abs(vector.y) + Mathf.Abs(vector.z) < _baseRadius;
+			Vector3 scaledOffset = _center - point;
+			scaledOffset.x /= _axisRatios.x;
+			scaledOffset.y /= _axisRatios.y;
+			scaledOffset.z /= _axisRatios.z;
+			return Mathf.Abs(scaledOffset.x) + Mathf.Abs(scaledOffset.y) + Mathf.Abs(scaledOffset.z) < _baseRadius;
 		}
 	}
 }

@@ -106,19 +106,19 @@ namespace ylands
 		/// </summary>
 		public override void GetContainingBlocks(Vector3 blockSizes, HashSet<VectorI3> outBlocks)
 		{
-			VectorI3 vectorI = new VectorI3(Mathf.FloorToInt(_outerBounds.min.x / blockSizes.x), Mathf.FloorToInt(_outerBounds.min.y / blockSizes.y), Mathf.FloorToInt(_outerBounds.min.z / blockSizes.z));
-			VectorI3 vectorI2 = new VectorI3(Mathf.CeilToInt(_outerBounds.max.x / blockSizes.x), Mathf.CeilToInt(_outerBounds.max.y / blockSizes.y), Mathf.CeilToInt(_outerBounds.max.z / blockSizes.z));
-			VectorI3 vectorI3 = new VectorI3();
-			for (int i = vectorI.x; i <= vectorI2.x; i++)
+			VectorI3 minBlock = new VectorI3(Mathf.FloorToInt(_outerBounds.min.x / blockSizes.x), Mathf.FloorToInt(_outerBounds.min.y / blockSizes.y), Mathf.FloorToInt(_outerBounds.min.z / blockSizes.z));
+			VectorI3 maxBlock = new VectorI3(Mathf.CeilToInt(_outerBounds.max.x / blockSizes.x), Mathf.CeilToInt(_outerBounds.max.y / blockSizes.y), Mathf.CeilToInt(_outerBounds.max.z / blockSizes.z));
+			VectorI3 block = new VectorI3();
+			for (int i = minBlock.x; i <= maxBlock.x; i++)
 			{
-				vectorI3.x = i;
-				for (int j = vectorI.y; j <= vectorI2.y; j++)
+				block.x = i;
+				for (int j = minBlock.y; j <= maxBlock.y; j++)
 				{
-					vectorI3.y = j;
-					for (int k = vectorI.z; k <= vectorI2.z; k++)
+					block.y = j;
+					for (int k = minBlock.z; k <= maxBlock.z; k++)
 					{
-						vectorI3.z = k;
-						outBlocks.Add(vectorI3);
+						block.z = k;
+						outBlocks.Add(block);
 					}
 				}
 			}
@@ -136,10 +136,8 @@ namespace ylands
 
 		public override void InitNoises(YlandNoiseBuildContext noiseBuilder)
 		{
-			YNoise noise = g.DB.GetNoise(_floorNoiseID);
-			_floorNoise = noise.Noise.CreateNoise(noiseBuilder);
-			YNoise noise2 = g.DB.GetNoise(_ceilingNoiseID);
-			_ceilingNoise = noise2.Noise.CreateNoise(noiseBuilder);
+			_floorNoise = g.DB.GetNoise(_floorNoiseID).Noise.CreateNoise(noiseBuilder);
+			_ceilingNoise = g.DB.GetNoise(_ceilingNoiseID).Noise.CreateNoise(noiseBuilder);
 		}
 
 		/// <summary>
@@ -148,16 +146,16 @@ namespace ylands
 		/// </summary>
 		public override bool IsAboveTerrain(HeightMapGenerator heightMapGenerator)
 		{
-			Vector2[] array = new Vector2[4]
+			Vector2[] corners = new Vector2[4]
 			{
 				new Vector2(_outerBounds.min.x, _outerBounds.min.z),
 				new Vector2(_outerBounds.min.x, _outerBounds.max.z),
 				new Vector2(_outerBounds.max.x, _outerBounds.min.z),
 				new Vector2(_outerBounds.max.x, _outerBounds.max.z)
 			};
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < corners.Length; i++)
 			{
-				if (heightMapGenerator.GetRealHeight(array[i].x / 0.75f, array[i].y / 0.75f) < _outerBounds.min.y)
+				if (heightMapGenerator.GetRealHeight(corners[i].x / 0.75f, corners[i].y / 0.75f) < _outerBounds.min.y)
 				{
 					return true;
 				}
