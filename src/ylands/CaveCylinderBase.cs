@@ -54,8 +54,8 @@ namespace ylands
 			_directionMagnitude = Mathf.Sqrt(_directionSqrMagnitude);
 			_freeSpaceRadius = _radius - WallTransitionThickness;
 			_radiusSqr = _radius * _radius;
-			float num = _radius - FloorPavementDistanceFromWalls;
-			_halfPavementWidthSqr = num * num;
+			float halfPavementWidth = _radius - FloorPavementDistanceFromWalls;
+			_halfPavementWidthSqr = halfPavementWidth * halfPavementWidth;
 			// Parameter range along the axis that still counts as near the passage: 2 world units
 			// before the start, mapped to axis parameter space. Length 10 gives -0.2 and 1.2.
 			_outerMinU = -2f / _directionMagnitude;
@@ -69,23 +69,23 @@ namespace ylands
 		public override float PavementMembership(Vector3 worldPosition)
 		{
 			float flatSqrMagnitude = _direction.x * _direction.x + _direction.z * _direction.z;
-			float num = flatSqrMagnitude > 0f ? ((worldPosition.x - _startPoint.x) * _direction.x + (worldPosition.z - _startPoint.z) * _direction.z) / flatSqrMagnitude : 0f;
-			Vector3 vector = _startPoint + num * _direction;
-			if (vector.y < worldPosition.y)
+			float u = flatSqrMagnitude > 0f ? ((worldPosition.x - _startPoint.x) * _direction.x + (worldPosition.z - _startPoint.z) * _direction.z) / flatSqrMagnitude : 0f;
+			Vector3 axisPoint = _startPoint + u * _direction;
+			if (axisPoint.y < worldPosition.y)
 			{
 				return 0f;
 			}
-			float num2 = VectorUtil.FlatDistanceSqr(vector, worldPosition);
-			if (num2 > _halfPavementWidthSqr)
+			float flatDistanceSqr = VectorUtil.FlatDistanceSqr(axisPoint, worldPosition);
+			if (flatDistanceSqr > _halfPavementWidthSqr)
 			{
 				return 0f;
 			}
 			// Height of the squashed circular wall above the axis at this lateral offset, i.e.
 			// floor depth below the axis. Membership is 1 at or below the floor and fades to 0 one
 			// FloorHeight above it.
-			float num3 = Mathf.Sqrt(_radiusSqr - num2) / _heightRatio;
-			float num4 = num3 - (vector.y - worldPosition.y);
-			return Mathf.Clamp01(1f - num4 / FloorHeight);
+			float floorDepth = Mathf.Sqrt(_radiusSqr - flatDistanceSqr) / _heightRatio;
+			float heightAboveFloor = floorDepth - (axisPoint.y - worldPosition.y);
+			return Mathf.Clamp01(1f - heightAboveFloor / FloorHeight);
 		}
 
 		/// <summary>
@@ -96,46 +96,46 @@ namespace ylands
 		/// </summary>
 		public override void GetContainingBlocks(Vector3 blockSizes, HashSet<VectorI3> outBlocks)
 		{
-			float num = BiggestRadius;
-			Vector3[] array = new Vector3[21]
+			float biggestRadius = BiggestRadius;
+			Vector3[] sampleOffsets = new Vector3[21]
 			{
 				new Vector3(0f, 0f, 0f),
-				new Vector3(0f, num, num),
-				new Vector3(0f, num, 0f - num),
-				new Vector3(0f, 0f - num, num),
-				new Vector3(0f, 0f - num, 0f - num),
-				new Vector3(num, 0f, num),
-				new Vector3(num, 0f, 0f - num),
-				new Vector3(0f - num, 0f, num),
-				new Vector3(0f - num, 0f, 0f - num),
-				new Vector3(num, num, 0f),
-				new Vector3(num, 0f - num, 0f),
-				new Vector3(0f - num, num, 0f),
-				new Vector3(0f - num, 0f - num, 0f),
-				new Vector3(num, num, num),
-				new Vector3(num, num, 0f - num),
-				new Vector3(num, 0f - num, num),
-				new Vector3(num, 0f - num, 0f - num),
-				new Vector3(0f - num, num, num),
-				new Vector3(0f - num, num, 0f - num),
-				new Vector3(0f - num, 0f - num, num),
-				new Vector3(0f - num, 0f - num, 0f - num)
+				new Vector3(0f, biggestRadius, biggestRadius),
+				new Vector3(0f, biggestRadius, 0f - biggestRadius),
+				new Vector3(0f, 0f - biggestRadius, biggestRadius),
+				new Vector3(0f, 0f - biggestRadius, 0f - biggestRadius),
+				new Vector3(biggestRadius, 0f, biggestRadius),
+				new Vector3(biggestRadius, 0f, 0f - biggestRadius),
+				new Vector3(0f - biggestRadius, 0f, biggestRadius),
+				new Vector3(0f - biggestRadius, 0f, 0f - biggestRadius),
+				new Vector3(biggestRadius, biggestRadius, 0f),
+				new Vector3(biggestRadius, 0f - biggestRadius, 0f),
+				new Vector3(0f - biggestRadius, biggestRadius, 0f),
+				new Vector3(0f - biggestRadius, 0f - biggestRadius, 0f),
+				new Vector3(biggestRadius, biggestRadius, biggestRadius),
+				new Vector3(biggestRadius, biggestRadius, 0f - biggestRadius),
+				new Vector3(biggestRadius, 0f - biggestRadius, biggestRadius),
+				new Vector3(biggestRadius, 0f - biggestRadius, 0f - biggestRadius),
+				new Vector3(0f - biggestRadius, biggestRadius, biggestRadius),
+				new Vector3(0f - biggestRadius, biggestRadius, 0f - biggestRadius),
+				new Vector3(0f - biggestRadius, 0f - biggestRadius, biggestRadius),
+				new Vector3(0f - biggestRadius, 0f - biggestRadius, 0f - biggestRadius)
 			};
 			Vector3 normalized = _direction.normalized;
-			float num2 = Mathf.Sqrt(_directionSqrMagnitude);
+			float length = Mathf.Sqrt(_directionSqrMagnitude);
 			float floorHeight = FloorHeight;
 			// Floor, so a passage shorter than FloorHeight gets only the end-point samples.
-			int num3 = Mathf.FloorToInt(num2 / floorHeight);
-			for (int i = 0; i < num3; i++)
+			int stepCount = Mathf.FloorToInt(length / floorHeight);
+			for (int i = 0; i < stepCount; i++)
 			{
-				for (int j = 0; j < array.Length; j++)
+				for (int j = 0; j < sampleOffsets.Length; j++)
 				{
-					outBlocks.Add(TerrainUtil.GetBlockFromWorldPosition(_startPoint + array[j] + normalized * i * floorHeight, blockSizes));
+					outBlocks.Add(TerrainUtil.GetBlockFromWorldPosition(_startPoint + sampleOffsets[j] + normalized * i * floorHeight, blockSizes));
 				}
 			}
-			for (int k = 0; k < array.Length; k++)
+			for (int k = 0; k < sampleOffsets.Length; k++)
 			{
-				outBlocks.Add(TerrainUtil.GetBlockFromWorldPosition(_endPoint + array[k], blockSizes));
+				outBlocks.Add(TerrainUtil.GetBlockFromWorldPosition(_endPoint + sampleOffsets[k], blockSizes));
 			}
 		}
 
@@ -160,11 +160,11 @@ namespace ylands
 		{
 			// Spawn lies in the middle 60% of the axis (20%..80%) and within half the radius
 			// horizontally, keeping it off the passage ends and walls.
-			Vector3 vector = _startPoint + (random.randomFloatAbs() * 0.6f + 0.2f) * (_endPoint - _startPoint);
-			Vector2 vector2 = _radius / 2f * random.randomFullCircle();
-			vector.x += vector2.x;
-			vector.z += vector2.y;
-			return vector;
+			Vector3 spawnPoint = _startPoint + (random.randomFloatAbs() * 0.6f + 0.2f) * (_endPoint - _startPoint);
+			Vector2 diskPoint = _radius / 2f * random.randomFullCircle();
+			spawnPoint.x += diskPoint.x;
+			spawnPoint.z += diskPoint.y;
+			return spawnPoint;
 		}
 
 		/// <summary>

@@ -30,48 +30,48 @@ namespace ylands
 		{
 			for (int i = 0; i < worldPositions.Length; i++)
 			{
-				int num = i + outputOffsetId;
-				Vector3 vector = worldPositions[i];
+				int outIndex = i + outputOffsetId;
+				Vector3 worldPosition = worldPositions[i];
 				// Axis parameter of the point: 0 at _startPoint, 1 at _endPoint.
-				float num2 = ((vector.x - _startPoint.x) * _direction.x + (vector.y - _startPoint.y) * _direction.y + (vector.z - _startPoint.z) * _direction.z) / _directionSqrMagnitude;
+				float u = ((worldPosition.x - _startPoint.x) * _direction.x + (worldPosition.y - _startPoint.y) * _direction.y + (worldPosition.z - _startPoint.z) * _direction.z) / _directionSqrMagnitude;
 				Vector3 point;
-				if (num2 < 0f)
+				if (u < 0f)
 				{
-					if (num2 < _outerMinU)
+					if (u < _outerMinU)
 					{
 						// -2 marks a point far outside, skipped without computing distance.
-						distances[num] = -2f;
+						distances[outIndex] = -2f;
 						continue;
 					}
 					point = _startPoint;
 				}
-				else if (num2 > 1f)
+				else if (u > 1f)
 				{
-					if (num2 > _outerMaxU)
+					if (u > _outerMaxU)
 					{
-						distances[num] = -2f;
+						distances[outIndex] = -2f;
 						continue;
 					}
 					point = _endPoint;
 				}
 				else
 				{
-					point = _startPoint + num2 * _direction;
+					point = _startPoint + u * _direction;
 				}
 				// Output: negative outside the wall (minus the distance beyond it), 0 in free
 				// space, and 0..1 across the wall transition band.
-				float num3 = VectorUtil.DeformedDistance(point, vector, _heightRatio);
-				if (num3 > _radius)
+				float distance = VectorUtil.DeformedDistance(point, worldPosition, _heightRatio);
+				if (distance > _radius)
 				{
-					distances[num] = 0f - num3 + _radius;
+					distances[outIndex] = 0f - distance + _radius;
 				}
-				else if (num3 < _freeSpaceRadius)
+				else if (distance < _freeSpaceRadius)
 				{
-					distances[num] = 0f;
+					distances[outIndex] = 0f;
 				}
 				else
 				{
-					distances[num] = (num3 - _freeSpaceRadius) / WallTransitionThickness;
+					distances[outIndex] = (distance - _freeSpaceRadius) / WallTransitionThickness;
 				}
 			}
 		}
