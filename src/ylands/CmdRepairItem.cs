@@ -36,8 +36,8 @@ namespace ylands
       CmdRepairItem.RC rc = CmdRepairItem.RC.INTERNAL_ERROR;
       try
       {
-        Item obj = g.World.GetItem(this.ItemId);
-        if (!CmdRepairItem.IsValidRepairTarget(obj))
+        Item item = g.World.GetItem(this.ItemId);
+        if (!CmdRepairItem.IsValidRepairTarget(item))
         {
           rc = CmdRepairItem.RC.INVALID_TARGET;
         }
@@ -45,7 +45,7 @@ namespace ylands
         {
           int slotIdx;
           // The target must be in this player's inventory.
-          if (!ItemUtils.IsPlayerItem(obj, player, out slotIdx))
+          if (!ItemUtils.IsPlayerItem(item, player, out slotIdx))
           {
             rc = CmdRepairItem.RC.INVALID_TARGET;
           }
@@ -70,12 +70,12 @@ namespace ylands
             {
               // Picks the largest kit not above the missing HP, else the smallest. Missing 30 with
               // kits 10, 25, 50 gives 25; missing 5 gives 10.
-              int num = obj.Entity.MaxHP - obj.Entity.HP;
+              int missingHp = item.Entity.MaxHP - item.Entity.HP;
               CmdRepairItem._availableRepairKitsScratch.SortBy<Tuple<Item, int>, int>(CmdRepairItem._sortByAmountRepaired);
               Tuple<Item, int> tuple = CmdRepairItem._availableRepairKitsScratch[CmdRepairItem._availableRepairKitsScratch.Count - 1];
               for (int index = 1; index < CmdRepairItem._availableRepairKitsScratch.Count; ++index)
               {
-                if (CmdRepairItem._availableRepairKitsScratch[index]._2 > num)
+                if (CmdRepairItem._availableRepairKitsScratch[index]._2 > missingHp)
                 {
                   tuple = CmdRepairItem._availableRepairKitsScratch[index - 1];
                   break;
@@ -83,15 +83,15 @@ namespace ylands
               }
               // Uses up one kit from the stack.
               --tuple._1.Count;
-              float hp = obj.Entity.HP;
-              float val1 = hp + (float) tuple._2;
-              float val2 = (float) obj.Entity.MaxHP;
+              float hp = item.Entity.HP;
+              float repairedHp = hp + (float) tuple._2;
+              float maxHp = (float) item.Entity.MaxHP;
               // Clamped so HP never goes past MaxHP: HP 90, MaxHP 100, kit 25 gives 100.
-              float newVal = Mathf.Clamp(val1, 0.0f, val2);
-              obj.Entity._SetProperty(0, newVal);
-              Entity.FlushPropertyChanges(obj.Entity);
+              float newHp = Mathf.Clamp(repairedHp, 0.0f, maxHp);
+              item.Entity._SetProperty(0, newHp);
+              Entity.FlushPropertyChanges(item.Entity);
               // An item repaired from 0 HP in the active hotbar slot has its slot refreshed.
-              if ((double) hp == 0.0 && (object) obj == player.GetActiveHotbarSlot().Data)
+              if ((double) hp == 0.0 && (object) item == player.GetActiveHotbarSlot().Data)
                 WuHotbarSlotChange.Fire(player, player.GetActiveHotbarSlot(), player.GetActiveHotbarSlotIndex());
               rc = CmdRepairItem.RC.OK;
             }
@@ -168,9 +168,9 @@ namespace ylands
         // Only a successful result writes the HP carried in the response onto the client copy.
         if (this.Result == CmdRepairItem.RC.OK)
         {
-          Item obj = g.World.GetItem(this.Command.ItemId);
-          if (obj != null)
-            obj.Entity._SetProperty(0, this.HP);
+          Item item = g.World.GetItem(this.Command.ItemId);
+          if (item != null)
+            item.Entity._SetProperty(0, this.HP);
         }
         return base.UpdateClientState(state);
       }
