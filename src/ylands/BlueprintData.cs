@@ -74,11 +74,11 @@ namespace ylands
 			}
 			m_OriginalBounds = bounds;
 			TerrainBlock blockFromWorldPosition = g.World.Engine.GetBlockFromWorldPosition(bounds.min);
-			VectorI3 voxelFromWorldPosition = blockFromWorldPosition.GetVoxelFromWorldPosition(bounds.min);
-			voxelFromWorldPosition -= VectorI3.one * 2;
-			VectorI3 voxelFromWorldPosition2 = blockFromWorldPosition.GetVoxelFromWorldPosition(bounds.max);
-			voxelFromWorldPosition2 += VectorI3.one * 2;
-			m_Terrain = new VoxelData[voxelFromWorldPosition2.x - voxelFromWorldPosition.x + 1, voxelFromWorldPosition2.y - voxelFromWorldPosition.y + 1, voxelFromWorldPosition2.z - voxelFromWorldPosition.z + 1];
+			VectorI3 minVoxel = blockFromWorldPosition.GetVoxelFromWorldPosition(bounds.min);
+			minVoxel -= VectorI3.one * 2;
+			VectorI3 maxVoxel = blockFromWorldPosition.GetVoxelFromWorldPosition(bounds.max);
+			maxVoxel += VectorI3.one * 2;
+			m_Terrain = new VoxelData[maxVoxel.x - minVoxel.x + 1, maxVoxel.y - minVoxel.y + 1, maxVoxel.z - minVoxel.z + 1];
 			float volume = 0f;
 			byte type = 0;
 			for (int j = 0; j < m_Terrain.GetLength(0); j++)
@@ -87,7 +87,7 @@ namespace ylands
 				{
 					for (int l = 0; l < m_Terrain.GetLength(2); l++)
 					{
-						blockFromWorldPosition.GetByteAndFloat(j + voxelFromWorldPosition.x, k + voxelFromWorldPosition.y, l + voxelFromWorldPosition.z, ref type, ref volume, false);
+						blockFromWorldPosition.GetByteAndFloat(j + minVoxel.x, k + minVoxel.y, l + minVoxel.z, ref type, ref volume, false);
 						m_Terrain[j, k, l] = new VoxelData(volume, type);
 					}
 				}
@@ -183,15 +183,15 @@ namespace ylands
 			BlueprintData blueprintData = new BlueprintData();
 			blueprintData.m_OriginalMean = bd.ReadVector3();
 			blueprintData.m_OriginalBounds = new Bounds(bd.ReadVector3(), bd.ReadVector3());
-			int num = bd.ReadInt();
-			int num2 = bd.ReadInt();
-			int num3 = bd.ReadInt();
-			if (num < 0 || num2 < 0 || num3 < 0)
+			int sizeX = bd.ReadInt();
+			int sizeY = bd.ReadInt();
+			int sizeZ = bd.ReadInt();
+			if (sizeX < 0 || sizeY < 0 || sizeZ < 0)
 			{
 				throw new FormatException("Invalid blueprint terrain dimensions");
 			}
 			// Voxels are read before the grid is allocated, so its size follows the data actually present.
-			long voxelCount = (long)num * num2 * num3;
+			long voxelCount = (long)sizeX * sizeY * sizeZ;
 			List<VoxelData> voxels = new List<VoxelData>();
 			for (long n = 0; n < voxelCount; n++)
 			{
@@ -199,13 +199,13 @@ namespace ylands
 				float volume = bd.ReadFloat();
 				voxels.Add(new VoxelData(volume, type));
 			}
-			blueprintData.m_Terrain = new VoxelData[num, num2, num3];
+			blueprintData.m_Terrain = new VoxelData[sizeX, sizeY, sizeZ];
 			int index = 0;
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < sizeX; i++)
 			{
-				for (int j = 0; j < num2; j++)
+				for (int j = 0; j < sizeY; j++)
 				{
-					for (int k = 0; k < num3; k++)
+					for (int k = 0; k < sizeZ; k++)
 					{
 						blueprintData.m_Terrain[i, j, k] = voxels[index++];
 					}
@@ -233,8 +233,8 @@ namespace ylands
 
 		internal Vector3 ClampPositionToTerrainGrid(Vector3 position)
 		{
-			Vector3 vector = new Vector3(m_OriginalMean.x % 0.75f, m_OriginalMean.y % 0.75f, m_OriginalMean.z % 0.75f);
-			return new Vector3(Mathf.Round(position.x / 0.75f) * 0.75f + vector.x, Mathf.Round(position.y / 0.75f) * 0.75f + vector.y, Mathf.Round(position.z / 0.75f) * 0.75f + vector.z);
+			Vector3 gridOffset = new Vector3(m_OriginalMean.x % 0.75f, m_OriginalMean.y % 0.75f, m_OriginalMean.z % 0.75f);
+			return new Vector3(Mathf.Round(position.x / 0.75f) * 0.75f + gridOffset.x, Mathf.Round(position.y / 0.75f) * 0.75f + gridOffset.y, Mathf.Round(position.z / 0.75f) * 0.75f + gridOffset.z);
 		}
 	}
 }
