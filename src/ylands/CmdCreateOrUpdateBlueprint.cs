@@ -148,10 +148,10 @@ namespace ylands {
                 if (Mode != BMode.JustDestroyOriginalNoBlueprint) {
                     //Save the starting corner by finding the min of all building blocks in the volume
                     Vector3 startPos = buildingBlocks[0].transform.position;
-                    foreach (var obj in buildingBlocks) {
-                        startPos.x = Mathf.Min(obj.transform.position.x, startPos.x);
-                        startPos.y = Mathf.Min(obj.transform.position.y, startPos.y);
-                        startPos.z = Mathf.Min(obj.transform.position.z, startPos.z);
+                    foreach (var buildingBlock in buildingBlocks) {
+                        startPos.x = Mathf.Min(buildingBlock.transform.position.x, startPos.x);
+                        startPos.y = Mathf.Min(buildingBlock.transform.position.y, startPos.y);
+                        startPos.z = Mathf.Min(buildingBlock.transform.position.z, startPos.z);
                     }
 
                     StructureBlueprint structureBlueprint = null;
@@ -170,14 +170,14 @@ namespace ylands {
                     List<Entity> energyNodeEntitiesList = new List<Entity>();
 
                     //Save the poses
-                    foreach (var obj in buildingBlocks) {
-                        CEntityScript ent = obj.GetComponent<CEntityScript>();
+                    foreach (var buildingBlock in buildingBlocks) {
+                        CEntityScript ent = buildingBlock.GetComponent<CEntityScript>();
                         Entity entity = ent.Entity;
                         if (entity != null) {
                             var prefabRef = entity.Prototype.ID;
                             if (prefabRef.IsValid) {
-                                var relativePos = obj.transform.position - startPos;
-                                var relativeRot = obj.transform.rotation;
+                                var relativePos = buildingBlock.transform.position - startPos;
+                                var relativeRot = buildingBlock.transform.rotation;
                                 energyNodeEntitiesList.Add(entity);
                                 structureBlueprint.StructurePieces.Add(new StructurePiece(prefabRef, relativePos, relativeRot));
                             } else {
@@ -228,8 +228,8 @@ namespace ylands {
                 }
 
                 if (Mode != BMode.KeepOriginal) {
-                    foreach (var obj in buildingBlocks) {
-                        CEntityScript ent = obj.GetComponent<CEntityScript>();
+                    foreach (var buildingBlock in buildingBlocks) {
+                        CEntityScript ent = buildingBlock.GetComponent<CEntityScript>();
                         Entity entity = ent.Entity;
                         if (entity != null) {
                             entity.UDisintegrate(player);
