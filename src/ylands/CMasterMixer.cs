@@ -413,21 +413,21 @@ namespace ylands
         /// </summary>
         public static ESoundType GetSoundTypeForWeight(ESoundType soundType, float weight)
         {
-            int num = 0;
+            int loudness = 0;
             if ((weight > 0f) && (weight < 10f))
             {
-                num = -1;
+                loudness = -1;
             }
             else if (weight > 100f)
             {
-                num = 1;
+                loudness = 1;
             }
             switch (soundType)
             {
                 case ESoundType.ObjectSound:
-                    if (num != -1)
+                    if (loudness != -1)
                     {
-                        if (num == 1)
+                        if (loudness == 1)
                         {
                             return ESoundType.ObjectSoundLoud;
                         }
@@ -436,9 +436,9 @@ namespace ylands
                     return ESoundType.ObjectSoundQuiet;
 
                 case ESoundType.CreatureSound:
-                    if (num != -1)
+                    if (loudness != -1)
                     {
-                        if (num == 1)
+                        if (loudness == 1)
                         {
                             return ESoundType.CreatureSoundLoud;
                         }
@@ -447,9 +447,9 @@ namespace ylands
                     return ESoundType.CreatureSoundQuiet;
 
                 case ESoundType.StepSoundCreature:
-                    if (num != -1)
+                    if (loudness != -1)
                     {
-                        if (num == 1)
+                        if (loudness == 1)
                         {
                             return ESoundType.StepSoundCreatureLoud;
                         }
