@@ -74,18 +74,18 @@ namespace ylands
 		{
 			// The ray reaches half a unit beyond the allowed range, but a hit still has to fall
 			// within maxDistance and TerraformMinDistance to count.
-			float maxDistance2 = maxDistance + 0.5f;
+			float rayDistance = maxDistance + 0.5f;
 			if (terraformingContext.RaycastWater)
 			{
 				VoxelRaycastHit voxelRaycastHit = default(VoxelRaycastHit);
 				// The water hit wins only when the voxel that was hit is fluid; anything else
 				// falls through to the physics raycast.
-				if (TerrainRaycaster.Raycast(engine, ray.origin, ray.direction, maxDistance2, ref voxelRaycastHit, 0.5f, true, 0.5f) && voxelRaycastHit.VoxelType == VoxelTypes.FLUID)
+				if (TerrainRaycaster.Raycast(engine, ray.origin, ray.direction, rayDistance, ref voxelRaycastHit, 0.5f, true, 0.5f) && voxelRaycastHit.VoxelType == VoxelTypes.FLUID)
 				{
 					Vector3 voxelWorldPosition = voxelRaycastHit.Block.Information.GetVoxelWorldPosition(voxelRaycastHit.Block.Coordinates, voxelRaycastHit.x, voxelRaycastHit.y, voxelRaycastHit.z);
-					Vector3 lhs = voxelWorldPosition - ray.origin;
+					Vector3 toVoxel = voxelWorldPosition - ray.origin;
 					// Puts the voxel centre onto the ray, so the hit point stays on the aim line.
-					hitInfo.point = ray.origin + ray.direction * lhs.magnitude * Vector3.Dot(lhs.normalized, ray.direction);
+					hitInfo.point = ray.origin + ray.direction * toVoxel.magnitude * Vector3.Dot(toVoxel.normalized, ray.direction);
 					hitInfo.distance = (hitInfo.point - ray.origin).magnitude;
 					hitInfo.normal = Vector3.one;
 					if (hitInfo.distance <= maxDistance && hitInfo.distance >= terraformingContext.TerraformMinDistance)
@@ -95,13 +95,13 @@ namespace ylands
 					}
 				}
 			}
-			bool flag = Physics.Raycast(ray, out hitInfo, maxDistance2, g.Constant.LayerTerrainMask | g.Constant.LayerBuildingsMask);
+			bool hit = Physics.Raycast(ray, out hitInfo, rayDistance, g.Constant.LayerTerrainMask | g.Constant.LayerBuildingsMask);
 			// In the scenario editor, a sphere of radius 1 catches near misses, and its hit point
 			// is then moved back onto the ray at the same distance.
-			if (g.IsScenarioEditorMode && !flag)
+			if (g.IsScenarioEditorMode && !hit)
 			{
-				flag = Physics.SphereCast(ray, 1f, out hitInfo, maxDistance2, g.Constant.LayerTerrainMask | g.Constant.LayerBuildingsMask);
-				if (flag)
+				hit = Physics.SphereCast(ray, 1f, out hitInfo, rayDistance, g.Constant.LayerTerrainMask | g.Constant.LayerBuildingsMask);
+				if (hit)
 				{
 					float dist = Vector3.Distance(hitInfo.point, ray.origin);
 					hitInfo.point = ray.GetPoint(dist);
@@ -110,57 +110,57 @@ namespace ylands
 			}
 			// When nothing is hit, the target floats 20 units ahead; it counts as a hit only if a
 			// terrain block exists at that point.
-			if (!flag && terraformingContext.CanHitAir)
+			if (!hit && terraformingContext.CanHitAir)
 			{
 				hitInfo.distance = terraformingContext.TerraformMinDistance;
 				hitInfo.point = ray.origin + ray.direction * 20f;
-				flag = (WorldEngineExt.GetBlockFromWorldPosition(engine, hitInfo.point) != null);
+				hit = (WorldEngineExt.GetBlockFromWorldPosition(engine, hitInfo.point) != null);
 				hitInfo.normal = Vector3.up;
 			}
 			if (terraformingInfo == null)
 			{
 				terraformingInfo = new TerraformingInfo(false, null, null, VectorI3.zero, VectorI3.zero, Vector3.zero, Vector3.up);
 			}
-			if (flag)
+			if (hit)
 			{
-				TerrainBlock blockFromWorldPosition = WorldEngineExt.GetBlockFromWorldPosition(engine, hitInfo.point);
-				if (blockFromWorldPosition == null)
+				TerrainBlock block = WorldEngineExt.GetBlockFromWorldPosition(engine, hitInfo.point);
+				if (block == null)
 				{
 					terraformingInfo.isValid = false;
 					return false;
 				}
-				VectorI3 vectorI = blockFromWorldPosition.GetVoxelFromWorldPosition(hitInfo.point);
-				VectorI3 vectorI2 = vectorI;
-				byte @byte = blockFromWorldPosition.GetByte(vectorI.x, vectorI.y, vectorI.z, false);
-				VoxelTypes type = engine.Palette.GetType(@byte);
-				int num = 0;
+				VectorI3 voxel = block.GetVoxelFromWorldPosition(hitInfo.point);
+				VectorI3 firstVoxel = voxel;
+				byte voxelByte = block.GetByte(voxel.x, voxel.y, voxel.z, false);
+				VoxelTypes type = engine.Palette.GetType(voxelByte);
+				int stepCount = 0;
 				// Steps 0.25 units against the normal until an empty voxel is found; after 6
 				// steps, or at y of 1 or below, it goes back to the first voxel.
 				while (type != VoxelTypes.TRANSLUCENT)
 				{
 					hitInfo.point += -hitInfo.normal * 0.25f;
-					vectorI = blockFromWorldPosition.GetVoxelFromWorldPosition(hitInfo.point);
-					@byte = blockFromWorldPosition.GetByte(vectorI.x, vectorI.y, vectorI.z, false);
-					type = engine.Palette.GetType(@byte);
-					if (vectorI.y > 1 && ++num <= 6)
+					voxel = block.GetVoxelFromWorldPosition(hitInfo.point);
+					voxelByte = block.GetByte(voxel.x, voxel.y, voxel.z, false);
+					type = engine.Palette.GetType(voxelByte);
+					if (voxel.y > 1 && ++stepCount <= 6)
 					{
 						continue;
 					}
-					vectorI = vectorI2;
+					voxel = firstVoxel;
 					break;
 				}
 				// If the hit is outside the allowed range, the previous info is kept and true is
 				// still returned.
 				if (hitInfo.distance <= maxDistance && hitInfo.distance >= terraformingContext.TerraformMinDistance)
 				{
-					terraformingInfo = terraformingContext.CreateTerraformInfo(blockFromWorldPosition, vectorI, vectorI, hitInfo.point, terraformingContext.ProcessHitNormal(hitInfo.normal), ray.origin);
+					terraformingInfo = terraformingContext.CreateTerraformInfo(block, voxel, voxel, hitInfo.point, terraformingContext.ProcessHitNormal(hitInfo.normal), ray.origin);
 				}
 			}
 			else
 			{
 				terraformingInfo.isValid = false;
 			}
-			return flag;
+			return hit;
 		}
 
 		public TerraformingInfo Info
