@@ -135,7 +135,7 @@ namespace ylands
         public override void ExecuteCommand(Bolt.Command cmd, bool resetState) {
             global::VehicleCommand command         = (global::VehicleCommand) cmd;
             FillCommandResult(command.Result, _vehicle, _vehicle);
-            CmdOnlyMotion    commandMotion = (CmdOnlyMotion) (command.Input.Token as CmdOnlyMotion);
+            CmdOnlyMotion    commandMotion = command.Input.Token as CmdOnlyMotion;
             
             float simTime;
             if (CSingleton<WaterSimulationTime>.Instance.BypassMovementInstructionTime) {
@@ -311,9 +311,9 @@ namespace ylands
                     float h = WaterManager.Instance.GetWaveHeight(WaveGenerator.transform.position, waterSimTime);
                     if (h > WaveGenerator.transform.position.y) {
                         if (_waterImpact) {
-                            WaterManager.Instance.AddExternalForce(transform.position + _rigidBody.centerOfMass, (int) WaveRadius, ImpactWaveForce * _rigidBody.velocity.magnitude);
+                            WaterManager.Instance.AddExternalForce(transform.position + _rigidBody.centerOfMass, WaveRadius, ImpactWaveForce * _rigidBody.velocity.magnitude);
                         } else {
-                            WaterManager.Instance.AddExternalForce(WaveGenerator.transform.position, (int) WaveRadius, (float) Math.Pow(_speedRatio + 0.0001f, 2) * WaveForce);
+                            WaterManager.Instance.AddExternalForce(WaveGenerator.transform.position, WaveRadius, (float) Math.Pow(_speedRatio + 0.0001f, 2) * WaveForce);
                         }
                         _lastWavePosition = WaveGenerator.transform.position;
                         _waterImpact = false;

@@ -293,7 +293,7 @@ namespace ylands
             m_Sounds = gameObject.AddMissingComponent<CAnimalSounds>();
             m_Animations = gameObject.AddMissingComponent<CAnimalAnimation>();
 
-            GameObject zzzParticleGO = (GameObject)Instantiate(Base.Assets.AssetManager.Instance.Load<GameObject>("Prefabs/Particles/ZZZ"));
+            GameObject zzzParticleGO = Instantiate(Base.Assets.AssetManager.Instance.Load<GameObject>("Prefabs/Particles/ZZZ"));
             zzzParticleGO.name = "ZZZ";
             zzzParticleGO.transform.parent = transform;
 

@@ -234,7 +234,7 @@ namespace ylands
             }
 
             // When no source is free the pool grows by one and never shrinks.
-            GameObject copy = GameObject.Instantiate(_soundSourcePrefab) as GameObject;
+            GameObject copy = GameObject.Instantiate(_soundSourcePrefab);
             AudioSource newAudioSource = copy.GetComponent<AudioSource>();
 
             _pooledSoundSources.Add(newAudioSource);

@@ -229,8 +229,8 @@ public sealed class CMapGenerator
         settings.mTimeZoneAdjustment = CWorldCoordinates.GetTimeZoneAdjustment((float) longit);
 
         settings.mFractality = 3.0f;
-        settings.mYlandCount = (int)count;
-        settings.mBiomeAreaID = new AssetID((int)biomeID);
+        settings.mYlandCount = count;
+        settings.mBiomeAreaID = new AssetID(biomeID);
         settings.mMultipleBiomes = multipleBiomes;
         settings.mGlobalAIDefinitionID = new AssetID(1);
         settings.mCreativeMode = false;

@@ -114,8 +114,8 @@ namespace ylands
             // texture.
             yield return YieldersUtil.EndOfFrame;
 
-            int resWidth = (int) Screen.width;
-            int resHeight = (int) Screen.height;
+            int resWidth = Screen.width;
+            int resHeight = Screen.height;
 
             RenderTexture rt = new RenderTexture(resWidth, resHeight, 24);
             Camera activeCamera = g.Camera;

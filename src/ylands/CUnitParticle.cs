@@ -42,7 +42,7 @@ namespace ylands
             PrefabReference ps_prefab = GetVoxelParticle(vox, jump);
 
             // No usable particle was not found, create another one
-            GameObject stepParticleGo = (GameObject)UnityEngine.Object.Instantiate(ps_prefab.Prefab);
+            GameObject stepParticleGo = UnityEngine.Object.Instantiate(ps_prefab.Prefab);
             stepParticleGo.transform.SetParent(m_ParentObject.transform);
             stepParticleGo.name = ps_prefab.Prefab.name + "_" + vox.Name;
             psList.Add(stepParticleGo.GetComponent<ParticleSystem>());

@@ -27,7 +27,7 @@ namespace ylands
         // Built once and cached: members with no ItemPrototype facet are dropped, so this can be
         // shorter than Members.
         if (this._itemMembers == null)
-          this._itemMembers = ((IEnumerable<ItemPrototype>) ((IEnumerable<EntityPrototype>) this.Members).Select<EntityPrototype, ItemPrototype>((Func<EntityPrototype, ItemPrototype>) (x => x.GetFacet<ItemPrototype>())).Where<ItemPrototype>((Func<ItemPrototype, bool>) (x => x != null))).ToArray<ItemPrototype>();
+          this._itemMembers = ((IEnumerable<EntityPrototype>) this.Members).Select<EntityPrototype, ItemPrototype>((Func<EntityPrototype, ItemPrototype>) (x => x.GetFacet<ItemPrototype>())).Where<ItemPrototype>((Func<ItemPrototype, bool>) (x => x != null)).ToArray<ItemPrototype>();
         return this._itemMembers;
       }
     }
