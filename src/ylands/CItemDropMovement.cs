@@ -41,36 +41,36 @@ namespace ylands
       bool bSnapBasedOnItemBounds,
       Callback onLanded)
     {
-      Rigidbody componentInChildren = go.GetComponentInChildren<Rigidbody>();
+      Rigidbody rigidBody = go.GetComponentInChildren<Rigidbody>();
       // Objects already falling by physics are refused, so two systems never move the same body.
-      if ((UnityEngine.Object) componentInChildren != (UnityEngine.Object) null && componentInChildren.useGravity)
+      if ((UnityEngine.Object) rigidBody != (UnityEngine.Object) null && rigidBody.useGravity)
       {
         UnityEngine.Debug.LogErrorFormat("SimulatedFall on rigid body object: {0}", (object) go.name);
         return (CItemDropMovement) null;
       }
-      CItemDropMovement componentsMovement = go.GetComponent<CItemDropMovement>();
+      CItemDropMovement existingMovement = go.GetComponent<CItemDropMovement>();
       // Returns null when a movement is already attached, so a second call does not restart a fall
       // in progress.
-      if ((bool) (UnityEngine.Object) componentsMovement)
+      if ((bool) (UnityEngine.Object) existingMovement)
         return (CItemDropMovement) null;
-      CItemDropMovement component = go.AddComponent<CItemDropMovement>();
-      component._onLanded = onLanded;
+      CItemDropMovement movement = go.AddComponent<CItemDropMovement>();
+      movement._onLanded = onLanded;
       // Random lift between 0.1 and 1.0 units so items dropped together do not start at the same
       // height.
       if (bElevateInitialPosition)
-        component.transform.position += Vector3.up * (0.6f + UnityEngine.Random.Range(-0.5f, 0.4f));
-      component._velocityY = 0.0f;
+        movement.transform.position += Vector3.up * (0.6f + UnityEngine.Random.Range(-0.5f, 0.4f));
+      movement._velocityY = 0.0f;
       if (!bOnlyFall)
       {
         // With bOnlyFall false the item first rises at 3 units per second before gravity pulls it
         // down.
-        component._velocityY = 3f;
-        if ((double) component._restPosition.y > 500.0)
-          component._velocityY += 1f / 1000f;
+        movement._velocityY = 3f;
+        if ((double) movement._restPosition.y > 500.0)
+          movement._velocityY += 1f / 1000f;
       }
       if (bSnapBasedOnItemBounds)
-        component._bHaveItemBounds = ItemUtils.GetTransformRelativeRenderBounds(basePrefab.Prefab, out component._itemBounds, out component._itemPrefabBase);
-      return component;
+        movement._bHaveItemBounds = ItemUtils.GetTransformRelativeRenderBounds(basePrefab.Prefab, out movement._itemBounds, out movement._itemPrefabBase);
+      return movement;
     }
 
     public static CItemDropMovement SimulateFall(
@@ -81,11 +81,11 @@ namespace ylands
       bool bSnapBasedOnItemBounds = false,
       Callback onLanded = default (Callback))
     {
-      CItemDropMovement componentsMovement = CItemDropMovement.InitializeGameobject(basePrefab, go, bOnlyFall, bElevateInitialPosition, bSnapBasedOnItemBounds, onLanded);
-      if (!(bool) (UnityEngine.Object) componentsMovement)
+      CItemDropMovement movement = CItemDropMovement.InitializeGameobject(basePrefab, go, bOnlyFall, bElevateInitialPosition, bSnapBasedOnItemBounds, onLanded);
+      if (!(bool) (UnityEngine.Object) movement)
         return (CItemDropMovement) null;
-      componentsMovement._elevateLightSources = (UnityEngine.Object) go.GetComponentInChildren<Light>() != (UnityEngine.Object) null;
-      return componentsMovement;
+      movement._elevateLightSources = (UnityEngine.Object) go.GetComponentInChildren<Light>() != (UnityEngine.Object) null;
+      return movement;
     }
 
     public static CItemDropMovement SimulateFall(
@@ -144,8 +144,8 @@ namespace ylands
       Vector3 position = this.transform.position + Vector3.up * 0.1f;
       int mask = g.Constant.LayerTerrainMask | g.Constant.MaskAllStaticInteractive;
       hit = new RaycastHit();
-      bool flag = RaycastUtility.RaycastFirstNotChildOf(position, Vector3.down, 500f, mask, true, this.transform, ref hit);
-      if (!flag)
+      bool hitSurface = RaycastUtility.RaycastFirstNotChildOf(position, Vector3.down, 500f, mask, true, this.transform, ref hit);
+      if (!hitSurface)
       {
         WorldEngine engine = g.World.Engine;
         Vector3 intersectionPoint;
@@ -162,7 +162,7 @@ namespace ylands
         hit.normal = Vector3.up;
         return true;
       }
-      return flag;
+      return hitSurface;
     }
 
     private void Update()
