@@ -559,19 +559,19 @@ namespace ylands
         {
             if (HeadGear.Content)
             {
-                var num = VariantSet.HeadgearHeadAnimationOffset + BodyDescriptor.HeadType + 1;
+                var headgearType = VariantSet.HeadgearHeadAnimationOffset + BodyDescriptor.HeadType + 1;
                 if (HeadGear.Content.gameObject.activeInHierarchy)
                 {
-                    var component = HeadGear.Content.GetComponent<Animator>();
-                    if (component.isInitialized)
+                    var animator = HeadGear.Content.GetComponent<Animator>();
+                    if (animator.isInitialized)
                     {
-                        AnimatorExts.SetInteger(component, AnimatorNameHash.HeadgearType, num);
+                        AnimatorExts.SetInteger(animator, AnimatorNameHash.HeadgearType, headgearType);
                     }
                     else
                     {
                         // If the animator is not initialised yet, it is rebound and this method is
                         // retried on a short delay instead of setting the value now.
-                        component.Rebind();
+                        animator.Rebind();
                         Invoke("AdjustHeadgearToHeadType", 0.001f);
                     }
                     foreach (var cactorModelVisuals in _mirrors)
@@ -803,10 +803,10 @@ namespace ylands
         /// </summary>
         public void DispatchCallbacks(GameObject visualContent, VisualSlot slot, Item ActiveItem, Player player)
         {
-            var componentInChildren = visualContent.GetComponentInChildren<VisualSlotContentScript>();
-            if (componentInChildren)
+            var contentScript = visualContent.GetComponentInChildren<VisualSlotContentScript>();
+            if (contentScript)
             {
-                componentInChildren.OnActivate(ActiveItem, player);
+                contentScript.OnActivate(ActiveItem, player);
             }
             foreach (var cactorModelVisuals in _mirrors)
             {
@@ -999,11 +999,11 @@ namespace ylands
                     // so the equipped copy follows the bone instead of taking part in physics.
                     foreach (var componentsInChild in Content.GetComponentsInChildren<Collider>())
                         componentsInChild.enabled = false;
-                    var component = Content.GetComponent<Rigidbody>();
-                    if (component)
+                    var rigidBody = Content.GetComponent<Rigidbody>();
+                    if (rigidBody)
                     {
-                        component.useGravity = false;
-                        component.isKinematic = true;
+                        rigidBody.useGravity = false;
+                        rigidBody.isKinematic = true;
                     }
 
                     // A post-process hook, when set, replaces the default layer assignment.
