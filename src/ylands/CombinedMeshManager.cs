@@ -597,9 +597,9 @@ namespace ylands {
             }
             // GetData exposes the list's backing array, so the segments index straight into it.
             // Sorting the list reorders that same array.
-            CombineEntry[] array = entities.GetData();
+            CombineEntry[] entries = entities.GetData();
             if (_combineMaterials.Length == 1) {
-                CombineIntoMeshes(chunk, new ArraySegment<CombineEntry>(array, 0, entities.Count), _combineMaterials[0]);
+                CombineIntoMeshes(chunk, new ArraySegment<CombineEntry>(entries, 0, entities.Count), _combineMaterials[0]);
             } else {
                 // Sorting by material makes entries with the same material sit next to each other,
                 // so each run becomes one segment. An unstable sort is fine because the order
@@ -608,15 +608,15 @@ namespace ylands {
                 int count = entities.Count;
                 int startIndex = 0;
                 while (startIndex < count) {
-                    ushort materialIndex = array[startIndex].MaterialIndex;
+                    ushort materialIndex = entries[startIndex].MaterialIndex;
                     int endIndex = startIndex + 1;
                     while (endIndex < count) {
-                        if (materialIndex != array[endIndex].MaterialIndex) {
+                        if (materialIndex != entries[endIndex].MaterialIndex) {
                             break;
                         }
                         ++endIndex;
                     }
-                    CombineIntoMeshes(chunk, new ArraySegment<CombineEntry>(array, startIndex, endIndex - startIndex), _combineMaterials[materialIndex]);
+                    CombineIntoMeshes(chunk, new ArraySegment<CombineEntry>(entries, startIndex, endIndex - startIndex), _combineMaterials[materialIndex]);
                     startIndex = endIndex;
                 }
             }
