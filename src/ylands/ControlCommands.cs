@@ -843,10 +843,10 @@ namespace ylands
                     }
                     else if (ReferenceEquals(item1.Prototype, item2.Prototype))
                     {
-                        var remove_IDontneedThisMora = item2.Prototype.MaxStackCount - item2.Count;
-                        if (remove_IDontneedThisMora > 0)
+                        var freeStackSpace = item2.Prototype.MaxStackCount - item2.Count;
+                        if (freeStackSpace > 0)
                         {
-                            int stacksToEqualize = Math.Min(MovedSlot1Stacks, remove_IDontneedThisMora);
+                            int stacksToEqualize = Math.Min(MovedSlot1Stacks, freeStackSpace);
 
                             item2.SetCount(item2.Count + stacksToEqualize, ItemCountChangeCause.ContainerManagement);
                             if (stacksToEqualize == item1.Count)
