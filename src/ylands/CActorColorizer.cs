@@ -79,12 +79,12 @@ namespace ylands
 			Transform transform = CTools.FindTransform(actorTransform, bodyPartNameString, true);
 			if (transform)
 			{
-				Renderer component = transform.GetComponent<Renderer>();
-				if (component)
+				Renderer renderer = transform.GetComponent<Renderer>();
+				if (renderer)
 				{
 					// Reading .material gives this renderer its own material instance, so the
 					// change stays on this actor.
-					CActorColorizer.ApplySkinColor(component.material, (ETextureColorsSkins)((byte)colorIdx));
+					CActorColorizer.ApplySkinColor(renderer.material, (ETextureColorsSkins)((byte)colorIdx));
 				}
 			}
 		}
@@ -151,10 +151,10 @@ namespace ylands
 
 		public static int GetUnpackedHairColorIdx(int packedColorIdx)
 		{
-			int num = 0;
-			int result = 0;
-			CActorColorizer.UnpackHairAndSkinColorIdxs(packedColorIdx, out result, out num);
-			return result;
+			int skinColorIdx = 0;
+			int hairColorIdx = 0;
+			CActorColorizer.UnpackHairAndSkinColorIdxs(packedColorIdx, out hairColorIdx, out skinColorIdx);
+			return hairColorIdx;
 		}
 	}
 }
