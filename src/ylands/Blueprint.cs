@@ -167,9 +167,9 @@ namespace ylands
             HashSet<Yuid> copiedEntities = new HashSet<Yuid>();
             foreach (var editorObject in list)
             {
-                Entity entity1 = editorObject as Entity;
-                if (entity1 != null)
-                    copiedEntities.Add(entity1.Uid);
+                Entity entity = editorObject as Entity;
+                if (entity != null)
+                    copiedEntities.Add(entity.Uid);
                 ylands.scripts.EditorGroupObject editorGroupObject = editorObject as ylands.scripts.EditorGroupObject;
                 if (editorGroupObject != null)
                 {

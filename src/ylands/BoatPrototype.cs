@@ -94,14 +94,14 @@ namespace ylands
 				GameObject prefab = base.WorldPrefabs[0].Prefab;
 				ShipScriptData shipScriptData = prefab.GetComponentInChildren<ShipScriptData>();
 				_defaultParts = new CachedPartData[2 + shipScriptData.LadderPositions.Length];
-				Transform transform = prefab.transform.FindChild("Char_spot");
+				Transform charSpot = prefab.transform.FindChild("Char_spot");
 				_defaultParts[0].Entity = DefaultHelm;
 				_defaultParts[0].LocalOrientation = Quaternion.identity;
-				_defaultParts[0].LocalPosition = transform.localPosition;
-				Transform transform2 = prefab.transform.FindChild("AnchorLever_spot");
+				_defaultParts[0].LocalPosition = charSpot.localPosition;
+				Transform anchorLeverSpot = prefab.transform.FindChild("AnchorLever_spot");
 				_defaultParts[1].Entity = DefaultAnchorLever;
 				_defaultParts[1].LocalOrientation = Quaternion.identity;
-				_defaultParts[1].LocalPosition = transform2.localPosition;
+				_defaultParts[1].LocalPosition = anchorLeverSpot.localPosition;
 				for (int i = 0; i < shipScriptData.LadderPositions.Length; i++)
 				{
 					_defaultParts[i + 2].Entity = DefaultLadder;
