@@ -24,8 +24,8 @@ namespace ylands {
 			if (this._random.randomFloat() < this.DamageProbability) {
 				// Damage is drawn from MinDamage to MaxDamage inclusive. Example: 1 to 3 gives 1,
 				// 2 or 3.
-				var num = (this.MinDamage != this.MaxDamage) ? (this.MinDamage + this._random.randomIntAbs(this.MaxDamage + 1 - this.MinDamage)) : this.MinDamage;
-				weapon.Durability -= num;
+				var damage = (this.MinDamage != this.MaxDamage) ? (this.MinDamage + this._random.randomIntAbs(this.MaxDamage + 1 - this.MinDamage)) : this.MinDamage;
+				weapon.Durability -= damage;
 			}
 		}
 	}

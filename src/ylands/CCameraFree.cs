@@ -264,8 +264,8 @@ namespace ylands
 				{
 					// A positive return is time left over after the instruction ended, passed to
 					// the next one so no frame time is lost.
-					float num = this.m_MovementInstructions[this.m_MovementInstructionId].Update(Time.deltaTime, out this.m_MovingPosition, out this.m_MovingRotation);
-					while (num > 0f)
+					float leftoverTime = this.m_MovementInstructions[this.m_MovementInstructionId].Update(Time.deltaTime, out this.m_MovingPosition, out this.m_MovingRotation);
+					while (leftoverTime > 0f)
 					{
 						this.m_MovementInstructionId++;
 						// Past the last instruction the final pose stays put, but m_Moving remains
@@ -275,7 +275,7 @@ namespace ylands
 							break;
 						}
 						this.m_MovementInstructions[this.m_MovementInstructionId].Start();
-						num = this.m_MovementInstructions[this.m_MovementInstructionId].Update(num, out this.m_MovingPosition, out this.m_MovingRotation);
+						leftoverTime = this.m_MovementInstructions[this.m_MovementInstructionId].Update(leftoverTime, out this.m_MovingPosition, out this.m_MovingRotation);
 					}
 				}
 				transform.position = this.m_MovingPosition;

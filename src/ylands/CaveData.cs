@@ -73,10 +73,10 @@ namespace ylands
 		}
 
 		private static readonly CaveBlockData EmptyData = new CaveBlockData();
-		internal CaveBlockData GetCaves(VectorI3 vectorI3)
+		internal CaveBlockData GetCaves(VectorI3 blockCoordinates)
 		{
 			CaveBlockData blockData;
-			if (!_blockData.TryGetValue(vectorI3, out blockData))
+			if (!_blockData.TryGetValue(blockCoordinates, out blockData))
 			{
 				// Blocks without caves share one empty instance; it must not be modified.
 				return EmptyData;

@@ -24,10 +24,10 @@ namespace ylands
         {
             try
             {
-                Cannon component = g.World.GetEntity(Cannon).GetModule<Cannon>();
-                if (component != null)
+                Cannon cannon = g.World.GetEntity(Cannon).GetModule<Cannon>();
+                if (cannon != null)
                 {
-                    WuCannonShot.Fire(component);
+                    WuCannonShot.Fire(cannon);
                 }
             }
             catch (System.Exception ex)

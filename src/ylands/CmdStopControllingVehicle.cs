@@ -39,13 +39,13 @@ namespace ylands
             var rc = RC.INTERNAL_ERROR;
             try
             {
-                var player2 = g.World.GetEntity(PlayerId) as Player;
+                var targetPlayer = g.World.GetEntity(PlayerId) as Player;
                 var vehicle = g.World.GetEntity(VehicleId) as Vehicle;
-                if (player2 != null && vehicle != null)
+                if (targetPlayer != null && vehicle != null)
                 {
-                    if (player2 == player && vehicle.ControllingPlayer == player2)
+                    if (targetPlayer == player && vehicle.ControllingPlayer == targetPlayer)
                     {
-                        WuStopControllingVehicle.Fire(vehicle, player2);
+                        WuStopControllingVehicle.Fire(vehicle, targetPlayer);
                         rc = RC.OK;
                     }
                     else

@@ -206,16 +206,16 @@ namespace ylands
 
 
 		void SpawnContentsBeforeDeath() {
-			int num = Content.Count;
-			if (num == 0) {
+			int itemCount = Content.Count;
+			if (itemCount == 0) {
 				return;
 			}
-			float angleStep = 360f / num;
+			float angleStep = 360f / itemCount;
 			Quaternion rotStep = Quaternion.Euler (new Vector3 (0, angleStep, 0));
 			RaycastHit raycastHit;
 			Vector3 containerPosition = Entity.Position;
 			Vector3 placePosition = Vector3.forward;
-			for (int i = 0, val = 0; i < num; i++) {
+			for (int i = 0, val = 0; i < itemCount; i++) {
 				while (Content[val] == null) val++;
 				Item item = Content [val];
 				Content [val] = null;
