@@ -34,10 +34,8 @@ namespace ylands {
       // Chunks are 12 units on each side. A part is listed only in the chunks it actually
       // intersects, so a distance query only has to look at the parts in its own chunk.
       part.GetContainingBlocks(CaveChunkDimensions, containingBlocks);
-      ///<issue area="terrain" number="4">
-      /// In order to solve slow voxelisation speed, we rundundantly re-iterate through the parts and their containing blocks.
-      /// also this logic is tied to CaveBlockData.CaveChunkSize to hide it from other system working on the caves.
-      /// </issue>
+      // In order to solve slow voxelisation speed, we rundundantly re-iterate through the parts and their containing blocks.
+      // also this logic is tied to CaveBlockData.CaveChunkSize to hide it from other system working on the caves.
       foreach (VectorI3 containingBlockCoord in containingBlocks) {
         // If a given shape doesn't intersect with a chunk to which it's pointing to, we shouldn't store it there.
         // From the system's and the original coder's perspective pointing to a CaveChunk is wrong because it results in wrong calculation during voxelisation.
