@@ -997,8 +997,8 @@ namespace ylands
                     UpdateContentVisibility();
                     // Colliders are disabled and any rigidbody is made kinematic without gravity,
                     // so the equipped copy follows the bone instead of taking part in physics.
-                    foreach (var componentsInChild in Content.GetComponentsInChildren<Collider>())
-                        componentsInChild.enabled = false;
+                    foreach (var collider in Content.GetComponentsInChildren<Collider>())
+                        collider.enabled = false;
                     var rigidBody = Content.GetComponent<Rigidbody>();
                     if (rigidBody)
                     {

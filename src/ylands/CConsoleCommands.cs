@@ -76,10 +76,10 @@ namespace ylands
             /// </summary>
             public static void DisplayMessages(List<ConsoleCommand.Response> responses)
             {
-                foreach (ConsoleCommand.Response current in responses)
+                foreach (ConsoleCommand.Response response in responses)
                 {
-                    CChat.ChatEntry chatEntry = CChat.BasicMessage(current.Text, string.Empty);
-                    chatEntry.type = current.Type;
+                    CChat.ChatEntry chatEntry = CChat.BasicMessage(response.Text, string.Empty);
+                    chatEntry.type = response.Type;
                     global::CSingleton<CChat>.Instance.AddChatEntry(chatEntry);
                 }
             }

@@ -13,12 +13,12 @@ namespace ylands
 		{
 			if (other.gameObject.layer == g.Constant.LayerUnits)
 			{
-				CEntityScript componentInParent = other.GetComponentInParent<CEntityScript>();
-				if (componentInParent == null || componentInParent.Entity == null)
+				CEntityScript entityScript = other.GetComponentInParent<CEntityScript>();
+				if (entityScript == null || entityScript.Entity == null)
 				{
 					return;
 				}
-				Unit unit = componentInParent.Entity as Unit;
+				Unit unit = entityScript.Entity as Unit;
 				// Movement direction is taken from the position two samples back, not from the
 				// last frame.
 				Vector3 previousPosition = unit.GetHistoryPosition(2);
