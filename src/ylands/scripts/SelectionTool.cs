@@ -129,32 +129,32 @@ namespace ylands.scripts
             secondPoint *= CvarGfxScreenResolutionScale.Value;
             var hashSet = new HashSet<IEditorObject>(EditorObjectEquialityComparer.Instance);
             var camera = g.Camera;
-            float num = UnityEngine.Mathf.Min(firstPoint.x, secondPoint.x);
-            float num2 = UnityEngine.Mathf.Max(firstPoint.x, secondPoint.x);
-            float num3 = UnityEngine.Mathf.Min(firstPoint.y, secondPoint.y);
-            float num4 = UnityEngine.Mathf.Max(firstPoint.y, secondPoint.y);
-            float num5 = (firstPoint.z + secondPoint.z) / 2f;
+            float rectLeft = UnityEngine.Mathf.Min(firstPoint.x, secondPoint.x);
+            float rectRight = UnityEngine.Mathf.Max(firstPoint.x, secondPoint.x);
+            float rectBottom = UnityEngine.Mathf.Min(firstPoint.y, secondPoint.y);
+            float rectTop = UnityEngine.Mathf.Max(firstPoint.y, secondPoint.y);
+            float rectDepth = (firstPoint.z + secondPoint.z) / 2f;
             // Four corner rays of the rectangle; their near and far points at 1000 units bound a
             // world-space box used only as a coarse collider query.
-            var ray = camera.ScreenPointToRay(new UnityEngine.Vector3(num, num3, num5));
-            var ray2 = camera.ScreenPointToRay(new UnityEngine.Vector3(num2, num3, num5));
-            var ray3 = camera.ScreenPointToRay(new UnityEngine.Vector3(num2, num4, num5));
-            var ray4 = camera.ScreenPointToRay(new UnityEngine.Vector3(num, num4, num5));
+            var ray = camera.ScreenPointToRay(new UnityEngine.Vector3(rectLeft, rectBottom, rectDepth));
+            var ray2 = camera.ScreenPointToRay(new UnityEngine.Vector3(rectRight, rectBottom, rectDepth));
+            var ray3 = camera.ScreenPointToRay(new UnityEngine.Vector3(rectRight, rectTop, rectDepth));
+            var ray4 = camera.ScreenPointToRay(new UnityEngine.Vector3(rectLeft, rectTop, rectDepth));
             UnityEngine.Vector3 origin = ray.origin;
-            UnityEngine.Vector3 vector = ray.origin + ray.direction * 1000f;
+            UnityEngine.Vector3 farPoint = ray.origin + ray.direction * 1000f;
             UnityEngine.Vector3 origin2 = ray2.origin;
-            UnityEngine.Vector3 vector2 = ray2.origin + ray2.direction * 1000f;
+            UnityEngine.Vector3 farPoint2 = ray2.origin + ray2.direction * 1000f;
             UnityEngine.Vector3 origin3 = ray3.origin;
-            UnityEngine.Vector3 vector3 = ray3.origin + ray3.direction * 1000f;
+            UnityEngine.Vector3 farPoint3 = ray3.origin + ray3.direction * 1000f;
             UnityEngine.Vector3 origin4 = ray4.origin;
-            UnityEngine.Vector3 vector4 = ray4.origin + ray4.direction * 1000f;
+            UnityEngine.Vector3 farPoint4 = ray4.origin + ray4.direction * 1000f;
 
-            float minX = UnityEngine.Mathf.Min(origin.x, vector.x, origin2.x, vector2.x, origin3.x, vector3.x, origin4.x, vector4.x);
-            float maxX = UnityEngine.Mathf.Max(origin.x, vector.x, origin2.x, vector2.x, origin3.x, vector3.x, origin4.x, vector4.x);
-            float minY = UnityEngine.Mathf.Min(origin.y, vector.y, origin2.y, vector2.y, origin3.y, vector3.y, origin4.y, vector4.y);
-            float maxY = UnityEngine.Mathf.Max(origin.y, vector.y, origin2.y, vector2.y, origin3.y, vector3.y, origin4.y, vector4.y);
-            float minZ = UnityEngine.Mathf.Min(origin.z, vector.z, origin2.z, vector2.z, origin3.z, vector3.z, origin4.z, vector4.z);
-            float maxZ = UnityEngine.Mathf.Max(origin.z, vector.z, origin2.z, vector2.z, origin3.z, vector3.z, origin4.z, vector4.z);
+            float minX = UnityEngine.Mathf.Min(origin.x, farPoint.x, origin2.x, farPoint2.x, origin3.x, farPoint3.x, origin4.x, farPoint4.x);
+            float maxX = UnityEngine.Mathf.Max(origin.x, farPoint.x, origin2.x, farPoint2.x, origin3.x, farPoint3.x, origin4.x, farPoint4.x);
+            float minY = UnityEngine.Mathf.Min(origin.y, farPoint.y, origin2.y, farPoint2.y, origin3.y, farPoint3.y, origin4.y, farPoint4.y);
+            float maxY = UnityEngine.Mathf.Max(origin.y, farPoint.y, origin2.y, farPoint2.y, origin3.y, farPoint3.y, origin4.y, farPoint4.y);
+            float minZ = UnityEngine.Mathf.Min(origin.z, farPoint.z, origin2.z, farPoint2.z, origin3.z, farPoint3.z, origin4.z, farPoint4.z);
+            float maxZ = UnityEngine.Mathf.Max(origin.z, farPoint.z, origin2.z, farPoint2.z, origin3.z, farPoint3.z, origin4.z, farPoint4.z);
 
 
             var equialityComparer = new EditorObjectEquialityComparer();
@@ -166,16 +166,16 @@ namespace ylands.scripts
             var colliders = UnityEngine.Physics.OverlapBox(extentsCenter, extents / 2f, UnityEngine.Quaternion.identity, ~g.Constant.LayerTerrainMask);
 
             UnityEngine.Vector3 position = camera.transform.position;
-            UnityEngine.Ray ray5;
-            ray5 = new UnityEngine.Ray();
-            float num6 = float.MaxValue;
+            UnityEngine.Ray occlusionRay;
+            occlusionRay = new UnityEngine.Ray();
+            float closestPivotDistance = float.MaxValue;
             selectedPivot = null;
 
             // Nine sample points per object: the bounds center plus its eight corners.
             var pointsInBoxToDO = new UnityEngine.Vector3[9];
 
 
-            ray5.origin = position;
+            occlusionRay.origin = position;
             for (int i = 0; i < colliders.Length; i++)
             {
 
@@ -221,18 +221,18 @@ namespace ylands.scripts
 
                     // A negative z means the point is behind the camera; such points and points
                     // outside the rectangle are skipped.
-                    if (screenPoint.z < 0 || screenPoint.x < num || screenPoint.x > num2 || screenPoint.y < num3 || screenPoint.y > num4)
+                    if (screenPoint.z < 0 || screenPoint.x < rectLeft || screenPoint.x > rectRight || screenPoint.y < rectBottom || screenPoint.y > rectTop)
                     {
                         continue;
                     }
 
 
                     float magnitude = (pointsInBoxToDO[j] - position).magnitude;
-                    ray5.direction = pointsInBoxToDO[j] - position;
+                    occlusionRay.direction = pointsInBoxToDO[j] - position;
 
                     // With terrain shown, a point hidden behind terrain from the camera does not
                     // count; with terrain hidden, every point in the rectangle counts.
-                    if (!_editor.View.ShowTerrain || !UnityEngine.Physics.Raycast(ray5, magnitude, g.Constant.LayerTerrainMask))
+                    if (!_editor.View.ShowTerrain || !UnityEngine.Physics.Raycast(occlusionRay, magnitude, g.Constant.LayerTerrainMask))
                     {
                         var editorObject = GetEditorObject(colliders[i]);
                         if (editorObject != null && !hashSet.Contains(editorObject, equialityComparer))
@@ -249,14 +249,14 @@ namespace ylands.scripts
                                 break;
                             }
                             hashSet.Add(editorObject);
-                            UnityEngine.Vector3 position2 = camera.WorldToScreenPoint(collider.transform.position);
+                            UnityEngine.Vector3 colliderScreenPoint = camera.WorldToScreenPoint(collider.transform.position);
                             // Distance ignores z, since Vector2 conversion drops it; the closest
                             // on-screen object to the drag start becomes the pivot.
-                            float num7 = UnityEngine.Vector2.Distance(firstPoint, position2);
-                            if (num7 < num6)
+                            float pivotDistance = UnityEngine.Vector2.Distance(firstPoint, colliderScreenPoint);
+                            if (pivotDistance < closestPivotDistance)
                             {
                                 selectedPivot = editorObject;
-                                num6 = num7;
+                                closestPivotDistance = pivotDistance;
                             }
                         }
                         // One qualifying point is enough, so sampling stops for this collider even
@@ -277,14 +277,14 @@ namespace ylands.scripts
         /// </summary>
         private void EnsureSelectionOnlyOfOneEntityStorage(HashSet<IEditorObject> selectionSet)
         {
-            bool flag = false;
+            bool mixesStorages = false;
             Entity entityStorage = null;
-            bool flag2 = true;
+            bool isFirst = true;
             foreach (var i in selectionSet)
             {
-                if (flag2)
+                if (isFirst)
                 {
-                    flag2 = false;
+                    isFirst = false;
                     // The first element fixes the reference storage; non-entities count as null
                     // storage.
                     entityStorage = ((i.Type == EditorObjectType.Entity) ? ((Entity)i).Storage : null);
@@ -292,14 +292,14 @@ namespace ylands.scripts
                 else
                 {
                     // Recomputed per element, so the loop breaks on the first mismatch.
-                    flag = i.Type == EditorObjectType.Entity ? ((Entity)i).Storage != entityStorage : null != entityStorage;
+                    mixesStorages = i.Type == EditorObjectType.Entity ? ((Entity)i).Storage != entityStorage : null != entityStorage;
                 }
-                if (flag)
+                if (mixesStorages)
                 {
                     break;
                 }
             }
-            if (!flag)
+            if (!mixesStorages)
             {
                 return;
             }
