@@ -79,8 +79,8 @@ namespace ylands.persistence
 			reader.Reset(data, 0);
 
 			var header = default(HeaderData);
-			int num, headerSize;
-			ReadFixedHeader(reader, out header, out num, out headerSize);
+			int segmentCount, headerSize;
+			ReadFixedHeader(reader, out header, out segmentCount, out headerSize);
 
 			// The header size covers the fixed part and the table of contents, so this read stops
 			// before the segment data.
@@ -93,7 +93,7 @@ namespace ylands.persistence
 
 				// No data array is passed, so the segments come back without data and
 				// PatchSegmentData must fill it in later.
-				var segs = ReadSegmentDescriptions(reader, 0, num, null);
+				var segs = ReadSegmentDescriptions(reader, 0, segmentCount, null);
 				return new Image(header, segs);
 			}
 			else
@@ -190,10 +190,10 @@ namespace ylands.persistence
 				var reader = new BinaryDeserializer(data, offset);
 
 				HeaderData header = default(HeaderData);
-				int num, headerSize;
-				ReadFixedHeader(reader, out header, out num, out headerSize);
+				int segmentCount, headerSize;
+				ReadFixedHeader(reader, out header, out segmentCount, out headerSize);
 
-				var segs = ReadSegmentDescriptions(reader, offset, num, data);
+				var segs = ReadSegmentDescriptions(reader, offset, segmentCount, data);
 				return new Image(header, segs);
 			}
 			catch (RestoreFailedException)

@@ -39,11 +39,11 @@ namespace ylands.persistence
             /// Equals compares. Other attribute data never tells two keys apart.
             /// </summary>
             public override int GetHashCode() {
-                int num = Type.GetHashCode();
+                int hash = Type.GetHashCode();
                 foreach (SerializationBindingAttribute sb in Binders) {
-                    num = num * 13 + (int) sb.Target + sb.GetType().GetHashCode();
+                    hash = hash * 13 + (int) sb.Target + sb.GetType().GetHashCode();
                 }
-                return num;
+                return hash;
             }
 
             public bool Equals(BindKey rhs) {
