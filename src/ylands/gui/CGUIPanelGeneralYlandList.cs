@@ -232,8 +232,8 @@ namespace ylands.gui
 
 		private void SetContentHeight(int lineCount)
 		{
-			RectTransform component = this.m_ListContent.GetComponent<RectTransform>();
-			component.sizeDelta = new UnityEngine.Vector2(component.sizeDelta.x, (float)this.m_EntryListUsedWidth);
+			RectTransform contentRect = this.m_ListContent.GetComponent<RectTransform>();
+			contentRect.sizeDelta = new UnityEngine.Vector2(contentRect.sizeDelta.x, (float)this.m_EntryListUsedWidth);
 		}
 
 		protected void ClearYlandList()
@@ -260,8 +260,8 @@ namespace ylands.gui
 
 		protected void RefreshScrollRectContentHeight()
 		{
-			RectTransform component = this.m_ListContent.GetComponent<RectTransform>();
-			component.sizeDelta = new UnityEngine.Vector2(component.sizeDelta.x, (float)this.m_EntryListUsedWidth);
+			RectTransform contentRect = this.m_ListContent.GetComponent<RectTransform>();
+			contentRect.sizeDelta = new UnityEngine.Vector2(contentRect.sizeDelta.x, (float)this.m_EntryListUsedWidth);
 		}
 
 		protected void CreateEntry(ScenarioSettings entry, int idx, List<GameObject> contentList, GameObject contentGO)
@@ -299,24 +299,24 @@ namespace ylands.gui
 			// The selected entry uses the larger detail prefab unless no detail prefab path was
 			// set.
 			GameObject gameObject = UnityEngine.Object.Instantiate((isSelected && !this.m_NoDetailForSelected) ? this.m_YlandEntryDetailPrefab : this.m_YlandEntryPrefab) as GameObject;
-			CGUIYlandSelectionItem component = gameObject.GetComponent<CGUIYlandSelectionItem>();
+			CGUIYlandSelectionItem item = gameObject.GetComponent<CGUIYlandSelectionItem>();
 			gameObject.transform.SetParent(contentGO.transform, false);
 			gameObject.transform.localScale = UnityEngine.Vector3.one;
-			RectTransform component2 = gameObject.GetComponent<RectTransform>();
+			RectTransform entryRect = gameObject.GetComponent<RectTransform>();
 			// Entries are stacked downward. Each new one sits at the running total of the heights
 			// already placed, and that total is then grown by this entry's height. Example: after
 			// a 40-high divider and two 60-high entries the next one goes at y = -160.
-			component2.anchoredPosition3D = new UnityEngine.Vector3(0f, (float)(-(float)this.m_EntryListUsedWidth), 0f);
+			entryRect.anchoredPosition3D = new UnityEngine.Vector3(0f, -(float)this.m_EntryListUsedWidth, 0f);
 			// The height is truncated to int, so fractional row heights are lost from the running
 			// total.
-			this.m_EntryListUsedWidth += (int)component2.sizeDelta.y;
+			this.m_EntryListUsedWidth += (int)entryRect.sizeDelta.y;
 			gameObject.name = idx.ToString("D3");
 			contentList.Add(gameObject);
 			if (isSelected)
 			{
 				this.m_SelectedEntryGO = gameObject;
 			}
-			return component;
+			return item;
 		}
 
 		private void UnselectEntry()
@@ -358,8 +358,8 @@ namespace ylands.gui
 			{
 				return;
 			}
-			CGUIYlandSelectionItem component = this.m_ListEntries[newEntryIdx].GetComponent<CGUIYlandSelectionItem>();
-			this.SetSelectedEntry(component.m_Settings, component.m_Session, this.m_ListEntries[newEntryIdx], null);
+			CGUIYlandSelectionItem item = this.m_ListEntries[newEntryIdx].GetComponent<CGUIYlandSelectionItem>();
+			this.SetSelectedEntry(item.m_Settings, item.m_Session, this.m_ListEntries[newEntryIdx], null);
 			// Scroll position is measured from the top, so index 0 maps to 1 and higher indices
 			// move down. The divisor is Count - 2, so with exactly two entries it is zero and the
 			// value becomes infinite or NaN.
@@ -429,13 +429,13 @@ namespace ylands.gui
 		protected GameObject CreateDivider(string text, GameObject contentGO)
 		{
 			GameObject gameObject = UnityEngine.Object.Instantiate(this.m_YlandEntryDividerPrefab) as GameObject;
-			Text component = gameObject.transform.FindChild("Text").GetComponent<Text>();
-			component.text = text;
+			Text label = gameObject.transform.FindChild("Text").GetComponent<Text>();
+			label.text = text;
 			gameObject.transform.SetParent(contentGO.transform, false);
 			gameObject.transform.localScale = UnityEngine.Vector3.one;
-			RectTransform component2 = gameObject.GetComponent<RectTransform>();
-			component2.anchoredPosition3D = new UnityEngine.Vector3(0f, (float)(-(float)this.m_EntryListUsedWidth), 0f);
-			this.m_EntryListUsedWidth += (int)component2.sizeDelta.y;
+			RectTransform dividerRect = gameObject.GetComponent<RectTransform>();
+			dividerRect.anchoredPosition3D = new UnityEngine.Vector3(0f, -(float)this.m_EntryListUsedWidth, 0f);
+			this.m_EntryListUsedWidth += (int)dividerRect.sizeDelta.y;
 			this.m_ListDividers.Add(gameObject);
 			return gameObject;
 		}
@@ -578,8 +578,8 @@ namespace ylands.gui
 		private void OnDeleteClicked()
 		{
 			string headlineStrId = (this.m_SelectedScenario != null) ? "gui.generalConfirmPanel.deleteSelectedScenario" : "gui.generalConfirmPanel.deleteSelectedGame";
-			CGUIYlandSelectionItem component = this.m_SelectedEntryGO.GetComponent<CGUIYlandSelectionItem>();
-			this.m_SceneManager.EnableGenConfirmPanel(true, component.m_ItemText.text + "\n\n" + LanguageManager.Instance.GetTextValue(headlineStrId, false), delegate
+			CGUIYlandSelectionItem selectedItem = this.m_SelectedEntryGO.GetComponent<CGUIYlandSelectionItem>();
+			this.m_SceneManager.EnableGenConfirmPanel(true, selectedItem.m_ItemText.text + "\n\n" + LanguageManager.Instance.GetTextValue(headlineStrId, false), delegate
 			{
 				this.OnSelEntryDelete();
 			}, delegate
@@ -629,21 +629,21 @@ namespace ylands.gui
 
 		public List<YlandSettings> RearangeYlandList(List<YlandSettings> list)
 		{
-			List<YlandSettings> list2 = new List<YlandSettings>();
-			List<YlandSettings> list3 = new List<YlandSettings>();
+			List<YlandSettings> favorites = new List<YlandSettings>();
+			List<YlandSettings> others = new List<YlandSettings>();
 			foreach (YlandSettings current in list)
 			{
 				if (current.mIsFavorite)
 				{
-					list2.Add(current);
+					favorites.Add(current);
 				}
 				else
 				{
-					list3.Add(current);
+					others.Add(current);
 				}
 			}
 			// Favourites come first and other saves follow, each keeping their original order.
-			return list2.Concat(list3).ToList<YlandSettings>();
+			return favorites.Concat(others).ToList<YlandSettings>();
 		}
 
 		protected void SeparateYlandList(List<YlandSettings> allList, out List<YlandSettings> favoritesList, out List<YlandSettings> recentsList, out List<YlandSettings> restList)
@@ -651,28 +651,28 @@ namespace ylands.gui
 			favoritesList = new List<YlandSettings>();
 			recentsList = new List<YlandSettings>();
 			restList = new List<YlandSettings>();
-			List<YlandSettings> list = this.ApplyFilterToYlandList(allList);
-			List<YlandSettings> list2 = this.SortYlandListByTime(list);
-			favoritesList = this.GetFavorites(ref list2, true);
-			// This runs after favourites have been removed from list2, so recents are the five
+			List<YlandSettings> filteredList = this.ApplyFilterToYlandList(allList);
+			List<YlandSettings> sortedList = this.SortYlandListByTime(filteredList);
+			favoritesList = this.GetFavorites(ref sortedList, true);
+			// This runs after favourites have been removed from sortedList, so recents are the five
 			// newest non-favourite saves. Rest gets everything after them.
-			recentsList = this.GetRecents(ref list2, 5, true);
-			restList = this.SortYlandListAlph(list2);
+			recentsList = this.GetRecents(ref sortedList, 5, true);
+			restList = this.SortYlandListAlph(sortedList);
 		}
 
 		protected List<YlandSettings> ApplyFilterToYlandList(List<YlandSettings> allList)
 		{
 			if (!string.IsNullOrEmpty(this.m_FilterStr))
 			{
-				List<YlandSettings> list = new List<YlandSettings>();
+				List<YlandSettings> filteredList = new List<YlandSettings>();
 				foreach (YlandSettings current in allList)
 				{
 					if (current.mName.ToUpper().Contains(this.m_FilterStr))
 					{
-						list.Add(current);
+						filteredList.Add(current);
 					}
 				}
-				return list;
+				return filteredList;
 			}
 			return allList;
 		}
@@ -680,34 +680,34 @@ namespace ylands.gui
 		private List<YlandSettings> SortYlandListByTime(List<YlandSettings> filteredList)
 		{
 			Dictionary<YlandSettings, long> dictionary = new Dictionary<YlandSettings, long>();
-			List<YlandSettings> list = new List<YlandSettings>();
+			List<YlandSettings> sortedList = new List<YlandSettings>();
 			foreach (YlandSettings current in filteredList)
 			{
 				// Dictionary.Add throws if the same settings instance appears twice in the input.
 				dictionary.Add(current, current.mModifiedDateTime.Ticks);
 			}
-			using (IEnumerator<KeyValuePair<YlandSettings, long>> enumerator2 = (
+			using (IEnumerator<KeyValuePair<YlandSettings, long>> enumerator = (
 				from key in dictionary
 				orderby key.Value descending
 				select key).GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (enumerator.MoveNext())
 				{
-					KeyValuePair<YlandSettings, long> current2 = enumerator2.Current;
-					list.Add(current2.Key);
+					KeyValuePair<YlandSettings, long> entry = enumerator.Current;
+					sortedList.Add(entry.Key);
 				}
 			}
-			return list;
+			return sortedList;
 		}
 
 		private List<YlandSettings> GetFavorites(ref List<YlandSettings> list, bool remove = true)
 		{
-			List<YlandSettings> list2 = new List<YlandSettings>();
+			List<YlandSettings> favorites = new List<YlandSettings>();
 			for (int i = 0; i < list.Count; i++)
 			{
 				if (list[i].mIsFavorite)
 				{
-					list2.Add(list[i]);
+					favorites.Add(list[i]);
 				}
 			}
 			if (remove)
@@ -722,55 +722,55 @@ namespace ylands.gui
 					}
 				}
 			}
-			return list2;
+			return favorites;
 		}
 
 		private List<YlandSettings> GetRecents(ref List<YlandSettings> list, int count, bool remove = true)
 		{
-			List<YlandSettings> list2 = new List<YlandSettings>();
+			List<YlandSettings> recents = new List<YlandSettings>();
 			for (int i = 0; i < count; i++)
 			{
 				if (i >= list.Count)
 				{
 					break;
 				}
-				list2.Add(list[i]);
+				recents.Add(list[i]);
 			}
 			if (remove)
 			{
-				for (int i = list2.Count - 1; i >= 0; i--)
+				for (int i = recents.Count - 1; i >= 0; i--)
 				{
-					// The removed items are the first list2.Count elements of list, so removing
+					// The removed items are the first recents.Count elements of list, so removing
 					// indices Count-1 down to 0 deletes exactly those leading items. Example: with
 					// 3 taken, indices 2, 1 and 0 are removed.
 					list.RemoveAt(i);
 				}
 			}
-			return list2;
+			return recents;
 		}
 
 		private List<YlandSettings> SortYlandListAlph(List<YlandSettings> list)
 		{
 			Dictionary<YlandSettings, string> dictionary = new Dictionary<YlandSettings, string>();
-			List<YlandSettings> list2 = new List<YlandSettings>();
+			List<YlandSettings> sortedList = new List<YlandSettings>();
 			foreach (YlandSettings current in list)
 			{
 				// The names are sorted with the default string comparer, so the order follows the
 				// current culture.
 				dictionary.Add(current, current.mName);
 			}
-			using (IEnumerator<KeyValuePair<YlandSettings, string>> enumerator2 = (
+			using (IEnumerator<KeyValuePair<YlandSettings, string>> enumerator = (
 				from key in dictionary
 				orderby key.Value
 				select key).GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (enumerator.MoveNext())
 				{
-					KeyValuePair<YlandSettings, string> current2 = enumerator2.Current;
-					list2.Add(current2.Key);
+					KeyValuePair<YlandSettings, string> entry = enumerator.Current;
+					sortedList.Add(entry.Key);
 				}
 			}
-			return list2;
+			return sortedList;
 		}
 	}
 }
