@@ -72,13 +72,13 @@ namespace ylands.gui
 		{
 			// Starts from zero each time, so no flag carries over from a previous opening.
 			this.m_CurrentFlags = 0u;
-			int num = g.Editor.CurrentSelection().Count;
-			if (num > 0)
+			int selectionCount = g.Editor.CurrentSelection().Count;
+			if (selectionCount > 0)
 			{
 				this.AddFlag(ContextMenuEntry.EActivationFlags.ANY_OBJECT_SELECTED);
 				// Exactly one of MULTIPLE or SINGLE is set when anything is selected. ANY is set
 				// in both cases.
-				if (num > 1)
+				if (selectionCount > 1)
 				{
 					this.AddFlag(ContextMenuEntry.EActivationFlags.MULTIPLE_OBJECTS_SELECTED);
 				}
@@ -99,16 +99,16 @@ namespace ylands.gui
 			{
 				this.AddFlag(ContextMenuEntry.EActivationFlags.ROT_STORED_IN_CLIPBOARD);
 			}
-			bool flag = false;
+			bool groupSelected = false;
 			foreach (IEditorObject editorObject in g.Editor.CurrentSelection())
 			{
 				if (editorObject.Type == EditorObjectType.Group)
 				{
-					flag = true;
+					groupSelected = true;
 					break;
 				}
 			}
-			if (flag)
+			if (groupSelected)
 			{
 				this.AddFlag(ContextMenuEntry.EActivationFlags.AT_LEAST_ONE_GROUP_SELECTED);
 			}
@@ -125,13 +125,13 @@ namespace ylands.gui
 		{
 			foreach (ContextMenuEntry contextMenuEntry in ContextMenuEntryProcessor.Entries)
 			{
-				bool flag = contextMenuEntry.ActivationsCondsMet(this.m_CurrentFlags);
+				bool isActive = contextMenuEntry.ActivationsCondsMet(this.m_CurrentFlags);
 				// A non-matching entry is shown greyed only if it asks for that. Otherwise it is
 				// left out.
-				bool flag2 = (!flag) ? contextMenuEntry.ShowDisabledWhenNonActive : false;
-				if (flag || flag2)
+				bool showDisabled = (!isActive) ? contextMenuEntry.ShowDisabledWhenNonActive : false;
+				if (isActive || showDisabled)
 				{
-					this.CreateEntry(contextMenuEntry, flag2);
+					this.CreateEntry(contextMenuEntry, showDisabled);
 				}
 			}
 		}
@@ -162,9 +162,9 @@ namespace ylands.gui
 			gameObject.transform.SetParent(this.m_EntriesParent);
 			gameObject.transform.localPosition = Vector3.zero;
 			gameObject.transform.localScale = Vector3.one;
-			YGUIContextMenuEntry component = gameObject.GetComponent<YGUIContextMenuEntry>();
-			component.Init(entry, showDisabled);
-			this.m_Entries.Add(component);
+			YGUIContextMenuEntry menuEntry = gameObject.GetComponent<YGUIContextMenuEntry>();
+			menuEntry.Init(entry, showDisabled);
+			this.m_Entries.Add(menuEntry);
 		}
 
 		
