@@ -28,28 +28,28 @@ namespace ylands.mp
 		{
 			// Lookup order is NetClientPort, then NetCommonPort, then 26701; a configured 0 counts
 			// as unset. Values over 65535 wrap in the ushort cast.
-			int num = GameConfig.GetInt("NetClientPort", 0);
+			int port = GameConfig.GetInt("NetClientPort", 0);
 
-			if (num == 0)
+			if (port == 0)
 			{
-				num = GameConfig.GetInt("NetCommonPort", 0);
+				port = GameConfig.GetInt("NetCommonPort", 0);
 			}
 
-			return (ushort)((num == 0) ? 26701 : num);
+			return (ushort)((port == 0) ? 26701 : port);
 		}
 
 		public static ushort GetServerPort()
 		{
 			// Same fallback as the client port with NetHostPort first and 26700 as default, so
 			// client and server differ by default on one machine.
-			int num = GameConfig.GetInt("NetHostPort", 0);
+			int port = GameConfig.GetInt("NetHostPort", 0);
 
-			if (num == 0)
+			if (port == 0)
 			{
-				num = GameConfig.GetInt("NetCommonPort", 0);
+				port = GameConfig.GetInt("NetCommonPort", 0);
 			}
 
-			return (ushort)((num == 0) ? 26700 : num);
+			return (ushort)((port == 0) ? 26700 : port);
 		}
 
 		public static UdpEndPoint? GetZeusAddress()
@@ -59,16 +59,16 @@ namespace ylands.mp
 			if (!_triedHostResolve)
 			{
 				ushort port = (ushort)GameConfig.GetInt("NetZeusPort", 24000);
-				string text = "master-server.example";
-				text = GameConfig.GetString("NetZeusAddress", text);
+				string zeusHost = "master-server.example";
+				zeusHost = GameConfig.GetString("NetZeusAddress", zeusHost);
 				IPAddress iPAddress;
-				if (!IPAddress.TryParse(text, out iPAddress))
+				if (!IPAddress.TryParse(zeusHost, out iPAddress))
 				{
 					try
 					{
 						// A DNS exception is swallowed and leaves the address null, so the error
 						// log below covers both "no IPv4 entry" and "lookup threw".
-						iPAddress = Dns.GetHostEntry(text).AddressList.FirstOrDefault((IPAddress x) => x.AddressFamily == AddressFamily.InterNetwork);
+						iPAddress = Dns.GetHostEntry(zeusHost).AddressList.FirstOrDefault((IPAddress x) => x.AddressFamily == AddressFamily.InterNetwork);
 					}
 					catch (Exception)
 					{
@@ -85,7 +85,7 @@ namespace ylands.mp
 				{
 					Debug.LogErrorFormat("failed to resolve zeus host '{0}'", new object[]
 					{
-						text
+						zeusHost
 					});
 				}
 				_triedHostResolve = true;
@@ -302,9 +302,9 @@ namespace ylands.mp
 				// Only concrete types in namespaces containing "ylands" that implement
 				// IProtocolToken are picked up; the set drops duplicates and the
 				// already-registered descriptor type.
-				bool flag = type.Namespace != null && type.Namespace.Contains("ylands");
-				bool flag2 = iProtoTokenType.IsAssignableFrom(type);
-				if (!type.IsAbstract && flag && flag2)
+				bool inYlandsNamespace = type.Namespace != null && type.Namespace.Contains("ylands");
+				bool isToken = iProtoTokenType.IsAssignableFrom(type);
+				if (!type.IsAbstract && inYlandsNamespace && isToken)
 				{
 					if (hashSet.Add(type))
 					{
@@ -315,9 +315,9 @@ namespace ylands.mp
 			// Registration order must be identical on every peer, so types are sorted by full name
 			// rather than left in load order.
 			toRegister.SortBy((Type x) => x.FullName);
-			foreach (Type type2 in toRegister)
+			foreach (Type tokenType in toRegister)
 			{
-				_boltFactoryRegisterTokenClass(type2);
+				_boltFactoryRegisterTokenClass(tokenType);
 			}
 			_tokensRegistered = true;
 			NetLog.Log(NetLogFlags.Generic, "[net] registered callbacks");
