@@ -17,20 +17,20 @@ namespace ylands.cc
         /// </summary>
         protected override void ChangeState(ConsoleCommand.ExecutionContext context)
         {
-            int mMaxConcurrentPlayers = g.GameState.Settings.mMaxConcurrentPlayers;
-            int num;
-            if (!int.TryParse(context.Input, out num) || num < 1)
+            int currentMaxPlayers = g.GameState.Settings.mMaxConcurrentPlayers;
+            int newMaxPlayers;
+            if (!int.TryParse(context.Input, out newMaxPlayers) || newMaxPlayers < 1)
             {
                 context.WarningMessage("Max players must be a positive whole number.");
                 return;
             }
             // Nothing changes and no message is sent when the value equals the current one.
-            if (num != mMaxConcurrentPlayers)
+            if (newMaxPlayers != currentMaxPlayers)
             {
-                g.GameState.Settings.mMaxConcurrentPlayers = num;
+                g.GameState.Settings.mMaxConcurrentPlayers = newMaxPlayers;
                 // Marks host info dirty so the new limit is published.
                 GameVisibility.Instance.FlagHostInfoDirty();
-                context.WarningMessage("Max players changed to " + num + ".");
+                context.WarningMessage("Max players changed to " + newMaxPlayers + ".");
             }
         }
     }

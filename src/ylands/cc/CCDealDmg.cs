@@ -13,24 +13,24 @@ namespace ylands.cc
 		}
 		protected override void ChangeState(ConsoleCommand.ExecutionContext context)
 		{
-			uint num;
-			float num2;
-			string[] array = context.Input.Split(new char[0]);
+			uint uid;
+			float amount;
+			string[] args = context.Input.Split(new char[0]);
 			// Fewer than two tokens, a uid that is not unsigned or an amount that is not a float
 			// gives the usage text.
-			if (array.Length < 2 || !uint.TryParse(array[0], out num) || !float.TryParse(array[1], out num2))
+			if (args.Length < 2 || !uint.TryParse(args[0], out uid) || !float.TryParse(args[1], out amount))
 			{
 				context.WarningMessage("usage: /dd target_uid value [type] [cause]");
 				return;
 			}
 			DamageType damageType = DamageType._BEGIN;
-			if (array.Length > 2)
+			if (args.Length > 2)
 			{
 				try
 				{
 					// Enum.Parse ignores case here and throws on unknown names, which the catch
 					// turns into a warning.
-					damageType = (DamageType)Enum.Parse(typeof(DamageType), array[2], true);
+					damageType = (DamageType)Enum.Parse(typeof(DamageType), args[2], true);
 				}
 				catch (Exception)
 				{
@@ -39,11 +39,11 @@ namespace ylands.cc
 				}
 			}
 			DamageCause damageCause = DamageCause._START;
-			if (array.Length > 3)
+			if (args.Length > 3)
 			{
 				try
 				{
-					damageCause = (DamageCause)Enum.Parse(typeof(DamageCause), array[3], true);
+					damageCause = (DamageCause)Enum.Parse(typeof(DamageCause), args[3], true);
 				}
 				catch (Exception)
 				{
@@ -51,14 +51,14 @@ namespace ylands.cc
 					return;
 				}
 			}
-			Entity entity = ylands.g.World.GetEntity(new Yuid(num));
+			Entity entity = ylands.g.World.GetEntity(new Yuid(uid));
 			if (entity == null)
 			{
 				context.WarningMessage("unknown target");
 				return;
 			}
             // No instigator is passed, so the damage has no source player.
-            entity.UReceiveDamage(num2, null, damageCause, damageType);
+            entity.UReceiveDamage(amount, null, damageCause, damageType);
         }
 	}
 }

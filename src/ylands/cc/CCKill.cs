@@ -11,10 +11,10 @@ namespace ylands.cc
 		}
 		protected override void ChangeState(ConsoleCommand.ExecutionContext context)
 		{
-			uint num;
-			if (uint.TryParse(context.Input, out num))
+			uint id;
+			if (uint.TryParse(context.Input, out id))
 			{
-				Yuid yuid = new Yuid(num);
+				Yuid yuid = new Yuid(id);
 				Entity entity = g.World.GetEntity(yuid);
 				// A null entity or the instigator itself falls through to "unknown target".
 				if (entity != null && entity != context.Instigator)

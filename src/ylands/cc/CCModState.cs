@@ -15,18 +15,18 @@ namespace ylands.cc
         {
             UnitStateDefinition[] values = YUnitStateDefinitions.Values;
             string[] bits = context.Input.Split(new char[0]);
-            float num;
+            float amount;
             // Needs exactly two tokens, the second a float, e.g. "HEALTH -5".
-            if (bits.Length != 2 || !float.TryParse(bits[1], out num))
+            if (bits.Length != 2 || !float.TryParse(bits[1], out amount))
             {
                 PrintUsage(context);
                 return;
             }
-            int num2;
-            if (int.TryParse(bits[0], out num2))
+            int stateIndex;
+            if (int.TryParse(bits[0], out stateIndex))
             {
                 // A numeric index must lie in 0..6.
-                if (num2 < 0 || num2 >= 7)
+                if (stateIndex < 0 || stateIndex >= 7)
                 {
                     PrintUsage(context);
                     return;
@@ -37,19 +37,19 @@ namespace ylands.cc
                 // Names are matched in upper case against the definition names; the position found
                 // is used as the state index.
                 bits[0] = bits[0].ToUpper();
-                int num3 = Array.FindIndex<UnitStateDefinition>(values, (UnitStateDefinition x) => x.Name.Equals(bits[0]));
-                if (num3 == -1)
+                int nameIndex = Array.FindIndex<UnitStateDefinition>(values, (UnitStateDefinition x) => x.Name.Equals(bits[0]));
+                if (nameIndex == -1)
                 {
                     PrintUsage(context);
                     return;
                 }
-                num2 = num3;
+                stateIndex = nameIndex;
             }
-            context.Instigator.UModStateValue(num2, num);
+            context.Instigator.UModStateValue(stateIndex, amount);
             // Flushes the property change so that the new value is propagated before it is read
             // back.
             Entity.FlushPropertyChanges(context.Instigator);
-            context.SystemMessage(values[num2].Name + "=" + context.Instigator.GetStateValue(num2).Current);
+            context.SystemMessage(values[stateIndex].Name + "=" + context.Instigator.GetStateValue(stateIndex).Current);
         }
         private void PrintUsage(ConsoleCommand.ExecutionContext context)
         {

@@ -14,20 +14,20 @@ namespace ylands.cc
 		}
 		protected override void ChangeState(ConsoleCommand.ExecutionContext context)
 		{
-			uint num;
-			int num2;
-			string[] array = context.Input.Split(new char[0]);
-			if (array.Length != 2 || !uint.TryParse(array[0], out num) || !int.TryParse(array[1], out num2))
+			uint uid;
+			int level;
+			string[] args = context.Input.Split(new char[0]);
+			if (args.Length != 2 || !uint.TryParse(args[0], out uid) || !int.TryParse(args[1], out level))
 			{
 				PrintUsage(context);
 				return;
 			}
-			Player player = g.World.GetEntity(new Yuid(num)) as Player;
+			Player player = g.World.GetEntity(new Yuid(uid)) as Player;
 			if (player == null)
 			{
                 context.WarningMessage("{0} is not a player", new object[]
 				{
-					num.ToString()
+					uid.ToString()
 				});
 				return;
 			}
@@ -37,18 +37,18 @@ namespace ylands.cc
 			{
 				context.WarningMessage("{0} is more privileged than you", new object[]
 				{
-					num.ToString()
+					uid.ToString()
 				});
 				return;
 			}
 			// Clamps the level, e.g. asking for 100 while holding 5 grants 5.
-			num2 = Math.Min(num2, (int)PlayerPrivilege.Get(context.Instigator));
-			player.SetPrivilegeAccessLevel((float)num2);
+			level = Math.Min(level, (int)PlayerPrivilege.Get(context.Instigator));
+			player.SetPrivilegeAccessLevel((float)level);
 			Entity.FlushPropertyChanges(player);
 			context.SystemMessage("{0}'s privilege level = {1}", new object[]
 			{
-				num.ToString(),
-				num2
+				uid.ToString(),
+				level
 			});
 		}
 		public void PrintUsage(ConsoleCommand.ExecutionContext context)

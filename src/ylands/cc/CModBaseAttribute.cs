@@ -13,10 +13,10 @@ namespace ylands.cc
 		}
 		protected override void ChangeState(ConsoleCommand.ExecutionContext context)
 		{
-			int num;
-			int num2;
-			string[] array = context.Input.Split(new char[0]);
-			if (array.Length != 2 || !int.TryParse(array[1], out num2))
+			int attributeIndex;
+			int amount;
+			string[] args = context.Input.Split(new char[0]);
+			if (args.Length != 2 || !int.TryParse(args[1], out amount))
 			{
 				PrintUsage(context);
 				return;
@@ -25,24 +25,24 @@ namespace ylands.cc
 			{
 				// The name is tried first with case ignored; when that fails, a plain number is
 				// accepted.
-				num = (int)Enum.Parse(typeof(PlayerAttribute), array[0], true);
+				attributeIndex = (int)Enum.Parse(typeof(PlayerAttribute), args[0], true);
 			}
 			catch (Exception)
 			{
-				if (!int.TryParse(array[0], out num))
+				if (!int.TryParse(args[0], out attributeIndex))
 				{
-					num = -1;
+					attributeIndex = -1;
 				}
 			}
 			// Only indexes 0..26 are accepted; -1 marks an input that was neither a name nor a
 			// number.
-			if (num < 0 || num >= 27)
+			if (attributeIndex < 0 || attributeIndex >= (int)PlayerAttribute._COUNT)
 			{
 				PrintUsage(context);
 				return;
 			}
-			PlayerAttribute playerAttribute = (PlayerAttribute)num;
-			context.Instigator.ModBaseAttribute(playerAttribute, num2);
+			PlayerAttribute playerAttribute = (PlayerAttribute)attributeIndex;
+			context.Instigator.ModBaseAttribute(playerAttribute, amount);
 			// Flushes before reading the value back for the reply.
 			Entity.FlushPropertyChanges(context.Instigator);
             context.SystemMessage("{0}={1}", new object[]

@@ -11,10 +11,10 @@ namespace ylands.cc
 		}
 		protected override void ChangeState(ConsoleCommand.ExecutionContext context)
 		{
-			uint num;
-			if (uint.TryParse(context.Input, out num))
+			uint id;
+			if (uint.TryParse(context.Input, out id))
 			{
-				Yuid yuid = new Yuid(num);
+				Yuid yuid = new Yuid(id);
 				Player player = g.World.GetEntity(yuid) as Player;
 				// Only players that are not alive qualify; every other case gets the same warning.
 				if (player != null && !player.IsAlive)

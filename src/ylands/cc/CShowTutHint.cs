@@ -14,9 +14,9 @@ namespace ylands.cc
 		}
 		public override void Process(ConsoleCommand.ExecutionContext context)
 		{
-			string[] array = context.Input.Split(new char[0]);
+			string[] args = context.Input.Split(new char[0]);
             // Split always returns at least one element, so empty input passes an empty id.
-            global::CSingleton<YGUICanvas>.Instance.TutorialHintPanel.ShowHint(array[0].ToString());
+            global::CSingleton<YGUICanvas>.Instance.TutorialHintPanel.ShowHint(args[0].ToString());
 		}
 	}
 }

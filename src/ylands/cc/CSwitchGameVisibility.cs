@@ -17,8 +17,8 @@ namespace ylands.cc
 			{
 				// Matches the upper-cased input against enum names; the index found picks the
 				// matching value.
-				int num = ArrayUtility.FindIndex<string>(global::EnumInfo<NetworkGameVisibility>.Names, x => x.Equals(context.Input.ToUpper()));
-				if (num == -1)
+				int visibilityIndex = ArrayUtility.FindIndex<string>(global::EnumInfo<NetworkGameVisibility>.Names, x => x.Equals(context.Input.ToUpper()));
+				if (visibilityIndex == -1)
 				{
 					context.WarningMessage("{0} is not a visibility mode", new object[]
 					{
@@ -26,7 +26,7 @@ namespace ylands.cc
 					});
 					return;
 				}
-				GameVisibility.Instance.CurrentVisibility = global::EnumInfo<NetworkGameVisibility>.Values[num];
+				GameVisibility.Instance.CurrentVisibility = global::EnumInfo<NetworkGameVisibility>.Values[visibilityIndex];
 				return;
 			}
 			else
