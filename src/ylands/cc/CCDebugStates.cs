@@ -12,14 +12,14 @@ namespace ylands.cc
         }
         protected override void ChangeState(ConsoleCommand.ExecutionContext context)
         {
-            int num;
+            int onOff;
             // Any nonzero integer means on and 0 means off.
-            if (int.TryParse(context.Input, out num))
+            if (int.TryParse(context.Input, out onOff))
             {
-                global::CSingleton<ylands.gui.CDebugPanelsManager>.Instance.ToggleStatsDebug(num != 0);
+                global::CSingleton<ylands.gui.CDebugPanelsManager>.Instance.ToggleStatsDebug(onOff != 0);
                 context.SystemMessage("states debug view {0}", new object[]
                 {
-                    (num != 0) ? "on" : "off"
+                    (onOff != 0) ? "on" : "off"
                 });
             }
             else

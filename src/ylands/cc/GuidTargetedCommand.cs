@@ -39,10 +39,10 @@ namespace ylands.cc
 				context.Input = context.Instigator.Uid.ToString();
 				return true;
 			}
-			uint num;
+			uint uid;
 			// Any other input must be an unsigned number so that ChangeState can parse it as a
 			// uid.
-			if (!uint.TryParse(context.Input, out num))
+			if (!uint.TryParse(context.Input, out uid))
 			{
 				context.WarningMessage("{0} is not a guid", new object[]
 				{
