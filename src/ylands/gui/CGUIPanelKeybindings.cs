@@ -161,9 +161,9 @@ namespace ylands.gui
 			// Passing false keeps the template's local layout instead of its world position under
 			// the scroll content.
 			gameObject.transform.SetParent(m_ScrollRectContent.transform, false);
-			YGUIKeybindEntry component = gameObject.GetComponent<YGUIKeybindEntry>();
-			component.Init(this, m_NamesList[idx], EditedBindings.Get(m_ActionTriggers[idx]), m_ActionTriggers[idx]);
-			m_Entries.Add(component);
+			YGUIKeybindEntry keybindEntry = gameObject.GetComponent<YGUIKeybindEntry>();
+			keybindEntry.Init(this, m_NamesList[idx], EditedBindings.Get(m_ActionTriggers[idx]), m_ActionTriggers[idx]);
+			m_Entries.Add(keybindEntry);
 		}
 
 		/// <summary>
@@ -173,39 +173,39 @@ namespace ylands.gui
 		/// </summary>
 		private void SetNavigation(int idx)
 		{
-			GameObject gameObject = null;
-			GameObject gameObject2 = null;
-			GameObject gameObject3 = null;
-			GameObject gameObject4 = null;
+			GameObject aboveLeft = null;
+			GameObject aboveRight = null;
+			GameObject belowLeft = null;
+			GameObject belowRight = null;
 			if (idx > 0)
 			{
-				gameObject = GetLeftButton(m_Entries[idx - 1].gameObject);
-				gameObject2 = GetRightButton(m_Entries[idx - 1].gameObject);
+				aboveLeft = GetLeftButton(m_Entries[idx - 1].gameObject);
+				aboveRight = GetRightButton(m_Entries[idx - 1].gameObject);
 			}
 			else
 			{
 				// The first entry's up target comes from fixed indexes 3 and 4 of
 				// m_TabsChangedViaRBLB.
-				gameObject = m_TabsChangedViaRBLB[3].gameObject;
-				gameObject2 = m_TabsChangedViaRBLB[4].gameObject;
+				aboveLeft = m_TabsChangedViaRBLB[3].gameObject;
+				aboveRight = m_TabsChangedViaRBLB[4].gameObject;
 			}
 			if (idx < m_Entries.Count - 1)
 			{
-				gameObject3 = GetLeftButton(m_Entries[idx + 1].gameObject);
-				gameObject4 = GetRightButton(m_Entries[idx + 1].gameObject);
+				belowLeft = GetLeftButton(m_Entries[idx + 1].gameObject);
+				belowRight = GetRightButton(m_Entries[idx + 1].gameObject);
 			}
 			else if (m_ButtonDone.gameObject.activeInHierarchy)
 			{
-				gameObject3 = m_ButtonDone.gameObject;
-				gameObject4 = m_ButtonDone.gameObject;
+				belowLeft = m_ButtonDone.gameObject;
+				belowRight = m_ButtonDone.gameObject;
 			}
 			else
 			{
-				gameObject3 = m_ButtonConfirm.gameObject;
-				gameObject4 = m_ButtonConfirm.gameObject;
+				belowLeft = m_ButtonConfirm.gameObject;
+				belowRight = m_ButtonConfirm.gameObject;
 			}
-			YGuiUtility.SetNavigation(GetLeftButton(m_Entries[idx].gameObject), (GameObject)null, GetRightButton(m_Entries[idx].gameObject), gameObject, gameObject3);
-			YGuiUtility.SetNavigation(GetRightButton(m_Entries[idx].gameObject), GetLeftButton(m_Entries[idx].gameObject), (GameObject)null, gameObject2, gameObject4);
+			YGuiUtility.SetNavigation(GetLeftButton(m_Entries[idx].gameObject), (GameObject)null, GetRightButton(m_Entries[idx].gameObject), aboveLeft, belowLeft);
+			YGuiUtility.SetNavigation(GetRightButton(m_Entries[idx].gameObject), GetLeftButton(m_Entries[idx].gameObject), (GameObject)null, aboveRight, belowRight);
 		}
 
 		protected override void OnPlayerMovedScrollbar()
@@ -279,13 +279,13 @@ namespace ylands.gui
 			GameObject result = null;
 			// 999 is a starting value above any entry's y. Entries at or below world y -0.2 count
 			// as off screen.
-			float num = 999f;
+			float lowestY = 999f;
 			for (int i = 0; i < m_Entries.Count; i++)
 			{
 				float y = m_Entries[i].transform.position.y;
-				if (y < num && y > -0.2f)
+				if (y < lowestY && y > -0.2f)
 				{
-					num = y;
+					lowestY = y;
 					result = m_Entries[i].gameObject;
 				}
 			}
@@ -296,13 +296,13 @@ namespace ylands.gui
 		{
 			GameObject result = null;
 			// Entries at or above world y 5.4 count as off screen above the viewport.
-			float num = -999f;
+			float highestY = -999f;
 			for (int i = 0; i < m_Entries.Count; i++)
 			{
 				float y = m_Entries[i].transform.position.y;
-				if (y > num && y < 5.4f)
+				if (y > highestY && y < 5.4f)
 				{
-					num = y;
+					highestY = y;
 					result = m_Entries[i].gameObject;
 				}
 			}
