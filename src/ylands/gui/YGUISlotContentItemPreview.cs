@@ -112,9 +112,9 @@ namespace ylands.gui
         if (!(bool) ((Object) this._contentGo))
           return;
         this._contentGo.transform.localScale = this.m_BaseScale * this.m_ScaleFactor;
-        YGUIParticleScaler component = this._contentGo.GetComponent<YGUIParticleScaler>();
-        if ((Object) component != (Object) null)
-          component.UpdateScale();
+        YGUIParticleScaler particleScaler = this._contentGo.GetComponent<YGUIParticleScaler>();
+        if ((Object) particleScaler != (Object) null)
+          particleScaler.UpdateScale();
         Bounds contentBounds = YGUISlotContent.GetContentBounds(this._contentGo);
         // The offset is the bounds centre negated and scaled, so the model's centre sits on the
         // rotating parent's pivot. It must follow the scale change.
@@ -146,11 +146,11 @@ namespace ylands.gui
     {
       if (g.GamepadActive)
       {
-        float trigger1 = GamePad.GetTrigger(GamePad.Trigger.RightTrigger, GamePad.Index.Any, false);
-        float trigger2 = GamePad.GetTrigger(GamePad.Trigger.LeftTrigger, GamePad.Index.Any, false);
+        float rightTrigger = GamePad.GetTrigger(GamePad.Trigger.RightTrigger, GamePad.Index.Any, false);
+        float leftTrigger = GamePad.GetTrigger(GamePad.Trigger.LeftTrigger, GamePad.Index.Any, false);
         // Right trigger zooms in and left trigger zooms out, both fully pressed cancel out. One
         // full trigger is 5 units per second, so going from 1 to 8 takes 1.4 s.
-        this.ScaleItemAddjust((trigger1 - trigger2) * 5f * Time.deltaTime);
+        this.ScaleItemAddjust((rightTrigger - leftTrigger) * 5f * Time.deltaTime);
       }
       else
         this.ScaleItemAddjust(Input.GetAxis("Mouse ScrollWheel") * 15f);
@@ -189,24 +189,24 @@ namespace ylands.gui
     {
       if (!(bool) ((Object) this._contentGo))
         return;
-      float num1 = 0.0f;
-      float num2 = 0.0f;
+      float pitchDelta = 0.0f;
+      float yawDelta = 0.0f;
       if (g.GamepadActive)
       {
         Vector2 axis = GamePad.GetAxis(GamePad.Axis.RightStick, GamePad.Index.Any, false, true);
-        num1 = axis.y;
+        pitchDelta = axis.y;
         // Stick pitch is unscaled while mouse pitch is multiplied by 5. Yaw is negated in both
         // cases so the motion follows the input direction.
-        num2 = axis.x * -5f;
+        yawDelta = axis.x * -5f;
       }
       else
       {
-        num1 = Input.GetAxis("VerticalMouse") * 5f;
-        num2 = Input.GetAxis("HorizontalMouse") * -5f;
+        pitchDelta = Input.GetAxis("VerticalMouse") * 5f;
+        yawDelta = Input.GetAxis("HorizontalMouse") * -5f;
       }
       Bounds contentBounds = YGUISlotContent.GetContentBounds(this._contentGo);
-      this.m_TotalVertRot += num1;
-      this.m_TotalHorRot += num2;
+      this.m_TotalVertRot += pitchDelta;
+      this.m_TotalHorRot += yawDelta;
       // Pitch is clamped to ±45 degrees. Yaw is not clamped and keeps accumulating.
       if (this.m_TotalVertRot < -45f)
         this.m_TotalVertRot = -45f;
