@@ -210,13 +210,13 @@ namespace ylands.gui
 				foreach (object obj in base.transform.parent)
 				{
 					Transform transform = (Transform)obj;
-					YGUIEditorButton component = transform.gameObject.GetComponent<YGUIEditorButton>();
-					if (component != null)
+					YGUIEditorButton sibling = transform.gameObject.GetComponent<YGUIEditorButton>();
+					if (sibling != null)
 					{
-						if (component != this)
+						if (sibling != this)
 						{
 							// Toggling off never releases siblings, so this does not cascade.
-							component.ToggleButton(false);
+							sibling.ToggleButton(false);
 						}
 					}
 				}
@@ -253,23 +253,23 @@ namespace ylands.gui
 		{
 			if (this.m_Interactable && this.m_EventsListener != null && this.m_EventNames.Length > 0)
 			{
-				string text = string.Empty;
+				string eventName = string.Empty;
 				// A state index beyond the event names falls back to the first name. An empty name
 				// fires nothing.
 				if (this.m_CurrentStateIdx < this.m_EventNames.Length)
 				{
-					text = this.m_EventNames[this.m_CurrentStateIdx];
+					eventName = this.m_EventNames[this.m_CurrentStateIdx];
 				}
 				else
 				{
-					text = this.m_EventNames[0];
+					eventName = this.m_EventNames[0];
 				}
-				if (!string.IsNullOrEmpty(text))
+				if (!string.IsNullOrEmpty(eventName))
 				{
 					// Set before the broadcast so receivers can tell which button fired. The
 					// listener and its children get the state index as the argument.
 					YGUIEditorButton.EventInstigator = this;
-					this.m_EventsListener.BroadcastMessage(text, this.m_CurrentStateIdx);
+					this.m_EventsListener.BroadcastMessage(eventName, this.m_CurrentStateIdx);
 				}
 			}
 		}

@@ -68,30 +68,30 @@ namespace ylands.gui
         static bool RefreshOneBindingText(Text uiText, ref TrackedKeyState bind, AbstractKeyCode defaultKey, KeybindKeyModifier defaultMod)
         {
 
-            string s = null;
+            string bindingText = null;
             if (bind.Modifier != KeybindKeyModifier.None)
             {
                 var modKeyCode = bind.Modifier.KeyCode;
-                s = string.Format("{0} + {1}", GetRepName(modKeyCode), GetRepName(bind.Key));
+                bindingText = string.Format("{0} + {1}", GetRepName(modKeyCode), GetRepName(bind.Key));
             }
             else
             {
-                s = GetRepName(bind.Key);
+                bindingText = GetRepName(bind.Key);
             }
 
-            string s2 = null;
+            string displayText = null;
             var primaryChanged = bind.Key != defaultKey
                            || bind.Modifier != defaultMod;
 
             if (primaryChanged)
             {
-                s2 = string.Format("<color=olive>{0}</color>", s);
+                displayText = string.Format("<color=olive>{0}</color>", bindingText);
             }
             else
             {
-                s2 = s;
+                displayText = bindingText;
             }
-            uiText.text = s2;
+            uiText.text = displayText;
             return primaryChanged;
         }
 
