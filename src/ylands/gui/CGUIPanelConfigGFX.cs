@@ -313,7 +313,7 @@ namespace ylands.gui
 
 		private void OnSliderVisibilityDistanceChanged(float _value)
 		{
-			float value = (float)(_value / _sliderVisibilityDistance.maxValue);
+			float value = _value / _sliderVisibilityDistance.maxValue;
 			if (_editedGfxConfig.RelativeFarPlaneDistance != value)
 			{
 				EnsureNewGfxConfig().RelativeFarPlaneDistance = value;

@@ -150,7 +150,7 @@ namespace ylands.gui
     }
     private void CreateEmptyCustomsScenarioButton()
     {
-      var scenarioButtonGO = (GameObject)Instantiate(m_CustomScenarioButtonEmptyPrefab);
+      var scenarioButtonGO = Instantiate(m_CustomScenarioButtonEmptyPrefab);
       m_CustomEmptyScenariosButtons.Add(scenarioButtonGO);
 
       scenarioButtonGO.transform.SetParent(m_CustomScenariosButtonsParent);
@@ -168,7 +168,7 @@ namespace ylands.gui
     }
     private void CreateCustomScenarioButton(ScenarioSettings scenario)
     {
-      var scenarioButtonGO = (GameObject)Instantiate(m_CustomScenarioButtonPrefab);
+      var scenarioButtonGO = Instantiate(m_CustomScenarioButtonPrefab);
       var scenarioButton = scenarioButtonGO.GetComponent<YGUIScenarioPreviewButton>();
       m_CustomScenariosButtons.Add(scenarioButton);
 

@@ -652,7 +652,7 @@ namespace ylands.gui {
 
 		private Image CreateGamepadButtonImage() {
 
-			GameObject gamepadButtonGao = (GameObject)Instantiate(Base.Assets.AssetManager.Instance.Load<GameObject>("Prefabs/GUI/GamepadButton"));
+			GameObject gamepadButtonGao = Instantiate(Base.Assets.AssetManager.Instance.Load<GameObject>("Prefabs/GUI/GamepadButton"));
 			Image gamepadButtonImage = gamepadButtonGao.GetComponent<Image>();
 
 			gamepadButtonGao.transform.SetParent(transform);

@@ -71,7 +71,7 @@ namespace ylands.gui {
 
 		private YGUIEditorSelectFileEntry CreateEntry() {
 
-			GameObject entryGao = (GameObject)GameObject.Instantiate (m_EntryPrefab.gameObject);
+			GameObject entryGao = GameObject.Instantiate (m_EntryPrefab.gameObject);
 			entryGao.SetActive (true);
 			entryGao.transform.SetParent (m_ListContentTr);
 			entryGao.transform.localPosition = Vector3.zero;

@@ -35,7 +35,7 @@ namespace ylands.gui
             GameObject go = null;
             if (key.Prefab.IsValid)
             {
-                go = (GameObject)Object.Instantiate(key.Prefab.Prefab);
+                go = Object.Instantiate(key.Prefab.Prefab);
                 key.Adornments.AdornIfEnabled(go);
                 YGuiUtility.SanitizeGuiGo(go);
             }
