@@ -87,12 +87,12 @@ namespace ylands.mp
 					// Deserializer positions count from the start of the underlying array, so
 					// reading stops at Offset + Count; for example, offset 10 and count 30 stop at
 					// 40.
-					int num = arraySegment.Offset + arraySegment.Count;
+					int segmentEnd = arraySegment.Offset + arraySegment.Count;
 					BinaryDeserializer deserializer = Utility.Deserializer;
 					deserializer.Reset(arraySegment);
 					// One segment can carry several messages back to back, so keep reading until
 					// the end of the segment is reached.
-					while (deserializer.Position != num)
+					while (deserializer.Position != segmentEnd)
 					{
 						try
 						{
@@ -112,9 +112,9 @@ namespace ylands.mp
 			}
 			// Data on any other channel is taken to be one initial game state chunk, read from
 			// offset 0.
-			BinaryDeserializer deserializer2 = Utility.Deserializer;
-			deserializer2.Reset(data.Data, 0);
-			Message message = Message.Read(deserializer2);
+			BinaryDeserializer chunkDeserializer = Utility.Deserializer;
+			chunkDeserializer.Reset(data.Data, 0);
+			Message message = Message.Read(chunkDeserializer);
 			this._intitialGameStateBits.Add((GameStateChunk)message);
 		}
 

@@ -185,25 +185,25 @@ namespace ylands.mp
 
         private void DrawGameStateInfo(PlayerGameStateInfo info, Rect layoutArea, GUIStyle labelStyle)
         {
-            Vector3? vector = null;
+            Vector3? loadPosition = null;
             if (info.GetLoadPosition != null)
             {
-                vector = info.GetLoadPosition();
+                loadPosition = info.GetLoadPosition();
             }
 
             VectorI3 block = new VectorI3(int.MinValue);
             Vector3 rel = new Vector3();
-            if (vector.HasValue)
+            if (loadPosition.HasValue)
             {
-                block = TerrainInformation.GetBlockFromWorldPositionStatic(vector.Value);
-                rel = (vector.Value - block * 96f) / 96f;
+                block = TerrainInformation.GetBlockFromWorldPositionStatic(loadPosition.Value);
+                rel = (loadPosition.Value - block * 96f) / 96f;
             }
 
             GUILayout.BeginArea(layoutArea);
 
             GUILayout.BeginHorizontal("Box", GUILayout.ExpandWidth(true));
             var label = info.Label;
-            if (vector.HasValue)
+            if (loadPosition.HasValue)
             {
                 label += " {0}.{1} {2}.{3} {4}.{5}".Format(block.x,
                     (int) (rel.x*10),
