@@ -150,10 +150,10 @@ namespace ylands.ServerMonitor
 				{
 					// Both max players and password are sent together even when only one changed.
 					ServerMonitorMessage message = new ServerMonitorMessage();
-					ServerMonitorMessage.Command command = message.AddCommand("maxplayers");
-					command.AddValue(this.MaxPlayersInputField.text);
-					ServerMonitorMessage.Command command2 = message.AddCommand("password");
-					command2.AddValue(this.ServerPasswordInputField.text);
+					ServerMonitorMessage.Command maxPlayersCommand = message.AddCommand("maxplayers");
+					maxPlayersCommand.AddValue(this.MaxPlayersInputField.text);
+					ServerMonitorMessage.Command passwordCommand = message.AddCommand("password");
+					passwordCommand.AddValue(this.ServerPasswordInputField.text);
 
 					this.CurrentServer.SendMessage(message);
 

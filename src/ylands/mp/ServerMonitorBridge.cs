@@ -471,12 +471,12 @@ namespace ylands.mp
             ServerMonitorMessage message = new ServerMonitorMessage();
             ServerMonitorMessage.Command command = message.AddCommand("scenarioloaded");            
             command.AddParameter("scenario", g.GameState.Scenario.Name);
-            ServerMonitorMessage.Command command1 = message.AddCommand("maxplayers");
-            command1.AddValue(g.GameState.Settings.mMaxConcurrentPlayers.ToString());
+            ServerMonitorMessage.Command maxPlayersCommand = message.AddCommand("maxplayers");
+            maxPlayersCommand.AddValue(g.GameState.Settings.mMaxConcurrentPlayers.ToString());
             if (g.GameState.Settings.IsMpPasswordProtected())
             {
-                ServerMonitorMessage.Command command2 = message.AddCommand("passwordchanged");
-                command2.AddValue(g.GameState.Settings.mMpPassword);
+                ServerMonitorMessage.Command passwordCommand = message.AddCommand("passwordchanged");
+                passwordCommand.AddValue(g.GameState.Settings.mMpPassword);
             }
             SendMessage(message);
         }
