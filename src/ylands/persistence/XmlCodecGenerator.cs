@@ -100,12 +100,12 @@ namespace ylands.persistence
 				{
 					// The size attribute must be read before ReadStartElement moves past the
 					// element.
-					var count2 = int.Parse(reader.GetAttribute("size"));
+					var count = int.Parse(reader.GetAttribute("size"));
 
 					var setadder = CreateHashSetWrapper(elementtype, setType);
 
 					reader.ReadStartElement("entries");
-					for (int i = 0; i < count2; i++)
+					for (int i = 0; i < count; i++)
 					{
 						reader.ReadStartElement("entry");
 						// Marks where in the object graph the value being read will go, so
@@ -160,16 +160,16 @@ namespace ylands.persistence
 				{
 					Array arrayobj;
 
-					var count2 = int.Parse(reader.GetAttribute("size"));
+					var count = int.Parse(reader.GetAttribute("size"));
 					// A size of 0 reuses the shared empty instance instead of creating a new
 					// array.
-					if (count2 == 0)
+					if (count == 0)
 						arrayobj = EmptyArray.InstanceOfType(arraytype.GetElementType());
 					else
-						arrayobj = (Array) Activator.CreateInstance(arraytype, (int) count2);
+						arrayobj = (Array) Activator.CreateInstance(arraytype, count);
 
 					reader.ReadStartElement("entries");
-					for (int i = 0; i < count2; i++)
+					for (int i = 0; i < count; i++)
 					{
 						reader.ReadStartElement("entry");
 						using (context.Graph.PushArrayIndex(arrayobj, i))
