@@ -125,10 +125,10 @@ namespace ylands.scripts
 			// Picks which quarter the camera sits in around the widget; +4 and %4 turn -1 into 3,
 			// so q is always 0 to 3.
 			int q = (Mathf.RoundToInt((angle + 45) / 90) + 4) % 4; // from -1/0/1/2 to 0/1/2/3
-			Vector3 vector = m_OriginalRotation[1].eulerAngles;
+			Vector3 yAxisEuler = m_OriginalRotation[1].eulerAngles;
 			// The Y handle is turned in 90 degree steps so it faces the camera.
-			vector.y = -q * 90;
-			m_Axes[1].transform.localEulerAngles = vector;
+			yAxisEuler.y = -q * 90;
+			m_Axes[1].transform.localEulerAngles = yAxisEuler;
 			m_Axes[1].transform.localRotation = m_Axes[1].transform.localRotation;
 
 			// The X and Z handles flip 180 degrees about up when the camera is on their far side.

@@ -49,8 +49,8 @@ namespace ylands.scripts{
 
     public override bool ProcessInput(FrameInput input)
     {
-      Vector3 vector3 = GetCircleVector();
-      _deltaAngle = CTools.AngleSigned(_originCircleVector, vector3, _planeNormal);
+      Vector3 circleVector = GetCircleVector();
+      _deltaAngle = CTools.AngleSigned(_originCircleVector, circleVector, _planeNormal);
       if (_editor.RotationGrid.Enabled) {
         // Snapping is applied to the total angle from the drag start, so objects land on grid
         // multiples of the start orientation.

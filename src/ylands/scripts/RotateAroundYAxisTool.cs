@@ -28,14 +28,14 @@ namespace ylands.scripts{
       // Flattened so only the heading matters; LookRotation needs a non-zero vector, so a hit
       // directly at the pivot is a degenerate case.
       _originalForward.y = 0;
-      bool flag;
-      float num;
+      bool alignToTerrain;
+      float alignmentClamp;
       foreach (var editorObject in _transformedObjects) {
         // Each object's height above terrain or buildings, recorded once so it can be restored
         // after each rotated position is resampled.
         m_originHeights.Add(TerrainUtil.GetNearestOffsetFromTerrainOrBuildings(editorObject.EGlobalPosition));
-        editorObject.GetAlignementParameters(EditorObjectPlacerUtil.Instance, out flag, out num);
-        m_alignementParameters.Add(new Tuple<bool, float>(flag, num));
+        editorObject.GetAlignementParameters(EditorObjectPlacerUtil.Instance, out alignToTerrain, out alignmentClamp);
+        m_alignementParameters.Add(new Tuple<bool, float>(alignToTerrain, alignmentClamp));
       }
       SetCursor(YGUIEditor.Instance.RotateCursor);
     }

@@ -59,8 +59,8 @@ namespace ylands.scripts
             if (input.EvtPress(ActionTrigger.EDITOR_PRIMARY_ACTION))
             {
                 CombinedMeshManager combinedMeshManager = g.World.Engine.GetCombinedMeshManager();
-                var list = new List<Entity>(this._editor.CurrentSelection().SelectMany(x => x.Entities()));
-                combinedMeshManager.DissolveContainingMeshes(list);
+                var selectedEntities = new List<Entity>(this._editor.CurrentSelection().SelectMany(x => x.Entities()));
+                combinedMeshManager.DissolveContainingMeshes(selectedEntities);
             }
             if (input.EvtUp(ActionTrigger.EDITOR_PRIMARY_ACTION))
             {
@@ -80,8 +80,8 @@ namespace ylands.scripts
             // While editing a group, dissolved meshes stay split.
             if (input.EvtPressEnd(ActionTrigger.EDITOR_PRIMARY_ACTION) && !this._editor.EditingGroupModeEnabled)
             {
-                CombinedMeshManager combinedMeshManager2 = g.World.Engine.GetCombinedMeshManager();
-                combinedMeshManager2.RecombineDissolved();
+                CombinedMeshManager combinedMeshManager = g.World.Engine.GetCombinedMeshManager();
+                combinedMeshManager.RecombineDissolved();
             }
         }
 
@@ -158,14 +158,14 @@ namespace ylands.scripts
             {
                 for (int i = 0; i < newPositions.Count; i++)
                 {
-                    Vector3 vector = newPositions[i];
-                    Vector3 nearestTerraintOrBuildingPoint = TerrainUtil.GetNearestTerraintOrBuildingPoint(vector);
+                    Vector3 position = newPositions[i];
+                    Vector3 nearestTerraintOrBuildingPoint = TerrainUtil.GetNearestTerraintOrBuildingPoint(position);
                     // Y snaps to the surface only when within 0.5 units of it.
-                    if (Mathf.Abs(nearestTerraintOrBuildingPoint.y - vector.y) < 0.5f)
+                    if (Mathf.Abs(nearestTerraintOrBuildingPoint.y - position.y) < 0.5f)
                     {
 
-                        vector.y = nearestTerraintOrBuildingPoint.y;
-                        newPositions[i] = vector;
+                        position.y = nearestTerraintOrBuildingPoint.y;
+                        newPositions[i] = position;
 
                     }
                 }
