@@ -43,11 +43,11 @@ namespace ylands.ServerMonitor
 		/// </summary>
 		private string GetCurrentUserSelrovelID()
 		{
-			string text = this.PlayersDropdown.captionText.text;
-			int startIndex = text.LastIndexOf('(');
-			int endIndex = text.LastIndexOf(')');
+			string caption = this.PlayersDropdown.captionText.text;
+			int startIndex = caption.LastIndexOf('(');
+			int endIndex = caption.LastIndexOf(')');
 
-			return text.Substring(startIndex + 1, endIndex - startIndex - 1);
+			return caption.Substring(startIndex + 1, endIndex - startIndex - 1);
 		}
 
 		void Awake()

@@ -269,19 +269,19 @@ namespace ylands.ServerMonitor
 			int hours = min / 60;
 			min %= 60;
 
-			string text = string.Empty;
+			string dayDuration = string.Empty;
 
 			if (hours > 0)
 			{
-				text = hours.ToString() + "h ";
+				dayDuration = hours.ToString() + "h ";
 			}
 
 			if (min > 0)
 			{
-				text += min + " m";
+				dayDuration += min + " m";
 			}
 
-			this.DayDurationText.text = text;
+			this.DayDurationText.text = dayDuration;
 		}
 
 		private bool ParseDateString()
