@@ -17,7 +17,7 @@ namespace ylands.cc
         }
         protected override void ChangeState(ConsoleCommand.ExecutionContext context)
         {
-            Player playerName = (from x in g.GameState.Players
+            Player player = (from x in g.GameState.Players
                                  where x.Value.NameTr.ToLower() == context.Input.ToLower()
                                  select x).FirstOrDefault<KeyValuePair<Yuid, Player>>().Value;
             string path = YSaveManager.RootSaveFolder + "/admins.txt";
@@ -27,24 +27,24 @@ namespace ylands.cc
                 context.WarningMessage("Player " + context.Input + " is not an admin, cannot demote.");
                 return;
             }
-            if (playerName != null)
+            if (player != null)
             {
-                context.WarningMessage("Player " + playerName.NameTr + " has been demoted.");
-                playerName.SetPrivilegeAccessLevel(0f);
-                string text = string.Empty;
+                context.WarningMessage("Player " + player.NameTr + " has been demoted.");
+                player.SetPrivilegeAccessLevel(0f);
+                string line = string.Empty;
                 // Copies every line except this player's to a side file, so all duplicate lines
                 // for the player go.
                 using (StreamReader streamReader = new StreamReader(path))
                 {
                     using (StreamWriter streamWriter = new StreamWriter(path + "_output.txt"))
                     {
-                        while ((text = streamReader.ReadLine()) != null)
+                        while ((line = streamReader.ReadLine()) != null)
                         {
                             // string.Compare here is exact and case-sensitive, so the line must
                             // match the format written by promote.
-                            if (string.Compare(text, playerName.NameTr + " (" + playerName.SelrovelID + ")") != 0)
+                            if (string.Compare(line, player.NameTr + " (" + player.SelrovelID + ")") != 0)
                             {
-                                streamWriter.WriteLine(text);
+                                streamWriter.WriteLine(line);
                             }
                         }
                     }

@@ -18,17 +18,17 @@ namespace ylands.cc
         {
             // The name match ignores case and takes the first hit; with no match the default pair
             // gives a null Value.
-            Player playerName = (from x in g.GameState.Players
+            Player player = (from x in g.GameState.Players
                                  where x.Value.NameTr.ToLower() == context.Input.ToLower()
                                  select x).FirstOrDefault<KeyValuePair<Yuid, Player>>().Value;
-            if (playerName != null)
+            if (player != null)
             {
-                context.WarningMessage("Player " + playerName.NameTr + " has been promoted to admin.");
-                playerName.SetPrivilegeAccessLevel(100f);
+                context.WarningMessage("Player " + player.NameTr + " has been promoted to admin.");
+                player.SetPrivilegeAccessLevel(100f);
                 string path = YSaveManager.RootSaveFolder + "/admins.txt";
                 // Appends one "Name (SelrovelID)" line per call, so promoting the same player
                 // twice writes two lines.
-                File.AppendAllText(path, playerName.NameTr + " (" + playerName.SelrovelID + ")" + System.Environment.NewLine);
+                File.AppendAllText(path, player.NameTr + " (" + player.SelrovelID + ")" + System.Environment.NewLine);
                 return;
             }
             context.WarningMessage("Player " + context.Input + " does not exist.");
