@@ -70,9 +70,9 @@ namespace ylands.gui
                 {
                     if (m_CallWhilePressed)
                     {
-                        bool s = ((m_GamepadNonButton == YGUIGeneralControlHint.ENonButtonGamepadControl.NONE && GamepadInput.GamePad.GetButton(m_GamepadButton, GamepadInput.GamePad.Index.Any)) || (m_GamepadNonButton != YGUIGeneralControlHint.ENonButtonGamepadControl.NONE && GamepadNonButtonHeld()));
+                        bool gamepadHeld = ((m_GamepadNonButton == YGUIGeneralControlHint.ENonButtonGamepadControl.NONE && GamepadInput.GamePad.GetButton(m_GamepadButton, GamepadInput.GamePad.Index.Any)) || (m_GamepadNonButton != YGUIGeneralControlHint.ENonButtonGamepadControl.NONE && GamepadNonButtonHeld()));
 
-                        if (s && NoParentPanelOrPanelActive())
+                        if (gamepadHeld && NoParentPanelOrPanelActive())
                         {
                             // Repeat while held: the first call fires at once, provided at least
                             // m_MinDelayBetweenCalls has passed since the last one. The second
@@ -93,8 +93,8 @@ namespace ylands.gui
                     }
                     else
                     {
-                        bool s = ((m_GamepadNonButton == YGUIGeneralControlHint.ENonButtonGamepadControl.NONE && GamepadInput.GamePad.GetButtonDown(m_GamepadButton, GamepadInput.GamePad.Index.Any)) || (m_GamepadNonButton != YGUIGeneralControlHint.ENonButtonGamepadControl.NONE && GamepadNonButtonPressed()));
-                        if (s && NoParentPanelOrPanelActive())
+                        bool gamepadDown = ((m_GamepadNonButton == YGUIGeneralControlHint.ENonButtonGamepadControl.NONE && GamepadInput.GamePad.GetButtonDown(m_GamepadButton, GamepadInput.GamePad.Index.Any)) || (m_GamepadNonButton != YGUIGeneralControlHint.ENonButtonGamepadControl.NONE && GamepadNonButtonPressed()));
+                        if (gamepadDown && NoParentPanelOrPanelActive())
                         {
                             buttonPressed = true;
                         }

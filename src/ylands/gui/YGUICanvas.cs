@@ -578,14 +578,14 @@ namespace ylands.gui
             FadeScreenActive = true;
 
             Image bcg = m_GameExitSaveInfo.GetComponent<Image>();
-            Text text = m_GameExitSaveInfo.transform.Find("Warning Text").GetComponent<Text>();
-            text.enabled = false;
+            Text warningText = m_GameExitSaveInfo.transform.Find("Warning Text").GetComponent<Text>();
+            warningText.enabled = false;
 
             // An empty key keeps whatever text the overlay already shows, for example text set
             // through ForceText.
             if (ovrlTextKey != string.Empty)
             {
-                text.text = LanguageManager.Instance.GetTextValue(ovrlTextKey);
+                warningText.text = LanguageManager.Instance.GetTextValue(ovrlTextKey);
             }
 
             Color bcgInitColor = bcg.color;
@@ -601,7 +601,7 @@ namespace ylands.gui
             }
             bcg.color = new Color(0, 0, 0, bcgAlpha);
 
-            text.enabled = true;
+            warningText.enabled = true;
 
             // Disabling the main camera stops scene rendering behind a fully opaque overlay.
             // FadeCameraIn re-enables it first.
@@ -615,8 +615,8 @@ namespace ylands.gui
 
         public void ForceText(string message)
         {
-            Text text = m_GameExitSaveInfo.transform.Find("Warning Text").GetComponent<Text>();
-            text.text = message;
+            Text warningText = m_GameExitSaveInfo.transform.Find("Warning Text").GetComponent<Text>();
+            warningText.text = message;
         }
 
         public IEnumerator FadeCameraIn()
@@ -628,8 +628,8 @@ namespace ylands.gui
 
             Debug.Log("FadeCameraIn");
             Image bcg = m_GameExitSaveInfo.GetComponent<Image>();
-            Text text = m_GameExitSaveInfo.transform.Find("Warning Text").GetComponent<Text>();
-            text.enabled = false;
+            Text warningText = m_GameExitSaveInfo.transform.Find("Warning Text").GetComponent<Text>();
+            warningText.enabled = false;
             Color bcgInitColor = bcg.color;
 
 

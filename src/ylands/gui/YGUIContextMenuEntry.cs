@@ -20,9 +20,9 @@ namespace ylands.gui
 			this.m_DisplayName.text = entry.DisplayNameLoc;
 			this.m_ExpandSign.enabled = false;
 			this.m_Entry = entry;
-			Button component = base.GetComponent<Button>();
+			Button button = base.GetComponent<Button>();
 			// A disabled entry cannot be clicked, and its name is drawn at alpha 0.25.
-			component.interactable = !disabled;
+			button.interactable = !disabled;
 			Color color = this.m_DisplayName.color;
 			color.a = ((!disabled) ? 1f : 0.25f);
 			this.m_DisplayName.color = color;
