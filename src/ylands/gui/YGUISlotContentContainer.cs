@@ -77,16 +77,16 @@ namespace ylands.gui
 				{
 					return string.Empty;
 				}
-				string text = this.m_ContentItem.NameTr;
+				string hintName = this.m_ContentItem.NameTr;
 				if (ItemUtils.ItemHasDurability(this.m_ContentItem))
 				{
-					text = text + "\n" + ItemUtils.GetDurabilityDesc(this.m_ContentItem);
+					hintName = hintName + "\n" + ItemUtils.GetDurabilityDesc(this.m_ContentItem);
 				}
 				if (this.m_ContentItem.Prototype.OnEquipPassiveSkills.Length > 0)
 				{
-					text += CPassiveSkillsTools.GetItemPassiveBoolSkillDesc(this.m_ContentItem.Prototype);
+					hintName += CPassiveSkillsTools.GetItemPassiveBoolSkillDesc(this.m_ContentItem.Prototype);
 				}
-				return text;
+				return hintName;
 			}
 		}
 		public override void OnPointerEnter(PointerEventData eventData)

@@ -85,17 +85,17 @@ namespace ylands.gui
       {
         if (this.m_ContentItem == null)
           return string.Empty;
-        string str = this.m_ContentItem.NameTr;
+        string hintName = this.m_ContentItem.NameTr;
         if (ItemUtils.ItemHasDurability(this.m_ContentItem))
-          str = str + "\n" + ItemUtils.GetDurabilityDesc(this.m_ContentItem);
+          hintName = hintName + "\n" + ItemUtils.GetDurabilityDesc(this.m_ContentItem);
         // The passive skill text is appended without a newline; any separator has to come from the
         // returned text.
         if (this.m_ContentItem.Prototype.OnEquipPassiveSkills.Length > 0 || this.m_ContentItem.Prototype.OnEquipPassiveAttributes.Length > 0)
-          str += CPassiveSkillsTools.GetItemPassiveBoolSkillDesc(this.m_ContentItem.Prototype);
+          hintName += CPassiveSkillsTools.GetItemPassiveBoolSkillDesc(this.m_ContentItem.Prototype);
         if (this.m_ContentItem.Entity.Prototype.GetFacet<RangedWeaponFacet>() != null)
-          str = str + "\n" + g.LangManager.GetTextValue("weapon.hint.requiresAmmo", false) + " : " + this.m_ContentItem.Entity.Prototype.GetFacet<RangedWeaponFacet>().TranslatedAmmoName();
-        this.UpdateChargableInfo(this.m_ContentItem, ref str);
-        return str;
+          hintName = hintName + "\n" + g.LangManager.GetTextValue("weapon.hint.requiresAmmo", false) + " : " + this.m_ContentItem.Entity.Prototype.GetFacet<RangedWeaponFacet>().TranslatedAmmoName();
+        this.UpdateChargableInfo(this.m_ContentItem, ref hintName);
+        return hintName;
       }
     }
 

@@ -53,10 +53,10 @@ namespace ylands.gui
       {
         if (this.m_ContentItem == null)
           return string.Empty;
-        string str = this.m_ContentItem.NameTr;
+        string hintName = this.m_ContentItem.NameTr;
         if (ItemUtils.ItemHasDurability(this.m_ContentItem))
-          str = str + "\n" + ItemUtils.GetDurabilityDesc(this.m_ContentItem);
-        return str;
+          hintName = hintName + "\n" + ItemUtils.GetDurabilityDesc(this.m_ContentItem);
+        return hintName;
       }
     }
 
