@@ -33,9 +33,9 @@ namespace ylands.legacy
             {
                 TextAsset asset = AssetManager.Instance.Load<TextAsset>("Definitions/LegacyItemAssetIdMap");
 
-                using (StringReader zz = new StringReader(asset.text))
+                using (StringReader reader = new StringReader(asset.text))
                 {
-                    _pre26Item = ReadIdMap(zz);
+                    _pre26Item = ReadIdMap(reader);
                 }
             }
 
@@ -119,9 +119,9 @@ namespace ylands.legacy
             // A missing map asset yields an empty map, so that upgrade step changes nothing.
             if (asset)
             {
-                using (StringReader zz = new StringReader(asset.text))
+                using (StringReader reader = new StringReader(asset.text))
                 {
-                    return ReadIdMap(zz);
+                    return ReadIdMap(reader);
                 }
             }
             else
@@ -136,9 +136,9 @@ namespace ylands.legacy
             // reads back.
             string path = ResourcePath.InFS("Definitions/EntityIdMap" + fromVersion + ".txt");
 
-            using (StreamWriter zz = new StreamWriter(path, false))
+            using (StreamWriter writer = new StreamWriter(path, false))
             {
-                WriteIdMap(map, zz);
+                WriteIdMap(map, writer);
             }
         }
 
@@ -151,18 +151,18 @@ namespace ylands.legacy
             {
                 // Each line is "old new" separated by whitespace; a later duplicate key overwrites
                 // an earlier one, and a malformed line throws.
-                string[] s = line.Split();
-                results[new AssetID(int.Parse(s[0]))] = new AssetID(int.Parse(s[1]));
+                string[] parts = line.Split();
+                results[new AssetID(int.Parse(parts[0]))] = new AssetID(int.Parse(parts[1]));
             }
 
             return results;
         }
 
-        public static void WriteIdMap(Dictionary<AssetID, AssetID> ids, TextWriter zz)
+        public static void WriteIdMap(Dictionary<AssetID, AssetID> ids, TextWriter writer)
         {
             foreach (var kv in ids)
             {
-                zz.WriteLine("{0} {1}", kv.Key.ToString(), kv.Value.ToString());
+                writer.WriteLine("{0} {1}", kv.Key.ToString(), kv.Value.ToString());
             }
         }
     }
