@@ -129,8 +129,8 @@ namespace ylands.scripts
                 }
 
                 // We might raycast colliders that are placed on top of each other (e.g. 2 panels with display screens) and the interesting one is not the closest.
-                int s = Physics.OverlapSphereNonAlloc(hit.point, 0.01f, _overlapSphereResults, g.Constant.LayerGameLogicMask);
-                for (int i = 0; i < s; ++i)
+                int overlapCount = Physics.OverlapSphereNonAlloc(hit.point, 0.01f, _overlapSphereResults, g.Constant.LayerGameLogicMask);
+                for (int i = 0; i < overlapCount; ++i)
                 {
                     coll = _overlapSphereResults[i];
                     entity = coll.gameObject.GetComponent<CEditGameLogicScript>();
@@ -182,8 +182,8 @@ namespace ylands.scripts
                     }
 
                     // We might raycast colliders that are placed on top of each other and the interesting one is not the closest.
-                    int s = Physics.OverlapSphereNonAlloc(hit.point, 0.01f, _overlapSphereResults, g.Constant.MaskAllInteractive);
-                    for (int i = 0; i < s; ++i)
+                    int overlapCount = Physics.OverlapSphereNonAlloc(hit.point, 0.01f, _overlapSphereResults, g.Constant.MaskAllInteractive);
+                    for (int i = 0; i < overlapCount; ++i)
                     {
                         coll = _overlapSphereResults[i];
                         entity = coll.gameObject.GetComponentInChildren<CEntityScript>();
