@@ -282,8 +282,7 @@ namespace ylands.gui
                 return null;
             }
 
-            var tex2D = (global::Base.Assets.AssetManager.Instance.Load("GUI/ScenarioPreviews/" + fileName)) as Texture2D;
-            return tex2D;
+            return global::Base.Assets.AssetManager.Instance.Load("GUI/ScenarioPreviews/" + fileName) as Texture2D;
         }
 
         /// <summary>

@@ -262,8 +262,7 @@ namespace ylands.gui
             if (string.IsNullOrEmpty(textureName)) {
                 return null;
             }
-            Texture2D texture = AssetManager.Instance.Load("GUI/ScenarioPreviews/" + textureName) as Texture2D;
-            return texture;
+            return AssetManager.Instance.Load("GUI/ScenarioPreviews/" + textureName) as Texture2D;
         }
 
         private void RefreshActiveGamesCount()

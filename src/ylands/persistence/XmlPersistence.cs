@@ -60,8 +60,7 @@ namespace ylands.persistence
                 // Rewinds the stream so reading starts at the XML declaration that was just
                 // written.
                 stream.Position = 0;
-                T outObj = (T)ReadStreamAsObject(stream, context);
-                return outObj;
+                return (T)ReadStreamAsObject(stream, context);
             }
         }
 

@@ -45,8 +45,7 @@ namespace ylands.scripts
 
 		protected override Vector3 GetWorldPosition()
 		{
-			Vector3 pos = GetWorldPositionFromMouse(_editor.LastValidMousePosition);
-			return pos;
+			return GetWorldPositionFromMouse(_editor.LastValidMousePosition);
 		}
 
 		private void UpdateGridNormal()

@@ -437,8 +437,7 @@ public abstract class EditGameLogicObject : NotSealedClassSeriazable<EditGameLog
 		BinarySerializer bs = new BinarySerializer();
 		Serialize(bs);
 		BinaryDeserializer bd = new BinaryDeserializer(bs.Bytes, 0);
-		EditGameLogicObject result = NotSealedClassSeriazable<EditGameLogicObject>.Deserialize(bd, 9, AssignImmidiatelyScripts.Instance);
-		return result;
+		return NotSealedClassSeriazable<EditGameLogicObject>.Deserialize(bd, 9, AssignImmidiatelyScripts.Instance);
 	}
 
 	void IEditorObject.AddRelationsToList(List<EditorObjectRelation> relations)

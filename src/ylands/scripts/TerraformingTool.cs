@@ -298,8 +298,7 @@ namespace ylands.scripts
                 m_undoData.Clear();
 
                 TerraformAtomic atomic = new TerraformAtomic(historyList);
-                HistoryPoint historyPoint = new HistoryPoint("genesys.history.terraform", atomic);
-                return historyPoint;
+                return new HistoryPoint("genesys.history.terraform", atomic);
             }
             else return null;
         }
