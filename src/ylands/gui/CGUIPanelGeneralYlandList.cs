@@ -298,7 +298,7 @@ namespace ylands.gui
 		{
 			// The selected entry uses the larger detail prefab unless no detail prefab path was
 			// set.
-			GameObject gameObject = UnityEngine.Object.Instantiate((isSelected && !this.m_NoDetailForSelected) ? this.m_YlandEntryDetailPrefab : this.m_YlandEntryPrefab) as GameObject;
+			GameObject gameObject = UnityEngine.Object.Instantiate((isSelected && !this.m_NoDetailForSelected) ? this.m_YlandEntryDetailPrefab : this.m_YlandEntryPrefab);
 			CGUIYlandSelectionItem item = gameObject.GetComponent<CGUIYlandSelectionItem>();
 			gameObject.transform.SetParent(contentGO.transform, false);
 			gameObject.transform.localScale = UnityEngine.Vector3.one;
@@ -428,7 +428,7 @@ namespace ylands.gui
 
 		protected GameObject CreateDivider(string text, GameObject contentGO)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(this.m_YlandEntryDividerPrefab) as GameObject;
+			GameObject gameObject = UnityEngine.Object.Instantiate(this.m_YlandEntryDividerPrefab);
 			Text label = gameObject.transform.FindChild("Text").GetComponent<Text>();
 			label.text = text;
 			gameObject.transform.SetParent(contentGO.transform, false);

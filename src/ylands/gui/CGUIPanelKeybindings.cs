@@ -156,7 +156,7 @@ namespace ylands.gui
 			{
 				keybingPrefabGo = m_KeybindingEntryTemplate;
 			}
-			GameObject gameObject = Instantiate(keybingPrefabGo) as GameObject;
+			GameObject gameObject = Instantiate(keybingPrefabGo);
 			gameObject.SetActive(true);
 			// Passing false keeps the template's local layout instead of its world position under
 			// the scroll content.

@@ -736,7 +736,7 @@ namespace ylands.gui
             if (actorObject)
                 Destroy(actorObject);
             actorObject =
-                Instantiate(CActorBodyTypes.GetCharacterPrefab(g.DB.PrefabDb, 0).Prefab) as GameObject;
+                Instantiate(CActorBodyTypes.GetCharacterPrefab(g.DB.PrefabDb, 0).Prefab);
             actorObject.transform.parent = root.transform.parent;
             actorObject.transform.position = root.position;
 

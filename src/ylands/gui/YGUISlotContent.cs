@@ -464,7 +464,7 @@ namespace ylands.gui
 
         private UnityEngine.UI.Image CreateOverlayImg(GameObject go, Vector3 pos)
         {
-            var overlayObject = Instantiate(go) as GameObject;
+            var overlayObject = Instantiate(go);
             overlayObject.transform.SetParent(this.transform);
             var transform = overlayObject.GetComponent<RectTransform>();
             transform.sizeDelta = new Vector2(26, 26);
@@ -496,11 +496,11 @@ namespace ylands.gui
         {
             if (ParentSlot.Overlay != null)
             {
-                var v3 = ParentSlot.Overlay.transform.localPosition;
+                var overlayPosition = ParentSlot.Overlay.transform.localPosition;
                 // The overlay is pushed in front (z -114) at normal scale and back (z -10) when
                 // zoomed.
-                v3.z = (scale == 1.0f) ? -114 : -10;
-                ParentSlot.Overlay.transform.localPosition = v3;
+                overlayPosition.z = (scale == 1.0f) ? -114 : -10;
+                ParentSlot.Overlay.transform.localPosition = overlayPosition;
             }
 
             Vector3 initScale = _pivotLinkTransform.localScale;

@@ -117,7 +117,7 @@ namespace ylands.gui
             }
 
             // The pool only grows; bubbles are hidden, never destroyed.
-            GameObject go = Instantiate(m_BubblePrefab) as GameObject;
+            GameObject go = Instantiate(m_BubblePrefab);
             go.transform.SetParent(m_ParentCanvasTr, false);
             YGUITextBubble newBubble = go.GetComponent<YGUITextBubble>();
             m_BubblesPool.Add(newBubble);
