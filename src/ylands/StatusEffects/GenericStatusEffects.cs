@@ -203,10 +203,10 @@ namespace ylands.StatusEffects
 				{
 					// The bone is looked up by its enum name beneath a child called "Hips"; if no
 					// such bone is found nothing scales.
-					Transform transform = this.Target.GO.transform.Find("Hips").FindChildRecursive(EnumInfo<HumanBodyBones>.Names[(int)this._prototype.BodyPart]);
-					if (transform)
+					Transform bone = this.Target.GO.transform.Find("Hips").FindChildRecursive(EnumInfo<HumanBodyBones>.Names[(int)this._prototype.BodyPart]);
+					if (bone)
 					{
-						this._scaler = transform.gameObject.AddMissingComponent<ApplyVisualScale.Scaler>();
+						this._scaler = bone.gameObject.AddMissingComponent<ApplyVisualScale.Scaler>();
 						this._scaler.ScaleTo(this._prototype.Scale);
 					}
 				}
@@ -243,10 +243,10 @@ namespace ylands.StatusEffects
 				Vector3 delta = target - base.transform.localScale;
 				// Speed in units per second: going from 1 to 2 on each axis gives a delta of about
 				// 1.73, so about 3.46 per second.
-				float scaleSpeed = delta.magnitude / 0.5f;
+				float scaleSpeed = delta.magnitude / SCALE_PERIOD;
 				delta.Normalize();
 				float start = Time.realtimeSinceStartup;
-				while (start + 0.5f > Time.realtimeSinceStartup)
+				while (start + SCALE_PERIOD > Time.realtimeSinceStartup)
 				{
 					base.transform.localScale += delta * scaleSpeed * Time.unscaledDeltaTime;
 					yield return null;
@@ -279,9 +279,9 @@ namespace ylands.StatusEffects
 			public override void InitializeNew(Entity source)
 			{
 				this.NewBody.BodyType = 1 - this.Target.BodyDescriptor.BodyType;
-				BodyPartVariants bodyPartVariants = BodyPartVariants.Instances[(int)this.NewBody.BodyType];
+				BodyPartVariants bodyPartVariants = BodyPartVariants.Instances[this.NewBody.BodyType];
 				this.NewBody.HeadType = UnityEngine.Random.Range(0, bodyPartVariants.HeadVariants.Count);
-				this.NewBody.HairType = UnityEngine.Random.Range(0, bodyPartVariants.HeadVariants[(int)this.NewBody.HeadType].HairVariants.Count);
+				this.NewBody.HairType = UnityEngine.Random.Range(0, bodyPartVariants.HeadVariants[this.NewBody.HeadType].HairVariants.Count);
 				// The upper bounds are exclusive, so skin colour is 0 to 2 and hair colour 0 to
 				// 15.
 				this.NewBody.SkinColor = (ETextureColorsSkins)UnityEngine.Random.Range(0, 3);
