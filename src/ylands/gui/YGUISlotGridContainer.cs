@@ -156,7 +156,7 @@ namespace ylands.gui
             // fully scrolled down - if this is smaller than m_SlotRows there aren't enough items and there should be no scroll bar
             int maxScrolls = Mathf.Max(nLines - m_SlotRows, 0);
 
-            int firstEntryIdx = (int)(Mathf.RoundToInt(maxScrolls * firstEntryShownPerc) * m_SlotColumns);
+            int firstEntryIdx = Mathf.RoundToInt(maxScrolls * firstEntryShownPerc) * m_SlotColumns;
             int lastEntryIdx = Mathf.Min(_containerModule.Content.Capacity, firstEntryIdx + (m_SlotRows * m_SlotColumns));
 
             // Kept so live slot change events can turn data indices into visible slot indices.

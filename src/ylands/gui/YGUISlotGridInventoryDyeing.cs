@@ -143,7 +143,7 @@ namespace ylands.gui
                 }
             }
             // Equipped slots from BODY up to value 6 are included, so worn items can be dyed too.
-            for (EquipmentSlot slot = EquipmentSlot.BODY; (int)slot < 7; ++slot)
+            for (EquipmentSlot slot = EquipmentSlot.BODY; slot < EquipmentSlot._END; ++slot)
             {
                 var item = g.Player.GetEquippedItem(slot);
                 if (item != null && CmdDyeObject.IsDyeableItem(item))
