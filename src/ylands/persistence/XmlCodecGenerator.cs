@@ -287,9 +287,7 @@ namespace ylands.persistence
 				}),
 				Reader = new XmlDeserializer((reader, context) =>
 				{
-					int cnt = int.Parse(reader.GetAttribute("size"));
-
-					var count = (int)cnt;
+					var count = int.Parse(reader.GetAttribute("size"));
 					IDictionary dict = null;
 
 					// Enum keys use a dedicated equality comparer passed to the constructor.
@@ -304,7 +302,7 @@ namespace ylands.persistence
 					}
 
 					reader.ReadStartElement("pairs");
-					for (int i = 0; i < cnt; i++)
+					for (int i = 0; i < count; i++)
 					{
 						reader.ReadStartElement("key");
 						var key = keycodec.Reader(reader, context);
