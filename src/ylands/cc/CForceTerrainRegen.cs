@@ -33,21 +33,21 @@ namespace ylands.cc {
 
             var modif =
                 context.Instigator.World.Engine.GetModificationInterface();
-            TerrainEngine.TerrainChunk chunk1 = chunkRoot;
+            TerrainEngine.TerrainChunk xChunk = chunkRoot;
             // Collects (2i+1)³ chunks; radius 1 gives 27, radius 2 gives 125.
             for (var x = 0; x < i * 2 + 1; x++) {
-                TerrainEngine.TerrainChunk chunk2 = chunk1;
+                TerrainEngine.TerrainChunk yChunk = xChunk;
                 for (var y = 0; y < i * 2 + 1; y++) {
-                    TerrainEngine.TerrainChunk chunk3 = chunk2;
+                    TerrainEngine.TerrainChunk zChunk = yChunk;
                     for (var z = 0; z < i * 2 + 1; z++) {
-                        chunkList.Add(chunk3);
+                        chunkList.Add(zChunk);
                         // Index 1 means no step and 2 means +1, so [1,1,2] moves one chunk along
                         // z, [1,2,1] along y and [2,1,1] along x.
-                        chunk3 = chunk3[1, 1, 2];
+                        zChunk = zChunk[1, 1, 2];
                     }
-                    chunk2 = chunk2[1, 2, 1];
+                    yChunk = yChunk[1, 2, 1];
                 }
-                chunk1 = chunk1[2, 1, 1];
+                xChunk = xChunk[2, 1, 1];
             }
             g.World.Engine.GetTerrainProcessor()
                 .RebuildChunkMeshes(chunkList, Callback.Empty);

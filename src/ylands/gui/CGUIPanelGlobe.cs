@@ -215,12 +215,12 @@ namespace ylands.gui
                     // Vector3.Angle is unsigned (0..180). The cross product's y sign below picks
                     // east or west, which gives a range of -180..180.
                     m_LongAngle = Vector3.Angle(m_Globe.transform.forward, proj);
-                    Vector3 dot2 = Vector3.Cross(m_Globe.transform.forward, vectorInPlaneOfEquator);
+                    Vector3 eastWestCross = Vector3.Cross(m_Globe.transform.forward, vectorInPlaneOfEquator);
 
                     Debug.DrawLine(m_Globe.transform.position, m_Globe.transform.forward * 100, Color.cyan);
 
 
-                    if (dot2.y < 0)
+                    if (eastWestCross.y < 0)
                     {
                         m_LongAngle = -m_LongAngle;
                     }

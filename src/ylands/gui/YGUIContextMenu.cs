@@ -139,9 +139,9 @@ namespace ylands.gui
 		
 		private void ClearEntries()
 		{
-			foreach (YGUIContextMenuEntry ygui_ContextMenuEntry in this.m_Entries)
+			foreach (YGUIContextMenuEntry menuEntry in this.m_Entries)
 			{
-				UnityEngine.Object.Destroy(ygui_ContextMenuEntry.gameObject);
+				UnityEngine.Object.Destroy(menuEntry.gameObject);
 			}
 			this.m_Entries.Clear();
 		}

@@ -222,9 +222,9 @@ namespace ylands.gui
 				}
 				return;
 			}
-			foreach (YGUIEditorButton ygui_EditorButton in this.m_SiblingButtons)
+			foreach (YGUIEditorButton siblingButton in this.m_SiblingButtons)
 			{
-				ygui_EditorButton.ToggleButton(false);
+				siblingButton.ToggleButton(false);
 			}
 		}
 

@@ -648,9 +648,9 @@ namespace ylands.gui
 				m_PreviewSlotTr.gameObject.SetActive(true);
 				m_PreviewSlotContent.SetContent(entry);
 
-				Vector3 v3 = m_PreviewSlotTr.position;
-				v3.y = posY;
-				m_PreviewSlotTr.position = v3;
+				Vector3 previewPosition = m_PreviewSlotTr.position;
+				previewPosition.y = posY;
+				m_PreviewSlotTr.position = previewPosition;
 
 				// Fixed background tint applied each time a preview is shown.
 				m_PreviewSlotContent.GetComponent<Image>().color = new Color(0.4352941f, 0.4039216f, 0.3647059f);

@@ -273,9 +273,9 @@ namespace ylands.gui
           this.m_HotbarIdxParent = ((Component) child).gameObject;
         if ((bool) ((Object) this.m_HotbarIdxParent))
         {
-          Transform child1 = this.m_HotbarIdxParent.transform.FindChild("Text");
-          if ((bool) ((Object) child1))
-            this.m_HotbarIdxText = ((Component) child1).GetComponent<Text>();
+          Transform textChild = this.m_HotbarIdxParent.transform.FindChild("Text");
+          if ((bool) ((Object) textChild))
+            this.m_HotbarIdxText = ((Component) textChild).GetComponent<Text>();
         }
       }
       if ((Object) this.m_HotbarIdxText == (Object) null)

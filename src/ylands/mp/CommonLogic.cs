@@ -61,24 +61,24 @@ namespace ylands.mp
 				ushort port = (ushort)GameConfig.GetInt("NetZeusPort", 24000);
 				string zeusHost = "master-server.example";
 				zeusHost = GameConfig.GetString("NetZeusAddress", zeusHost);
-				IPAddress iPAddress;
-				if (!IPAddress.TryParse(zeusHost, out iPAddress))
+				IPAddress zeusIp;
+				if (!IPAddress.TryParse(zeusHost, out zeusIp))
 				{
 					try
 					{
 						// A DNS exception is swallowed and leaves the address null, so the error
 						// log below covers both "no IPv4 entry" and "lookup threw".
-						iPAddress = Dns.GetHostEntry(zeusHost).AddressList.FirstOrDefault((IPAddress x) => x.AddressFamily == AddressFamily.InterNetwork);
+						zeusIp = Dns.GetHostEntry(zeusHost).AddressList.FirstOrDefault((IPAddress x) => x.AddressFamily == AddressFamily.InterNetwork);
 					}
 					catch (Exception)
 					{
 					}
 				}
-				if (iPAddress != null)
+				if (zeusIp != null)
 				{
 					// IPv4 only: four address bytes are read, so a parsed IPv6 literal would throw
 					// here; DNS results are already filtered to InterNetwork.
-					byte[] addressBytes = iPAddress.GetAddressBytes();
+					byte[] addressBytes = zeusIp.GetAddressBytes();
 					_zeusAddress = new UdpEndPoint(new UdpIPv4Address(addressBytes[0], addressBytes[1], addressBytes[2], addressBytes[3]), port);
 				}
 				else

@@ -100,27 +100,27 @@ namespace ylands.scripts.history
         /// </summary>
         void DissolveMeshes()
         {
-            HashSet<IEditorObject> list = new HashSet<IEditorObject>();
+            HashSet<IEditorObject> movedObjects = new HashSet<IEditorObject>();
             foreach (var atomic in m_atomics)
             {
                 if (atomic is MoveAtomic)
                 {
                     // Objects are looked up again by id; this assumes the object exists at this
                     // time.
-                    list.Add((atomic as MoveAtomic).EditorObject.EditorObject);
+                    movedObjects.Add((atomic as MoveAtomic).EditorObject.EditorObject);
                 }
                 else if (atomic is RotateAtomic)
                 {
-                    list.Add((atomic as RotateAtomic).EditorObject.EditorObject);
+                    movedObjects.Add((atomic as RotateAtomic).EditorObject.EditorObject);
                 }
             }
 
             CombinedMeshManager mgr = ylands.g.World.Engine.GetCombinedMeshManager();
-            var allEntityList = new List<Entity>(list.SelectMany(x => x.Entities()));
+            var allEntityList = new List<Entity>(movedObjects.SelectMany(x => x.Entities()));
             mgr.DissolveContainingMeshes(allEntityList);
 
 			// Lets selection outlines and relation lines follow the objects' new positions.
-			UpdateSelectionAndRelationLines(list.ToList());
+			UpdateSelectionAndRelationLines(movedObjects.ToList());
 		}
 
         private void UpdateSelectionAndRelationLines(List<IEditorObject> eobjects)
