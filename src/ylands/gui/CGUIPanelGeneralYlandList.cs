@@ -298,11 +298,11 @@ namespace ylands.gui
 		{
 			// The selected entry uses the larger detail prefab unless no detail prefab path was
 			// set.
-			GameObject gameObject = UnityEngine.Object.Instantiate((isSelected && !this.m_NoDetailForSelected) ? this.m_YlandEntryDetailPrefab : this.m_YlandEntryPrefab);
-			CGUIYlandSelectionItem item = gameObject.GetComponent<CGUIYlandSelectionItem>();
-			gameObject.transform.SetParent(contentGO.transform, false);
-			gameObject.transform.localScale = UnityEngine.Vector3.one;
-			RectTransform entryRect = gameObject.GetComponent<RectTransform>();
+			GameObject entryGO = UnityEngine.Object.Instantiate((isSelected && !this.m_NoDetailForSelected) ? this.m_YlandEntryDetailPrefab : this.m_YlandEntryPrefab);
+			CGUIYlandSelectionItem item = entryGO.GetComponent<CGUIYlandSelectionItem>();
+			entryGO.transform.SetParent(contentGO.transform, false);
+			entryGO.transform.localScale = UnityEngine.Vector3.one;
+			RectTransform entryRect = entryGO.GetComponent<RectTransform>();
 			// Entries are stacked downward. Each new one sits at the running total of the heights
 			// already placed, and that total is then grown by this entry's height. Example: after
 			// a 40-high divider and two 60-high entries the next one goes at y = -160.
@@ -310,11 +310,11 @@ namespace ylands.gui
 			// The height is truncated to int, so fractional row heights are lost from the running
 			// total.
 			this.m_EntryListUsedWidth += (int)entryRect.sizeDelta.y;
-			gameObject.name = idx.ToString("D3");
-			contentList.Add(gameObject);
+			entryGO.name = idx.ToString("D3");
+			contentList.Add(entryGO);
 			if (isSelected)
 			{
-				this.m_SelectedEntryGO = gameObject;
+				this.m_SelectedEntryGO = entryGO;
 			}
 			return item;
 		}
@@ -428,16 +428,16 @@ namespace ylands.gui
 
 		protected GameObject CreateDivider(string text, GameObject contentGO)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(this.m_YlandEntryDividerPrefab);
-			Text label = gameObject.transform.FindChild("Text").GetComponent<Text>();
+			GameObject dividerGO = UnityEngine.Object.Instantiate(this.m_YlandEntryDividerPrefab);
+			Text label = dividerGO.transform.FindChild("Text").GetComponent<Text>();
 			label.text = text;
-			gameObject.transform.SetParent(contentGO.transform, false);
-			gameObject.transform.localScale = UnityEngine.Vector3.one;
-			RectTransform dividerRect = gameObject.GetComponent<RectTransform>();
+			dividerGO.transform.SetParent(contentGO.transform, false);
+			dividerGO.transform.localScale = UnityEngine.Vector3.one;
+			RectTransform dividerRect = dividerGO.GetComponent<RectTransform>();
 			dividerRect.anchoredPosition3D = new UnityEngine.Vector3(0f, -(float)this.m_EntryListUsedWidth, 0f);
 			this.m_EntryListUsedWidth += (int)dividerRect.sizeDelta.y;
-			this.m_ListDividers.Add(gameObject);
-			return gameObject;
+			this.m_ListDividers.Add(dividerGO);
+			return dividerGO;
 		}
 
 		protected void ClearDividers()

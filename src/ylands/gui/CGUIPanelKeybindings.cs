@@ -156,12 +156,12 @@ namespace ylands.gui
 			{
 				keybingPrefabGo = m_KeybindingEntryTemplate;
 			}
-			GameObject gameObject = Instantiate(keybingPrefabGo);
-			gameObject.SetActive(true);
+			GameObject entryGO = Instantiate(keybingPrefabGo);
+			entryGO.SetActive(true);
 			// Passing false keeps the template's local layout instead of its world position under
 			// the scroll content.
-			gameObject.transform.SetParent(m_ScrollRectContent.transform, false);
-			YGUIKeybindEntry keybindEntry = gameObject.GetComponent<YGUIKeybindEntry>();
+			entryGO.transform.SetParent(m_ScrollRectContent.transform, false);
+			YGUIKeybindEntry keybindEntry = entryGO.GetComponent<YGUIKeybindEntry>();
 			keybindEntry.Init(this, m_NamesList[idx], EditedBindings.Get(m_ActionTriggers[idx]), m_ActionTriggers[idx]);
 			m_Entries.Add(keybindEntry);
 		}

@@ -155,14 +155,14 @@ namespace ylands.gui
 		
 		private void CreateEntry(ContextMenuEntry entry, bool showDisabled)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.m_EntryTemplate.gameObject);
-			gameObject.SetActive(true);
+			GameObject entryGO = UnityEngine.Object.Instantiate<GameObject>(this.m_EntryTemplate.gameObject);
+			entryGO.SetActive(true);
 			// Reparenting keeps the world transform, so local position and scale are reset
 			// afterwards.
-			gameObject.transform.SetParent(this.m_EntriesParent);
-			gameObject.transform.localPosition = Vector3.zero;
-			gameObject.transform.localScale = Vector3.one;
-			YGUIContextMenuEntry menuEntry = gameObject.GetComponent<YGUIContextMenuEntry>();
+			entryGO.transform.SetParent(this.m_EntriesParent);
+			entryGO.transform.localPosition = Vector3.zero;
+			entryGO.transform.localScale = Vector3.one;
+			YGUIContextMenuEntry menuEntry = entryGO.GetComponent<YGUIContextMenuEntry>();
 			menuEntry.Init(entry, showDisabled);
 			this.m_Entries.Add(menuEntry);
 		}

@@ -209,8 +209,8 @@ namespace ylands.gui
 				// is off, only the explicit list is released.
 				foreach (object obj in base.transform.parent)
 				{
-					Transform transform = (Transform)obj;
-					YGUIEditorButton sibling = transform.gameObject.GetComponent<YGUIEditorButton>();
+					Transform child = (Transform)obj;
+					YGUIEditorButton sibling = child.gameObject.GetComponent<YGUIEditorButton>();
 					if (sibling != null)
 					{
 						if (sibling != this)

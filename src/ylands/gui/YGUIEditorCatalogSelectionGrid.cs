@@ -73,9 +73,9 @@ namespace ylands.gui
 		
 		private void ClearSlots()
 		{
-			foreach (GameObject obj in this.m_CreatedSlots)
+			foreach (GameObject slot in this.m_CreatedSlots)
 			{
-				UnityEngine.Object.Destroy(obj);
+				UnityEngine.Object.Destroy(slot);
 			}
 			this.m_CreatedSlots.Clear();
 		}
@@ -83,18 +83,18 @@ namespace ylands.gui
 		
 		public void AddObject(EditorCatalogEntry catalogEntry)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.m_SlotPrefab);
-			gameObject.SetActive(true);
+			GameObject slot = UnityEngine.Object.Instantiate<GameObject>(this.m_SlotPrefab);
+			slot.SetActive(true);
 			// The slot prefab must have a "Content" child carrying
 			// YGUISlotContentEditorCatalogSelGrid.
-			Transform transform = gameObject.transform.FindChild("Content");
-			transform.GetComponent<YGUISlotContentEditorCatalogSelGrid>().SetContent(catalogEntry);
-			this.m_CreatedSlots.Add(gameObject);
-			gameObject.transform.SetParent(this.m_ContentTr);
+			Transform contentTr = slot.transform.FindChild("Content");
+			contentTr.GetComponent<YGUISlotContentEditorCatalogSelGrid>().SetContent(catalogEntry);
+			this.m_CreatedSlots.Add(slot);
+			slot.transform.SetParent(this.m_ContentTr);
 			// Reparenting keeps the world transform, so local position and scale are reset
 			// afterwards.
-			gameObject.transform.localPosition = Vector3.zero;
-			gameObject.transform.localScale = Vector3.one;
+			slot.transform.localPosition = Vector3.zero;
+			slot.transform.localScale = Vector3.one;
 		}
 
 		

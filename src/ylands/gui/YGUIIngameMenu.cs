@@ -22,12 +22,12 @@ namespace ylands.gui
 			base.SingletonInit(this, true, true);
 			// The config panels prefab is loaded and created as a child of this object. Whatever
 			// is assigned to m_ConfigPanels in the inspector is replaced.
-			GameObject gameObject = Object.Instantiate(Base.Assets.AssetManager.Instance.Load("Prefabs/GUI/Config Panels")) as GameObject;
-			gameObject.name = "Config Panels";
-			gameObject.transform.SetParent(base.transform);
-			gameObject.transform.localScale = Vector3.one;
-			gameObject.transform.localPosition = Vector3.zero;
-			m_ConfigPanels = gameObject.GetComponent<CGUIConfigPanels>();
+			GameObject configPanels = Object.Instantiate(Base.Assets.AssetManager.Instance.Load("Prefabs/GUI/Config Panels")) as GameObject;
+			configPanels.name = "Config Panels";
+			configPanels.transform.SetParent(base.transform);
+			configPanels.transform.localScale = Vector3.one;
+			configPanels.transform.localPosition = Vector3.zero;
+			m_ConfigPanels = configPanels.GetComponent<CGUIConfigPanels>();
 		}
 
 		private void OnDestroy()

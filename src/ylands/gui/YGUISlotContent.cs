@@ -66,17 +66,17 @@ namespace ylands.gui
                 // slot still counts as found. The search runs only while nothing has been cached.
                 if ((object)_parentSlot == null)
                 {
-                    Transform transform = gameObject.transform.parent;
+                    Transform ancestor = gameObject.transform.parent;
                     // Walks up the hierarchy until the nearest YGUISlot ancestor is found. The
                     // result stays null if there is none.
-                    while (transform != null)
+                    while (ancestor != null)
                     {
-                        _parentSlot = transform.GetComponent<YGUISlot>();
+                        _parentSlot = ancestor.GetComponent<YGUISlot>();
 
                         // if the looked for component is null, repeat for the new transform
                         if ((object)_parentSlot == null)
                         {
-                            transform = transform.parent;
+                            ancestor = ancestor.parent;
                         }
                         else
                         {
