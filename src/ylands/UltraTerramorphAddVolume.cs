@@ -12,14 +12,14 @@ namespace ylands
 				return;
 			}
 			type = ((type == 0) ? originType : type);
-			float num = 0f;
-			byte b = 0;
-			Block.GetByteAndFloat(x, y, z, ref b, ref num, false);
+			float volume = 0f;
+			byte voxelType = 0;
+			Block.GetByteAndFloat(x, y, z, ref voxelType, ref volume, false);
 			if (onBorder)
 			{
 				// Border voxels only get a thin 0.02 seed where they are nearly empty, and solid
 				// border voxels are left alone.
-				if (num <= 0.01f)
+				if (volume <= 0.01f)
 				{
 					queue.Add(new VoxelPoint(Block, x, y, z, type, 0.02f, VoxelModificationType.ADD_VOLUME));
 					return;
@@ -27,30 +27,30 @@ namespace ylands
 			}
 			else
 			{
-				VoxelModificationType type2;
+				VoxelModificationType modificationType;
 				if (type != 2)
 				{
-					if (b != 0)
+					if (voxelType != 0)
 					{
-						type2 = VoxelModificationType.SET_TYPE_ADD_VOLUME;
+						modificationType = VoxelModificationType.SET_TYPE_ADD_VOLUME;
 					}
 					else
 					{
-						type2 = VoxelModificationType._DOES_NOT_REQUIRE_LOAD_FIRST;
+						modificationType = VoxelModificationType._DOES_NOT_REQUIRE_LOAD_FIRST;
 					}
 				}
 				else
 				{
 					// Type 2 may only be added into empty voxels or ones already of type 2.
-					if (b != 0 && b != 2)
+					if (voxelType != 0 && voxelType != 2)
 					{
 						return;
 					}
-					type2 = VoxelModificationType.SET_TYPE_ADD_VOLUME;
+					modificationType = VoxelModificationType.SET_TYPE_ADD_VOLUME;
 				}
 				// Base step 0.25; in a region that is mostly empty and where the brush has not
 				// moved, the modifier makes this 25 times larger.
-				queue.Add(new VoxelPoint(Block, x, y, z, type, 0.25f * volumeModificator * this.emptynessModifier, type2));
+				queue.Add(new VoxelPoint(Block, x, y, z, type, 0.25f * volumeModificator * this.emptynessModifier, modificationType));
 			}
 		}
 
@@ -59,20 +59,20 @@ namespace ylands
 		/// </summary>
 		public override void Init(TerrainBlock Block, VectorI3 min, VectorI3 max, UltraTerraformingInfo info)
 		{
-			float num = 0f;
+			float averageVolume = 0f;
 			for (int i = min.x; i <= max.x; i++)
 			{
 				for (int j = min.y; j <= max.y; j++)
 				{
 					for (int k = min.z; k <= max.z; k++)
 					{
-						num += Block.GetFloat(i, j, k, false);
+						averageVolume += Block.GetFloat(i, j, k, false);
 					}
 				}
 			}
 			// The divisor counts the voxels in the region, bounds included.
-			num /= (float)((max.x - min.x + 1) * (max.y - min.y + 1) * (max.z - min.z + 1));
-			if (num < 0.05f)
+			averageVolume /= (float)((max.x - min.x + 1) * (max.y - min.y + 1) * (max.z - min.z + 1));
+			if (averageVolume < 0.05f)
 			{
 				if (info.firstVoxel == info.voxel)
 				{
@@ -82,7 +82,7 @@ namespace ylands
 				this.emptynessModifier = 10f;
 				return;
 			}
-			else if (num < 0.2f)
+			else if (averageVolume < 0.2f)
 			{
 				this.emptynessModifier = 4f;
 				return;
