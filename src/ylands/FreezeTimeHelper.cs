@@ -29,12 +29,12 @@ namespace ylands
             entity.transform.GetComponentsInChildren<ParticleSystem>(true, particleSystems);
             if (particleSystems.Count != 0)
             {
-                List<ParticleSystem> list = new List<ParticleSystem>();
+                List<ParticleSystem> pausedSystems = new List<ParticleSystem>();
                 for (int i = 0; i < particleSystems.Count; i++)
                 {
                     if (particleSystems[i].isPlaying)
                     {
-                        list.Add(particleSystems[i]);
+                        pausedSystems.Add(particleSystems[i]);
                         particleSystems[i].Pause(false);
                     }
                 }
@@ -42,7 +42,7 @@ namespace ylands
                 // the latest set of paused systems.
                 lock (frozenParticleSystems)
                 {
-                    frozenParticleSystems[entity.Entity.Uid] = list;
+                    frozenParticleSystems[entity.Entity.Uid] = pausedSystems;
                 }
             }
         }
@@ -60,18 +60,18 @@ namespace ylands
             entity.transform.GetComponentsInChildren<Animator>(true, animators);
             if (animators.Count != 0)
             {
-                List<Animator> list = new List<Animator>();
+                List<Animator> disabledAnimators = new List<Animator>();
                 for (int i = 0; i < animators.Count; i++)
                 {
                     if (animators[i].enabled)
                     {
-                        list.Add(animators[i]);
+                        disabledAnimators.Add(animators[i]);
                         animators[i].enabled = false;
                     }
                 }
                 lock (frozenAnimators)
                 {
-                    frozenAnimators[entity.Entity.Uid] = list;
+                    frozenAnimators[entity.Entity.Uid] = disabledAnimators;
                 }
             }
         }
@@ -82,24 +82,24 @@ namespace ylands
         /// </summary>
         static void FreezeRigidbodiesOnEntity(CEntityScript entity)
         {
-            List<Rigidbody> list = new List<Rigidbody>();
-            entity.transform.GetComponentsInChildren<Rigidbody>(true, list);
-            if (list.Count != 0)
+            List<Rigidbody> rigidbodies = new List<Rigidbody>();
+            entity.transform.GetComponentsInChildren<Rigidbody>(true, rigidbodies);
+            if (rigidbodies.Count != 0)
             {
-                List<Tuple<Rigidbody, Vector3, Vector3>> list2 = new List<Tuple<Rigidbody, Vector3, Vector3>>();
-                for (int i = 0; i < list.Count; i++)
+                List<Tuple<Rigidbody, Vector3, Vector3>> movingBodies = new List<Tuple<Rigidbody, Vector3, Vector3>>();
+                for (int i = 0; i < rigidbodies.Count; i++)
                 {
                     // Bodies that are already kinematic are not touched or recorded, so unfreezing
                     // leaves them kinematic.
-                    if (!list[i].isKinematic)
+                    if (!rigidbodies[i].isKinematic)
                     {
-                        list2.Add(new Tuple<Rigidbody, Vector3, Vector3>(list[i], list[i].velocity, list[i].angularVelocity));
-                        list[i].isKinematic = true;
+                        movingBodies.Add(new Tuple<Rigidbody, Vector3, Vector3>(rigidbodies[i], rigidbodies[i].velocity, rigidbodies[i].angularVelocity));
+                        rigidbodies[i].isKinematic = true;
                     }
                 }
                 lock (frozenRigidbodies)
                 {
-                    frozenRigidbodies[entity.Entity.Uid] = list2;
+                    frozenRigidbodies[entity.Entity.Uid] = movingBodies;
                 }
             }
         }
@@ -145,14 +145,14 @@ namespace ylands
 
             lock (frozenParticleSystems)
             {
-                List<ParticleSystem> list;
-                if (frozenParticleSystems.TryGetValue(script.Entity.Uid, out list))
+                List<ParticleSystem> pausedSystems;
+                if (frozenParticleSystems.TryGetValue(script.Entity.Uid, out pausedSystems))
                 {
-                    for (int j = 0; j < list.Count; j++)
+                    for (int j = 0; j < pausedSystems.Count; j++)
                     {
-                        if (list[j] != null)
+                        if (pausedSystems[j] != null)
                         {
-                            list[j].Play(false);
+                            pausedSystems[j].Play(false);
                         }
                     }
                     frozenParticleSystems.Remove(script.Entity.Uid);
@@ -161,14 +161,14 @@ namespace ylands
 
             lock (frozenAnimators)
             {
-                List<Animator> list2;
-                if (frozenAnimators.TryGetValue(script.Entity.Uid, out list2))
+                List<Animator> disabledAnimators;
+                if (frozenAnimators.TryGetValue(script.Entity.Uid, out disabledAnimators))
                 {
-                    for (int k = 0; k < list2.Count; k++)
+                    for (int k = 0; k < disabledAnimators.Count; k++)
                     {
-                        if (list2[k] != null)
+                        if (disabledAnimators[k] != null)
                         {
-                            list2[k].enabled = true;
+                            disabledAnimators[k].enabled = true;
                         }
                     }
                     frozenAnimators.Remove(script.Entity.Uid);
@@ -219,37 +219,37 @@ namespace ylands
                     frozenRigidbodies = new Dictionary<Yuid, List<Tuple<Rigidbody, Vector3, Vector3>>>();
                 }
                 // Stays empty when there is no world engine, so only the beams are frozen.
-                CEntityScript[] array = EmptyArray<CEntityScript>.Instance;
+                CEntityScript[] entityScripts = EmptyArray<CEntityScript>.Instance;
                 TerrainEngine.WorldEngine engine = g.World.Engine;
                 if (engine != null)
                 {
-                    array = engine.RootGameObject.GetComponentsInChildren<CEntityScript>(true);
+                    entityScripts = engine.RootGameObject.GetComponentsInChildren<CEntityScript>(true);
                 }
                 List<ParticleSystem> particleSystems = new List<ParticleSystem>();
                 List<Animator> animators = new List<Animator>();
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < entityScripts.Length; i++)
                 {
-                    if (array[i] is CAnimalScript)
+                    if (entityScripts[i] is CAnimalScript)
                         continue;
 
-                    if (array[i] is CPlayerScript)
+                    if (entityScripts[i] is CPlayerScript)
                         continue;
 
-                    FreezeParticlesOnEntity(array[i], particleSystems);
-                    FreezeAnimatorsOnEntity(array[i], animators);
-                    FreezeRigidbodiesOnEntity(array[i]);
+                    FreezeParticlesOnEntity(entityScripts[i], particleSystems);
+                    FreezeAnimatorsOnEntity(entityScripts[i], animators);
+                    FreezeRigidbodiesOnEntity(entityScripts[i]);
                     // The shared animators list is passed each time without being cleared here.
                     particleSystems.Clear();
                 }
                 lock (frozenEnergyBeams)
                 {
-                    ParticleSystem[] componentsInChildren = SegmentParticleRay.RayGameObjectRoot.GetComponentsInChildren<ParticleSystem>();
-                    for (int j = 0; j < componentsInChildren.Length; j++)
+                    ParticleSystem[] beamSystems = SegmentParticleRay.RayGameObjectRoot.GetComponentsInChildren<ParticleSystem>();
+                    for (int j = 0; j < beamSystems.Length; j++)
                     {
-                        if (componentsInChildren[j].isPlaying)
+                        if (beamSystems[j].isPlaying)
                         {
-                            frozenEnergyBeams.Add(componentsInChildren[j]);
-                            componentsInChildren[j].Pause(false);
+                            frozenEnergyBeams.Add(beamSystems[j]);
+                            beamSystems[j].Pause(false);
                         }
                     }
                     return;
@@ -259,13 +259,13 @@ namespace ylands
             // beams and bodies are null-checked before use.
             lock (frozenParticleSystems)
             {
-                foreach (List<ParticleSystem> list in frozenParticleSystems.Values)
+                foreach (List<ParticleSystem> pausedSystems in frozenParticleSystems.Values)
                 {
-                    for (int k = 0; k < list.Count; k++)
+                    for (int k = 0; k < pausedSystems.Count; k++)
                     {
-                        if (!(list[k] == null))
+                        if (!(pausedSystems[k] == null))
                         {
-                            list[k].Play(false);
+                            pausedSystems[k].Play(false);
                         }
                     }
                 }
@@ -273,13 +273,13 @@ namespace ylands
             }
             lock (frozenAnimators)
             {
-                foreach (List<Animator> list2 in frozenAnimators.Values)
+                foreach (List<Animator> disabledAnimators in frozenAnimators.Values)
                 {
-                    for (int l = 0; l < list2.Count; l++)
+                    for (int l = 0; l < disabledAnimators.Count; l++)
                     {
-                        if (list2[l] != null)
+                        if (disabledAnimators[l] != null)
                         {
-                            list2[l].enabled = true;
+                            disabledAnimators[l].enabled = true;
                         }
                     }
                 }
@@ -298,17 +298,17 @@ namespace ylands
             }
             lock (frozenRigidbodies)
             {
-                foreach (List<Tuple<Rigidbody, Vector3, Vector3>> list3 in frozenRigidbodies.Values)
+                foreach (List<Tuple<Rigidbody, Vector3, Vector3>> movingBodies in frozenRigidbodies.Values)
                 {
-                    for (int n = 0; n < list3.Count; n++)
+                    for (int n = 0; n < movingBodies.Count; n++)
                     {
-                        if (list3[n]._1 != null)
+                        if (movingBodies[n]._1 != null)
                         {
                             // The body must be non-kinematic before its saved velocities are
                             // written back.
-                            list3[n]._1.isKinematic = false;
-                            list3[n]._1.velocity = list3[n]._2;
-                            list3[n]._1.angularVelocity = list3[n]._3;
+                            movingBodies[n]._1.isKinematic = false;
+                            movingBodies[n]._1.velocity = movingBodies[n]._2;
+                            movingBodies[n]._1.angularVelocity = movingBodies[n]._3;
                         }
                     }
                 }
