@@ -365,8 +365,8 @@ namespace ylands
         public static Item Create(ItemPrototype proto, int count)
         {
             // Count is written directly, so it is not clamped to MaxStackCount here.
-            Entity obj = Entity.Create(proto.EntityPrototype, Vector3.zero, Quaternion.identity, proto.EntityPrototype.WorldPrefabs[0], new PrefabAdornments(), null, null, 1.0f);
-            Item item = obj.GetModule<Item>();
+            Entity entity = Entity.Create(proto.EntityPrototype, Vector3.zero, Quaternion.identity, proto.EntityPrototype.WorldPrefabs[0], new PrefabAdornments(), null, null, 1.0f);
+            Item item = entity.GetModule<Item>();
             item._count = count;
             return item;
         }
@@ -375,11 +375,11 @@ namespace ylands
         {
             // The copy starts with a full stack and is marked mutable so it is not treated as the
             // catalog original.
-            var a = Item.Create(catalogItem.Prototype, catalogItem.Prototype.MaxStackCount);
-            a.CustomColor = catalogItem.CustomColor;
-            a.Entity.Prefab = catalogItem.Entity.Prefab;
-            a.Flags |= ItemFlags.MutableCatalogInstance;
-            return a;
+            var copy = Item.Create(catalogItem.Prototype, catalogItem.Prototype.MaxStackCount);
+            copy.CustomColor = catalogItem.CustomColor;
+            copy.Entity.Prefab = catalogItem.Entity.Prefab;
+            copy.Flags |= ItemFlags.MutableCatalogInstance;
+            return copy;
         }
 
         #region rechargeable
