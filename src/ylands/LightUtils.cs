@@ -18,7 +18,7 @@ namespace ylands
     {
       if ((UnityEngine.Object) gameObject == (UnityEngine.Object) null)
         return 0.0f;
-      float num1 = 0.0f;
+      float intensity = 0.0f;
       scratchLights.Clear();
       gameObject.GetComponentsInChildren<Light>(scratchLights);
       for (int index = 0; index < scratchLights.Count; ++index)
@@ -26,19 +26,19 @@ namespace ylands
         Light scratchLight = scratchLights[index];
         if (scratchLight.enabled && scratchLight.gameObject.activeInHierarchy)
         {
-          float num2 = (scratchLight.transform.position - worldPos).magnitude;
-          if ((double) num2 < (double) scratchLight.range)
+          float distance = (scratchLight.transform.position - worldPos).magnitude;
+          if ((double) distance < (double) scratchLight.range)
           {
             // Spot lights fall off linearly: at half range with intensity 2 this adds (1 - 0.5) *
             // 2 = 1.
             if (scratchLight.type == LightType.Spot)
-              num1 += (float) (1.0 - (double) num2 / (double) scratchLight.range) * scratchLight.intensity * 1f;
+              intensity += (float) (1.0 - (double) distance / (double) scratchLight.range) * scratchLight.intensity * 1f;
             else if (scratchLight.type == LightType.Point)
-              num1 += (float) (1.0 - (double) num2 * (double) num2 / ((double) scratchLight.range * (double) scratchLight.range)) * scratchLight.intensity * 1f;
+              intensity += (float) (1.0 - (double) distance * (double) distance / ((double) scratchLight.range * (double) scratchLight.range)) * scratchLight.intensity * 1f;
           }
         }
       }
-      return num1;
+      return intensity;
     }
 
     /// <summary>
@@ -47,13 +47,13 @@ namespace ylands
     /// </summary>
     public static float GetLightIntensity(Vector3 worldPos)
     {
-      float num = 0.0f;
+      float intensity = 0.0f;
       List<Light> scratchLights = StaticListInstance<Light>.ClearAndGet();
       for (int index = 0; index < g.Players.Count; ++index)
       {
         Player player = g.Players[index];
         if ((bool) (UnityEngine.Object) player.Script)
-          num += LightUtils.GetLightIntensity(player.Script.Visuals.GetObjectInSlot(VisualSlot._BEGIN), worldPos, scratchLights);
+          intensity += LightUtils.GetLightIntensity(player.Script.Visuals.GetObjectInSlot(VisualSlot._BEGIN), worldPos, scratchLights);
       }
       WorldEngine engine = g.World.Engine;
       List<TerrainBlock> scratchBlocks = StaticListInstance<TerrainBlock>.ClearAndGet();
@@ -65,8 +65,8 @@ namespace ylands
       LightUtils.AddIfNotPresent(scratchBlocks, engine.GetBlockFromWorldPosition(worldPos + new Vector3(-10f, 0.0f, 10f)));
       LightUtils.AddIfNotPresent(scratchBlocks, engine.GetBlockFromWorldPosition(worldPos + new Vector3(-10f, 0.0f, -10f)));
       for (int index = 0; index < scratchBlocks.Count; ++index)
-        num += LightUtils.GetLightIntensity(scratchBlocks[index].Object, worldPos, scratchLights);
-      return Mathf.Min(1f, num);
+        intensity += LightUtils.GetLightIntensity(scratchBlocks[index].Object, worldPos, scratchLights);
+      return Mathf.Min(1f, intensity);
     }
 
     private static void AddIfNotPresent(List<TerrainBlock> blocks, TerrainBlock block)
