@@ -469,10 +469,10 @@ namespace ylands
       GameObject structures = new GameObject("Yland centers");
       foreach (YlandCenter ylandCenter in g.GameState.Settings.mYlandCenters)
       {
-        GameObject obj = new GameObject();
-        obj.name = g.DB.GetBiomeArea(ylandCenter.Biome).Name + " [" + g.DB.GetYlandTheme(ylandCenter.Theme) + "] HEIGHT " + ylandCenter.IslandiseHeightMultiplier;
-        obj.transform.parent = structures.transform;
-        obj.transform.position = new Vector3(ylandCenter.Position.x, g.GameState.Settings.mSeaWaterLevel, ylandCenter.Position.y);
+        GameObject centerObj = new GameObject();
+        centerObj.name = g.DB.GetBiomeArea(ylandCenter.Biome).Name + " [" + g.DB.GetYlandTheme(ylandCenter.Theme) + "] HEIGHT " + ylandCenter.IslandiseHeightMultiplier;
+        centerObj.transform.parent = structures.transform;
+        centerObj.transform.position = new Vector3(ylandCenter.Position.x, g.GameState.Settings.mSeaWaterLevel, ylandCenter.Position.y);
       }
     }
 
@@ -490,9 +490,9 @@ namespace ylands
           continue;
 
         // BlueprintID is shown counted from 1.
-        GameObject obj = new GameObject(string.Format("{0} ({1})", g.DB.GetRandomEncounter(re.EncounterID).Name, re.BlueprintID + 1));
-        obj.transform.parent = structures.transform;
-        obj.transform.position = re.Position;
+        GameObject encounterObj = new GameObject(string.Format("{0} ({1})", g.DB.GetRandomEncounter(re.EncounterID).Name, re.BlueprintID + 1));
+        encounterObj.transform.parent = structures.transform;
+        encounterObj.transform.position = re.Position;
       }
     }
 
