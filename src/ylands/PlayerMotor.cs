@@ -44,20 +44,20 @@ namespace ylands {
         }
 
         private static Vector3 SampleMainDirections(Vector3 forward, Vector3 right, MovementFlag flags) {
-            Vector3 vector = Vector3.zero;
+            Vector3 direction = Vector3.zero;
             if ((flags & MovementFlag.LEFT) != 0) {
-                vector -= right;
+                direction -= right;
             }
             if ((flags & MovementFlag.RIGHT) != 0) {
-                vector += right;
+                direction += right;
             }
             if ((flags & MovementFlag.FORWARD) != 0) {
-                vector += forward;
+                direction += forward;
             }
             if ((flags & MovementFlag.BACK) != 0) {
-                vector -= forward;
+                direction -= forward;
             }
-            return vector;
+            return direction;
         }
 
         private static void EnterSwimMode(Player player) {
@@ -249,8 +249,8 @@ namespace ylands {
             float factor = water ? 0.3f : 1f;
             float energy = (37f * fallingVelocity.y) * fallingVelocity.y;
             float angle = Vector3.Angle(fallingVelocity, Vector3.down);
-            float angleFactor = factor * Mathf.Clamp((float)(1f - (angle / 90f)), (float)0.1f, (float)1f);
-            return (((angleFactor * energy) * ((float)0.01f)));
+            float angleFactor = factor * Mathf.Clamp(1f - (angle / 90f), 0.1f, 1f);
+            return (((angleFactor * energy) * 0.01f));
         }
 
         private static void HandleFallEnd(Player player, Vector3 fallingVelocity, bool water, bool isFirstTime) {
@@ -355,8 +355,7 @@ namespace ylands {
                 Vector3 normalized = ExtractDirectionVector(instructions, desiredYFacing, false, false).normalized;
                 player.Motion.Velocity = player.MoveSpeed * normalized;
                 if (instructions[MovementFlag.JUMP]) {
-                    float num = 1.25f;
-                    player.Motion.Velocity += (Vector3.up * Mathf.Sqrt(((2f * num) * g.Constant.Gravity)));
+                    player.Motion.Velocity += (Vector3.up * Mathf.Sqrt(((2f * JUMP_HEIGHT) * g.Constant.Gravity)));
                     PlayerInVehicle followDynamicObject = player.Script.FollowDynamicObject;
                     if (followDynamicObject != null) {
                         player.Motion.Velocity += (followDynamicObject.LastDelta / dt);
@@ -398,7 +397,7 @@ namespace ylands {
             if (player.CanMove) {
                 Vector3 normalized = ExtractDirectionVector(instructions, desiredYFacing, true, false).normalized;
                 player.Motion.Velocity = normalized * player.MoveSpeed * 0.5f;
-                float verticalSpeed = normalized.y * ((float)2f);
+                float verticalSpeed = normalized.y * 2f;
                 if (verticalSpeed > 1.5f) {
                     verticalSpeed = 1.5f;
                 }
