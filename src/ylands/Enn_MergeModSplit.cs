@@ -56,14 +56,14 @@ namespace ylands
 
         public sealed override void SettleFlow(EnergyNetworkFlowContext context)
         {
-            float num = 0f;
+            float totalPower = 0f;
             for (int i = 0; i < (int)this._nInputs; i++)
             {
-                num += this.GetInputPort(i).Power;
+                totalPower += this.GetInputPort(i).Power;
             }
             // Sum plus _mod, floored at zero: inputs 2 and 3 with _mod -1 give 4.
-            num = UnityEngine.Mathf.Max(0f + num + this._mod, 0f);
-            if (num > 0f)
+            totalPower = UnityEngine.Mathf.Max(0f + totalPower + this._mod, 0f);
+            if (totalPower > 0f)
             {
                 this.EnergyUsed = -this._mod;
                 this.EnergyNeeded = 0f;
@@ -74,23 +74,23 @@ namespace ylands
                 this.EnergyNeeded = -this._mod;
             }
             // Counts only connected outputs so unplugged ones take no share.
-            int num2 = 0;
+            int connectedOutputs = 0;
             for (int j = 0; j < (int)this._nOutputs; j++)
             {
                 if (this.GetOutputPort(j).IsConnected)
                 {
-                    num2++;
+                    connectedOutputs++;
                 }
             }
             // 4 over two connected outputs gives 2 each. With no connected outputs this divides by
             // zero, but no port receives the result.
-            float num3 = num / (float)num2;
+            float powerPerOutput = totalPower / (float)connectedOutputs;
             for (int k = 0; k < (int)this._nOutputs; k++)
             {
                 EnergyNetworkPort outputPort = this.GetOutputPort(k);
                 if (outputPort.IsConnected)
                 {
-                    outputPort.Power = num3;
+                    outputPort.Power = powerPerOutput;
                 }
             }
         }
