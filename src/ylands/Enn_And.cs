@@ -17,7 +17,7 @@ namespace ylands
 		public sealed override void SettleFlow(EnergyNetworkFlowContext context)
 		{
 			int i = 0;
-			while (i < (int)this._nInputs)
+			while (i < this._nInputs)
 			{
 				EnergyNetworkPort inputPort = this.GetInputPort(i);
 				// One dead input turns the output off and records the gate's cost as needed but

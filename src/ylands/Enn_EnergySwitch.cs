@@ -37,21 +37,21 @@ namespace ylands
             this.EnergyUsed = 0f;
             // Defaults to needing its cost when ports are unresolved or the switch is off.
             this.EnergyNeeded = -this._mod;
-            EnergyNetworkPort energyNetworkPort;
-            EnergyNetworkPort energyNetworkPort2;
-            if (base.GetOutInPorts(out energyNetworkPort, out energyNetworkPort2))
+            EnergyNetworkPort output;
+            EnergyNetworkPort input;
+            if (base.GetOutInPorts(out output, out input))
             {
                 if (this.On)
                 {
-                    energyNetworkPort.Power = energyNetworkPort2.Power + this._mod;
+                    output.Power = input.Power + this._mod;
                     // Cost is counted as used only if the input can cover it; input 0.5 leaves
                     // output -0.5, used 0 and needed 1.
-                    this.EnergyUsed = ((energyNetworkPort2.Power >= -this._mod) ? (-this._mod) : 0f);
-                    this.EnergyNeeded = ((energyNetworkPort2.Power < -this._mod) ? (-this._mod) : 0f);
+                    this.EnergyUsed = ((input.Power >= -this._mod) ? (-this._mod) : 0f);
+                    this.EnergyNeeded = ((input.Power < -this._mod) ? (-this._mod) : 0f);
                     return;
                 }
                 // Off cuts the output but leaves the cost counted as needed.
-                energyNetworkPort.Power = 0f;
+                output.Power = 0f;
             }
         }
 
@@ -128,7 +128,7 @@ namespace ylands
         {
             // Bit at this module's buffer offset tells whether the On property changed on the
             // client.
-            if ((1U & (ulong)(changedPropertyFlags >> this._propertyBufferOffset)) != 0UL)
+            if ((1U & (changedPropertyFlags >> this._propertyBufferOffset)) != 0UL)
             {
                 base.Network.Simulation.SettleFlowLater(base.Network);
                 this.SynchronizeGameObjectState();

@@ -33,14 +33,14 @@ namespace ylands
         public sealed override void SettleFlow(EnergyNetworkFlowContext context)
         {
             this._bModelOn = false;
-            EnergyNetworkPort energyNetworkPort;
-            EnergyNetworkPort energyNetworkPort2;
-            if (base.GetOutInPorts(out energyNetworkPort, out energyNetworkPort2))
+            EnergyNetworkPort output;
+            EnergyNetworkPort input;
+            if (base.GetOutInPorts(out output, out input))
             {
-                this._bModelOn = (energyNetworkPort2.Power >= (float)this._lampData.EnergyThreshold);
+                this._bModelOn = (input.Power >= (float)this._lampData.EnergyThreshold);
                 // Output equals input minus threshold minus 1, never below zero: input 10 with
                 // threshold 3 gives 6.
-                energyNetworkPort.Power = UnityEngine.Mathf.Max(0f, energyNetworkPort2.Power - (float)this._lampData.EnergyThreshold + this._mod);
+                output.Power = UnityEngine.Mathf.Max(0f, input.Power - (float)this._lampData.EnergyThreshold + this._mod);
             }
             // Runs even without resolved ports so the model shows off.
             this._lampData.SynchronizeGameObjectState(this.Owner.Script, this._bModelOn, false);

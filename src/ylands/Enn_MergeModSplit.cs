@@ -57,7 +57,7 @@ namespace ylands
         public sealed override void SettleFlow(EnergyNetworkFlowContext context)
         {
             float totalPower = 0f;
-            for (int i = 0; i < (int)this._nInputs; i++)
+            for (int i = 0; i < this._nInputs; i++)
             {
                 totalPower += this.GetInputPort(i).Power;
             }
@@ -75,7 +75,7 @@ namespace ylands
             }
             // Counts only connected outputs so unplugged ones take no share.
             int connectedOutputs = 0;
-            for (int j = 0; j < (int)this._nOutputs; j++)
+            for (int j = 0; j < this._nOutputs; j++)
             {
                 if (this.GetOutputPort(j).IsConnected)
                 {
@@ -85,7 +85,7 @@ namespace ylands
             // 4 over two connected outputs gives 2 each. With no connected outputs this divides by
             // zero, but no port receives the result.
             float powerPerOutput = totalPower / (float)connectedOutputs;
-            for (int k = 0; k < (int)this._nOutputs; k++)
+            for (int k = 0; k < this._nOutputs; k++)
             {
                 EnergyNetworkPort outputPort = this.GetOutputPort(k);
                 if (outputPort.IsConnected)

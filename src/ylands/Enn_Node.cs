@@ -52,19 +52,19 @@ namespace ylands
 		{
 			this.EnergyUsed = 0f;
 			this.EnergyNeeded = -this._mod;
-			EnergyNetworkPort energyNetworkPort;
-			EnergyNetworkPort energyNetworkPort2;
-			if (base.GetOutInPorts(out energyNetworkPort, out energyNetworkPort2))
+			EnergyNetworkPort output;
+			EnergyNetworkPort input;
+			if (base.GetOutInPorts(out output, out input))
 			{
 				// Input 3 gives output 2; input 1 or less gives 0 and leaves the cost needed but
 				// unused.
-				float num = UnityEngine.Mathf.Max(energyNetworkPort2.Power + this._mod, 0f);
-				if (num > 0f)
+				float outputPower = UnityEngine.Mathf.Max(input.Power + this._mod, 0f);
+				if (outputPower > 0f)
 				{
 					this.EnergyUsed = -this._mod;
 					this.EnergyNeeded = 0f;
 				}
-				energyNetworkPort.Power = num;
+				output.Power = outputPower;
 			}
 		}
 

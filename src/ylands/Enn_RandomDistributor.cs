@@ -37,8 +37,8 @@ namespace ylands
 					this._outputNo = UnityEngine.Random.Range(0, 2);
 				}
 				// Input 0.5 gives output 0 but the cost still counts as used.
-				float num = UnityEngine.Mathf.Max(0f, power + this._mod);
-				this.GetOutputPort(this._outputNo).Power = num;
+				float outputPower = UnityEngine.Mathf.Max(0f, power + this._mod);
+				this.GetOutputPort(this._outputNo).Power = outputPower;
 				this.GetOutputPort(1 - this._outputNo).Power = 0f;
 				this.EnergyUsed = -this._mod;
 				this.EnergyNeeded = 0f;
