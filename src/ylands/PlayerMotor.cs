@@ -442,11 +442,11 @@ namespace ylands {
                 player.Motion.SwimHeight += dt * 1.5f;
                 player.Motion.SwimHeight = Mathf.Min(player.Motion.SwimHeight, -0.05f);
             }
-            swimYOffset += (waveHeight * ((float)0.5f)) * waveFactor;
+            swimYOffset += (waveHeight * 0.5f) * waveFactor;
             float y = player.Position.y;
             float targetY = (player.Motion.SwimInfo.WaterSurfaceLevel + swimYOffset) + swimHeight;
             float deltaY = targetY - y;
-            deltaY *= (deltaY > 0f) ? ((float)9.099999f) : ((float)13f);
+            deltaY *= (deltaY > 0f) ? 9.099999f : 13f;
             player.Motion.Velocity.y = deltaY;
             MoveAndUpdateWaterInfo(player, dt, Math.Max(0f, waveHeight));
             if (player.CanTurn) {
