@@ -69,7 +69,7 @@ namespace ylands
 		/// </summary>
 		public static GameObject CreateFadeOutProxy(GameObject go)
 		{
-			GameObject proxy = (GameObject) UnityEngine.Object.Instantiate(go);
+			GameObject proxy = UnityEngine.Object.Instantiate(go);
 			proxy.name += "fade proxy";
 			var script = proxy.AddMissingComponent<CEntityScript>();
 			proxy.transform.position = go.transform.position;

@@ -115,9 +115,7 @@ namespace ylands
 			
 			if (_prefab)
 			{
-				GameObject pGO = (GameObject)GameObject.Instantiate(_prefab);
-
-				return pGO;
+				return GameObject.Instantiate(_prefab);
 			}
 
 			UnityEngine.Debug.LogErrorFormat("missing particle system prefab");

@@ -561,22 +561,22 @@ namespace ylands
 
 			m_FinalPreviewObjectParent = new GameObject("Final preview object parent");
       m_FinalPreviewObjectParent.transform.parent = m_PlacingObjectsParent.transform;
-      m_FinalPreviewObject = GameObject.Instantiate(m_PreviewObject) as GameObject;
+      m_FinalPreviewObject = GameObject.Instantiate(m_PreviewObject);
       DisableHelperObject(m_FinalPreviewObject);
       
       m_HelperPreviewObjectParent = new GameObject("Helper preview object parent");
       m_HelperPreviewObjectParent.transform.parent = m_PlacingObjectsParent.transform;
-      m_HelperPreviewObject = GameObject.Instantiate(m_PreviewObject) as GameObject;
+      m_HelperPreviewObject = GameObject.Instantiate(m_PreviewObject);
       DisableHelperObject(m_HelperPreviewObject);
 
       m_Helper2PreviewObjectParent = new GameObject("Helper 2 preview object parent");
       m_Helper2PreviewObjectParent.transform.parent = m_PlacingObjectsParent.transform;
-      m_Helper2PreviewObject = GameObject.Instantiate(m_PreviewObject) as GameObject;
+      m_Helper2PreviewObject = GameObject.Instantiate(m_PreviewObject);
       DisableHelperObject(m_Helper2PreviewObject);
 
       m_CollisionPreviewObjectParent = new GameObject("Collision preview object parent");
       m_CollisionPreviewObjectParent.transform.parent = m_PlacingObjectsParent.transform;
-      m_CollisionPreviewObject = GameObject.Instantiate(m_PreviewObject) as GameObject;
+      m_CollisionPreviewObject = GameObject.Instantiate(m_PreviewObject);
 			m_CollisionPreviewObject.layer = g.Constant.LayerPlacingPreview;
 			DisableHelperObject(m_CollisionPreviewObject);
 
@@ -597,7 +597,7 @@ namespace ylands
 
       m_HelperLineRenderer = m_FinalPreviewObjectParent.AddComponent<LineRenderer>();
       m_HelperLineRenderer.enabled = false;
-      m_GizmoSphere = GameObject.Instantiate(Base.Assets.AssetManager.Instance.Load<GameObject>("Prefabs/Essentials/uiGizmo")) as GameObject;
+      m_GizmoSphere = GameObject.Instantiate(Base.Assets.AssetManager.Instance.Load<GameObject>("Prefabs/Essentials/uiGizmo"));
       m_GizmoSphere.GetComponent<Renderer>().enabled = false;
 
       m_GizmoCrossesParent = new GameObject("Gizmo crosses parent");
@@ -635,7 +635,7 @@ namespace ylands
       m_GizmoSphere.transform.localScale = new Vector3(CUBE_SIDE_SIZE, CUBE_SIDE_SIZE, CUBE_SIDE_SIZE);
       UnityEngine.Object.Destroy(m_GizmoSphere.GetComponent<Collider>());
 
-      m_RayCastHitObject = GameObject.Instantiate(Base.Assets.AssetManager.Instance.Load<GameObject>("Prefabs/Essentials/PlacingHitPoint")) as GameObject;
+      m_RayCastHitObject = GameObject.Instantiate(Base.Assets.AssetManager.Instance.Load<GameObject>("Prefabs/Essentials/PlacingHitPoint"));
       m_RayCastHitObject.transform.parent = m_PlacingObjectsParent.transform;
       m_RayCastHitObject.transform.localScale = new Vector3(0.05f, 0.05f, 0.05f);
       UnityEngine.Object.Destroy(m_RayCastHitObject.GetComponent<Collider>());
@@ -736,7 +736,7 @@ namespace ylands
 
       if (m_Blueprint)
       {
-        m_BlueprintCollisionObject = GameObject.Instantiate(m_PreviewObject) as GameObject;
+        m_BlueprintCollisionObject = GameObject.Instantiate(m_PreviewObject);
         DisableHelperObject(m_BlueprintCollisionObject);
         colPreObjectRigitBody = m_BlueprintCollisionObject.GetComponent<Rigidbody>();
         if (colPreObjectRigitBody == null)
@@ -1392,11 +1392,11 @@ namespace ylands
               // Terrain hits are tested straight down from half a cell above the clamped position.
               // If ground lies within a third of a cell, the block is raised one full cell, so it
               // sits on the terrain instead of in it. The visible hit marker is raised with it.
-              Ray downRay = new Ray(new Vector3(m_CurrentPos.x, m_CurrentPos.y + ((float)CUBE_SIDE_SIZE_HALF), m_CurrentPos.z), Vector3.down);
+              Ray downRay = new Ray(new Vector3(m_CurrentPos.x, m_CurrentPos.y + CUBE_SIDE_SIZE_HALF, m_CurrentPos.z), Vector3.down);
               if(Physics.Raycast(downRay, m_GroundConnectionMaxDistance, CGameModeManager.Instance.GetPlacingSnappingLayerMask()))
               {
-                m_CurrentPos = new Vector3(m_CurrentPos.x, m_CurrentPos.y + ((float)CUBE_SIDE_SIZE), m_CurrentPos.z);
-                realHitPoint = new Vector3(realHitPoint.x, realHitPoint.y + ((float)CUBE_SIDE_SIZE), realHitPoint.z);
+                m_CurrentPos = new Vector3(m_CurrentPos.x, m_CurrentPos.y + CUBE_SIDE_SIZE, m_CurrentPos.z);
+                realHitPoint = new Vector3(realHitPoint.x, realHitPoint.y + CUBE_SIDE_SIZE, realHitPoint.z);
               }
             }
 

@@ -238,7 +238,7 @@ namespace ylands
 				original = proto.WorldPrefabs[variant.PrefabIndex].Prefab;
 			}
 				
-			UnityEngine.GameObject newPrefab = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(original);
+			UnityEngine.GameObject newPrefab = UnityEngine.Object.Instantiate(original);
 
 			// Color adornment is applied only to prototypes with color variants, on the new
 			// instance, leaving the prefab asset untouched.

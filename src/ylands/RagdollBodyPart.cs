@@ -26,7 +26,7 @@ namespace ylands
 			if (_player.ShowScore)
 			{
 				_helper.Score += score;
-				GameObject go = (GameObject)Instantiate(_helper.ScoreTextTemplate);
+				GameObject go = Instantiate(_helper.ScoreTextTemplate);
 				go.GetComponent<TextMesh>().text = score.ToString();
 				go.transform.position = transform.position;
 				go.transform.Translate(0, 1, 0);

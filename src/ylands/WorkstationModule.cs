@@ -345,7 +345,7 @@ namespace ylands
 			Upgrade u = Workstation.Upgrades[upgrade.UpgradeIndex];
 
 			PrefabReference prefab = u.UpgradeItem.EntityPrototype.WorldPrefabs[0];
-			var goItem = ( UnityEngine.Object.Instantiate( prefab.Prefab ) as GameObject ).transform;
+			var goItem = UnityEngine.Object.Instantiate( prefab.Prefab ).transform;
 			goItem.parent = parent;
 			goItem.localPosition = u.GetTransitionOffset( upgrade.Index );
 			goItem.localRotation = u.GetRotation( upgrade.Index );

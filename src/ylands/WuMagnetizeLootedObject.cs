@@ -96,11 +96,11 @@ namespace ylands
 			// spawn dynamic item above loot
 			var spawnPos = moduleHost.Position + target.GO.GetBounds().extents.y / 2.0f * Vector3.up;
 			// Uses the first world prefab, so the prototype needs at least one.
-			GameObject obj = (GameObject)GameObject.Instantiate(proto.EntityPrototype.WorldPrefabs[0].Prefab, spawnPos, Quaternion.identity);
-			obj.SetLayerRecursively(g.Constant.LayerIgnoreRaycast);
+			GameObject lootObject = GameObject.Instantiate(proto.EntityPrototype.WorldPrefabs[0].Prefab, spawnPos, Quaternion.identity);
+			lootObject.SetLayerRecursively(g.Constant.LayerIgnoreRaycast);
 			
 			// collect it
-			return YlandSceneCoroutineHost.Start(MagnetizeLootedObjectCoro(target.Transform, obj.transform, true));
+			return YlandSceneCoroutineHost.Start(MagnetizeLootedObjectCoro(target.Transform, lootObject.transform, true));
 		}
 		
 		static void PlayParticles(Vector3 position) {
