@@ -133,8 +133,8 @@ namespace ylands
 
         public static ProjectileHandler Launch(Ray ray, Entity attacker, int prefabId, EntityVariantDescriptor descr, int AssetId, float strength)
         {
-            var entityToThrow = (EntityPrototype)g.DB.GetEntity(new AssetID(AssetId));
-            var prefab = (PrefabReference)entityToThrow.WorldPrefabs[prefabId];
+            var entityToThrow = g.DB.GetEntity(new AssetID(AssetId));
+            var prefab = entityToThrow.WorldPrefabs[prefabId];
 
             var go = entityToThrow.WorldPrefabs[prefabId].Pool.GetDefaultObject(false, true);
             var handler = go.AddMissingComponent<ProjectileHandler>();

@@ -176,7 +176,7 @@ namespace ylands
 		{
 			var placedEntity = ItemUtils.PlaceItemEntity(player.ActiveItem.Prototype, default(EntityVariantDescriptor),1, orientation, position);
 			this.Entity = placedEntity;
-			var tremine = (TimedExplosive) Entity.GetModule<TimedExplosive>();
+			var tremine = Entity.GetModule<TimedExplosive>();
 			tremine.Owner = player;
 			Ignite();
 			

@@ -169,10 +169,10 @@ namespace ylands
             // Remove and attach modules from old to new entity
 
             {
-                var oldWsm = (WorkstationModule)entity.GetModule<WorkstationModule>();
+                var oldWsm = entity.GetModule<WorkstationModule>();
                 if (oldWsm != null)
                 {
-                    var newWsm = (WorkstationModule)newEntity.GetModule<WorkstationModule>();
+                    var newWsm = newEntity.GetModule<WorkstationModule>();
 
                     // copy parameter modifier
                     oldWsm.CraftingTimeMultiplier = newWsm.CraftingTimeMultiplier;
@@ -187,7 +187,7 @@ namespace ylands
             }
 
             {
-                var oldEnm = (EnergyNetworkNode)entity.GetModule<EnergyNetworkNode>();
+                var oldEnm = entity.GetModule<EnergyNetworkNode>();
                 if (oldEnm != null)
                 {
                     // The new entity must already have an energy node, since it is removed in
@@ -200,7 +200,7 @@ namespace ylands
             }
 
             {
-                var sign = (SignPostModule)entity.GetModule<SignPostModule >();
+                var sign = entity.GetModule<SignPostModule >();
                 if (sign != null)
                 {
                     entity.RemoveModule(sign);
