@@ -85,9 +85,9 @@ namespace ylands
                     {
                         old = Block.GetFloat(x + minVoxel.x, y + minVoxel.y, z + minVoxel.z);
                         if (bpRules.AddTerrain)
-                            old = Mathf.Max((float)theVoxels[x, y, z].volume, old);
+                            old = Mathf.Max(theVoxels[x, y, z].volume, old);
                         if (bpRules.RemoveTerrain)
-                            old = Mathf.Min((float)theVoxels[x, y, z].volume, old);
+                            old = Mathf.Min(theVoxels[x, y, z].volume, old);
                         if (bpRules.ChangeTerrainType)
                             Block.SetByteAndFloat(x + minVoxel.x, y + minVoxel.y, z + minVoxel.z, theVoxels[x, y, z].type, old);
                         else

@@ -59,7 +59,7 @@ namespace ylands
         {
           _voxelIdToVeinColor[i] = v.ColorData as VeinColorData;
           // The shift is on a 64-bit ulong, so ids of 64 and above wrap onto lower bits.
-          _useVeinColors |= (UInt64)(1UL << i);
+          _useVeinColors |= (1UL << i);
         }
       }
 
@@ -91,7 +91,7 @@ namespace ylands
         {
           if (voxel.ColorData is BiomeColors)
           {
-            _useBiomeColors |= (UInt64)(1UL << i);
+            _useBiomeColors |= (1UL << i);
 
             BiomeColors biotopeVoxelColor;
             Biotope defaultBiome;
