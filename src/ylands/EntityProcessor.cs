@@ -134,16 +134,16 @@ namespace ylands
                 TerrainBlock block = flush.PerChunk[chunkIdx].Block;
                 TerrainDatas terrainDatas = block.Voxels;
 
-                object obj = terrainDatas != null ? terrainDatas.VolatileUserData : null;
+                object userData = terrainDatas != null ? terrainDatas.VolatileUserData : null;
 
-                if (obj == null)
+                if (userData == null)
                 {
                     while (chunkIdx < flush.Count && flush.PerChunk[chunkIdx].Block == block)
                         chunkIdx++;
                     continue;
                 }
 
-                var worldBlock = (WorldBlockData)(obj);
+                var worldBlock = (WorldBlockData)(userData);
                 var voxelDict = worldBlock._voxelData;
                 lock (voxelDict)
                 {

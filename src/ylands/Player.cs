@@ -462,10 +462,10 @@ namespace ylands
 
 				if(proto.IsStackable)
 				{
-					var count2 = Inventory.Capacity;
+					var capacity = Inventory.Capacity;
 					// Existing stacks are topped up first. Whatever is left then goes into empty
 					// slots, MaxStackCount at a time.
-					for(var i = 0; i < count2 && count > 0; ++i)
+					for(var i = 0; i < capacity && count > 0; ++i)
 					{
 						var item = Inventory[i];
 						if(item != null && item.Prototype == proto)
@@ -483,14 +483,14 @@ namespace ylands
 					}
 				}
 
-				var count3 = Inventory.Capacity;
-				for(var k = 0; k < count3 && count > 0; ++k)
+				var slotCount = Inventory.Capacity;
+				for(var k = 0; k < slotCount && count > 0; ++k)
 				{
 					if(Inventory[k] == null)
 					{
-						var count4 = Math.Min(count, proto.MaxStackCount);
-						addedItem = Inventory.Slots[k] = Item.Create(proto, count4);
-						count -= count4;
+						var stackCount = Math.Min(count, proto.MaxStackCount);
+						addedItem = Inventory.Slots[k] = Item.Create(proto, stackCount);
+						count -= stackCount;
 						addedItem.Object.AddToWorld(World, this);
 
 						WuInventoryAdd.Fire(this, addedItem, k, cause);

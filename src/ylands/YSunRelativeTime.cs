@@ -38,19 +38,19 @@ namespace ylands
         /// </summary>
         public float GetHour(float sunriseHour, float sunsetHour)
         {
-            float num;
+            float hour;
             if (this.sunPhase == YSunRelativeTime.SunPhase.Sunrise)
             {
-                num = sunriseHour + this.hourOffset;
+                hour = sunriseHour + this.hourOffset;
             }
             else
             {
-                num = sunsetHour + this.hourOffset;
+                hour = sunsetHour + this.hourOffset;
             }
             // Adding 24 keeps a negative sum positive before the modulo. An offset below -24 can
             // still give a negative hour.
-            num = (num + 24f) % 24f;
-            return num;
+            hour = (hour + 24f) % 24f;
+            return hour;
         }
     }
 }

@@ -245,15 +245,15 @@ namespace ylands
 
                 // Scaling by frame time makes resizing speed independent of frame rate, e.g. 10
                 // units per second at 0.1 s gives a delta of 1.0.
-                var num = MovementInput.TimeDelta;
+                var timeDelta = MovementInput.TimeDelta;
 
                 switch (Type)
                 {
                     case CycleType.Enlarge:
-                        term.ChangeSize(10.0f * num);
+                        term.ChangeSize(10.0f * timeDelta);
                         break;
                     case CycleType.Shrink:
-                        term.ChangeSize(-10.0f * num);
+                        term.ChangeSize(-10.0f * timeDelta);
                         break;
                     case CycleType.ChangeMode:
                         term.ChangeMainMode();
