@@ -2640,8 +2640,7 @@ namespace ylands
             SerializeToBinary(bs, g.World.CloneSubobjectsWriteContext);
 
             var bd = new BinaryDeserializer(bs.Bytes, 0);
-            var obix = Deserialize(bd, g.World.CloneSubobjectsReadContext);
-            return obix;
+            return Deserialize(bd, g.World.CloneSubobjectsReadContext);
         }
 
         void IEditorObject.AddRelationsToList(List<EditorObjectRelation> relations)

@@ -70,8 +70,7 @@ namespace ylands
             {
                 // The setters allow EXACT_YLAND with a null ExactYland through the ExactYland
                 // property, which would throw here.
-                byte[] array = this._exactYland.ToBytes();
-                binarySerializer.Write(array);
+                binarySerializer.Write(this._exactYland.ToBytes());
             }
             return binarySerializer.Bytes;
         }
@@ -121,8 +120,7 @@ namespace ylands
             if (this._dataType == ScenarioWorld.DataType.EXACT_YLAND)
             {
                 this._exactYland = new ExactYland();
-                byte[] array = bu.ReadByteArray();
-                this._exactYland.FromBytes(array);
+                this._exactYland.FromBytes(bu.ReadByteArray());
             }
         }
 
