@@ -193,8 +193,7 @@ namespace ylands
 		/// </summary>
 		public static float ComputeProjectileSpeed(RangedWeaponFacet weapon, float timeDifference)
         {
-            var zentaVioBow = weapon is BowFacet;
-            if (zentaVioBow)
+            if (weapon is BowFacet)
             {
                 BowFacet bow = weapon as BowFacet;
                 return bow.ProjectileSpeed * Mathf.Clamp(timeDifference, 0.2f, bow.DrawTime);
