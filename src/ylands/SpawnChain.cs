@@ -99,8 +99,8 @@ namespace ylands
             {
                 CustomSerializer = (obj, writer, self) =>
                 {
-                    var self2 = (SpawnChainLink)obj;
-                    var trs = self2.Transitions;
+                    var link = (SpawnChainLink)obj;
+                    var trs = link.Transitions;
                     writer.WriteStartElement("transitions");
                     writer.WriteAttributeString("size", trs.Length.ToString());
                     foreach (var tp in trs)
@@ -135,14 +135,14 @@ namespace ylands
             {
                 CustomSerializer = (obj, writer, self) =>
                 {
-                    var self2 = (SpawnChain)obj;
-                    XmlUtil.WriteSingleValueElem(writer, "root", self2.Root == null ? string.Empty : self2.Root.ID);
+                    var chain = (SpawnChain)obj;
+                    XmlUtil.WriteSingleValueElem(writer, "root", chain.Root == null ? string.Empty : chain.Root.ID);
                     writer.WriteStartElement("links");
-                    writer.WriteAttributeString("size", self2.Links.Length.ToString());
-                    for (int i = 0; i < self2.Links.Length; i++)
+                    writer.WriteAttributeString("size", chain.Links.Length.ToString());
+                    for (int i = 0; i < chain.Links.Length; i++)
                     {
                         writer.WriteStartElement("item");
-                        linkserializer.Serialize(self2.Links[i], writer);
+                        linkserializer.Serialize(chain.Links[i], writer);
                         writer.WriteFullEndElement();
                     }
                     writer.WriteFullEndElement();

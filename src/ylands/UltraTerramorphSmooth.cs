@@ -176,27 +176,27 @@ namespace ylands {
 			for (int x3 = min.x; x3 < max.x; x3++) {
 				for (int z3 = min.z; z3 < max.z; z3++) {
 					float volume = GetSolidVolume(Block, x3, y, z3);
-					int y2 = y;
+					int surfaceY = y;
 					// A full voxel or something solid above means the surface lies higher; climb
 					// until both this voxel and the one above are empty, then step back one.
-					if (volume > 1.99f || GetSolidVolume(Block, x3, y2+1, z3) > 0.01f) {
+					if (volume > 1.99f || GetSolidVolume(Block, x3, surfaceY+1, z3) > 0.01f) {
 						do {
-							volume = GetSolidVolume(Block, x3, ++y2, z3);
-						} while (volume > 0.01f || GetSolidVolume(Block, x3, y2+1, z3) > 0.01f);
-						--y2;
-						volume = GetSolidVolume(Block, x3, y2, z3);
-					} else if (volume < 0.01f || GetSolidVolume(Block, x3, y2-1, z3) < 0.01f) {
+							volume = GetSolidVolume(Block, x3, ++surfaceY, z3);
+						} while (volume > 0.01f || GetSolidVolume(Block, x3, surfaceY+1, z3) > 0.01f);
+						--surfaceY;
+						volume = GetSolidVolume(Block, x3, surfaceY, z3);
+					} else if (volume < 0.01f || GetSolidVolume(Block, x3, surfaceY-1, z3) < 0.01f) {
 						volume = 1.0f;
 						do {
-							volume = GetSolidVolume(Block, x3, --y2, z3);
-							if (!(volume < 0.01f || GetSolidVolume(Block, x3, y2-1, z3) < 0.01f)) {
+							volume = GetSolidVolume(Block, x3, --surfaceY, z3);
+							if (!(volume < 0.01f || GetSolidVolume(Block, x3, surfaceY-1, z3) < 0.01f)) {
 								break;
 							}
-						} while (y2 >= 0);
+						} while (surfaceY >= 0);
 					}
 					// Falling below y 0 means no surface was found in this column.
-					if (y2 < 0) m_voxelHeights[x3 - min.x, z3 - min.z] = NoTerrainValue;
-					else m_voxelHeights[x3 - min.x, z3 - min.z] = (float)y2 + volume;
+					if (surfaceY < 0) m_voxelHeights[x3 - min.x, z3 - min.z] = NoTerrainValue;
+					else m_voxelHeights[x3 - min.x, z3 - min.z] = (float)surfaceY + volume;
 				}
 			}
 		}

@@ -61,12 +61,12 @@ namespace ylands {
         }
       }
       
-      var array = new ValueHolder[holderChain.Count - index];
+      var minimalChain = new ValueHolder[holderChain.Count - index];
       int i = 0;
-      while (i < array.Length) {
-        array[i++] = holderChain[index++];
+      while (i < minimalChain.Length) {
+        minimalChain[i++] = holderChain[index++];
       }
-      return array;
+      return minimalChain;
     }
     
     public static void SetValue(ValueHolder[] holderChain, object value) {

@@ -1057,12 +1057,12 @@ public sealed class WorldData
             // FromBytesV0 uses it to skip broken blocks.
             bw.Write((Int32) 0);
 
-            int rollback2 = bw.Position;
+            int blockStart = bw.Position;
             blockKv.Value.Serialize(bw, context);
-            int lenChunks = bw.Position - rollback2;
-            // The length prefix is the 4 bytes just before rollback2, which is where the
+            int lenChunks = bw.Position - blockStart;
+            // The length prefix is the 4 bytes just before blockStart, which is where the
             // placeholder Int32 was written.
-            bw.WriteAt(rollback2 - 4, lenChunks);
+            bw.WriteAt(blockStart - 4, lenChunks);
 
             var blockStats = blockKv.Value.SaveStats;
             _saveStats.BlockEntityBytes += blockStats.EntityBytes;

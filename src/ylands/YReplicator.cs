@@ -185,11 +185,11 @@ namespace ylands {
 				if (ActiveSlot >= SlotCount) {
 					return;
 				}
-				var obj = g.World.GetObject(Uid);
-				if (obj == null) {
+				var entity = g.World.GetObject(Uid);
+				if (entity == null) {
 					return;
 				}
-				var module = obj.GetModule<YReplicator>();
+				var module = entity.GetModule<YReplicator>();
 				if (module == null) {
 					return;
 				}
