@@ -267,7 +267,7 @@ namespace ylands
 			// - first, we set the transform to where it should be
 			// - then we sync from the transform to data fields
 			// - then the car script updates the local GO position in LateUpdate to whatever
-			//   the physics say is necessary (see #2551)
+			//   the physics say is necessary
 			// - our LateUpdate takes the the data position and applies it (going back to where the CC wants to see it)
 			// - in this frame, in the sim, we don't try to move anymore because didn't use the mover this time
 			if (vehicle.ControllingPlayer != null
