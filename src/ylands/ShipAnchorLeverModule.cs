@@ -101,11 +101,11 @@ namespace ylands
 					_lever = transform;
 					break;
 				}
-				foreach (Transform transform2 in transform)
+				foreach (Transform child in transform)
 				{
-					if (transform2.name.Contains("_Lever"))
+					if (child.name.Contains("_Lever"))
 					{
-						_lever = transform2;
+						_lever = child;
 						break;
 					}
 				}

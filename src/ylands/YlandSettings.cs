@@ -272,10 +272,10 @@ namespace ylands
 			if (mBiotopePiecesLand != null)
 			{
 				serializer.Write(mBiotopePiecesLand.Count);
-				foreach (BiomePieceData current in mBiotopePiecesLand)
+				foreach (BiomePieceData piece in mBiotopePiecesLand)
 				{
-					serializer.Write(current.center);
-					serializer.Write((int)current.biotopeID);
+					serializer.Write(piece.center);
+					serializer.Write((int)piece.biotopeID);
 				}
 			}
 			else
@@ -285,10 +285,10 @@ namespace ylands
 			if (mBiotopePiecesSea != null)
 			{
 				serializer.Write(mBiotopePiecesSea.Count);
-				foreach (BiomePieceData current2 in mBiotopePiecesSea)
+				foreach (BiomePieceData piece in mBiotopePiecesSea)
 				{
-					serializer.Write(current2.center);
-					serializer.Write((int)current2.biotopeID);
+					serializer.Write(piece.center);
+					serializer.Write((int)piece.biotopeID);
 				}
 			}
 			else
@@ -299,15 +299,15 @@ namespace ylands
 			if (mAnimalOccurences != null)
 			{
 				serializer.Write(mAnimalOccurences.Count);
-				foreach (KeyValuePair<VectorI3, List<AnimalBlockData>> current3 in mAnimalOccurences)
+				foreach (KeyValuePair<VectorI3, List<AnimalBlockData>> blockAnimals in mAnimalOccurences)
 				{
-					serializer.Write(current3.Key);
-					serializer.Write(current3.Value.Count);
-					foreach (AnimalBlockData current4 in current3.Value)
+					serializer.Write(blockAnimals.Key);
+					serializer.Write(blockAnimals.Value.Count);
+					foreach (AnimalBlockData animal in blockAnimals.Value)
 					{
-						serializer.Write((int)current4.id);
-						serializer.Write(current4.position);
-						serializer.Write(current4.eulerRotation);
+						serializer.Write((int)animal.id);
+						serializer.Write(animal.position);
+						serializer.Write(animal.eulerRotation);
 					}
 				}
 			}
@@ -318,11 +318,11 @@ namespace ylands
 			if (mRandomEncounters != null)
 			{
 				serializer.Write(mRandomEncounters.Count);
-				foreach (RandomEncounterOccurance current5 in mRandomEncounters)
+				foreach (RandomEncounterOccurance encounter in mRandomEncounters)
 				{
-					serializer.Write((int)current5.EncounterID);
-					serializer.Write(current5.BlueprintID);
-					serializer.Write(current5.Position);
+					serializer.Write((int)encounter.EncounterID);
+					serializer.Write(encounter.BlueprintID);
+					serializer.Write(encounter.Position);
 				}
 			}
 			else
