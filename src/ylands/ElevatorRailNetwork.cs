@@ -30,9 +30,9 @@ namespace ylands
 			_rails.Add(newRail);
 		}
 
-		public void AddRange(ElevatorRailNetwork elevatorRailNetwork2)
+		public void AddRange(ElevatorRailNetwork other)
 		{
-			_rails.AddRange(elevatorRailNetwork2._rails);
+			_rails.AddRange(other._rails);
 		}
 
 		/// <summary>

@@ -58,11 +58,11 @@ namespace ylands
 			return possibleNetworks;
         }
 
-		private static void MergeNetworks(ElevatorRailNetwork elevatorRailNetwork1, ElevatorRailNetwork elevatorRailNetwork2)
+		private static void MergeNetworks(ElevatorRailNetwork target, ElevatorRailNetwork absorbed)
         {
-			elevatorRailNetwork1.AddRange(elevatorRailNetwork2);
+			target.AddRange(absorbed);
 			// Removing the absorbed network keeps each rail in exactly one listed network.
-			_railsList.Remove(elevatorRailNetwork2);
+			_railsList.Remove(absorbed);
         }
 
 		private static System.Collections.Generic.IList<ElevatorRailNetwork> _railsList = new System.Collections.Generic.List<ElevatorRailNetwork>();

@@ -207,12 +207,12 @@ namespace ylands
 		
 		public static void ContactFeedbackLocal(EntityPrototype proto, Vector3 position, bool muteSound = false)
 		{
-			ArtCategory artCategory1 = GetEntityArt(proto);
-			ArtCategory artCategory2 = ArtCategory.DEFAULT;
+			ArtCategory itemArt = GetEntityArt(proto);
+			ArtCategory terrainArt = ArtCategory.DEFAULT;
 			var engine = g.World.Engine;
 			// The second art category comes from the terrain at the contact point.
-			artCategory2 = TerrainUtil.GetArtCategoryAt(engine, position);
-			ArtKit artKit = g.DB.ArtPresets.ItemPlaceArt.Get(artCategory1, artCategory2);
+			terrainArt = TerrainUtil.GetArtCategoryAt(engine, position);
+			ArtKit artKit = g.DB.ArtPresets.ItemPlaceArt.Get(itemArt, terrainArt);
 			if (artKit != null)
 			{
 				if (!muteSound)
@@ -220,7 +220,7 @@ namespace ylands
 				ArtKit.ParticlesLocal(artKit.ParticlesEffectPoint, position, CSingleton<YlandSceneCoroutineHost>.Instance);
 			}
 			else
-				CDebug.Log("Kit is missing for tuple " + (object) artCategory1 + " " + (object) artCategory2);
+				CDebug.Log("Kit is missing for tuple " + (object) itemArt + " " + (object) terrainArt);
 		}
 
 		public static void DropAssociatedLoot(ItemCountPair[] drops, Entity around, Player primaryLootReceiver, bool immediate = true, DamageCause cause = DamageCause.WRATH_OF_ADMIN)

@@ -46,19 +46,19 @@ namespace ylands
                 }
                 // Starts above BlockSizeY, so this loop runs only when the target voxel is already
                 // above the block height.
-                for (int height2 = worldVoxel.y; height2 > sourceBlock.Information.BlockSizeY; height2--)
+                for (int height = worldVoxel.y; height > sourceBlock.Information.BlockSizeY; height--)
                 {
-                    if (sourceBlock.GetFloat(worldVoxel.x, height2, worldVoxel.z, false) < 0.5f)
+                    if (sourceBlock.GetFloat(worldVoxel.x, height, worldVoxel.z, false) < 0.5f)
                     {
-                        worldVoxel.y = height2;
+                        worldVoxel.y = height;
                         break;
                     }
                 }
             }
-            Vector3 normalized = new Vector3(_animal.Transform.forward.x, 0f, _animal.Transform.forward.z).normalized;
+            Vector3 flatForward = new Vector3(_animal.Transform.forward.x, 0f, _animal.Transform.forward.z).normalized;
             // The start is taken 0.3 units behind the animal along its flat forward direction.
-            VectorI3 worldVoxel2 = sourceBlock.GetWorldVoxel(sourceBlock.GetVoxelFromWorldPosition(_animal.Transform.position - normalized * 0.3f));
-            _currentPathFinder = TerrainEngine.PathFinderUtility.AcquireType(sourceBlock, worldVoxel2, worldVoxel, pathType, 2, pathVoxelLimit);
+            VectorI3 startVoxel = sourceBlock.GetWorldVoxel(sourceBlock.GetVoxelFromWorldPosition(_animal.Transform.position - flatForward * 0.3f));
+            _currentPathFinder = TerrainEngine.PathFinderUtility.AcquireType(sourceBlock, startVoxel, worldVoxel, pathType, 2, pathVoxelLimit);
             if (_currentPathFinder == null)
             {
                 _pathFound = false;

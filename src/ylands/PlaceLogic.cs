@@ -2203,22 +2203,22 @@ namespace ylands
       m_SnappedCubeNeighbours = new GameObject[6];
       for (int i = 0; i < m_SnappedCubeNeighboursEnds.Length; i++)
       {
-        GameObject copy = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        GameObject neighbourEnd = GameObject.CreatePrimitive(PrimitiveType.Cube);
         // The end is named after its side, because its index equals the SnapSide value.
-        copy.name = "Cube " + ((SnapSide)i).ToString();
-        copy.transform.parent = borderParent;
-        copy.GetComponent<Collider>().enabled = false;
-        copy.GetComponent<Renderer>().enabled = false;
-        copy.transform.localScale = new Vector3(CUBE_SIDE_SIZE, CUBE_SIDE_SIZE, CUBE_SIDE_SIZE);
+        neighbourEnd.name = "Cube " + ((SnapSide)i).ToString();
+        neighbourEnd.transform.parent = borderParent;
+        neighbourEnd.GetComponent<Collider>().enabled = false;
+        neighbourEnd.GetComponent<Renderer>().enabled = false;
+        neighbourEnd.transform.localScale = new Vector3(CUBE_SIDE_SIZE, CUBE_SIDE_SIZE, CUBE_SIDE_SIZE);
         GameObject.Destroy(m_SnappedCubeNeighboursEnds[i]);
-        m_SnappedCubeNeighboursEnds[i] = copy;
+        m_SnappedCubeNeighboursEnds[i] = neighbourEnd;
 
-        GameObject copy2 = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        copy2.transform.parent = borderParent;
-        copy2.GetComponent<Collider>().enabled = false;
-        copy2.GetComponent<Renderer>().enabled = false;
+        GameObject neighbour = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        neighbour.transform.parent = borderParent;
+        neighbour.GetComponent<Collider>().enabled = false;
+        neighbour.GetComponent<Renderer>().enabled = false;
         GameObject.Destroy(m_SnappedCubeNeighbours[i]);
-        m_SnappedCubeNeighbours[i] = copy2;
+        m_SnappedCubeNeighbours[i] = neighbour;
       }
 
       Bounds tempBounds = m_SnappedCubeBounds;

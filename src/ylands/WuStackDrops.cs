@@ -49,14 +49,14 @@ namespace ylands {
 
             if (go)
             {
-                GameObject go2 = UnityEngine.Object.Instantiate(entity.Prefab.Prefab);
+                GameObject fallingCopy = UnityEngine.Object.Instantiate(entity.Prefab.Prefab);
                 if (entity.Prototype.HasColorVariants)
                 {
-                    entity.Adornments.AdornIfEnabled(go2);
+                    entity.Adornments.AdornIfEnabled(fallingCopy);
                 }
-                go2.transform.position = go.transform.position;
-                Callback ondestroy = new Callback(DestroyGameObjectDelegate, go2);
-                CItemDropMovement restingBox = CItemDropMovement.SimulateFall(entity.Prefab, go2, true, true, false, ondestroy);
+                fallingCopy.transform.position = go.transform.position;
+                Callback ondestroy = new Callback(DestroyGameObjectDelegate, fallingCopy);
+                CItemDropMovement restingBox = CItemDropMovement.SimulateFall(entity.Prefab, fallingCopy, true, true, false, ondestroy);
                 restingBox._ommitContactFeedback = true;
                 restingBox._onlyFallToInitialRestPosition = true;
                 restingBox._castedInitialPosition = true;

@@ -122,13 +122,13 @@ namespace ylands
 					switch (m_state)
 					{
 						case State.Staying:
-							Vector2 dir2 = UnityEngine.Random.insideUnitCircle;
-							dir2 = dir2 * ACTION_RADIUS;
+							Vector2 offset = UnityEngine.Random.insideUnitCircle;
+							offset = offset * ACTION_RADIUS;
 
 							m_targetPoint = Animal.Position;
 
-							m_targetPoint.x += dir2.x;
-							m_targetPoint.z += dir2.y;
+							m_targetPoint.x += offset.x;
+							m_targetPoint.z += offset.y;
 
 							TerrainBlock block =
 								Animal.World.Engine.GetBlockFromWorldPosition(m_targetPoint);
