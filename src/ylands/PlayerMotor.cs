@@ -287,16 +287,16 @@ namespace ylands {
                 bool upForced = false;
                 float minHeight = float.MinValue;
                 if (player.CanMove) {
-                    Vector3 normalized = ExtractDirectionVector(instructions, desiredYFacing, player.Motion.bMouseControlsFlightElevation, true).normalized;
+                    Vector3 direction = ExtractDirectionVector(instructions, desiredYFacing, player.Motion.bMouseControlsFlightElevation, true).normalized;
                     float waterSurfaceLevel = float.MinValue;
                     if (upForced == player.Motion.SwimInfo.bAboveWater) {
                         waterSurfaceLevel = player.Motion.SwimInfo.WaterSurfaceLevel;
                     }
                     minHeight = waterSurfaceLevel - 0.2f;
                     if (upForced && (player.Position.y < minHeight)) {
-                        normalized.y = Mathf.Max(normalized.y, 1f);
+                        direction.y = Mathf.Max(direction.y, 1f);
                     }
-                    player.Motion.Velocity = player.MoveSpeed * normalized;
+                    player.Motion.Velocity = player.MoveSpeed * direction;
                 } else {
                     player.Motion.Velocity = Vector3.zero;
                 }
@@ -352,8 +352,8 @@ namespace ylands {
             }
             float desiredYFacing = SelectDesiredFacing(instructions, player.Motion.FixedFrameFacingY);
             if (player.CanMove) {
-                Vector3 normalized = ExtractDirectionVector(instructions, desiredYFacing, false, false).normalized;
-                player.Motion.Velocity = player.MoveSpeed * normalized;
+                Vector3 direction = ExtractDirectionVector(instructions, desiredYFacing, false, false).normalized;
+                player.Motion.Velocity = player.MoveSpeed * direction;
                 if (instructions[MovementFlag.JUMP]) {
                     player.Motion.Velocity += (Vector3.up * Mathf.Sqrt(((2f * JUMP_HEIGHT) * g.Constant.Gravity)));
                     PlayerInVehicle followDynamicObject = player.Script.FollowDynamicObject;
@@ -366,7 +366,7 @@ namespace ylands {
                 } else {
                     player.Motion.Velocity.y = -10f;
                 }
-                AdjustFacing(instructions, new Vector2(normalized.x, normalized.z), ref desiredYFacing);
+                AdjustFacing(instructions, new Vector2(direction.x, direction.z), ref desiredYFacing);
             } else {
                 player.Motion.Velocity = Vector3.zero;
                 player.Motion.Velocity.y = -10f;
@@ -395,30 +395,30 @@ namespace ylands {
             }
             float desiredYFacing = SelectDesiredFacing(instructions, player.Motion.FixedFrameFacingY);
             if (player.CanMove) {
-                Vector3 normalized = ExtractDirectionVector(instructions, desiredYFacing, true, false).normalized;
-                player.Motion.Velocity = normalized * player.MoveSpeed * 0.5f;
-                float verticalSpeed = normalized.y * 2f;
+                Vector3 direction = ExtractDirectionVector(instructions, desiredYFacing, true, false).normalized;
+                player.Motion.Velocity = direction * player.MoveSpeed * 0.5f;
+                float verticalSpeed = direction.y * 2f;
                 if (verticalSpeed > 1.5f) {
                     verticalSpeed = 1.5f;
                 }
                 else if (verticalSpeed < -1.5f) {
                     verticalSpeed = -1.5f;
                 }
-                if (player.Motion.SwimHeight < -0.3f || normalized.y < -0.78f || normalized.y > 0f) {
+                if (player.Motion.SwimHeight < -0.3f || direction.y < -0.78f || direction.y > 0f) {
                     player.Motion.SwimHeight += dt * verticalSpeed;
                 }
                 if (instructions[MovementFlag.DESCEND]) {
                     player.Motion.SwimHeight -= dt * 1.5f;
                 }
                 if (instructions[MovementFlag.ASCEND]) {
-                    if (normalized.sqrMagnitude < 0.3f || normalized.y > 0.8f) {
+                    if (direction.sqrMagnitude < 0.3f || direction.y > 0.8f) {
                         player.Motion.SwimHeight += dt * 6f;
                     } else {
                         player.Motion.SwimHeight += dt * 1.5f;
                     }
                 }
                 player.Motion.SwimHeight = Mathf.Min(player.Motion.SwimHeight, 0f);
-                Vector3 horizontal = new Vector3(normalized.x, 0f, normalized.z);
+                Vector3 horizontal = new Vector3(direction.x, 0f, direction.z);
                 if (horizontal.sqrMagnitude > 0.1f && !instructions[MovementFlag.IS_FPS_CAMERA]) {
                     desiredYFacing = 57.29578f * Mathf.Atan2(horizontal.x, horizontal.z);
                 }
@@ -434,7 +434,7 @@ namespace ylands {
                 wakeTime = instructions.WaveSimulationTime;
             }
             float waveHeight = WaterManager.Instance.GetWaveHeight(player.Position, player.Motion.SwimInfo.WaterDepth, wakeTime);
-            float waveFactor = 1f - (Math.Max(player.Motion.SwimHeight, -1.5f) / -1.5f);
+            float waveFactor = 1f - (Math.Max(player.Motion.SwimHeight, WAVES_HEIGHT_LIMIT_UNDER_WATER) / WAVES_HEIGHT_LIMIT_UNDER_WATER);
             if (player.Motion.SwimHeight < -player.Motion.SwimInfo.WaterDepth) {
                 player.Motion.SwimHeight = -player.Motion.SwimInfo.WaterDepth;
             }

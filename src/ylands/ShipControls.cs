@@ -16,20 +16,20 @@ namespace ylands
 			if (discreteControls.MoveForwardDown(input))
 			{
 				CSingleton<CControls>.Instance.ActiveController.Autorun = true;
-				if (forward != 2)
+				if (forward != MOVEMENT_TYPE_MAX)
 				{
 					movementFlag |= MovementFlag.MOUNT_FASTER;
 				}
-				forward = Mathf.Min(2, forward + 1);
+				forward = Mathf.Min(MOVEMENT_TYPE_MAX, forward + 1);
 			}
 			if (discreteControls.MoveBackDown(input))
 			{
 				CSingleton<CControls>.Instance.ActiveController.Autorun = true;
-				if (forward != -2)
+				if (forward != -MOVEMENT_TYPE_MAX)
 				{
 					movementFlag |= MovementFlag.MOUNT_SLOWER;
 				}
-				forward = Mathf.Max(-2, forward - 1);
+				forward = Mathf.Max(-MOVEMENT_TYPE_MAX, forward - 1);
 			}
 			if (CSingleton<CControls>.Instance.ActiveController.Autorun)
 			{
@@ -41,7 +41,7 @@ namespace ylands
 				else if (forward == 0)
 				{
 					CSingleton<CControls>.Instance.ActiveController.Autorun = false;
-					LingerForward(true, 5f);
+					LingerForward(true, LINGERING_TIME);
 				}
 			}
 			if (discreteControls.MoveLeft(input))
@@ -71,7 +71,7 @@ namespace ylands
 				else if (forward == 0)
 				{
 					CSingleton<CControls>.Instance.ActiveController.Autorun = false;
-					LingerForward(true, 5f);
+					LingerForward(true, LINGERING_TIME);
 				}
 			}
 			if (base.LingeringTimer.IsPending())

@@ -8,7 +8,7 @@ namespace ylands
 		public static void ChangeSize(IUltraTerraformer terraformer, float delta)
 		{
 			// The size is always kept in the range 1.5 to 5; for example 4.5 + 1 becomes 5.
-			terraformer.MorphSize = Mathf.Clamp(terraformer.MorphSize + delta, 1.5f, 5f);
+			terraformer.MorphSize = Mathf.Clamp(terraformer.MorphSize + delta, MinSize, MaxSize);
 		}
 
 		private static void SyncSolidVoxelWithId(IUltraTerraformer terraformer)
