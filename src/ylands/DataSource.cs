@@ -234,7 +234,7 @@ namespace ylands
 		{
 			// Entries that still cannot be resolved are carried over into a fresh map, so
 			// resolving twice never patches a destination twice.
-			var list = new Dictionary<DataDefinitionReference, List<PatchEntry>>();
+			var stillPending = new Dictionary<DataDefinitionReference, List<PatchEntry>>();
 
 			foreach (var patchable in _pendingPatchReferences)
 			{
@@ -249,11 +249,11 @@ namespace ylands
 				}
 				else
 				{
-					list[patchable.Key] = patchable.Value;
+					stillPending[patchable.Key] = patchable.Value;
 				}
 			}
 
-			_pendingPatchReferences = list;
+			_pendingPatchReferences = stillPending;
 
 			// A recipe holding a reference that is still unresolved after loading is dropped from
 			// both the recipe registry and _allDefinitions. Only recipes are pruned; every other

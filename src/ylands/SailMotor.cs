@@ -86,15 +86,15 @@ namespace ylands
             if (block != null)
             {
                 VectorI3 voxelCoords = block.GetVoxelFromWorldPosition(position);
-                float h = 0f;
-                byte z = 0;
-                block.GetByteAndFloat(voxelCoords.x, voxelCoords.y, voxelCoords.z, ref z, ref h, true);
+                float volume = 0f;
+                byte voxelId = 0;
+                block.GetByteAndFloat(voxelCoords.x, voxelCoords.y, voxelCoords.z, ref voxelId, ref volume, true);
                 VoxelTypes voxelType = TerrainUtil.GetVoxelType(block, new VectorI3(voxelCoords.x, voxelCoords.y, voxelCoords.z));
-                if (voxelType == VoxelTypes.OPAQUE && h > 0.02f)
+                if (voxelType == VoxelTypes.OPAQUE && volume > 0.02f)
                 {
                     return false;
                 }
-                else if (z != 0 && h != 0)
+                else if (voxelId != 0 && volume != 0)
                 {
                     return true;
                 }

@@ -54,19 +54,19 @@ namespace ylands {
 			TerrainEngine.TerrainBlock block = engine.GetBlockFromWorldPosition(actorPosition);
 			if(block != null) {
 				VectorI3 voxelCoord = block.GetVoxelFromWorldPosition(actorPosition);
-				float f = 0f;
-				byte b = 0;
-				block.GetByteAndFloat(voxelCoord.x, voxelCoord.y, voxelCoord.z, ref b, ref f, true);
+				float volume = 0f;
+				byte voxelType = 0;
+				block.GetByteAndFloat(voxelCoord.x, voxelCoord.y, voxelCoord.z, ref voxelType, ref volume, true);
 				// get water info for the blocks below
-				if(palette.GetType(b) == VoxelTypes.TRANSLUCENT || f<0.01f) {
+				if(palette.GetType(voxelType) == VoxelTypes.TRANSLUCENT || volume<0.01f) {
 					int y = voxelCoord.y;
 					while(true) {
 						--y;
-						if(!block.GetByteAndFloat(voxelCoord.x, y, voxelCoord.z, ref b, ref f, false))
+						if(!block.GetByteAndFloat(voxelCoord.x, y, voxelCoord.z, ref voxelType, ref volume, false))
 						{ break; }
-						if(f>0.2f) {
-							if(palette.GetType(b)==VoxelTypes.FLUID) { outWaterInfo.bAboveWater = true; break; }
-							if(palette.GetType(b)==VoxelTypes.OPAQUE) { outWaterInfo.bAboveWater = false; break; }
+						if(volume>0.2f) {
+							if(palette.GetType(voxelType)==VoxelTypes.FLUID) { outWaterInfo.bAboveWater = true; break; }
+							if(palette.GetType(voxelType)==VoxelTypes.OPAQUE) { outWaterInfo.bAboveWater = false; break; }
 						}
 					}
 				}
