@@ -59,9 +59,9 @@ namespace ylands
 
             public sealed override void SetupInstance(Entity newObject)
             {
-                Enn_Lamp enn_Lamp = new Enn_Lamp();
-                enn_Lamp._SetDesignation(this);
-                newObject.AddModuleUnchecked(enn_Lamp);
+                Enn_Lamp module = new Enn_Lamp();
+                module._SetDesignation(this);
+                newObject.AddModuleUnchecked(module);
             }
 
             public MaterialReference LightOffMaterial;

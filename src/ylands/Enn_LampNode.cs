@@ -72,9 +72,9 @@ namespace ylands
 
             public sealed override void SetupInstance(Entity target)
             {
-                Enn_LampNode enn_LampNode = new Enn_LampNode();
-                enn_LampNode._SetDesignation(this);
-                target.AddModuleUnchecked(enn_LampNode);
+                Enn_LampNode module = new Enn_LampNode();
+                module._SetDesignation(this);
+                target.AddModuleUnchecked(module);
             }
 
             public int EnergyThreshold;

@@ -20,9 +20,9 @@ namespace ylands
 
         public sealed override void SetupInstance(Entity newObject)
         {
-            Enn_MergeModSplit enn_MergeModSplit = new Enn_MergeModSplit();
-            enn_MergeModSplit._SetDesignation(this);
-            newObject.AddModuleUnchecked(enn_MergeModSplit);
+            Enn_MergeModSplit module = new Enn_MergeModSplit();
+            module._SetDesignation(this);
+            newObject.AddModuleUnchecked(module);
         }
     }
 

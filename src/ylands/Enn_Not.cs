@@ -48,9 +48,9 @@ namespace ylands
 
 			public sealed override void SetupInstance(Entity newObject)
 			{
-				Enn_Not enn_Not = new Enn_Not();
-				this.InitializeModule(enn_Not);
-				newObject.AddModule(enn_Not);
+				Enn_Not module = new Enn_Not();
+				this.InitializeModule(module);
+				newObject.AddModule(module);
 			}
 
 			public void InitializeModule(Enn_Not module)

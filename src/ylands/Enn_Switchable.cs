@@ -20,9 +20,9 @@ namespace ylands
 
 			public sealed override void SetupInstance(Entity newObject)
 			{
-				Enn_Switchable enn_Switchable = new Enn_Switchable();
-				this.InitializeModule(enn_Switchable);
-				newObject.AddModule(enn_Switchable);
+				Enn_Switchable module = new Enn_Switchable();
+				this.InitializeModule(module);
+				newObject.AddModule(module);
 			}
 
 			public void InitializeModule(Enn_Switchable module)
