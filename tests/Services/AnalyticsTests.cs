@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.IO;
 using Base.GarleVex;
 using UnityEngine;
@@ -14,6 +15,15 @@ public class AnalyticsTests
         string dataPath = Application.dataPath, persistentDataPath = Application.persistentDataPath;
         string[] resources = Resources.Folders.ToArray();
         bool wasEnabled = Analytics.IsCollectionEnabled, wasAllowed = CvarDataCollectionAllowed.Value;
+        // As in a run of its own, the plugins and analytics are not started yet: an earlier test's quit stops this process's
+        // service for good.
+        var flags = BindingFlags.NonPublic | BindingFlags.Static;
+        FieldInfo started = typeof(Analytics).GetField("_oneTimeInitialized", flags);
+        if ((bool)started.GetValue(null))
+            CvarDataCollectionAllowed.ChangeListener -= (System.Action)System.Delegate.CreateDelegate(typeof(System.Action), typeof(Analytics).GetMethod("OnDataCollectionPolicyChanged", flags));
+        started.SetValue(null, false);
+        typeof(Analytics).GetProperty("DeltaDNA").SetValue(null, null);
+        typeof(ylands.gui.CStarterScene).GetField("m_PluginsInitialized", flags).SetValue(null, false);
         string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         Directory.CreateDirectory(folder);
         string token = Path.Combine(folder, "token");
