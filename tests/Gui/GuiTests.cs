@@ -130,6 +130,7 @@ public class GuiFeedbackTests
         finally
         {
             smtp.Stop();
+            PlayerPrefs.DeleteKey("lastGenFeebackSentForVer"); // the basic feedback sent: a later test's panel offers it again
             CvarFeedbackSmtpServer.Value = server;
             CvarFeedbackSmtpPort.Value = port;
             Resources.Folders.Remove(DefinitionsTests.ShippedResources());
