@@ -135,11 +135,22 @@ namespace ylands
                     }
                     else if (ItemRef.zentaVioCatalogEntry)
                     {
+                        int inventorySlot = player.Inventory.FirstEmptySlot;
+
+                        if (slotItem != null && inventorySlot < 0)
+                        {
+                            rc = RC.NOT_ENOUGH_INVENTORY_SPACE;
+                            goto EXIT;
+                        }
+
                         item = ItemUtils.CreateCatalogItemInstance(item);
                         item.Count = StackCount;
                         item.Object.AddToWorld(entity.World, entity);
 
                         WuContainerSlotChange.Fire(cm, SlotIndex, item);
+
+                        if (slotItem != null)
+                            WuInventoryAdd.Fire(player, slotItem, inventorySlot, InventoryChangeCause.CONTAINER_INTERACTION);
                     }
                     else
                     {

@@ -85,6 +85,37 @@ public class InventoryCommandTests
         });
     }
 
+    // Fibres from the catalogue dropped on the chest's cloth (sent as the count panel sends them): the cloth comes back
+    // to the inventory.
+    [Fact]
+    public void CatalogStackDepositedOnAnotherItemsSlotGivesThatItemBack()
+    {
+        ControlCommandTests.InPlay(player =>
+        {
+            player.ModBaseAttribute(PlayerAttribute.CATALOGUE, 100f);
+            var chestPrototype = g.DB.GetEntity(new AssetID(2730));
+            var chest = Entity.Create(chestPrototype, Vector3.one, Quaternion.identity, chestPrototype.WorldPrefabs[0]);
+            var container = chest.GetModule<ContainerModule>();
+            var cloth = Item.Create(Proto(2702), 2);
+            container.Content.MergeOrAddUnchecked(cloth, ItemCountChangeCause.Unspecified);
+            chest.AddToWorld(player.World, null);
+            container._OpenBy(player);
+
+            var deposit = typeof(IControlCommand).Assembly.GetType("ylands.CmdContainerDeposit");
+            var command = (IControlCommand)Activator.CreateInstance(deposit);
+            deposit.GetProperty("ContainerId").SetValue(command, chest.Uid);
+            deposit.GetProperty("ItemRef").SetValue(command, new YItemReference(g.DB.CatalogItems.Single(item => item.Prototype == Proto(2701))));
+            deposit.GetProperty("StackCount").SetValue(command, 3);
+            ylands.mp.PlayerController.SetCurrentLocalCommand(command);
+            Send(player);
+
+            Assert.Equal(3, container.Content[0].Count);
+            Assert.Same(Proto(2701), container.Content[0].Prototype);
+            Assert.Same(cloth, player.Inventory[0]);
+            Assert.Same(player, cloth.Object.Storage);
+        });
+    }
+
     [Fact]
     public void HotbarSwapExchangesTwoSlotsAndActivateHoldsTheChosenOne()
     {
