@@ -29,7 +29,7 @@ namespace ylands
 				var entity = g.World.GetEntity (ContainerId);
 				var container = entity?.GetModule<ContainerModule> ();
 
-				if (container == null) {
+				if (container == null || !ReferenceEquals (container.CurrentUser, player)) {
 					rc = RC.INVALID_TARGET;
 					goto sendResponse;
 				}

@@ -85,6 +85,26 @@ public class InventoryCommandTests
         });
     }
 
+    // The chest's commands sent for a chest that the player has not opened change nothing in it.
+    [Fact]
+    public void ChestCommandsForAChestThePlayerHasNotOpenedLeaveItAsItIs()
+    {
+        ControlCommandTests.InPlay(player =>
+        {
+            var chestPrototype = g.DB.GetEntity(new AssetID(2730));
+            var chest = Entity.Create(chestPrototype, Vector3.one, Quaternion.identity, chestPrototype.WorldPrefabs[0]);
+            var container = chest.GetModule<ContainerModule>();
+            var cloth = Item.Create(Proto(2702), 2);
+            container.Content.MergeOrAddUnchecked(cloth, ItemCountChangeCause.Unspecified);
+            chest.AddToWorld(player.World, null);
+
+            Fire("CmdContainerTakeAll", container);
+            Send(player);
+            Assert.Same(cloth, container.Content[0]);
+            Assert.Equal(0, player.Inventory.Count);
+        });
+    }
+
     // Fibres from the catalogue dropped on the chest's cloth (sent as the count panel sends them): the cloth comes back
     // to the inventory.
     [Fact]
