@@ -54,7 +54,8 @@ namespace ylands
 				Entity entity = g.World.GetEntity (ContainerId);
 				ContainerModule container = entity?.GetModule<ContainerModule> ();
 
-				if (item == null || container == null || ContainerSlot >= container.Content.Capacity) {
+				if (item == null || container == null || ContainerSlot >= container.Content.Capacity ||
+						(!ReferenceEquals (container.CurrentUser, player) && !g.IsScenarioEditorMode)) {
 					rc = RC.INVALID_TARGET;
 					goto sendResponse;
 				}

@@ -95,13 +95,23 @@ public class InventoryCommandTests
             var chest = Entity.Create(chestPrototype, Vector3.one, Quaternion.identity, chestPrototype.WorldPrefabs[0]);
             var container = chest.GetModule<ContainerModule>();
             var cloth = Item.Create(Proto(2702), 2);
+            var cap = Item.Create(Proto(2710), 1);
             container.Content.MergeOrAddUnchecked(cloth, ItemCountChangeCause.Unspecified);
+            container.Content.MergeOrAddUnchecked(cap, ItemCountChangeCause.Unspecified);
             chest.AddToWorld(player.World, null);
+            var helmet = player.AddItem(Proto(2710), 1, InventoryChangeCause.CRAFT, true);
+            CmdEquip.Fire(helmet, EquipmentSlot.HEAD);
+            Send(player);
 
             Fire("CmdContainerTakeAll", container);
             Send(player);
             Assert.Same(cloth, container.Content[0]);
             Assert.Equal(0, player.Inventory.Count);
+
+            Fire("CmdContainerUnequipAndDeposit", container, helmet, 1);
+            Send(player);
+            Assert.Same(cap, container.Content[1]);
+            Assert.Same(helmet, player.GetEquippedItem(EquipmentSlot.HEAD));
         });
     }
 
