@@ -49,7 +49,7 @@ namespace ylands
 				var entity = g.World.GetEntity (ContainerId);
 				var container = entity?.GetModule<ContainerModule> ();
 
-				if (container == null) {
+				if (container == null || (!ReferenceEquals (container.CurrentUser, player) && !g.IsScenarioEditorMode)) {
 					rc = RC.INVALID_TARGET;
 					goto sendResponse;
 				}

@@ -112,6 +112,11 @@ public class InventoryCommandTests
             Send(player);
             Assert.Same(cap, container.Content[1]);
             Assert.Same(helmet, player.GetEquippedItem(EquipmentSlot.HEAD));
+
+            Fire("CmdContainerSwapSlots", container, 0, 1);
+            Send(player);
+            Assert.Same(cloth, container.Content[0]);
+            Assert.Same(cap, container.Content[1]);
         });
     }
 
