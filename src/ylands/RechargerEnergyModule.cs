@@ -154,9 +154,8 @@ namespace ylands
         {
             if (ReadyToUse)
             {
-                // The "Charged" event comes back through HandleEvent into HandleCharged. The
-                // "Discharged" event matches no branch there; only "Depleted" calls
-                // HandleDischarge.
+                // The "Charged" event comes back through HandleEvent into HandleCharged, and the
+                // "Discharged" event into HandleDischarge.
                 this.Entity.HandleEvent("Charged", this.Entity);
             }
             else
@@ -197,9 +196,12 @@ namespace ylands
             {
                 _animator.SetBool("Station_Ready", false);
             }
-            Script.ShouldRotateCylinder = IsON;
-            Script.BackToLCDPostion();
-            Script.ShowChargingProcess = true;
+            if(Script != null)
+            {
+                Script.ShouldRotateCylinder = IsON;
+                Script.BackToLCDPostion();
+                Script.ShowChargingProcess = true;
+            }
             IsReadyToUse = false;
 
             // The wheel sound only plays while the station is powered.
@@ -223,7 +225,7 @@ namespace ylands
                 HandleCharged();
             }
             
-            if(type == "Depleted")
+            if(type == "Depleted" || type == "Discharged")
             {
                 HandleDischarge();
             }
@@ -254,6 +256,7 @@ namespace ylands
         public override void SettleFlow(EnergyNetworkFlowContext context)
         {
             bool wasOn = _isOn;
+            bool wasReady = IsReadyToUse;
             if (!context.SkipSideEffects)
             {
                 if (GetInputPort(0).Power >= _designation.PowerThreshold)
@@ -288,9 +291,8 @@ namespace ylands
                         CurrentlyPlayingSound.Stop();
                     }
 
-                    // IsReadyToUse is read before the world update changes it, so this branch
-                    // depends on HandleEvent not resetting it synchronously.
-                    if (g.IsMaster && IsReadyToUse)
+                    // Readiness is read as it was before the world update above reset it.
+                    if (g.IsMaster && wasReady)
                     {
                         var soundDescription = new PlaySoundLocal
                         {

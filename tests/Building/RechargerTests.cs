@@ -56,6 +56,17 @@ public class RechargerTests
 
             Assert.Equal(100f, charge.CurrentCharge);
             Assert.False(station.IsReadyToUse);
+
+            // Ready again and then cut off from the generator, the station is no longer ready: it cools down anew once
+            // powered again.
+            for (int i = 0; i < 40 && !station.IsReadyToUse; i++)
+                EngineLoop.Step(0.1f);
+            Assert.True(station.IsReadyToUse);
+            EnergyNetwork.SeverPortConnection(station.GetPortFromInOutIndex(false, 0));
+            EngineLoop.Step(0.1f);
+            Assert.False(station.IsON);
+            Assert.False(station.IsReadyToUse);
+            Assert.Null(station.SelectAction(null));
         }
         finally
         {
