@@ -149,7 +149,10 @@ namespace ylands
 
         public override void HandleMovementEnd()
         {
-            GetHelmAnimator().SetBool(AnimatorNameHash.IsMoving, false);
+            if (Boat.Helm != null)
+            {
+                GetHelmAnimator().SetBool(AnimatorNameHash.IsMoving, false);
+            }
         }
 
         public void UpdateHelmAnimations()
