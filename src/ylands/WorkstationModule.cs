@@ -220,7 +220,7 @@ namespace ylands
 					if( Upgrades.FindIndex( x => x.Item.Prototype == exclusiveSet.MutexUpgrades[j] ) >= 0 )
 						count++;
 
-				if( count >= exclusiveSet.MaxUpgradeCount )
+				if( count >= exclusiveSet.MaxUpgradeCount && Array.IndexOf( exclusiveSet.MutexUpgrades, item ) >= 0 )
 					return false; // Fail, exclusive mutex
 			}
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using ylands;
@@ -45,6 +46,55 @@ public class WorkstationUpgradeTests
             Assert.True(WorkstationModule.SatisfiesRecipe(workstation, recipe));
             Assert.Equal(shuttle, Assert.Single(workstation.Upgrades).Item.Prototype);
             Assert.Equal(1, shuttles.Count);
+
+        }
+        finally
+        {
+            WorldUpdateDispatcher.ClearDispatchers();
+            g.GameState = null;
+            DefinitionsTests.RemoveDefinitions(definitions);
+        }
+    }
+
+    // A bench whose shuttle and fibre exclude each other, one of the two at most, also takes a cloth:
+    // with the shuttle installed, the cloth, which the exclusive pair does not name, goes in; the fibre stays out.
+    [Fact]
+    public void AnUpgradeThatNoFullExclusiveSetNamesIsInstalled()
+    {
+        string upgrades = "";
+        foreach (int id in new[] { 2703, 2701, 2702 })
+            upgrades += "<entry><UpgradeItem>" + id + "</UpgradeItem><PrerequisiteUpgrades><entries size=\"0\"></entries></PrerequisiteUpgrades><TransitionOffset><entries size=\"0\"></entries></TransitionOffset><RotationEulerAngles><entries size=\"0\"></entries></RotationEulerAngles><MaxUpgradeCount>1</MaxUpgradeCount></entry>";
+        string definitions = ControlCommandTests.LoadDefinitions(
+            "Workstations/_WorkstationUpgradeTestsBench.xml", "<object type=\"ylands.Workstation\"><ID>2796</ID><Name>BENCH</Name><Upgrades><entries size=\"3\">" + upgrades +
+                "</entries></Upgrades><Mutexes><entries size=\"1\"><entry><MutexUpgrades><entries size=\"2\"><entry>2703</entry><entry>2701</entry></entries></MutexUpgrades>" +
+                "<MaxUpgradeCount>1</MaxUpgradeCount></entry></entries></Mutexes>" +
+                "<RecipesToLearnIfEncounteredRecipeUsingThisWorkstation><entries size=\"0\"></entries></RecipesToLearnIfEncounteredRecipeUsingThisWorkstation></object>",
+            "InteractiveContexts/_WorkstationUpgradeTestsBench.xml", ControlCommandTests.EntityDefinition("EntityPrototype", 2795, "BENCH",
+                "<entry><object type=\"ylands.WorkstationFacet\"><WorkstationDefinition>2796</WorkstationDefinition><CraftingTimeMultiplier>1</CraftingTimeMultiplier></object></entry>"));
+        try
+        {
+            var world = new WorldData(new YlandSettings());
+            g.GameState = new GameState(new ScenarioSettings(), new EditScenarioScripts(), world);
+            var player = Player.Create(Vector3.zero, Quaternion.identity, new CharacterBodyDescriptor(), "Tester", default(Suid));
+            player.AddToWorld(world, null);
+            var connection = BlueprintTests.ServeOneClient(player);
+            var benchPrototype = g.DB.GetEntity(new AssetID(2795));
+            var bench = Entity.Create(benchPrototype, Vector3.one, Quaternion.identity, benchPrototype.WorldPrefabs[0]);
+            bench.AddToWorld(world, null);
+            var workstation = bench.GetModule<WorkstationModule>();
+
+            var fireAdd = typeof(g).Assembly.GetType("ylands.CmdWorkstationUpgradeMod").GetMethod("FireAdd");
+            var current = typeof(PlayerController).GetField("_currentLocalCommand", BindingFlags.Static | BindingFlags.NonPublic);
+            foreach (int id in new[] { 2703, 2702, 2701 })
+            {
+                fireAdd.Invoke(null, new object[] { workstation, player.AddItem(g.DB.GetItem(new AssetID(id)), 1, InventoryChangeCause.CRAFT, true) });
+                var command = (IControlCommand)current.GetValue(null);
+                current.SetValue(null, null);
+                command.IssuingConnection = connection;
+                command.ExecuteMaster(player);
+            }
+
+            Assert.Equal(new[] { 2703, 2702 }, workstation.Upgrades.Select(x => x.Item.Prototype.ID.m_Id));
         }
         finally
         {
