@@ -64,8 +64,6 @@ namespace ylands
             // An empty item id skips the whole update, including local listener notification.
             if (Item != Yuid.Empty)
             {
-                NotifyLocalListeners(state);
-
                 if (UpgradeIndex_Add >= 0)
                     workstation.AddUpgradeUnchecked(item, UpgradeIndex_Add, ItemIndex_Add);
                 else
@@ -75,6 +73,8 @@ namespace ylands
                     int i = workstation.Upgrades.FindIndex(x => x.Item == item);
                     workstation.RemoveUpgradeAtIndexUnchecked(i);
                 }
+
+                NotifyLocalListeners(state);
             }
 
             // Always reports false regardless of which branch ran.

@@ -1,8 +1,10 @@
+using System;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using ylands;
 using ylands.mp;
+using ylands.persistence;
 using ylands.scripts;
 using Xunit;
 
@@ -47,6 +49,23 @@ public class WorkstationUpgradeTests
             Assert.Equal(shuttle, Assert.Single(workstation.Upgrades).Item.Prototype);
             Assert.Equal(1, shuttles.Count);
 
+            // A client reading the master's update that takes the shuttle out tells the workstation panel (its
+            // listener) once the shuttle is out.
+            var update = typeof(g).Assembly.GetType("ylands.WuWorkstationUpgradeMod");
+            int seen = -1;
+            Action<WorldUpdate> onUpdate = wu => seen = workstation.Upgrades.Count;
+            var listener = Delegate.CreateDelegate(typeof(Action<>).MakeGenericType(update), onUpdate.Target, onUpdate.Method);
+            typeof(WorldUpdateSubscription).GetMethod("Subscribe").MakeGenericMethod(update).Invoke(null, new object[] { listener });
+            try
+            {
+                connection.WorldUpdates.Clear();
+                update.GetMethod("FireRemove").Invoke(null, new object[] { workstation, workstation.Upgrades[0].Item });
+                var bytes = new BinarySerializer();
+                connection.WorldUpdates.Dequeue().Write(bytes);
+                ((WorldUpdate)Message.Read(new BinaryDeserializer(bytes.Bytes, 0))).UpdateClientState(g.LocalState);
+            }
+            finally { typeof(WorldUpdateSubscription).GetMethod("Unsubscribe").MakeGenericMethod(update).Invoke(null, new object[] { listener }); }
+            Assert.Equal(0, seen);
         }
         finally
         {
