@@ -129,9 +129,13 @@ namespace ylands
         public static string ActionTrigerToControlString(string actionTrigger, bool plainFormat = false, bool improveReadability = true, bool useSecondaryBinding = false)
         {
             LanguageManager lm = LanguageManager.Instance;
-            // The name must match an ActionTrigger name exactly; if it does not, the index is -1
-            // and the array lookup throws.
+            // The name must match an ActionTrigger name exactly; if it does not, the name itself is
+            // returned, as an unknown text key is.
             int atIndex = Array.FindIndex(EnumInfo<ActionTrigger>.Names, x => x.Equals(actionTrigger));
+            if (atIndex < 0)
+            {
+                return actionTrigger;
+            }
             ActionTrigger at = EnumInfo<ActionTrigger>.Values[atIndex];
 
             AbstractKeyCode keycodeA;

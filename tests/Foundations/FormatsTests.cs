@@ -26,6 +26,7 @@ public class FormatsTests
         Assert.Equal("first\nno.such.key done", CTextTools.PerformTextMagic("first[NL][DBTXT]no.such.key[] done"));
         Assert.Equal("press <color=#74AA77FF>[</color><color=#339933>Space</color><color=#74AA77FF>]</color> to jump",
             CTextTools.PerformTextMagic("press [AT]JUMP[] to jump"));
+        Assert.Equal("press jump to jump", CTextTools.PerformTextMagic("press [AT]jump[] to jump"));
     }
 
     [Fact]
