@@ -300,7 +300,7 @@ namespace ylands.gui {
             string[] seperator = new string[] { "\r\n", "\r", "\n" };
             string[] lines = feedbackEmail.text.Split(seperator, StringSplitOptions.None);
             string sender = lines[0];
-            string password = lines[1];
+            string password = GameConfig.GetString("feedback.smtpPassword", string.Empty);
             var smtpClient = new SmtpClient(CvarFeedbackSmtpServer.Value) {
                 Port = CvarFeedbackSmtpPort.Value,
                 DeliveryMethod = SmtpDeliveryMethod.Network,
