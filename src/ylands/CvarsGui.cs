@@ -140,7 +140,7 @@ namespace ylands
 	public class CvarPlaceModeEverActivated : CvarBase<bool, CvarPlaceModeEverActivated> {
 		static CvarPlaceModeEverActivated() {
 			// The key name differs from the class name; the key is what gets stored.
-			CvarBase<bool, CvarPlaceModeEverActivated>.Setup( "debug.freeCamRotEnabled", false, false);
+			CvarBase<bool, CvarPlaceModeEverActivated>.Setup( "misc.everdid.activatedPlaceMode", false, false);
 		}
 	}
 

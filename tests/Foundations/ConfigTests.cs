@@ -42,6 +42,29 @@ public class ConfigTests
         }
     }
 
+    // The debug free camera rotation set on the command line is that setting's, not the place mode's (whose own key
+    // tells whether place mode was ever activated).
+    [Fact]
+    public void FreeCameraRotationSettingIsNotThePlaceModes()
+    {
+        Commandline.Set(new[] { "-b_debug.freeCamRotEnabled:true" });
+        MethodInfo load = typeof(GameConfig).GetMethod("RuntimeInitializeOnLoad", BindingFlags.Static | BindingFlags.NonPublic);
+        try
+        {
+            load.Invoke(null, null);
+
+            Assert.True(CvarFreeCamRotAllowed.Value);
+            Assert.False(CvarPlaceModeEverActivated.Value);
+        }
+        finally
+        {
+            CvarFreeCamRotAllowed.Value = false;
+            CvarPlaceModeEverActivated.Value = false;
+            Commandline.Set(new string[0]);
+            load.Invoke(null, null);
+        }
+    }
+
     // ydev.ini beside the data folder is read after the stored values and before the command line.
     [Fact]
     public void IniBeatsStoredValueAndLosesToCommandLine()
