@@ -397,8 +397,10 @@ public class ConsoleCommandSceneTests
         try
         {
             CControls.Instance.CurrentSelectionType = ControllerTypeSelection.GAMEPAD;
-            Assert.Equal("gamepad allowed on", Type("/gamepad 1"));
+            Assert.Equal("gamepad allowed off", Type("/gamepad 0"));
             Assert.Equal(ControllerTypeSelection.KEYBOARD, CControls.Instance.CurrentSelectionType);
+            Assert.Equal("gamepad allowed on", Type("/gamepad 1"));
+            Assert.Equal(ControllerTypeSelection.AUTO, CControls.Instance.CurrentSelectionType);
         }
         finally
         {

@@ -16,11 +16,10 @@ namespace ylands.cc
 			int result;
 			if (int.TryParse(context.Input, out result))
 			{
-				// The reported state follows the input, but the selection type set below is always
-				// keyboard.
+				// On lets the controller type follow the detected device; off keeps the keyboard.
 				context.SystemMessage("gamepad allowed {0}", result != 0 ? "on" : "off");
 
-				CControls.Instance.CurrentSelectionType = ControllerTypeSelection.KEYBOARD;
+				CControls.Instance.CurrentSelectionType = result != 0 ? ControllerTypeSelection.AUTO : ControllerTypeSelection.KEYBOARD;
 			}
 			else
 			{
