@@ -361,9 +361,8 @@ namespace ylands.gui
 			CGUIYlandSelectionItem item = this.m_ListEntries[newEntryIdx].GetComponent<CGUIYlandSelectionItem>();
 			this.SetSelectedEntry(item.m_Settings, item.m_Session, this.m_ListEntries[newEntryIdx], null);
 			// Scroll position is measured from the top, so index 0 maps to 1 and higher indices
-			// move down. The divisor is Count - 2, so with exactly two entries it is zero and the
-			// value becomes infinite or NaN.
-			this.m_Scrollbar.value = 1f - (float)newEntryIdx / (float)(this.m_ListEntries.Count - 2);
+			// move down. The divisor is Count - 2, at least 1, so two entries do not divide by zero.
+			this.m_Scrollbar.value = 1f - (float)newEntryIdx / (float)Mathf.Max(this.m_ListEntries.Count - 2, 1);
 		}
 
 		private void SelectActiveSlotLastStoredEntry()
