@@ -78,7 +78,7 @@ namespace ylands.gui
             for(Transform t=this.transform; t!=null; t=t.parent) {
                 var panel = t.GetComponent<CGUIPanel>();
                 if(panel) {
-                        return true;
+                        return panel.IsActive;
                 }
             }
             return true;
