@@ -508,11 +508,11 @@ namespace TerrainEngine.Fluid
 								fluidDirections[i]		   =
 								fluidDirections[neighborIndex] = FluidDirections.BOTTOM;
 								voxelVTypes[neighborIndex] = fluidVType;
+								fluidDidChange = true;
 
 								// An emptied cell has nothing left to spread sideways.
 								if (fluidVolumes[i] == 0)
 								{
-									fluidDidChange = true;
 									continue;
 								}
 							}

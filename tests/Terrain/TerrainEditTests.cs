@@ -172,4 +172,31 @@ public class TerrainEditTests
             CleanUp(engine);
         }
     }
+
+    // Water in a one-voxel shaft in the ground: the full top cell tops up the part-filled cell below it,
+    // with ground on every side, so nothing spreads sideways.
+    [Fact]
+    public void WaterFallingIntoAPartFilledCellIsKept()
+    {
+        WorldEngine engine = null;
+        try
+        {
+            engine = World();
+            TerrainBlock block = engine.GetBlockFromCoordinates(new VectorI3(0, 0, 0));
+
+            using (var water = DirectTerrainModificationSource.New(block, VoxelModificationType.SET_TYPE_SET_VOLUME))
+            {
+                water.Add(60, GroundTop - 1, 60, Water, 1.6f);
+                water.Add(60, GroundTop, 60, Water, 2f);
+            }
+            Frames(() => block.GetFloat(60, GroundTop - 1, 60) > 1.99f);
+
+            Assert.True(block.GetFloat(60, GroundTop - 1, 60) > 1.99f);
+            Assert.True(block.GetFloat(60, GroundTop, 60) < 1.9f);
+        }
+        finally
+        {
+            CleanUp(engine);
+        }
+    }
 }
