@@ -34,6 +34,7 @@ namespace ylands
     public override void ExecuteMaster(Player player)
     {
       CmdRepairItem.RC rc = CmdRepairItem.RC.INTERNAL_ERROR;
+      float newHp = 0.0f;
       try
       {
         Item item = g.World.GetItem(this.ItemId);
@@ -87,7 +88,7 @@ namespace ylands
               float repairedHp = hp + (float) tuple._2;
               float maxHp = (float) item.Entity.MaxHP;
               // Clamped so HP never goes past MaxHP: HP 90, MaxHP 100, kit 25 gives 100.
-              float newHp = Mathf.Clamp(repairedHp, 0.0f, maxHp);
+              newHp = Mathf.Clamp(repairedHp, 0.0f, maxHp);
               item.Entity._SetProperty(0, newHp);
               Entity.FlushPropertyChanges(item.Entity);
               // An item repaired from 0 HP in the active hotbar slot has its slot refreshed.
@@ -103,7 +104,7 @@ namespace ylands
         rc = CmdRepairItem.RC.INTERNAL_ERROR;
         Debug.LogError((object) IControlCommand.ComposeExecutionErrorReport((IControlCommand) this, ex));
       }
-      CommandResponseBase<CmdRepairItem.Response, CmdRepairItem, CmdRepairItem.RC>.Fire(this, rc);
+      CmdRepairItem.Response.Fire(this, rc, newHp);
     }
 
     public override void Read(UdpPacket packet)
@@ -165,8 +166,9 @@ namespace ylands
 
       public override bool UpdateClientState(ClientGameState state)
       {
-        // Only a successful result writes the HP carried in the response onto the client copy.
-        if (this.Result == CmdRepairItem.RC.OK)
+        // Only a successful result writes the HP carried in the response onto the client copy; the
+        // response is paired with its command first, which names the item.
+        if (this.Result == CmdRepairItem.RC.OK && this.PairWithSourceCommand(g.LocalState))
         {
           Item item = g.World.GetItem(this.Command.ItemId);
           if (item != null)
@@ -175,13 +177,12 @@ namespace ylands
         return base.UpdateClientState(state);
       }
 
-      public static void Fire(CmdRepairItem.RC rc, float hp)
+      public static void Fire(CmdRepairItem command, CmdRepairItem.RC rc, float hp)
       {
-        WorldUpdate.Dispatch((WorldUpdate) new CmdRepairItem.Response()
-        {
-          Result = rc,
-          HP = hp
-        });
+        CmdRepairItem.Response response = CommandResponseBase<CmdRepairItem.Response, CmdRepairItem>.Create(command);
+        response.Result = rc;
+        response.HP = hp;
+        WorldUpdate.Dispatch((WorldUpdate) response);
       }
     }
   }

@@ -8,6 +8,7 @@ using UnityEngine;
 using Xunit;
 using ylands;
 using ylands.mp;
+using ylands.persistence;
 using ylands.scripts;
 
 [Collection("Engine")]
@@ -391,11 +392,28 @@ public class ControlCommandTests
             var kits = player.AddItem(g.DB.GetItem(new AssetID(107)), 3, InventoryChangeCause.CRAFT, true);
             axe.Entity.HP = 60;
 
-            CmdRepairItem.Fire(axe);
-            SendToMaster(player);
+            var responses = new List<CmdRepairItem.Response>();
+            Action<CmdRepairItem.Response> onResponse = responses.Add;
+            WorldUpdateSubscription.Subscribe(onResponse);
+            IControlCommand command;
+            try
+            {
+                CmdRepairItem.Fire(axe);
+                command = SendToMaster(player);
+            }
+            finally
+            {
+                WorldUpdateSubscription.Unsubscribe(onResponse);
+            }
 
             Assert.Equal(85, axe.Entity.HP);
             Assert.Equal(2, kits.Count);
+            // A client reads the master's response as bytes, its command still waiting for it, and keeps the mended HP.
+            g.LocalState.EnqueueSequencedCommand(command);
+            var bytes = new BinarySerializer();
+            Assert.Single(responses).Write(bytes);
+            ((WorldUpdate)Message.Read(new BinaryDeserializer(bytes.Bytes, 0))).UpdateClientState(g.LocalState);
+            Assert.Equal(85, axe.Entity.HP);
         });
     }
 
