@@ -375,7 +375,7 @@ namespace ylands
 
         public static void Fire(RechargeableModule rechargeable, RechargerModule recharger = null)
         {
-            IControlCommand.EnqueueLocal(new CmdFullRecharge() { Rechargeable = rechargeable.Entity.Uid, Recharger = recharger.Entity.Uid });
+            IControlCommand.EnqueueLocal(new CmdFullRecharge() { Rechargeable = rechargeable.Entity.Uid, Recharger = recharger == null ? Yuid.Empty : recharger.Entity.Uid });
         }
 
 

@@ -417,6 +417,22 @@ public class ControlCommandTests
         });
     }
 
+    // The lamp (2802) fully recharged with no recharger named, as Fire's default leaves it.
+    [Fact]
+    public void FullRechargeCommandWithoutARechargerReachesTheMaster()
+    {
+        InPlay(player =>
+        {
+            var lamp = player.AddItem(g.DB.GetItem(new AssetID(2802)), 1, InventoryChangeCause.CRAFT, true);
+
+            CmdFullRecharge.Fire(lamp.Entity.GetModule<RechargeableModule>());
+            var received = (CmdFullRecharge)SendToMaster(player);
+
+            Assert.Equal(lamp.Uid, received.Rechargeable);
+            Assert.True(received.Recharger.IsEmpty);
+        });
+    }
+
     [Fact]
     public void JobStartedOnTheLoomTakesTheFibresAndItsClothIsClaimedFromTheStashOnceTheTimeHasPassed()
     {
