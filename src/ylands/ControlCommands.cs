@@ -51,7 +51,10 @@ namespace ylands
             {
                 var target = player.World.GetItem(Item);
                 var dye = player.World.GetItem(Dye);
-                if (!(target != null && dye != null && IsDyeItem(dye) && IsDyeableItem(target)))
+                int slotIdx;
+                // The item and the dye must both be the player's own, in the inventory or worn.
+                if (!(target != null && dye != null && IsDyeItem(dye) && IsDyeableItem(target)
+                      && ItemUtils.IsPlayerItem(target, player, out slotIdx) && ItemUtils.IsPlayerItem(dye, player, out slotIdx)))
                 {
                     rc = RC.INVALID_TARGET;
                     goto end;
