@@ -254,7 +254,9 @@ namespace ylands {
 
         public override void ExecuteMaster( Player player ) {
             try {
-                player.Script.StartCoroutine(MasterCreateOrUpdateCoro(player));
+                // Only the replicator the player holds takes or destroys what its volume holds.
+                if (player.ActiveItem.GetReplicator() != null && player.ActiveItem.Uid == ItemToUpdateUid)
+                    player.Script.StartCoroutine(MasterCreateOrUpdateCoro(player));
             } catch (Exception e) {
                 Debug.LogError(IControlCommand.ComposeExecutionErrorReport(this, e));
             }
