@@ -51,7 +51,10 @@ namespace ylands
             {
                 var target = player.World.GetItem(Item);
                 var dye = player.World.GetItem(Dye);
-                if (!(target != null && dye != null && IsDyeItem(dye) && IsDyeableItem(target)))
+                int slotIdx;
+                // The item and the dye must both be the player's own, in the inventory or worn.
+                if (!(target != null && dye != null && IsDyeItem(dye) && IsDyeableItem(target)
+                      && ItemUtils.IsPlayerItem(target, player, out slotIdx) && ItemUtils.IsPlayerItem(dye, player, out slotIdx)))
                 {
                     rc = RC.INVALID_TARGET;
                     goto end;
@@ -375,7 +378,7 @@ namespace ylands
 
         public static void Fire(RechargeableModule rechargeable, RechargerModule recharger = null)
         {
-            IControlCommand.EnqueueLocal(new CmdFullRecharge() { Rechargeable = rechargeable.Entity.Uid, Recharger = recharger.Entity.Uid });
+            IControlCommand.EnqueueLocal(new CmdFullRecharge() { Rechargeable = rechargeable.Entity.Uid, Recharger = recharger == null ? Yuid.Empty : recharger.Entity.Uid });
         }
 
 
