@@ -200,6 +200,7 @@ public sealed class ITerrainModificationInterface : MonoBehaviour {
 					k += clientModification.ChunkDelimiters[i].Count;
 				}
 			}
+			clientModification.Release();
 		}
 		if (flush.Count > 0) {
 			DispatchFlushCommon(flush);

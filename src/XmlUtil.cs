@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Xml.Schema;
@@ -221,14 +222,13 @@ public static class XmlUtil
 
         var schemaAsset = AssetManager.Instance.Load(Schema) as TextAsset;
         AddSchema(schemaAsset.text);
-        // These parse and format with the current culture, unlike the invariant-culture registry
-        // codecs. A comma-decimal locale changes what float and Vector3 text looks like.
+        // Float and Vector3 text uses the invariant culture's dot decimals, whatever the locale.
         SetPrimitiveCodec<int>(x => int.Parse(x), x => x.ToString());
-        SetPrimitiveCodec<float>(x => float.Parse(x), x => x.ToString());
+        SetPrimitiveCodec<float>(x => float.Parse(x, CultureInfo.InvariantCulture), x => ((float)x).ToString(CultureInfo.InvariantCulture));
         SetPrimitiveCodec<bool>(x => bool.Parse(x), x => x.ToString());
         SetPrimitiveCodec<Vector3>(
-            x => { var tokens = x.Split(';'); return new Vector3(float.Parse(tokens[0]), float.Parse(tokens[1]), float.Parse(tokens[2])); },
-            x => { var vec = (Vector3)x; return string.Format("{0:0.0000};{1:0.0000};{2:0.0000}", vec.x, vec.y, vec.z); });
+            x => { var tokens = x.Split(';'); return new Vector3(float.Parse(tokens[0], CultureInfo.InvariantCulture), float.Parse(tokens[1], CultureInfo.InvariantCulture), float.Parse(tokens[2], CultureInfo.InvariantCulture)); },
+            x => { var vec = (Vector3)x; return string.Format(CultureInfo.InvariantCulture, "{0:0.0000};{1:0.0000};{2:0.0000}", vec.x, vec.y, vec.z); });
         SetPrimitiveCodec<string>(x => x, x => x as string);
         
         ms_Inited                = true;

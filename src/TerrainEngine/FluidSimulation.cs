@@ -418,7 +418,7 @@ namespace TerrainEngine.Fluid
 
 							// A full collision voxel overrides whatever voxel type is stored
 							// there.
-							if (blockCollData != null && CCollisionStructure.IsFullVoxel(blockCollData, blockStart + row))
+							if (blockCollData != null && CCollisionStructure.IsFullVoxel(blockCollData, blockStart + sourceRegion.ChunkBegin + row))
 							{
 								voxelVTypes[targetIndex] = kFullVoxelVType;
 								fluidVolumes[targetIndex] = kFullVoxelVType; // We need to set the fluid volume so that it does not flow in but can flow out

@@ -185,7 +185,7 @@ namespace ylands
 
                 newX = x - VoxelsPerBlockX * dx;
                 newZ = z - VoxelsPerBlockZ * dz;
-                var newBiomeData = Retrieve(pos, createIfDoNotExist);
+                var newBiomeData = Retrieve(pos, createIfDoNotExist, GameTaskThread.Instance);
 
                 // Returns null when the neighbour is not generated, including when
                 // createIfDoNotExist is false and it is only cached empty.
@@ -395,7 +395,7 @@ namespace ylands
                     neighbourMatrix[1] = z < kSlopeCalculationDistance ? heightmapGen.GetHeight(x0, z0 - kSlopeCalculationDistance) : heights[i - 2];
                     neighbourMatrix[2] = x >= PersistentBiomeData.VoxelsPerBlockX - kSlopeCalculationDistance || z < kSlopeCalculationDistance ? heightmapGen.GetHeight(x0 + kSlopeCalculationDistance, z0 - kSlopeCalculationDistance) : heights[i + kRowStep - 2];
                     neighbourMatrix[3] = x < kSlopeCalculationDistance ? heightmapGen.GetHeight(x0 - kSlopeCalculationDistance, z0) : heights[i - kRowStep];
-                    neighbourMatrix[5] = x >= PersistentBiomeData.VoxelsPerBlockX - kSlopeCalculationDistance || z < kSlopeCalculationDistance ? heightmapGen.GetHeight(x0 + kSlopeCalculationDistance, z0 - kSlopeCalculationDistance) : heights[i + kRowStep];
+                    neighbourMatrix[5] = x >= PersistentBiomeData.VoxelsPerBlockX - kSlopeCalculationDistance ? heightmapGen.GetHeight(x0 + kSlopeCalculationDistance, z0) : heights[i + kRowStep];
                     neighbourMatrix[6] = x < kSlopeCalculationDistance || z >= PersistentBiomeData.VoxelsPerBlockZ - kSlopeCalculationDistance ? heightmapGen.GetHeight(x0 - kSlopeCalculationDistance, z0 + kSlopeCalculationDistance) : heights[i - kRowStep + 2];
                     neighbourMatrix[7] = z >= PersistentBiomeData.VoxelsPerBlockZ - kSlopeCalculationDistance ? heightmapGen.GetHeight(x0, z0 + kSlopeCalculationDistance) : heights[i + 2];
                     neighbourMatrix[8] = x >= PersistentBiomeData.VoxelsPerBlockX - kSlopeCalculationDistance || z >= PersistentBiomeData.VoxelsPerBlockZ - kSlopeCalculationDistance ? heightmapGen.GetHeight(x0 + kSlopeCalculationDistance, z0 + kSlopeCalculationDistance) : heights[i + kRowStep + 2];

@@ -47,4 +47,43 @@ public class TerrainChangeTests
             TerrainEditTests.CleanUp(engine);
         }
     }
+
+    // Once the client has written a received change into its terrain, the change goes back to its pool.
+    [Fact]
+    public void AReceivedTerrainChangeGoesBackToItsPoolOnceWritten()
+    {
+        WorldEngine engine = null;
+        var client = typeof(CGameModeManager).GetProperty("IsClient");
+        var pool = (System.Collections.IList)typeof(PooledWorldUpdateBase<WuTerrainChange>)
+            .GetField("_pool", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        try
+        {
+            engine = TerrainEditTests.World();
+            var queue = BlueprintTests.ServeOneClient().WorldUpdates;
+            TerrainBlock block = engine.GetBlockFromCoordinates(new VectorI3(0, 0, 0));
+            const int x = 40, y = TerrainEditTests.GroundTop, z = 40;
+
+            using (var dig = DirectTerrainModificationSource.New_RemoveVolume(block, null))
+                dig.Add(x, y, z, 1f);
+            TerrainEditTests.Frames(() => queue.OfType<WuTerrainChange>().Any());
+            var sent = new BinarySerializer();
+            queue.OfType<WuTerrainChange>().Single().Write(sent);
+
+            block.Voxels.SetByteAndFloat(x, y, z, TerrainEditTests.Ground, 1f);
+            client.SetValue(null, true);
+            var pooled = pool.Cast<object>().ToList();
+            int position = 0;
+            ClientGameState.ProcessRemoteWorldUpdateBatch(null, new ArraySegment<byte>(sent.Bytes), ref position);
+            TerrainEditTests.Frames(() => block.GetFloat(x, y, z) < 0.5f);
+
+            Assert.True(block.GetFloat(x, y, z) < 0.5f);
+            Assert.Contains(pool.Cast<object>(), wu => !pooled.Contains(wu));
+        }
+        finally
+        {
+            client.SetValue(null, false);
+            WorldUpdateDispatcher.ClearDispatchers();
+            TerrainEditTests.CleanUp(engine);
+        }
+    }
 }

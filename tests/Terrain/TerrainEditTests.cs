@@ -199,4 +199,32 @@ public class TerrainEditTests
             CleanUp(engine);
         }
     }
+
+    // A wall of building pieces along the last column (x 15) of one chunk; water put down two voxels into the next chunk
+    // spreads out both ways but stops at the wall.
+    [Fact]
+    public void WaterStopsAtAPieceInTheNeighbouringChunk()
+    {
+        WorldEngine engine = null;
+        try
+        {
+            engine = World();
+            TerrainBlock block = engine.GetBlockFromCoordinates(new VectorI3(0, 0, 0));
+            for (int z = 0; z < 128; z++)
+                CCollisionStructure.Instance.Set(block.Coordinates, new VectorI3(15, GroundTop + 1, z) * 2, true);
+
+            using (var water = DirectTerrainModificationSource.New(block, VoxelModificationType.SET_TYPE_ADD_VOLUME))
+                for (int y = GroundTop + 1; y <= GroundTop + 4; y++)
+                    water.Add(17, y, 60, Water, 2f);
+            Frames(() => block.GetByte(19, GroundTop + 1, 60) == Water);
+
+            Assert.Equal(Water, block.GetByte(16, GroundTop + 1, 60));
+            Assert.Equal(Water, block.GetByte(19, GroundTop + 1, 60));
+            Assert.NotEqual(Water, block.GetByte(15, GroundTop + 1, 60));
+        }
+        finally
+        {
+            CleanUp(engine);
+        }
+    }
 }

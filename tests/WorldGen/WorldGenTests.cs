@@ -91,6 +91,34 @@ public class WorldGenTests
         });
     }
 
+    // A block's biome data asked for a main biotope just past its edge generates the neighbouring block's data and reads it
+    // there.
+    [Fact]
+    public void MainBiotopePastTheBlockEdgeIsReadFromTheNeighbour()
+    {
+        WithShippedDefinitions(() =>
+        {
+            var settings = NewYlandSettings();
+            CMapGenerator.StoreResultToSettings(CMapGenerator.GenerateMapInBackground(settings).GetResult(), settings);
+            PersistentBiomeData.InitializeCache(new WorldData(settings), BiomeGenerator.LoadFromSettings(settings),
+                new YlandHeightMapGenerator(settings, new YlandNoiseBuildContext(settings)));
+            try
+            {
+                PersistentBiomeData own = PersistentBiomeData.Retrieve(new VectorI3(0, 0, 0), true, GameTaskThread.Instance);
+
+                int biotope = own.GetMainBiotope(-1, 64);
+
+                PersistentBiomeData neighbour = PersistentBiomeData.Retrieve(new VectorI3(-1, 0, 0), false);
+                Assert.True(neighbour.IsGenerated);
+                Assert.Equal(neighbour.GetMainBiotopeFast(127, 64), biotope);
+            }
+            finally
+            {
+                PersistentBiomeData.ClearCachedData();
+            }
+        });
+    }
+
     // A biome area whose higher-priority rule gives pieces reaching above height 5 the HIGH biome
     // (biotope 2); the unconditional rule gives the rest the default biome (biotope 1).
     static string HighGroundBiomeArea()
