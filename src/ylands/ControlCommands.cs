@@ -516,7 +516,7 @@ namespace ylands
 
             if (bRemoveDuplicate)
             {
-                for (var i = 0; i < (Player.HOTBAR_SLOT_COUNT - 1); i++)
+                for (var i = 0; i < Player.HOTBAR_SLOT_COUNT; i++)
                 {
                     if (i != index && data.HoldEquivalentContent(player._hotbarSlots[i]))
                     {

@@ -6,6 +6,7 @@ namespace ylands
 	class EvtPlayerDamageTaken : EvtUnitDamageTaken {
 		public int HitZone;
 		public float ResultingHp;
+		Yuid _damageSourceId;
 
 		/// <summary>
 		/// The damage is copied field by field into a new instance, and the event goes to everyone
@@ -26,6 +27,11 @@ namespace ylands
 
 		public override void Execute(Unit target) {
 			Player player = target as Player;
+
+			// Only the source id crosses the wire, so the source entity is looked up on this peer.
+			if (_damageSourceId.IsValid) {
+				Damage.Source = target.World.GetEntity(_damageSourceId);
+			}
 
 			// Only clients overwrite HP from the sent value; the host keeps its own computed HP.
 			if (g.IsClient) {
@@ -65,7 +71,8 @@ namespace ylands
 		}
 
 		public override void Read(UdpPacket packet) {
-			base.Read(packet);
+			Damage = new DamageInstance();
+			packet.ReadDamageInstance(Damage, out _damageSourceId);
 
 			// HitZone travels as a short, so values outside the short range are truncated by
 			// Write.

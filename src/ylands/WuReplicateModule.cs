@@ -25,14 +25,18 @@ public class WuReplicateModule : EntityScopedWorldUpdateBase
     {
         base.DoDeserialize(d);
         
+        // The module's length comes first, so that the module of a missing entity is skipped.
+        int length = d.ReadInt();
         Entity ent = g.World.GetEntity(_entityId);
         if (ent != null)
         {
-            // If the entity is missing, the module data is left unread in the stream.
             Module = Entity.ReadAndAttachModule(ent, d, g.World.MpReplicateReadContext);
         }
         else 
+        {
             Debug.LogErrorFormat("replicating module to missing entity {0}", _entityId);
+            d.Position += length;
+        }
     }
     
     protected override void DoSerialize(BinarySerializer s)
@@ -40,9 +44,13 @@ public class WuReplicateModule : EntityScopedWorldUpdateBase
         base.DoSerialize(s);
         
         ObjectWriteContext ctx = g.World.MpReplicateWriteContext;
-        // The type code goes first, followed by the module body, in the order the reader expects.
-        s.Write(ctx.GetTypeCodeOrThrow(Module.GetType()));
+        // The length of the rest goes first, then the type code, as one byte, followed by the module
+        // body, in the order the reader expects.
+        int start = s.Position;
+        s.Reserve(4);
+        s.Write((byte) ctx.GetTypeCodeOrThrow(Module.GetType()));
         Module.SerializeToBinary(s, ctx);
+        s.WriteAt(start, s.Position - start - 4);
     }
 }
 

@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UdpKit;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 using ylands;
 using ylands.mp;
@@ -62,5 +64,33 @@ public class HitFlashTests
             Object.DestroyImmediate(GameObject.Find("Combiner"));
             HeatTests.StopWorld(loop, definitions);
         }
+    }
+
+    // A client learns that its player was hurt by another player's blast (the master's event read from the wire): the
+    // damage its player's handlers get names that player as its source.
+    [Fact]
+    public void ClientLearnsWhoHurtItsPlayer()
+    {
+        ControlCommandTests.InPlay(player =>
+        {
+            var other = Player.Create(Vector3.one, Quaternion.identity, new CharacterBodyDescriptor(), "Other", default(Suid));
+            other.AddToWorld(g.World, null);
+            DamageInstance reported = null;
+            player.OnDamageTaken += damage => reported = damage;
+
+            var type = typeof(Player).Assembly.GetType("ylands.EvtPlayerDamageTaken");
+            var sent = (UnitScopedUnreliableEvent)Activator.CreateInstance(type);
+            type.GetField("Damage").SetValue(sent, new DamageInstance { Damage = 7f, Cause = DamageCause.EXPLOSION, Source = other });
+            type.GetField("ResultingHp").SetValue(sent, 93f);
+            var packet = new UdpPacket();
+            sent.Write(packet);
+            byte[] bytes = packet.ToArray();
+            var received = (UnitScopedUnreliableEvent)Activator.CreateInstance(type);
+            received.Read(new UdpPacket(bytes, bytes.Length));
+            received.Execute(player);
+
+            Assert.Equal(7f, reported.Damage);
+            Assert.Same(other, reported.Source);
+        });
     }
 }

@@ -247,6 +247,21 @@ public class ControlCommandTests
     }
 
     [Fact]
+    public void HotbarSetCommandTakesTheClothOutOfTheLastSlot()
+    {
+        InPlay(player =>
+        {
+            var cloth = player.AddItem(g.DB.GetItem(new AssetID(2702)), 1, InventoryChangeCause.CRAFT, true);
+            player._hotbarSlots[Player.HOTBAR_SLOT_COUNT - 1] = new HotbarSlotData(cloth);
+
+            CmdHotbarSet.Fire(new HotbarSlotData(cloth), 3, true);
+            SendToMaster(player);
+
+            Assert.Equal(new[] { 3 }, player.FindHotbarIndicesOf(cloth));
+        });
+    }
+
+    [Fact]
     public void InventorySwapCommandSplitsTheStackIntoTheEmptySlot()
     {
         InPlay(player =>

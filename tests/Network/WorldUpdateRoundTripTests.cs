@@ -90,4 +90,31 @@ public class WorldUpdateRoundTripTests
             g.GameState = null;
         }
     }
+
+    // A module the master replicates arrives on the client's copy of its entity with its values; one for an entity the
+    // client doesn't know is passed over, and the update after it in the batch still reads as sent.
+    [Fact]
+    public void ReplicatedModuleArrivesOnItsEntityAndOneForAnUnknownEntityIsPassedOver()
+    {
+        ControlCommandTests.InPlay(player =>
+        {
+            var sign = new SignPostModule();
+            typeof(SignPostModule).GetField("_text", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(sign, "Hello");
+            var bytes = new BinarySerializer();
+            foreach (var uid in new[] { new Yuid(123456), player.Uid })
+            {
+                var sent = new WuReplicateModule { Module = sign };
+                typeof(EntityScopedWorldUpdateBase).GetProperty("_entityId").SetValue(sent, uid);
+                sent.Write(bytes);
+            }
+
+            var d = new BinaryDeserializer(bytes.Bytes, 0);
+            Message.Read(d);
+            var received = (WuReplicateModule)Message.Read(d);
+
+            Assert.Equal(0, d.RemainingBytes);
+            Assert.Same(player.GetModule<SignPostModule>(), received.Module);
+            Assert.Equal("Hello", ((SignPostModule)received.Module).Text);
+        });
+    }
 }
