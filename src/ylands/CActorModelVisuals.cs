@@ -584,7 +584,7 @@ namespace ylands
 
         /// <summary>
         /// Only runs when the game mode has a player character form. The particle child is looked
-        /// up by name and played only if it is active.
+        /// up by name and played or stopped only if it is active.
         /// </summary>
         public void _toggleParticleSystem(VisualSlot slot, string particle, bool enable)
         {
@@ -597,7 +597,10 @@ namespace ylands
                 if (child != null && child.gameObject.activeInHierarchy)
                 {
                     var paparticleSystem = child.GetComponent<ParticleSystem>();
-                    paparticleSystem.Play(enable);
+                    if (enable)
+                        paparticleSystem.Play();
+                    else
+                        paparticleSystem.Stop();
                 }
             }
         }

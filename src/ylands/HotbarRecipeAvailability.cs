@@ -92,19 +92,21 @@ namespace ylands
 			base.enabled = false;
 		}
 
+		private void OnPlayerChange(Player oldPlayer, Player newPlayer)
+		{
+			if (newPlayer != null) {
+				// Re-reads the first 9 hotbar slots of the new player; slots that are not
+				// recipes are removed from tracking.
+				for (int i = 0; i < 9; ++i) {
+					var slot = newPlayer.GetHotbarSlot(i);
+					this.HandleSlotChange(slot, i);
+				}
+			}
+		}
+
 		protected override void Initialize()
 		{
-			LocalCallbacks.OnPlayerChange += (oldPlayer, newPlayer) =>
-			{
-				if (newPlayer != null) {
-					// Re-reads the first 9 hotbar slots of the new player; slots that are not
-					// recipes are removed from tracking.
-					for (int i = 0; i < 9; ++i) {
-						var slot = newPlayer.GetHotbarSlot(i);
-						this.HandleSlotChange(slot, i);
-					}
-				}
-			};
+			LocalCallbacks.OnPlayerChange += this.OnPlayerChange;
 			LocalOnly<WuHotbarSlotChange>.Subscriptions += this.OnHotbarChange;
 			LocalOnly<WuItemCountChange>.Subscriptions += this.OnChange;
 			LocalOnly<WuInventoryAdd>.Subscriptions += this.OnChange;
@@ -113,6 +115,7 @@ namespace ylands
 
 		protected override void Teardown()
 		{
+			LocalCallbacks.OnPlayerChange -= this.OnPlayerChange;
 			LocalOnly<WuHotbarSlotChange>.Subscriptions -= this.OnHotbarChange;
 			LocalOnly<WuItemCountChange>.Subscriptions -= this.OnChange;
 			LocalOnly<WuInventoryAdd>.Subscriptions -= this.OnChange;

@@ -28,7 +28,7 @@ namespace Game.Tests.Gui
         {
             if (s_Outcomes == null)
             {
-                s_Outcomes = Jobs.ToDictionary(each => each, each => new Exception("The play start ended before the job ran."));
+                s_Outcomes = Jobs.Concat(new Action[] { Ended }).ToDictionary(each => each, each => new Exception("The play start ended before the job ran."));
                 s_Mail = new GameServices.MailReceiver(0, Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
                 try
                 {
@@ -48,6 +48,8 @@ namespace Game.Tests.Gui
                         }
                         TutorialHintEntryProcessor.ResetHintReadState(); // the jobs mark hints read, which the settings keep
                     });
+                    try { Ended(); s_Outcomes.Remove(Ended); }
+                    catch (Exception e) { s_Outcomes[Ended] = e; }
                 }
                 finally
                 {
@@ -149,6 +151,19 @@ namespace Game.Tests.Gui
         public void CharPanelDragMovesItemsBetweenInventorySlotsAndToTheHotbar()
         {
             Check(CharPanelDrag);
+        }
+
+        // Once the session has ended, the character panel's equipment grid (started when the panel opened) has left the
+        // player change, which would keep it and its ended world.
+        static void Ended()
+        {
+            Assert.DoesNotContain(LocalCallbacks.OnPlayerChange.GetInvocationList(), d => d.Target is YGUISlotGridEquip);
+        }
+
+        [Fact]
+        public void AnEndedSessionsEquipmentGridLeavesThePlayerChange()
+        {
+            Check(Ended);
         }
         // Opening the character panel the first time shows its tutorial hint: the codex notice names the hint's topic,
         // and the codex key then opens the codex on that topic's page; the hint counts as read.

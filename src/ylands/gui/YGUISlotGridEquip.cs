@@ -27,13 +27,18 @@ namespace ylands.gui
 
         void Start()
         {
-            // This lambda is never removed, so the handler remains registered for the lifetime of
-            // the event.
-            LocalCallbacks.OnPlayerChange += (_, newPlayer) =>
-            {
-                PopulateGrid();
-            };
+            LocalCallbacks.OnPlayerChange += HandlePlayerChange;
 
+            PopulateGrid();
+        }
+
+        void OnDestroy()
+        {
+            LocalCallbacks.OnPlayerChange -= HandlePlayerChange;
+        }
+
+        void HandlePlayerChange(Player oldPlayer, Player newPlayer)
+        {
             PopulateGrid();
         }
 
