@@ -13,11 +13,18 @@ namespace ylands
 
 		protected override void Initialize()
 		{
-			LocalCallbacks.OnPlayerChange += delegate(Player oldPlayer, Player newPlayer)
-			{
-				this.ControlledUnit = newPlayer;
-				this.enabled = (newPlayer != null);
-			};
+			LocalCallbacks.OnPlayerChange += this.OnPlayerChange;
+		}
+
+		protected override void Teardown()
+		{
+			LocalCallbacks.OnPlayerChange -= this.OnPlayerChange;
+		}
+
+		private void OnPlayerChange(Player oldPlayer, Player newPlayer)
+		{
+			this.ControlledUnit = newPlayer;
+			this.enabled = (newPlayer != null);
 		}
 
 		public MovementInstructions ProcessInputIntoMovementInstructions(FrameInput input, bool bMove)

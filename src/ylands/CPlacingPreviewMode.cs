@@ -90,7 +90,7 @@ namespace ylands
             // is not called while it is disabled.
             this.enabled = false;
 
-            LocalCallbacks.OnPlayerChange += (_, player) => this.enabled = player != null;
+            LocalCallbacks.OnPlayerChange += this.OnPlayerChange;
 
             // A takeback ends the repeat-last-place state so the next place does not reuse the
             // previous placement.
@@ -122,6 +122,16 @@ namespace ylands
                     }
                 }
             });
+        }
+
+        protected override void Teardown()
+        {
+            LocalCallbacks.OnPlayerChange -= this.OnPlayerChange;
+        }
+
+        private void OnPlayerChange(Player oldPlayer, Player player)
+        {
+            this.enabled = player != null;
         }
 
         public PlacerBusinessLogic GetBusinessLogic()

@@ -6,7 +6,6 @@ namespace ylands
 	class EvtPlayerDamageTaken : EvtUnitDamageTaken {
 		public int HitZone;
 		public float ResultingHp;
-		Yuid _damageSourceId;
 
 		/// <summary>
 		/// The damage is copied field by field into a new instance, and the event goes to everyone
@@ -71,8 +70,7 @@ namespace ylands
 		}
 
 		public override void Read(UdpPacket packet) {
-			Damage = new DamageInstance();
-			packet.ReadDamageInstance(Damage, out _damageSourceId);
+			base.Read(packet);
 
 			// HitZone travels as a short, so values outside the short range are truncated by
 			// Write.

@@ -8,7 +8,7 @@ namespace ylands
     class EvtUnitDamageTaken : UnitScopedUnreliableEvent
     {
         public DamageInstance Damage;
-        Yuid _damageSourceId;
+        protected Yuid _damageSourceId;
 
         public EvtUnitDamageTaken()
         {

@@ -368,12 +368,13 @@ public class PlayerActionTests : IClassFixture<PlayerActionTests.Play>
     }
 
     // Once the session has ended, what outlives it keeps none of its world (a process that plays one session after another
-    // would keep them all): the canvas has left the static event that its start joined, the hotbar's recipe counter has
-    // left the player change, and the flatten's and the terraformer's generators are back in their pools with no block.
+    // would keep them all): the canvas has left the static event that its start joined, the hotbar's recipe counter, the
+    // player control and the placing preview have left the player change, and the flatten's and the terraformer's
+    // generators are back in their pools with no block.
     static void Ended()
     {
         Assert.DoesNotContain(ylands.gui.YGUICanvas.OnTrialPanelToggled.GetInvocationList(), d => d.Target is ylands.gui.YGUICanvas);
-        Assert.DoesNotContain(LocalCallbacks.OnPlayerChange.GetInvocationList(), d => d.Target != null && d.Target.GetType().Name == "HotbarRecipeAvailability");
+        Assert.DoesNotContain(LocalCallbacks.OnPlayerChange.GetInvocationList(), d => d.Target != null && new[] { "HotbarRecipeAvailability", "CActorPlayerControl", "CPlacingPreviewMode" }.Contains(d.Target.GetType().Name));
         foreach (string[] pooled in new[] { new[] { "YFlatAction+FlattenBatchGenerator", "block", "pivotBlock" },
             new[] { "ylands.YUltraTerraformAction+BatchGenerator", "_info.block", "_info.firstVoxelBlock" } })
         {
