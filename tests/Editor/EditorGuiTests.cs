@@ -91,6 +91,24 @@ namespace Game.Tests.Editor
             });
         }
 
+        // The menu bar's File > Settings opens the scenario settings panel on the edited scenario, its yland's name shown
+        // in the yland info.
+        [Fact]
+        public void SettingsPanelShowsTheScenariosYlandName()
+        {
+            InScenarioEditor(() =>
+            {
+                string yland = g.Saves.GetScenarioSaveData(g.GameState.Scenario).LoadScenarioWorld().ExactYland.LoadSettings().mName.ToString();
+                Click("Editor/MenuBar/File");
+                Click("Editor/MenuBar/FilePanel/Settings");
+                Step(2);
+                CGUIPanelScenarioEdit settings = YGUIEditor.Instance.ScenarioEditPanel;
+                Assert.True(settings.IsOpen);
+                Assert.NotEqual(string.Empty, settings.m_YlandInfoLabels.text);
+                Assert.Equal(yland, settings.m_YlandInfoValue.text);
+            });
+        }
+
         // The scenario of that name as its file under the user's saves holds it (null while there is none).
         static ScenarioSettings SavedScenario(string name)
         {
@@ -209,6 +227,44 @@ namespace Game.Tests.Editor
                 Step(2);
                 Assert.Single(g.EditScripts.GameLogicObjects, x => x.Prototype == SpawnPoint);
             });
+        }
+
+        // An object of two catalog tags (food and misc) in two shapes is one line of two under the Food filter and under
+        // the Misc filter.
+        [Fact]
+        public void CatalogListsAnObjectUnderEachOfItsTags()
+        {
+            string extra = Path.Combine(Path.GetTempPath(), "EditorGuiTests" + Guid.NewGuid().ToString("N"));
+            DefinitionsTests.AddDefinition(extra, "InteractiveContexts", "EditorGuiTestsCrate", "<object type=\"ylands.EntityPrototype\"><ID>9950</ID>" +
+                "<Name>TWO TAG CRATE</Name><Class><entries size=\"2\"><entry>FOOD</entry><entry>MISCELLANEOUS</entry></entries></Class>" +
+                "<WorldPrefabs><entries size=\"2\"><entry>EditorGuiTests/Crate0</entry><entry>EditorGuiTests/Crate1</entry></entries></WorldPrefabs>" +
+                "<Facets><entries size=\"0\"></entries></Facets></object>");
+            foreach (string shape in new[] { "Crate0", "Crate1" })
+                Resources.RegisterPrefab("EditorGuiTests/" + shape, () => { var go = new GameObject(shape); go.AddComponent<BoxCollider>(); return go; });
+            Func<YGUIEditorCatalogListEntry> crateLine = () => YGUIEditor.Instance.CatalogPanel.m_ListContentTr.GetComponentsInChildren<YGUIEditorCatalogListEntry>()
+                .Single(x => x.Entry.Prototype.GetID() == new AssetID(9950));
+            try
+            {
+                PlaySceneTests.PlayFromMainMenu(new string[0], () =>
+                {
+                    Resources.Folders.Add(extra); // read with the shipped definitions, as the start reads them
+                    DataSource.m_PlayBegun = false;
+                    DataSource.Reload();
+                    Game.Tests.Starts.PlayModeTests.EditNewEmptyWorldScenario();
+                }, () =>
+                {
+                    StepUntil(() => g.World.bSimulating);
+                    Click("Editor/CatalogPanel/Filters/Food");
+                    Assert.EndsWith("[2]", crateLine().EntryText.text);
+                    Click("Editor/CatalogPanel/Filters/Misc");
+                    Assert.EndsWith("[2]", crateLine().EntryText.text);
+                });
+            }
+            finally
+            {
+                Resources.Folders.Remove(extra);
+                Directory.Delete(extra, true);
+            }
         }
 
         // A double click on a game logic object's line in the scene list opens its property panel (YGUIGameLogicObjPanel);

@@ -230,9 +230,6 @@ namespace ylands.gui
 					while (idx < _allEntries.Length && _allEntries[idx].NameGroupLength < 0)
 					{
 						var categories = (int)_allEntries[idx].Categories & (int)_filterCategory;
-						// This writes the masked categories back into _allEntries, so the stored
-						// flags of group members shrink to the current filter.
-						_allEntries[idx].Categories = (EditorCatalogCategoryFlags)categories;
 						if (categories != 0)
 						{
 							outList.Add(_allEntries[idx]);
@@ -474,10 +471,10 @@ namespace ylands.gui
 						{
 							while (true)
 							{
-								// A group joins the list at its first entry whose categories equal
-								// the filter exactly; the remaining members are counted if they
-								// merely overlap it.
-								if (_allEntries[i].Categories == category)
+								// A group joins the list at its first entry whose categories overlap
+								// the filter; the remaining members are counted if they overlap it
+								// too.
+								if ((_allEntries[i].Categories & category) != 0)
 								{
 									_filterHits.Add(i);
 									int groupCount = 1;
