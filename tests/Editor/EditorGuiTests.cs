@@ -104,7 +104,6 @@ namespace Game.Tests.Editor
                 Step(2);
                 CGUIPanelScenarioEdit settings = YGUIEditor.Instance.ScenarioEditPanel;
                 Assert.True(settings.IsOpen);
-                Assert.NotEqual(string.Empty, settings.m_YlandInfoLabels.text);
                 Assert.Equal(yland, settings.m_YlandInfoValue.text);
             });
         }

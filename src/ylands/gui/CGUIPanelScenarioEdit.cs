@@ -99,7 +99,6 @@ namespace ylands.gui
                 // Yland names longer than 25 characters are cut to 25 and "..." is added. A
                 // 30-character name becomes 28 characters.
                 if (ylandName.Length > 25) ylandName = ylandName.Substring(0, 25) + "...";
-                m_YlandInfoLabels.text = LanguageManager.Instance.GetTextValue("scenarioEditListPanel.labelYlandName");
                 m_YlandInfoValue.text = ylandName;
             }
             else

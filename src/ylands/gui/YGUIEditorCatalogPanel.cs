@@ -229,10 +229,14 @@ namespace ylands.gui
 					// next group's head and ends the walk.
 					while (idx < _allEntries.Length && _allEntries[idx].NameGroupLength < 0)
 					{
-						var categories = (int)_allEntries[idx].Categories & (int)_filterCategory;
+						var entry = _allEntries[idx];
+						var categories = (int)entry.Categories & (int)_filterCategory;
+						// The masked categories go into the listed copy only; the stored entry keeps
+						// its own.
+						entry.Categories = (EditorCatalogCategoryFlags)categories;
 						if (categories != 0)
 						{
-							outList.Add(_allEntries[idx]);
+							outList.Add(entry);
 						}
 						idx++;
 					}
@@ -490,7 +494,7 @@ namespace ylands.gui
 									break;
 								}
 								i++;
-								// If no member matches exactly, the walk stops at the next head so
+								// If no member matches, the walk stops at the next head so
 								// the outer loop resumes there.
 								if (i >= _allEntries.Length || _allEntries[i].NameGroupLength > 0)
 									break;
