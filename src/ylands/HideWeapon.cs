@@ -36,11 +36,11 @@ namespace ylands
             if (Player == null)
                 return;
 
-            // The counter is only decremented when no item is active, so exiting with an item in
-            // hand leaves the count raised.
+            // The counter is decremented on every exit; the hotbar weapon is re-equipped only when
+            // no item is active.
+            Player.Script.Animations.ActiveEmotes--;
             if (Player.ActiveItem == null)
             {
-                Player.Script.Animations.ActiveEmotes--;
                 if (Player.Script.Animations.ActiveEmotes == 0)
                 {
                     if (Player.IsWeaponSelectedOnHotbar)

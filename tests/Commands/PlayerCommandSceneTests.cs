@@ -15,6 +15,7 @@ public class PlayerCommandSceneTests : IClassFixture<PlayerCommandSceneTests.Pla
     static readonly Dictionary<string, Action> Checks = new Dictionary<string, Action>
     {
         { "open", OpenChest }, { "loot", PickUp }, { "vehicle", PlaceRaft }, { "callpet", CallPet }, { "icon", ScenarioIcon },
+        { "emote", EmoteWithItemInHand },
         // Last: after getting off the horse the rider stays in free fall here, and each check waits for a walking player.
         { "dismount", Dismount },
     };
@@ -216,10 +217,27 @@ public class PlayerCommandSceneTests : IClassFixture<PlayerCommandSceneTests.Pla
         }
     }
 
+    // An emote's state, whose HideWeapon the animator tells as it is entered and left, played while the player holds
+    // fibres (not a ranged weapon, so it stays in hand): the emote is counted as over once it is left.
+    static void EmoteWithItemInHand()
+    {
+        var fibres = g.Player.AddItem(g.DB.GetItem(new AssetID(2701)), 1, InventoryChangeCause.CRAFT, true);
+        g.Player.SetActiveItem(fibres);
+        var hide = (HideWeapon)ScriptableObject.CreateInstance(typeof(HideWeapon));
+        hide.Player = g.Player;
+        Animator animator = g.Player.Script.Animations.Animator;
+        hide.OnStateEnter(animator, default(AnimatorStateInfo), 0);
+        Assert.Same(fibres, g.Player.ActiveItem);
+        hide.OnStateExit(animator, default(AnimatorStateInfo), 0);
+        Assert.Equal(0, g.Player.Script.Animations.ActiveEmotes);
+        g.Player.SetActiveItem(null);
+    }
+
     [Fact] public void UsingAChestRunsTheOpenActionAndOpensItToThePlayer() { Verify("open"); }
     [Fact] public void LootingFibresBesideThePlayerPutsThemIntoTheInventory() { Verify("loot"); }
     [Fact] public void PlacingAVehicleSetsTheRaftWhereThePreviewWas() { Verify("vehicle"); }
     [Fact] public void DismountingStepsDownBesideTheHorse() { Verify("dismount"); }
     [Fact] public void CallingPetsBringsTheTamedHorseToFollowThePlayer() { Verify("callpet"); }
     [Fact] public void ShiftF12MakesTheViewTheScenarioIconInADebugSession() { Verify("icon"); }
+    [Fact] public void LeavingAnEmoteWithAnItemInHandEndsTheEmote() { Verify("emote"); }
 }

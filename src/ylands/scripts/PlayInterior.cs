@@ -100,18 +100,22 @@ public class PlayInterior : PlayTriggerZoneBase
         var min = ti.GetBlockFromWorldPosition(_roughBounds.min);
         var max = ti.GetBlockFromWorldPosition(_roughBounds.max);
 
-        // Only the x and z columns are stored, while the y of min is kept, so the lookup matches
-        // players at that block height.
+        // Every block overlapped by the rough bounds is stored, so players at any height of the
+        // zone are tested.
         _affectedBlocks = new HashSet<VectorI3>();
 
         VectorI3 point = min;
         for (int x = min.x; x <= max.x; x++)
         {
             point.x = x;
-            for (int z = min.z; z <= max.z; z++)
+            for (int y = min.y; y <= max.y; y++)
             {
-                point.z = z;
-                _affectedBlocks.Add(point);
+                point.y = y;
+                for (int z = min.z; z <= max.z; z++)
+                {
+                    point.z = z;
+                    _affectedBlocks.Add(point);
+                }
             }
         }
         
@@ -138,9 +142,9 @@ public class PlayInterior : PlayTriggerZoneBase
         for (int i = 0; i < g.Players.Count; i++)
         {
             var p = g.Players[i];
-            // Only players whose block is on the list are tested, so one who leaves the listed
-            // blocks keeps the Uid until another zone changes it.
-            if (_affectedBlocks.Contains(p.ResidentBlockIndex))
+            // Players whose block is on the list are tested, and so are those marked as inside
+            // this zone, so one who leaves the listed blocks is marked as out.
+            if (_affectedBlocks.Contains(p.ResidentBlockIndex) || p.InteriorID == Eglo.Uid)
             {
                 bool nowIn = IsInZone(p);
                 if (nowIn) Trigger(true, p);

@@ -159,11 +159,11 @@ public partial class PlayTriggerZone : PlayTriggerZoneBase
                 //Entity not in list
                 if (onEnter || entitiesInZone.Count == 0)
                 {
-                    // Added to the set even if TryTrigger declines because of the repeat limit, so
-                    // it is not retried each move.
                     TryTrigger(true, entity);
-                    entitiesInZone.Add(entity.Uid);
                 }
+                // Added to the set even if TryTrigger declines because of the repeat limit or
+                // another entity inside, so it is not retried each move and its exit is counted.
+                entitiesInZone.Add(entity.Uid);
             }
         }
         else
@@ -174,8 +174,8 @@ public partial class PlayTriggerZone : PlayTriggerZoneBase
                 if ((onEnter || entitiesInZone.Count == 1))
                 {
                     TryTrigger(false, entity);
-                    entitiesInZone.Remove(entity.Uid);
                 }
+                entitiesInZone.Remove(entity.Uid);
             }
         }
     }
